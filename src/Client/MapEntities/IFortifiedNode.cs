@@ -1,0 +1,7 @@
+namespace SongsOfConquest.Client.MapEntities
+{
+    public interface IFortifiedNode
+    {
+        void SetFortified(bool isFortified, bool animate);
+    }
+}

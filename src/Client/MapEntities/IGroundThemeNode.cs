@@ -1,0 +1,7 @@
+namespace SongsOfConquest.Client.MapEntities
+{
+    public interface IGroundThemeNode
+    {
+        void SetFaction(FactionTypes faction);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SongsOfConquest.Client.MapEntities
+{
+    public interface IInteractableNode
+    {
+        void SetInteractable(bool isInteractable, bool animate);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SongsOfConquest.Client.MapEntities
+{
+    public interface IIsBrokenNode
+    {
+        void SetIsBroken(bool isIsBroken, bool animate);
+    }
+}

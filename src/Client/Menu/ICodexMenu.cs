@@ -1,0 +1,10 @@
+using Fennelia.Utilities;
+
+namespace SongsOfConquest.Client.Menu
+{
+    public interface ICodexMenu
+    {
+        Async Show();
+        void Hide();
+    }
+}

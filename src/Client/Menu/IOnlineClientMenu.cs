@@ -1,0 +1,9 @@
+using Fennelia.Utilities;
+
+namespace SongsOfConquest.Client.Menu
+{
+    public interface IOnlineClientMenu
+    {
+        Async Open();
+    }
+}

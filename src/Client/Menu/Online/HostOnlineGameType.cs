@@ -1,0 +1,8 @@
+namespace SongsOfConquest.Client.Menu.Online
+{
+    public enum HostOnlineGameType
+    {
+        New,
+        LoadedGame
+    }
+}

@@ -1,0 +1,13 @@
+namespace SongsOfConquest.Client.Menu
+{
+    public enum TutorialCategory
+    {
+        Adventure,
+        Battle,
+
+        Commander,
+        Town,
+
+        AI
+    }
+}

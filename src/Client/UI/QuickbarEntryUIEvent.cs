@@ -1,0 +1,11 @@
+namespace SongsOfConquest.Client.UI
+{
+    /// <summary>
+    /// Lists what a battle quickbar entry reports: being selected, or being clicked while castable.
+    /// </summary>
+    public enum QuickbarEntryUIEvent
+    {
+        Selected,
+        ClickedWhenCastable,
+    }
+}

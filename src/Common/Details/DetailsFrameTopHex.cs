@@ -1,0 +1,18 @@
+#region
+
+using SongsOfConquest.Client.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+#endregion
+
+namespace SongsOfConquest.Common.Details {
+    /// <summary>
+    /// Hexagonal top frame of a details panel that shows a single icon.
+    /// </summary>
+    public class DetailsFrameTopHex : UITransform, IDetailsFrameTopHex {
+        [SerializeField] private Image _icon;
+
+        public Image Icon => _icon;
+    }
+}

@@ -1,0 +1,17 @@
+using SongsOfConquest.Client;
+using TMPro;
+using UnityEngine;
+
+public class CreditsEnd : MonoBehaviour
+{
+    [SerializeField]
+    private TMP_Text thankYouText = default;
+
+    /// <summary>
+    /// Writes through the project's text interface rather than setting the TMP text directly.
+    /// </summary>
+    public void Setup(string thankYou)
+    {
+        ((IUITextMesh)thankYouText).Text = thankYou;
+    }
+}

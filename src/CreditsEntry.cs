@@ -1,0 +1,21 @@
+using SongsOfConquest.Client;
+using TMPro;
+using UnityEngine;
+
+public class CreditsEntry : MonoBehaviour
+{
+	[SerializeField]
+	private TMP_Text headerText = default;
+
+	[SerializeField]
+	private TMP_Text nameText = default;
+
+	/// <summary>
+	/// Header and names are already-localized strings; names may hold several people in one string.
+	/// </summary>
+	public void Setup(string header, string names)
+	{
+		((IUITextMesh)headerText).Text = header;
+		((IUITextMesh)nameText).Text = names;
+	}
+}
