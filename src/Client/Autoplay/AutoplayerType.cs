@@ -1,0 +1,8 @@
+namespace SongsOfConquest.Client.Autoplay
+{
+    public enum AutoplayerType
+    {
+        None,
+        Full,
+    }
+}

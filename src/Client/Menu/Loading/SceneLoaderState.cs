@@ -1,0 +1,10 @@
+namespace SongsOfConquest.Client.Menu.Loading
+{
+    public enum SceneLoaderState
+    {
+        Inactive,
+        InProgress,
+        NeedFinishingStep,
+        LoadedSuccessfully,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SongsOfConquest.Client.UI
+{
+    public interface IFontManifestChangeHandler
+    {
+        void OnFontManifestChanged(IFontManifest newManifest);
+    }
+}

@@ -1,0 +1,6 @@
+namespace SongsOfConquest.Client.UI
+{
+    public interface IUIListView : IUITransform
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace SongsOfConquest.Client.UI
+{
+    public interface IUISprite
+    {
+        Color SpriteColor { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SongsOfConquest.Client.UI
+{
+    public interface IUIText : IUITransform
+    {
+        string Text { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace SongsOfConquest.Client.UI
+{
+    public interface IUITextMeshDropdown : IUITransform, IUISelectableHolder
+    {
+        int DropdownValue { get; set; }
+
+        string Text { get; set; }
+
+        /// <summary>
+        /// Raised after the selection changed; read DropdownValue for the new index.
+        /// </summary>
+        Action OnDropdownValueChanged { get; set; }
+
+        void SetDropdownOptions(List<UITextMeshDropdown.Option> options);
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace SongsOfConquest.Client.UI
+{
+    // The on-screen hint showing which input triggers a widget.
+    public class InputIcon : MonoBehaviour
+    {
+        public void SetVisible(bool visible)
+        {
+            gameObject.SetActive(visible);
+        }
+    }
+}

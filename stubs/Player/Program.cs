@@ -1,0 +1,27 @@
+// Stand-in for the engine's player executable: starts the host on the first scene and reads input lines until quit.
+using System;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Host host = new Host(args.Length > 0 ? args[0] : Scenes.First);
+            string line;
+            while (!host.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                if (line.Trim() == "quit")
+                {
+                    break;
+                }
+                string output = host.Execute(line);
+                if (output.Length > 0)
+                {
+                    Console.WriteLine(output.TrimEnd('\n'));
+                }
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+// Stand-in for the game's scene files: which installers and root components each scene's SceneContext holds.
+using System.Collections.Generic;
+
+namespace Player
+{
+    public class SceneDefinition
+    {
+        // ScriptableObjectInstallers and MonoInstallers of the scene's SceneContext, by full type name.
+        public string[] Installers = new string[0];
+        // Components that stand at the scene's root, one object each, by full type name.
+        public string[] Components = new string[0];
+    }
+
+    public static class Scenes
+    {
+        public const string First = "MainMenu";
+
+        public static readonly Dictionary<string, SceneDefinition> Table = new Dictionary<string, SceneDefinition>
+        {
+            ["MainMenu"] = new SceneDefinition
+            {
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                    "SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionInstaller",
+                    "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
+                    "SongsOfConquest.Client.Menu.Main.MainMenuInstaller",
+                },
+            },
+        };
+    }
+}

@@ -1,0 +1,18 @@
+using Player;
+using Xunit;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class StartTests
+    {
+        [Fact]
+        public void StartLoadsTheFirstSceneWithItsContext()
+        {
+            Host host = new Host();
+
+            Assert.NotNull(host.Find("SceneContext"));
+            Assert.Contains("ProjectContext", host.Dump());
+        }
+    }
+}
