@@ -7,15 +7,6 @@ using Zenject;
 
 namespace SongsOfConquest.Client
 {
-    public interface INameView : IPoolable
-    {
-        int id { get; }
-        Transform parent { get; }
-
-        void Set(int id, Transform parentTransform, string text, Color color);
-        void SetPosition(Vector2 newAnchoredPosition);
-    }
-
     public interface INameViewer
     {
         public IUIPool<INameView> pool { get; }

@@ -1,4 +1,10 @@
+using Fennelia.Client.InputManagement;
+using SongsOfConquest.Client.InputManagement;
+using SongsOfConquest.Client.InputManagement.Screen;
 using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Client.Menu.Main;
+using SongsOfConquest.Client.Settings;
+using SongsOfConquest.Client.UI;
 using Zenject;
 
 namespace SongsOfConquest.Client
@@ -13,7 +19,14 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesAndSelfTo<LaunchSettings>().FromInstance(new LaunchSettings()).AsSingle();
             Container.Bind<IMenuSystemManager>().To<MenuSystemManager>().AsSingle();
             Container.Bind<ZenjectSceneLoader>().AsSingle();
+            Container.Bind<MainMenuManagerContainer>().AsSingle();
             MenuSystemInstaller.InstallMenuSystemBase(Container);
+
+            Container.BindInterfacesAndSelfTo<UnityInputManager>().AsSingle().NonLazy();
+            Container.Bind<IScreen>().FromMethod(context => context.Container.Resolve<IInputManager>().Screen).AsSingle();
+            Container.BindInterfacesAndSelfTo<GamepadGlobalHotkeys>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ClientSettings>().AsSingle();
+            Container.BindInterfacesAndSelfTo<UISelectionLayerStack>().AsSingle();
         }
     }
 }

@@ -8,12 +8,12 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Zenject;
 
-namespace Player
+namespace EnginePlayer
 {
     public class Host
     {
         // The debug console: gets every line that is not a player command; set where a console exists.
-        public static Func<string, string> Console;
+        public static Func<string, string> Console = QFSW.QC.QuantumConsoleProcessor.InvokeCommand;
 
         public Host(string firstScene = Scenes.First)
         {
@@ -210,12 +210,22 @@ namespace Player
                 Debug.LogWarning("Scene '" + scene.name + "' is not in the scenes table: it loads empty.");
                 definition = new SceneDefinition();
             }
+            // The scene's objects wake (Awake, OnEnable) after the context has injected them, as in a loaded scene.
+            var roots = new List<GameObject>();
+            GameObject NewRoot(string name)
+            {
+                GameObject root = new GameObject(name);
+                root.SetActive(false);
+                roots.Add(root);
+                return root;
+            }
+
             foreach (string typeName in definition.Components)
             {
                 Type type = FindType(scene.name, typeName);
                 if (type != null)
                 {
-                    new GameObject(type.Name).AddComponent(type);
+                    NewRoot(type.Name).AddComponent(type);
                 }
             }
 
@@ -233,7 +243,7 @@ namespace Player
                 }
                 else if (typeof(MonoBehaviour).IsAssignableFrom(type))
                 {
-                    installers.Add((IInstaller)new GameObject(type.Name).AddComponent(type));
+                    installers.Add((IInstaller)NewRoot(type.Name).AddComponent(type));
                 }
                 else
                 {
@@ -245,7 +255,7 @@ namespace Player
             context.Installers = installers.OfType<MonoInstaller>();
             context.ScriptableObjectInstallers = installers.OfType<ScriptableObjectInstaller>();
             context.NormalInstallers = installers.OfType<InstallerBase>();
-            context.Run();
+            context.Run(() => roots.ForEach(root => root.SetActive(true)));
         }
 
         // Scene files name classes that are not built yet while the build grows; those are skipped with a warning.

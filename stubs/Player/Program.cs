@@ -1,7 +1,7 @@
 // Stand-in for the engine's player executable: starts the host on the first scene and reads input lines until quit.
 using System;
 
-namespace Player
+namespace EnginePlayer
 {
     public static class Program
     {

@@ -1,7 +1,7 @@
 // Stand-in for the game's scene files: which installers and root components each scene's SceneContext holds.
 using System.Collections.Generic;
 
-namespace Player
+namespace EnginePlayer
 {
     public class SceneDefinition
     {
@@ -19,18 +19,29 @@ namespace Player
         {
             ["MainMenu"] = new SceneDefinition
             {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
                 Installers = new[]
                 {
                     "SongsOfConquest.Client.Menu.MenuSystemInstaller",
                     "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
                     "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
                     "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
                     "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
                     "SongsOfConquest.Client.SystemPopupInstaller",
                     "SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionInstaller",
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
-                    "SongsOfConquest.Client.Menu.Main.MainMenuInstaller",
                 },
+            },
+            ["LoadingScreen"] = new SceneDefinition
+            {
+                Installers = new[] { "SongsOfConquest.Client.Menu.LoadingScreenInstaller" },
+            },
+            ["MainMenuContentScene"] = new SceneDefinition
+            {
+                Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
             },
         };
     }

@@ -1,12 +1,48 @@
 // Stand-in for the game's own project installers: binds the stand-ins of the platforms and of the game's other layers.
+using Fennelia.Networking;
+using Fennelia.Sound;
+using Fennelia.Utilities;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Artifacts;
+using SongsOfConquest.Common.Bacterias;
+using SongsOfConquest.Common.Campaign;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Gamestate.Global;
+using SongsOfConquest.Common.Localization;
+using SongsOfConquest.Common.Research;
+using SongsOfConquest.Common.Skills;
+using SongsOfConquest.SocialPlatforms;
 using Zenject;
 
-namespace Player
+namespace EnginePlayer
 {
     public class StandInInstaller : Installer<StandInInstaller>
     {
         public override void InstallBindings()
         {
+            PlatformInstaller.Install(Container);
+
+            Container.BindInterfacesTo<UnityPlayerPrefs>().AsSingle();
+            Container.BindInterfacesTo<UnityTime>().AsSingle();
+            Container.BindInterfacesTo<NewtonsoftJsonSerializer>().AsSingle();
+
+            Container.BindInterfacesTo<LocalizationHandler>().AsSingle();
+            Container.BindInterfacesTo<LanguageManifest>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SoundManager>().AsSingle();
+            Container.BindInterfacesTo<LavaNetManager>().AsSingle();
+            Container.BindInterfacesTo<NetworkProjectUpdater>().AsSingle();
+
+            Container.BindInterfacesAndSelfTo<InMemoryGameSaver>().AsSingle();
+            Container.BindInterfacesTo<InMemoryGameLoader>().AsSingle();
+            Container.BindInterfacesTo<FactionLookup>().AsSingle();
+            Container.BindInterfacesTo<WielderLookup>().AsSingle();
+            Container.BindInterfacesTo<TroopLookup>().AsSingle();
+            Container.BindInterfacesTo<SkillLookup>().AsSingle();
+            Container.BindInterfacesTo<ArtifactLookup>().AsSingle();
+            Container.BindInterfacesTo<BacteriaLookup>().AsSingle();
+            Container.BindInterfacesTo<ResearchLookup>().AsSingle();
+            Container.BindInterfacesTo<CampaignManifest>().AsSingle();
+            Container.BindInterfacesTo<CampaignStateHandler>().AsSingle();
         }
     }
 }

@@ -265,8 +265,13 @@ namespace Zenject
                 List<object> items = ResolveAllObjects(context.WithMemberType(elementType));
                 if (items.Count > 0 || context.Optional)
                 {
-                    IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
-                    items.ForEach(item => list.Add(item));
+                    IList list = context.MemberType.IsArray
+                        ? Array.CreateInstance(elementType, items.Count)
+                        : (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
+                    for (int i = 0; i < items.Count; i++)
+                    {
+                        if (list.IsFixedSize) list[i] = items[i]; else list.Add(items[i]);
+                    }
                     found = true;
                     return list;
                 }
@@ -391,6 +396,10 @@ namespace Zenject
 
         private static Type ListElementType(Type type)
         {
+            if (type.IsArray)
+            {
+                return type.GetElementType();
+            }
             if (!type.IsGenericType)
             {
                 return null;

@@ -29,7 +29,9 @@ namespace Zenject
 
         // Child of the project container: binds ZenjectSceneLoader and the extra bindings, runs the installers,
         // injects every MonoBehaviour of the scene (inactive ones too), creates NonLazy bindings, then initializes.
-        public void Run()
+        // beforeInitialize runs between the injection and Initialize: the host wakes the scene's objects there,
+        // as the engine runs their Awake after the context's own.
+        public void Run(Action beforeInitialize = null)
         {
             if (container != null)
             {

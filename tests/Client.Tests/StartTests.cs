@@ -1,4 +1,4 @@
-using Player;
+using EnginePlayer;
 using Xunit;
 
 namespace Client.Tests

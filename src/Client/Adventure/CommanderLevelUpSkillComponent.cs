@@ -37,7 +37,7 @@ namespace SongsOfConquest.Client.Adventure
         [SerializeField] private GameObject _normalCorners;
         [SerializeField] private GameObject _powerCorners;
         
-        [SerializeField] private Animation _levelUpRevealAnimation;
+        [SerializeField] private UnityEngine.Animation _levelUpRevealAnimation;
         [SerializeField] private float _animationDelay;
         [SerializeField] private Image _animationGlow;
         [SerializeField] private Color _selectedFrameColor = Color.white;

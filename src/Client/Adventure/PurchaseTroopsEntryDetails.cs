@@ -4,7 +4,6 @@ using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Client.Resources;
 
 namespace SongsOfConquest.Client.Adventure
 {
@@ -66,12 +65,12 @@ namespace SongsOfConquest.Client.Adventure
 				if (info.RequiredLevel == 1)
 				{
 					// If the required level is 1 (the lowest building level) don't show the level text
-					drawer.AddText(loc.GetText(info.BuildingNameKey) ?? "", UI.FontType.DefaultRegular, HorizontalAlignment.Left, VerticalAlignment.Middle, UI.FontColor.PrimaryAccent);
+					drawer.AddText(loc.GetText(info.BuildingNameKey) ?? "", SongsOfConquest.Client.UI.FontType.DefaultRegular, HorizontalAlignment.Left, VerticalAlignment.Middle, SongsOfConquest.Client.UI.FontColor.PrimaryAccent);
 				}
 				else
 				{
 					string buildingName = loc.GetText(info.BuildingNameKey);
-					drawer.AddText(loc.GetText("Units/Tooltip/BuildingsThatProduce/SpecificLevel", new {buildingName, info.RequiredLevel}), UI.FontType.DefaultRegular, HorizontalAlignment.Left, VerticalAlignment.Middle, UI.FontColor.PrimaryAccent);
+					drawer.AddText(loc.GetText("Units/Tooltip/BuildingsThatProduce/SpecificLevel", new {buildingName, info.RequiredLevel}), SongsOfConquest.Client.UI.FontType.DefaultRegular, HorizontalAlignment.Left, VerticalAlignment.Middle, SongsOfConquest.Client.UI.FontColor.PrimaryAccent);
 				}
 			}
 		}

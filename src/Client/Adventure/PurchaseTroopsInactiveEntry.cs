@@ -1,3 +1,4 @@
+using IClientAdventureFacade = SongsOfConquest.Client.Gamestate.IClientAdventureFacade;
 using DG.Tweening;
 using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Client.InputManagement;
@@ -15,7 +16,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zenject;
-using Button = SongsOfConquest.Client.UI.Button;
 using Image = UnityEngine.UI.Image;
 
 namespace SongsOfConquest.Client.Adventure

@@ -18,10 +18,8 @@ using SongsOfConquest.Common.Network;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SetupLayer;
 using UnityEngine.UI;
 using Zenject;
-using Button = SongsOfConquest.Client.UI.Button;
 using Selectable = UnityEngine.UI.Selectable;
 
 namespace SongsOfConquest.Client.Adventure

@@ -6,6 +6,7 @@ namespace SongsOfConquest.Client.Grid
     public enum GridPrefabType
     {
         Fill,
+        All = Fill,
         Edges
     }
 }

@@ -6,6 +6,7 @@ namespace SongsOfConquest.Client.Grid
     public enum GridSpriteType
     {
         Fill,
+        Filled = Fill,
         Edges
     }
 }

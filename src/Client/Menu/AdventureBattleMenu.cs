@@ -67,7 +67,7 @@ namespace SongsOfConquest.Client.Menu
         private IWielderLookup _wielderLookup;
 
         [Inject]
-        private Common.Localization.ILocalizationHandler _localizationHandler;
+        private SongsOfConquest.Common.Localization.ILocalizationHandler _localizationHandler;
 
         [Inject]
         private UI.IPlatformNameManager _platformNameManager;

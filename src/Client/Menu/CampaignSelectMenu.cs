@@ -73,7 +73,7 @@ namespace SongsOfConquest.Client.Menu
 		public void Initialize()
 		{
 			_settings.BackButton.OnClicked += HandleBackButtonClicked;
-			_inputManager.AddInputCallback(InputActions.UI.ExitMenu, HandleBackButtonClicked);
+			_inputManager.AddInputCallback(SongsOfConquest.Client.InputManagement.InputActions.UI.ExitMenu, HandleBackButtonClicked);
 
 			_settings.TitleText.Text = _localizationHandler.GetText("Campaign/CampaignSelect/Header");
 			_settings.BackButton.Text = _localizationHandler.GetText("Campaign/CampaignSelect/BackButton");

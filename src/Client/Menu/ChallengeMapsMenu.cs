@@ -45,7 +45,7 @@ namespace SongsOfConquest.Client.Menu
         [Inject] private ILocalizationHandler _localizationHandler;
         [Inject] private Server.Adventure.Map.Provider.IAdventureMapProvider _mapProvider;
         [Inject] private IPlayerStatsReader _playerStatsReader;
-        [Inject] private Common.Lobby.IClientLobbyFacade _lobbyFacade;
+        [Inject] private SongsOfConquest.Common.Lobby.IClientLobbyFacade _lobbyFacade;
         [Inject] private InputManagement.IInputManager _inputManager;
         [Inject] private NetworkLocation _networkLocation;
         [Inject] private ILavaNetManager _lavaNetManager;

@@ -18,7 +18,7 @@ namespace SongsOfConquest.Client.Menu
 
         private void Update()
         {
-            if (Input.GetKeyDown(KeyCode.O))
+            if (UnityEngine.Input.GetKeyDown(KeyCode.O))
             {
                 var dd = new DialogueDefinition();
                 

@@ -645,7 +645,7 @@ namespace SongsOfConquest.Client.Menu
                             AppVersion = Application.version,
                             MapProviderData = mapProviderData
                         });
-                        newContainer.BindInterfacesAndSelfTo<Common.Adventure.Lobby.AOCampaignGame>().AsSingle();
+                        newContainer.BindInterfacesAndSelfTo<SongsOfConquest.Common.Adventure.Lobby.AOCampaignGame>().AsSingle();
                     });
                 }, true);
             });
@@ -845,7 +845,7 @@ namespace SongsOfConquest.Client.Menu
             // Only clears the manager's main reference if it still points here, so a newer
             // MenuSystem that registered itself is not unset.
             if (_manager.Main == this)
-                _manager.Set(null);
+                _manager.Set((IMenuSystem)null);
 
             _manager = null;
         }

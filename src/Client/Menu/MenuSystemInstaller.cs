@@ -21,6 +21,8 @@ namespace SongsOfConquest.Client.Menu
         {
             if (_launchSettings.EnableExceptionDetector) { ExceptionDetectorInstaller.InstallBindings(Container); }
 
+            Container.Bind<ConfirmPopup>().FromComponentInHierarchy().AsSingle();
+
             // Runs MenuSystem's Initialize/Tick late relative to other bound executables, since
             // higher execution order values run after lower ones.
             Container.BindExecutionOrder<MenuSystem>(9999);

@@ -7,7 +7,7 @@ using Fennelia.Sound;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.InputManagement;
-using SongsOfConquest.Client.Menu.Cutscenes.CutscenePlayer;
+using static SongsOfConquest.Client.Menu.Cutscenes.CutscenePlayer;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common;

@@ -1,6 +1,5 @@
 // Stand-in for the engine's AnimationCurve and Keyframe: keys joined by cubic Hermite segments, clamped outside the keys.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -29,56 +28,24 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        private readonly List<Keyframe> _keys = new List<Keyframe>();
+        // Kept sorted by time; serialized so that placeholders and clones carry the keys.
+        [SerializeField] private Keyframe[] _keys;
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
+            _keys = (Keyframe[])keys.Clone();
+            Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
         }
 
+        // Used by the serializer for an empty curve.
         public AnimationCurve()
         {
+            _keys = new Keyframe[0];
         }
-
-        public Keyframe[] keys
-        {
-            get => _keys.ToArray();
-            set
-            {
-                _keys.Clear();
-                if (value != null)
-                {
-                    _keys.AddRange(value);
-                    _keys.Sort((a, b) => a.time.CompareTo(b.time));
-                }
-            }
-        }
-
-        public int length => _keys.Count;
-
-        public Keyframe this[int index] => _keys[index];
-
-        // Returns the index of the new key, or -1 when a key already sits at that time.
-        public int AddKey(Keyframe key)
-        {
-            int index = 0;
-            while (index < _keys.Count && _keys[index].time < key.time)
-            {
-                index++;
-            }
-            if (index < _keys.Count && _keys[index].time == key.time)
-            {
-                return -1;
-            }
-            _keys.Insert(index, key);
-            return index;
-        }
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
 
         public float Evaluate(float time)
         {
-            int count = _keys.Count;
+            int count = _keys.Length;
             if (count == 0)
             {
                 return 0f;
@@ -99,10 +66,6 @@ namespace UnityEngine
             Keyframe k0 = _keys[i - 1];
             Keyframe k1 = _keys[i];
             float dt = k1.time - k0.time;
-            if (dt <= 0f)
-            {
-                return k1.value;
-            }
             if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent))
             {
                 // An infinite tangent makes the segment a step.
@@ -126,20 +89,6 @@ namespace UnityEngine
             }
             float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
         }
     }
 }

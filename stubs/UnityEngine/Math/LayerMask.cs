@@ -10,9 +10,7 @@ namespace UnityEngine
 
         private int _mask;
 
-        public int value { get => _mask; set => _mask = value; }
-
-        public static implicit operator int(LayerMask mask) => mask._mask;
+        public int value => _mask;
 
         public static implicit operator LayerMask(int intVal)
         {
@@ -66,28 +64,6 @@ namespace UnityEngine
                 }
                 return -1;
             }
-        }
-
-        public static string LayerToName(int layer)
-        {
-            lock (_indices)
-            {
-                return layer >= 0 && layer < _names.Length ? _names[layer] ?? "" : "";
-            }
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
         }
     }
 }

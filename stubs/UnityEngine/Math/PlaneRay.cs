@@ -17,8 +17,6 @@ namespace UnityEngine
         public Vector3 origin { get => _origin; set => _origin = value; }
         public Vector3 direction { get => _direction; set => _direction = value.normalized; }
 
-        public Vector3 GetPoint(float distance) => _origin + _direction * distance;
-
         public override string ToString() => "Origin: " + _origin + ", Dir: " + _direction;
     }
 
@@ -34,18 +32,9 @@ namespace UnityEngine
             _distance = -Vector3.Dot(_normal, inPoint);
         }
 
-        public Plane(Vector3 inNormal, float d)
-        {
-            _normal = inNormal.normalized;
-            _distance = d;
-        }
-
         public Vector3 normal { get => _normal; set => _normal = value; }
-        public float distance { get => _distance; set => _distance = value; }
 
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(_normal, point) + _distance;
-
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
 
         // Gives the distance along the ray to the plane; false when parallel or when the plane is behind.
         public bool Raycast(Ray ray, out float enter)

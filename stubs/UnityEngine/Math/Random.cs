@@ -30,28 +30,5 @@ namespace UnityEngine
             }
             return minInclusive;
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * 2f * Mathf.PI;
-                float radius = (float)Math.Sqrt(value);
-                return new Vector2((float)Math.Cos(angle) * radius, (float)Math.Sin(angle) * radius);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float angle = value * 2f * Mathf.PI;
-                float r = (float)Math.Sqrt(1f - z * z);
-                return new Vector3((float)Math.Cos(angle) * r, (float)Math.Sin(angle) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
     }
 }

@@ -1,3 +1,4 @@
+using ILocalUser = Bitwave.Platform.ILocalUser;
 using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Utilities;

@@ -1,3 +1,4 @@
+using ICommanderState = SongsOfConquest.Common.Gamestate.ICommanderState;
 using System;
 using SongsOfConquest;
 using SongsOfConquest.Client.Gamestate;

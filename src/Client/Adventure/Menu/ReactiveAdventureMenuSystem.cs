@@ -80,7 +80,7 @@ namespace SongsOfConquest.Client.Adventure.Menu
         [Inject] private ICommandWaiter _commandWaiter;
         [Inject] private ISkillLookup _skillLookup;
         [Inject] private IFogManager _fogManager;
-        [Inject, Optional] private INewHost _newHost;
+        [InjectOptional] private INewHost _newHost;
         [Inject] private IPlatformNameManager _platformNameManager;
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace SongsOfConquest.Client.Adventure.Menu
             ISoundManager soundManager,
             ICartographyConverter converter,
             IHUDActionSignals actionSignals,
-            [Optional] IBattleResult battleResult,
+            [InjectOptional] IBattleResult battleResult,
             IClientSettings clientSettings,
             IActivityManager activityManager,
             IAsyncTaskProcessor asyncTaskProcessor,

@@ -35,8 +35,8 @@ namespace SongsOfConquest.Client.Adventure.Minimap
             public RawImage world;
             public UILineRenderer camera;
 
-            public global::MiniMapHUDPing HUDPing;
-            public global::MiniMapHUDPartnerPing PartnerPing;
+            public global::SongsOfConquest.Client.UI.MiniMapHUDPing HUDPing;
+            public global::SongsOfConquest.Client.UI.MiniMapHUDPartnerPing PartnerPing;
 
             public CanvasGroup CanvasGroup;
         }

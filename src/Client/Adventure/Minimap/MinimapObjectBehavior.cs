@@ -15,6 +15,7 @@ using Sprite = UnityEngine.Sprite;
 using Transform = UnityEngine.Transform;
 using GameObject = UnityEngine.GameObject;
 using RectTransform = UnityEngine.RectTransform;
+using IPoolable = Fennelia.ZenjectExtensions.IPoolable;
 
 namespace SongsOfConquest.Client.Adventure.Minimap
 {

@@ -9,6 +9,8 @@ using System.Linq;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Client.Gamestate;
 using Zenject;
+using JetBrains.Annotations;
+using SongsOfConquest.Client.UI;
 
 #pragma warning disable 0649
 

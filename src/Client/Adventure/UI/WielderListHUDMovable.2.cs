@@ -9,7 +9,7 @@ namespace SongsOfConquest.Client.Adventure.UI
     /// Flies a portrait from one transform to another while it grows and fades, then hides itself
     /// once the fade ends.
     /// </summary>
-    public class WielderListHUDMovable : MonoBehaviour
+    public partial class WielderListHUDMovable : MonoBehaviour
     {
         [SerializeField]
         private Image _portrait;

@@ -8,7 +8,7 @@ namespace SongsOfConquest.Client.Adventure.UI
     /// Spawns a throwaway portrait copy that flies from a list slot to another spot on the canvas
     /// and is destroyed by the entry when the move ends.
     /// </summary>
-    public class WielderListHUDMovable : MonoBehaviour
+    public partial class WielderListHUDMovable : MonoBehaviour
     {
 
         [Header("References")]

@@ -5,7 +5,7 @@ using SongsOfConquest.Common.Entities;
 using System.Collections.Generic;
 using Unity.Mathematics;
 using UnityEngine;
-using static SongsOfConquest.Client.Battle.HumanBattleController;
+using static SongsOfConquest.Client.Battle.Controller.HumanBattleController;
 
 namespace SongsOfConquest.Client.Battle.Controller
 {

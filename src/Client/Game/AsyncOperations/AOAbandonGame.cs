@@ -55,7 +55,7 @@ namespace SongsOfConquest.Client.Game.AsyncOperations
             _menuSystem = menuSystem ?? throw new ArgumentNullException(nameof(menuSystem));
             // SceneType must be a reference type for this null check to compile, unlike
             // MainMenuSceneType, which is not checked.
-            _nextScene = nextScene ?? throw new ArgumentNullException(nameof(nextScene));
+            _nextScene = nextScene;
             _extraBindings = extraBindings;
         }
         protected override void LoadNextScene()

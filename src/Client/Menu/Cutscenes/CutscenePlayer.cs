@@ -109,7 +109,7 @@ namespace SongsOfConquest.Client.Menu.Cutscenes
                 // Sound and video start together, only after scene loading has finished.
                 _sceneLoadingWaiter.Wait(() =>
                 {
-                    _soundManager.PostEvent(Path.GetFileNameWithoutExtension(videoSoundKey));
+                    _soundManager.PostEvent(System.IO.Path.GetFileNameWithoutExtension(videoSoundKey));
                     _videoPlayer.Play(videoToPlay, HandleVideoPlayerEvent);
                 });
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Utilities;
 using UnityEngine;
@@ -15,6 +16,7 @@ namespace SongsOfConquest.Client.Menu.Loading
     public class SceneLoader : ISceneLoader
     {
         public static bool IsInitialScene = true;
+        private const string LoadingScreenScene = "LoadingScreen";
 
         private readonly DiContainer _container;
         private readonly ZenjectSceneLoader _zenjectSceneLoader;
@@ -29,6 +31,17 @@ namespace SongsOfConquest.Client.Menu.Loading
             _container = container;
             _zenjectSceneLoader = zenjectSceneLoader;
             _asyncTaskProcessor = asyncTaskProcessor;
+            // Scenes that the engine loads itself (the first one) count as current too.
+            TrackActiveScene(SceneManager.GetActiveScene());
+            SceneManager.activeSceneChanged += (_, scene) => TrackActiveScene(scene);
+        }
+
+        private void TrackActiveScene(Scene scene)
+        {
+            if (Enum.TryParse(scene.name, out SceneType sceneType))
+            {
+                Current = sceneType;
+            }
         }
 
         public SceneType Current { get; private set; } = SceneType.None;
@@ -71,24 +84,59 @@ namespace SongsOfConquest.Client.Menu.Loading
 
         private IEnumerator LoadRoutine(SceneType sceneType, Action<DiContainer> extraBindings)
         {
-            _loadOperation = _zenjectSceneLoader.LoadSceneAsync(sceneType.ToString(), LoadSceneMode.Single, extraBindings);
-            while (!_loadOperation.isDone)
+            if (!CurrentSceneLoaderOptions.UseLoadingScreen)
             {
-                yield return null;
+                _loadOperation = _zenjectSceneLoader.LoadSceneAsync(sceneType.ToString(), LoadSceneMode.Single, extraBindings);
+                yield return _loadOperation;
+                CompleteLoad(sceneType, SceneLoaderState.LoadedSuccessfully);
+                yield break;
             }
 
+            // The loading screen scene stays over the old and the new scene until the load is finalized.
+            var oldScenes = new List<Scene>();
+            for (int i = 0; i < SceneManager.sceneCount; i++)
+            {
+                oldScenes.Add(SceneManager.GetSceneAt(i));
+            }
+            if (!SceneManager.GetSceneByName(LoadingScreenScene).isLoaded)
+            {
+                yield return _zenjectSceneLoader.LoadSceneAsync(LoadingScreenScene, LoadSceneMode.Additive);
+            }
+
+            _loadOperation = _zenjectSceneLoader.LoadSceneAsync(sceneType.ToString(), LoadSceneMode.Additive, extraBindings);
+            yield return _loadOperation;
+            SceneManager.SetActiveScene(SceneManager.GetSceneByName(sceneType.ToString()));
+            foreach (Scene scene in oldScenes)
+            {
+                if (scene.isLoaded && scene.name != LoadingScreenScene)
+                {
+                    yield return SceneManager.UnloadSceneAsync(scene);
+                }
+            }
+
+            CompleteLoad(sceneType, SceneLoaderState.NeedFinishingStep);
+        }
+
+        private void CompleteLoad(SceneType sceneType, SceneLoaderState state)
+        {
             IsInitialScene = false;
             Current = sceneType;
             StopCurrentOperation();
             OnSceneLoadCompleted?.Invoke();
-            State = CurrentSceneLoaderOptions.UseLoadingScreen ? SceneLoaderState.NeedFinishingStep : SceneLoaderState.LoadedSuccessfully;
+            State = state;
         }
 
         public void FinalizeLoading()
         {
-            if (State == SceneLoaderState.NeedFinishingStep)
+            if (State != SceneLoaderState.NeedFinishingStep)
             {
-                State = SceneLoaderState.LoadedSuccessfully;
+                return;
+            }
+
+            State = SceneLoaderState.LoadedSuccessfully;
+            if (SceneManager.GetSceneByName(LoadingScreenScene).isLoaded)
+            {
+                SceneManager.UnloadSceneAsync(LoadingScreenScene);
             }
         }
 

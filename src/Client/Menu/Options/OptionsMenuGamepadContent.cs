@@ -22,7 +22,7 @@ namespace SongsOfConquest.Client.Menu.Options
 		{
 			// Toggles are navigated vertically in the order they are added. The scope ends
 			// automatic navigation when disposed.
-			using (controller.SetAutoNavigationMode(MenuFactoryController.NavigationMode.Vertical, false))
+			using (controller.SetAutoNavigationMode(false))
 			{
 				// The toggle callbacks capture this settings object, not _clientSettings, so they
 				// keep writing to whatever object Gamepad returned when Draw ran.

@@ -22,6 +22,15 @@ namespace SongsOfConquest.Client.Menu.Options
             Container.BindInterfacesTo<OptionsMenuLevelEditorContent>().AsSingle();
             Container.BindInterfacesTo<OptionsMenuOtherContent>().AsSingle();
             Container.BindInterfacesTo<OptionsMenuBlockedPlayers>().AsSingle();
+            Container.BindInterfacesTo<OptionsMenuTrailerContent>().AsSingle();
+            // The tutorials page needs the tutorial manager, which only some contexts bind (before
+            // this installer runs).
+            if (Container.HasBinding<ITutorialManager>())
+            {
+                Container.BindInterfacesTo<OptionsMenuTutorialContent>().AsSingle();
+            }
+            Container.Bind<OptionsMenuGamepadContent>().AsSingle();
+            Container.Bind<OptionsMenuKeyBindContent>().AsSingle();
 
             // NonLazy makes the menu build at install time instead of on first request, after the
             // content pages above are bound.

@@ -130,7 +130,7 @@ namespace SongsOfConquest.Client.Menu.Options
         {
             // Always selects the "Win" instruction text.
             string key = "Win";
-            _confirmPopup.ShowButtonLess("Hotkeys/Instructions/Header", "Hotkeys/Instructions/" + key, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), true, blockingMenuLevel: InputLevel.O_OptionsMenu);
+            _confirmPopup.ShowButtonLess("Hotkeys/Instructions/Header", "Hotkeys/Instructions/" + key, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), true, inputLevel: InputLevel.O_OptionsMenu);
         }
 
         void TryAddBind(ActionReference action)
@@ -161,7 +161,7 @@ namespace SongsOfConquest.Client.Menu.Options
 
         void ClearAllBindings()
         {
-            _confirmPopup.Show("Hotkeys/Reset/Header", "Hotkeys/Reset/Description", _resetButton.MonoTransform.position, true, blockingMenuLevel: InputLevel.O_OptionsMenu).Wait(confirmed =>
+            _confirmPopup.Show("Hotkeys/Reset/Header", "Hotkeys/Reset/Description", _resetButton.MonoTransform.position, true, inputLevel: InputLevel.O_OptionsMenu).Wait(confirmed =>
             {
                 if (confirmed)
                 {
@@ -196,13 +196,13 @@ namespace SongsOfConquest.Client.Menu.Options
                         message.RemoveAt(0);
                         string category = string.Join("\n", message.Select(x => _localizationHandler.TryGetText("Hotkeys/" + x, x)).ToArray());
                         string complexKey = $"{_localizationHandler.GetText("Hotkeys/Conflict/Description", inputAction)}\n{category}";
-                        _confirmPopup.ShowDenyOnly("Hotkeys/Conflict/Header", complexKey, position, true, blockingMenuLevel: InputLevel.O_OptionsMenu);
+                        _confirmPopup.ShowDenyOnly("Hotkeys/Conflict/Header", complexKey, position, true, inputLevel: InputLevel.O_OptionsMenu);
                     }
                     break;
                 // Only duplicates and user cancels show a popup; any other failure result is
                 // silent.
                 case RebindingResult.CancelledByUser:
-                    _confirmPopup.ShowDenyOnly("Hotkeys/Error/Header", "Hotkeys/Error/" + rebindResponse.message, position, true, blockingMenuLevel: InputLevel.O_OptionsMenu);
+                    _confirmPopup.ShowDenyOnly("Hotkeys/Error/Header", "Hotkeys/Error/" + rebindResponse.message, position, true, inputLevel: InputLevel.O_OptionsMenu);
                     break;
             }
         }

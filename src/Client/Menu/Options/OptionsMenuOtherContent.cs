@@ -75,7 +75,7 @@ namespace SongsOfConquest.Client.Menu.Options
             {
                 // The popup is anchored at the opt-out button, so the field must be assigned
                 // before the click can run; it is set by this same call.
-                _confirmPopup.Show("Options/Analytics/OptOutButton", "Options/Analytics/DisablePrompt", _optOutOfAnalyticsButton.MonoTransform.position, true, blockingMenuLevel: InputManagement.InputLevel.O_OptionsMenu).Wait(confirmation =>
+                _confirmPopup.Show("Options/Analytics/OptOutButton", "Options/Analytics/DisablePrompt", _optOutOfAnalyticsButton.MonoTransform.position, true, inputLevel: InputManagement.InputLevel.O_OptionsMenu).Wait(confirmation =>
                 {
                     if (!confirmation)
                     {

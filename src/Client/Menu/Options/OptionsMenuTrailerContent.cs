@@ -41,9 +41,9 @@ namespace SongsOfConquest.Client.Menu.Options
                 // Inverted: the toggle shows "disable", so both the start value and the written
                 // value are negated.
                 controller.AddToggle(
-                    header: "Disable Outlines",
-                    startingValue: !OutlineHelper.EnableOutlines,
-                    toggled: value => OutlineHelper.EnableOutlines = !value);
+                    "Disable Outlines",
+                    !OutlineHelper.EnableOutlines,
+                    value => OutlineHelper.EnableOutlines = !value);
                 // Also inverted: checking it sets CriticalHits to false.
                 controller.AddToggle("Disable critical hits", !_clientSettings.Debug.CriticalHits, value => _clientSettings.Debug.CriticalHits = !value);
                 controller.AddToggle("Enable Move To Position", _clientSettings.Debug.EnableMoveToPosition, value => _clientSettings.Debug.EnableMoveToPosition = value);

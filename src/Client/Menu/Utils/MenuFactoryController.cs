@@ -132,7 +132,7 @@ namespace SongsOfConquest.Client.Menu.Utils
             return current;
         }
 
-        public IUIButton AddButton(string textKey, Action callback, MenuColor color)
+        public IUIButton AddButton(string textKey, Action callback, MenuColor color = MenuColor.Accent)
         {
             var current = _factory.CreateButton(_contentParentStack.Peek(), GetText(textKey), GetTooltip(textKey), callback, color);
 

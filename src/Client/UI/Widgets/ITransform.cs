@@ -8,6 +8,8 @@ namespace SongsOfConquest.Client.UI
     /// </summary>
     public interface ITransform : IPoolable
     {
+        Transform MonoTransform { get; }
+
         Vector3 Position { get; set; }
 
         Vector3 LocalPosition { get; set; }

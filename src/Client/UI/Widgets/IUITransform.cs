@@ -18,6 +18,8 @@ namespace SongsOfConquest.Client.UI
         Transform MonoTransform { get; }
 
         Vector3 Position { get; set; }
+        Vector3 LocalPosition { get; set; }
+        void SetRight(float right);
 
         Vector2 AnchoredPosition { get; set; }
 

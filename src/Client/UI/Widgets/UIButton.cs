@@ -1,3 +1,4 @@
+using SongsOfConquest.Client.InputManagement.Icons;
 using System;
 using SongsOfConquest.Client.InputManagement;
 using UnityEngine;

@@ -139,6 +139,17 @@ namespace SongsOfConquest.Client.UI
             set => transform.position = value;
         }
 
+        public Vector3 LocalPosition
+        {
+            get => transform.localPosition;
+            set => transform.localPosition = value;
+        }
+
+        public void SetRight(float right)
+        {
+            rectTransform.offsetMax = new Vector2(-right, rectTransform.offsetMax.y);
+        }
+
         public Vector2 AnchoredPosition
         {
             get => rectTransform.anchoredPosition;

@@ -1,3 +1,4 @@
+using SongsOfConquest.Client.InputManagement.Icons;
 using System;
 using System.Collections.Generic;
 using SongsOfConquest.Client.InputManagement;

@@ -14,6 +14,7 @@ namespace SongsOfConquest.Client.UI
     /// position as a fraction of the rect; a mouse press outside the rect raises the Outside
     /// events while anyone listens to them.
     /// </summary>
+    [RequireComponent(typeof(RectTransform))]
     public class UITransform : UnityTransform, IUITransform, IPointerClickHandler, IDragHandler
     {
         public Action<Vector2> OnClickedInside { get; set; }
@@ -36,6 +37,12 @@ namespace SongsOfConquest.Client.UI
         {
             get => UITransformOperations.GetParent(this);
             set => UITransformOperations.SetParent(this, value);
+        }
+
+        public void SetRight(float right)
+        {
+            RectTransform rect = (RectTransform)transform;
+            rect.offsetMax = new Vector2(-right, rect.offsetMax.y);
         }
 
         public Vector2 AnchoredPosition
@@ -128,11 +135,11 @@ namespace SongsOfConquest.Client.UI
 
         protected virtual void Update()
         {
-            if (OnDraggedOutside != null && Input.GetMouseButtonDown(0) && !ContainsScreenPoint(Input.mousePosition))
+            if (OnDraggedOutside != null && UnityEngine.Input.GetMouseButtonDown(0) && !ContainsScreenPoint(UnityEngine.Input.mousePosition))
             {
                 OnDraggedOutside();
             }
-            if (OnRightDraggedOutside != null && Input.GetMouseButtonDown(1) && !ContainsScreenPoint(Input.mousePosition))
+            if (OnRightDraggedOutside != null && UnityEngine.Input.GetMouseButtonDown(1) && !ContainsScreenPoint(UnityEngine.Input.mousePosition))
             {
                 OnRightDraggedOutside();
             }

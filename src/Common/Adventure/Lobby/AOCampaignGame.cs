@@ -1,3 +1,4 @@
+using ILocalUser = Bitwave.Platform.ILocalUser;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,7 @@
 // Stand-in for the engine's UIBehaviour: base of the UI components, with overridable lifecycle hooks.
 namespace UnityEngine.EventSystems
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected UIBehaviour()

@@ -9,7 +9,8 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
     using System.Collections.Generic;
     using System.Linq;
     using DG.Tweening;
-    using UI;
+    using UI = SongsOfConquest.Client.UI;
+    using SongsOfConquest.Client.UI;
     using Common.Lobby;
     using SongsOfConquest.Adventure.Map;
     using UnityEngine.EventSystems;

@@ -26,6 +26,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
     /// </summary>
     public class LobbyMapSettingsMenu : MonoBehaviour
     {
+        [Serializable] public class Settings { }
         /// <summary>
         /// Selects which lower bound TimeInputToTotalSeconds applies. Disabled allows 0.
         /// </summary>

@@ -9,6 +9,8 @@ using Zenject;
 
 namespace SongsOfConquest.Client.View.Menu.ArmyCreator
 {
+    using Input = UnityEngine.Input;
+
     /// <summary>
     /// Editor and debug setup that lets the army creator scene run alone, with a default army and
     /// keyboard shortcuts.

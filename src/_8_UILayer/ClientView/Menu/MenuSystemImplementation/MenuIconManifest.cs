@@ -6,7 +6,7 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 
-namespace _8_UILayer.ClientView.Menu.MenuSystemImplementation
+namespace SongsOfConquest.Client.Menu
 {
     /// <summary>
     /// Sprite lookup asset; every getter finishes at once, and a missing entry logs a warning and

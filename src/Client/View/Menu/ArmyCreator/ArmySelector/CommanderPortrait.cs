@@ -20,8 +20,8 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
     {
         public class Settings
         {
-            public UI.UIButton Button = null;
-            public Client.IUITextMesh HeaderText = null;
+            public Client.UI.UIButton Button = null;
+            public Client.UI.IUITextMesh HeaderText = null;
         }
 
         private Settings _settings = null;

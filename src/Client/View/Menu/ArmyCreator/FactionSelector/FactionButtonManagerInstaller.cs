@@ -2,11 +2,12 @@ using UnityEngine;
 using Zenject;
 
 
-using UI = SongsOfConquest.Client.UI;
 
 
 namespace SongsOfConquest.Client.View.Menu.ArmyCreator.FactionSelector
 {
+    using UI = SongsOfConquest.Client.UI;
+
     /// <summary>
     /// Wires the faction button manager with its parent transform and button prefab.
     /// </summary>

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace SongsOfConquest.Client.UI
+namespace SongsOfConquest.Client.InputManagement.Icons
 {
     // The on-screen hint showing which input triggers a widget.
     public class InputIcon : MonoBehaviour

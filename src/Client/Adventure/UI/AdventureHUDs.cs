@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.InputManagement.Icons;
+using SongsOfConquest.Client.UI;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Objectives;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Zenject;
+
+namespace SongsOfConquest.Client.Adventure.UI
+{
+    // The panel of the selected commander: its portrait and name.
+    public class CommanderHUD : IInitializable, IDisposable
+    {
+        [Serializable]
+        public class Settings
+        {
+            public GameObject Root;
+            public CommanderHUDPortrait Portrait;
+            public UITextMesh NameText;
+        }
+
+        private readonly Settings _settings;
+        private readonly ISelectionHandler _selectionHandler;
+        private readonly IClientAdventureFacade _facade;
+
+        public CommanderHUD(Settings settings, ISelectionHandler selectionHandler, IClientAdventureFacade facade)
+        {
+            _settings = settings;
+            _selectionHandler = selectionHandler;
+            _facade = facade;
+        }
+
+        public void Initialize()
+        {
+            _selectionHandler.OnCommanderChanged += HandleCommanderChanged;
+            Refresh();
+        }
+
+        public void Dispose()
+        {
+            _selectionHandler.OnCommanderChanged -= HandleCommanderChanged;
+        }
+
+        private void HandleCommanderChanged(CommanderChangedPayload payload)
+        {
+            Refresh();
+        }
+
+        private void Refresh()
+        {
+            var commander = _selectionHandler.SelectedCommander;
+            _settings.Root?.SetActive(commander != null);
+            if (commander == null)
+            {
+                return;
+            }
+
+            _settings.Portrait?.SetCommander(commander);
+            if (_settings.NameText != null)
+            {
+                _settings.NameText.Text = _facade.Commanders.GetName(commander.Id);
+            }
+        }
+    }
+
+    // The list of the local team's towns; choosing one selects it (and closes the list if set so).
+    public class TownListUI : IInitializable, IDisposable
+    {
+        [Serializable]
+        public class Settings
+        {
+            public bool CloseOnSelect;
+            public InputIcon HotkeyInputIcon;
+            public GameObject Root;
+        }
+
+        private readonly Settings _settings;
+        private readonly IUIPool<ITownListHUDEntry> _pool;
+        private readonly IClientAdventureFacade _facade;
+        private readonly ISelectionHandler _selectionHandler;
+        private readonly bool _closeOnSelect;
+        private readonly List<ITownListHUDEntry> _entries = new List<ITownListHUDEntry>();
+
+        public TownListUI(Settings settings, IUIPool<ITownListHUDEntry> pool, IClientAdventureFacade facade, ISelectionHandler selectionHandler,
+            bool closeOnSelect)
+        {
+            _settings = settings;
+            _pool = pool;
+            _facade = facade;
+            _selectionHandler = selectionHandler;
+            _closeOnSelect = closeOnSelect;
+        }
+
+        public IReadOnlyList<ITownListHUDEntry> Entries => _entries;
+
+        public void Initialize()
+        {
+            Refresh();
+        }
+
+        public void Dispose()
+        {
+            _pool.DespawnAll();
+            _entries.Clear();
+        }
+
+        public void Refresh()
+        {
+            _pool.DespawnAll();
+            _entries.Clear();
+            if (_facade.Teams.LocalTeamInControl == null)
+            {
+                return;
+            }
+
+            foreach (IMapEntity town in _facade.MapEntities.GetAllOwnedEntitiesWithinCategory(_facade.Teams.LocalTeamInControlId, MapEntityCategory.Town))
+            {
+                ITownListHUDEntry entry = _pool.Spawn();
+                entry.SetTown(town);
+                entry.OnUIEvent = HandleEntryEvent;
+                _entries.Add(entry);
+            }
+        }
+
+        private void HandleEntryEvent(ITownListHUDEntry entry, TownListHUDEntryEvent @event, BaseEventData eventData)
+        {
+            if (@event != TownListHUDEntryEvent.Clicked && @event != TownListHUDEntryEvent.Submit)
+            {
+                return;
+            }
+
+            _selectionHandler.Select(entry.Town, SelectionSource.HUD);
+            if (_closeOnSelect)
+            {
+                _settings.Root?.SetActive(false);
+            }
+        }
+    }
+
+    // The objectives of the local team, one entry per objective group.
+    public class ObjectivesHUD : IInitializable, IDisposable
+    {
+        [Serializable]
+        public class Settings
+        {
+            public GameObject Root;
+        }
+
+        private readonly Settings _settings;
+        private readonly IUIPool<IObjectivesHUDEntry> _pool;
+        private readonly IObjectiveProvider[] _providers;
+        private readonly IClientAdventureFacade _facade;
+        private readonly List<IObjectivesHUDEntry> _entries = new List<IObjectivesHUDEntry>();
+
+        public ObjectivesHUD(Settings settings, IUIPool<IObjectivesHUDEntry> pool, IObjectiveProvider[] providers, IClientAdventureFacade facade)
+        {
+            _settings = settings;
+            _pool = pool;
+            _providers = providers ?? Array.Empty<IObjectiveProvider>();
+            _facade = facade;
+        }
+
+        public IReadOnlyList<IObjectivesHUDEntry> Entries => _entries;
+
+        public void Initialize()
+        {
+            Refresh();
+        }
+
+        public void Dispose()
+        {
+            _pool.DespawnAll();
+            _entries.Clear();
+        }
+
+        public void Refresh()
+        {
+            _pool.DespawnAll();
+            _entries.Clear();
+            int teamId = _facade.Teams.LocalTeamInControlId;
+            foreach (Objective objective in _providers.SelectMany(provider => provider.GetAllForTeam(teamId)))
+            {
+                IObjectivesHUDEntry entry = _entries.FirstOrDefault(existing => existing.HandlesObjectiveGroup(objective.objectiveGroup));
+                if (entry == null)
+                {
+                    entry = _pool.Spawn();
+                    _entries.Add(entry);
+                }
+
+                entry.AddObjective(objective);
+            }
+
+            foreach (IObjectivesHUDEntry entry in _entries)
+            {
+                entry.RefreshText();
+            }
+
+            _settings.Root?.SetActive(_entries.Count > 0);
+        }
+    }
+}

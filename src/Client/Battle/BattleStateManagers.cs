@@ -1,0 +1,201 @@
+using System.Collections.Generic;
+using Fennelia.Pathfinding;
+using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Spells;
+using UnityEngine;
+
+namespace SongsOfConquest.Client.Battle
+{
+    // The battle cursor: which tile it is on and what it is showing (nothing is drawn here).
+    public class BattleCursorManager : IBattleCursorManager
+    {
+        public enum State
+        {
+            None,
+            CurrentTroop,
+            InspectTroop,
+            InspectTile,
+            ChoosingAbilityTarget
+        }
+
+        public State CurrentState { get; private set; }
+        public Vector2Int CurrentTile { get; private set; }
+        public ISpellDefinition CurrentSpell { get; private set; }
+        public SpellTier CurrentSpellTier { get; private set; }
+
+        public void SetCurrentTile(Vector2Int currentTile)
+        {
+            CurrentTile = currentTile;
+        }
+
+        public void SetState(State state)
+        {
+            CurrentState = state;
+        }
+
+        public void SetCurrentSpell(ISpellDefinition spellDefinition, SpellTier currentTier)
+        {
+            CurrentSpell = spellDefinition;
+            CurrentSpellTier = currentTier;
+        }
+    }
+
+    // The grid overlay: the hovered tile and path, the inspected troop, the chosen targets.
+    public class BattleGridManager : IBattleGridManager
+    {
+        public enum State
+        {
+            None,
+            CurrentTroop,
+            InspectTroop,
+            InspectTile,
+            InspectEntity,
+            ShowAllEnemyInfluence,
+            ChoosingAbilityTarget
+        }
+
+        private readonly List<Vector2Int> _selectedTargets = new List<Vector2Int>();
+
+        public State CurrentState { get; private set; }
+        public Vector2Int CurrentTile { get; private set; }
+        public PathNode[] PathToCurrentTile { get; private set; }
+        public ISpellDefinition CurrentSpell { get; private set; }
+        public IBattleTroopState InspectedTroop { get; private set; }
+        public IReadOnlyList<Vector2Int> SelectedTargets => _selectedTargets;
+        public int HoverTroopId { get; private set; } = -1;
+
+        public void SetCurrentTile(Vector2Int currentTile, PathNode[] pathToCurrentTile)
+        {
+            CurrentTile = currentTile;
+            PathToCurrentTile = pathToCurrentTile;
+        }
+
+        public void SetState(State state)
+        {
+            CurrentState = state;
+        }
+
+        public void SetCurrentSpell(ISpellDefinition spellDefinition)
+        {
+            CurrentSpell = spellDefinition;
+        }
+
+        public void SetInspectedTroop(IBattleTroopState inspectedTroop)
+        {
+            InspectedTroop = inspectedTroop;
+        }
+
+        public void SetSelectedTargets(List<Vector2Int> targets)
+        {
+            _selectedTargets.Clear();
+            if (targets != null)
+            {
+                _selectedTargets.AddRange(targets);
+            }
+        }
+
+        public void SetHoverTroop(int troopId)
+        {
+            HoverTroopId = troopId;
+        }
+
+        public void ClearHoverTroop()
+        {
+            HoverTroopId = -1;
+        }
+
+        public void ClearSelectedTargets()
+        {
+            _selectedTargets.Clear();
+        }
+    }
+
+    // Troop highlights: the highlighted troops and the tile under the cursor.
+    public class BattleHighlightManager : IBattleHighlightManager
+    {
+        public enum State
+        {
+            None,
+            CurrentTroop,
+            InspectTroop,
+            InspectTile,
+            InspectEntity,
+            SpellbookOpened
+        }
+
+        private readonly HashSet<int> _highlightedTroops = new HashSet<int>();
+
+        public State CurrentState { get; private set; }
+        public Vector2 CurrentTile { get; private set; }
+        public ISpellDefinition CurrentSpell { get; private set; }
+        public SpellTier CurrentSpellTier { get; private set; }
+        public IReadOnlyCollection<int> HighlightedTroops => _highlightedTroops;
+
+        public void SetCurrentTile(Vector2Int currentTile)
+        {
+            CurrentTile = currentTile;
+        }
+
+        public void SetState(State state)
+        {
+            CurrentState = state;
+        }
+
+        public void SetCurrentSpell(ISpellDefinition spellDefinition, SpellTier tier)
+        {
+            CurrentSpell = spellDefinition;
+            CurrentSpellTier = tier;
+        }
+
+        public void HighlightTroop(int troopId, bool remove)
+        {
+            if (remove)
+            {
+                _highlightedTroops.Remove(troopId);
+            }
+            else
+            {
+                _highlightedTroops.Add(troopId);
+            }
+        }
+    }
+
+    // The movement path preview: the path to the hovered tile, or where the moving troop is going.
+    public class BattlePathManager : IBattlePathManager
+    {
+        public enum State
+        {
+            None,
+            CurrentTroop,
+            InspectTroop,
+            InspectTile,
+            InspectEntity,
+            CastingSpell
+        }
+
+        public State CurrentState { get; private set; }
+        public Vector2Int CurrentTile { get; private set; }
+        public PathNode[] PathToCurrentTile { get; private set; }
+        public Vector2Int? MovementDestination { get; private set; }
+
+        public void SetCurrentTile(Vector2Int currentTile, PathNode[] pathToCurrentTile)
+        {
+            CurrentTile = currentTile;
+            PathToCurrentTile = pathToCurrentTile;
+        }
+
+        public void SetState(State state)
+        {
+            CurrentState = state;
+            if (state == State.None)
+            {
+                MovementDestination = null;
+            }
+        }
+
+        public void SetCurrentTroopIsMoving(Vector2Int movementDestination)
+        {
+            MovementDestination = movementDestination;
+        }
+    }
+}

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SongsOfConquest.Client.InputManagement;
+using SongsOfConquest.Common.Spells;
+using Unity.Mathematics;
+using UnityEngine;
+using Zenject;
+
+namespace SongsOfConquest.Client.Battle.Controller
+{
+    // The spell-casting part of the human battle controller: which spell is being aimed, in which
+    // casting state, and the targets picked so far. When a tier's number of targets is reached the
+    // cast is made and the controller goes back to Free.
+    public abstract class AbstractHumanBattleSpellController : IHumanBattleSpellController, IInitializable, IDisposable, ITickable
+    {
+        public enum State
+        {
+            None,
+            Free,
+            CastingBacteriaSpell,
+            CastingTeleportSpell,
+            CastingSummonSpell
+        }
+
+        [Inject] protected readonly IInputManager _inputManager;
+        [Inject] protected readonly IClientBattleFacade _battleFacade;
+        [Inject] protected readonly IBattleGridManager _battleGridManager;
+        [Inject] protected readonly IBattleHudSignals _battleHudSignals;
+        [Inject] protected readonly IHumanBattleControllerUtility _controllerUtility;
+
+        protected ISpellDefinition _currentSpell;
+        protected SpellTier _currentSpellTier;
+        protected Vector2Int _currentHoverTile;
+        protected readonly List<Vector2Int> _selectedTargets = new List<Vector2Int>();
+
+        // Raised with the spell and its targets when a cast is complete.
+        public event Action<ISpellDefinition, IReadOnlyList<Vector2Int>> OnSpellCast;
+
+        public State CurrentState { get; private set; } = State.None;
+        public ISpellDefinition CurrentSpell => _currentSpell;
+        public SpellTier CurrentSpellTier => _currentSpellTier;
+        public List<Vector2Int> SelectedTargets => _selectedTargets;
+
+        public Vector2Int CurrentHoverTile
+        {
+            get => _currentHoverTile;
+            set => _currentHoverTile = value;
+        }
+
+        public virtual void Initialize()
+        {
+            SetInputCallback();
+        }
+
+        public virtual void Dispose()
+        {
+            _inputManager.Unregister(this);
+        }
+
+        protected abstract void SetInputCallback();
+
+        public void Tick()
+        {
+            switch (CurrentState)
+            {
+                case State.CastingBacteriaSpell:
+                    HandleBacteriaCastingUpdate();
+                    break;
+                case State.CastingTeleportSpell:
+                    HandleTeleportCastingUpdate();
+                    break;
+                case State.CastingSummonSpell:
+                    HandleSummonCastingUpdate();
+                    break;
+            }
+        }
+
+        public void SetState(State state)
+        {
+            if (IsCasting(CurrentState) && CurrentState != state)
+            {
+                HandleExitCastingState();
+            }
+
+            State previous = CurrentState;
+            CurrentState = state;
+            if (previous == state)
+            {
+                return;
+            }
+
+            switch (state)
+            {
+                case State.CastingBacteriaSpell:
+                    HandleBacteriaCastingEnter();
+                    break;
+                case State.CastingTeleportSpell:
+                    HandleTeleportCastingEnter();
+                    break;
+                case State.CastingSummonSpell:
+                    HandleSummonCastingEnter();
+                    break;
+            }
+        }
+
+        public void SetCurrentTile(Vector2Int currentTile)
+        {
+            _currentHoverTile = currentTile;
+        }
+
+        public void HandleSpellCastBegin(ISpellDefinition definition)
+        {
+            if (definition == null || definition.Tiers == null || definition.Tiers.Count == 0)
+            {
+                return;
+            }
+
+            _currentSpell = definition;
+            _currentSpellTier = definition.Tiers[Mathf.Clamp(definition.LowestAvailableTier, 0, definition.Tiers.Count - 1)];
+            _selectedTargets.Clear();
+            SetState(_currentSpellTier.EffectType == SpellEffectType.Teleport ? State.CastingTeleportSpell : State.CastingBacteriaSpell);
+        }
+
+        public void HandleCastBacteriaSpellClick(Vector2Int position)
+        {
+            AddTarget(position);
+        }
+
+        public void HandleCastTeleportSpellClick(Vector2Int position)
+        {
+            AddTarget(position);
+        }
+
+        public void HandleCastSummonSpellClick(Vector2Int position)
+        {
+            AddTarget(position);
+        }
+
+        public void HandleCastBacteriaSpellClick(int2 position)
+        {
+            HandleCastBacteriaSpellClick(new Vector2Int(position.x, position.y));
+        }
+
+        public void HandleCastTeleportSpellClick(int2 position)
+        {
+            HandleCastTeleportSpellClick(new Vector2Int(position.x, position.y));
+        }
+
+        public void HandleCastSummonSpellClick(int2 position)
+        {
+            HandleCastSummonSpellClick(new Vector2Int(position.x, position.y));
+        }
+
+        public void HandleSpellCastCancelled()
+        {
+            if (!IsCasting(CurrentState))
+            {
+                return;
+            }
+
+            ClearCast();
+            _battleHudSignals.OnSpellbookCancelCast?.Invoke();
+        }
+
+        public void HandleHotkeyExitMenu()
+        {
+            HandleSpellCastCancelled();
+        }
+
+        protected virtual void HandleExitCastingState()
+        {
+            _battleGridManager.ClearSelectedTargets();
+        }
+
+        protected virtual void HandleBacteriaCastingEnter()
+        {
+        }
+
+        protected virtual void HandleBacteriaCastingUpdate()
+        {
+        }
+
+        protected virtual void HandleTeleportCastingEnter()
+        {
+        }
+
+        protected virtual void HandleTeleportCastingUpdate()
+        {
+        }
+
+        protected virtual void HandleSummonCastingEnter()
+        {
+        }
+
+        protected virtual void HandleSummonCastingUpdate()
+        {
+        }
+
+        private void AddTarget(Vector2Int position)
+        {
+            if (!IsCasting(CurrentState) || _selectedTargets.Contains(position))
+            {
+                return;
+            }
+
+            _selectedTargets.Add(position);
+            _battleGridManager.SetSelectedTargets(_selectedTargets);
+            if (_selectedTargets.Count < Math.Max(1, _currentSpellTier.AmountOfTargets))
+            {
+                return;
+            }
+
+            ISpellDefinition spell = _currentSpell;
+            List<Vector2Int> targets = _selectedTargets.ToList();
+            ClearCast();
+            OnSpellCast?.Invoke(spell, targets);
+        }
+
+        private void ClearCast()
+        {
+            SetState(State.Free);
+            _currentSpell = null;
+            _currentSpellTier = null;
+            _selectedTargets.Clear();
+            _battleHudSignals.OnClearSpellTargets?.Invoke();
+        }
+
+        private static bool IsCasting(State state)
+        {
+            return state == State.CastingBacteriaSpell || state == State.CastingTeleportSpell || state == State.CastingSummonSpell;
+        }
+    }
+
+    // The spell controller that the battle scene binds: the mouse and keyboard exit key cancels.
+    public class HumanBattleSpellController : AbstractHumanBattleSpellController
+    {
+        protected override void SetInputCallback()
+        {
+            _inputManager.AddInputCallback(InputLevel.Global_Normal, InputActions.UI.ExitMenu, HandleHotkeyExitMenu);
+        }
+    }
+}

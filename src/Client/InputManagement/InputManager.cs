@@ -1,0 +1,544 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fennelia.Utilities;
+using SongsOfConquest.Client.InputManagement.Screen;
+using UnityEngine;
+
+namespace SongsOfConquest.Client.InputManagement
+{
+    // Keeps action callbacks and button pollers per input level and routes each pressed action
+    // to the highest level that listens for it. No input device is attached, so presses come only
+    // from TriggerAction; a press is seen by pollers during the frame after it.
+    public class InputManager : IInputManager, IDisposable
+    {
+        private const string OverridesKey = "Input/BindingOverrides";
+        private const int NeverBlockedLevel = (int)InputLevel.Any;
+
+        private readonly struct DefaultBinding
+        {
+            public DefaultBinding(string keyboard, string gamepad, string subCategory, bool overrideable)
+            {
+                Keyboard = keyboard;
+                Gamepad = gamepad;
+                SubCategory = subCategory;
+                Overrideable = overrideable;
+            }
+
+            public string Keyboard { get; }
+            public string Gamepad { get; }
+            public string SubCategory { get; }
+            public bool Overrideable { get; }
+        }
+
+        private static readonly Dictionary<ActionReference, DefaultBinding> Defaults = CreateDefaults();
+
+        private readonly List<(InputLevel Level, InputCallback Callback)> _callbacks = new List<(InputLevel, InputCallback)>();
+        private readonly Dictionary<object, InputLevel> _pollers = new Dictionary<object, InputLevel>(ReferenceEqualityComparer.Instance);
+        private readonly Dictionary<ActionReference, (int Frame, Vector2 Value)> _presses = new Dictionary<ActionReference, (int, Vector2)>();
+        private readonly Dictionary<ActionReference, int> _squelchFrames = new Dictionary<ActionReference, int>();
+        private readonly Dictionary<ActionReference, string> _overrides = new Dictionary<ActionReference, string>();
+        private int _uiSquelchFrame = -2;
+        private bool _gamepadSeen;
+
+        public InputManager()
+        {
+            LoadOverrides();
+            InputManagerStaticAccessUnsafe.SetCurrent(this);
+        }
+
+        public event Action OnControlsChanged;
+
+        public event Action<ActionReference> OnBindingChanged;
+
+        public InputMode CurrentInputMode { get; private set; } = InputMode.KeyboardMouse;
+
+        // The pad model cannot be told without a device.
+        public GamepadType CurrentGamepadType => GamepadType.Unknown;
+
+        public InputLevel CurrentInputLevel
+        {
+            get
+            {
+                int top = _pollers.Values.Select(level => (int)level)
+                    .Concat(_callbacks.Select(entry => (int)entry.Level))
+                    .Where(level => level < NeverBlockedLevel)
+                    .DefaultIfEmpty((int)InputLevel.Global)
+                    .Max();
+                return (InputLevel)top;
+            }
+        }
+
+        public IScreen Screen { get; } = new ScreenInput();
+
+        // Presses the action as if its bound input was used; value carries the axis or stick
+        // deflection for axis and stick actions. An action bound only to a gamepad switches the
+        // scheme to gamepad, one bound only to the keyboard switches it to keyboard and mouse.
+        public void TriggerAction(ActionReference action, Vector2 value = default)
+        {
+            int frame = Time.frameCount;
+            if (IsSquelched(action, frame))
+            {
+                return;
+            }
+
+            UpdateInputMode(action);
+            _presses[action] = (frame, value);
+
+            int top = TopLevelFor(action);
+            InputCallback winner = null;
+            var unblocked = new List<InputCallback>();
+            foreach ((InputLevel level, InputCallback callback) in _callbacks)
+            {
+                if (!callback.Handles(action))
+                {
+                    continue;
+                }
+
+                if ((int)level >= NeverBlockedLevel)
+                {
+                    unblocked.Add(callback);
+                }
+                else if ((int)level == top)
+                {
+                    winner = callback;
+                }
+            }
+
+            if (winner != null)
+            {
+                Invoke(winner, value);
+            }
+
+            foreach (InputCallback callback in unblocked)
+            {
+                Invoke(callback, value);
+            }
+        }
+
+        public void AddInputCallback(ActionReference action, Action callback)
+        {
+            AddInputCallback(InputLevel.Global, action, callback);
+        }
+
+        public void AddInputCallback(InputLevel level, ActionReference action, Action callback)
+        {
+            AddInputCallback(level, new ActionCallback(action, callback));
+        }
+
+        public void AddInputCallback(InputLevel level, params InputCallback[] callbacks)
+        {
+            foreach (InputCallback callback in callbacks)
+            {
+                if (callback != null)
+                {
+                    _callbacks.Add((level, callback));
+                }
+            }
+        }
+
+        public bool RegisterAsButtonPoller(object owner, InputLevel level = InputLevel.Global)
+        {
+            if (owner == null || _pollers.TryGetValue(owner, out InputLevel current) && current == level)
+            {
+                return false;
+            }
+
+            _pollers[owner] = level;
+            return true;
+        }
+
+        public void Unregister(object owner)
+        {
+            _callbacks.RemoveAll(entry => ReferenceEquals(entry.Callback.Owner, owner));
+            if (owner != null)
+            {
+                _pollers.Remove(owner);
+            }
+        }
+
+        public void Unregister(object owner, InputLevel level)
+        {
+            _callbacks.RemoveAll(entry => entry.Level == level && ReferenceEquals(entry.Callback.Owner, owner));
+            if (owner != null && _pollers.TryGetValue(owner, out InputLevel pollerLevel) && pollerLevel == level)
+            {
+                _pollers.Remove(owner);
+            }
+        }
+
+        public void UnregisterAll()
+        {
+            _callbacks.Clear();
+            _pollers.Clear();
+        }
+
+        public bool IsKeyDown(object owner, ActionReference action)
+        {
+            return IsPressSeen(owner, action, 1);
+        }
+
+        // A triggered press is released the frame after it was seen down.
+        public bool IsKeyUp(object owner, ActionReference action)
+        {
+            return IsPressSeen(owner, action, 2);
+        }
+
+        // Nothing can hold an input down without a device.
+        public bool IsKeyHeld(object owner, ActionReference action)
+        {
+            return false;
+        }
+
+        public bool IsAnyInputHeld(object owner)
+        {
+            return false;
+        }
+
+        public bool IsMouseButtonDown(object owner, MouseButton button)
+        {
+            return false;
+        }
+
+        public bool IsMouseButtonUp(object owner, MouseButton button)
+        {
+            return false;
+        }
+
+        public bool IsCtrlHeld()
+        {
+            return false;
+        }
+
+        // The deflection of a triggered stick action, during the frame after it was triggered.
+        public Vector2 GetStick(object owner, ActionReference action)
+        {
+            return IsPressSeen(owner, action, 1) ? _presses[action].Value : Vector2.zero;
+        }
+
+        // A gamepad counts as connected once a gamepad-only action has been pressed.
+        public int GetConnectedGamepadCount()
+        {
+            return _gamepadSeen ? 1 : 0;
+        }
+
+        public void SquelchBoundButtonUntilEndOfFrame(ActionReference action)
+        {
+            _squelchFrames[action] = Time.frameCount;
+        }
+
+        // UI actions are ignored for the rest of this frame and all of the next.
+        public void SquelchUIEventsNextTick()
+        {
+            _uiSquelchFrame = Time.frameCount;
+        }
+
+        public string GetMappedButtonName(ActionReference action, bool formatted = true)
+        {
+            string name = string.Empty;
+            if (Defaults.TryGetValue(action, out DefaultBinding binding))
+            {
+                name = CurrentInputMode == InputMode.Gamepad
+                    ? binding.Gamepad
+                    : _overrides.TryGetValue(action, out string custom) ? custom : binding.Keyboard;
+            }
+
+            if (string.IsNullOrEmpty(name))
+            {
+                return string.Empty;
+            }
+
+            return formatted ? "[" + name + "]" : name;
+        }
+
+        public string AppendMappedButtonName(string text, ActionReference action)
+        {
+            string name = GetMappedButtonName(action);
+            return string.IsNullOrEmpty(name) ? text : text + " " + name;
+        }
+
+        public bool TryGetBindingMetadata(ActionReference action, out BindingMetadata metadata)
+        {
+            metadata = default;
+            if (!Defaults.TryGetValue(action, out DefaultBinding binding) || string.IsNullOrEmpty(binding.Gamepad))
+            {
+                return false;
+            }
+
+            metadata.IconSpriteName = "Gamepad_" + binding.Gamepad.Replace(" ", string.Empty);
+            return true;
+        }
+
+        public IEnumerable<BindingContainer> GetAllOverrideableActions()
+        {
+            return Defaults.Where(entry => entry.Value.Overrideable).Select(entry => CreateContainer(entry.Key, entry.Value)).ToList();
+        }
+
+        public bool TryGetOverride(ActionReference action, out BindingContainer container)
+        {
+            container = default;
+            if (!Defaults.TryGetValue(action, out DefaultBinding binding) || !binding.Overrideable)
+            {
+                return false;
+            }
+
+            container = CreateContainer(action, binding);
+            return true;
+        }
+
+        // A new binding is the next key pressed. No keyboard is attached here, so the wait ends
+        // at once as cancelled.
+        public Async<RebindingResponse> AddOverride(ActionReference action)
+        {
+            return Async<RebindingResponse>.MakePrecompleted(new RebindingResponse
+            {
+                action = action,
+                result = RebindingResult.CancelledByUser,
+                message = "NoKeyboard"
+            });
+        }
+
+        public Async<RebindingResponse> RemoveOverride(ActionReference action)
+        {
+            if (_overrides.Remove(action))
+            {
+                OnBindingChanged?.Invoke(action);
+            }
+
+            return Async<RebindingResponse>.MakePrecompleted(new RebindingResponse
+            {
+                action = action,
+                result = RebindingResult.Success,
+                message = string.Empty
+            });
+        }
+
+        public void ClearAllOverrides()
+        {
+            foreach (ActionReference action in _overrides.Keys.ToList())
+            {
+                _overrides.Remove(action);
+                OnBindingChanged?.Invoke(action);
+            }
+        }
+
+        public void SaveOverrides()
+        {
+            PlayerPrefs.SetString(OverridesKey, string.Join("\n", _overrides.Select(entry => entry.Key.Identifier + "=" + entry.Value)));
+            PlayerPrefs.Save();
+        }
+
+        public void Dispose()
+        {
+            if (ReferenceEquals(InputManagerStaticAccessUnsafe.Current, this))
+            {
+                InputManagerStaticAccessUnsafe.SetCurrent(null);
+            }
+        }
+
+        private void LoadOverrides()
+        {
+            foreach (string line in PlayerPrefs.GetString(OverridesKey).Split('\n', StringSplitOptions.RemoveEmptyEntries))
+            {
+                int separator = line.IndexOf('=');
+                if (separator <= 0)
+                {
+                    continue;
+                }
+
+                var action = new ActionReference(line.Substring(0, separator));
+                if (Defaults.TryGetValue(action, out DefaultBinding binding) && binding.Overrideable)
+                {
+                    _overrides[action] = line.Substring(separator + 1);
+                }
+            }
+        }
+
+        private BindingContainer CreateContainer(ActionReference action, DefaultBinding binding)
+        {
+            return new BindingContainer
+            {
+                action = action,
+                categoryName = action.Category,
+                subCategoryName = binding.SubCategory,
+                defaultBinding = binding.Keyboard,
+                currentOverride = _overrides.TryGetValue(action, out string custom) ? custom : null
+            };
+        }
+
+        private bool IsSquelched(ActionReference action, int frame)
+        {
+            if (_squelchFrames.TryGetValue(action, out int squelchFrame) && squelchFrame == frame)
+            {
+                return true;
+            }
+
+            return action.Category == "UI" && frame <= _uiSquelchFrame + 1;
+        }
+
+        // The level an action press goes to: the highest poller or callback listening for it.
+        private int TopLevelFor(ActionReference action)
+        {
+            int top = int.MinValue;
+            foreach (InputLevel level in _pollers.Values)
+            {
+                if ((int)level < NeverBlockedLevel)
+                {
+                    top = Math.Max(top, (int)level);
+                }
+            }
+
+            foreach ((InputLevel level, InputCallback callback) in _callbacks)
+            {
+                if ((int)level < NeverBlockedLevel && callback.Handles(action))
+                {
+                    top = Math.Max(top, (int)level);
+                }
+            }
+
+            return top;
+        }
+
+        private bool IsPressSeen(object owner, ActionReference action, int framesAfterPress)
+        {
+            if (!_presses.TryGetValue(action, out (int Frame, Vector2 Value) press) || Time.frameCount != press.Frame + framesAfterPress)
+            {
+                return false;
+            }
+
+            if (_squelchFrames.TryGetValue(action, out int squelchFrame) && squelchFrame == press.Frame)
+            {
+                return false;
+            }
+
+            int ownerLevel = owner != null && _pollers.TryGetValue(owner, out InputLevel level) ? (int)level : (int)InputLevel.Global;
+            return ownerLevel >= TopLevelFor(action);
+        }
+
+        private void UpdateInputMode(ActionReference action)
+        {
+            if (!Defaults.TryGetValue(action, out DefaultBinding binding))
+            {
+                return;
+            }
+
+            bool keyboard = !string.IsNullOrEmpty(binding.Keyboard);
+            bool gamepad = !string.IsNullOrEmpty(binding.Gamepad);
+            if (keyboard == gamepad)
+            {
+                return;
+            }
+
+            _gamepadSeen |= gamepad;
+            InputMode mode = gamepad ? InputMode.Gamepad : InputMode.KeyboardMouse;
+            if (mode == CurrentInputMode)
+            {
+                return;
+            }
+
+            CurrentInputMode = mode;
+            OnControlsChanged?.Invoke();
+            InputManagerStaticAccessUnsafe.NotifyControlsChanged(this);
+        }
+
+        private static void Invoke(InputCallback callback, Vector2 value)
+        {
+            try
+            {
+                callback.Invoke(value);
+            }
+            catch (Exception exception)
+            {
+                Debug.LogException(exception);
+            }
+        }
+
+        private static Dictionary<ActionReference, DefaultBinding> CreateDefaults()
+        {
+            var defaults = new Dictionary<ActionReference, DefaultBinding>();
+
+            void Add(ActionReference action, string keyboard, string gamepad, string subCategory = "", bool overrideable = false)
+            {
+                defaults.Add(action, new DefaultBinding(keyboard, gamepad, subCategory, overrideable));
+            }
+
+            void Hotkey(ActionReference action, string keyboard, string gamepad = null, string subCategory = "")
+            {
+                Add(action, keyboard, gamepad, subCategory, true);
+            }
+
+            Add(InputActions.UI.Cancel, "Escape", "Button East");
+            Add(InputActions.UI.Confirm, "Enter", "Button South");
+            Add(InputActions.UI.ExitMenu, "Escape", null);
+            Add(InputActions.UI.Navigate, "Arrow Keys", "Left Stick");
+            Add(InputActions.UI.Scroll, "Mouse Wheel", "Right Stick");
+            Add(InputActions.UI.SwitchTab, "Q | E", "Left Shoulder | Right Shoulder");
+
+            Hotkey(InputActions.Common.EndTurn, "Shift | Enter", "Select");
+            Hotkey(InputActions.Common.ToggleHUD, "Ctrl | H");
+            Hotkey(InputActions.Common.TogglePauseMenu, "Escape", "Start");
+            Hotkey(InputActions.Common.ToggleSpellBook, "B");
+
+            Hotkey(InputActions.Adventure.KingdomOverviewCoop, "F1", null, "KingdomOverview");
+            Hotkey(InputActions.Adventure.KingdomOverviewMarketplace, "F2", null, "KingdomOverview");
+            Hotkey(InputActions.Adventure.KingdomOverviewOwnedEntities, "F3", null, "KingdomOverview");
+            Hotkey(InputActions.Adventure.KingdomOverviewResearch, "F4", null, "KingdomOverview");
+            Hotkey(InputActions.Adventure.KingdomOverviewTroopIncome, "F6", null, "KingdomOverview");
+            Hotkey(InputActions.Adventure.MoveToDestination, "Space");
+            Hotkey(InputActions.Adventure.NextCommander, "Tab", "Left Shoulder");
+            Hotkey(InputActions.Adventure.NextTown, "T", "Right Shoulder");
+            Hotkey(InputActions.Adventure.QuickLoad, "F9");
+            Hotkey(InputActions.Adventure.QuickSave, "F5");
+            ActionReference[] splits =
+            {
+                InputActions.Adventure.SplitTroopSize1, InputActions.Adventure.SplitTroopSize2, InputActions.Adventure.SplitTroopSize3,
+                InputActions.Adventure.SplitTroopSize4, InputActions.Adventure.SplitTroopSize5, InputActions.Adventure.SplitTroopSize6,
+                InputActions.Adventure.SplitTroopSize7, InputActions.Adventure.SplitTroopSize8, InputActions.Adventure.SplitTroopSize9,
+                InputActions.Adventure.SplitTroopSize10
+            };
+            for (int i = 0; i < splits.Length; i++)
+            {
+                Hotkey(splits[i], "Shift | " + ((i + 1) % 10), null, "SplitTroop");
+            }
+
+            Hotkey(InputActions.Adventure.ToggleInfoMode, "Alt", "Right Trigger");
+
+            Hotkey(InputActions.Battle.ShowAllEnemyInfluence, "Ctrl", "Right Trigger");
+
+            Add(InputActions.Camera.MoveCamera, "W | A | S | D", "Left Stick");
+            Hotkey(InputActions.Camera.ResetZoom, "Home", "Right Stick Press");
+
+            Add(InputActions.Gamepad.AdventureEastButton, null, "Button East");
+            Add(InputActions.Gamepad.AdventureNorthButton, null, "Button North");
+            Add(InputActions.Gamepad.AdventureSouthButton, null, "Button South");
+            Add(InputActions.Gamepad.AdventureWestButton, null, "Button West");
+            Add(InputActions.Gamepad.CursorCancel, null, "Button East");
+            Add(InputActions.Gamepad.CursorConfirm, null, "Button South");
+            Add(InputActions.Gamepad.DebugModifier, null, "Left Stick Press");
+            Add(InputActions.Gamepad.DebugShowBugReporter, null, "Select");
+            Add(InputActions.Gamepad.ExpandTooltips, null, "Left Trigger");
+            Add(InputActions.Gamepad.MoveCursor, null, "Left Stick");
+            Add(InputActions.Gamepad.OpenTroopHUD, null, "Dpad Down");
+            Add(InputActions.Gamepad.SelectKingdomHUD, null, "Dpad Left");
+            Add(InputActions.Gamepad.SelectTownList, null, "Dpad Up");
+            Add(InputActions.Gamepad.SelectWielderList, null, "Dpad Right");
+            Add(InputActions.Gamepad.ShowDebugTooltips, null, "Right Stick Press");
+            Add(InputActions.Gamepad.Tutorial, null, "Select");
+            Add(InputActions.Gamepad.UIExtraButton1, null, "Button West");
+            Add(InputActions.Gamepad.UIExtraButton2, null, "Button North");
+            Add(InputActions.Gamepad.WielderListLevelUp, null, "Button North");
+            Add(InputActions.Gamepad.WielderListMoveToDestination, null, "Button West");
+            Add(InputActions.Gamepad.WielderListOpenSpellbook, null, "Left Trigger");
+            Add(InputActions.Gamepad.WielderListOpenWielderSheet, null, "Right Trigger");
+
+            Add(InputActions.Trailer.Lighting_Heavy, "Ctrl | F11", null);
+            Add(InputActions.Trailer.Lighting_Light, "Ctrl | F12", null);
+
+            return defaults;
+        }
+    }
+
+    // The input manager under the name some menus inject it by.
+    public class UnityInputManager : InputManager
+    {
+    }
+}

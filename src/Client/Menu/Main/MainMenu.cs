@@ -1,0 +1,70 @@
+using System;
+using SongsOfConquest.Client.Menu.Loading;
+using SongsOfConquest.Client.UI;
+using Zenject;
+
+namespace SongsOfConquest.Client.Menu.Main
+{
+    /// <summary>
+    /// The main menu page: each button opens its page of the main menu or a menu of the menu system.
+    /// </summary>
+    public class MainMenu : IInitializable, IDisposable
+    {
+        [Serializable]
+        public class Settings
+        {
+            public UIButton CampaignButton;
+            public UIButton SkirmishButton;
+            public UIButton HotseatButton;
+            public UIButton MultiplayerButton;
+            public UIButton CodexButton;
+            public UIButton OptionsButton;
+            public UIButton CreditsButton;
+            public UIButton QuitButton;
+        }
+
+        private readonly Settings _settings;
+        private readonly IMenuSystemManager _menuSystemManager;
+        private readonly MainMenuManagerContainer _mainMenuManagerContainer;
+
+        public MainMenu(Settings settings, IMenuSystemManager menuSystemManager, MainMenuManagerContainer mainMenuManagerContainer)
+        {
+            _settings = settings;
+            _menuSystemManager = menuSystemManager;
+            _mainMenuManagerContainer = mainMenuManagerContainer;
+        }
+
+        public void Initialize()
+        {
+            _settings.CampaignButton.OnClicked += HandleCampaignClicked;
+            _settings.SkirmishButton.OnClicked += HandleSkirmishClicked;
+            _settings.HotseatButton.OnClicked += HandleHotseatClicked;
+            _settings.MultiplayerButton.OnClicked += HandleMultiplayerClicked;
+            _settings.CodexButton.OnClicked += HandleCodexClicked;
+            _settings.OptionsButton.OnClicked += HandleOptionsClicked;
+            _settings.CreditsButton.OnClicked += HandleCreditsClicked;
+            _settings.QuitButton.OnClicked += HandleQuitClicked;
+        }
+
+        public void Dispose()
+        {
+            _settings.CampaignButton.OnClicked -= HandleCampaignClicked;
+            _settings.SkirmishButton.OnClicked -= HandleSkirmishClicked;
+            _settings.HotseatButton.OnClicked -= HandleHotseatClicked;
+            _settings.MultiplayerButton.OnClicked -= HandleMultiplayerClicked;
+            _settings.CodexButton.OnClicked -= HandleCodexClicked;
+            _settings.OptionsButton.OnClicked -= HandleOptionsClicked;
+            _settings.CreditsButton.OnClicked -= HandleCreditsClicked;
+            _settings.QuitButton.OnClicked -= HandleQuitClicked;
+        }
+
+        private void HandleCampaignClicked() => _mainMenuManagerContainer.CurrentManager?.ChangeScene(MainMenuSceneType.Campaign);
+        private void HandleSkirmishClicked() => _mainMenuManagerContainer.CurrentManager?.StartSkirmish();
+        private void HandleHotseatClicked() => _mainMenuManagerContainer.CurrentManager?.StartHotseat();
+        private void HandleMultiplayerClicked() => _mainMenuManagerContainer.CurrentManager?.ChangeScene(MainMenuSceneType.ServerBrowser);
+        private void HandleCreditsClicked() => _mainMenuManagerContainer.CurrentManager?.ChangeScene(MainMenuSceneType.Credits);
+        private void HandleCodexClicked() => _menuSystemManager.Main?.ShowCodex();
+        private void HandleOptionsClicked() => _menuSystemManager.Main?.ShowOptions();
+        private void HandleQuitClicked() => _menuSystemManager.Main?.QuitApplication();
+    }
+}

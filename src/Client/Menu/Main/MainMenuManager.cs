@@ -1,0 +1,169 @@
+using System;
+using Fennelia.Utilities;
+using SongsOfConquest.Client.Menu.Loading;
+using SongsOfConquest.Client.Menu.Online;
+using SongsOfConquest.Client.UI;
+using UnityEngine;
+using Zenject;
+
+namespace SongsOfConquest.Client.Menu.Main
+{
+    /// <summary>
+    /// Drives the main menu scene: shows the page that was asked for when the scene was loaded,
+    /// switches pages through the overlay scene loader, and holds the title, background and buttons.
+    /// </summary>
+    public class MainMenuManager : IMainMenuManager, IInitializable, IDisposable
+    {
+        [Serializable]
+        public class Settings
+        {
+            public UITextMesh TitleText;
+            public UITextMesh SubTitleText;
+            public UIImage BackgroundImage;
+            public UIButton BackButton;
+            public UIButton OptionsButton;
+        }
+
+        private readonly Settings _settings;
+        private readonly IMainMenuSceneLoader _mainMenuSceneLoader;
+        private readonly MainMenuManagerContainer _container;
+        private readonly IMenuSystemManager _menuSystemManager;
+        private readonly ISceneLoader _sceneLoader;
+
+        public MainMenuManager(Settings settings, IMainMenuSceneLoader mainMenuSceneLoader, MainMenuManagerContainer container, IMenuSystemManager menuSystemManager, ISceneLoader sceneLoader)
+        {
+            _settings = settings;
+            _mainMenuSceneLoader = mainMenuSceneLoader;
+            _container = container;
+            _menuSystemManager = menuSystemManager;
+            _sceneLoader = sceneLoader;
+        }
+
+        public Action<MainMenuSceneType> OnSceneLoaded { get; set; }
+        public string CurrentViewNode { get; private set; }
+
+        public void Initialize()
+        {
+            _container.CurrentManager = this;
+            _settings.OptionsButton.OnClicked += HandleOptionsClicked;
+            _settings.BackButton.OnClicked += HandleBackClicked;
+            ChangeScene(MainMenuSceneUtility.SceneType, MainMenuSceneUtility.ExtraBindings, false);
+            MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+        }
+
+        public void Dispose()
+        {
+            _settings.OptionsButton.OnClicked -= HandleOptionsClicked;
+            _settings.BackButton.OnClicked -= HandleBackClicked;
+            if (_container.CurrentManager == this)
+            {
+                _container.CurrentManager = null;
+            }
+        }
+
+        public void ChangeScene(MainMenuSceneType sceneType, Action<DiContainer> extraBindings = null, bool shouldAbandonGame = true)
+        {
+            if (shouldAbandonGame && _menuSystemManager.Main != null)
+            {
+                _menuSystemManager.Main.CloseMenu();
+            }
+            _settings.BackButton.Active = sceneType != MainMenuSceneType.Title && sceneType != MainMenuSceneType.Menu && sceneType != MainMenuSceneType.MainMenu;
+            _settings.OptionsButton.Active = true;
+
+            _mainMenuSceneLoader.UnloadCurrentScene().Wait(unloaded =>
+            {
+                _mainMenuSceneLoader.LoadScene(sceneType, extraBindings).Wait(loaded =>
+                {
+                    if (loaded)
+                    {
+                        OnSceneLoaded.SafeInvoke(sceneType);
+                    }
+                });
+            });
+        }
+
+        public Async SwitchViewNode(string nodeName, float startOverlayAlpha = 0f)
+        {
+            CurrentViewNode = nodeName;
+            return Async.MakePrecompleted();
+        }
+
+        public void LoadMap(string mapName)
+        {
+            _sceneLoader.Load(SceneType.Adventure);
+        }
+
+        public string GetMapName(int factionIndex)
+        {
+            return null;
+        }
+
+        public string GetRandomMapName()
+        {
+            return null;
+        }
+
+        public void StartHotseat()
+        {
+            ChangeScene(MainMenuSceneType.Lobby);
+        }
+
+        public void StartSkirmish()
+        {
+            ChangeScene(MainMenuSceneType.Lobby);
+        }
+
+        public Async<bool> HostOnlineGame(HostOnlineGameSettings hostSettings)
+        {
+            ChangeScene(MainMenuSceneType.MultiplayerLobby, container => container.BindInstance(hostSettings));
+            return Async<bool>.MakePrecompleted(true);
+        }
+
+        public void JoinOnlineAdventureGame(string joinCode)
+        {
+            ChangeScene(MainMenuSceneType.ServerBrowser);
+        }
+
+        public void SetTitle(string title, bool useTypeWriter = true)
+        {
+            SetTitle(title, string.Empty, useTypeWriter);
+        }
+
+        public void SetTitle(string title, string subTitle, bool useTypeWriter = true)
+        {
+            _settings.TitleText.Text = title;
+            _settings.SubTitleText.Text = subTitle;
+        }
+
+        public void SetBackgroundImage(Sprite sprite, bool doFadeIn = false)
+        {
+            _settings.BackgroundImage.Sprite = sprite;
+            _settings.BackgroundImage.Active = sprite != null;
+        }
+
+        public void ClearBackgroundImage(bool doFadeOut = false)
+        {
+            SetBackgroundImage(null);
+        }
+
+        public void HideBackButton()
+        {
+            _settings.BackButton.Active = false;
+        }
+
+        public void HideOptionsButton()
+        {
+            _settings.OptionsButton.Active = false;
+        }
+
+        private void HandleOptionsClicked()
+        {
+            _menuSystemManager.Main?.ShowOptions();
+        }
+
+        private void HandleBackClicked()
+        {
+            ChangeScene(MainMenuSceneType.Menu, null, false);
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using SongsOfConquest.Client.Grid.Rendering;
+using UnityEngine;
+
+namespace SongsOfConquest.Client.Target
+{
+    /// <summary>
+    /// Owns the line drawn from a caster to its target; it starts empty, and its line object
+    /// goes away with it.
+    /// </summary>
+    public class LineTargetRenderer : IDisposable
+    {
+        private LineRenderer _line;
+
+        public LineTargetRenderer(Settings settings)
+        {
+            var parent = new GameObject("LineTarget").transform;
+            parent.gameObject.layer = settings.Layer;
+            _line = GridUtils.CreateLine(parent, settings.LineSettings, settings.RenderQueue);
+            _line.positionCount = 0;
+        }
+
+        public void Dispose()
+        {
+            if (_line != null)
+            {
+                UnityEngine.Object.Destroy(_line.transform.parent.gameObject);
+                _line = null;
+            }
+        }
+
+        [Serializable]
+        public class Settings
+        {
+            public GridUtils.LineSettings LineSettings = new GridUtils.LineSettings();
+            [Fennelia.Cartography.Internal.Utilities.SingleLayer] public int Layer;
+            public int RenderQueue = 2600;
+        }
+    }
+}

@@ -1,0 +1,652 @@
+// Stand-in for the game's battle layer: an in-memory battle of two teams whose troops stand on a grid, set by the caller, and the data types it hands out.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SongsOfConquest.Common.Bacterias;
+using SongsOfConquest.Common.Battle.Facade;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Spells;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Battle
+{
+    public enum BattleOutcome
+    {
+        Undecided,
+        Victory,
+        Defeat,
+        Draw,
+        Win,
+        Loss
+    }
+
+    public enum BattleType
+    {
+        None,
+        Cancel,
+        Quick,
+        QuickBattle,
+        Manual,
+        Conquest
+    }
+
+    public enum BattleMode
+    {
+        Local,
+        Online
+    }
+
+    public enum ThreatLevel
+    {
+        Trivial,
+        Low,
+        Moderate,
+        High,
+        Deadly,
+        Legendary
+    }
+
+    public enum AttackTrigger
+    {
+        Normal,
+        Retaliation,
+        Opportunity,
+        Overwatch,
+        SpearWall
+    }
+
+    // Who issued a battle command: a troop, a commander (spells, debug) or the battle itself.
+    public enum BattleCommandOrigin
+    {
+        TroopId,
+        CommanderId,
+        Battle
+    }
+
+    public enum BattleTroopRestriction
+    {
+        Ammo,
+        Reloading
+    }
+
+    public enum DamageType
+    {
+        Regular,
+        Melee,
+        Ranged
+    }
+
+    // One stat of a battle troop: a base value plus a bonus.
+    public class BattleStat
+    {
+        public int Base;
+        public int Bonus;
+
+        public BattleStat(int value)
+        {
+            Base = value;
+        }
+
+        public int GetValue()
+        {
+            return Base + Bonus;
+        }
+    }
+
+    // Essence amounts per essence kind (the kind is any enum value, e.g. EssenceType.Order).
+    public class BattleEssences
+    {
+        private readonly Dictionary<object, int> _amounts = new Dictionary<object, int>();
+
+        public int GetValue<TEssence>(TEssence essence)
+        {
+            return _amounts.TryGetValue(essence, out var value) ? value : 0;
+        }
+
+        public void SetValue<TEssence>(TEssence essence, int amount)
+        {
+            _amounts[essence] = amount;
+        }
+    }
+
+    public class BattleTroopStats
+    {
+        public int Size;
+        public BattleStat MaxHealth = new BattleStat(1);
+        public BattleStat Offense = new BattleStat(0);
+        public BattleStat Defense = new BattleStat(0);
+        public BattleStat Movement = new BattleStat(0);
+        public BattleStat Damage = new BattleStat(0);
+        public BattleStat Range = new BattleStat(0);
+        public BattleEssences Essences = new BattleEssences();
+    }
+
+    public interface IBattleTroopState : ICommonTroopState
+    {
+        int TeamId { get; }
+        Vector2Int Position { get; }
+        BattleTroopStats Stats { get; }
+        int MovesLeft { get; }
+        int AttacksMade { get; }
+        IReadOnlyCollection<BattleTroopRestriction> Restrictions { get; }
+        IReadOnlyCollection<BacteriaOwnerStatus> Statuses { get; }
+        bool GetIsAlive();
+        bool GetIsRanged();
+        bool GetCanAttackMelee();
+        bool GetCanAttackRanged();
+        bool GetCanAttackOtherTroopMelee(IBattleTroopState other);
+        bool GetCanAttackOtherTroopRanged(IBattleTroopState other);
+        bool GetCanAttackOtherTroopAtAll(IBattleTroopState other);
+        bool IsImmuneToMagic();
+    }
+
+    // A troop stack in the battle; Size is the number of units left, 0 means dead.
+    public class BattleTroopState : IBattleTroopState
+    {
+        private readonly List<object> _bacterias = new List<object>();
+
+        public BattleTroopState(int id, int teamId, TroopReference reference, Vector2Int position, int size)
+        {
+            Id = id;
+            TeamId = teamId;
+            Reference = reference;
+            Position = position;
+            Stats.Size = size;
+        }
+
+        public int Id { get; }
+        public int TeamId { get; }
+        public TroopReference Reference { get; }
+        public Vector2Int Position { get; set; }
+        public BattleTroopStats Stats { get; } = new BattleTroopStats();
+        public int MovesLeft { get; set; }
+        public int AttacksMade { get; set; }
+        public bool IsRanged { get; set; }
+        public bool ImmuneToMagic { get; set; }
+        public int Health { get; set; }
+        public IList<object> Bacterias => _bacterias;
+        public List<BattleTroopRestriction> RestrictionList { get; } = new List<BattleTroopRestriction>();
+        public List<BacteriaOwnerStatus> StatusList { get; } = new List<BacteriaOwnerStatus>();
+        public IReadOnlyCollection<BattleTroopRestriction> Restrictions => RestrictionList;
+        public IReadOnlyCollection<BacteriaOwnerStatus> Statuses => StatusList;
+
+        public bool GetIsAlive() => Stats.Size > 0;
+        public bool GetIsRanged() => IsRanged;
+        public bool GetCanAttackMelee() => GetIsAlive();
+        public bool GetCanAttackRanged() => GetIsAlive() && IsRanged;
+        public bool IsImmuneToMagic() => ImmuneToMagic;
+
+        public bool GetCanAttackOtherTroopMelee(IBattleTroopState other)
+        {
+            return GetCanAttackMelee() && other != null && other.GetIsAlive() && other.TeamId != TeamId;
+        }
+
+        public bool GetCanAttackOtherTroopRanged(IBattleTroopState other)
+        {
+            return GetCanAttackRanged() && other != null && other.GetIsAlive() && other.TeamId != TeamId;
+        }
+
+        public bool GetCanAttackOtherTroopAtAll(IBattleTroopState other)
+        {
+            return GetCanAttackOtherTroopMelee(other) || GetCanAttackOtherTroopRanged(other);
+        }
+    }
+
+    public class BattleCommanderStatistics
+    {
+        public int Id;
+    }
+
+    public class BattleTeamStatistics
+    {
+        public int TeamId;
+        public BattleOutcome Outcome;
+        public BattleCommanderStatistics Commander = new BattleCommanderStatistics();
+    }
+
+    public class BattleStatistics
+    {
+        public BattleTeamStatistics Attacker = new BattleTeamStatistics();
+        public BattleTeamStatistics Defender = new BattleTeamStatistics();
+    }
+
+    public interface IBattleResult
+    {
+        BattleStatistics Statistics { get; }
+        int MapEntityId { get; }
+        ClaimMapEntityAction[] ClaimActions { get; }
+    }
+
+    public class BattleResult : IBattleResult
+    {
+        public BattleStatistics Statistics { get; set; } = new BattleStatistics();
+        public int MapEntityId { get; set; }
+        public ClaimMapEntityAction[] ClaimActions { get; set; } = Array.Empty<ClaimMapEntityAction>();
+    }
+
+    public struct ThreatLevelResult
+    {
+        public ThreatLevel threatLevel;
+        public float attackerStrength;
+        public float defenderStrength;
+    }
+
+    public interface IThreatLevelUtility
+    {
+        ThreatLevelResult GetThreatLevel(ICommanderState attacker, IEnumerable<ITroopState> attackerTroops, ICommanderState defender, IEnumerable<ITroopState> defenderTroops);
+    }
+
+    // Compares total troop counts: the more the defender outnumbers the attacker, the higher the threat.
+    public class ThreatLevelUtility : IThreatLevelUtility
+    {
+        public ThreatLevelResult GetThreatLevel(ICommanderState attacker, IEnumerable<ITroopState> attackerTroops, ICommanderState defender, IEnumerable<ITroopState> defenderTroops)
+        {
+            float attackerStrength = attackerTroops?.Count() ?? 0;
+            float defenderStrength = defenderTroops?.Count() ?? 0;
+            var ratio = attackerStrength <= 0f ? float.MaxValue : defenderStrength / attackerStrength;
+            var level = ratio < 0.25f ? ThreatLevel.Trivial
+                : ratio < 0.75f ? ThreatLevel.Low
+                : ratio < 1.25f ? ThreatLevel.Moderate
+                : ratio < 2f ? ThreatLevel.High
+                : ratio < 4f ? ThreatLevel.Deadly
+                : ThreatLevel.Legendary;
+            return new ThreatLevelResult { threatLevel = level, attackerStrength = attackerStrength, defenderStrength = defenderStrength };
+        }
+    }
+
+    public static class ThreatLevelExtensions
+    {
+        // From green for trivial fights to purple for legendary ones.
+        public static Color GetColor(this ThreatLevel threatLevel)
+        {
+            switch (threatLevel)
+            {
+                case ThreatLevel.Trivial: return new Color(0.5f, 0.8f, 0.5f, 1f);
+                case ThreatLevel.Low: return new Color(0.3f, 0.8f, 0.3f, 1f);
+                case ThreatLevel.Moderate: return new Color(0.9f, 0.8f, 0.3f, 1f);
+                case ThreatLevel.High: return new Color(0.9f, 0.5f, 0.2f, 1f);
+                case ThreatLevel.Deadly: return new Color(0.9f, 0.2f, 0.2f, 1f);
+                default: return new Color(0.6f, 0.3f, 0.9f, 1f);
+            }
+        }
+    }
+
+    [Serializable]
+    public class BattleTroopPlacementDefinition
+    {
+        public int TroopIndex;
+        public Vector2Int Position;
+    }
+
+    [Serializable]
+    public class BattleSurroundings
+    {
+        public string Biome;
+        public int Seed;
+    }
+
+    [Serializable]
+    public class BattleLoot
+    {
+        public ArtifactTypes[] Artifacts = Array.Empty<ArtifactTypes>();
+    }
+
+    [Serializable]
+    public class PostBattleAction
+    {
+        public string Name;
+    }
+
+    public class QueuedTroop
+    {
+        public int TroopId;
+        public bool IsWaiting;
+    }
+
+    public interface ICommonBattleFacade
+    {
+        bool IsBattleActive { get; }
+        ICommonBattleTeamFacade Teams { get; }
+        ICommonBattleTroopFacade Troops { get; }
+    }
+
+    // The battle held in memory: callers add the two teams and their troops, then the turn passes from troop to troop.
+    public class InMemoryBattle : ICommonBattleFacade, SongsOfConquest.Server.Battle.IServerBattleFacade, IClientBattleTeamFacade, IClientBattleTroopFacade
+    {
+        private readonly List<ITeamState> _teams = new List<ITeamState>();
+        private readonly List<BattleTroopState> _troops = new List<BattleTroopState>();
+        private int _currentIndex;
+
+        public event Action<OnNewTurnPayload> OnNewTurn;
+        public event Action<OnDamagePayload> OnDamage;
+        public event Action<IBattleResult> OnBattleResult;
+
+        public bool IsBattleActive { get; private set; }
+        public int Round { get; private set; }
+        public ICommonBattleTeamFacade Teams => this;
+        public ICommonBattleTroopFacade Troops => this;
+
+        public ITeamState AttackingTeam { get; private set; }
+        public ITeamState DefendingTeam { get; private set; }
+        public IReadOnlyList<ITeamState> AllTeams => _teams;
+
+        ITeamState ICommonBattleTeamFacade.Current => Current?.TeamId is int id ? GetTeam(id) : null;
+        IReadOnlyList<ITeamState> ICommonBattleTeamFacade.All => _teams;
+        ITeamState ICommonBattleTeamFacade.Get(int teamId) => GetTeam(teamId);
+
+        public IBattleTroopState Current => _troops.Count == 0 ? null : _troops[_currentIndex];
+        public IReadOnlyList<IBattleTroopState> All => _troops;
+
+        private readonly Dictionary<int, int> _clientOfTeam = new Dictionary<int, int>();
+        private readonly HashSet<int> _localTeams = new HashSet<int>();
+        private readonly Dictionary<int, string> _teamNames = new Dictionary<int, string>();
+
+        public bool IsCurrentLocal => Current != null && _localTeams.Contains(Current.TeamId);
+        public int LocalTeamIdInControl => IsCurrentLocal ? Current.TeamId : _localTeams.Count > 0 ? _localTeams.First() : -1;
+        public bool GetIsLocal(int teamId) => _localTeams.Contains(teamId);
+        public int GetClientForTeam(int teamId) => _clientOfTeam.TryGetValue(teamId, out var client) ? client : -1;
+        public bool GetContainsClient(int teamId, int clientId) => GetClientForTeam(teamId) == clientId;
+        public string GetName(int teamId) => _teamNames.TryGetValue(teamId, out var name) ? name : string.Empty;
+
+        public void SetTeamName(int teamId, string name)
+        {
+            _teamNames[teamId] = name;
+        }
+
+        // Records which network client controls a team; teams of the local client count as local.
+        public void SetTeamClient(int teamId, int clientId, bool isLocal)
+        {
+            _clientOfTeam[teamId] = clientId;
+            if (isLocal)
+            {
+                _localTeams.Add(teamId);
+            }
+            else
+            {
+                _localTeams.Remove(teamId);
+            }
+        }
+
+        public void SetTeams(ITeamState attacker, ITeamState defender)
+        {
+            _teams.Clear();
+            AttackingTeam = attacker;
+            DefendingTeam = defender;
+            _teams.Add(attacker);
+            _teams.Add(defender);
+        }
+
+        public BattleTroopState AddTroop(int teamId, TroopReference reference, Vector2Int position, int size)
+        {
+            var troop = new BattleTroopState(_troops.Count, teamId, reference, position, size);
+            _troops.Add(troop);
+            return troop;
+        }
+
+        public void Begin()
+        {
+            IsBattleActive = true;
+            Round = 1;
+            _currentIndex = 0;
+            RaiseNewTurn();
+        }
+
+        public ITeamState GetTeam(int teamId)
+        {
+            return _teams.FirstOrDefault(t => t != null && t.Id == teamId);
+        }
+
+        public IBattleTroopState Get(int troopId)
+        {
+            return _troops.FirstOrDefault(t => t.Id == troopId);
+        }
+
+        public IBattleTroopState GetAtPoint(Vector2Int point)
+        {
+            return _troops.FirstOrDefault(t => t.GetIsAlive() && t.Position == point);
+        }
+
+        public IEnumerable<IBattleTroopState> GetAliveTroopsForTeam(int teamId)
+        {
+            return _troops.Where(t => t.TeamId == teamId && t.GetIsAlive());
+        }
+
+        public IEnumerable<IBattleTroopState> GetAllAlliesOf(int teamId) => GetAliveTroopsForTeam(teamId);
+        public IEnumerable<IBattleTroopState> GetAllEnemiesOf(int teamId) => _troops.Where(t => t.TeamId != teamId && t.GetIsAlive());
+        public IEnumerable<IBattleTroopState> GetAllRangedAlliesOf(int teamId) => GetAllAlliesOf(teamId).Where(t => t.GetIsRanged());
+        public IEnumerable<IBattleTroopState> GetAllRangedEnemiesOf(int teamId) => GetAllEnemiesOf(teamId).Where(t => t.GetIsRanged());
+
+        public IEnumerable<IBattleTroopState> GetAllWithBacteriaType<TBacteria>(TBacteria bacteriaType)
+        {
+            return _troops.Where(t => t.GetIsAlive() && t.Bacterias.Contains(bacteriaType));
+        }
+
+        public string GetName(int troopId, int size)
+        {
+            var troop = Get(troopId);
+            return troop == null ? string.Empty : $"{size} {troop.Reference}";
+        }
+
+        // Moves a troop to a free tile and spends one move.
+        public bool Move(int troopId, Vector2Int destination)
+        {
+            var troop = _troops.FirstOrDefault(t => t.Id == troopId);
+            if (troop == null || !troop.GetIsAlive() || GetAtPoint(destination) != null)
+            {
+                return false;
+            }
+            troop.Position = destination;
+            troop.MovesLeft = Math.Max(0, troop.MovesLeft - 1);
+            return true;
+        }
+
+        // Removes units from the target: damage divided by the unit health, at least one unit per hit.
+        public DamageResult Attack(int attackerId, int targetId, int damage, AttackTrigger trigger, DamageType type)
+        {
+            var attacker = _troops.First(t => t.Id == attackerId);
+            var target = _troops.First(t => t.Id == targetId);
+            var health = Math.Max(1, target.Stats.MaxHealth.GetValue());
+            var kills = Math.Min(target.Stats.Size, Math.Max(1, damage / health));
+            target.Stats.Size -= kills;
+            attacker.AttacksMade++;
+            var result = new DamageResult { StateId = targetId, Damage = damage, Kills = kills, SizeAfter = target.Stats.Size, AttackTrigger = trigger, Type = type };
+            OnDamage?.Invoke(new OnDamagePayload { AttackerId = attackerId, Result = result, TargetIsMapEntity = false });
+            CheckForEnd();
+            return result;
+        }
+
+        // Passes the turn to the next living troop; after the last one a new round starts.
+        public void EndTurn()
+        {
+            if (!IsBattleActive || _troops.Count == 0)
+            {
+                return;
+            }
+            for (var step = 0; step < _troops.Count; step++)
+            {
+                _currentIndex++;
+                if (_currentIndex >= _troops.Count)
+                {
+                    _currentIndex = 0;
+                    Round++;
+                }
+                if (_troops[_currentIndex].GetIsAlive())
+                {
+                    break;
+                }
+            }
+            RaiseNewTurn();
+        }
+
+        private void RaiseNewTurn()
+        {
+            var troop = _troops.Count == 0 ? null : _troops[_currentIndex];
+            OnNewTurn?.Invoke(new OnNewTurnPayload { NewTroopId = troop?.Id ?? -1, NewTeamId = troop?.TeamId ?? -1, Round = Round });
+        }
+
+        private void CheckForEnd()
+        {
+            if (AttackingTeam == null || DefendingTeam == null)
+            {
+                return;
+            }
+            var attackerAlive = GetAliveTroopsForTeam(AttackingTeam.Id).Any();
+            var defenderAlive = GetAliveTroopsForTeam(DefendingTeam.Id).Any();
+            if (attackerAlive && defenderAlive)
+            {
+                return;
+            }
+            IsBattleActive = false;
+            var result = new BattleResult();
+            result.Statistics.Attacker.TeamId = AttackingTeam.Id;
+            result.Statistics.Defender.TeamId = DefendingTeam.Id;
+            result.Statistics.Attacker.Outcome = attackerAlive ? BattleOutcome.Win : defenderAlive ? BattleOutcome.Loss : BattleOutcome.Draw;
+            result.Statistics.Defender.Outcome = defenderAlive ? BattleOutcome.Win : attackerAlive ? BattleOutcome.Loss : BattleOutcome.Draw;
+            OnBattleResult?.Invoke(result);
+        }
+    }
+}
+
+namespace SongsOfConquest.Common.Battle.Facade
+{
+    public class OnNewTurnPayload
+    {
+        public int NewTroopId;
+        public int NewTeamId;
+        public int Round;
+    }
+
+    public class OnAttackPayload
+    {
+        public int AttackerId;
+        public int TargetId;
+    }
+
+    public class DamageResult
+    {
+        public int StateId;
+        public int Damage;
+        public int Kills;
+        public int SizeAfter;
+        public AttackTrigger AttackTrigger;
+        public DamageType Type;
+    }
+
+    public class OnDamagePayload
+    {
+        public int AttackerId;
+        public bool TargetIsMapEntity;
+        public DamageResult Result;
+    }
+
+    public class DamagePayload
+    {
+        public int DamagedTroopId;
+        public BattleOutcome BattleOutcome;
+    }
+
+    public class SpellTargetDefinition
+    {
+        public enum Type
+        {
+            Ground,
+            Troop,
+            MapEntity
+        }
+
+        public Type TargetType;
+        public int Id;
+    }
+
+    public class SpellCastResponse
+    {
+        public SpellTypes Identifier;
+        public int Tier;
+        public List<Vector2Int> TargetPoints = new List<Vector2Int>();
+        public List<SpellTargetDefinition> TargetsAffected = new List<SpellTargetDefinition>();
+    }
+
+    public class TroopAbilityTargeting
+    {
+        public int TroopId;
+    }
+
+    public class OnEssenceWalletChangedPayload
+    {
+        public int CommanderId;
+    }
+
+    public interface ICommonBattleTeamFacade
+    {
+        ITeamState AttackingTeam { get; }
+        ITeamState DefendingTeam { get; }
+        ITeamState Current { get; }
+        IReadOnlyList<ITeamState> All { get; }
+        ITeamState Get(int teamId);
+    }
+
+    public interface IClientBattleTeamFacade : ICommonBattleTeamFacade
+    {
+        bool IsCurrentLocal { get; }
+        int LocalTeamIdInControl { get; }
+        bool GetIsLocal(int teamId);
+        int GetClientForTeam(int teamId);
+        bool GetContainsClient(int teamId, int clientId);
+        string GetName(int teamId);
+    }
+
+    public interface ICommonBattleTroopFacade
+    {
+        IBattleTroopState Current { get; }
+        IReadOnlyList<IBattleTroopState> All { get; }
+        IBattleTroopState Get(int troopId);
+        IBattleTroopState GetAtPoint(Vector2Int point);
+        IEnumerable<IBattleTroopState> GetAliveTroopsForTeam(int teamId);
+        IEnumerable<IBattleTroopState> GetAllAlliesOf(int teamId);
+        IEnumerable<IBattleTroopState> GetAllEnemiesOf(int teamId);
+        IEnumerable<IBattleTroopState> GetAllRangedAlliesOf(int teamId);
+        IEnumerable<IBattleTroopState> GetAllRangedEnemiesOf(int teamId);
+    }
+
+    public interface IClientBattleTroopFacade : ICommonBattleTroopFacade
+    {
+        IEnumerable<IBattleTroopState> GetAllWithBacteriaType<TBacteria>(TBacteria bacteriaType);
+        string GetName(int troopId, int size);
+    }
+}
+
+namespace SongsOfConquest.Common.Battle.Simulation.Troop
+{
+}
+
+namespace SongsOfConquest.Common.Battle.Middlelayer.Settings
+{
+}
+
+namespace SongsOfConquest.Common.Battle.EntityData
+{
+}
+
+namespace SongsOfConquest.Common.Battle.Data
+{
+}
+
+namespace SongsOfConquest.Common.Battle.Constants
+{
+}
+
+namespace SongsOfConquest.Common.Battle.Ability
+{
+}
+
+namespace SongsOfConquest.Common.Battle.TileEffects
+{
+}
+
+namespace SongsOfConquest.Client.Battle.Facade
+{
+}
+
+namespace SongsOfConquest.Client.Battle.Data
+{
+}

@@ -1,0 +1,503 @@
+// Stand-in for the game's adventure-map entity components: component interfaces, component blueprints and their overridable data.
+using System;
+using System.Collections.Generic;
+using SongsOfConquest.Client.MapEntities;
+using SongsOfConquest.Common.Bacterias;
+using SongsOfConquest.Common.Economy;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Common.GameActions;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Entities.Adventure
+{
+    public enum MapEntityCategory
+    {
+        Building,
+        AreaExpert,
+        Town,
+        Castle,
+        City,
+        CampaignCity,
+        Settlement,
+        Unique,
+        BuildSite,
+        BuildingSite,
+        ConstructionSiteKind,
+        Control,
+        Residential,
+        Watchtower,
+        Camps,
+        Commander,
+        Garrisonable,
+    }
+
+    public enum BattleSide
+    {
+        Attacker,
+        Defender,
+        CommanderOne,
+        CommanderTwo,
+    }
+
+    public enum StoryActorType
+    {
+        Wielder,
+        Troop,
+        Prisoner,
+    }
+
+    // Used as an index into the prisoner prefabs.
+    public enum StoryActorPrisonerType
+    {
+    }
+
+    public enum StartingTeamType
+    {
+    }
+
+    public static class MapEntityCategoryExtensions
+    {
+        public static bool IsTownOrSettlement(this MapEntityCategory category)
+        {
+            return category == MapEntityCategory.Town || category == MapEntityCategory.Castle || category == MapEntityCategory.City
+                || category == MapEntityCategory.CampaignCity || category == MapEntityCategory.Settlement;
+        }
+    }
+
+    public static class StartingTeamTypeExtensions
+    {
+        public static int GetTeamId(this StartingTeamType team)
+        {
+            return (int)team;
+        }
+    }
+
+    [Serializable]
+    public class StartingTeamInfo
+    {
+        public StartingTeamType Team;
+    }
+
+    public enum ArtworkDirection
+    {
+        Left,
+    }
+
+    public enum CameraFocusPointType
+    {
+    }
+
+    public enum TroopSpawnPointType
+    {
+        Normal,
+        Tower,
+    }
+
+    public enum XpSource
+    {
+        Unknown,
+        Tutoring,
+    }
+
+    public enum MagicGateStatus
+    {
+        Locked,
+        Discovered,
+    }
+
+    public enum MarketplaceType
+    {
+        Market,
+    }
+
+    // One side of a deployment: the team and the troops it brings.
+    public class DeploymentTeam
+    {
+        public int Id;
+        public int FactionIndex;
+        public int ColorIndex;
+        public Color Color;
+        public ScoutingDetailLevel ScoutingDetail;
+        public ICommonTroopState[] Troops = new ICommonTroopState[0];
+    }
+
+    // An entity's place in a saved map: its position and blueprint.
+    [Serializable]
+    public struct MapEntityFormat
+    {
+        public byte X;
+        public byte Y;
+        public int BlueprintId;
+
+        public MapEntityFormat(byte x, byte y, int blueprintId)
+        {
+            X = x;
+            Y = y;
+            BlueprintId = blueprintId;
+        }
+
+        public void PopulateOverridableData(IObjectSerializer serializer, object data)
+        {
+            serializer.Populate(this, data);
+        }
+    }
+
+    public interface IRecruitmentPoolComponent
+    {
+        IMapEntity MapEntity { get; }
+        bool IsNeutral { get; }
+        float UnitCostMultiplier { get; }
+        TroopReference[] AllEntries { get; }
+        TroopUpgradeType GetTroopUpgradeType(int factionIndex, int unitIndex);
+        bool GetIsProducing(TroopReference troop);
+        int GetAvailableTroops(TroopReference troop);
+        int GetAvailableTroops(int factionIndex, int unitIndex, TroopUpgradeType upgradeType);
+    }
+
+    public interface ITownRecruitmentPoolComponent : IRecruitmentPoolComponent
+    {
+        TroopReference[] AllIncomes { get; }
+    }
+
+    public interface IRallyPointRecruitmentPoolComponent : IRecruitmentPoolComponent
+    {
+        event Action<ITownRecruitmentPoolComponent> OnSelectedTownUpdated;
+        void SetTownSelection(ITownRecruitmentPoolComponent town);
+    }
+
+    public interface IClaimableComponent
+    {
+        MapEntityClaimState Status { get; }
+        int ClaimedTeamId { get; }
+        int TeamId { get; }
+        int OriginalOwnerTeamId { get; }
+        int RoundWhenStatusChanged { get; }
+        string SoundKey { get; }
+        StartingTeamInfo StartingTeamInfo { get; }
+        bool IsClaimedFromStart { get; }
+        event Action<int> OnClaimedTeamSet;
+        void SetClaimedTeam(int teamId);
+        void SetOriginalOwnerTeamId(int teamId);
+        void SetIntendedOwnerTeamId(int teamId);
+        Income GetIncomeReward(int factionIndex, int level);
+        BacteriaDefinitionReference GetBacteriaReward(int factionIndex, int level);
+    }
+
+    public interface ITroopStorageComponent
+    {
+        bool HasStoredTroops { get; }
+        int MaxSlots { get; }
+        int UnlockedSlots { get; }
+        event Action<int> OnTroopAdded;
+        event Action<int> OnTroopRemoved;
+    }
+
+    public interface ICommanderStorageComponent
+    {
+        bool HasStoredCommander { get; }
+        event Action<int> OnCommanderChange;
+    }
+
+    public interface IStoryActorComponent
+    {
+        StoryActorType Type { get; }
+        CommanderReference Wielder { get; }
+        TroopReference Troop { get; }
+        StoryActorPrisonerType PrisonerType { get; }
+        StartingTeamType Team { get; }
+        ArtworkDirection ArtworkDirection { get; }
+        AdventureSpecialEffectType EffectShow { get; }
+        AdventureSpecialEffectType EffectHide { get; }
+        Action<AdventureSpecialEffectType> OnVisibleChanged { get; set; }
+        bool GetIsVisible();
+    }
+
+    public interface ITeamComponent
+    {
+        int TeamId { get; }
+    }
+
+    public interface IMarketplaceComponent
+    {
+        int GetTeamCount();
+    }
+
+    public interface IAmbientAudioComponent
+    {
+        string AudioKey { get; }
+        event Action OnAudioKeyChanged;
+    }
+
+    public interface IIsBuildSiteComponent
+    {
+        int Size { get; }
+        bool IsCurrentlyConstructing { get; }
+        bool IsHidden { get; }
+        ushort EntityBeingConstructed { get; }
+        bool IsActive();
+    }
+
+    public class TroopIncome
+    {
+        public TroopReference Reference;
+    }
+
+    public class Income
+    {
+        public Resource[] Resources = new Resource[0];
+        public TroopIncome[] Troops = new TroopIncome[0];
+    }
+
+    public interface IIncomeGeneratorComponent
+    {
+        Income GetCurrentIncome();
+    }
+
+    public interface IGarrisonComponent
+    {
+    }
+
+    public interface ITroopDwellingComponent
+    {
+        bool IsPillaged { get; }
+        bool HasResearchOverride { get; }
+    }
+
+    public interface IArtifactMarketComponent
+    {
+        IEnumerable<int> ArtifactsForSale { get; }
+    }
+
+    public interface IIsBrokenComponent
+    {
+        bool IsBroken { get; }
+        Action OnChanged { get; set; }
+    }
+
+    public interface IGhostComponentOverridableData
+    {
+        bool DestroyInstantly { get; }
+        void Create(Zenject.DiContainer context, Vector2Int position, object entityData);
+    }
+
+    // A building a town starts with on one of its build sites.
+    [Serializable]
+    public class BuildSiteReference
+    {
+        public int Building = -1;
+        public int Size;
+        public bool Upgraded;
+
+        public bool IsEmpty => Building < 0;
+    }
+
+    public interface IHasBuildSitesComponent
+    {
+        List<BuildSiteReference> InitialBuildings { get; }
+    }
+
+    public interface IRandomArtifactPickupComponent
+    {
+        SongsOfConquest.Common.Artifacts.ArtifactTier Tier { get; }
+        SongsOfConquest.Common.Artifacts.ArtifactCategory Category { get; }
+        void SetArtifact(ArtifactTypes artifact);
+    }
+
+    public interface IBeaconComponent
+    {
+        bool AllowTeleportation { get; }
+        Vector2Int[] GetTargetPositions(int teamId);
+    }
+
+    public interface IMagicGateCommonComponent
+    {
+        MagicGateStatus GetStatus();
+    }
+
+    public interface IFactionComponent
+    {
+        FactionDefinition Faction { get; }
+    }
+
+    public interface ITownWallGateComponent
+    {
+    }
+
+    public interface IInteractableComponent
+    {
+        bool IsEnabled { get; }
+    }
+
+    public interface ITeleportComponent
+    {
+    }
+
+    // One wall piece of a town's walls.
+    public class WallEntity
+    {
+        public int OwningTeamId;
+        public int ParentEntityId;
+        public Vector2Int Position;
+        public ushort BlueprintId;
+        public bool RequireWalkableTerrain;
+        public int StartingLevel = -1;
+    }
+
+    public interface IWallsComponent
+    {
+        int Level { get; }
+        IEnumerable<WallEntity> GetWallEntities();
+    }
+
+    public interface IIsChildComponent
+    {
+        int ParentEntityId { get; }
+    }
+
+    public interface IConvertTownTable
+    {
+        IEnumerable<MapEntityType> GetLargeResearchBuildings(int factionIndex);
+    }
+
+    // The large research buildings of each faction, set by whoever fills the table.
+    public class ConvertTownTable : IConvertTownTable
+    {
+        public Dictionary<int, List<MapEntityType>> LargeResearchBuildings { get; } = new Dictionary<int, List<MapEntityType>>();
+
+        public IEnumerable<MapEntityType> GetLargeResearchBuildings(int factionIndex)
+        {
+            return LargeResearchBuildings.TryGetValue(factionIndex, out List<MapEntityType> buildings) ? buildings : new List<MapEntityType>();
+        }
+    }
+
+    public class IncomeGeneratorLevelDefinition
+    {
+        public int Level;
+        public Income Definition = new Income();
+    }
+
+    public abstract class ActionProvider
+    {
+    }
+
+    public class BuyResearchActionProvider : ActionProvider
+    {
+        public List<ResearchCategory> Categories = new List<ResearchCategory>();
+    }
+
+    [Serializable]
+    public class ActionProviderComponent
+    {
+        public List<ActionProvider> ActionProviders = new List<ActionProvider>();
+    }
+
+    [Serializable]
+    public class LevelComponent
+    {
+        public List<int> LevelUpgrades = new List<int>();
+    }
+
+    [Serializable]
+    public class LevelComponentOverridableData
+    {
+        public int Level = 1;
+    }
+
+    [Serializable]
+    public class IsBrokenComponent
+    {
+        public object CreateOverridableData()
+        {
+            return new IsBrokenComponentOverridableData();
+        }
+    }
+
+    [Serializable]
+    public class IsBrokenComponentOverridableData
+    {
+        public bool IsBroken;
+    }
+
+    [Serializable]
+    public class GarrisonComponent
+    {
+    }
+
+    [Serializable]
+    public class SelectableComponent
+    {
+        public string SelectSoundKey;
+        public string DeselectSoundKey;
+    }
+
+    [Serializable]
+    public class DwellingBasedOnFactionComponent
+    {
+    }
+
+    [Serializable]
+    public class DwellingBasedOnFactionComponentOverridableData
+    {
+        public bool HasResearch;
+    }
+
+    [Serializable]
+    public class StoryActorComponent
+    {
+        public object CreateOverridableData()
+        {
+            return new StoryActorComponentOverridableData();
+        }
+    }
+
+    [Serializable]
+    public class StoryActorComponentOverridableData
+    {
+        public string Name;
+        public StoryActorType Type;
+        public CommanderReference Wielder;
+        public TroopReference Troop;
+        public StoryActorPrisonerType PrisonerType;
+        public StartingTeamInfo Team = new StartingTeamInfo();
+        public ArtworkDirection ArtworkDirection;
+    }
+
+    [Serializable]
+    public class FactionComponent
+    {
+        public FactionDefinition Faction;
+    }
+
+    [Serializable]
+    public class IncomeGeneratorComponent
+    {
+        public List<IncomeGeneratorLevelDefinition> IncomePerLevel = new List<IncomeGeneratorLevelDefinition>();
+    }
+
+    [Serializable]
+    public class IsBuildingComponent
+    {
+        public int Size;
+    }
+
+    [Serializable]
+    public class InteractableComponentOverridableData
+    {
+        public Vector2Int[] LocalInteractionPoints = new Vector2Int[0];
+    }
+
+    [Serializable]
+    public class IsChildComponentOverridableData
+    {
+        public int ParentEntityId = -1;
+    }
+
+    [Serializable]
+    public class ClaimableComponentOverridableData
+    {
+        public int ClaimedTeamId = -1;
+        public int OriginalOwnerTeamId = -1;
+    }
+}

@@ -1,0 +1,424 @@
+// Stand-in for the game's lobby state: the teams a lobby sets up, the chosen map and rules, and the lobby facade whose commands change that state in memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fennelia.Networking;
+using Fennelia.Networking.Games;
+using Fennelia.Networking.Games.Teams;
+using Fennelia.Utilities;
+using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Economy;
+using SongsOfConquest.Common.Localization;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Common.Utilities;
+using SongsOfConquest.Server.Adventure.Map.Provider;
+
+namespace SongsOfConquest.Common.Lobby
+{
+    public enum LobbyStateType
+    {
+        BeforeLobbyMenu,
+        New,
+        Loaded,
+        Dormant,
+    }
+
+    public enum LobbyHandshakeState
+    {
+        WaitingForPlayer,
+        Done,
+        Disconnected,
+    }
+
+    public enum KickReason
+    {
+        Kicked,
+        Abandon,
+    }
+
+    // What a team starts with beyond the map: extra resources and its troop production rate.
+    [Serializable]
+    public class TeamPlayerSettings
+    {
+        public Resource[] StartingResources = Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Distinct().Select(x => new Resource(x, 0)).ToArray();
+        public float TroopProductionMultiple = 1f;
+        public AiDifficulty Difficulty;
+
+        // Difficulty settings do not carry per-team bonuses here, so only the difficulty is kept.
+        public void SetFromAiDifficulty(IAiAdventureDifficultySettings settings, AiDifficulty difficulty)
+        {
+            Difficulty = difficulty;
+        }
+    }
+
+    public interface ILobbyTeamState
+    {
+        int Id { get; }
+        bool IsAlive { get; }
+        bool IsReadyToStart { get; }
+        string StoredName { get; }
+        int FactionIndex { get; }
+        int Color { get; }
+        int PartnershipIndex { get; }
+        AiMode AiMode { get; set; }
+        AiDifficulty AiDifficulty { get; }
+        CommanderReference StartingCommander { get; set; }
+        TeamPlayerSettings PlayerSettings { get; set; }
+    }
+
+    // One team of the lobby: who plays it and how.
+    [Serializable]
+    public class LobbyTeamState : ILobbyTeamState
+    {
+        public int Id { get; set; }
+        public bool IsAlive { get; set; } = true;
+        public bool IsReadyToStart { get; set; }
+        public string StoredName { get; set; }
+        public int FactionIndex { get; set; }
+        public int Color { get; set; }
+        public int PartnershipIndex { get; set; } = -1;
+        public AiMode AiMode { get; set; }
+        public AiDifficulty AiDifficulty { get; set; }
+        public CommanderReference StartingCommander { get; set; } = CommanderReference.Random;
+        public TeamPlayerSettings PlayerSettings { get; set; } = new TeamPlayerSettings();
+    }
+
+    // Everything a lobby has decided: map, rules and teams.
+    [Serializable]
+    public class LobbyState
+    {
+        public LobbyStateType StateType = LobbyStateType.New;
+        public LobbyHandshakeState HandshakeState = LobbyHandshakeState.Done;
+        public MapProviderData CurrentMapProviderData;
+        public MapFormat.AdventureMapMetadata CurrentMap = new MapFormat.AdventureMapMetadata();
+        public MapSettings MapSettings = new MapSettings();
+        public List<MiniMapPreviewStartingLocation> StartingLocations = new List<MiniMapPreviewStartingLocation>();
+        public List<LobbyTeamState> Teams = new List<LobbyTeamState>();
+    }
+
+    public interface ILobbyState
+    {
+        IEnumerable<ILobbyTeamState> Teams { get; }
+    }
+
+    public class OnMapChangedPayload
+    {
+        public MapProviderData MapData;
+        public MapFormat.AdventureMapMetadata Metadata;
+    }
+
+    public class OnTeamUpdatedPayload
+    {
+        public int TeamId;
+    }
+
+    public class OnClientKickedPayload
+    {
+        public int ClientId;
+        public KickReason Reason;
+    }
+
+    // The lobby's commands: each changes the lobby state and raises its event.
+    public class LobbyCommands
+    {
+        private readonly LobbyFacade _facade;
+
+        public LobbyCommands(LobbyFacade facade)
+        {
+            _facade = facade;
+        }
+
+        public event Action<OnTeamUpdatedPayload> OnTeamUpdated;
+        public event Action<OnMapChangedPayload> OnMapChanged;
+        public event Action OnHandshakeStateChanged;
+        public event Action OnTeamNameChanged;
+        public event Action<MapSettings> OnMapSettingsChanged;
+        public event Action<ICommandResponse> OnCommand;
+        public event Action<OnClientKickedPayload> OnClientKicked;
+
+        public ValidationResult CanSetReady(int clientId, bool ready)
+        {
+            return _facade.GetForClient(clientId).Length > 0 ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+        }
+
+        public void SetReady(int clientId, bool ready)
+        {
+            foreach (LobbyTeamState team in _facade.State.Teams.Where(x => _facade.IsClientInTeam(x.Id, clientId)))
+            {
+                team.IsReadyToStart = ready;
+                RaiseTeamUpdated(team.Id);
+            }
+        }
+
+        public ValidationResult CanSetTeamName(int teamId, string name)
+        {
+            return _facade.Find(teamId) != null && !string.IsNullOrWhiteSpace(name) ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+        }
+
+        public void SetTeamName(int teamId, string name)
+        {
+            Change(teamId, x => x.StoredName = name);
+            OnTeamNameChanged?.Invoke();
+        }
+
+        public void SetTeamColor(int teamId, int color)
+        {
+            Change(teamId, x => x.Color = color);
+        }
+
+        public void SetFaction(int teamId, int factionIndex)
+        {
+            Change(teamId, x => x.FactionIndex = factionIndex);
+        }
+
+        public void SetStartingWielder(int teamId, CommanderReference wielder)
+        {
+            Change(teamId, x => x.StartingCommander = wielder);
+        }
+
+        public void SetPartnershipIndex(int teamId, int partnershipIndex)
+        {
+            Change(teamId, x => x.PartnershipIndex = partnershipIndex);
+        }
+
+        public void SetAiMode(int teamId, AiMode aiMode, AiDifficulty difficulty)
+        {
+            Change(teamId, x =>
+            {
+                x.AiMode = aiMode;
+                x.AiDifficulty = difficulty;
+            });
+        }
+
+        public void SetMapSettings(MapSettings settings)
+        {
+            _facade.State.MapSettings.CopyFrom(settings);
+            OnMapSettingsChanged?.Invoke(_facade.State.MapSettings);
+        }
+
+        // A new map: its teams replace the lobby's (one per team slot of the map).
+        public void SetNewMap(MapProviderData mapData, MapFormat.AdventureMapMetadata metadata, List<MiniMapPreviewStartingLocation> startingLocations, bool isServer)
+        {
+            LobbyState state = _facade.State;
+            state.CurrentMapProviderData = mapData;
+            state.CurrentMap = metadata;
+            state.StartingLocations = startingLocations ?? new List<MiniMapPreviewStartingLocation>();
+            state.Teams = Enumerable.Range(0, metadata.GetTotalPlayerCount()).Select(i => new LobbyTeamState { Id = i, Color = i }).ToList();
+            OnMapChanged?.Invoke(new OnMapChangedPayload { MapData = mapData, Metadata = metadata });
+        }
+
+        // Clients without a team are sent away.
+        public void PurgeUnassignedClients()
+        {
+            foreach (int clientId in _facade.GetAllClients().Where(x => _facade.GetForClient(x).Length == 0).ToList())
+            {
+                OnClientKicked?.Invoke(new OnClientKickedPayload { ClientId = clientId, Reason = KickReason.Kicked });
+            }
+        }
+
+        public void SetHandshakeState(LobbyHandshakeState handshakeState)
+        {
+            _facade.State.HandshakeState = handshakeState;
+            OnHandshakeStateChanged?.Invoke();
+        }
+
+        public void RaiseCommand(ICommandResponse response)
+        {
+            OnCommand?.Invoke(response);
+        }
+
+        private void Change(int teamId, Action<LobbyTeamState> change)
+        {
+            LobbyTeamState team = _facade.Find(teamId);
+            if (team == null)
+            {
+                return;
+            }
+            change(team);
+            RaiseTeamUpdated(teamId);
+        }
+
+        private void RaiseTeamUpdated(int teamId)
+        {
+            OnTeamUpdated?.Invoke(new OnTeamUpdatedPayload { TeamId = teamId });
+        }
+    }
+
+    public interface ICommonLobbyFacade
+    {
+        bool IsHosting { get; }
+        LobbyStateType StateType { get; }
+        MapSettings MapSettings { get; }
+        MapFormat.AdventureMapMetadata CurrentMap { get; }
+        IEnumerable<ILobbyTeamState> AllTeams { get; }
+        LobbyCommands Commands { get; }
+        IClientPlayerManager NetworkPlayerManager { get; }
+        int GetClientForTeam(int teamId);
+    }
+
+    public interface IClientLobbyFacade : ICommonLobbyFacade
+    {
+        int LocalClientId { get; }
+        int LocalTeamIdInControl { get; }
+        LobbyHandshakeState HandshakeState { get; }
+        MapProviderData CurrentMapProviderData { get; }
+        List<MiniMapPreviewStartingLocation> StartingLocations { get; }
+        IClientTeamManager NetworkTeamManager { get; }
+        ILobbyTeamState[] GetForClient(int clientId);
+        ILobbyTeamState GetTeamState(int teamId);
+        bool HasClient(int teamId);
+        bool IsClientInTeam(int teamId, int clientId);
+        Team GetNetworkTeam(int teamId);
+        string GetClientName(int clientId);
+        int[] GetAllClients();
+        int[] GetAllTeamColors();
+        void Deserialize(string json);
+    }
+
+    public interface IServerLobbyFacade : ICommonLobbyFacade
+    {
+        void Deserialize(string json);
+    }
+
+    // The lobby kept in memory; teams and clients come from the game's network teams and players.
+    public class LobbyFacade : IClientLobbyFacade, IServerLobbyFacade, ILobbyState
+    {
+        private readonly IGame _game;
+        private readonly IJsonSerializer _serializer;
+
+        public LobbyFacade(IGame game, IJsonSerializer serializer)
+        {
+            _game = game;
+            _serializer = serializer;
+            Commands = new LobbyCommands(this);
+        }
+
+        public LobbyState State { get; private set; } = new LobbyState();
+        public LobbyCommands Commands { get; }
+        public bool IsHosting => _game.isHosting;
+        public int LocalClientId => _game.client.ClientID;
+        public int LocalTeamIdInControl => GetForClient(LocalClientId).Select(x => x.Id).DefaultIfEmpty(-1).First();
+        public LobbyStateType StateType => State.StateType;
+        public LobbyHandshakeState HandshakeState => State.HandshakeState;
+        public MapSettings MapSettings => State.MapSettings;
+        public MapFormat.AdventureMapMetadata CurrentMap => State.CurrentMap;
+        public MapProviderData CurrentMapProviderData => State.CurrentMapProviderData;
+        public List<MiniMapPreviewStartingLocation> StartingLocations => State.StartingLocations;
+        public IEnumerable<ILobbyTeamState> AllTeams => State.Teams;
+        public IEnumerable<ILobbyTeamState> Teams => State.Teams;
+        public IClientTeamManager NetworkTeamManager => _game.client.Teams;
+        public IClientPlayerManager NetworkPlayerManager => _game.client.Players;
+
+        public LobbyTeamState Find(int teamId)
+        {
+            return State.Teams.FirstOrDefault(x => x.Id == teamId);
+        }
+
+        public ILobbyTeamState GetTeamState(int teamId)
+        {
+            return Find(teamId);
+        }
+
+        public Team GetNetworkTeam(int teamId)
+        {
+            return _game.client.Teams.All.FirstOrDefault(x => x.TeamID == teamId);
+        }
+
+        public ILobbyTeamState[] GetForClient(int clientId)
+        {
+            return State.Teams.Where(x => IsClientInTeam(x.Id, clientId)).Cast<ILobbyTeamState>().ToArray();
+        }
+
+        public int GetClientForTeam(int teamId)
+        {
+            return GetNetworkTeam(teamId)?.Client ?? -1;
+        }
+
+        public bool HasClient(int teamId)
+        {
+            return GetNetworkTeam(teamId)?.HasClient ?? false;
+        }
+
+        public bool IsClientInTeam(int teamId, int clientId)
+        {
+            return GetNetworkTeam(teamId)?.Clients.Contains(clientId) ?? false;
+        }
+
+        public string GetClientName(int clientId)
+        {
+            return _game.client.Players.All.FirstOrDefault(x => x.ClientID == clientId)?.Name;
+        }
+
+        public int[] GetAllClients()
+        {
+            return _game.client.Players.All.Select(x => x.ClientID).ToArray();
+        }
+
+        public int[] GetAllTeamColors()
+        {
+            return State.Teams.Select(x => x.Color).ToArray();
+        }
+
+        public void Deserialize(string json)
+        {
+            State = _serializer.FromJson<LobbyState>(json) ?? new LobbyState();
+        }
+    }
+
+    public interface ILobbyStateFactory
+    {
+        Async<LobbyState> Create(IGame game, MapProviderData mapData, Action<OnProgressPayload> onProgress);
+    }
+
+    // A new lobby for a map: its metadata, one team per team slot, default rules.
+    public class LobbyStateFactory : ILobbyStateFactory
+    {
+        public static bool DisableAsyncLoading;
+
+        private readonly IAdventureMapProvider _mapProvider;
+
+        public LobbyStateFactory(IAdventureMapProvider mapProvider)
+        {
+            _mapProvider = mapProvider;
+        }
+
+        public Async<LobbyState> Create(IGame game, MapProviderData mapData, Action<OnProgressPayload> onProgress)
+        {
+            if (mapData == null)
+            {
+                return Async.MakePrecompleted(new LobbyState());
+            }
+            var result = new Async<LobbyState>();
+            _mapProvider.GetLevelMetadata(mapData).FromUniTask().Wait(metadata =>
+            {
+                var state = new LobbyState { CurrentMapProviderData = mapData, CurrentMap = metadata ?? new MapFormat.AdventureMapMetadata() };
+                state.Teams = Enumerable.Range(0, state.CurrentMap.GetTotalPlayerCount()).Select(i => new LobbyTeamState { Id = i, Color = i }).ToList();
+                onProgress?.Invoke(new OnProgressPayload { ProgressPercent = 1f });
+                result.Complete(state);
+            });
+            return result;
+        }
+    }
+
+    public static class NameGenerator
+    {
+        // "Team" and the next free number.
+        public static string GetTeamName(ILocalizationHandler localization)
+        {
+            return localization.GetText("Lobby/DefaultTeamName");
+        }
+
+        // A player name not yet used: the default name, numbered when taken.
+        public static string GetPlayerName(ILocalizationHandler localization, IEnumerable<string> usedNames)
+        {
+            string baseName = localization.GetText("Lobby/DefaultPlayerName");
+            HashSet<string> used = new HashSet<string>(usedNames ?? Enumerable.Empty<string>());
+            string name = baseName;
+            for (int i = 2; used.Contains(name); i++)
+            {
+                name = baseName + " " + i;
+            }
+            return name;
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for the adventure commands whose parts the client reads: trigger sources, fight-or-flight choices and magic gate notices.
+using Fennelia.Networking;
+using Fennelia.Networking.Commands;
+using SongsOfConquest.Common.Entities.Adventure;
+
+namespace SongsOfConquest.Common.Gamestate.Facade
+{
+    public static class TriggerExecutedCommand
+    {
+        public enum TriggerSource
+        {
+            SelfTriggered,
+            Encounter,
+            EncounterOnTriggerUse,
+            CommanderInteraction,
+            CommanderDefeated,
+            CollectionMapEntity,
+            ClaimMapEntity,
+            DestroyMapEntity,
+            ExploreMapEntity
+        }
+    }
+
+    public static class AttackCommanderCommand
+    {
+        public enum FightOrFlightHandling
+        {
+            Ask,
+            Fight,
+            Flight
+        }
+    }
+
+    public class MagicGateNotificationCommand : ICommandContainer
+    {
+        public class Response : IDebuggableCommandResponse
+        {
+            public int CommanderId;
+            public int MapEntityId;
+            public MagicGateStatus Status;
+
+            public string GetDebugInfo() => $"Commander {CommanderId} at magic gate {MapEntityId}: {Status}";
+        }
+    }
+}

@@ -1,0 +1,73 @@
+// Stand-in for the game state's enumerations: the modes, turn styles and kinds the adventure state is described with.
+namespace SongsOfConquest.Common.Gamestate
+{
+    public enum AdventureGameMode
+    {
+        SinglePlayer,
+        Single,
+        Local,
+        LocalMultiplayer,
+        HotSeat,
+        Hotseat,
+        Multiplayer,
+        NetworkHost,
+        NetworkClient,
+        Online,
+        OnlineMultiplayer,
+        Campaign,
+        MultiplayerCampaign,
+        Quickplay,
+        SoloSkirmish,
+        ForgedBattle,
+        Competitive,
+        Coop,
+        Party,
+        Adversarial,
+        TeamsAdvanced,
+        PvE_Simultaneous_Human,
+        PvE_Turnbased_Human,
+        DisconnectHostMigration
+    }
+
+    public enum TurnStyle
+    {
+        Standard,
+        Sequential,
+        Turn_Based,
+        Simultaneous,
+        SimultaneousPerFaction,
+        BySimultaneousRoundOrder,
+        SOCStyleA
+    }
+
+    public enum EssenceType
+    {
+        Arcana,
+        Chaos,
+        Creation,
+        Destruction,
+        Order,
+        Earth,
+        Fire,
+        Water,
+        Wind,
+        Shadow,
+        Growth,
+        Happiness,
+        Power,
+        Speed,
+        Wealth,
+        Ancient,
+        Bilge,
+        Mod,
+        Quantum,
+        Regular,
+        Unknown
+    }
+
+    public enum ClientSyncStateType
+    {
+        Default,
+        InSync
+    }
+}

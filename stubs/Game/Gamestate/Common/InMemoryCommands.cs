@@ -1,0 +1,859 @@
+// Stand-in for the adventure command channel: every command is recorded, changes the in-memory state where its name says so and raises the matching events.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fennelia.Networking;
+using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Adventure.UpdateMapSettingsCommand;
+using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate.Global;
+using SongsOfConquest.Common.Lobby;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Common.Skills;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Gamestate.Facade
+{
+    public class InMemoryAdventureCommands : IAdventureCommands
+    {
+        private readonly InMemoryAdventureFacade _facade;
+
+        public InMemoryAdventureCommands(InMemoryAdventureFacade facade)
+        {
+            _facade = facade;
+        }
+
+        private AdventureState State => _facade.State;
+
+        // Every command sent, in order, as "Name(arguments)".
+        public List<string> SentCommands { get; } = new List<string>();
+
+        // The troop placements each commander was made ready for battle with.
+        public Dictionary<int, BattleTroopPlacementDefinition[]> BattlePlacements { get; } = new Dictionary<int, BattleTroopPlacementDefinition[]>();
+
+        public event Action<int, bool> OnArtifactChanged;
+        public event Action<ArtifactMarketUpdatedPayoad> OnArtifactMarketUpdated;
+        public event Action<OnAttackCancelledPayload> OnAttackCancelled;
+        public event Action OnBattleInitiated;
+        public event Action<IBattleResult> OnBattleResult;
+        public event Action<OnBuildingPillagedPayload> OnBuildingPillaged;
+        public event Action<ClientDisconnectedPayload> OnClientDisconnected;
+        public event Action<OnClientSyncStateChangedPayload> OnClientSyncStateChanged;
+        public event Action<ICommandResponse> OnCommand;
+        public event Action<ICommanderState> OnCommanderAdded;
+        public event Action<ICommanderState, ICommanderState, MapFormat, int[], int[]> OnCommanderAttackInitiated;
+        public event Action<int, int> OnCommanderEjectedFromBuilding;
+        public event Action<CommanderGainedXpPayload> OnCommanderGainedXP;
+        public event Action<ICommanderState> OnCommanderInternalStateChanged;
+        public event Action<OnCommanderMovedPayload> OnCommanderMoved;
+        public event Action<ICommanderState> OnCommanderMovementDecreased;
+        public event Action<OnCommanderRemovedPayload> OnCommanderRemoved;
+        public event Action<int> OnCommanderRevived;
+        public event Action<ICommanderState, SkillReference> OnCommanderSkillAdded;
+        public event Action<ICommanderState, List<SkillReference>> OnCommanderSkillSelection;
+        public event Action<int> OnCommanderStatisticsChanged;
+        public event Action<int, int> OnCommanderStoredInBuilding;
+        public event Action<OnConstructionCompletedPayload> OnConstructionCompleted;
+        public event Action<OnDisconnectedTeamDecisionMadePayload> OnDisconnectedTeamDecisionMade;
+        public event Action OnFadeToBlack;
+        public event Action<OnHostMigratedPayload> OnHostMigrated;
+        public event Action<HostileFledPayload> OnHostileFled;
+        public event Action<OnHostileOffersToJoinPayload> OnHostileOffersToJoin;
+        public event Action<(int commanderId, int nodeId)> OnInteractionResult;
+        public event Action<OnMapEntityClaimedPayload> OnMapEntityClaimed;
+        public event Action<int> OnMapEntityCreated;
+        public event Action<OnMapEntityDestroyedPayload> OnMapEntityDestroyed;
+        public event Action<int> OnMapEntityDisabled;
+        public event Action<int, MapEntityClaimState> OnMapEntitySiegeStateChanged;
+        public event Action<MagicGateNotificationCommand.Response> OnMagicGateStatusChanged;
+        public event Action OnMapSettingsUpdated;
+        public event Action<OnNewRoundPayload> OnNewRound;
+        public event Action<OnNewTurnPayload> OnNewTurn;
+        public event Action<RandomEventResult> OnRandomEvent;
+        public event Action OnRecruitmentPoolUpdated;
+        public event Action<OnResearchPurchasedPayload> OnResearchPurchased;
+        public event Action<int, bool> OnResearchStateChanged;
+        public event Action<ResourceUpdatedPayload> OnResourceUpdated;
+        public event Action<OnRoundDataUpdated> OnRoundDataUpdated;
+        public event Action<int> OnTeamKilled;
+        public event Action<OnTeamLostPayload> OnTeamLost;
+        public event Action<int> OnTeamStatisticsChanged;
+        public event Action<OnTriggerPayload> OnTrigger;
+        public event Action OnTriggerSeriesCompleted;
+        public event Action<OnTroopsUpdatedPayload> OnTroopsUpdated;
+        public event Action<OnTurnQueueUpdatedPayload> OnTurnQueueUpdated;
+        public event Action OnTurnStyleUpdated;
+        public event Action<AdventureGameResult> OnWinConditionComplete;
+        public Action<OnSyncAdventureStateCompletePayload> OnSyncAdventureStateComplete { get; set; }
+
+        public void Record(string name, params object[] arguments)
+        {
+            SentCommands.Add($"{name}({string.Join(", ", arguments)})");
+        }
+
+        // Turns and rounds.
+
+        public void StartGame()
+        {
+            Record(nameof(StartGame));
+            _facade.IsGameStarted = true;
+            if (State.Round.Turns.Count == 0)
+            {
+                State.Round = _facade.CreateRoundData(State.TurnStyle);
+            }
+            RefillMoves();
+            OnNewRound?.Invoke(new OnNewRoundPayload { RoundNumber = State.Round.RoundNumber });
+            OnNewTurn?.Invoke(new OnNewTurnPayload { NewTurn = State.Round.CurrentTurn, RoundNumber = State.Round.RoundNumber });
+        }
+
+        public bool CanSetReadyToEndTurn(int teamId, bool isReady)
+        {
+            var turnData = State.Round.CurrentTurn.Teams.FirstOrDefault(t => t.TeamId == teamId);
+            return turnData != null && turnData.IsAlive && !turnData.IsCurrentlyInBattle && turnData.IsReadyToEndTurn != isReady;
+        }
+
+        // Marks the team (not) ready; once every team of the current turn is ready the queue moves on.
+        public void SetReadyToEndTurn(int teamId, bool isReady)
+        {
+            Record(nameof(SetReadyToEndTurn), teamId, isReady);
+            var turnData = State.Round.CurrentTurn.Teams.FirstOrDefault(t => t.TeamId == teamId);
+            if (turnData == null)
+            {
+                return;
+            }
+            turnData.IsReadyToEndTurn = isReady;
+            RaiseRoundDataUpdated(teamId, isReady ? UpdateRoundDataAction.SetToReadyToEndTurn : UpdateRoundDataAction.SetToNotReadyToEndTurn);
+            if (State.Round.CurrentTurn.Teams.Where(t => t.IsAlive).All(t => t.IsReadyToEndTurn))
+            {
+                AdvanceTurn();
+            }
+        }
+
+        private void AdvanceTurn()
+        {
+            var oldRound = Snapshot(State.Round);
+            var round = State.Round;
+            round.CurrentTurnIndex++;
+            bool newRound = round.CurrentTurnIndex >= round.Turns.Count;
+            if (newRound)
+            {
+                round.RoundNumber++;
+                round.CurrentTurnIndex = 0;
+                foreach (var teamData in round.Turns.SelectMany(t => t.Teams))
+                {
+                    teamData.IsReadyToEndTurn = false;
+                    teamData.IsAlive = _facade.TeamsState.Find(teamData.TeamId)?.IsAlive ?? false;
+                }
+                RefillMoves();
+            }
+            OnTurnQueueUpdated?.Invoke(new OnTurnQueueUpdatedPayload { OldRound = oldRound, NewRound = round });
+            if (newRound)
+            {
+                OnNewRound?.Invoke(new OnNewRoundPayload { RoundNumber = round.RoundNumber });
+            }
+            OnNewTurn?.Invoke(new OnNewTurnPayload { NewTurn = round.CurrentTurn, RoundNumber = round.RoundNumber });
+        }
+
+        private void RefillMoves()
+        {
+            foreach (var commander in State.Commanders.Where(c => c.IsAlive))
+            {
+                commander.MovesLeft = commander.StatsState.Movement.GetValue();
+            }
+        }
+
+        private static AdventureRoundData Snapshot(AdventureRoundData round)
+        {
+            var copy = new AdventureRoundData { RoundNumber = round.RoundNumber, TurnStyle = round.TurnStyle, CurrentTurnIndex = round.CurrentTurnIndex };
+            foreach (var turn in round.Turns)
+            {
+                var turnCopy = new AdventureTurnData();
+                turnCopy.Teams.AddRange(turn.Teams.Select(t => new AdventureTurnTeamData { TeamId = t.TeamId, IsAlive = t.IsAlive, IsReadyToEndTurn = t.IsReadyToEndTurn, IsCurrentlyInBattle = t.IsCurrentlyInBattle }));
+                copy.Turns.Add(turnCopy);
+            }
+            return copy;
+        }
+
+        private void RaiseRoundDataUpdated(int teamId, UpdateRoundDataAction action)
+        {
+            OnRoundDataUpdated?.Invoke(new OnRoundDataUpdated { Mappings = new[] { new UpdateRoundDataMapping { TeamId = teamId, RoundDataAction = action } } });
+        }
+
+        public void SetTurnStyle(TurnStyle turnStyle)
+        {
+            Record(nameof(SetTurnStyle), turnStyle);
+            var oldRound = Snapshot(State.Round);
+            var round = _facade.CreateRoundData(turnStyle);
+            State.Round = round;
+            OnTurnStyleUpdated?.Invoke();
+            OnTurnQueueUpdated?.Invoke(new OnTurnQueueUpdatedPayload { OldRound = oldRound, NewRound = round });
+        }
+
+        public void SetMapSettings(MapSettings mapSettings)
+        {
+            Record(nameof(SetMapSettings));
+            _facade.MapSettings = mapSettings;
+            OnMapSettingsUpdated?.Invoke();
+        }
+
+        public void ToggleHumanFightForHostile(ChangeType changeType)
+        {
+            Record(nameof(ToggleHumanFightForHostile), changeType);
+            if (_facade.MapSettings != null)
+            {
+                _facade.MapSettings.HumansFightForHostiles = !_facade.MapSettings.HumansFightForHostiles;
+            }
+            OnMapSettingsUpdated?.Invoke();
+        }
+
+        public void MakeDisconnectedTeamDecision(int teamId, DisconnectedTeamDecisionType decision)
+        {
+            Record(nameof(MakeDisconnectedTeamDecision), teamId, decision);
+            var team = _facade.TeamsState.Find(teamId);
+            if (team != null)
+            {
+                if (decision == DisconnectedTeamDecisionType.KillTeam)
+                {
+                    KillTeam(team);
+                }
+                else
+                {
+                    team.AiMode = AiMode.ComputerPlayer;
+                }
+            }
+            OnDisconnectedTeamDecisionMade?.Invoke(new OnDisconnectedTeamDecisionMadePayload { TeamId = teamId, Decision = decision });
+        }
+
+        private void KillTeam(TeamState team)
+        {
+            team.IsAlive = false;
+            foreach (var teamData in State.Round.Turns.SelectMany(t => t.Teams).Where(t => t.TeamId == team.Id))
+            {
+                teamData.IsAlive = false;
+            }
+            OnTeamKilled?.Invoke(team.Id);
+            OnTeamLost?.Invoke(new OnTeamLostPayload { TeamId = team.Id, LoseConditionText = string.Empty, CustomText = string.Empty });
+        }
+
+        // Troops.
+
+        private void RaiseTroopsUpdated(int parentId, TroopParentType parentType)
+        {
+            OnTroopsUpdated?.Invoke(new OnTroopsUpdatedPayload { ParentId = parentId, ParentType = parentType });
+        }
+
+        public bool CanMassMoveTroops(TroopParentType sourceType, int sourceId, TroopParentType destinationType, int destinationId)
+        {
+            var moving = _facade.TroopsState.GetChildren(sourceId, sourceType).Select(t => new TroopReference(t.Reference, t.Stats.Size)).ToArray();
+            return moving.Length > 0 && _facade.TroopsState.GetShallowTroopInventory(destinationId, destinationType, moving).HasRoom;
+        }
+
+        public void MassMoveTroops(TroopParentType sourceType, int sourceId, TroopParentType destinationType, int destinationId)
+        {
+            Record(nameof(MassMoveTroops), sourceType, sourceId, destinationType, destinationId);
+            foreach (var troop in _facade.TroopsState.GetChildren(sourceId, sourceType).ToList())
+            {
+                MoveTroop(troop, destinationId, destinationType);
+            }
+            RaiseTroopsUpdated(sourceId, sourceType);
+            RaiseTroopsUpdated(destinationId, destinationType);
+        }
+
+        // Moves a stack under another parent, merging it into a stack of the same kind there if there is one.
+        private void MoveTroop(TroopState troop, int parentId, TroopParentType parentType)
+        {
+            var same = _facade.TroopsState.GetChildren(parentId, parentType).FirstOrDefault(t => t.Reference.IsSameKind(troop.Reference));
+            if (same != null)
+            {
+                same.Stats.Size += troop.Stats.Size;
+                State.Troops.Remove(troop);
+                return;
+            }
+            troop.FormationIndex = _facade.GetFirstEmptyFormationIndex(parentId, parentType);
+            troop.ParentId = parentId;
+            troop.ParentType = parentType;
+            troop.TeamId = _facade.GetOwningTeam(parentId, parentType);
+        }
+
+        public void SplitTroop(int troopId, int amount, int formationIndex, int parentId, TroopParentType parentType)
+        {
+            Record(nameof(SplitTroop), troopId, amount, formationIndex, parentId, parentType);
+            var troop = _facade.TroopsState.Find(troopId);
+            if (troop == null || amount <= 0 || amount >= troop.Stats.Size)
+            {
+                return;
+            }
+            troop.Stats.Size -= amount;
+            _facade.TroopsState.Create(troop.Reference, amount, parentId, parentType, formationIndex);
+            RaiseTroopsUpdated(troop.ParentId, troop.ParentType);
+            RaiseTroopsUpdated(parentId, parentType);
+        }
+
+        public void SwapTroopPlace(int troopId, int formationIndex, int parentId, TroopParentType parentType, int otherTroopId, int otherFormationIndex, int otherParentId, TroopParentType otherParentType)
+        {
+            Record(nameof(SwapTroopPlace), troopId, formationIndex, parentId, parentType, otherTroopId, otherFormationIndex, otherParentId, otherParentType);
+            var troop = _facade.TroopsState.Find(troopId);
+            var other = _facade.TroopsState.Find(otherTroopId);
+            if (troop != null)
+            {
+                troop.ParentId = otherParentId;
+                troop.ParentType = otherParentType;
+                troop.FormationIndex = otherFormationIndex;
+                troop.TeamId = _facade.GetOwningTeam(otherParentId, otherParentType);
+            }
+            if (other != null)
+            {
+                other.ParentId = parentId;
+                other.ParentType = parentType;
+                other.FormationIndex = formationIndex;
+                other.TeamId = _facade.GetOwningTeam(parentId, parentType);
+            }
+            RaiseTroopsUpdated(parentId, parentType);
+            RaiseTroopsUpdated(otherParentId, otherParentType);
+        }
+
+        public void SwapTroops(int commanderId, int otherCommanderId)
+        {
+            Record(nameof(SwapTroops), commanderId, otherCommanderId);
+            var first = _facade.TroopsState.GetChildren(commanderId, TroopParentType.Commander).ToList();
+            var second = _facade.TroopsState.GetChildren(otherCommanderId, TroopParentType.Commander).ToList();
+            foreach (var troop in first)
+            {
+                troop.ParentId = otherCommanderId;
+                troop.TeamId = _facade.GetOwningTeam(otherCommanderId, TroopParentType.Commander);
+            }
+            foreach (var troop in second)
+            {
+                troop.ParentId = commanderId;
+                troop.TeamId = _facade.GetOwningTeam(commanderId, TroopParentType.Commander);
+            }
+            RaiseTroopsUpdated(commanderId, TroopParentType.Commander);
+            RaiseTroopsUpdated(otherCommanderId, TroopParentType.Commander);
+        }
+
+        public void AutoMergeTroops(int parentId, TroopParentType parentType)
+        {
+            Record(nameof(AutoMergeTroops), parentId, parentType);
+            var troops = _facade.TroopsState.GetChildren(parentId, parentType).ToList();
+            foreach (var troop in troops)
+            {
+                if (!State.Troops.Contains(troop))
+                {
+                    continue;
+                }
+                foreach (var other in troops.Where(t => t != troop && State.Troops.Contains(t) && t.Reference.IsSameKind(troop.Reference)).ToList())
+                {
+                    int max = troop.Stats.MaxTroopSize.GetValue();
+                    int room = max > 0 ? max - troop.Stats.Size : other.Stats.Size;
+                    int moved = Math.Min(room, other.Stats.Size);
+                    troop.Stats.Size += moved;
+                    other.Stats.Size -= moved;
+                    if (other.Stats.Size <= 0)
+                    {
+                        State.Troops.Remove(other);
+                    }
+                }
+            }
+            RaiseTroopsUpdated(parentId, parentType);
+        }
+
+        public void RemoveTroop(int troopId)
+        {
+            Record(nameof(RemoveTroop), troopId);
+            var troop = _facade.TroopsState.Find(troopId);
+            if (troop != null)
+            {
+                State.Troops.Remove(troop);
+                RaiseTroopsUpdated(troop.ParentId, troop.ParentType);
+            }
+        }
+
+        public bool CanBuyTroops(int parentId, TroopParentType parentType, TroopReference[] troops, IRecruitmentPoolComponent recruitmentPool)
+        {
+            var team = _facade.TeamsState.Find(_facade.GetOwningTeam(parentId, parentType));
+            if (team == null || troops == null || troops.Length == 0 || !_facade.TroopsState.GetShallowTroopInventory(parentId, parentType, troops).HasRoom)
+            {
+                return false;
+            }
+            return troops.All(t => team.ResourcesState.CanAffordCost(_facade.TroopsState.GetTotalPurchaseCost(t, recruitmentPool, team, t.Size)));
+        }
+
+        public void BuyTroops(int parentId, TroopParentType parentType, TroopReference[] troops, IRecruitmentPoolComponent recruitmentPool)
+        {
+            Record(nameof(BuyTroops), parentId, parentType, string.Join(" ", troops ?? new TroopReference[0]));
+            if (!CanBuyTroops(parentId, parentType, troops, recruitmentPool))
+            {
+                return;
+            }
+            var team = _facade.TeamsState.Find(_facade.GetOwningTeam(parentId, parentType));
+            foreach (var reference in troops)
+            {
+                team.ResourcesState.Spend(_facade.TroopsState.GetTotalPurchaseCost(reference, recruitmentPool, team, reference.Size));
+                var same = _facade.TroopsState.GetChildren(parentId, parentType).FirstOrDefault(t => t.Reference.IsSameKind(reference));
+                if (same != null)
+                {
+                    same.Stats.Size += reference.Size;
+                }
+                else
+                {
+                    _facade.TroopsState.Create(reference, reference.Size, parentId, parentType);
+                }
+            }
+            RaiseTroopsUpdated(parentId, parentType);
+            OnResourceUpdated?.Invoke(new ResourceUpdatedPayload { TeamId = team.Id });
+            OnRecruitmentPoolUpdated?.Invoke();
+        }
+
+        public ValidationResult CanUpgradeTroops(int troopId, TroopUpgradeType upgradeType, IRecruitmentPoolComponent recruitmentPool, int amount)
+        {
+            var troop = _facade.TroopsState.Find(troopId);
+            if (troop == null || amount <= 0 || amount > troop.Stats.Size)
+            {
+                return ValidationResult.Fail(ValidationResult.NOT_ENOUGH_TROOPS);
+            }
+            if (upgradeType <= troop.Reference.UpgradeType)
+            {
+                return ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+            }
+            return ValidationResult.Succeed();
+        }
+
+        public void UpgradeTroops(int troopId, TroopUpgradeType upgradeType, IRecruitmentPoolComponent recruitmentPool, int amount)
+        {
+            Record(nameof(UpgradeTroops), troopId, upgradeType, amount);
+            if (!CanUpgradeTroops(troopId, upgradeType, recruitmentPool, amount).success)
+            {
+                return;
+            }
+            var troop = _facade.TroopsState.Find(troopId);
+            var upgraded = new TroopReference(troop.Reference.FactionIndex, troop.Reference.UnitIndex, amount, upgradeType);
+            if (amount == troop.Stats.Size)
+            {
+                troop.Reference = upgraded;
+                troop.Stats.MaxTroopSize.Value = _facade.TroopsState.GetMaxTroopSize(upgraded);
+            }
+            else
+            {
+                troop.Stats.Size -= amount;
+                _facade.TroopsState.Create(upgraded, amount, troop.ParentId, troop.ParentType);
+            }
+            RaiseTroopsUpdated(troop.ParentId, troop.ParentType);
+        }
+
+        public ValidationResult CanUpgradeTroopsInPool(TroopReference troop, int teamId, int mapEntityId)
+        {
+            return troop.Size > 0 && _facade.TeamsState.Find(teamId) != null
+                ? ValidationResult.Succeed()
+                : ValidationResult.Fail(ValidationResult.NOT_ENOUGH_TROOPS);
+        }
+
+        public void UpgradeTroopsInPool(TroopReference troop, int teamId, int mapEntityId)
+        {
+            Record(nameof(UpgradeTroopsInPool), troop, teamId, mapEntityId);
+            OnRecruitmentPoolUpdated?.Invoke();
+        }
+
+        // Research.
+
+        public ValidationResult CanBuyResearch(int mapEntityId, ResearchTypes research, int teamId)
+        {
+            if (_facade.TeamsState.Find(teamId) == null)
+            {
+                return ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+            }
+            return _facade.ResearchState.HasResearch(new[] { research }, teamId, mapEntityId, true)
+                ? ValidationResult.Fail(ValidationResult.NOT_ALLOWED)
+                : ValidationResult.Succeed();
+        }
+
+        public void BuyResearch(int mapEntityId, ResearchTypes research, int teamId)
+        {
+            Record(nameof(BuyResearch), mapEntityId, research, teamId);
+            if (!CanBuyResearch(mapEntityId, research, teamId).success)
+            {
+                return;
+            }
+            var state = _facade.ResearchState.Add(teamId, mapEntityId, research);
+            OnResearchPurchased?.Invoke(new OnResearchPurchasedPayload { ResearchId = state.Id, TeamId = teamId, MapEntityId = mapEntityId });
+            OnResearchStateChanged?.Invoke(state.Id, true);
+        }
+
+        // Artifacts: recorded and announced; the artifact state itself lives in the artifact facade.
+
+        public ValidationResult CanBuyArtifactFromMarket(int commanderId, int marketId, int artifactId)
+        {
+            return _facade.CommandersState.Find(commanderId) != null ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.PURCHASER_ISNT_COMMANDER);
+        }
+
+        public void BuyArtifactFromMarket(int commanderId, int marketId, int artifactId)
+        {
+            Record(nameof(BuyArtifactFromMarket), commanderId, marketId, artifactId);
+            OnArtifactChanged?.Invoke(artifactId, true);
+            OnArtifactMarketUpdated?.Invoke(new ArtifactMarketUpdatedPayoad { MapEntityId = marketId, InteractingCommanderId = commanderId });
+        }
+
+        public ValidationResult CanSellArtifactToMarket(int ownerId, int marketId, int artifactId)
+        {
+            return _facade.CommandersState.Find(ownerId) != null ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.PURCHASER_ISNT_COMMANDER);
+        }
+
+        public void SellArtifactToMarket(int ownerId, int marketId, int artifactId)
+        {
+            Record(nameof(SellArtifactToMarket), ownerId, marketId, artifactId);
+            OnArtifactChanged?.Invoke(artifactId, false);
+            OnArtifactMarketUpdated?.Invoke(new ArtifactMarketUpdatedPayoad { MapEntityId = marketId, InteractingCommanderId = ownerId });
+        }
+
+        public ValidationResult CanGiveArtifact(int ownerId, int artifactId, InventorySlot slot, int positionIndex)
+        {
+            return _facade.CommandersState.Find(ownerId) != null ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+        }
+
+        public void GiveArtifact(int ownerId, int artifactId, InventorySlot slot, int positionIndex)
+        {
+            Record(nameof(GiveArtifact), ownerId, artifactId, slot, positionIndex);
+            OnArtifactChanged?.Invoke(artifactId, true);
+        }
+
+        public ValidationResult CanRearrangeArtifact(int artifactId, InventorySlot slot, int positionIndex)
+        {
+            return ValidationResult.Succeed();
+        }
+
+        public void RearrangeArtifact(int artifactId, InventorySlot slot, int positionIndex)
+        {
+            Record(nameof(RearrangeArtifact), artifactId, slot, positionIndex);
+            OnArtifactChanged?.Invoke(artifactId, true);
+        }
+
+        public ValidationResult CanDestroyArtifact(int artifactId)
+        {
+            return ValidationResult.Succeed();
+        }
+
+        public void DestroyArtifact(int artifactId)
+        {
+            Record(nameof(DestroyArtifact), artifactId);
+            OnArtifactChanged?.Invoke(artifactId, false);
+        }
+
+        public ValidationResult CanDropArtifactOnGround(int artifactId, Vector2Int point)
+        {
+            return _facade.LevelState.IsPointWithinMapForTravel(point) ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+        }
+
+        public void DropArtifactOnGround(int artifactId, Vector2Int point)
+        {
+            Record(nameof(DropArtifactOnGround), artifactId, point);
+            OnArtifactChanged?.Invoke(artifactId, false);
+        }
+
+        // Sieges and map entities.
+
+        public ValidationResult CanChangeSiege(int mapEntityId, MapEntityClaimState state)
+        {
+            return _facade.MapEntitiesState.Exists(mapEntityId) ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.MAP_ENTITY_NOT_FOUND);
+        }
+
+        public void ChangeSiege(int mapEntityId, MapEntityClaimState state)
+        {
+            Record(nameof(ChangeSiege), mapEntityId, state);
+            _facade.MapEntitiesState.SetSiegeState(mapEntityId, state);
+            OnMapEntitySiegeStateChanged?.Invoke(mapEntityId, state);
+        }
+
+        public void SiegeConvert(int commanderId, int mapEntityId)
+        {
+            Record(nameof(SiegeConvert), commanderId, mapEntityId);
+            ChangeSiege(mapEntityId, MapEntityClaimState.Converting);
+        }
+
+        public void SiegeOccupy(int commanderId, int mapEntityId)
+        {
+            Record(nameof(SiegeOccupy), commanderId, mapEntityId);
+            ChangeSiege(mapEntityId, MapEntityClaimState.Occupying);
+        }
+
+        public void SiegeRaze(int commanderId, int mapEntityId)
+        {
+            Record(nameof(SiegeRaze), commanderId, mapEntityId);
+            ChangeSiege(mapEntityId, MapEntityClaimState.Razing);
+        }
+
+        public void SiegeLoot(int commanderId, int mapEntityId)
+        {
+            Record(nameof(SiegeLoot), commanderId, mapEntityId);
+            _facade.MapEntitiesState.SetPillaged(mapEntityId, true);
+            OnBuildingPillaged?.Invoke(new OnBuildingPillagedPayload { EntityId = mapEntityId, CommanderId = commanderId, NewIsPillagedState = true });
+        }
+
+        public void SetEntityIsBroken(int mapEntityId, bool isBroken)
+        {
+            Record(nameof(SetEntityIsBroken), mapEntityId, isBroken);
+            _facade.MapEntitiesState.SetPillaged(mapEntityId, isBroken);
+            OnBuildingPillaged?.Invoke(new OnBuildingPillagedPayload { EntityId = mapEntityId, CommanderId = -1, NewIsPillagedState = isBroken });
+        }
+
+        public void SetRallyPointTownSelection(int rallyPointId, int townId)
+        {
+            Record(nameof(SetRallyPointTownSelection), rallyPointId, townId);
+            _facade.MapEntitiesState.RallyPointTowns[rallyPointId] = townId;
+            OnRecruitmentPoolUpdated?.Invoke();
+        }
+
+        // Commanders.
+
+        public ValidationResult CanChoseSkillSkill(int commanderId)
+        {
+            var commander = _facade.CommandersState.Find(commanderId);
+            return commander != null && commander.UnspentSkillPoints > 0 ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+        }
+
+        public void InitiateSkillSelectionForCommander(int commanderId)
+        {
+            Record(nameof(InitiateSkillSelectionForCommander), commanderId);
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander != null && commander.UnspentSkillPoints > 0)
+            {
+                OnCommanderSkillSelection?.Invoke(commander, commander.SkillChoices.ToList());
+            }
+        }
+
+        public void ChooseCommanderSkill(int commanderId, SkillReference skill)
+        {
+            Record(nameof(ChooseCommanderSkill), commanderId, skill);
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander == null || commander.UnspentSkillPoints <= 0)
+            {
+                return;
+            }
+            commander.UnspentSkillPoints--;
+            commander.Skills.Add(skill);
+            OnCommanderSkillAdded?.Invoke(commander, skill);
+            OnCommanderInternalStateChanged?.Invoke(commander);
+        }
+
+        public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)
+        {
+            Record(nameof(UpdateSpellbookQuickbar), commanderId, string.Join(" ", quickbar));
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander != null)
+            {
+                commander.SpellbookQuickbar = quickbar.ToArray();
+            }
+        }
+
+        public ValidationResult CanEjectCommander(int mapEntityId)
+        {
+            return _facade.MapEntities.GetStoredCommander(mapEntityId) != null ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+        }
+
+        public void EjectCommander(int mapEntityId)
+        {
+            Record(nameof(EjectCommander), mapEntityId);
+            var commander = (CommanderState)_facade.MapEntities.GetStoredCommander(mapEntityId);
+            if (commander == null)
+            {
+                return;
+            }
+            commander.StoredBuildingId = -1;
+            OnCommanderEjectedFromBuilding?.Invoke(commander.Id, mapEntityId);
+            OnCommanderInternalStateChanged?.Invoke(commander);
+        }
+
+        public void StoreCommander(int commanderId, int mapEntityId)
+        {
+            Record(nameof(StoreCommander), commanderId, mapEntityId);
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander == null || _facade.MapEntities.GetStoredCommander(mapEntityId) != null)
+            {
+                return;
+            }
+            commander.StoredBuildingId = mapEntityId;
+            OnCommanderStoredInBuilding?.Invoke(commanderId, mapEntityId);
+            OnCommanderInternalStateChanged?.Invoke(commander);
+        }
+
+        // The tutor passes on half of the experience it has over the pupil.
+        public void Tutor(int commanderId, int targetCommanderId)
+        {
+            Record(nameof(Tutor), commanderId, targetCommanderId);
+            var tutor = _facade.CommandersState.Find(commanderId);
+            var pupil = _facade.CommandersState.Find(targetCommanderId);
+            if (tutor == null || pupil == null)
+            {
+                return;
+            }
+            int gained = Math.Max(0, (tutor.StatsState.Experience - pupil.StatsState.Experience) / 2);
+            GainExperience(pupil, gained, XpSource.Tutoring);
+        }
+
+        public void GainExperience(CommanderState commander, int experience, XpSource source)
+        {
+            int levelBefore = commander.Level;
+            commander.StatsState.Experience += experience;
+            int levelsGained = commander.Level - levelBefore;
+            commander.UnspentSkillPoints += levelsGained;
+            OnCommanderGainedXP?.Invoke(new CommanderGainedXpPayload { Commander = commander, XpGained = experience, LevelsGained = levelsGained, Source = source });
+        }
+
+        public void RaiseCommanderAdded(CommanderState commander)
+        {
+            OnCommanderAdded?.Invoke(commander);
+        }
+
+        // Walks a commander along a path, spending a move per step while it has moves left.
+        public void MoveCommander(int commanderId, Vector2Int[] path)
+        {
+            Record(nameof(MoveCommander), commanderId, string.Join(" ", path));
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander == null || path.Length == 0)
+            {
+                return;
+            }
+            var walked = new List<Fennelia.Pathfinding.PathNode>();
+            foreach (var point in path)
+            {
+                int cost = _facade.LevelState.GetStaticTravelCost(commander.TeamId, point);
+                if (cost > commander.MovesLeft)
+                {
+                    break;
+                }
+                commander.MovesLeft -= cost;
+                commander.Position = point;
+                walked.Add(new Fennelia.Pathfinding.PathNode(new Unity.Mathematics.int2(point.x, point.y), cost));
+                _facade.LevelState.ExplorePoint(commander.TeamId, point, commander.StatsState.ViewRadius.GetValue());
+            }
+            if (walked.Count == 0)
+            {
+                return;
+            }
+            OnCommanderMoved?.Invoke(new OnCommanderMovedPayload { CommanderId = commanderId, path = walked.ToArray() });
+            OnCommanderMovementDecreased?.Invoke(commander);
+        }
+
+        public void RaiseMapEntityClaimed(OnMapEntityClaimedPayload payload)
+        {
+            OnMapEntityClaimed?.Invoke(payload);
+        }
+
+        public void RaiseMagicGateStatusChanged(MagicGateNotificationCommand.Response response)
+        {
+            OnMagicGateStatusChanged?.Invoke(response);
+        }
+
+        public void RaiseResourceUpdated(int teamId)
+        {
+            OnResourceUpdated?.Invoke(new ResourceUpdatedPayload { TeamId = teamId });
+        }
+
+        public void RaiseMapEntityCreated(int mapEntityId)
+        {
+            OnMapEntityCreated?.Invoke(mapEntityId);
+        }
+
+        public void RaiseMapEntityDisabled(int mapEntityId)
+        {
+            OnMapEntityDisabled?.Invoke(mapEntityId);
+        }
+
+        // The battle is over: the teams leave the battle and the result is announced.
+        public void ReportBattleResult(IBattleResult result)
+        {
+            Record(nameof(ReportBattleResult));
+            foreach (var teamData in State.Round.CurrentTurn.Teams)
+            {
+                teamData.IsCurrentlyInBattle = false;
+            }
+            OnBattleResult?.Invoke(result);
+        }
+
+        // The game has been decided.
+        public void CompleteWinCondition(AdventureGameResult result)
+        {
+            Record(nameof(CompleteWinCondition));
+            _facade.Result = result;
+            OnWinConditionComplete?.Invoke(result);
+        }
+
+        // Battles.
+
+        private void SetInBattle(int teamId, bool inBattle)
+        {
+            foreach (var teamData in State.Round.CurrentTurn.Teams.Where(t => t.TeamId == teamId))
+            {
+                teamData.IsCurrentlyInBattle = inBattle;
+                RaiseRoundDataUpdated(teamId, inBattle ? UpdateRoundDataAction.SetToWaitingForBattleResult : UpdateRoundDataAction.SetToNotReadyToEndTurn);
+            }
+        }
+
+        public void Attack(int attackingCommanderId, int defendingCommanderId, AttackCommanderCommand.FightOrFlightHandling handling)
+        {
+            Record(nameof(Attack), attackingCommanderId, defendingCommanderId, handling);
+            var attacker = _facade.CommandersState.Find(attackingCommanderId);
+            var defender = _facade.CommandersState.Find(defendingCommanderId);
+            if (attacker == null || defender == null)
+            {
+                return;
+            }
+            SetInBattle(attacker.TeamId, true);
+            SetInBattle(defender.TeamId, true);
+            OnCommanderAttackInitiated?.Invoke(attacker, defender, _facade.LevelState.Map,
+                _facade.GetAllBattlingTroopsForCommander(attackingCommanderId).Select(t => t.Id).ToArray(),
+                _facade.GetAllBattlingTroopsForCommander(defendingCommanderId).Select(t => t.Id).ToArray());
+            OnBattleInitiated?.Invoke();
+        }
+
+        public void CancelAttack(int attackingCommanderId, int defendingCommanderId)
+        {
+            Record(nameof(CancelAttack), attackingCommanderId, defendingCommanderId);
+            var attacker = _facade.CommandersState.Find(attackingCommanderId);
+            var defender = _facade.CommandersState.Find(defendingCommanderId);
+            if (attacker != null)
+            {
+                SetInBattle(attacker.TeamId, false);
+            }
+            if (defender != null)
+            {
+                SetInBattle(defender.TeamId, false);
+            }
+            OnAttackCancelled?.Invoke(new OnAttackCancelledPayload { AttackingCommanderId = attackingCommanderId, DefendingCommanderId = defendingCommanderId });
+        }
+
+        // The joining commander's troops go over to the attacker and the joining commander leaves the map.
+        public void AcceptOfferToJoin(int attackingCommanderId, int joiningCommanderId)
+        {
+            Record(nameof(AcceptOfferToJoin), attackingCommanderId, joiningCommanderId);
+            foreach (var troop in _facade.TroopsState.GetChildren(joiningCommanderId, TroopParentType.Commander).ToList())
+            {
+                MoveTroop(troop, attackingCommanderId, TroopParentType.Commander);
+            }
+            RemoveCommander(joiningCommanderId);
+            RaiseTroopsUpdated(attackingCommanderId, TroopParentType.Commander);
+        }
+
+        public void DisbandJoiningHostileCommander(int attackingCommanderId, int joiningCommanderId)
+        {
+            Record(nameof(DisbandJoiningHostileCommander), attackingCommanderId, joiningCommanderId);
+            State.Troops.RemoveAll(t => t.ParentType == TroopParentType.Commander && t.ParentId == joiningCommanderId);
+            RemoveCommander(joiningCommanderId);
+        }
+
+        private void RemoveCommander(int commanderId)
+        {
+            if (State.Commanders.RemoveAll(c => c.Id == commanderId) > 0)
+            {
+                OnCommanderRemoved?.Invoke(new OnCommanderRemovedPayload { CommanderId = commanderId });
+            }
+        }
+
+        public void SetAsReadyForBattle(int commanderId, BattleTroopPlacementDefinition[] placements, bool quickBattle = false)
+        {
+            Record(nameof(SetAsReadyForBattle), commanderId, quickBattle);
+            BattlePlacements[commanderId] = placements;
+        }
+    }
+}

@@ -1,0 +1,324 @@
+// Stand-in for the map entities part of the adventure facade: the entities on the map, who owns them and what they hold.
+using System.Collections.Generic;
+using System.Linq;
+using SongsOfConquest.Client.Gamestate.Facade;
+using SongsOfConquest.Common.Details;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Map;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Gamestate.Facade
+{
+    public class InMemoryMapEntities : IMapEntitiesFacade
+    {
+        private readonly InMemoryAdventureFacade _facade;
+        private readonly List<IMapEntity> _entities = new List<IMapEntity>();
+        private readonly Dictionary<int, int> _owners = new Dictionary<int, int>();
+        private readonly Dictionary<int, int> _originalOwners = new Dictionary<int, int>();
+        private readonly Dictionary<int, int> _parents = new Dictionary<int, int>();
+
+        public InMemoryMapEntities(InMemoryAdventureFacade facade)
+        {
+            _facade = facade;
+        }
+
+        public Dictionary<int, IMapEntityBlueprint> Blueprints { get; } = new Dictionary<int, IMapEntityBlueprint>();
+        public Dictionary<int, MapEntityClaimState> SiegeStates { get; } = new Dictionary<int, MapEntityClaimState>();
+        public Dictionary<int, int> RallyPointTowns { get; } = new Dictionary<int, int>();
+        public Dictionary<int, List<TroopReference>> Garrisons { get; } = new Dictionary<int, List<TroopReference>>();
+        public Dictionary<int, List<TroopReference>> Ballistas { get; } = new Dictionary<int, List<TroopReference>>();
+        // Rounds a conversion or razing takes, and the rounds already spent on it, per entity.
+        public Dictionary<int, int> RoundsToConvert { get; } = new Dictionary<int, int>();
+        public Dictionary<int, int> RoundsToRaze { get; } = new Dictionary<int, int>();
+        public Dictionary<int, int> RoundsSpent { get; } = new Dictionary<int, int>();
+        public Dictionary<int, int> ConstructionCapacity { get; } = new Dictionary<int, int>();
+
+        public IEnumerable<IMapEntity> All => _entities.ToArray();
+
+        public IMapEntity Get(int mapEntityId)
+        {
+            return _entities.FirstOrDefault(e => e.Id == mapEntityId);
+        }
+
+        public bool Exists(int mapEntityId)
+        {
+            return Get(mapEntityId) != null;
+        }
+
+        public IMapEntity GetAt(int teamId, Vector2Int point)
+        {
+            return All.FirstOrDefault(e => e.IsEnabled && e.Position == point);
+        }
+
+        public IMapEntity[] GetAllOfType(MapEntityType type)
+        {
+            return GetAllOfType((ushort)type);
+        }
+
+        public IMapEntity[] GetAllOfType(ushort blueprintId)
+        {
+            return _entities.Where(e => e.BlueprintId == blueprintId).ToArray();
+        }
+
+        public IEnumerable<IMapEntity> GetAllOwnedEntities(int teamId)
+        {
+            return All.Where(e => GetOwningTeamId(e.Id) == teamId).ToArray();
+        }
+
+        public IEnumerable<IMapEntity> GetAllOwnedEntitiesOfType(int teamId, ushort blueprintId)
+        {
+            return GetAllOwnedEntities(teamId).Where(e => e.BlueprintId == blueprintId).ToArray();
+        }
+
+        public IEnumerable<IMapEntity> GetAllOwnedEntitiesWithComponent<T>(int teamId) where T : class
+        {
+            return GetAllOwnedEntities(teamId).Where(e => e.HasComponent<T>()).ToArray();
+        }
+
+        public IEnumerable<IMapEntity> GetAllOwnedEntitiesWithinCategory(int teamId, MapEntityCategory category)
+        {
+            return GetAllOwnedEntities(teamId).Where(e => e.Category == category).ToArray();
+        }
+
+        public IEnumerable<IMapEntity> GetAllEntitiesWithComponent<T>() where T : class
+        {
+            return All.Where(e => e.HasComponent<T>()).ToArray();
+        }
+
+        public IEnumerable<IMapEntity> GetChildEntities(int mapEntityId)
+        {
+            return _entities.Where(e => GetParentId(e) == mapEntityId).ToArray();
+        }
+
+        // The parent set on the facade, else the one in the entity's child data, else -1.
+        private int GetParentId(IMapEntity mapEntity)
+        {
+            if (_parents.TryGetValue(mapEntity.Id, out var parent))
+            {
+                return parent;
+            }
+            return mapEntity.GetComponentData<IsChildComponentOverridableData>()?.ParentEntityId ?? -1;
+        }
+
+        public IMapEntity GetParentEntity(IMapEntity mapEntity)
+        {
+            return mapEntity == null ? null : GetParentEntity(mapEntity.Id);
+        }
+
+        public IMapEntity GetParentEntity(int mapEntityId)
+        {
+            var entity = Get(mapEntityId);
+            return entity == null ? null : Get(GetParentId(entity));
+        }
+
+        public void SetParent(int mapEntityId, int parentId)
+        {
+            _parents[mapEntityId] = parentId;
+        }
+
+        public T GetComponentOf<T>(IMapEntity mapEntity) where T : class
+        {
+            return mapEntity == null ? default : mapEntity.GetComponent<T>();
+        }
+
+        public IMapEntityBlueprint GetBlueprint(int blueprintId)
+        {
+            return Blueprints.TryGetValue(blueprintId, out var blueprint) ? blueprint : null;
+        }
+
+        public int GetOwningTeamId(int mapEntityId)
+        {
+            if (_owners.TryGetValue(mapEntityId, out var owner))
+            {
+                return owner;
+            }
+            var claimable = Get(mapEntityId)?.GetComponent<IClaimableComponent>();
+            if (claimable != null && claimable.ClaimedTeamId >= 0)
+            {
+                return claimable.ClaimedTeamId;
+            }
+            var entity = Get(mapEntityId);
+            int parentId = entity == null ? -1 : GetParentId(entity);
+            return parentId >= 0 && parentId != mapEntityId ? GetOwningTeamId(parentId) : -1;
+        }
+
+        public int GetOriginalOwningTeamId(int mapEntityId)
+        {
+            if (_originalOwners.TryGetValue(mapEntityId, out var owner))
+            {
+                return owner;
+            }
+            var claimable = Get(mapEntityId)?.GetComponent<IClaimableComponent>();
+            return claimable != null && claimable.OriginalOwnerTeamId >= 0 ? claimable.OriginalOwnerTeamId : GetOwningTeamId(mapEntityId);
+        }
+
+        public int GetOwningFactionId(int mapEntityId)
+        {
+            return _facade.TeamsState.Find(GetOwningTeamId(mapEntityId))?.FactionIndex ?? -1;
+        }
+
+        public bool IsOwnedByNeutralTeam(int mapEntityId)
+        {
+            var team = _facade.TeamsState.Find(GetOwningTeamId(mapEntityId));
+            return team == null || team.IsNeutral;
+        }
+
+        // Gives the entity to a team (the first owner it ever had is kept as its original owner) and announces the claim.
+        public void SetOwner(int mapEntityId, int teamId, int interactorId = -1)
+        {
+            int previous = GetOwningTeamId(mapEntityId);
+            if (!_originalOwners.ContainsKey(mapEntityId))
+            {
+                _originalOwners[mapEntityId] = teamId;
+            }
+            _owners[mapEntityId] = teamId;
+            _facade.CommandsState.RaiseMapEntityClaimed(new OnMapEntityClaimedPayload
+            {
+                MapEntityId = mapEntityId,
+                InteractorId = interactorId,
+                NewTeamId = teamId,
+                PreviousOwnerTeamId = previous,
+                Action = ClaimMapEntityAction.Claim
+            });
+        }
+
+        public ICommanderState GetStoredCommander(int mapEntityId)
+        {
+            return _facade.State.Commanders.FirstOrDefault(c => c.StoredBuildingId == mapEntityId);
+        }
+
+        public ITroopState[] GetStoredTroops(int mapEntityId)
+        {
+            return _facade.TroopsState.GetForMapEntity(mapEntityId);
+        }
+
+        public ITroopState[] GetStoredTroops(IMapEntity mapEntity)
+        {
+            return GetStoredTroops(mapEntity.Id);
+        }
+
+        public IEnumerable<TroopReference> GetGarrison(int mapEntityId)
+        {
+            return Garrisons.TryGetValue(mapEntityId, out var garrison) ? garrison : new List<TroopReference>();
+        }
+
+        public IEnumerable<TroopReference> GetBallistas(int mapEntityId)
+        {
+            return Ballistas.TryGetValue(mapEntityId, out var ballistas) ? ballistas : new List<TroopReference>();
+        }
+
+        public int GetTotalRoundsToConvert(int mapEntityId)
+        {
+            return RoundsToConvert.TryGetValue(mapEntityId, out var rounds) ? rounds : 0;
+        }
+
+        public int GetTotalRoundsToRaze(int mapEntityId)
+        {
+            return RoundsToRaze.TryGetValue(mapEntityId, out var rounds) ? rounds : 0;
+        }
+
+        // -1 while the entity is not being converted.
+        public int GetRoundsLeftUntilConvert(int mapEntityId)
+        {
+            return RoundsLeft(mapEntityId, MapEntityClaimState.Converting, GetTotalRoundsToConvert(mapEntityId));
+        }
+
+        public int GetRoundsLeftUntilRazed(int mapEntityId)
+        {
+            return RoundsLeft(mapEntityId, MapEntityClaimState.Razing, GetTotalRoundsToRaze(mapEntityId));
+        }
+
+        private int RoundsLeft(int mapEntityId, MapEntityClaimState state, int total)
+        {
+            if (!SiegeStates.TryGetValue(mapEntityId, out var current) || current != state)
+            {
+                return -1;
+            }
+            return System.Math.Max(0, total - (RoundsSpent.TryGetValue(mapEntityId, out var spent) ? spent : 0));
+        }
+
+        public void SetSiegeState(int mapEntityId, MapEntityClaimState state)
+        {
+            SiegeStates[mapEntityId] = state;
+            RoundsSpent[mapEntityId] = 0;
+        }
+
+        public void SetPillaged(int mapEntityId, bool isPillaged)
+        {
+            if (Get(mapEntityId) is SongsOfConquest.Common.Entities.MapEntity entity)
+            {
+                entity.IsPillaged = isPillaged;
+            }
+        }
+
+        // True when as many children of the entity are under construction as it may build at once.
+        public bool IsConstructingAtMaxCapacity(int mapEntityId)
+        {
+            int capacity = ConstructionCapacity.TryGetValue(mapEntityId, out var value) ? value : 1;
+            int constructing = GetChildEntities(mapEntityId).Count(e => e.TryGetComponent<IIsBuildSiteComponent>(out var site) && site.IsCurrentlyConstructing);
+            return constructing >= capacity;
+        }
+
+        public IDetails GetTownDetails(IMapEntity mapEntity, int owningTeamId)
+        {
+            var details = new AdventureTownDetails
+            {
+                NameKey = mapEntity.NameKey,
+                OwningTeamId = owningTeamId,
+                ViewMode = owningTeamId == _facade.TeamsState.LocalTeamInControlId
+                    ? AdventureTownDetails.TownViewMode.Owned
+                    : _facade.TeamsState.IsInPartnership(owningTeamId, _facade.TeamsState.LocalTeamInControlId)
+                        ? AdventureTownDetails.TownViewMode.Partner
+                        : AdventureTownDetails.TownViewMode.Generic
+            };
+            return details;
+        }
+
+        public IDetails GetHostileTownDetails(IMapEntity mapEntity, ScoutingDetailLevel scoutingLevel, string scoutingReason = null, int idIfLocal = -1, bool canInteract = false)
+        {
+            var details = new AdventureHostileTownDetails { ScoutingLevel = scoutingLevel, ScoutingReason = scoutingReason };
+            details.Description.NameKey = mapEntity.NameKey;
+            details.Garrison.AddRange(GetGarrison(mapEntity.Id));
+            return details;
+        }
+
+        public IMapEntity CreateState(MapEntityFormat format, int teamId)
+        {
+            var blueprint = GetBlueprint(format.BlueprintId);
+            if (blueprint == null)
+            {
+                throw new System.InvalidOperationException($"Map entity blueprint {format.BlueprintId} is not registered.");
+            }
+            var entity = new SongsOfConquest.Common.Entities.MapEntity(_facade.State.TakeId(), blueprint, new Vector2Int(format.X, format.Y));
+            if (teamId >= 0)
+            {
+                _owners[entity.Id] = teamId;
+                _originalOwners[entity.Id] = teamId;
+            }
+            return entity;
+        }
+
+        // The states a map entity format places on the map: the entity itself.
+        public IEnumerable<IMapEntity> CreateAllStates(MapEntityFormat format)
+        {
+            return new[] { CreateState(format, -1) };
+        }
+
+        public void AddState(IMapEntity mapEntity)
+        {
+            _entities.RemoveAll(e => e.Id == mapEntity.Id);
+            _entities.Add(mapEntity);
+            _facade.CommandsState.RaiseMapEntityCreated(mapEntity.Id);
+        }
+
+        public void DisableState(int mapEntityId)
+        {
+            if (Get(mapEntityId) is SongsOfConquest.Common.Entities.MapEntity entity && entity.IsEnabled)
+            {
+                entity.IsEnabled = false;
+                _facade.CommandsState.RaiseMapEntityDisabled(mapEntityId);
+            }
+        }
+    }
+}

@@ -1,0 +1,130 @@
+// Stand-in for the battle scene's presentation pieces: view objects, pools and managers the battle view installer binds; they draw nothing here.
+using UnityEngine;
+using Zenject;
+
+namespace SongsOfConquest.Client.Session.Battle.Presentation.Session.Renderer
+{
+    public class BattleTroopStatusPanel : MonoBehaviour
+    {
+        public class Pool : MemoryPool<BattleTroopStatusPanel>
+        {
+        }
+    }
+
+    public class BattleDamageIndicator : MonoBehaviour
+    {
+        public class Pool : MemoryPool<BattleDamageIndicator>
+        {
+        }
+    }
+
+    public class AttackTriggerIndicator : MonoBehaviour
+    {
+        public class Pool : MemoryPool<AttackTriggerIndicator>
+        {
+        }
+    }
+
+    public class BattleMapEntityViewStatus : MonoBehaviour
+    {
+        public class Pool : MemoryPool<BattleMapEntityViewStatus>
+        {
+        }
+    }
+
+    public class BattleGamepadTileInfo : MonoBehaviour
+    {
+    }
+
+    public class ClientBattleColors : ScriptableObject
+    {
+    }
+
+    public class GroundSpecialEffectMappings : ScriptableObject
+    {
+    }
+
+    public class OutlineUpdater
+    {
+    }
+
+    public class BattleEffectsSystem
+    {
+    }
+
+    public class BattleDamageNumberManager
+    {
+    }
+
+    public class BattleMapEntityViewStatusManager
+    {
+    }
+}
+
+namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
+{
+    public interface IBattleSpellPreviewHandler
+    {
+    }
+
+    public class BattleSpellPreviewHandler : MonoBehaviour, IBattleSpellPreviewHandler
+    {
+    }
+
+    public class BattleAttackPreviewHandler : MonoBehaviour
+    {
+    }
+
+    public class BattleViewManager
+    {
+    }
+
+    public class BattleTroopViewPuppetMaster
+    {
+    }
+
+    public class BattleGridProvider
+    {
+    }
+
+    public class TroopHighlightUtility
+    {
+    }
+
+    public class MapEntityHighlightUtility
+    {
+    }
+
+    public class BattleTooltipUtility
+    {
+    }
+
+    public class BattleParameterAudioReporter
+    {
+    }
+}
+
+namespace SongsOfConquest.Client.Session.Battle.Presentation.State
+{
+    public class GamepadHumanBattleSpellModule
+    {
+    }
+
+    public class MouseKeyboardHumanBattleSpellModule
+    {
+    }
+}
+
+namespace SongsOfConquest.Client.Session.Battle.Facade
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace SongsOfConquest.Client.Session.Campaign.Facade
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

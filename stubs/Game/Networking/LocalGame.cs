@@ -1,0 +1,367 @@
+// Stand-in for the networking library's manager and games: a local game keeps its server and its client in memory; online calls fail, as there is no network.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fennelia.Networking.Commands;
+using Fennelia.Networking.Games;
+using Fennelia.Networking.Messages;
+using Fennelia.Utilities;
+using SongsOfConquest.Common.Chat;
+using Zenject;
+
+namespace Fennelia.Networking
+{
+    public class LavaNetManager : ILavaNetManager
+    {
+        // Host hooks, run on each side's container of every new game (the game's own facades and services go there).
+        public static readonly List<Action<IGame, DiContainer>> ServerInstallers = new List<Action<IGame, DiContainer>>();
+        public static readonly List<Action<IGame, DiContainer>> ClientInstallers = new List<Action<IGame, DiContainer>>();
+
+        private LocalGame _game;
+
+        public IGame currentGame => _game;
+
+        public bool isConnected => false;
+
+        public bool isInLobby => false;
+
+        public string currentLobby => null;
+
+        public NetworkRegion currentRegion => NetworkRegion.Default;
+
+        public Async<AsyncNetworkResponse<IGame>> CreateLocalGame(byte maxPlayers = 8)
+        {
+            LeaveGame();
+            _game = new LocalGame(maxPlayers);
+            return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Succeeded(_game));
+        }
+
+        public Async<AsyncNetworkResponse> ConnectOnline(string userId, NetworkRegion region)
+        {
+            return Async<AsyncNetworkResponse>.MakePrecompleted(AsyncNetworkResponse.Failed(NetworkError.NoNetwork));
+        }
+
+        public void DisconnectOnline()
+        {
+        }
+
+        public Async<AsyncNetworkResponse> JoinOnlineLobby(string lobbyName)
+        {
+            return Async<AsyncNetworkResponse>.MakePrecompleted(AsyncNetworkResponse.Failed(NetworkError.NotConnected));
+        }
+
+        public Async<AsyncNetworkResponse> LeaveOnlineLobby()
+        {
+            return Async<AsyncNetworkResponse>.MakePrecompleted(AsyncNetworkResponse.Failed(NetworkError.NotInLobby));
+        }
+
+        public Async<AsyncNetworkResponse<IGame>> JoinOnlineRandomOrCreateGame(int gameType)
+        {
+            return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Failed(NetworkError.NotConnected));
+        }
+
+        // Ends the current game: its client leaves and both sides are dropped.
+        public void LeaveGame()
+        {
+            _game?.Dispose();
+            _game = null;
+        }
+
+        // Host helper: makes the client side of a game injectable in a scene's container.
+        public static void BindClientServices(DiContainer container, IGame game)
+        {
+            var context = game.client.Context;
+            container.Bind<IClient>().FromInstance(game.client);
+            container.Bind<IClientCommandProcessor>().FromInstance(game.client.Commands);
+            container.Bind<ICommandLookup>().FromInstance(context.GetInstance<ICommandLookup>());
+            container.Bind<INetworkClient>().FromInstance(context.GetInstance<INetworkClient>());
+            container.Bind<IMessageProcessor>().FromInstance(context.GetInstance<IMessageProcessor>());
+            container.Bind<IInputReporter>().FromInstance(context.GetInstance<IInputReporter>());
+        }
+    }
+
+    public class LocalGame : IGame, IDisposable
+    {
+        private readonly LocalClient _client;
+        private LocalServer _server;
+
+        public LocalGame(byte maxPlayers)
+        {
+            properties = new GameProperties(Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), maxPlayers);
+            _server = new LocalServer(this);
+            _client = new LocalClient(this, 0);
+            _server.Connect(_client);
+            _server.Install();
+            _client.Install();
+        }
+
+        public IClient client => _client;
+
+        public IServer server => _server;
+
+        public bool isHosting => _server != null;
+
+        public bool isOnline => false;
+
+        public string gameCode => properties.gameId;
+
+        public GameProperties properties { get; }
+
+        public bool IsDisposed { get; private set; }
+
+        internal LocalServer Host => _server;
+
+        public INetworkPlayer GetNetworkPlayer(int clientId)
+        {
+            var player = _client.Players.All.FirstOrDefault(x => x.ClientID == clientId);
+            return player == null ? null : new NetworkPlayer(player.ClientID, string.Empty);
+        }
+
+        public void CreateServer()
+        {
+            if (_server != null)
+            {
+                return;
+            }
+            _server = new LocalServer(this);
+            _server.Connect(_client);
+            _server.Install();
+        }
+
+        public void Dispose()
+        {
+            if (IsDisposed)
+            {
+                return;
+            }
+            IsDisposed = true;
+            _server?.Disconnect(_client);
+        }
+
+        internal static DiContainer NewContainer()
+        {
+            return ProjectContext.HasInstance ? ProjectContext.Instance.Container.CreateSubContainer() : new DiContainer();
+        }
+    }
+
+    public class LocalServer : IServer, ICommandServer
+    {
+        private readonly LocalGame _game;
+        private readonly List<LocalClient> _clients = new List<LocalClient>();
+        private readonly CommandLookup _lookup = new CommandLookup();
+
+        public LocalServer(LocalGame game)
+        {
+            _game = game;
+            Context = new GameContext(LocalGame.NewContainer());
+            ServerCommands = new ServerCommandProcessor(this, _lookup, Context.Container);
+            ServerTeams = new ServerTeamManager(SyncTeams);
+            ServerPlayers = new ServerPlayerManager(SyncPlayers);
+            Network = new NetworkServerEndpoint(this);
+        }
+
+        public GameContext Context { get; }
+
+        public IServerCommandProcessor Commands => ServerCommands;
+
+        public IServerTeamManager Teams => ServerTeams;
+
+        public IServerPlayerManager Players => ServerPlayers;
+
+        public ServerCommandProcessor ServerCommands { get; }
+
+        public ServerTeamManager ServerTeams { get; }
+
+        public ServerPlayerManager ServerPlayers { get; }
+
+        public NetworkServerEndpoint Network { get; }
+
+        public IEnumerable<LocalClient> Clients => _clients;
+
+        public int HostClientId => _clients.Count > 0 ? _clients[0].ClientID : -1;
+
+        public int[] ClientIds => _clients.Select(x => x.ClientID).ToArray();
+
+        public void Install()
+        {
+            var container = Context.Container;
+            container.Bind<IGame>().FromInstance(_game);
+            container.Bind<IServer>().FromInstance(this);
+            container.Bind(typeof(IServerCommandProcessor), typeof(ICommandProcessor)).FromInstance(ServerCommands);
+            container.Bind<ICommandLookup>().FromInstance(_lookup);
+            container.Bind<INetworkServer>().FromInstance(Network);
+            foreach (var installer in LavaNetManager.ServerInstallers)
+            {
+                installer(_game, container);
+            }
+        }
+
+        public void Connect(LocalClient client)
+        {
+            if (!_clients.Contains(client))
+            {
+                _clients.Add(client);
+            }
+            SyncTeams();
+            SyncPlayers();
+        }
+
+        public void Disconnect(LocalClient client)
+        {
+            if (!_clients.Remove(client))
+            {
+                return;
+            }
+            client.ClientPlayers.Receive(Array.Empty<Games.Players.Player>());
+            ServerTeams.RemoveClient(client.ClientID);
+            ServerPlayers.Remove(client.ClientID);
+        }
+
+        public void SendResponse(ICommandResponse response, int clientId, int senderId)
+        {
+            _clients.FirstOrDefault(x => x.ClientID == clientId)?.ClientCommands.Receive(response, senderId);
+        }
+
+        public void Relay(Message message, int[] clientIds)
+        {
+            foreach (var id in clientIds.Distinct())
+            {
+                _clients.FirstOrDefault(x => x.ClientID == id)?.Messages.Receive(message);
+            }
+        }
+
+        private void SyncTeams()
+        {
+            var teams = ServerTeams.All;
+            foreach (var client in _clients.ToList())
+            {
+                client.ClientTeams.Receive(teams);
+            }
+        }
+
+        private void SyncPlayers()
+        {
+            var players = ServerPlayers.All;
+            _game.properties.playerCount = players.Length;
+            foreach (var client in _clients.ToList())
+            {
+                client.ClientPlayers.Receive(players);
+            }
+        }
+    }
+
+    public class LocalClient : IClient
+    {
+        private readonly LocalGame _game;
+
+        public LocalClient(LocalGame game, int clientId)
+        {
+            _game = game;
+            ClientID = clientId;
+            Context = new GameContext(LocalGame.NewContainer());
+            ClientCommands = new ClientCommandProcessor(clientId, () => game.Host?.ServerCommands, Lookup, Context.Container);
+            ClientTeams = new ClientTeamManager(clientId, () => game.Host?.ServerTeams);
+            ClientPlayers = new ClientPlayerManager(clientId, () => game.Host?.ServerPlayers);
+            Network = new NetworkClientEndpoint(message => game.Host?.Network.Receive(clientId, message));
+            Messages = new MessageProcessor((message, clientIds) => game.Host?.Relay(message, clientIds));
+        }
+
+        public int ClientID { get; }
+
+        public GameContext Context { get; }
+
+        public IClientCommandProcessor Commands => ClientCommands;
+
+        public IClientTeamManager Teams => ClientTeams;
+
+        public IClientPlayerManager Players => ClientPlayers;
+
+        public CommandLookup Lookup { get; } = new CommandLookup();
+
+        public ClientCommandProcessor ClientCommands { get; }
+
+        public ClientTeamManager ClientTeams { get; }
+
+        public ClientPlayerManager ClientPlayers { get; }
+
+        public NetworkClientEndpoint Network { get; }
+
+        public MessageProcessor Messages { get; }
+
+        public InputReporter InputReporter { get; } = new InputReporter();
+
+        public ClientChatSystem Chat { get; } = new ClientChatSystem();
+
+        public void Install()
+        {
+            var container = Context.Container;
+            container.Bind<IGame>().FromInstance(_game);
+            container.Bind<IClient>().FromInstance(this);
+            container.Bind(typeof(IClientCommandProcessor), typeof(ICommandProcessor)).FromInstance(ClientCommands);
+            container.Bind<ICommandLookup>().FromInstance(Lookup);
+            container.Bind<INetworkClient>().FromInstance(Network);
+            container.Bind<IMessageProcessor>().FromInstance(Messages);
+            container.Bind<IInputReporter>().FromInstance(InputReporter);
+            container.Bind<IClientChatSystem>().FromInstance(Chat);
+            foreach (var installer in LavaNetManager.ClientInstallers)
+            {
+                installer(_game, container);
+            }
+        }
+    }
+
+    public class NetworkServerEndpoint : INetworkServer
+    {
+        private readonly LocalServer _server;
+
+        public NetworkServerEndpoint(LocalServer server)
+        {
+            _server = server;
+        }
+
+        public event Action<int, NetworkMessage> onMessageReceived;
+
+        public void SendAll(NetworkMessage message)
+        {
+            foreach (var client in _server.Clients.ToList())
+            {
+                client.Network.Receive(message);
+            }
+        }
+
+        public void Receive(int clientId, NetworkMessage message)
+        {
+            onMessageReceived?.Invoke(clientId, message);
+        }
+    }
+
+    public class NetworkClientEndpoint : INetworkClient
+    {
+        private readonly Action<NetworkMessage> _send;
+        private Action<INetworkPlayer> _hostSwitched;
+
+        public NetworkClientEndpoint(Action<NetworkMessage> send)
+        {
+            _send = send;
+        }
+
+        public event Action<NetworkMessage> onMessageReceived;
+
+        // A local game keeps its host, so no switch is ever announced.
+        public event Action<INetworkPlayer> OnHostSwitched
+        {
+            add => _hostSwitched += value;
+            remove => _hostSwitched -= value;
+        }
+
+        public void Send(NetworkMessage message)
+        {
+            _send(message);
+        }
+
+        public void Receive(NetworkMessage message)
+        {
+            onMessageReceived?.Invoke(message);
+        }
+    }
+}

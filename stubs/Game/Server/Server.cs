@@ -1,0 +1,259 @@
+// Stand-in for the game's server side: the adventure map catalogue (maps registered by the caller, with their metadata) and the battle's server view and turn timer.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+using Fennelia.Utilities;
+using SongsOfConquest.Common.Battle.Facade;
+using SongsOfConquest.Common.Map;
+using static SongsOfConquest.Common.Map.MapFormat;
+
+namespace SongsOfConquest.Server.Adventure.Map.Provider
+{
+    public enum MapProviderType
+    {
+        Internal,
+        Local,
+        LocalFile,
+        File,
+        Random,
+        RandomMapGeneratorPreset,
+        ModIO,
+        Steam,
+        Cartographer
+    }
+
+    [Serializable]
+    public class MapProviderData
+    {
+        public string name;
+        public string path;
+        public MapProviderType type;
+        public uint seed;
+        public int randomGeneratorSublayout = -1;
+        public ContentProfileType contentProfile;
+    }
+
+    [Serializable]
+    public class MiniMapPreviewStartingLocation
+    {
+        public int TeamId;
+        public int X;
+        public int Y;
+    }
+
+    public enum MapTag
+    {
+        None,
+        Unknown,
+        Duel,
+        Challenge
+    }
+
+    public enum LobbyConsentType
+    {
+        Any,
+        All
+    }
+
+    // A question put to the lobby's players before a map is shown or used.
+    public class AskConsentLobbyPayload
+    {
+        public static AskConsentLobbyPayload LobbyLocalPermission => new AskConsentLobbyPayload { Type = LobbyConsentType.All };
+
+        public LobbyConsentType Type;
+        public MapProviderData MapData;
+    }
+
+    public interface IAdventureMapProvider
+    {
+        UniTask<AdventureMapMetadata> GetLevelMetadata(MapProviderData data, CancellationToken cancellationToken = default);
+        UniTask<List<MapProviderData>> GetInternalSkirmishLevelsData();
+        UniTask GetInternalSkirmishLevelsData(List<MapProviderData> result, CancellationToken cancellationToken);
+        UniTask<List<MapProviderData>> GetLocalLevelsData();
+        UniTask GetLocalLevelsData(List<MapProviderData> result, CancellationToken cancellationToken);
+        UniTask<List<MapProviderData>> GetRandomLevelsData();
+        UniTask GetRandomLevelsData(List<MapProviderData> result, CancellationToken cancellationToken);
+        UniTask<List<MapFormat>> GetLevelsByTag(MapProviderType type, MapTag[] tags);
+    }
+
+    // The maps known to the game, registered by the caller: each with its provider data, metadata and optional map format and tags.
+    public class AdventureMapProvider : IAdventureMapProvider
+    {
+        private class Entry
+        {
+            public MapProviderData Data;
+            public AdventureMapMetadata Metadata;
+            public MapFormat Format;
+            public MapTag[] Tags;
+        }
+
+        private readonly List<Entry> _entries = new List<Entry>();
+
+        public void Add(MapProviderData data, AdventureMapMetadata metadata, MapFormat format = null, params MapTag[] tags)
+        {
+            _entries.Add(new Entry { Data = data, Metadata = metadata, Format = format, Tags = tags ?? Array.Empty<MapTag>() });
+        }
+
+        public UniTask<AdventureMapMetadata> GetLevelMetadata(MapProviderData data, CancellationToken cancellationToken = default)
+        {
+            var entry = _entries.FirstOrDefault(e => e.Data == data || (e.Data.path == data.path && e.Data.type == data.type));
+            return UniTask.FromResult(entry?.Metadata);
+        }
+
+        public UniTask<List<MapProviderData>> GetInternalSkirmishLevelsData() => UniTask.FromResult(Of(MapProviderType.Internal));
+        public UniTask<List<MapProviderData>> GetLocalLevelsData() => UniTask.FromResult(Of(MapProviderType.Local, MapProviderType.LocalFile, MapProviderType.File));
+        public UniTask<List<MapProviderData>> GetRandomLevelsData() => UniTask.FromResult(Of(MapProviderType.Random, MapProviderType.RandomMapGeneratorPreset));
+
+        public UniTask GetInternalSkirmishLevelsData(List<MapProviderData> result, CancellationToken cancellationToken)
+        {
+            result.AddRange(Of(MapProviderType.Internal));
+            return UniTask.CompletedTask;
+        }
+
+        public UniTask GetLocalLevelsData(List<MapProviderData> result, CancellationToken cancellationToken)
+        {
+            result.AddRange(Of(MapProviderType.Local, MapProviderType.LocalFile, MapProviderType.File));
+            return UniTask.CompletedTask;
+        }
+
+        public UniTask GetRandomLevelsData(List<MapProviderData> result, CancellationToken cancellationToken)
+        {
+            result.AddRange(Of(MapProviderType.Random, MapProviderType.RandomMapGeneratorPreset));
+            return UniTask.CompletedTask;
+        }
+
+        public UniTask<List<MapFormat>> GetLevelsByTag(MapProviderType type, MapTag[] tags)
+        {
+            var formats = _entries
+                .Where(e => e.Data.type == type && e.Format != null && (tags == null || tags.All(t => e.Tags.Contains(t))))
+                .Select(e => e.Format)
+                .ToList();
+            return UniTask.FromResult(formats);
+        }
+
+        private List<MapProviderData> Of(params MapProviderType[] types)
+        {
+            return _entries.Where(e => types.Contains(e.Data.type)).Select(e => e.Data).ToList();
+        }
+    }
+}
+
+namespace SongsOfConquest.Server.Battle
+{
+    public interface IServerBattleFacade
+    {
+        ICommonBattleTeamFacade Teams { get; }
+        ICommonBattleTroopFacade Troops { get; }
+    }
+
+    public interface IBattleTurnTimerManager
+    {
+        float TimeLeftInSeconds();
+    }
+
+    // Counts down a fixed time per turn; StartTurn restarts it, Tick spends the elapsed seconds.
+    public class BattleTurnTimerManager : IBattleTurnTimerManager
+    {
+        private float _timeLeft;
+
+        public BattleTurnTimerManager(float secondsPerTurn)
+        {
+            SecondsPerTurn = secondsPerTurn;
+            _timeLeft = secondsPerTurn;
+        }
+
+        public float SecondsPerTurn { get; }
+
+        public void StartTurn()
+        {
+            _timeLeft = SecondsPerTurn;
+        }
+
+        public void Tick(float deltaSeconds)
+        {
+            _timeLeft = Math.Max(0f, _timeLeft - deltaSeconds);
+        }
+
+        public float TimeLeftInSeconds()
+        {
+            return _timeLeft;
+        }
+    }
+}
+
+namespace SongsOfConquest.Server
+{
+}
+
+namespace SongsOfConquest.Server.Battle.Map
+{
+    using UnityEngine;
+
+    public interface IBattleMapGenerator
+    {
+        List<Vector2Int> GenerateObstacles(int width, int height, int seed);
+    }
+
+    // Scatters obstacles over the middle columns of the field (the deployment columns at both ends stay free), about one tile in ten, reproducibly per seed.
+    public class RandomBattleMapGenerator : IBattleMapGenerator
+    {
+        public List<Vector2Int> GenerateObstacles(int width, int height, int seed)
+        {
+            var random = new System.Random(seed);
+            var obstacles = new List<Vector2Int>();
+            for (var x = 2; x < width - 2; x++)
+            {
+                for (var y = 0; y < height; y++)
+                {
+                    if (random.Next(10) == 0)
+                    {
+                        obstacles.Add(new Vector2Int(x, y));
+                    }
+                }
+            }
+            return obstacles;
+        }
+    }
+}
+
+namespace SongsOfConquest.Server.Adventure
+{
+}
+
+namespace SongsOfConquest.Server.Adventure.Map
+{
+}
+
+namespace SongsOfConquest.Server.Adventure.Content
+{
+    public enum MapSize
+    {
+        Small,
+        Medium,
+        Large,
+        Huge,
+        Colossal
+    }
+}
+
+namespace SongsOfConquest.Server.Map
+{
+}
+
+namespace SongsOfConquest.Server.Network.Session
+{
+}
+
+namespace SongsOfConquest.Server.Bacterias
+{
+}
+
+namespace SongsOfConquest.Server.ActionAggregation
+{
+}
+
+namespace Server.Adventure.Map.Provider
+{
+}
