@@ -77,3 +77,4 @@ namespace SongsOfConquest.Common.Startables { }
 namespace SongsOfConquest.Common.Systems { }
 namespace SongsOfConquest.UI { }
 namespace UI.Views.Skills { }
+namespace SongsOfConquest.Common.Lobby { }

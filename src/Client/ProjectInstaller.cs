@@ -1,7 +1,10 @@
 using Fennelia.Client.InputManagement;
+using SongsOfConquest.Client.Adventure.AsyncOperations;
+using SongsOfConquest.Client.Debugging;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.InputManagement.Screen;
 using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Client.Menu.BugReporting;
 using SongsOfConquest.Client.Menu.Main;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Client.UI;
@@ -27,6 +30,12 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesAndSelfTo<GamepadGlobalHotkeys>().AsSingle();
             Container.BindInterfacesAndSelfTo<ClientSettings>().AsSingle();
             Container.BindInterfacesAndSelfTo<UISelectionLayerStack>().AsSingle();
+            Container.BindInterfacesTo<CommandWaiter>().AsSingle();
+            Container.BindInterfacesTo<SceneLoadingWaiter>().AsSingle();
+            Container.BindInterfacesTo<PlatformNameManager>().AsSingle();
+            Container.BindInterfacesTo<AOUtils>().AsSingle();
+            Container.BindInterfacesTo<LeakTracker>().AsSingle();
+            BugReporterInstaller.Install(Container);
         }
     }
 }

@@ -19,6 +19,9 @@ namespace EnginePlayer
         {
             EngineLoop.Reset();
             SceneManager.SceneSetup = SetUpScene;
+            GameObject eventSystem = new GameObject("EventSystem");
+            UnityEngine.Object.DontDestroyOnLoad(eventSystem);
+            eventSystem.AddComponent<EventSystem>();
             var installers = new List<IInstaller> { new StandInInstaller() };
             Type projectInstaller = FindType("the project context", "SongsOfConquest.Client.ProjectInstaller");
             if (projectInstaller != null)
@@ -101,6 +104,11 @@ namespace EnginePlayer
                 if (child.name == name)
                 {
                     return child;
+                }
+                Transform byPath = name.Contains("/") ? child.Find(name) : null;
+                if (byPath != null && byPath.gameObject.activeInHierarchy)
+                {
+                    return byPath;
                 }
                 Transform found = FindByName(child, name);
                 if (found != null)

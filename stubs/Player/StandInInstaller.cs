@@ -1,4 +1,5 @@
 // Stand-in for the game's own project installers: binds the stand-ins of the platforms and of the game's other layers.
+using Fennelia.GameConfig;
 using Fennelia.Networking;
 using Fennelia.Sound;
 using Fennelia.Utilities;
@@ -11,6 +12,8 @@ using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Research;
 using SongsOfConquest.Common.Skills;
+using SongsOfConquest.Common.Spells;
+using UnityEngine;
 using SongsOfConquest.SocialPlatforms;
 using Zenject;
 
@@ -43,6 +46,12 @@ namespace EnginePlayer
             Container.BindInterfacesTo<ResearchLookup>().AsSingle();
             Container.BindInterfacesTo<CampaignManifest>().AsSingle();
             Container.BindInterfacesTo<CampaignStateHandler>().AsSingle();
+            Container.BindInterfacesTo<GameConfig>().AsSingle();
+            Container.Bind<SongsOfConquest.InternalLevelSerializer>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
+            Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
+            // The encrypted build settings: there are none here, and they are never decoded.
+            Container.Bind<byte[][]>().FromInstance(new byte[0][]).AsSingle();
         }
     }
 }

@@ -60,6 +60,7 @@ namespace Zenject
                 deferred = deferredKernels.GetRange(firstDeferred, deferredKernels.Count - firstDeferred);
                 deferredKernels.RemoveRange(firstDeferred, deferred.Count);
             }
+            beforeInitialize?.Invoke();
             kernel.Initialize();
             foreach (MonoKernel subKernel in deferred)
             {

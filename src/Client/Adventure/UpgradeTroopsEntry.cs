@@ -13,7 +13,7 @@ namespace SongsOfConquest.Client.Adventure
 	using SongsOfConquest.Client.UI;
 	using SongsOfConquest.Common;
 	using SongsOfConquest.Common.Economy;
-	using SongsOfConquest.Common.Economy.Cost;
+	using static SongsOfConquest.Common.Economy.Cost;
 	using SongsOfConquest.Common.Entities.Adventure;
 	using SongsOfConquest.Common.Gamestate;
 	using SongsOfConquest.Common.Gamestate.Facade;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Economy;
-using SongsOfConquest.Common.Economy.Cost;
+using static SongsOfConquest.Common.Economy.Cost;
 using SongsOfConquest.Common.Localization;
 using UnityEngine;
 using Zenject;

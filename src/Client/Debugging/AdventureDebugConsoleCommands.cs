@@ -24,7 +24,7 @@ using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Levels;
 using SongsOfConquest.Common.Battle.Constants;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Server.Map;
 using SongsOfConquest.Server.Network.Session;

@@ -15,7 +15,7 @@ using SongsOfConquest.Client.NetworkingImplementations;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Lobby;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Mods;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using UnityEngine;

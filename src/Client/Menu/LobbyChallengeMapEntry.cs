@@ -6,7 +6,7 @@ using SongsOfConquest.Client.Combat.Board;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using TMPro;
 using UnityEngine;

@@ -84,6 +84,7 @@ namespace SongsOfConquest.Common.Map
             {
                 public int Team;
                 public bool IsForced;
+                public SongsOfConquest.Common.Ai.AiDifficulty Difficulty;
             }
 
             [Serializable]

@@ -134,3 +134,11 @@ namespace SongsOfConquest.Common.GameActions
         public Action OnTeamQueueGotCancel { get; set; }
     }
 }
+
+namespace SongsOfConquest.Common.Research
+{
+    // The research asset the codex is handed; the codex pages read research from the buildings themselves.
+    public class ResearchManifest : UnityEngine.ScriptableObject
+    {
+    }
+}

@@ -212,6 +212,11 @@ namespace SongsOfConquest
             return items.Random(unchecked((int)seed));
         }
 
+        public static void Sort<T>(this T[] items, System.Comparison<T> comparison)
+        {
+            System.Array.Sort(items, comparison);
+        }
+
         public static void ForEach<T>(this IEnumerable<T> items, System.Action<T> action)
         {
             foreach (T item in items)
@@ -278,5 +283,24 @@ namespace SongsOfConquest
 
     public enum ArtifactTypes
     {
+    }
+}
+
+namespace SongsOfConquest
+{
+    // The levels that ship with the game, by type and path name; empty until the start or a caller adds some.
+    public class InternalLevelSerializer
+    {
+        private readonly HashSet<(LevelType, string)> _levels = new HashSet<(LevelType, string)>();
+
+        public void Add(LevelType levelType, string pathName)
+        {
+            _levels.Add((levelType, pathName));
+        }
+
+        public bool Exists(LevelType levelType, string pathName)
+        {
+            return _levels.Contains((levelType, pathName));
+        }
     }
 }

@@ -465,3 +465,12 @@ namespace SongsOfConquest.Pathfinding
 namespace Fennelia.UtilityAI.Session.Battle
 {
 }
+
+namespace Fennelia.Selection
+{
+    // Whether selection outlines are drawn; nothing is drawn here, the switch is only kept.
+    public static class OutlineHelper
+    {
+        public static bool EnableOutlines { get; set; } = true;
+    }
+}

@@ -38,3 +38,13 @@ namespace Bitwave.Platform.ModIO
         }
     }
 }
+
+namespace Bitwave.Platform.ModIO
+{
+    // Which page the mod browser opens on.
+    public enum BrowserStartMode
+    {
+        Browser,
+        SetupFromMapOfTheWeek,
+    }
+}

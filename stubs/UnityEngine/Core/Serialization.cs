@@ -112,7 +112,22 @@ namespace UnityEngine
         {
             foreach (FieldInfo field in SerializedFields.Of(target.GetType()))
             {
-                if (field.FieldType.IsValueType || field.GetValue(target) != null)
+                object current = field.GetValue(target);
+                if (current != null && SerializedFields.IsPlainSerializableClass(field.FieldType) && !chain.Contains(field.FieldType) && chain.Count < MaxDepth)
+                {
+                    // A serializable object that the class creates itself is filled like a new one.
+                    chain.Add(field.FieldType);
+                    try
+                    {
+                        FillFields(current, host);
+                    }
+                    finally
+                    {
+                        chain.RemoveAt(chain.Count - 1);
+                    }
+                    continue;
+                }
+                if (field.FieldType.IsValueType || current != null)
                 {
                     continue;
                 }

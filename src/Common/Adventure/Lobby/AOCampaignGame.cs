@@ -10,7 +10,7 @@ using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Lobby;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Common.NetCommands.Commands.LevelCommands;
 using SongsOfConquest.Common.Utilities;
 using SongsOfConquest.Server.Adventure.Map.Provider;

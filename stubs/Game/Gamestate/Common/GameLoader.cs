@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
+using Fennelia.Networking;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 
@@ -11,12 +12,15 @@ namespace SongsOfConquest.Common.Gamestate.Global
     public class InMemoryGameLoader : IGameLoader
     {
         private readonly InMemoryGameSaver _saver;
-        private readonly IClientAdventureFacade _facade;
+        private readonly ILavaNetManager _lavaNetManager;
 
-        public InMemoryGameLoader(InMemoryGameSaver saver, IClientAdventureFacade facade)
+        // The running game's adventure state, read when a save or load happens.
+        private IClientAdventureFacade _facade => _lavaNetManager.currentGame?.client?.Context?.GetInstance<IClientAdventureFacade>();
+
+        public InMemoryGameLoader(InMemoryGameSaver saver, ILavaNetManager lavaNetManager)
         {
             _saver = saver;
-            _facade = facade;
+            _lavaNetManager = lavaNetManager;
         }
 
         private (LoadGameDefinition definition, SerializedAdventureState state)? Find(LoadGameDefinition loadDef)

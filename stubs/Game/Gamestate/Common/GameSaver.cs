@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Fennelia.Utilities;
+using Fennelia.Networking;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Gamestate.Global;
 
@@ -9,11 +10,14 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class InMemoryGameSaver : IGameSaver
     {
-        private readonly IClientAdventureFacade _facade;
+        private readonly ILavaNetManager _lavaNetManager;
 
-        public InMemoryGameSaver(IClientAdventureFacade facade)
+        // The running game's adventure state, read when a save or load happens.
+        private IClientAdventureFacade _facade => _lavaNetManager.currentGame?.client?.Context?.GetInstance<IClientAdventureFacade>();
+
+        public InMemoryGameSaver(ILavaNetManager lavaNetManager)
         {
-            _facade = facade;
+            _lavaNetManager = lavaNetManager;
         }
 
         public event Action OnGameSaved;

@@ -1,5 +1,5 @@
 using SongsOfConquest.Client.Basic;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using Fennelia.Utilities;
 
