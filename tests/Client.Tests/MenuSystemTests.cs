@@ -33,6 +33,22 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void ConfirmPopupAnswersYesAndNo()
+        {
+            IMenuSystem menuSystem = StartMenuSystem(out Host host);
+
+            Async<bool> yes = menuSystem.ShowConfirmPopup("Title", "Description", UnityEngine.Vector2.zero);
+            host.Frames(1);
+            host.Click("ConfirmPopup/_yesButton");
+            Async<bool> no = menuSystem.ShowConfirmPopup("Title", "Description", UnityEngine.Vector2.zero);
+            host.Frames(1);
+            host.Click("ConfirmPopup/_noButton");
+
+            Assert.True(yes.IsCompleted && yes.Result);
+            Assert.True(no.IsCompleted && !no.Result);
+        }
+
+        [Fact]
         public void BlockingMessageShowsUntilItsOwnerHidesIt()
         {
             IMenuSystem menuSystem = StartMenuSystem(out Host host);
