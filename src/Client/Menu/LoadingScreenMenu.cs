@@ -240,13 +240,12 @@ namespace SongsOfConquest.Client.Menu
             LoadingScreenDefinition def = _manifest.Get((ushort)type);
             if (def != null)
             {
-                ImageData imageData = def.GetRandomBackgroundImage(faction);
-                if (imageData!=null)
+                Sprite image = def.GetBackgroundImage(faction);
                 {
                     // A missing sprite hides the image instead of drawing an empty one.
-                    _settings.BackgroundImage.Active = (imageData.image != null);
-                    _settings.BackgroundImage.Sprite = imageData.image;
-                    _settings.BackgroundImage.SpriteColor = imageData.Color;
+                    _settings.BackgroundImage.Active = (image != null);
+                    _settings.BackgroundImage.Sprite = image;
+                    _settings.BackgroundImage.SpriteColor = def.Color;
 
                     _settings.CanvasGroup.alpha = 1;
                 }
