@@ -65,5 +65,41 @@ namespace Client.Tests
             host.Frames(1);
             Assert.Null(host.Find("BlockingSystemMessageMenuInstaller/ContainerCanvasGroup"));
         }
+
+        [Fact]
+        public void MenuFactoryBuildsAToggleUnderItsParentThatCallsBackItsValue()
+        {
+            StartMenuSystem(out Host host);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
+            SongsOfConquest.Client.Menu.Utils.IMenuFactoryCollection factory = scene.Resolve<SongsOfConquest.Client.Menu.Utils.IMenuFactoryCollection>();
+            SongsOfConquest.Client.UI.IUITransform parent = new UnityEngine.GameObject("Parent").AddComponent<SongsOfConquest.Client.UI.UITransform>();
+            bool? value = null;
+
+            SongsOfConquest.Client.UI.IUIToggle toggle = factory.CreateToggle(parent, "Music", "Plays music", false, v => value = v);
+            host.Click(toggle.MonoTransform.gameObject.name + "/_toggle");
+
+            Assert.Same(parent.MonoTransform, toggle.MonoTransform.parent);
+            Assert.True(value);
+            var created = new System.Collections.Generic.List<SongsOfConquest.Client.UI.IUIToggle>();
+            factory.GetCreatedToggles(created);
+            Assert.Equal(new[] { toggle }, created);
+        }
+
+        [Fact]
+        public void PauseShowsTheBlockerBehindItAndResumeClosesBoth()
+        {
+            IMenuSystem menuSystem = StartMenuSystem(out Host host);
+            UnityEngine.GameObject blocker = host.Find("PauseMenuUIBlockerInstaller").transform.Find("Blocker").gameObject;
+            Assert.False(blocker.activeSelf);
+
+            menuSystem.ShowPause();
+            host.Frames(1);
+            Assert.True(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
+            Assert.True(blocker.activeSelf);
+
+            host.Click("PauseMenuInstaller/ResumeButton");
+            Assert.False(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
+            Assert.False(blocker.activeSelf);
+        }
     }
 }
