@@ -6,8 +6,217 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    // Shared by the engine's and TextMesh Pro's dropdowns; TLabel is the caption's text component.
     [RequireComponent(typeof(RectTransform))]
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    public abstract class DropdownBase<TLabel> : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler where TLabel : Graphic
+    {
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField] private string _text;
+            [SerializeField] private Sprite _image;
+
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                _text = text;
+            }
+
+            public OptionData(Sprite image)
+            {
+                _image = image;
+            }
+
+            public OptionData(string text, Sprite image)
+            {
+                _text = text;
+                _image = image;
+            }
+
+            public string text
+            {
+                get { return _text; }
+                set { _text = value; }
+            }
+
+            public Sprite image
+            {
+                get { return _image; }
+                set { _image = value; }
+            }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        [SerializeField] private TLabel _captionText;
+        [SerializeField] private Image _captionImage;
+        [SerializeField] private int _value;
+        [SerializeField] private List<OptionData> _options = new List<OptionData>();
+        private DropdownEvent _onValueChanged;
+
+        public DropdownEvent onValueChanged
+        {
+            get { return _onValueChanged ??= new DropdownEvent(); }
+            set { _onValueChanged = value; }
+        }
+
+        public TLabel captionText
+        {
+            get { return _captionText; }
+            set
+            {
+                _captionText = value;
+                RefreshShownValue();
+            }
+        }
+
+        public Image captionImage
+        {
+            get { return _captionImage; }
+            set
+            {
+                _captionImage = value;
+                RefreshShownValue();
+            }
+        }
+
+        public List<OptionData> options
+        {
+            get { return _options; }
+            set
+            {
+                _options = value ?? new List<OptionData>();
+                RefreshShownValue();
+            }
+        }
+
+        public int value
+        {
+            get { return _value; }
+            set { Set(value, true); }
+        }
+
+        public virtual bool IsExpanded { get; protected set; }
+
+        public void SetValueWithoutNotify(int input)
+        {
+            Set(input, false);
+        }
+
+        public void AddOptions(List<OptionData> options)
+        {
+            _options.AddRange(options);
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (string option in options)
+            {
+                _options.Add(new OptionData(option));
+            }
+
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<Sprite> options)
+        {
+            foreach (Sprite option in options)
+            {
+                _options.Add(new OptionData(option));
+            }
+
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            _options.Clear();
+            _value = 0;
+            RefreshShownValue();
+        }
+
+        public void RefreshShownValue()
+        {
+            OptionData shown = _value >= 0 && _value < _options.Count ? _options[_value] : null;
+            if (_captionText != null)
+            {
+                SetLabel(_captionText, shown != null ? shown.text ?? string.Empty : string.Empty);
+            }
+
+            if (_captionImage != null)
+            {
+                _captionImage.sprite = shown?.image;
+                _captionImage.enabled = _captionImage.sprite != null;
+            }
+        }
+
+        public virtual void Show()
+        {
+            if (IsActive() && IsInteractable())
+            {
+                IsExpanded = true;
+            }
+        }
+
+        public virtual void Hide()
+        {
+            IsExpanded = false;
+        }
+
+        protected abstract void SetLabel(TLabel label, string value);
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            Show();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            Show();
+        }
+
+        public virtual void OnCancel(BaseEventData eventData)
+        {
+            Hide();
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            RefreshShownValue();
+        }
+
+        protected override void OnDisable()
+        {
+            Hide();
+            base.OnDisable();
+        }
+
+        private void Set(int input, bool sendCallback)
+        {
+            int clamped = _options.Count > 0 ? Mathf.Clamp(input, 0, _options.Count - 1) : 0;
+            if (_value == clamped)
+            {
+                return;
+            }
+
+            _value = clamped;
+            RefreshShownValue();
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(clamped);
+            }
+        }
+    }
+
+    public class Dropdown : DropdownBase<Text>
     {
         // One entry of the shown list; clicking or submitting it chooses its option.
         public class DropdownItem : MonoBehaviour, IPointerClickHandler, ISubmitHandler, ICancelHandler
@@ -58,166 +267,12 @@ namespace UnityEngine.UI
             }
         }
 
-        [Serializable]
-        public class OptionData
-        {
-            [SerializeField] private string _text;
-            [SerializeField] private Sprite _image;
-
-            public OptionData()
-            {
-            }
-
-            public OptionData(string text)
-            {
-                this.text = text;
-            }
-
-            public OptionData(Sprite image)
-            {
-                this.image = image;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
-
-            public string text
-            {
-                get { return _text; }
-                set { _text = value; }
-            }
-
-            public Sprite image
-            {
-                get { return _image; }
-                set { _image = value; }
-            }
-        }
-
-        [Serializable]
-        public class DropdownEvent : UnityEvent<int>
-        {
-        }
-
-        [SerializeField] private Text _captionText;
-        [SerializeField] private Image _captionImage;
-        [SerializeField] private int _value;
-        [SerializeField] private List<OptionData> _options = new List<OptionData>();
         private GameObject _list;
-        private DropdownEvent _onValueChanged;
-
-        public DropdownEvent onValueChanged
-        {
-            get { return _onValueChanged ??= new DropdownEvent(); }
-            set { _onValueChanged = value; }
-        }
-
         // Optional list prototype; its first DropdownItem (if any) is the item prototype.
         public RectTransform template { get; set; }
 
-        public Text captionText
-        {
-            get { return _captionText; }
-            set { _captionText = value; }
-        }
-
-        public Image captionImage
-        {
-            get { return _captionImage; }
-            set { _captionImage = value; }
-        }
-
-        public List<OptionData> options
-        {
-            get { return _options; }
-            set
-            {
-                _options = value ?? new List<OptionData>();
-                RefreshShownValue();
-            }
-        }
-
-        public int value
-        {
-            get { return _value; }
-            set { Set(value, true); }
-        }
-
-        public bool IsExpanded => _list != null;
-
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            _options.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (string option in options)
-            {
-                _options.Add(new OptionData(option));
-            }
-
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (Sprite option in options)
-            {
-                _options.Add(new OptionData(option));
-            }
-
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            _options.Clear();
-            _value = 0;
-            RefreshShownValue();
-        }
-
-        public void RefreshShownValue()
-        {
-            OptionData shown = _value >= 0 && _value < _options.Count ? _options[_value] : null;
-            if (captionText != null)
-            {
-                captionText.text = shown != null ? shown.text ?? string.Empty : string.Empty;
-            }
-
-            if (captionImage != null)
-            {
-                captionImage.sprite = shown?.image;
-                captionImage.enabled = captionImage.sprite != null;
-            }
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            Show();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Show();
-        }
-
-        public virtual void OnCancel(BaseEventData eventData)
-        {
-            Hide();
-        }
-
         // Builds the list under this object: one item per option, made through CreateItem.
-        public void Show()
+        public override void Show()
         {
             if (!IsActive() || !IsInteractable() || _list != null)
             {
@@ -237,28 +292,28 @@ namespace UnityEngine.UI
             }
 
             prototype.gameObject.SetActive(false);
-            for (int i = 0; i < _options.Count; i++)
+            for (int i = 0; i < options.Count; i++)
             {
                 DropdownItem item = CreateItem(prototype);
                 item.transform.SetParent(prototype.transform.parent, false);
-                item.name = "Item " + i + ": " + _options[i].text;
+                item.name = "Item " + i + ": " + options[i].text;
                 item.dropdown = this;
                 item.index = i;
                 if (item.text != null)
                 {
-                    item.text.text = _options[i].text ?? string.Empty;
+                    item.text.text = options[i].text ?? string.Empty;
                 }
 
                 if (item.image != null)
                 {
-                    item.image.sprite = _options[i].image;
+                    item.image.sprite = options[i].image;
                 }
 
                 item.gameObject.SetActive(true);
             }
         }
 
-        public void Hide()
+        public override void Hide()
         {
             if (_list == null)
             {
@@ -289,32 +344,11 @@ namespace UnityEngine.UI
             return Instantiate(itemTemplate);
         }
 
-        protected override void OnDisable()
+        public override bool IsExpanded => _list != null;
+
+        protected override void SetLabel(Text label, string value)
         {
-            if (_list != null)
-            {
-                GameObject list = _list;
-                _list = null;
-                DestroyDropdownList(list);
-            }
-
-            base.OnDisable();
-        }
-
-        private void Set(int input, bool sendCallback)
-        {
-            int clamped = _options.Count > 0 ? Mathf.Clamp(input, 0, _options.Count - 1) : 0;
-            if (_value == clamped)
-            {
-                return;
-            }
-
-            _value = clamped;
-            RefreshShownValue();
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(clamped);
-            }
+            label.text = value;
         }
     }
 }

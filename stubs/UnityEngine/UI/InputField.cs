@@ -1,4 +1,4 @@
-// Stand-in for the engine's InputField: holds validated text and focus, raising its value and end-edit events.
+// Stand-in for the engine's InputField: holds validated text and focus, raising its value and end-edit events; TextMesh Pro's field shares its base.
 using System;
 using System.Text;
 using UnityEngine.Events;
@@ -6,7 +6,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    // Shared by the engine's and TextMesh Pro's input fields; TLabel is the text component that shows the value.
+    public abstract class InputFieldBase<TLabel> : Selectable, IPointerClickHandler, ISubmitHandler where TLabel : Graphic
     {
         public enum ContentType
         {
@@ -32,7 +33,7 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private Text _textComponent;
+        [SerializeField] private TLabel _textComponent;
         [SerializeField] private Graphic _placeholder;
         [SerializeField] private string _text = string.Empty;
         [SerializeField] private ContentType _contentType;
@@ -52,7 +53,7 @@ namespace UnityEngine.UI
             set { _onEndEdit = value; }
         }
 
-        public Text textComponent
+        public TLabel textComponent
         {
             get { return _textComponent; }
             set
@@ -107,7 +108,7 @@ namespace UnityEngine.UI
         }
 
         // Leaving the field ends the edit.
-        public void DeactivateInputField()
+        public void DeactivateInputField(bool clearSelection = false)
         {
             if (!isFocused)
             {
@@ -196,19 +197,29 @@ namespace UnityEngine.UI
             };
         }
 
+        protected abstract void SetLabel(TLabel label, string value);
+
         // Password and pin fields show one asterisk per character.
         private void UpdateLabel()
         {
             if (_textComponent != null)
             {
                 bool masked = _contentType == ContentType.Password || _contentType == ContentType.Pin;
-                _textComponent.text = masked ? new string('*', _text.Length) : _text;
+                SetLabel(_textComponent, masked ? new string('*', _text.Length) : _text);
             }
 
             if (_placeholder != null)
             {
                 _placeholder.enabled = string.IsNullOrEmpty(_text);
             }
+        }
+    }
+
+    public class InputField : InputFieldBase<Text>
+    {
+        protected override void SetLabel(Text label, string value)
+        {
+            label.text = value;
         }
     }
 
