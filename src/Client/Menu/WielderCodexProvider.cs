@@ -13,7 +13,7 @@ namespace SongsOfConquest.Client.Menu
     /// Codex category listing the wielders, one section per faction in faction index order, each
     /// sorted by localized name.
     /// </summary>
-    public class WielderCodexProvider : ICodexProvider, IInitializable, IDisposable
+    public class WielderCodexProvider : CodexContentProvider<WielderCodexContent>
     {
         [Serializable]
         public class Settings
@@ -24,39 +24,24 @@ namespace SongsOfConquest.Client.Menu
         private readonly IWielderLookup _wielderLookup;
         private readonly IFactionLookup _factionLookup;
         private readonly IClientSettings _clientSettings;
-        private readonly ILocalizationHandler _localizationHandler;
-        private readonly DiContainer _container;
-        private readonly Settings _settings;
 
-        private readonly List<CodexCategoryDefinition> _categoryDefinitions = new List<CodexCategoryDefinition>();
-        private WielderCodexContent _currentContent;
-
-        public string NameKey => "Tutorial/CodexCategory/Wielders";
+        public override string NameKey => "Tutorial/CodexCategory/Wielders";
 
         public WielderCodexProvider(IWielderLookup wielderLookup, IFactionLookup factionLookup, IClientSettings clientSettings, ILocalizationHandler localizationHandler, DiContainer container, Settings settings)
+            : base(localizationHandler, container, settings.ContentPrefab)
         {
             _wielderLookup = wielderLookup;
             _factionLookup = factionLookup;
             _clientSettings = clientSettings;
-            _localizationHandler = localizationHandler;
-            _container = container;
-            _settings = settings;
 
             GenerateCategoryDefinitions();
-        }
-
-        public List<CodexCategoryDefinition> GetCategoryDefinitions()
-        {
-            return _categoryDefinitions;
         }
 
         /// <summary>
         /// Rebuilt on language change, because the entries are sorted by their localized names.
         /// </summary>
-        private void GenerateCategoryDefinitions()
+        protected override void AddCategoryDefinitions(List<CodexCategoryDefinition> categories)
         {
-            _categoryDefinitions.Clear();
-
             for (int factionIndex = 0; factionIndex < _factionLookup.FactionCount; factionIndex++)
             {
                 var faction = _factionLookup.GetFaction(factionIndex);
@@ -66,7 +51,7 @@ namespace SongsOfConquest.Client.Menu
                 }
 
                 var category = new CodexCategoryDefinition { SectionNameKey = faction.NameKey };
-                foreach (ICommanderDefinition wielder in _wielderLookup.GetByFaction(factionIndex).OrderBy(x => _localizationHandler.GetText(x.NameKey)))
+                foreach (ICommanderDefinition wielder in _wielderLookup.GetByFaction(factionIndex).OrderBy(x => Localization.GetText(x.NameKey)))
                 {
                     category.ContentDefinitions.Add(new CodexCategoryContentDefinition
                     {
@@ -78,36 +63,14 @@ namespace SongsOfConquest.Client.Menu
                 // Factions without wielders, such as the neutral one, get no section.
                 if (category.ContentDefinitions.Count > 0)
                 {
-                    _categoryDefinitions.Add(category);
+                    categories.Add(category);
                 }
             }
         }
 
-        public void DrawContent(Transform contentParent, CodexCategoryContentDefinition contentDefinition)
+        protected override void SetDefinition(WielderCodexContent content, object uniqueIdentifier)
         {
-            Clear();
-
-            _currentContent = _container.InstantiatePrefab(_settings.ContentPrefab.gameObject, contentParent).GetComponent<WielderCodexContent>();
-            _currentContent.SetDefinition((ICommanderDefinition)contentDefinition.UniqueIdentifier);
-        }
-
-        public void Clear()
-        {
-            if (_currentContent != null)
-            {
-                UnityEngine.Object.Destroy(_currentContent.gameObject);
-                _currentContent = null;
-            }
-        }
-
-        public void Initialize()
-        {
-            _localizationHandler.OnLanguageChanged += GenerateCategoryDefinitions;
-        }
-
-        public void Dispose()
-        {
-            _localizationHandler.OnLanguageChanged -= GenerateCategoryDefinitions;
+            content.SetDefinition((ICommanderDefinition)uniqueIdentifier);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace SongsOfConquest.Client.Menu.Artifacts
     /// Codex category listing the available artifacts, one section per slot, weakest first. Each
     /// name is tinted with its power level colour.
     /// </summary>
-    public class ArtifactCodexProvider : ICodexProvider, IInitializable, IDisposable
+    public class ArtifactCodexProvider : CodexContentProvider<ArtifactCodexContent>
     {
         [Serializable]
         public class Settings
@@ -21,37 +21,22 @@ namespace SongsOfConquest.Client.Menu.Artifacts
         }
 
         private readonly IArtifactLookup _artifactLookup;
-        private readonly ILocalizationHandler _localizationHandler;
-        private readonly DiContainer _container;
-        private readonly Settings _settings;
 
-        private readonly List<CodexCategoryDefinition> _categoryDefinitions = new List<CodexCategoryDefinition>();
-        private ArtifactCodexContent _currentContent;
-
-        public string NameKey => "Tutorial/CodexCategory/Artifacts";
+        public override string NameKey => "Tutorial/CodexCategory/Artifacts";
 
         public ArtifactCodexProvider(IArtifactLookup artifactLookup, ILocalizationHandler localizationHandler, DiContainer container, Settings settings)
+            : base(localizationHandler, container, settings.ContentPrefab)
         {
             _artifactLookup = artifactLookup;
-            _localizationHandler = localizationHandler;
-            _container = container;
-            _settings = settings;
 
             GenerateCategoryDefinitions();
-        }
-
-        public List<CodexCategoryDefinition> GetCategoryDefinitions()
-        {
-            return _categoryDefinitions;
         }
 
         /// <summary>
         /// The entry names are already localized text, so a language change rebuilds them.
         /// </summary>
-        private void GenerateCategoryDefinitions()
+        protected override void AddCategoryDefinitions(List<CodexCategoryDefinition> categories)
         {
-            _categoryDefinitions.Clear();
-
             List<IArtifactDataDefinition> artifacts = _artifactLookup.GetAll().Where(x => _artifactLookup.IsAvailable(x)).ToList();
 
             foreach (ArtifactSlot slot in Enum.GetValues(typeof(ArtifactSlot)))
@@ -71,36 +56,14 @@ namespace SongsOfConquest.Client.Menu.Artifacts
 
                 if (category.ContentDefinitions.Count > 0)
                 {
-                    _categoryDefinitions.Add(category);
+                    categories.Add(category);
                 }
             }
         }
 
-        public void DrawContent(Transform contentParent, CodexCategoryContentDefinition contentDefinition)
+        protected override void SetDefinition(ArtifactCodexContent content, object uniqueIdentifier)
         {
-            Clear();
-
-            _currentContent = _container.InstantiatePrefab(_settings.ContentPrefab.gameObject, contentParent).GetComponent<ArtifactCodexContent>();
-            _currentContent.SetDefinition((IArtifactDataDefinition)contentDefinition.UniqueIdentifier);
-        }
-
-        public void Clear()
-        {
-            if (_currentContent != null)
-            {
-                UnityEngine.Object.Destroy(_currentContent.gameObject);
-                _currentContent = null;
-            }
-        }
-
-        public void Initialize()
-        {
-            _localizationHandler.OnLanguageChanged += GenerateCategoryDefinitions;
-        }
-
-        public void Dispose()
-        {
-            _localizationHandler.OnLanguageChanged -= GenerateCategoryDefinitions;
+            content.SetDefinition((IArtifactDataDefinition)uniqueIdentifier);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace SongsOfConquest.Client.Menu.Buildings
     /// Codex category listing the faction buildings of the adventure map, one section per faction
     /// in faction index order, each sorted by localized name.
     /// </summary>
-    public class BuildingCodexProvider : ICodexProvider, IInitializable, IDisposable
+    public class BuildingCodexProvider : CodexContentProvider<BuildingCodexContent>
     {
         [Serializable]
         public class Settings
@@ -27,14 +27,8 @@ namespace SongsOfConquest.Client.Menu.Buildings
         private readonly IMapEntityManifest _mapEntityManifest;
         private readonly IFactionLookup _factionLookup;
         private readonly IClientSettings _clientSettings;
-        private readonly ILocalizationHandler _localizationHandler;
-        private readonly DiContainer _container;
-        private readonly Settings _settings;
 
-        private readonly List<CodexCategoryDefinition> _categoryDefinitions = new List<CodexCategoryDefinition>();
-        private BuildingCodexContent _currentContent;
-
-        public string NameKey => "Tutorial/CodexCategory/Buildings";
+        public override string NameKey => "Tutorial/CodexCategory/Buildings";
 
         /// <summary>
         /// The installer hands over the research manifest along with the map entity manifest; a
@@ -42,26 +36,17 @@ namespace SongsOfConquest.Client.Menu.Buildings
         /// manifest is not kept.
         /// </summary>
         public BuildingCodexProvider(IMapEntityManifest mapEntityManifest, ResearchManifest researchManifest, IFactionLookup factionLookup, IClientSettings clientSettings, ILocalizationHandler localizationHandler, DiContainer container, Settings settings)
+            : base(localizationHandler, container, settings.ContentPrefab)
         {
             _mapEntityManifest = mapEntityManifest;
             _factionLookup = factionLookup;
             _clientSettings = clientSettings;
-            _localizationHandler = localizationHandler;
-            _container = container;
-            _settings = settings;
 
             GenerateCategoryDefinitions();
         }
 
-        public List<CodexCategoryDefinition> GetCategoryDefinitions()
+        protected override void AddCategoryDefinitions(List<CodexCategoryDefinition> categories)
         {
-            return _categoryDefinitions;
-        }
-
-        private void GenerateCategoryDefinitions()
-        {
-            _categoryDefinitions.Clear();
-
             List<IMapEntityBlueprint> buildings = _mapEntityManifest.GetAllBlueprints(MapEntityCategory.Building)
                 .Where(x => x.HasComponentBlueprint<FactionComponent>())
                 .ToList();
@@ -77,7 +62,7 @@ namespace SongsOfConquest.Client.Menu.Buildings
                 var category = new CodexCategoryDefinition { SectionNameKey = faction.NameKey };
                 foreach (IMapEntityBlueprint building in buildings
                              .Where(x => x.GetComponentBlueprint<FactionComponent>().Faction.FactionIndex == factionIndex)
-                             .OrderBy(x => _localizationHandler.GetText(x.NameKey)))
+                             .OrderBy(x => Localization.GetText(x.NameKey)))
                 {
                     category.ContentDefinitions.Add(new CodexCategoryContentDefinition
                     {
@@ -88,37 +73,14 @@ namespace SongsOfConquest.Client.Menu.Buildings
 
                 if (category.ContentDefinitions.Count > 0)
                 {
-                    _categoryDefinitions.Add(category);
+                    categories.Add(category);
                 }
             }
         }
 
-        public void DrawContent(Transform contentParent, CodexCategoryContentDefinition contentDefinition)
+        protected override void SetDefinition(BuildingCodexContent content, object uniqueIdentifier)
         {
-            Clear();
-
-            _currentContent = _container.InstantiatePrefab(_settings.ContentPrefab.gameObject, contentParent).GetComponent<BuildingCodexContent>();
-            _currentContent.SetDefinition((IMapEntityBlueprint)contentDefinition.UniqueIdentifier);
-        }
-
-        public void Clear()
-        {
-            if (_currentContent != null)
-            {
-                UnityEngine.Object.Destroy(_currentContent.gameObject);
-                _currentContent = null;
-            }
-        }
-
-        public void Initialize()
-        {
-            // The entries are sorted by localized name, so a language change sorts them again.
-            _localizationHandler.OnLanguageChanged += GenerateCategoryDefinitions;
-        }
-
-        public void Dispose()
-        {
-            _localizationHandler.OnLanguageChanged -= GenerateCategoryDefinitions;
+            content.SetDefinition((IMapEntityBlueprint)uniqueIdentifier);
         }
     }
 }
