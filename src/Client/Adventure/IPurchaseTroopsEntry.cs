@@ -22,5 +22,6 @@ namespace SongsOfConquest.Client.Adventure
         void SetTroop(int teamId, int factionIndex, int unitIndex,
             TroopUpgradeType upgradeType, int parentId, TroopParentType parentType,
             IRecruitmentPoolComponent recruitmentPool, int teamColorIndex);
+        void RecalculateValues();
     }
 }

@@ -742,6 +742,7 @@ namespace SongsOfConquest.Client.Adventure
         #endregion
 
         TroopReference IPurchaseTroopsEntry.TroopReference => _troopReference;
+        void IPurchaseTroopsEntry.RecalculateValues() => RecalculateValues();
 
         public StaticTooltipLocation StaticTooltipLocation => _staticTooltipLocation;
         public UITransform IntegrateTooltipable => _tooltipTransform;

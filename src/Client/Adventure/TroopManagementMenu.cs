@@ -106,7 +106,7 @@ namespace SongsOfConquest.Client.Adventure
                 
                 _wielderInteractHeader.gameObject.SetActive(true);
                 
-                _wielderInteractHeader.SetCommander(_adventureFacade.Commanders.Get(_interactorId));
+                _wielderInteractHeader.Setup(_adventureFacade.Commanders.Get(_interactorId));
             }
             else
             {
@@ -230,6 +230,8 @@ namespace SongsOfConquest.Client.Adventure
             }
         }
         
+        private void HandleTroopsUpdated(OnTroopsUpdatedPayload payload) => HandleTroopsUpdated(payload.ParentId, payload.ParentType);
+
         private void HandleTroopsUpdated(int parentId, TroopParentType troopParentType)
         {
             // The parent id and type are ignored, so any troop change anywhere refreshes the buy

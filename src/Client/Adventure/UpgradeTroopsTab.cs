@@ -108,6 +108,8 @@ namespace SongsOfConquest.Client.Adventure
             SetupUpgradableTroops(false);
         }
 
+        private void HandleTroopsUpdated(OnTroopsUpdatedPayload payload) => HandleTroopsUpdated(payload.ParentId, payload.ParentType);
+
         private void HandleTroopsUpdated(int parentId, TroopParentType parentType)
         {
             // Only reacts for the parent it is set up for and only while visible; a hidden tab is

@@ -30,7 +30,7 @@ namespace SongsOfConquest.Client.UI
                 case FactionTypes.Arleon:
                     _backgroundSprite = _arleonBackgroundSprite;
                     break;
-                case FactionTypes.Dreug:
+                case FactionTypes.Loth:
                     _backgroundSprite = _lothBackgroundSprite;
                     break;
                 case FactionTypes.Barya:

@@ -29,7 +29,7 @@ namespace SongsOfConquest
 
     public static class FactionTypesExtensions
     {
-        public static FactionTypes GetFactionTypeFromIndex(int factionIndex)
+        public static FactionTypes GetFactionTypeFromIndex(this int factionIndex)
         {
             return (FactionTypes)factionIndex;
         }

@@ -12,6 +12,14 @@ namespace SongsOfConquest.Client.UI
         public event Action<UISelectionProxy, BaseEventData> OnSubmit;
         public event Action<UISelectionProxy, BaseEventData> OnCancel;
 
+        public void ClearCallbacks()
+        {
+            OnSelect = null;
+            OnDeselect = null;
+            OnSubmit = null;
+            OnCancel = null;
+        }
+
         void ISelectHandler.OnSelect(BaseEventData eventData)
         {
             OnSelect?.Invoke(this, eventData);
