@@ -98,5 +98,24 @@ namespace Client.Tests
             host.Frames(30);
             Assert.True(closed.IsCompleted);
         }
+
+        [Fact]
+        public void DefenceTowerEntryShowsAPillagedTowerWithItsLevelTooltip()
+        {
+            DiContainer container = StartAdventure(out Host host, out InMemoryAdventureFacade facade);
+            AddCommander(facade, 1, FactionTypes.Arleon);
+            var blueprint = new MapEntityBlueprint(7, "Adventure/DefenceTower", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            var tower = new MapEntity(facade.State.TakeId(), blueprint, new Vector2Int(4, 4)) { IsPillaged = true };
+            var entry = Spawn<DefenceTowerEntry>(container);
+
+            entry.Setup(tower);
+            host.Frames(1);
+
+            var details = (DefenceTowerDetails)entry.transform.Find("_tooltipArea").GetComponent<UIImage>().Details;
+            Assert.Equal("Adventure/DefenceTower", details.Header);
+            Assert.Equal("Adventure/TroopManagementMenu/DefendingTowerLevel1IntroText", details.IntroText);
+            Assert.True(details.IsPillaged);
+        }
     }
 }
