@@ -90,9 +90,19 @@ namespace Client.Tests
             var menu = Spawn<DwellingInteractionMenu>(container);
             host.Frames(1);
 
+            // The background art of each faction, as the prefab holds it.
+            var background = menu.GetComponentInChildren<AdventureMenuBackgroundImage>(true);
+            var sprites = new System.Collections.Generic.Dictionary<string, Sprite>();
+            foreach (string field in new[] { "_arleonBackgroundSprite", "_lothBackgroundSprite", "_baryaBackgroundSprite", "_ranaBackgroundSprite" })
+            {
+                sprites[field] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+                typeof(AdventureMenuBackgroundImage).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(background, sprites[field]);
+            }
+
             Async closed = menu.Show(dwelling, commander.Id);
             host.Frames(1);
             Assert.Contains("\"Adventure/Dwelling/Barracks\"", host.Dump());
+            Assert.Same(sprites["_lothBackgroundSprite"], background.transform.Find("_backgroundImage").GetComponent<UIImage>().Sprite);
 
             host.Click("_wielderInteractHeader/_closeButton");
             host.Frames(30);
