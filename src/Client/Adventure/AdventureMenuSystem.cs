@@ -278,7 +278,7 @@ namespace SongsOfConquest.Client.Adventure
 
         public void Dispose()
         {
-            _menuSystemManager.Set(null);
+            _menuSystemManager.Set((IAdventureMenuSystem)null);
             _menuSystemManager = null;
             
             // Every subscription made in the constructor must be removed here, or the handlers
@@ -798,7 +798,7 @@ namespace SongsOfConquest.Client.Adventure
             }
             if (!exceptions.Contains(_letterboxStoryText))
             {
-                _letterboxStoryText.ForceHide(vignetteInstant: false);
+                _letterboxStoryText.ForceHide(playSound: false);
             }
             if (!exceptions.Contains(_storyText))
             {
@@ -1080,7 +1080,7 @@ namespace SongsOfConquest.Client.Adventure
                 var incomeComponentBlueprint = blueprint.GetComponentBlueprint<IncomeGeneratorComponent>();
 
                 //Show additional benefit notification for claiming building that gives resources
-                if (incomeComponentBlueprint != null && claimPayload.Action == ClaimAction.Claim)
+                if (incomeComponentBlueprint != null && claimPayload.Action == ClaimMapEntityAction.Claim)
                 {
                     var incomePerLevel = incomeComponentBlueprint.IncomePerLevel;
                     // Entities with no level component count as tier 1 when picking their income
@@ -1334,7 +1334,7 @@ namespace SongsOfConquest.Client.Adventure
             HideAll();
 
             // Terrain tiles are cleared here, unlike the close done inside HideAll.
-            _buildMenu.Close(includeVfxes: false, clearTerrainTiles: true);
+            _buildMenu.Close(false, true);
             
             _hudStateHandler.HideHUDElements(AdventureHUDElement.SelectionHUD, AdventureHUDElement.WielderList);
 

@@ -29,7 +29,7 @@ namespace SongsOfConquest.Client.Menu
         void OpenMenu<T>() where T : IMenu;
         void CloseMenu();
         bool IsOpen<T>() where T : IMenu;
-        Async<bool> ShowConfirmPopup(string titleKey, string descriptionKey, Vector2 screenPosition, bool animateUp = true, InputLevel inputLevel = InputLevel.Popup);
+        Async<bool> ShowConfirmPopup(string titleKey, string descriptionKey, Vector2 screenPosition, bool animateUp = true, InputLevel level = InputLevel.Popup);
         void QuitApplication();
         void HidePause();
         void ShowPause(bool animate = false);

@@ -1,3 +1,4 @@
+using SongsOfConquest.Client;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Localization;

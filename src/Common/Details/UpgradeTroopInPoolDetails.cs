@@ -1,3 +1,4 @@
+using SongsOfConquest.Client;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Localization;
@@ -51,7 +52,7 @@ namespace SongsOfConquest.Common.Details
             // of the arguments override it only around their own text.
             drawer.AddText(
                 loc.GetText("Adventure/TooltipInstruction/UpgradeTroopInPool/Description", amountText, sourceTroopName, targetTroopName).Color(fontManifest.GetColor(FontColor.Body)),
-                type: FontType.Info2,
+                fontType: FontType.Info2,
                 horizontalAlignment: HorizontalAlignment.Center,
                 verticalAlignment: VerticalAlignment.Middle,
                 fontColor: FontColor.Header);

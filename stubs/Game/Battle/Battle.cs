@@ -204,6 +204,36 @@ namespace SongsOfConquest.Common.Battle
         public BattleCommanderStatistics Commander = new BattleCommanderStatistics();
     }
 
+    // The claim actions an entity offers once its defenders are beaten, by its category.
+    public static class FinalizeBattleUtility
+    {
+        public static void GetActionsForCategory(Entities.Adventure.MapEntityCategory category, List<ClaimMapEntityAction> actions, bool isOccupied, bool isRazed)
+        {
+            switch (category)
+            {
+                case Entities.Adventure.MapEntityCategory.Town:
+                case Entities.Adventure.MapEntityCategory.Castle:
+                case Entities.Adventure.MapEntityCategory.City:
+                case Entities.Adventure.MapEntityCategory.CampaignCity:
+                case Entities.Adventure.MapEntityCategory.Settlement:
+                    actions.Add(isOccupied ? ClaimMapEntityAction.Convert : ClaimMapEntityAction.Occupy);
+                    if (!isRazed)
+                    {
+                        actions.Add(ClaimMapEntityAction.Raze);
+                    }
+                    actions.Add(ClaimMapEntityAction.Loot);
+                    break;
+                default:
+                    actions.Add(ClaimMapEntityAction.Claim);
+                    if (!isRazed)
+                    {
+                        actions.Add(ClaimMapEntityAction.Break);
+                    }
+                    break;
+            }
+        }
+    }
+
     public class BattleStatistics
     {
         public BattleTeamStatistics Attacker = new BattleTeamStatistics();

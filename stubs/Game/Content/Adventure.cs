@@ -183,9 +183,27 @@ namespace SongsOfConquest.Common.Adventure
         ChangeCampaignState,
     }
 
-    // The message a message trigger shows.
+    public enum MessageTriggerType
+    {
+        StoryText,
+        LetterboxStoryText,
+        HintPopup,
+        PickupAndWin,
+    }
+
+    // The message a message trigger shows: its texts and sound, how it is shown, and where the camera looks.
     public class MessageTriggerData
     {
+        public MessageTriggerType Type;
+        public string HeaderKey = "";
+        public string BodyKey = "";
+        public string SoundKey;
+        public bool FocusOnCommander;
+        public bool FocusOnPosition;
+        public UnityEngine.Vector2Int FocusPosition;
+        public Entities.Adventure.CameraFocusPointType TargetDistance;
+        public UnityEngine.Vector2 PanningOffset;
+        public float PanningSpeed;
     }
 
     // What a map trigger does when it fires.

@@ -272,3 +272,25 @@ namespace SongsOfConquest.Common.Bacterias
         }
     }
 }
+
+namespace SongsOfConquest.Common
+{
+    // An owner type stands for the state interface of its owners.
+    public static class BacteriaOwnerTypeExtensions
+    {
+        public static bool IsAssignableFrom(this Type type, Bacterias.BacteriaOwnerType ownerType)
+        {
+            switch (ownerType)
+            {
+                case Bacterias.BacteriaOwnerType.Team:
+                    return type.IsAssignableFrom(typeof(Gamestate.ITeamState));
+                case Bacterias.BacteriaOwnerType.Commander:
+                    return type.IsAssignableFrom(typeof(Gamestate.ICommanderState));
+                case Bacterias.BacteriaOwnerType.Troop:
+                    return type.IsAssignableFrom(typeof(Gamestate.ITroopState));
+                default:
+                    return type.IsAssignableFrom(typeof(Entities.IMapEntity));
+            }
+        }
+    }
+}

@@ -256,12 +256,6 @@ namespace SongsOfConquest.Common.Entities
         }
     }
 
-    public interface ILocationComponent
-    {
-        Vector2Int[] LocalBlockingPoints { get; }
-        bool TryCalculateCenterPoint(out Vector2Int center);
-    }
-
     public interface ILevelComponent
     {
         int Level { get; }
@@ -328,5 +322,14 @@ namespace SongsOfConquest.Common.Entities
         Vector2Int Position { get; }
         Action OnEntityChanged { get; set; }
         Vector2Int[] GetLocalBlockingPoints();
+    }
+}
+
+namespace SongsOfConquest
+{
+    public interface ILocationComponent
+    {
+        Vector2Int[] LocalBlockingPoints { get; }
+        bool TryCalculateCenterPoint(out Vector2Int center);
     }
 }

@@ -52,6 +52,28 @@ namespace SongsOfConquest
         }
     }
 
+    // Team colours by colour index: eight player colours, then the neutral one.
+    public enum TeamColor
+    {
+        Red,
+        Blue,
+        Green,
+        Yellow,
+        Purple,
+        Orange,
+        Teal,
+        Pink,
+        Neutral,
+    }
+
+    public static class TeamColorExtensions
+    {
+        public static int GetTeamColorIndex(this TeamColor color)
+        {
+            return (int)color;
+        }
+    }
+
     public enum MapEntityClaimState
     {
         Unclaimed,

@@ -210,6 +210,12 @@ namespace SongsOfConquest.Common.Localization
         {
             return localizationHandler.GetText(key, args);
         }
+
+        // The income text of an occupied entity names the entity and the occupying faction.
+        public static string GetOccupiedIncomeText(this ILocalizationHandler localizationHandler, Entities.IMapEntity entity, int factionIndex, Bacterias.IBacteriaLookup bacteriaLookup)
+        {
+            return localizationHandler.GetText("Adventure/MapEntityHUD/OccupiedIncome", entity.Id, factionIndex);
+        }
     }
 }
 

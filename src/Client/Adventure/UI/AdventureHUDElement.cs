@@ -21,5 +21,6 @@ namespace SongsOfConquest.Client.Adventure.UI
         GamepadHUD,
         GamepadTooltip,
         GamepadCrosshair,
+        DetailsClosed,
     }
 }

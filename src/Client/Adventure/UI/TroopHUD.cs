@@ -191,7 +191,7 @@ namespace SongsOfConquest.Client.Adventure.UI
             return next;
         }
 
-        public void SetOwner(int ownerId, TroopParentType parentType,
+        public void SetOwner(int ownerId, TroopParentType parentType = TroopParentType.Commander,
             bool hideLockedSlots = false, int overrideTeamColor = -1, IRecruitmentPoolComponent recruitmentPoolComponent = null)
         {
             _parentId = ownerId;
