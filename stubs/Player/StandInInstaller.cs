@@ -48,6 +48,9 @@ namespace EnginePlayer
             Container.BindInterfacesTo<CampaignStateHandler>().AsSingle();
             Container.BindInterfacesTo<GameConfig>().AsSingle();
             Container.Bind<SongsOfConquest.InternalLevelSerializer>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Server.Adventure.Map.Provider.RandomMapGenerator>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Map.MapEntityManifestRetriever>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.PlayerStatsReader>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
             // The encrypted build settings: there are none here, and they are never decoded.

@@ -216,6 +216,18 @@ namespace SongsOfConquest.Common.Lobby
             }
         }
 
+        // The team goes back to how a new lobby starts it: open, not ready, default settings.
+        public void ResetTeam(int teamId)
+        {
+            LobbyTeamState team = _facade.Find(teamId);
+            if (team == null)
+            {
+                return;
+            }
+            _facade.State.Teams[_facade.State.Teams.IndexOf(team)] = new LobbyTeamState { Id = team.Id, Color = team.Color };
+            RaiseTeamUpdated(teamId);
+        }
+
         public void SetHandshakeState(LobbyHandshakeState handshakeState)
         {
             _facade.State.HandshakeState = handshakeState;
@@ -419,6 +431,77 @@ namespace SongsOfConquest.Common.Lobby
                 name = baseName + " " + i;
             }
             return name;
+        }
+    }
+}
+
+namespace SongsOfConquest.Common.Lobby
+{
+    using Fennelia.Networking.Commands;
+    using Zenject;
+
+    // The host starts the game: every side's lobby hears of it.
+    public class StartGameCommand : ICommandContainer
+    {
+        public class Request : IDebuggableCommandRequest
+        {
+            public string GetDebugInfo() => string.Empty;
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                Add(new Response(), ResponseProcessType.ProcessAndSend);
+            }
+        }
+
+        public class Response : IDebuggableCommandResponse
+        {
+            public string GetDebugInfo() => string.Empty;
+        }
+
+        public class ResponseExecutor : AbstractCommandResponseExecutor<Response>
+        {
+            [InjectOptional] private LobbyFacade _lobby;
+
+            protected override void Execute(Response response, ExecutorInfo info)
+            {
+                _lobby?.Commands.RaiseCommand(response);
+            }
+        }
+    }
+}
+
+namespace SongsOfConquest.Common.Lobby.Commands
+{
+    using Fennelia.Networking.Commands;
+    using Zenject;
+
+    // A team whose client left is freed on every side.
+    public class ResetTeamLobbyCommand : ICommandContainer
+    {
+        public class Response : IDebuggableCommandResponse
+        {
+            public int TeamId;
+
+            public Response(int teamId)
+            {
+                TeamId = teamId;
+            }
+
+            public string GetDebugInfo() => $"TeamId: {TeamId}";
+        }
+
+        public class ResponseExecutor : AbstractCommandResponseExecutor<Response>
+        {
+            [InjectOptional] private LobbyFacade _lobby;
+
+            protected override void Execute(Response response, ExecutorInfo info)
+            {
+                _lobby?.Commands.ResetTeam(response.TeamId);
+                _lobby?.Commands.RaiseCommand(response);
+            }
         }
     }
 }

@@ -76,7 +76,7 @@ namespace SongsOfConquest.Common.Map
             public class ForcedFaction
             {
                 public int Team;
-                public int Faction;
+                public FactionDefinition Faction;
             }
 
             [Serializable]
@@ -180,5 +180,14 @@ namespace SongsOfConquest.Common.Map
         public void Populate(MapEntityFormat format, object data)
         {
         }
+    }
+
+    // Hands out the manifest of map entities; the lobby's preview only holds it.
+    public interface IMapEntityManifestRetriever
+    {
+    }
+
+    public class MapEntityManifestRetriever : IMapEntityManifestRetriever
+    {
     }
 }

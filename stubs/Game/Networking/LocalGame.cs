@@ -190,6 +190,7 @@ namespace Fennelia.Networking
             container.Bind(typeof(IServerCommandProcessor), typeof(ICommandProcessor)).FromInstance(ServerCommands);
             container.Bind<ICommandLookup>().FromInstance(_lookup);
             container.Bind<INetworkServer>().FromInstance(Network);
+            container.BindInterfacesAndSelfTo<global::SongsOfConquest.Common.Lobby.LobbyFacade>().AsSingle();
             foreach (var installer in LavaNetManager.ServerInstallers)
             {
                 installer(_game, container);
@@ -303,6 +304,8 @@ namespace Fennelia.Networking
             container.Bind<IMessageProcessor>().FromInstance(Messages);
             container.Bind<IInputReporter>().FromInstance(InputReporter);
             container.Bind<IClientChatSystem>().FromInstance(Chat);
+            container.BindInterfacesAndSelfTo<global::SongsOfConquest.Common.Lobby.LobbyFacade>().AsSingle();
+            container.BindInterfacesTo<global::SongsOfConquest.Common.Ai.AiAdventureDifficultySettings>().AsSingle();
             foreach (var installer in LavaNetManager.ClientInstallers)
             {
                 installer(_game, container);

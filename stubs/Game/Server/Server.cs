@@ -66,6 +66,28 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         public MapProviderData MapData;
     }
 
+    // Draws a preset's minimap from one of its layouts.
+    public interface IRandomMapGenerator
+    {
+        UnityEngine.Texture GenerateMinimap(string layout);
+    }
+
+    // Nothing is drawn here: each layout gets a blank minimap of its own, made once and handed back after.
+    public class RandomMapGenerator : IRandomMapGenerator
+    {
+        private readonly Dictionary<string, UnityEngine.Texture2D> _minimaps = new Dictionary<string, UnityEngine.Texture2D>();
+
+        public UnityEngine.Texture GenerateMinimap(string layout)
+        {
+            if (!_minimaps.TryGetValue(layout ?? string.Empty, out var minimap))
+            {
+                minimap = new UnityEngine.Texture2D(64, 64) { name = layout };
+                _minimaps.Add(layout ?? string.Empty, minimap);
+            }
+            return minimap;
+        }
+    }
+
     public interface IAdventureMapProvider
     {
         UniTask<AdventureMapMetadata> GetLevelMetadata(MapProviderData data, CancellationToken cancellationToken = default);

@@ -70,6 +70,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         private Async<MapProviderData?>        _completionAsync     = null;
         private MapProviderData                _selectedMap;
         private List<LobbyMapSelectMenuEntry> _entries = new();
+        [Inject] private IPlayerStatsReader _playerStatsReader;
 
         [Inject]
         public LobbyMapSelectMenu(
@@ -429,7 +430,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
                 _mapProvider.GetLevelMetadata(level).Wait((metadata) =>
                 {
                     var entry = GameObject.Instantiate(_settings.EntryPrefab, _settings.LevelContainer.transform);
-                    entry.Initialize(level, metadata, _localizationHandler);
+                    entry.Initialize(level, new MapFormat { Metadata = metadata }, _localizationHandler, _playerStatsReader);
                     // New entries start hidden. FilterEntries, run from Show, decides which ones
                     // become visible.
                     entry.gameObject.SetActive(false);
@@ -590,6 +591,9 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _settings.MapSelectedContainer.SetActive(true);
             _settings.SelectButton.Interactable = true;
         }
+
+        private void HandleEntryClicked(LobbyMapSelectMenuEntry entry) => HandleEntryClicked(entry.MapData);
+        private void HandleEntryDoubleClicked(LobbyMapSelectMenuEntry entry) => HandleEntryDoubleClicked(entry.MapData);
 
         private void HandleEntryDoubleClicked(MapProviderData mapData)
         {

@@ -9,20 +9,11 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         LobbyMapSettingsMenu.Settings _mapSettings;
         [SerializeField]
         LobbyMapSelectMenu.Settings _selectSettings;
-        [SerializeField]
-        LobbyChangeMapSettingsMenu.Settings _changeMapSettingsSettings;
 
         public override void InstallBindings()
         {
             // Each settings object is bound only for its own menu, so the three serialized
             // Settings types never leak into other injections.
-            Container.BindInstance(_changeMapSettingsSettings)
-                .AsSingle()
-                .WhenInjectedInto<LobbyChangeMapSettingsMenu>();
-
-            Container.BindInterfacesAndSelfTo<LobbyChangeMapSettingsMenu>()
-               .AsSingle().NonLazy();
-            
             Container.BindInstance(_selectSettings)
                 .AsSingle()
                 .WhenInjectedInto<LobbyMapSelectMenu>();
@@ -36,7 +27,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 
             // NonLazy builds every menu when the container installs, rather than on first request.
             Container.BindInterfacesAndSelfTo<LobbyMapSettingsMenu>()
-                .AsSingle().NonLazy();
+                .FromComponentInHierarchy().AsSingle().NonLazy();
         }
     }
 }

@@ -2,6 +2,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 {
     using Fennelia.Networking;
     using SongsOfConquest.Common.Ai;
+    using SongsOfConquest.Client.Lobby;
     using SongsOfConquest.Common.Chat;
     using SongsOfConquest.Common.Lobby;
     using Zenject;
