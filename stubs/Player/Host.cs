@@ -263,6 +263,11 @@ namespace EnginePlayer
             context.Installers = installers.OfType<MonoInstaller>();
             context.ScriptableObjectInstallers = installers.OfType<ScriptableObjectInstaller>();
             context.NormalInstallers = installers.OfType<InstallerBase>();
+            if (definition.Parent != null)
+            {
+                context.ParentContainer = SceneManager.GetSceneByName(definition.Parent).GetRootGameObjects()
+                    .Select(x => x.GetComponent<SceneContext>()).FirstOrDefault(x => x != null)?.Container;
+            }
             context.Run(() => roots.ForEach(root => root.SetActive(true)));
         }
 

@@ -9,6 +9,8 @@ namespace EnginePlayer
         public string[] Installers = new string[0];
         // Components that stand at the scene's root, one object each, by full type name.
         public string[] Components = new string[0];
+        // The loaded scene whose context is the parent of this one's (the scene's parent contract); none: the project context.
+        public string Parent;
     }
 
     public static class Scenes
@@ -41,6 +43,18 @@ namespace EnginePlayer
             ["LoadingScreen"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.LoadingScreenInstaller" },
+            },
+            ["AdventureLobbyScene"] = new SceneDefinition
+            {
+                Parent = "MainMenu",
+                Components = new[] { "SongsOfConquest.Client.Menu.LobbyNavigation", "SongsOfConquest.Client.Lobby.LobbyMapSettings" },
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionInstaller",
+                    "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMenuSceneInstaller",
+                    "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMenuButtonsInstaller",
+                    "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSettingsMenuInstaller",
+                },
             },
             ["MainMenuContentScene"] = new SceneDefinition
             {

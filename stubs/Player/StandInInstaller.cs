@@ -50,6 +50,8 @@ namespace EnginePlayer
             Container.Bind<SongsOfConquest.InternalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Server.Adventure.Map.Provider.RandomMapGenerator>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.MapEntityManifestRetriever>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Map.ObjectSerializer>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.PlayerStatsReader>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();

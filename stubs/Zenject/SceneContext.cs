@@ -19,6 +19,9 @@ namespace Zenject
         // When true (the default) new objects made by the container go under this object, else to the scene root.
         public bool ParentNewObjectsUnderSceneContext { get; set; } = true;
 
+        // The container of the scene this one's parent contract names (another loaded scene's), else the project's.
+        public DiContainer ParentContainer { get; set; }
+
         internal static bool IsRunning => running > 0;
 
         // Sub-context kernels created while a scene starts are initialized right after the scene's own kernel.
@@ -37,7 +40,7 @@ namespace Zenject
             {
                 throw new ZenjectException("SceneContext.Run was called twice on '" + name + "'.");
             }
-            DiContainer parent = ProjectContext.Instance.Container;
+            DiContainer parent = ParentContainer ?? ProjectContext.Instance.Container;
             container = parent.CreateSubContainer();
             container.DefaultParent = ParentNewObjectsUnderSceneContext ? transform : null;
             Action<DiContainer> extraBindings = ExtraBindingsInstallMethod;
