@@ -274,6 +274,10 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
 
 namespace SongsOfConquest.Common.Ai.Adventure.Builder
 {
+    // The adventure AI's provider of building options; the console can set a breakpoint on it.
+    public class AiBuildingsProvider
+    {
+    }
 }
 
 namespace SongsOfConquest.Common.AI_Campaign
@@ -356,7 +360,7 @@ namespace SongsOfConquest.Common.Ai.Debug
 
         private static readonly List<LogMessage> _messages = new List<LogMessage>();
 
-        public static event Action<LogMessage> OnLogMessage;
+        public static event Action OnLogMessage;
 
         public static IReadOnlyList<LogMessage> LogMessages => _messages;
 
@@ -364,7 +368,7 @@ namespace SongsOfConquest.Common.Ai.Debug
         {
             var entry = new LogMessage { Timestamp = DateTime.Now, Message = message };
             _messages.Add(entry);
-            OnLogMessage?.Invoke(entry);
+            OnLogMessage?.Invoke();
         }
 
         public static void ClearLog()

@@ -179,7 +179,7 @@ namespace Fennelia.Cartography
 
         public void SetRandomSeed(uint seed)
         {
-            _translator.random = new GridRandom(seed);
+            _translator.random = new Unity.Mathematics.Random(seed);
         }
     }
 
@@ -313,6 +313,12 @@ namespace Fennelia.Cartography.Rendering
         Low,
         Medium,
         High
+    }
+
+    // The map renderer; here only its switch that turns all sprite billboarding off.
+    public static class CartographyRenderer
+    {
+        public static bool TurnOffAllBillboarding;
     }
 }
 

@@ -4,44 +4,6 @@ using Unity.Mathematics;
 
 namespace Fennelia.Grid
 {
-    // Small deterministic generator (xorshift) used by jobs that read translator.random.
-    public struct GridRandom
-    {
-        private uint _state;
-
-        public GridRandom(uint seed)
-        {
-            _state = seed == 0 ? 0x6E624EB7u : seed;
-        }
-
-        public uint NextUInt()
-        {
-            if (_state == 0)
-            {
-                _state = 0x6E624EB7u;
-            }
-            _state ^= _state << 13;
-            _state ^= _state >> 17;
-            _state ^= _state << 5;
-            return _state;
-        }
-
-        public float NextFloat()
-        {
-            return (NextUInt() >> 8) * (1f / 16777216f);
-        }
-
-        public float NextFloat(float min, float max)
-        {
-            return min + NextFloat() * (max - min);
-        }
-
-        public int NextInt(int min, int max)
-        {
-            return max <= min ? min : min + (int)(NextUInt() % (uint)(max - min));
-        }
-    }
-
     // Converts between map points and world positions of a square grid of the given size (tile centre of (x, y) is world (x, 0, y)).
     public struct Translator
     {
@@ -52,12 +14,12 @@ namespace Fennelia.Grid
         };
 
         public int2 size;
-        public GridRandom random;
+        public Unity.Mathematics.Random random;
 
         public Translator(int2 size, uint seed)
         {
             this.size = size;
-            random = new GridRandom(seed);
+            random = new Unity.Mathematics.Random(seed);
         }
 
         public int diagonalNeighborCount => DiagonalNeighbors.Length;

@@ -308,7 +308,7 @@ namespace SongsOfConquest.Common.Entities
     [Serializable]
     public class LocationComponent
     {
-        public Vector2Int[] LocalBlockingPoints = new Vector2Int[0];
+        public List<Vector2Int> LocalBlockingPoints = new List<Vector2Int>();
     }
 
     [Serializable]

@@ -182,3 +182,11 @@ namespace SongsOfConquest.Common.Map
         }
     }
 }
+
+namespace SongsOfConquest.Common.Map.Cache
+{
+    public interface ICacheManager
+    {
+        void ResetCaches(int width, int height);
+    }
+}

@@ -89,6 +89,11 @@ namespace Fennelia.Networking
             return Container.HasBinding<T>() ? Container.Resolve<T>() : default;
         }
 
+        public T GetInstance<T>(object identifier)
+        {
+            return (T)Container.ResolveContext(new InjectContext(Container, typeof(T), identifier, true, null, null, null, null, false), out _);
+        }
+
         public T[] GetAllInstances<T>()
         {
             return Container.ResolveAll<T>().ToArray();

@@ -127,9 +127,11 @@ namespace Fennelia.AtmosphereNS
             public float windContribution;
             public Vector2 minMaxLength;
             public Vector2 minMaxSpeed;
-            public Color ColorLight = Color.white;
-            public Color ColorHeavy = Color.white;
-            public Color NightTint = Color.white;
+            public Color ColorLight1 = Color.white;
+            public Color ColorLight2 = Color.white;
+            public Color ColorHeavy1 = Color.white;
+            public Color ColorHeavy2 = Color.white;
+            public float4 NightTint = new float4(1f, 1f, 1f, 1f);
             public AnimationCurve lightmapColorCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             public float3 lightmapColorTint = new float3(1f, 1f, 1f);
         }
@@ -262,6 +264,44 @@ namespace Fennelia.GameConfig
         public ConfigMultiplier GetMultiplier(string key)
         {
             return new ConfigMultiplier(this, key);
+        }
+    }
+
+    // Sets a game config value on every side: the server answers with the value to all.
+    public class UpdateGameConfigCommand : Fennelia.Networking.Commands.ICommandContainer
+    {
+        public class Request : Fennelia.Networking.Commands.IDebuggableCommandRequest
+        {
+            public string Path;
+            public string Value;
+
+            public string GetDebugInfo() => $"{Path}={Value}";
+        }
+
+        public class ResponseBuilder : Fennelia.Networking.Commands.AbstractCommandResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                Add(new Response { Path = request.Path, Value = request.Value }, Fennelia.Networking.Commands.ResponseProcessType.ProcessAndSend);
+            }
+        }
+
+        public class Response : Fennelia.Networking.Commands.IDebuggableCommandResponse
+        {
+            public string Path;
+            public string Value;
+
+            public string GetDebugInfo() => $"{Path}={Value}";
+        }
+
+        public class ResponseExecutor : Fennelia.Networking.Commands.AbstractCommandResponseExecutor<Response>
+        {
+            [Inject] private IGameConfig _config;
+
+            protected override void Execute(Response response, Fennelia.Networking.Commands.ExecutorInfo info)
+            {
+                _config.SetValue(response.Path, response.Value);
+            }
         }
     }
 }

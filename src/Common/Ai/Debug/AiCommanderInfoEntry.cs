@@ -72,7 +72,7 @@ namespace SongsOfConquest.Common.Ai.Debug
 
                 if (Commander.IsStoredInBuilding())
                 {
-                    IMapEntityState building = _facade.MapEntities.Get(Commander.StoredBuildingId);
+                    Entities.IMapEntity building = _facade.MapEntities.Get(Commander.StoredBuildingId);
                     // The building lookup can come back null, so the name falls back to a
                     // placeholder rather than throwing.
                     string buildingName = building?.NameKey ?? "<null>";

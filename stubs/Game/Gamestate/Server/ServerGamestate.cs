@@ -24,6 +24,18 @@ namespace SongsOfConquest.Server.Gamestate
         AdventureRoundData CreateRoundData(TurnStyle turnStyle);
         void Deserialize(SerializedAdventureState state);
     }
+
+    // Creates a map entity on the server; its validator tells where an entity may stand.
+    public class CreateAdventureMapEntityCommand : Fennelia.Networking.Commands.ICommandContainer
+    {
+        public class RequestValidator
+        {
+            public static bool IsWalkableTerrain(int teamId, IServerAdventureFacade facade, Vector2Int position)
+            {
+                return facade.Level.IsValidMoveDestination(teamId, position);
+            }
+        }
+    }
 }
 
 namespace SongsOfConquest.Server.Gamestate.Facade
