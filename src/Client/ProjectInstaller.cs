@@ -35,6 +35,7 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<PlatformNameManager>().AsSingle();
             Container.BindInterfacesTo<AOUtils>().AsSingle();
             Container.BindInterfacesTo<LeakTracker>().AsSingle();
+            Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
             BugReporterInstaller.Install(Container);
         }
     }

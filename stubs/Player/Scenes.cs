@@ -19,7 +19,7 @@ namespace EnginePlayer
         {
             ["MainMenu"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Debugging.GlobalDebugConsoleCommands" },
                 Installers = new[]
                 {
                     "SongsOfConquest.Client.Menu.MenuSystemInstaller",

@@ -47,6 +47,9 @@ namespace EnginePlayer
             Container.BindInterfacesTo<CampaignManifest>().AsSingle();
             Container.BindInterfacesTo<CampaignStateHandler>().AsSingle();
             Container.BindInterfacesTo<GameConfig>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Ai.AiSettings>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Ai.AiDifficultySettings>().AsSingle();
+            Container.Bind<SongsOfConquest.Common.Ai.DebugTrackValues>().AsSingle();
             Container.Bind<SongsOfConquest.InternalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();

@@ -35,7 +35,7 @@ namespace SongsOfConquest.Client.Debugging
         [Inject] private ILocalizationHandler _localizationHandler;
         [Inject] private ILanguageManifest _languageManifest;
         [Inject] private ICodexMenu _codexMenu;
-        [Inject] private IHotlinkManager _hotlinkManager;
+        [Inject] private Audio.IHotlinkManager _hotlinkManager;
         [Inject] private ILeakTracker _leakTracker;
         [Inject] private IGameConfig _gameConfig;
         [Inject] private ILavaNetManager _lavaNetManager;

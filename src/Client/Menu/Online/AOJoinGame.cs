@@ -28,6 +28,18 @@ namespace SongsOfConquest.Client.Menu.Online
 
         public Action<OnProgressPayload> OnProgress { get; set; }
 
+        public class Settings
+        {
+            public GameMode GameMode;
+            public string UniqueLobbyId;
+        }
+
+        [Inject]
+        public AOJoinGame(IMenuSystem menuSystem, ILocalizationHandler localizationHandler, Settings settings, IAOUtils aoUtils, ILavaNetManager lavaNetManager)
+            : this(menuSystem, localizationHandler, settings.UniqueLobbyId, aoUtils, lavaNetManager)
+        {
+        }
+
         public AOJoinGame(IMenuSystem menuSystem, ILocalizationHandler localizationHandler, string uniqueLobbyId, IAOUtils aoUtils, ILavaNetManager lavaNetManager)
         {
             _menuSystem = menuSystem;

@@ -1,0 +1,79 @@
+using System.Threading;
+using EnginePlayer;
+using SongsOfConquest.Common.Ai;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Zenject;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class DebugConsoleTests
+    {
+        [Fact]
+        public void GetCommandsListsEachCommandOnce()
+        {
+            Host host = new Host();
+
+            string[] lines = host.Execute("get-commands").Split('\n');
+
+            Assert.Contains(lines, line => line.StartsWith("set-timescale <Single timescale>: Sets the timescale"));
+            Assert.Contains(lines, line => line.StartsWith("actions-load-scene"));
+            Assert.Single(lines, line => line.StartsWith("toggle-collect-missing-translations"));
+        }
+
+        [Fact]
+        public void SetTimescaleChangesTheTimeScale()
+        {
+            Host host = new Host();
+
+            Assert.Equal("", host.Execute("set-timescale 0.5"));
+
+            Assert.Equal(0.5f, Time.timeScale);
+            host.Execute("set-timescale 1");
+        }
+
+        [Fact]
+        public void LoadSceneReloadsTheActiveScene()
+        {
+            Host host = new Host();
+            GameObject context = host.Find("SceneContext");
+
+            host.Execute("actions-load-scene");
+            for (int i = 0; i < 50 && context != null; i++)
+            {
+                host.Frames(1);
+                Thread.Sleep(5);
+            }
+
+            Assert.True(context == null);
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Assert.NotNull(host.Find("GlobalDebugConsoleCommands"));
+        }
+
+        [Fact]
+        public void BadArgumentPrintsTheConsoleErrorAndRunsNothing()
+        {
+            Host host = new Host();
+
+            string output = host.Execute("set-ai-min-options-per-frame many");
+
+            Assert.StartsWith("Invalid argument 'many' for parameter 'minOptionsPerFrame'", output);
+            Assert.Equal(1, ProjectContext.Instance.Container.Resolve<IAiSettings>().Processing.MinNumOptionsPerFrame);
+        }
+
+        [Fact]
+        public void ProviderBreakpointFindsTheBuildingsProviderAndAnythingElseClearsIt()
+        {
+            Host host = new Host();
+            AiProcessingSettings processing = ProjectContext.Instance.Container.Resolve<IAiSettings>().Processing;
+
+            Assert.Equal("Set to break on buildings provider.", host.Execute("set-ai-provider-breakpoint buildings"));
+            Assert.Equal(typeof(SongsOfConquest.Common.Ai.Adventure.Builder.AiBuildingsProvider), processing.ProviderToBreakOn);
+
+            Assert.Equal("Failed to find a provider.", host.Execute("set-ai-provider-breakpoint towns"));
+            Assert.Null(processing.ProviderToBreakOn);
+        }
+    }
+}
