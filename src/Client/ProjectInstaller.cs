@@ -34,6 +34,7 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<SceneLoadingWaiter>().AsSingle();
             Container.BindInterfacesTo<PlatformNameManager>().AsSingle();
             Container.BindInterfacesTo<AOUtils>().AsSingle();
+            Container.BindInterfacesTo<Adventure.AsyncOperations.Utils.AdventureGameFactory>().AsSingle();
             Container.BindInterfacesTo<LeakTracker>().AsSingle();
             Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
             BugReporterInstaller.Install(Container);
