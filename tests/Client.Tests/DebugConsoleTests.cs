@@ -1,5 +1,7 @@
 using System.Threading;
 using EnginePlayer;
+using Fennelia.GameConfig;
+using Fennelia.Networking;
 using SongsOfConquest.Common.Ai;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -74,6 +76,33 @@ namespace Client.Tests
 
             Assert.Equal("Failed to find a provider.", host.Execute("set-ai-provider-breakpoint towns"));
             Assert.Null(processing.ProviderToBreakOn);
+        }
+
+        [Fact]
+        public void MissingTranslationsToggleTakesThePathFromTheOverloadWithOne()
+        {
+            Host host = new Host();
+
+            Assert.Contains("Use <color=green>save-missing-translations</color>", host.Execute("toggle-collect-missing-translations"));
+            Assert.Contains("stopped collecting", host.Execute("toggle-collect-missing-translations"));
+            Assert.Contains("to path :<color=green>missing.txt</color>", host.Execute("toggle-collect-missing-translations missing.txt"));
+            host.Execute("toggle-collect-missing-translations");
+        }
+
+        [Fact]
+        public void SetGameConfigSetsTheLocalConfigWithoutAGameAndGoesThroughTheServerInOne()
+        {
+            Host host = new Host();
+            IGameConfig config = ProjectContext.Instance.Container.Resolve<IGameConfig>();
+
+            host.Execute("set-gameconfig a.b 3");
+            Assert.Equal(3, config.GetValue("a.b", 0));
+
+            ILavaNetManager lavaNet = ProjectContext.Instance.Container.Resolve<ILavaNetManager>();
+            lavaNet.CreateLocalGame(2);
+            host.Execute("set-gameconfig a.b 4");
+            ((LavaNetManager)lavaNet).LeaveGame();
+            Assert.Equal(4, config.GetValue("a.b", 0));
         }
     }
 }
