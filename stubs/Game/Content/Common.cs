@@ -254,6 +254,7 @@ namespace SongsOfConquest.Common
     public class ArmyReference
     {
         public CommanderReference Commander;
+        public int Faction;
         public TroopReference[] Troops = new TroopReference[0];
     }
 
