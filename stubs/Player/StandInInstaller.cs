@@ -47,8 +47,13 @@ namespace EnginePlayer
             Container.BindInterfacesTo<CampaignManifest>().AsSingle();
             Container.BindInterfacesTo<CampaignStateHandler>().AsSingle();
             Container.BindInterfacesTo<GameConfig>().AsSingle();
-            Container.Bind<SongsOfConquest.InternalLevelSerializer>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.InternalLevelSerializer>().AsSingle();
+            Container.Bind<SongsOfConquest.ILocalLevelSerializer>().To<SongsOfConquest.LocalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Common.BattleOnly.BattleOnlyArmyFileSerializer>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Common.BattleOnly.BattleOnlyCommanderLookup>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Common.BattleOnly.BattleOnlyUtility>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Battle.Simulation.Troop.TroopAbilityManifest>().AsSingle();
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
             // The encrypted build settings: there are none here, and they are never decoded.
             Container.Bind<byte[][]>().FromInstance(new byte[0][]).AsSingle();

@@ -519,6 +519,7 @@ namespace SongsOfConquest.Common.Ai
         Bot = Advanced,
         Enabled = Advanced,
         AdaptiveAI = Advanced,
+        AdaptiveAI_4 = Advanced,
         AdventureDefaultNeutral = 2,
         Arena = 3,
         ForceActiveConstant = 4,

@@ -617,6 +617,14 @@ namespace SongsOfConquest.Common.Battle.Facade
 
 namespace SongsOfConquest.Common.Battle.Simulation.Troop
 {
+    // The troops' abilities as the game's content lists them; none are listed here.
+    public interface ITroopAbilityManifest
+    {
+    }
+
+    public class TroopAbilityManifest : ITroopAbilityManifest
+    {
+    }
 }
 
 namespace SongsOfConquest.Common.Battle.Middlelayer.Settings

@@ -249,6 +249,12 @@ namespace SongsOfConquest.Common
         }
     }
 
+    // Which faction a team plays.
+    [Serializable]
+    public class FactionReference
+    {
+    }
+
     // A commander and the troops that go into a battle with it.
     [Serializable]
     public class ArmyReference

@@ -288,8 +288,23 @@ namespace SongsOfConquest
 
 namespace SongsOfConquest
 {
+    public interface IInternalLevelSerializer
+    {
+        bool Exists(LevelType levelType, string pathName);
+        IEnumerable<string> GetAll(LevelType levelType, Fennelia.Utilities.ContentProfileType profile);
+    }
+
+    // The levels that the player saved locally; none are kept here.
+    public interface ILocalLevelSerializer
+    {
+    }
+
+    public class LocalLevelSerializer : ILocalLevelSerializer
+    {
+    }
+
     // The levels that ship with the game, by type and path name; empty until the start or a caller adds some.
-    public class InternalLevelSerializer
+    public class InternalLevelSerializer : IInternalLevelSerializer
     {
         private readonly HashSet<(LevelType, string)> _levels = new HashSet<(LevelType, string)>();
 
@@ -301,6 +316,11 @@ namespace SongsOfConquest
         public bool Exists(LevelType levelType, string pathName)
         {
             return _levels.Contains((levelType, pathName));
+        }
+
+        public IEnumerable<string> GetAll(LevelType levelType, Fennelia.Utilities.ContentProfileType profile)
+        {
+            return _levels.Where(x => x.Item1 == levelType).Select(x => x.Item2).OrderBy(x => x).ToList();
         }
     }
 }

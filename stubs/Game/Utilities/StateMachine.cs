@@ -28,7 +28,7 @@ namespace Fennelia.Utilities
         // default(T) until the first ChangeState.
         public T CurrentStateType { get; private set; }
 
-        public void RegisterState(T state, Action onEnter, Action onUpdate = null, Action onExit = null)
+        public void RegisterState(T state, Action onEnter = null, Action onUpdate = null, Action onExit = null)
         {
             _states[state] = new State { OnEnter = onEnter, OnUpdate = onUpdate, OnExit = onExit };
         }

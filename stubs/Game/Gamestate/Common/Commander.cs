@@ -74,3 +74,14 @@ namespace SongsOfConquest.Common.Gamestate.Commander
         public CommanderDescription Description = new CommanderDescription();
     }
 }
+
+namespace SongsOfConquest.Common.Levels
+{
+    public static class ExperienceLevelExtensions
+    {
+        public static int GetLevelFromExperience(this int experience)
+        {
+            return SongsOfConquest.Common.Gamestate.Commander.CommanderLevelUtility.GetLevelFromExperience(experience);
+        }
+    }
+}
