@@ -69,9 +69,17 @@ namespace SongsOfConquest.Common.Gamestate.Commander
         public string NameKey;
     }
 
-    public class CommanderDetails
+    public class CommanderDetails : SongsOfConquest.Common.Details.IDetails
     {
         public CommanderDescription Description = new CommanderDescription();
+
+        public SongsOfConquest.Common.Details.DetailsFrame Frame => SongsOfConquest.Common.Details.DetailsFrame.Default;
+        public bool IsSecondary { get; set; }
+
+        public void Draw(SongsOfConquest.Common.Details.IDetailsDrawer drawer, SongsOfConquest.Common.Localization.ILocalizationHandler loc)
+        {
+            drawer.AddHeaderDivider(loc.GetText(Description.NameKey));
+        }
     }
 }
 
