@@ -35,6 +35,7 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<PlatformNameManager>().AsSingle();
             Container.BindInterfacesTo<AOUtils>().AsSingle();
             Container.BindInterfacesTo<LeakTracker>().AsSingle();
+            Container.Bind<IMenuIconFactory>().FromInstance(UnityEngine.ScriptableObject.CreateInstance<MenuIconManifest>()).AsSingle();
             BugReporterInstaller.Install(Container);
         }
     }

@@ -38,6 +38,31 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
                 },
             },
+            ["BattleOnlyQuickPlayScene"] = new SceneDefinition
+            {
+                Components = new[]
+                {
+                    "SongsOfConquest.Client.Menu.ConfirmPopup",
+                    "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
+                    "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
+                },
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+                    "SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
+                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
+                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                },
+            },
             ["LoadingScreen"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.LoadingScreenInstaller" },
