@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Economy;
 using UnityEngine;
@@ -50,7 +51,7 @@ namespace SongsOfConquest.Client.BattleOnly
             }
 
             _goldLeftText.Text = GetAmountLeft(ResourceType.Gold).ToString();
-            _exoticLeftText.Text = _exoticBudget.ToString();
+            _exoticLeftText.Text = _spent.Keys.Where(x => x != ResourceType.Gold).Select(GetAmountLeft).DefaultIfEmpty(_exoticBudget).Min().ToString();
         }
     }
 }
