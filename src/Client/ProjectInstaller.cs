@@ -37,6 +37,7 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<Adventure.AsyncOperations.Utils.AdventureGameFactory>().AsSingle();
             Container.BindInterfacesTo<LeakTracker>().AsSingle();
             Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
+            Container.Bind<IMenuIconFactory>().FromInstance(UnityEngine.ScriptableObject.CreateInstance<MenuIconManifest>()).AsSingle();
             BugReporterInstaller.Install(Container);
         }
     }

@@ -50,13 +50,18 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Common.Ai.AiSettings>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Ai.AiDifficultySettings>().AsSingle();
             Container.Bind<SongsOfConquest.Common.Ai.DebugTrackValues>().AsSingle();
-            Container.Bind<SongsOfConquest.InternalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Server.Adventure.Map.Provider.RandomMapGenerator>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.MapEntityManifestRetriever>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.ObjectSerializer>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.PlayerStatsReader>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.InternalLevelSerializer>().AsSingle();
+            Container.Bind<SongsOfConquest.ILocalLevelSerializer>().To<SongsOfConquest.LocalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Common.BattleOnly.BattleOnlyArmyFileSerializer>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Common.BattleOnly.BattleOnlyCommanderLookup>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Common.BattleOnly.BattleOnlyUtility>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Battle.Simulation.Troop.TroopAbilityManifest>().AsSingle();
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
             // The encrypted build settings: there are none here, and they are never decoded.
             Container.Bind<byte[][]>().FromInstance(new byte[0][]).AsSingle();

@@ -249,11 +249,18 @@ namespace SongsOfConquest.Common
         }
     }
 
+    // Which faction a team plays.
+    [Serializable]
+    public class FactionReference
+    {
+    }
+
     // A commander and the troops that go into a battle with it.
     [Serializable]
     public class ArmyReference
     {
         public CommanderReference Commander;
+        public int Faction;
         public TroopReference[] Troops = new TroopReference[0];
     }
 

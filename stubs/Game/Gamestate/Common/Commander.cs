@@ -69,8 +69,27 @@ namespace SongsOfConquest.Common.Gamestate.Commander
         public string NameKey;
     }
 
-    public class CommanderDetails
+    public class CommanderDetails : SongsOfConquest.Common.Details.IDetails
     {
         public CommanderDescription Description = new CommanderDescription();
+
+        public SongsOfConquest.Common.Details.DetailsFrame Frame => SongsOfConquest.Common.Details.DetailsFrame.Default;
+        public bool IsSecondary { get; set; }
+
+        public void Draw(SongsOfConquest.Common.Details.IDetailsDrawer drawer, SongsOfConquest.Common.Localization.ILocalizationHandler loc)
+        {
+            drawer.AddHeaderDivider(loc.GetText(Description.NameKey));
+        }
+    }
+}
+
+namespace SongsOfConquest.Common.Levels
+{
+    public static class ExperienceLevelExtensions
+    {
+        public static int GetLevelFromExperience(this int experience)
+        {
+            return SongsOfConquest.Common.Gamestate.Commander.CommanderLevelUtility.GetLevelFromExperience(experience);
+        }
     }
 }
