@@ -1,4 +1,5 @@
 using SongsOfConquest.Client;
+using SongsOfConquest.Client.UI;
 using TMPro;
 using UnityEngine;
 

@@ -70,7 +70,7 @@ namespace SongsOfConquest.Common.Campaign
         List<ICampaignMapDefinition> Maps { get; }
         ContentProfileType ContentProfile { get; }
         bool HasCredits { get; }
-        Async<Sprite> LoadSprite(string name);
+        Async<IRefCountedAsset<Sprite>> LoadSprite(string name);
         MapProviderData GetProviderData(ICampaignMapDefinition map, CampaignDifficulty difficulty);
     }
 
@@ -95,10 +95,10 @@ namespace SongsOfConquest.Common.Campaign
         public bool HasCredits { get; set; }
         public Dictionary<string, Sprite> Sprites { get; } = new Dictionary<string, Sprite>();
 
-        public Async<Sprite> LoadSprite(string name)
+        public Async<IRefCountedAsset<Sprite>> LoadSprite(string name)
         {
             Sprites.TryGetValue(name ?? string.Empty, out Sprite sprite);
-            return Async.MakePrecompleted(sprite);
+            return Async<IRefCountedAsset<Sprite>>.MakePrecompleted(new RefCountedAsset<Sprite>(sprite));
         }
 
         public MapProviderData GetProviderData(ICampaignMapDefinition map, CampaignDifficulty difficulty)
