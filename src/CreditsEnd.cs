@@ -6,7 +6,7 @@ using UnityEngine;
 public class CreditsEnd : MonoBehaviour
 {
     [SerializeField]
-    private TMP_Text thankYouText = default;
+    private UITextMesh thankYouText = default;
 
     /// <summary>
     /// Writes through the project's text interface rather than setting the TMP text directly.

@@ -6,10 +6,10 @@ using UnityEngine;
 public class CreditsEntry : MonoBehaviour
 {
 	[SerializeField]
-	private TMP_Text headerText = default;
+	private UITextMesh headerText = default;
 
 	[SerializeField]
-	private TMP_Text nameText = default;
+	private UITextMesh nameText = default;
 
 	/// <summary>
 	/// Header and names are already-localized strings; names may hold several people in one string.

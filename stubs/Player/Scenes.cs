@@ -45,6 +45,11 @@ namespace EnginePlayer
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
+                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL" },
+            },
+            ["CreditsScene"] = new SceneDefinition
+            {
+                Components = new[] { "CreditsInstaller" },
             },
         };
     }

@@ -164,7 +164,7 @@ namespace UnityEngine
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
-                bool rect = type == typeof(RectTransform) || Lifecycle.RequiredComponents(type).Contains(typeof(RectTransform));
+                bool rect = type == typeof(RectTransform) || type == typeof(Transform) || Lifecycle.RequiredComponents(type).Contains(typeof(RectTransform));
                 GameObject child = NewChild(name, host, rect);
                 return typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type);
             }

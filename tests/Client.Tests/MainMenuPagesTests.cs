@@ -1,0 +1,109 @@
+using System;
+using EnginePlayer;
+using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Client.Menu.Loading;
+using SongsOfConquest.Client.Menu.Popup;
+using SongsOfConquest.Client.Settings;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+using Zenject;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class MainMenuPagesTests
+    {
+        private static IMenuSystem Start(out Host host)
+        {
+            host = new Host();
+            host.Frames(2);
+            return ProjectContext.Instance.Container.Resolve<IMenuSystemManager>().Main;
+        }
+
+        [Fact]
+        public void OptionsToggleIsKeptInTheClientSettings()
+        {
+            Start(out Host host);
+            bool before = ProjectContext.Instance.Container.Resolve<IClientSettings>().EnableCloseupCamera;
+
+            host.Click("MainMenuInstaller/OptionsButton");
+            host.Frames(1);
+            host.Click("ContentParent/TogglePrefab(Clone)EnableCloseupCamera/_toggle");
+
+            Assert.Equal(!before, ProjectContext.Instance.Container.Resolve<IClientSettings>().EnableCloseupCamera);
+        }
+
+        [Fact]
+        public void CodexButtonOpensTheCodex()
+        {
+            Start(out Host host);
+            Assert.Null(host.Find("CodexMenuInstaller/WindowTransform"));
+
+            host.Click("MainMenuInstaller/CodexButton");
+            host.Frames(1);
+
+            Assert.NotNull(host.Find("CodexMenuInstaller/WindowTransform"));
+        }
+
+        [Fact]
+        public void CreditsScrollUpOverTheFrames()
+        {
+            try
+            {
+                Start(out Host host);
+                host.Click("MainMenuInstaller/CreditsButton");
+                host.Frames(5);
+                Transform scrollArea = host.Find("CreditsInstaller/ScrollArea").transform;
+                float start = scrollArea.localPosition.y;
+
+                host.Frames(60 * 5);
+
+                Assert.True(scrollArea.localPosition.y > start);
+            }
+            finally
+            {
+                // The chosen main-menu page outlives the scene, as in the game; the next start begins at the title again.
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
+        [Fact]
+        public void ChangelogPageTurnsIntoRichText()
+        {
+            UnityWebRequest.Handler = url => "<html>***<h2 style=\"white-space:pre-wrap;\">Changelog 1.2</h2><ul data-rte-list=\"default\"><li>Faster <strong>maps</strong></li></ul>***</html>";
+            try
+            {
+                Start(out Host host);
+                host.Frames(2);
+
+                Assert.Contains("\"<hl>Changelog 1.2</hl><br>• <indent=3%>Faster <b>maps</b><indent=0><br><br><br>\"", host.Dump());
+            }
+            finally
+            {
+                UnityWebRequest.Handler = null;
+            }
+        }
+
+        [Fact]
+        public void AnExceptionInAFrameShowsTheExceptionPopup()
+        {
+            IMenuSystem menuSystem = Start(out Host host);
+            new GameObject("Faulty").AddComponent<ThrowsInUpdate>();
+            host.Frames(2);
+
+            Assert.True(menuSystem.IsOpen<IPopupMenu>());
+            Assert.Contains("Debug/ExceptionDetector/Header", host.Dump());
+        }
+
+        private class ThrowsInUpdate : MonoBehaviour
+        {
+            private void Update()
+            {
+                enabled = false;
+                throw new ArgumentException("This is a developer exception used for testing!");
+            }
+        }
+    }
+}
