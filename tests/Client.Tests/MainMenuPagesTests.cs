@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
+using SongsOfConquest.Common.Utilities;
 using EnginePlayer;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.Menu.Loading;
@@ -44,6 +47,33 @@ namespace Client.Tests
             host.Frames(1);
 
             Assert.NotNull(host.Find("CodexMenuInstaller/WindowTransform"));
+        }
+
+        [Fact]
+        public void ShowOnceTutorialIsShownOnceAndRemembered()
+        {
+            Start(out Host host);
+            // Tutorials show only in a scene that the scene loader has loaded, as when returning to the menu.
+            ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.MainMenu, SceneLoaderOptions.NoLoadingScreen);
+            host.Frames(3);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
+            var manifest = (TutorialManifest)scene.Resolve<ITutorialManifest>();
+            var entry = ScriptableObject.CreateInstance<TutorialEntry>();
+            typeof(ManifestableObject).GetField("_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, (ushort)TutorialType.EndTurn);
+            typeof(TutorialEntry).GetField("_layout", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, TutorialLayout.Simple);
+            ((List<TutorialEntry>)typeof(AbstractManifest<TutorialEntry>).GetField("_objects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manifest)).Add(entry);
+            ITutorialManager tutorials = scene.Resolve<ITutorialManager>();
+
+            tutorials.ShowTutorial(TutorialType.EndTurn);
+            host.Frames(1);
+            Assert.True(tutorials.IsTutorialShowing);
+            host.Click("_simplePopup/_okButton");
+            Assert.False(tutorials.IsTutorialShowing);
+
+            tutorials.ShowTutorial(TutorialType.EndTurn);
+            host.Frames(1);
+            Assert.False(tutorials.IsTutorialShowing);
+            Assert.True(tutorials.HasBeenShown(TutorialType.EndTurn));
         }
 
         [Fact]
