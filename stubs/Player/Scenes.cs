@@ -47,6 +47,27 @@ namespace EnginePlayer
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
                 Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL" },
             },
+            ["CampaignSelectScene"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+                    "SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
+                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
+                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                    "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
+                },
+            },
             ["CreditsScene"] = new SceneDefinition
             {
                 Components = new[] { "CreditsInstaller" },

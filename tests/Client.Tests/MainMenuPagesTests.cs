@@ -77,6 +77,24 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void CampaignButtonOpensTheCampaignSelectPage()
+        {
+            try
+            {
+                Start(out Host host);
+                host.Click("MainMenuInstaller/CampaignButton");
+                host.Frames(3);
+
+                Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
+            }
+            finally
+            {
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
+        [Fact]
         public void CreditsScrollUpOverTheFrames()
         {
             try
