@@ -45,7 +45,7 @@ namespace EnginePlayer
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
-                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL" },
+                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager" },
             },
             ["CampaignSelectScene"] = new SceneDefinition
             {

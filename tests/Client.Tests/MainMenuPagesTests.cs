@@ -135,6 +135,18 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void MainMenuShowsThePlatformLoginAndFollowsTheThemeConfig()
+        {
+            Start(out Host host);
+            Assert.Contains("_mainSocialPlatformText \"Common/SocialPlatform/LoggedInto({ platformName = Common/SocialPlatform/", host.Dump());
+
+            // The theme's config key is scene data; the blank scene leaves it empty.
+            ProjectContext.Instance.Container.Resolve<Fennelia.GameConfig.IGameConfig>().SetValue("", "true");
+
+            Assert.True(ProjectContext.Instance.Container.Resolve<IClientSettings>().ShowWinter2022ThemeInMainMenu);
+        }
+
+        [Fact]
         public void AnExceptionInAFrameShowsTheExceptionPopup()
         {
             IMenuSystem menuSystem = Start(out Host host);

@@ -36,6 +36,13 @@ namespace SongsOfConquest.Client.Menu.Main
 		/// </summary>
 		private const bool _hideEpicLinkButton = true;
 
+		private void Start()
+		{
+			_platformManager.OnUserEvent += OnPlatformUserEvent;
+			_localizationHandler.OnLanguageChanged += Refresh;
+			Refresh();
+		}
+
 		private void OnEnable()
 		{
 			_epicGamesStoreLinkButton.OnClicked += HandleEpicGamesStoreLinkButtonClicked;
