@@ -50,8 +50,8 @@ namespace EnginePlayer
             Container.Bind<SongsOfConquest.InternalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
-            // The encrypted build settings: there are none here, and they are never decoded.
-            Container.Bind<byte[][]>().FromInstance(new byte[0][]).AsSingle();
+            // The encrypted build settings (cipher text, key, initialization vector): empty here, and never decoded.
+            Container.Bind<byte[][]>().FromInstance(new[] { new byte[0], new byte[0], new byte[0] }).AsSingle();
         }
     }
 }

@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.Reflection;
 using SongsOfConquest.Common.Utilities;
 using EnginePlayer;
+using Calviren.Platform;
+using Cysharp.Threading.Tasks;
 using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Client.UI;
+using SongsOfConquest.SocialPlatforms;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Menu.Popup;
 using SongsOfConquest.Client.Settings;
@@ -155,6 +159,47 @@ namespace Client.Tests
 
             Assert.True(menuSystem.IsOpen<IPopupMenu>());
             Assert.Contains("Debug/ExceptionDetector/Header", host.Dump());
+        }
+
+        [Fact]
+        public void PlayerReportNeedsAReasonAndIsNeverSent()
+        {
+            Start(out Host host);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
+            // Made from a prefab as a scene would hold it: injected first, then woken.
+            var prefab = new GameObject("ReportPlayerPopup");
+            prefab.SetActive(false);
+            prefab.AddComponent<ReportPlayerPopup>();
+            var popup = scene.InstantiatePrefabForComponent<ReportPlayerPopup>(prefab, null);
+            popup.gameObject.SetActive(true);
+            var sent = new List<string>();
+            UnityWebRequest.Handler = url => { sent.Add(url); return ""; };
+            try
+            {
+                popup.Show(new NativeUserID("42")).Forget();
+                host.Frames(1);
+                UIButton confirm = popup.transform.Find("_confirmButton").GetComponent<UIButton>();
+                Assert.False(confirm.Interactable);
+
+                popup.transform.Find("_reasonInputText").GetComponent<UITextMeshInputField>().InputFieldValue = "Leaves every game";
+                popup.transform.Find("_reasonDropdown").GetComponent<UITextMeshDropdown>().DropdownValue = 5;
+                Assert.True(confirm.Interactable);
+
+                // Offline: the popup stays open and nothing is sent.
+                host.Click("ReportPlayerPopup(Clone)/_confirmButton");
+                Assert.True(popup.gameObject.activeSelf);
+
+                // Online: the settings stay encrypted, so the report is refused before any request.
+                ((ConnectivityManager)ProjectContext.Instance.Container.Resolve<IConnectivityManager>()).Status = NetworkConnectivityStatus.Available;
+                host.Click("ReportPlayerPopup(Clone)/_confirmButton");
+                host.Frames(2);
+                Assert.False(popup.gameObject.activeSelf);
+                Assert.Empty(sent);
+            }
+            finally
+            {
+                UnityWebRequest.Handler = null;
+            }
         }
 
         private class ThrowsInUpdate : MonoBehaviour
