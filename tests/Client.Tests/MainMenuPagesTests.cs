@@ -166,12 +166,7 @@ namespace Client.Tests
         {
             Start(out Host host);
             DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
-            // Made from a prefab as a scene would hold it: injected first, then woken.
-            var prefab = new GameObject("ReportPlayerPopup");
-            prefab.SetActive(false);
-            prefab.AddComponent<ReportPlayerPopup>();
-            var popup = scene.InstantiatePrefabForComponent<ReportPlayerPopup>(prefab, null);
-            popup.gameObject.SetActive(true);
+            var popup = MakeFromPrefab<ReportPlayerPopup>(scene);
             var sent = new List<string>();
             UnityWebRequest.Handler = url => { sent.Add(url); return ""; };
             try
@@ -200,6 +195,34 @@ namespace Client.Tests
             {
                 UnityWebRequest.Handler = null;
             }
+        }
+
+        [Fact]
+        public void PlayerContextMenuMutesThePlayer()
+        {
+            Start(out Host host);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container.CreateSubContainer();
+            scene.BindInstance(MakeFromPrefab<ReportPlayerPopup>(scene));
+            var menu = MakeFromPrefab<PlatformUserMenu>(scene);
+            var player = new NativeUserID("42");
+
+            menu.Show(Vector3.zero, player, null);
+            host.Frames(1);
+            Assert.Contains("_buttonLabel \"Common/PlatformUserMenu/Report\"", host.Dump());
+            host.Click("PlatformUserMenu(Clone)/_container/userButtonEntry(Clone)/_button");
+
+            Assert.True(ProjectContext.Instance.Container.Resolve<IUserRelationshipManager>().IsMutedLocally(player));
+        }
+
+        // Made from a prefab as a scene would hold it: injected first, then woken.
+        private static T MakeFromPrefab<T>(DiContainer container) where T : Component
+        {
+            var prefab = new GameObject(typeof(T).Name);
+            prefab.SetActive(false);
+            prefab.AddComponent<T>();
+            T made = container.InstantiatePrefabForComponent<T>(prefab, null);
+            made.gameObject.SetActive(true);
+            return made;
         }
 
         private class ThrowsInUpdate : MonoBehaviour
