@@ -214,6 +214,18 @@ namespace Client.Tests
             Assert.True(ProjectContext.Instance.Container.Resolve<IUserRelationshipManager>().IsMutedLocally(player));
         }
 
+        [Fact]
+        public void GamepadControlsHelpOpensFromTheMenuSystem()
+        {
+            IMenuSystem menuSystem = Start(out Host host);
+            Assert.Null(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
+
+            menuSystem.ShowGamepadControls();
+            host.Frames(1);
+
+            Assert.NotNull(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
+        }
+
         // Made from a prefab as a scene would hold it: injected first, then woken.
         private static T MakeFromPrefab<T>(DiContainer container) where T : Component
         {
