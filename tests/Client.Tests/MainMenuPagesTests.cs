@@ -226,6 +226,20 @@ namespace Client.Tests
             Assert.NotNull(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
         }
 
+        [Fact]
+        public void LoadGameMenuOpensFromTheMenuSystemAndClosesWithItsButton()
+        {
+            IMenuSystem menuSystem = Start(out Host host);
+
+            menuSystem.ShowLoadGame();
+            host.Frames(1);
+            Assert.True(menuSystem.IsOpen<ISaveLoadGameMenu>());
+            Assert.Contains("TitleText \"SaveLoad/LoadTitle\"", host.Dump());
+
+            host.Click("SaveLoadGameMenuInstaller/CloseButton");
+            Assert.False(menuSystem.IsOpen<ISaveLoadGameMenu>());
+        }
+
         // Made from a prefab as a scene would hold it: injected first, then woken.
         private static T MakeFromPrefab<T>(DiContainer container) where T : Component
         {
