@@ -1,11 +1,12 @@
 using SongsOfConquest.Client;
+using SongsOfConquest.Client.UI;
 using TMPro;
 using UnityEngine;
 
 public class CreditsEnd : MonoBehaviour
 {
     [SerializeField]
-    private TMP_Text thankYouText = default;
+    private UITextMesh thankYouText = default;
 
     /// <summary>
     /// Writes through the project's text interface rather than setting the TMP text directly.

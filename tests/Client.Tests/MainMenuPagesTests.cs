@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using SongsOfConquest.Common.Utilities;
+using EnginePlayer;
+using Calviren.Platform;
+using Cysharp.Threading.Tasks;
+using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Client.UI;
+using SongsOfConquest.SocialPlatforms;
+using SongsOfConquest.Client.Menu.Loading;
+using SongsOfConquest.Client.Menu.Popup;
+using SongsOfConquest.Client.Settings;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+using Zenject;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class MainMenuPagesTests
+    {
+        private static IMenuSystem Start(out Host host)
+        {
+            host = new Host();
+            host.Frames(2);
+            return ProjectContext.Instance.Container.Resolve<IMenuSystemManager>().Main;
+        }
+
+        [Fact]
+        public void OptionsToggleIsKeptInTheClientSettings()
+        {
+            Start(out Host host);
+            bool before = ProjectContext.Instance.Container.Resolve<IClientSettings>().EnableCloseupCamera;
+
+            host.Click("MainMenuInstaller/OptionsButton");
+            host.Frames(1);
+            host.Click("ContentParent/TogglePrefab(Clone)EnableCloseupCamera/_toggle");
+
+            Assert.Equal(!before, ProjectContext.Instance.Container.Resolve<IClientSettings>().EnableCloseupCamera);
+        }
+
+        [Fact]
+        public void CodexButtonOpensTheCodex()
+        {
+            Start(out Host host);
+            Assert.Null(host.Find("CodexMenuInstaller/WindowTransform"));
+
+            host.Click("MainMenuInstaller/CodexButton");
+            host.Frames(1);
+
+            Assert.NotNull(host.Find("CodexMenuInstaller/WindowTransform"));
+        }
+
+        [Fact]
+        public void ShowOnceTutorialIsShownOnceAndRemembered()
+        {
+            Start(out Host host);
+            // Tutorials show only in a scene that the scene loader has loaded, as when returning to the menu.
+            ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.MainMenu, SceneLoaderOptions.NoLoadingScreen);
+            host.Frames(3);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
+            var manifest = (TutorialManifest)scene.Resolve<ITutorialManifest>();
+            var entry = ScriptableObject.CreateInstance<TutorialEntry>();
+            typeof(ManifestableObject).GetField("_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, (ushort)TutorialType.EndTurn);
+            typeof(TutorialEntry).GetField("_layout", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, TutorialLayout.Simple);
+            ((List<TutorialEntry>)typeof(AbstractManifest<TutorialEntry>).GetField("_objects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manifest)).Add(entry);
+            ITutorialManager tutorials = scene.Resolve<ITutorialManager>();
+
+            tutorials.ShowTutorial(TutorialType.EndTurn);
+            host.Frames(1);
+            Assert.True(tutorials.IsTutorialShowing);
+            host.Click("_simplePopup/_okButton");
+            Assert.False(tutorials.IsTutorialShowing);
+
+            tutorials.ShowTutorial(TutorialType.EndTurn);
+            host.Frames(1);
+            Assert.False(tutorials.IsTutorialShowing);
+            Assert.True(tutorials.HasBeenShown(TutorialType.EndTurn));
+        }
+
+        [Fact]
+        public void CampaignButtonOpensTheCampaignSelectPage()
+        {
+            try
+            {
+                Start(out Host host);
+                host.Click("MainMenuInstaller/CampaignButton");
+                host.Frames(3);
+
+                Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
+            }
+            finally
+            {
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
+        [Fact]
+        public void CreditsScrollUpOverTheFrames()
+        {
+            try
+            {
+                Start(out Host host);
+                host.Click("MainMenuInstaller/CreditsButton");
+                host.Frames(5);
+                Transform scrollArea = host.Find("CreditsInstaller/ScrollArea").transform;
+                float start = scrollArea.localPosition.y;
+
+                host.Frames(60 * 5);
+
+                Assert.True(scrollArea.localPosition.y > start);
+            }
+            finally
+            {
+                // The chosen main-menu page outlives the scene, as in the game; the next start begins at the title again.
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
+        [Fact]
+        public void ChangelogPageTurnsIntoRichText()
+        {
+            UnityWebRequest.Handler = url => "<html>***<h2 style=\"white-space:pre-wrap;\">Changelog 1.2</h2><ul data-rte-list=\"default\"><li>Faster <strong>maps</strong></li></ul>***</html>";
+            try
+            {
+                Start(out Host host);
+                host.Frames(2);
+
+                Assert.Contains("\"<hl>Changelog 1.2</hl><br>• <indent=3%>Faster <b>maps</b><indent=0><br><br><br>\"", host.Dump());
+            }
+            finally
+            {
+                UnityWebRequest.Handler = null;
+            }
+        }
+
+        [Fact]
+        public void MainMenuShowsThePlatformLoginAndFollowsTheThemeConfig()
+        {
+            Start(out Host host);
+            Assert.Contains("_mainSocialPlatformText \"Common/SocialPlatform/LoggedInto({ platformName = Common/SocialPlatform/", host.Dump());
+
+            // The theme's config key is scene data; the blank scene leaves it empty.
+            ProjectContext.Instance.Container.Resolve<Fennelia.GameConfig.IGameConfig>().SetValue("", "true");
+
+            Assert.True(ProjectContext.Instance.Container.Resolve<IClientSettings>().ShowWinter2022ThemeInMainMenu);
+        }
+
+        [Fact]
+        public void AnExceptionInAFrameShowsTheExceptionPopup()
+        {
+            IMenuSystem menuSystem = Start(out Host host);
+            new GameObject("Faulty").AddComponent<ThrowsInUpdate>();
+            host.Frames(2);
+
+            Assert.True(menuSystem.IsOpen<IPopupMenu>());
+            Assert.Contains("Debug/ExceptionDetector/Header", host.Dump());
+        }
+
+        [Fact]
+        public void PlayerReportNeedsAReasonAndIsNeverSent()
+        {
+            Start(out Host host);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
+            var popup = MakeFromPrefab<ReportPlayerPopup>(scene);
+            var sent = new List<string>();
+            UnityWebRequest.Handler = url => { sent.Add(url); return ""; };
+            try
+            {
+                popup.Show(new NativeUserID("42")).Forget();
+                host.Frames(1);
+                UIButton confirm = popup.transform.Find("_confirmButton").GetComponent<UIButton>();
+                Assert.False(confirm.Interactable);
+
+                popup.transform.Find("_reasonInputText").GetComponent<UITextMeshInputField>().InputFieldValue = "Leaves every game";
+                popup.transform.Find("_reasonDropdown").GetComponent<UITextMeshDropdown>().DropdownValue = 5;
+                Assert.True(confirm.Interactable);
+
+                // Offline: the popup stays open and nothing is sent.
+                host.Click("ReportPlayerPopup(Clone)/_confirmButton");
+                Assert.True(popup.gameObject.activeSelf);
+
+                // Online: the settings stay encrypted, so the report is refused before any request.
+                ((ConnectivityManager)ProjectContext.Instance.Container.Resolve<IConnectivityManager>()).Status = NetworkConnectivityStatus.Available;
+                host.Click("ReportPlayerPopup(Clone)/_confirmButton");
+                host.Frames(2);
+                Assert.False(popup.gameObject.activeSelf);
+                Assert.Empty(sent);
+            }
+            finally
+            {
+                UnityWebRequest.Handler = null;
+            }
+        }
+
+        [Fact]
+        public void PlayerContextMenuMutesThePlayer()
+        {
+            Start(out Host host);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container.CreateSubContainer();
+            scene.BindInstance(MakeFromPrefab<ReportPlayerPopup>(scene));
+            var menu = MakeFromPrefab<PlatformUserMenu>(scene);
+            var player = new NativeUserID("42");
+
+            menu.Show(Vector3.zero, player, null);
+            host.Frames(1);
+            Assert.Contains("_buttonLabel \"Common/PlatformUserMenu/Report\"", host.Dump());
+            host.Click("PlatformUserMenu(Clone)/_container/userButtonEntry(Clone)/_button");
+
+            Assert.True(ProjectContext.Instance.Container.Resolve<IUserRelationshipManager>().IsMutedLocally(player));
+        }
+
+        [Fact]
+        public void GamepadControlsHelpOpensFromTheMenuSystem()
+        {
+            IMenuSystem menuSystem = Start(out Host host);
+            Assert.Null(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
+
+            menuSystem.ShowGamepadControls();
+            host.Frames(1);
+
+            Assert.NotNull(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
+        }
+
+        [Fact]
+        public void LoadGameMenuOpensFromTheMenuSystemAndClosesWithItsButton()
+        {
+            IMenuSystem menuSystem = Start(out Host host);
+
+            menuSystem.ShowLoadGame();
+            host.Frames(1);
+            Assert.True(menuSystem.IsOpen<ISaveLoadGameMenu>());
+            Assert.Contains("TitleText \"SaveLoad/LoadTitle\"", host.Dump());
+
+            host.Click("SaveLoadGameMenuInstaller/CloseButton");
+            Assert.False(menuSystem.IsOpen<ISaveLoadGameMenu>());
+        }
+
+        // Made from a prefab as a scene would hold it: injected first, then woken.
+        private static T MakeFromPrefab<T>(DiContainer container) where T : Component
+        {
+            var prefab = new GameObject(typeof(T).Name);
+            prefab.SetActive(false);
+            prefab.AddComponent<T>();
+            T made = container.InstantiatePrefabForComponent<T>(prefab, null);
+            made.gameObject.SetActive(true);
+            return made;
+        }
+
+        private class ThrowsInUpdate : MonoBehaviour
+        {
+            private void Update()
+            {
+                enabled = false;
+                throw new ArgumentException("This is a developer exception used for testing!");
+            }
+        }
+    }
+}
