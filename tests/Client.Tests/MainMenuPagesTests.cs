@@ -42,14 +42,18 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CodexButtonOpensTheCodex()
+        public void CodexOpensFromItsButtonAndFromTheConsole()
         {
             Start(out Host host);
             Assert.Null(host.Find("CodexMenuInstaller/WindowTransform"));
 
             host.Click("MainMenuInstaller/CodexButton");
             host.Frames(1);
+            Assert.NotNull(host.Find("CodexMenuInstaller/WindowTransform"));
 
+            Start(out host);
+            host.Execute("show-codex");
+            host.Frames(1);
             Assert.NotNull(host.Find("CodexMenuInstaller/WindowTransform"));
         }
 
@@ -154,7 +158,7 @@ namespace Client.Tests
         public void AnExceptionInAFrameShowsTheExceptionPopup()
         {
             IMenuSystem menuSystem = Start(out Host host);
-            new GameObject("Faulty").AddComponent<ThrowsInUpdate>();
+            host.Execute("throw-exception");
             host.Frames(2);
 
             Assert.True(menuSystem.IsOpen<IPopupMenu>());
@@ -249,15 +253,6 @@ namespace Client.Tests
             T made = container.InstantiatePrefabForComponent<T>(prefab, null);
             made.gameObject.SetActive(true);
             return made;
-        }
-
-        private class ThrowsInUpdate : MonoBehaviour
-        {
-            private void Update()
-            {
-                enabled = false;
-                throw new ArgumentException("This is a developer exception used for testing!");
-            }
         }
     }
 }
