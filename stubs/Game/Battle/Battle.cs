@@ -2,7 +2,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Fennelia.Networking;
+using Fennelia.Pathfinding;
+using SongsOfConquest.Client.Battle;
+using SongsOfConquest.Client.Battle.Facade;
+using MusicType = SongsOfConquest.Client.Gamestate.MusicType;
 using SongsOfConquest.Common.Bacterias;
+using SongsOfConquest.Common.Details;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Spells;
@@ -645,6 +653,74 @@ namespace SongsOfConquest.Common.Battle.TileEffects
 
 namespace SongsOfConquest.Client.Battle.Facade
 {
+    using SongsOfConquest.Common.Battle;
+
+    public interface IClientBattleCommands
+    {
+        Action<OnNewTurnPayload> OnNewTurn { get; set; }
+        Action OnBeginBattle { get; set; }
+        Action OnQueueChanged { get; set; }
+        Action<OnAttackPayload> OnAttack { get; set; }
+        Action<OnDamagePayload> OnDamage { get; set; }
+        Action<IBattleResult> OnBattleResult { get; set; }
+        Action<SpellCastResponse> OnSpellCasted { get; set; }
+        Action<OnEssenceWalletChangedPayload> OnEssenceWalletChanged { get; set; }
+        Action<int, TroopAbilityType, Vector2Int?> OnTroopAbilityActivationBegun { get; set; }
+        Action<int, TroopAbilityType> OnTroopAbilityActivationCompleted { get; set; }
+        void Ready();
+        bool CanEndTurn();
+        void EndTurn();
+        void Move(int troopId, Vector2Int destination);
+        void Attack(int troopId, Vector2Int target);
+        void TurnOnAiAutoBattler(int teamId);
+        void UpdateSpellbookQuickbar(int commanderId, int[] quickbar);
+    }
+
+    public interface IClientBattleLevelFacade
+    {
+        MapType MapType { get; }
+        int Width { get; }
+        int Height { get; }
+        bool IsWalkable(int teamId, Vector2Int point);
+        string GetGroundSoundKey(Vector2Int point);
+        string GetGroundSpecialEffectKey(Vector2Int point);
+        IEnumerable<PathNode> GetPathToFirstMeleeAttackPosition(IBattleTroopState troop, Vector2Int target);
+        IEnumerable<IBattleTroopState> AllAttackableEnemiesFromCurrentPosition(IBattleTroopState troop);
+        IEnumerable<IMapEntity> AllAttackableMapEntitiesFromCurrentPosition(IBattleTroopState troop);
+    }
+
+    public interface IClientBattleCommanderFacade
+    {
+        ICommanderState Current { get; }
+        ICommanderState Attacker { get; }
+        ICommanderState Defender { get; }
+        IDetails GetDetails(int commanderId);
+        string GetShortName(int commanderId);
+    }
+
+    public interface IClientBattleMapEntityFacade
+    {
+        IMapEntity Get(int mapEntityId);
+        IMapEntity GetAt(int teamId, Vector2Int point);
+        bool ExistsAt(int teamId, Vector2Int point);
+    }
+}
+
+namespace SongsOfConquest.Client.Battle
+{
+    public interface IClientBattleFacade
+    {
+        bool IsBattleActive { get; }
+        bool IsQuickBattle { get; }
+        GameMode GameMode { get; }
+        IClientBattleTeamFacade Teams { get; }
+        IClientBattleTroopFacade Troops { get; }
+        IClientBattleCommands Commands { get; }
+        IClientBattleLevelFacade Level { get; }
+        IClientBattleCommanderFacade Commanders { get; }
+        IClientBattleMapEntityFacade MapEntities { get; }
+        MusicType GetMusic();
+    }
 }
 
 namespace SongsOfConquest.Client.Battle.Data
