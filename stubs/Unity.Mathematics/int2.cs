@@ -6,6 +6,9 @@ namespace Unity.Mathematics
     [Serializable]
     public struct int2 : IEquatable<int2>
     {
+        public static implicit operator int2(UnityEngine.Vector2Int v) => new int2(v.x, v.y);
+        public static implicit operator UnityEngine.Vector2Int(int2 v) => new UnityEngine.Vector2Int(v.x, v.y);
+
         public int x;
         public int y;
 

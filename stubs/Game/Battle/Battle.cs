@@ -414,6 +414,8 @@ namespace SongsOfConquest.Common.Battle
             return _troops.FirstOrDefault(t => t.GetIsAlive() && t.Position == point);
         }
 
+        public IBattleTroopState GetAtPoint(int teamId, Vector2Int point) => GetAtPoint(point);
+
         public IEnumerable<IBattleTroopState> GetAliveTroopsForTeam(int teamId)
         {
             return _troops.Where(t => t.TeamId == teamId && t.GetIsAlive());
@@ -609,6 +611,7 @@ namespace SongsOfConquest.Common.Battle.Facade
         IReadOnlyList<IBattleTroopState> All { get; }
         IBattleTroopState Get(int troopId);
         IBattleTroopState GetAtPoint(Vector2Int point);
+        IBattleTroopState GetAtPoint(int teamId, Vector2Int point);
         IEnumerable<IBattleTroopState> GetAliveTroopsForTeam(int teamId);
         IEnumerable<IBattleTroopState> GetAllAlliesOf(int teamId);
         IEnumerable<IBattleTroopState> GetAllEnemiesOf(int teamId);
@@ -710,7 +713,7 @@ namespace SongsOfConquest.Client.Battle
 {
     public interface IClientBattleFacade
     {
-        bool IsBattleActive { get; }
+        bool IsBattleActive { get; set; }
         bool IsQuickBattle { get; }
         GameMode GameMode { get; }
         IClientBattleTeamFacade Teams { get; }

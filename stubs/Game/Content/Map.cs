@@ -36,13 +36,6 @@ namespace SongsOfConquest.Common.Map
         Siege,
     }
 
-    public static class MapTypeExtensions
-    {
-        public static bool IsSiege(this MapType type)
-        {
-            return type == MapType.Siege;
-        }
-    }
 
     public enum MapEntityType
     {
@@ -179,6 +172,19 @@ namespace SongsOfConquest.Common.Map
     {
         public void Populate(MapEntityFormat format, object data)
         {
+        }
+    }
+}
+
+namespace SongsOfConquest.Server.Adventure.Map.Provider
+{
+    using SongsOfConquest.Common.Map;
+
+    public static class MapTypeExtensions
+    {
+        public static bool IsSiege(this MapType type)
+        {
+            return type == MapType.Siege;
         }
     }
 }

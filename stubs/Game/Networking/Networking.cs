@@ -89,6 +89,11 @@ namespace Fennelia.Networking
             return Container.HasBinding<T>() ? Container.Resolve<T>() : default;
         }
 
+        public T GetInstance<T>(object identifier)
+        {
+            return Container.ResolveId<T>(identifier);
+        }
+
         public T[] GetAllInstances<T>()
         {
             return Container.ResolveAll<T>().ToArray();

@@ -58,6 +58,7 @@ namespace SongsOfConquest.Client.Battle.Controller
         protected StateMachine<State> _stateMachine = new StateMachine<AbstractHumanBattleController.State>("HumanBattleController: Main", true);
         
         [Inject] protected readonly IClientBattleFacade _battleFacade;
+        protected IClientBattleFacade CommonBattleFacade => _battleFacade;
         [Inject] protected readonly ICartographyConverter _converter;
         [Inject] protected readonly IInputManager _inputManager;
         [Inject] private ICommandWaiter _commandWaiter;

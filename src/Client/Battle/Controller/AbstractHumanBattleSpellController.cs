@@ -25,6 +25,7 @@ namespace SongsOfConquest.Client.Battle.Controller
 
         [Inject] protected readonly IInputManager _inputManager;
         [Inject] protected readonly IClientBattleFacade _battleFacade;
+        protected IClientBattleFacade CommonBattleFacade => _battleFacade;
         [Inject] protected readonly IBattleGridManager _battleGridManager;
         [Inject] protected readonly IBattleHudSignals _battleHudSignals;
         [Inject] protected readonly IHumanBattleControllerUtility _controllerUtility;

@@ -117,7 +117,7 @@ namespace SongsOfConquest.Client.Battle.HUD
             _statePopupFactionController.SetFaction(localFactionId);
 
             ITeamState newTeam = _battleFacade.Teams.Get(payload.NewTeamId);
-            bool isPlayerBattle = _battleFacade.GameMode == Common.Game.GameMode.PlayerVsPlayer;
+            bool isPlayerBattle = _battleFacade.GameMode == global::Fennelia.Networking.GameMode.PlayerVsPlayer;
             foreach (UIButton button in _aiAutoBattleButtons)
             {
                 // The auto-battle buttons show only when the new turn belongs to a local team that

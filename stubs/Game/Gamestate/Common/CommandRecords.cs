@@ -1,4 +1,4 @@
-// Stand-in for the adventure commands whose parts the client reads: trigger sources, fight-or-flight choices and magic gate notices.
+// Stand-in for the adventure commands whose parts the client reads: trigger sources, fight-or-flight choices, team defeats and magic gate notices.
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -28,6 +28,28 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             Ask,
             Fight,
             Flight
+        }
+    }
+
+    public class KillTeamCommand : ICommandContainer
+    {
+        public class Request : IDebuggableCommandRequest
+        {
+            public int teamId;
+
+            public Request(int teamId)
+            {
+                this.teamId = teamId;
+            }
+
+            public string GetDebugInfo() => $"Kill team {teamId}";
+        }
+
+        public class Response : IDebuggableCommandResponse
+        {
+            public int teamId;
+
+            public string GetDebugInfo() => $"Team {teamId} killed";
         }
     }
 

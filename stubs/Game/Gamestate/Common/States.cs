@@ -86,6 +86,11 @@ namespace SongsOfConquest.Common.Gamestate
         ITeamResourcesState Copy();
     }
 
+    public static class TeamStateExtensions
+    {
+        public static bool IsAiPlayer(this ITeamState team) => team.AiMode != AiMode.None;
+    }
+
     public interface ITeamState
     {
         int Id { get; }
