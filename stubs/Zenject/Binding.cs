@@ -289,6 +289,12 @@ namespace Zenject
             return this;
         }
 
+        public FromBinder<TContract> WhenInjectedInto(params Type[] targets)
+        {
+            Info.Condition = context => context.ObjectType != null && targets.Any(t => t.IsAssignableFrom(context.ObjectType));
+            return this;
+        }
+
         public FromBinder<TContract> NonLazy()
         {
             Info.NonLazy = true;

@@ -311,6 +311,21 @@ namespace SongsOfConquest.Common.Battle
         public bool IsWaiting;
     }
 
+    // The tooltip of an attackable battle entity: its health left out of its maximum.
+    public class BattleEntityDetails : IDetails
+    {
+        public int HealthLeft;
+        public int HealthMax;
+
+        public DetailsFrame Frame => DetailsFrame.Default;
+        public bool IsSecondary { get; set; }
+
+        public void Draw(IDetailsDrawer drawer, SongsOfConquest.Common.Localization.ILocalizationHandler loc)
+        {
+            drawer.AddText(loc.GetText("Battle/Labels/Health", HealthLeft, HealthMax));
+        }
+    }
+
     public interface ICommonBattleFacade
     {
         bool IsBattleActive { get; }

@@ -1,5 +1,6 @@
 // Stand-in for the world-map toolkit's grid translator and pathfinding caches: square-grid maths and per-tile travel costs kept in memory.
 using System.Collections.Generic;
+using System.Linq;
 using Unity.Mathematics;
 
 namespace Fennelia.Grid
@@ -106,6 +107,15 @@ namespace Fennelia.Pathfinding
         }
 
         public int flooredTravelCost => (int)System.MathF.Floor(travelCost);
+    }
+
+    public static class PathNodeExtensions
+    {
+        // A path holds at least the start point.
+        public static bool GetIsValid(this PathNode[] path) => path != null && path.Length > 0;
+
+        // No step of the path is blocked (blocked steps cost infinity).
+        public static bool IsFullyTraversable(this PathNode[] path) => path.GetIsValid() && path.All(n => !float.IsInfinity(n.travelCost));
     }
 
     public enum PathfinderMapType

@@ -274,6 +274,11 @@ namespace SongsOfConquest.Common.Entities
         public float ResultingHealthPercent;
     }
 
+    // Marks a map entity that troops can attack in battle.
+    public interface IBattleAttackableComponent
+    {
+    }
+
     public interface IHealthComponent
     {
         int HealthLeft { get; }

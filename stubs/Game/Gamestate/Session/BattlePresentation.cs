@@ -40,8 +40,22 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session.Renderer
     {
     }
 
-    public class GroundSpecialEffectMappings : ScriptableObject
+    // Ground effect key to battle effect, as set in the asset; an unlisted key plays no effect.
+    public class GroundSpecialEffectMappings : ScriptableObject, SongsOfConquest.Client.Battle.View.IGroundSpecialEffectMappings
     {
+        [System.Serializable]
+        public class Entry
+        {
+            public string Key;
+            public BattleSpecialEffectType Effect;
+        }
+
+        [SerializeField] private System.Collections.Generic.List<Entry> _entries = new System.Collections.Generic.List<Entry>();
+
+        public BattleSpecialEffectType GetBattleEffect(string groundEffectKey)
+        {
+            return _entries.Find(e => e.Key == groundEffectKey)?.Effect ?? BattleSpecialEffectType.None;
+        }
     }
 
     public class OutlineUpdater
@@ -71,8 +85,12 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
     {
     }
 
-    public class BattleAttackPreviewHandler : MonoBehaviour
+    public class BattleAttackPreviewHandler : MonoBehaviour, SongsOfConquest.Client.Battle.View.IBattleAttackPreviewHandler
     {
+        public void Hide()
+        {
+            gameObject.SetActive(false);
+        }
     }
 
     public class BattleViewManager
