@@ -46,6 +46,11 @@ namespace EnginePlayer
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
             },
+            ["Battle"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD" },
+                Installers = new[] { "EnginePlayer.BattleStandInInstaller" },
+            },
         };
     }
 }

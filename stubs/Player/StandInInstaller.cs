@@ -55,3 +55,38 @@ namespace EnginePlayer
         }
     }
 }
+
+namespace EnginePlayer
+{
+    using SongsOfConquest.Client.Battle;
+    using SongsOfConquest.Common.Ai;
+    using SongsOfConquest.Common.Battle;
+    using SongsOfConquest.Common.Gamestate;
+
+    // The battle the game's client context would hand the battle scene: the local attacker against a computer defender, one troop each.
+    public class BattleStandInInstaller : Installer<BattleStandInInstaller>
+    {
+        public override void InstallBindings()
+        {
+            var battle = new InMemoryBattle();
+            var attacker = new TeamState(0) { Name = "Attacker" };
+            var defender = new TeamState(1) { Name = "Defender", AiMode = AiMode.Advanced, IsLocal = false };
+            battle.SetTeams(attacker, defender);
+            battle.SetTeamClient(0, 0, true);
+            battle.SetTeamClient(1, -1, false);
+            battle.AddTroop(0, new TroopReference(), new Vector2Int(1, 1), 10);
+            battle.AddTroop(1, new TroopReference(), new Vector2Int(8, 1), 10);
+            var client = new InMemoryClientBattle(battle)
+            {
+                Attacker = new CommanderState(0, new CommanderReference()) { TeamId = 0 },
+                Defender = new CommanderState(1, new CommanderReference()) { TeamId = 1 },
+            };
+            Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
+            Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
+            Container.BindInstance(battle).AsSingle();
+            // The HUD signals BattleViewInstaller binds, while its controller chain waits for the battle view managers.
+            Container.BindInterfacesAndSelfTo<BattleHudSignals>().AsSingle();
+            Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
+        }
+    }
+}

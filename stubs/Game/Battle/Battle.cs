@@ -344,7 +344,7 @@ namespace SongsOfConquest.Common.Battle
         public event Action<OnDamagePayload> OnDamage;
         public event Action<IBattleResult> OnBattleResult;
 
-        public bool IsBattleActive { get; private set; }
+        public bool IsBattleActive { get; set; }
         public int Round { get; private set; }
         public ICommonBattleTeamFacade Teams => this;
         public ICommonBattleTroopFacade Troops => this;
@@ -743,4 +743,171 @@ namespace SongsOfConquest.Client.Battle
 
 namespace SongsOfConquest.Client.Battle.Data
 {
+}
+
+namespace SongsOfConquest.Client.Battle
+{
+    using SongsOfConquest.Common.Ai;
+    using SongsOfConquest.Common.Battle;
+
+    // The client's view of an in-memory battle: commands act on the battle and its events reach the client's listeners.
+    public class InMemoryClientBattle : IClientBattleFacade, IClientBattleCommands, IClientBattleLevelFacade, IClientBattleCommanderFacade, IClientBattleMapEntityFacade
+    {
+        private readonly InMemoryBattle _battle;
+        private readonly List<IMapEntity> _mapEntities = new List<IMapEntity>();
+
+        public InMemoryClientBattle(InMemoryBattle battle)
+        {
+            _battle = battle;
+            _battle.OnNewTurn += payload => OnNewTurn?.Invoke(payload);
+            _battle.OnDamage += payload => OnDamage?.Invoke(payload);
+            _battle.OnBattleResult += result => OnBattleResult?.Invoke(result);
+        }
+
+        public InMemoryBattle Battle => _battle;
+        public bool IsBattleActive { get => _battle.IsBattleActive; set => _battle.IsBattleActive = value; }
+        public bool IsQuickBattle { get; set; }
+        public GameMode GameMode { get; set; } = GameMode.Battle;
+        public IClientBattleTeamFacade Teams => _battle;
+        public IClientBattleTroopFacade Troops => _battle;
+        public IClientBattleCommands Commands => this;
+        public IClientBattleLevelFacade Level => this;
+        public IClientBattleCommanderFacade Commanders => this;
+        public IClientBattleMapEntityFacade MapEntities => this;
+        public MusicType Music { get; set; } = MusicType.Default;
+        public bool IsReady { get; private set; }
+
+        public MusicType GetMusic() => Music;
+
+        public Action<OnNewTurnPayload> OnNewTurn { get; set; }
+        public Action OnBeginBattle { get; set; }
+        public Action OnQueueChanged { get; set; }
+        public Action<OnAttackPayload> OnAttack { get; set; }
+        public Action<OnDamagePayload> OnDamage { get; set; }
+        public Action<IBattleResult> OnBattleResult { get; set; }
+        public Action<SpellCastResponse> OnSpellCasted { get; set; }
+        public Action<OnEssenceWalletChangedPayload> OnEssenceWalletChanged { get; set; }
+        public Action<int, TroopAbilityType, Vector2Int?> OnTroopAbilityActivationBegun { get; set; }
+        public Action<int, TroopAbilityType> OnTroopAbilityActivationCompleted { get; set; }
+
+        // The local side is ready: the battle begins.
+        public void Ready()
+        {
+            IsReady = true;
+            if (!_battle.IsBattleActive)
+            {
+                _battle.Begin();
+            }
+            OnBeginBattle?.Invoke();
+        }
+
+        public bool CanEndTurn() => _battle.IsBattleActive && _battle.IsCurrentLocal;
+
+        public void EndTurn()
+        {
+            if (CanEndTurn())
+            {
+                _battle.EndTurn();
+                OnQueueChanged?.Invoke();
+            }
+        }
+
+        public void Move(int troopId, Vector2Int destination)
+        {
+            _battle.Move(troopId, destination);
+        }
+
+        // Strikes the troop on the target tile with the attacker's damage per unit.
+        public void Attack(int troopId, Vector2Int target)
+        {
+            var attacker = _battle.Get(troopId);
+            var defender = _battle.GetAtPoint(target);
+            if (attacker == null || defender == null)
+            {
+                return;
+            }
+            OnAttack?.Invoke(new OnAttackPayload { AttackerId = troopId, TargetId = defender.Id });
+            var damage = attacker.Stats.Damage.GetValue() * attacker.Stats.Size;
+            _battle.Attack(troopId, defender.Id, damage, AttackTrigger.Normal, attacker.GetIsRanged() ? DamageType.Ranged : DamageType.Melee);
+        }
+
+        public void TurnOnAiAutoBattler(int teamId)
+        {
+            var team = _battle.GetTeam(teamId);
+            if (team != null)
+            {
+                team.AiMode = AiMode.Advanced;
+            }
+        }
+
+        public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)
+        {
+            var commander = Get(commanderId);
+            if (commander != null)
+            {
+                commander.SpellbookQuickbar = quickbar;
+            }
+        }
+
+        public MapType MapType { get; set; } = MapType.Adventure;
+        public int Width { get; set; } = 12;
+        public int Height { get; set; } = 10;
+        public string GroundKey { get; set; } = string.Empty;
+
+        private bool IsInside(Vector2Int point) => point.x >= 0 && point.y >= 0 && point.x < Width && point.y < Height;
+        private static bool AreNeighbours(Vector2Int a, Vector2Int b) => Math.Max(Math.Abs(a.x - b.x), Math.Abs(a.y - b.y)) == 1;
+
+        public bool IsWalkable(int teamId, Vector2Int point) => IsInside(point) && _battle.GetAtPoint(point) == null && GetAt(teamId, point) == null;
+        public string GetGroundSoundKey(Vector2Int point) => GroundKey;
+        public string GetGroundSpecialEffectKey(Vector2Int point) => GroundKey;
+
+        // Steps one tile at a time towards the target and stops next to it.
+        public IEnumerable<PathNode> GetPathToFirstMeleeAttackPosition(IBattleTroopState troop, Vector2Int target)
+        {
+            var point = troop.Position;
+            var cost = 0;
+            yield return new PathNode(new Unity.Mathematics.int2(point.x, point.y), cost);
+            while (Math.Max(Math.Abs(point.x - target.x), Math.Abs(point.y - target.y)) > 1)
+            {
+                point += new Vector2Int(Math.Sign(target.x - point.x), Math.Sign(target.y - point.y));
+                yield return new PathNode(new Unity.Mathematics.int2(point.x, point.y), ++cost);
+            }
+        }
+
+        public IEnumerable<IBattleTroopState> AllAttackableEnemiesFromCurrentPosition(IBattleTroopState troop)
+        {
+            return _battle.GetAllEnemiesOf(troop.TeamId).Where(e => troop.GetIsRanged() ? troop.GetCanAttackOtherTroopRanged(e) : AreNeighbours(troop.Position, e.Position));
+        }
+
+        public IEnumerable<IMapEntity> AllAttackableMapEntitiesFromCurrentPosition(IBattleTroopState troop)
+        {
+            return _mapEntities.Where(e => e.GetComponent<IBattleAttackableComponent>() != null && AreNeighbours(troop.Position, e.Position));
+        }
+
+        public ICommanderState Attacker { get; set; }
+        public ICommanderState Defender { get; set; }
+
+        public ICommanderState Current
+        {
+            get
+            {
+                var team = ((ICommonBattleTeamFacade)_battle).Current;
+                return team == null ? null : Attacker?.TeamId == team.Id ? Attacker : Defender?.TeamId == team.Id ? Defender : null;
+            }
+        }
+
+        private ICommanderState Get(int commanderId) => Attacker?.Id == commanderId ? Attacker : Defender?.Id == commanderId ? Defender : null;
+
+        public IDetails GetDetails(int commanderId) => new PlainTextDetails { Text = GetShortName(commanderId) };
+        public string GetShortName(int commanderId) => Get(commanderId)?.Reference?.Name ?? string.Empty;
+
+        public void AddMapEntity(IMapEntity entity)
+        {
+            _mapEntities.Add(entity);
+        }
+
+        IMapEntity IClientBattleMapEntityFacade.Get(int mapEntityId) => _mapEntities.FirstOrDefault(e => e.Id == mapEntityId);
+        public IMapEntity GetAt(int teamId, Vector2Int point) => _mapEntities.FirstOrDefault(e => e.Position == point);
+        public bool ExistsAt(int teamId, Vector2Int point) => GetAt(teamId, point) != null;
+    }
 }
