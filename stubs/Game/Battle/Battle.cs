@@ -326,6 +326,19 @@ namespace SongsOfConquest.Common.Battle
         }
     }
 
+    public static class AttackChainFromTargetCommand
+    {
+        // The chain jumps from the target to the nearest living troops of the target's side, nearest first.
+        public static List<IBattleTroopState> GetChainTargets(IBattleTroopState target, SongsOfConquest.Client.Battle.IClientBattleFacade facade, int count)
+        {
+            return facade.Troops.GetAllAlliesOf(target.TeamId)
+                .Where(t => t.Id != target.Id)
+                .OrderBy(t => Math.Max(Math.Abs(t.Position.x - target.Position.x), Math.Abs(t.Position.y - target.Position.y)))
+                .Take(count)
+                .ToList();
+        }
+    }
+
     public interface ICommonBattleFacade
     {
         bool IsBattleActive { get; }
@@ -641,6 +654,14 @@ namespace SongsOfConquest.Common.Battle.Facade
     }
 }
 
+namespace SongsOfConquest.Common.Constants
+{
+    public static class Battle
+    {
+        public static readonly Vector2Int DEFAULT_MAP_SIZE = new Vector2Int(12, 10);
+    }
+}
+
 namespace SongsOfConquest.Common.Battle.Simulation.Troop
 {
 }
@@ -850,8 +871,8 @@ namespace SongsOfConquest.Client.Battle
         }
 
         public MapType MapType { get; set; } = MapType.Adventure;
-        public int Width { get; set; } = 12;
-        public int Height { get; set; } = 10;
+        public int Width { get; set; } = SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.x;
+        public int Height { get; set; } = SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.y;
         public string GroundKey { get; set; } = string.Empty;
 
         private bool IsInside(Vector2Int point) => point.x >= 0 && point.y >= 0 && point.x < Width && point.y < Height;
