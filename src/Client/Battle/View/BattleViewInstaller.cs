@@ -170,6 +170,9 @@ namespace SongsOfConquest.Client.Battle.View
         AsSingle();
 
       // Controller
+      Container.BindInterfacesTo<SongsOfConquest.Client.View.ObjectRaycaster>().AsSingle();
+      Container.BindInterfacesTo<TroopAbilityUtility>().AsSingle();
+      Container.BindInterfacesTo<HUD.BattleHUDNotificationManager>().AsSingle();
       Container.BindInterfacesAndSelfTo<HumanBattleControllerUtility>().AsSingle().
         WhenInjectedInto(
         typeof(GamepadHumanBattleControllerModule),

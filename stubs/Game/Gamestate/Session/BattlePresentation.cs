@@ -93,10 +93,6 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
         }
     }
 
-    public class BattleViewManager
-    {
-    }
-
     public class BattleTroopViewPuppetMaster
     {
     }
@@ -110,10 +106,6 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
     }
 
     public class MapEntityHighlightUtility
-    {
-    }
-
-    public class BattleTooltipUtility
     {
     }
 

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using SongsOfConquest.Client.Battle;
+using SongsOfConquest.Client.Battle.View;
+using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Details;
+using UnityEngine;
+
+namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
+{
+    /// <summary>
+    /// The figures of the battle's troops, by troop id.
+    /// </summary>
+    public class BattleViewManager : IBattleViewManager
+    {
+        private readonly Dictionary<int, IBattleTroopView> _troopViews = new Dictionary<int, IBattleTroopView>();
+
+        public IBattleTroopView GetTroopView(int troopId)
+        {
+            return _troopViews.TryGetValue(troopId, out IBattleTroopView view) ? view : null;
+        }
+    }
+
+    /// <summary>
+    /// The one tooltip shown for a battle tile, and the details of an inspected troop.
+    /// </summary>
+    public class BattleTooltipUtility : IBattleTooltipUtility
+    {
+        private readonly IClientBattleFacade _battleFacade;
+
+        public BattleTooltipUtility(IClientBattleFacade battleFacade)
+        {
+            _battleFacade = battleFacade;
+        }
+
+        public IDetails ShownDetails { get; private set; }
+        public Vector2Int ShownTile { get; private set; }
+
+        public void ShowSpecific(IDetails details, Vector2Int tilePosition)
+        {
+            ShownDetails = details;
+            ShownTile = tilePosition;
+        }
+
+        public void ClearSpecific()
+        {
+            ShownDetails = null;
+        }
+
+        public IDetails GetInspectTroopDetails(IBattleTroopState troopToInspect, Vector2Int? attackPosition = null)
+        {
+            return new PlainTextDetails { Text = _battleFacade.Troops.GetName(troopToInspect.Id, troopToInspect.Stats.Size) };
+        }
+    }
+}
