@@ -111,6 +111,11 @@ namespace EnginePlayer
             {
                 Components = new[] { "CreditsInstaller" },
             },
+            ["Battle"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD" },
+                Installers = new[] { "EnginePlayer.BattleStandInInstaller" },
+            },
         };
     }
 }

@@ -36,13 +36,6 @@ namespace SongsOfConquest.Common.Map
         Siege,
     }
 
-    public static class MapTypeExtensions
-    {
-        public static bool IsSiege(this MapType type)
-        {
-            return type == MapType.Siege;
-        }
-    }
 
     public enum MapEntityType
     {
@@ -197,5 +190,18 @@ namespace SongsOfConquest.Common.Map.Cache
     public interface ICacheManager
     {
         void ResetCaches(int width, int height);
+    }
+}
+
+namespace SongsOfConquest.Server.Adventure.Map.Provider
+{
+    using SongsOfConquest.Common.Map;
+
+    public static class MapTypeExtensions
+    {
+        public static bool IsSiege(this MapType type)
+        {
+            return type == MapType.Siege;
+        }
     }
 }

@@ -91,7 +91,7 @@ namespace Fennelia.Networking
 
         public T GetInstance<T>(object identifier)
         {
-            return (T)Container.ResolveContext(new InjectContext(Container, typeof(T), identifier, true, null, null, null, null, false), out _);
+            return Container.ResolveId<T>(identifier);
         }
 
         public T[] GetAllInstances<T>()
