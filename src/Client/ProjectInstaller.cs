@@ -37,7 +37,11 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<Adventure.AsyncOperations.Utils.AdventureGameFactory>().AsSingle();
             Container.BindInterfacesTo<LeakTracker>().AsSingle();
             Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
+            Container.BindInterfacesTo<Audio.AudioListenerController>().AsSingle();
             BugReporterInstaller.Install(Container);
+            DebugStatsMonitorInstaller statsMonitor = UnityEngine.ScriptableObject.CreateInstance<DebugStatsMonitorInstaller>();
+            Container.Inject(statsMonitor);
+            statsMonitor.InstallBindings();
         }
     }
 }

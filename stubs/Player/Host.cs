@@ -228,15 +228,6 @@ namespace EnginePlayer
                 return root;
             }
 
-            foreach (string typeName in definition.Components)
-            {
-                Type type = FindType(scene.name, typeName);
-                if (type != null)
-                {
-                    NewRoot(type.Name).AddComponent(type);
-                }
-            }
-
             var installers = new List<IInstaller>();
             foreach (string typeName in definition.Installers)
             {
@@ -256,6 +247,16 @@ namespace EnginePlayer
                 else
                 {
                     installers.Add((IInstaller)Activator.CreateInstance(type));
+                }
+            }
+
+            // The scene's own objects stand below its installers' objects, so those are injected first.
+            foreach (string typeName in definition.Components)
+            {
+                Type type = FindType(scene.name, typeName);
+                if (type != null)
+                {
+                    NewRoot(type.Name).AddComponent(type);
                 }
             }
 

@@ -56,6 +56,57 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSettingsMenuInstaller",
                 },
             },
+            ["AudioTesterPlayground"] = new SceneDefinition
+            {
+                Components = new[] { "AudioTesterPlayground" },
+            },
+            ["MapEntityPlayground"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Tools.MapEntityPlaygroundMenu" },
+            },
+            ["TroopEffectPlayground"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Tools.Effects.TroopEffectPlaygroundSettings", "SongsOfConquest.Tools.Effects.TroopEffectPlaygroundSpellMenu" },
+                Installers = new[] { "SongsOfConquest.Tools.Effects.EffectPlaygroundListInstaller" },
+            },
+            ["TroopView"] = new SceneDefinition
+            {
+                Installers = new[] { "SongsOfConquest.Tools.Troops.TroopViewInstaller" },
+            },
+            ["HostilesPlayground"] = new SceneDefinition
+            {
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                    "SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionInstaller",
+                    "SongsOfConquest.Client.Adventure.Commander.NeutralArmySettings",
+                    "TMP.HostilesPlaygroundControllerInstaller",
+                },
+            },
+            ["FactionUITester"] = new SceneDefinition
+            {
+                Components = new[] { "FactionUITester" },
+            },
+            ["CodexMenuPlayground"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+"SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
+                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
+                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                },
+            },
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },

@@ -320,11 +320,6 @@ namespace SongsOfConquest.Common.Ai.Debug
         }
     }
 
-    // Scene installer base shared by the AI debug window installers.
-    public class SceneDebuggerWindowManagerInstaller : MonoInstaller<SceneDebuggerWindowManagerInstaller>
-    {
-    }
-
     public class AiPoolCounter
     {
         public int Active;

@@ -3,10 +3,9 @@ using Zenject;
 
 namespace SongsOfConquest.Client.Adventure.Commander
 {
-    // How a neutral army's figures stand: the offset of each figure slot from the army's tile.
+    // How a neutral army's figures stand on the map.
     public interface INeutralArmySettings
     {
-        Vector3 GetSlotOffset(int slot);
     }
 
     // The figure of a commander or neutral army on the map.
@@ -16,7 +15,6 @@ namespace SongsOfConquest.Client.Adventure.Commander
         {
             public static void ApplyNeutralArmySettings(GameObject figure, int slot, INeutralArmySettings settings)
             {
-                figure.transform.localPosition = settings.GetSlotOffset(slot);
             }
         }
     }

@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using EnginePlayer;
+using Fennelia.Sound;
+using SongsOfConquest.Client.Adventure.Debugging;
+using SongsOfConquest.Client.UI;
+using SongsOfConquest.Common.Ai.Debug;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class ToolsTests
+    {
+        private static GameObjectContext WindowPrefab<TInstaller>(string name) where TInstaller : MonoInstaller
+        {
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var window = new GameObject(name);
+            window.transform.SetParent(prefabs.transform);
+            window.AddComponent<TInstaller>();
+            return window.AddComponent<GameObjectContext>();
+        }
+
+        [Fact]
+        public void StatsMonitorFollowsTheConsoleSetting()
+        {
+            Host host = new Host();
+
+            host.Execute("set-debug-stats-monitor");
+            host.Frames(1);
+            Assert.Single(Object.FindObjectsOfType<UnityTransform>(), x => x.name == "_monitorPrefab(Clone)");
+
+            host.Execute("set-debug-stats-monitor");
+            host.Frames(1);
+            Assert.DoesNotContain(Object.FindObjectsOfType<UnityTransform>(), x => x.name == "_monitorPrefab(Clone)");
+        }
+
+        [Fact]
+        public void BattleAiDebuggerWindowOpensTheLogWindowFromItsToggle()
+        {
+            Host host = new Host();
+            DiContainer container = Object.FindObjectOfType<SceneContext>().Container.CreateSubContainer();
+            var root = new GameObject("SceneDebuggerWindowManager");
+            root.SetActive(false);
+            var installer = root.AddComponent<SceneDebuggerWindowManagerInstaller>();
+            var settings = (SceneDebuggerWindowManager.Settings)typeof(SceneDebuggerWindowManagerInstaller)
+                .GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer);
+            settings.Windows.Add(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.BattleAIDebuggerManager, Prefab = WindowPrefab<BattleAiDebuggerManagerInstaller>("BattleAiDebugger") });
+            settings.Windows.Add(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AiLog, Prefab = WindowPrefab<AiLogWindowInstaller>("AiLog") });
+            container.Inject(installer);
+            installer.InstallBindings();
+            root.SetActive(true);
+            ISceneDebuggerWindowManager manager = container.Resolve<ISceneDebuggerWindowManager>();
+            AiDebugLogger.ClearLog();
+            AiDebugLogger.Log("commander 3 chose to attack");
+
+            manager.OpenWindow(SceneDebuggerWindowType.BattleAIDebuggerManager);
+            host.Frames(1);
+            host.Click("BattleAiDebugger(Clone)/AiLogToggle/_toggle");
+
+            Assert.True(manager.IsWindowOpen(SceneDebuggerWindowType.AiLog));
+            Assert.Contains("commander 3 chose to attack", host.Dump());
+        }
+
+        [Fact]
+        public void AudioTesterPostsTheTypedEvent()
+        {
+            Host host = new Host("AudioTesterPlayground");
+            host.Find("AudioTesterPlayground/_inputField").GetComponent<UITextMeshInputField>().InputFieldValue = "Play_Horn";
+
+            host.Click("AudioTesterPlayground/_button/_button");
+
+            SoundManager sound = ProjectContext.Instance.Container.Resolve<SoundManager>();
+            Assert.Equal("Play_Horn", sound.PostedEvents[sound.PostedEvents.Count - 1].Key);
+            Assert.True(SoundManager.IsWwiseLoggingEnabled);
+        }
+
+        [Fact]
+        public void EffectPlaygroundSoundButtonMutesAndRestores()
+        {
+            Host host = new Host("TroopEffectPlayground");
+            SoundManager sound = ProjectContext.Instance.Container.Resolve<SoundManager>();
+
+            host.Click("TroopEffectPlaygroundSettings/_soundToggleButton/_button");
+            Assert.Equal(0f, sound.GetMasterVolume());
+            Assert.Contains("_soundToggleText \"Sound off\"", host.Dump());
+
+            host.Click("TroopEffectPlaygroundSettings/_soundToggleButton/_button");
+            Assert.Equal(80f, sound.GetMasterVolume());
+        }
+
+        [Fact]
+        public void HostilesPlaygroundPlacesOneFigurePerSlot()
+        {
+            Host host = new Host("HostilesPlayground");
+
+            Assert.Contains("_text \"5\"", host.Dump());
+            Assert.Equal(5, host.Find("Container").transform.childCount);
+        }
+
+        [Fact]
+        public void FactionUITesterHidesItsInstructionsAtStart()
+        {
+            Host host = new Host("FactionUITester");
+
+            Assert.NotNull(host.Find("FactionUITester/_originalLine"));
+            Assert.Null(host.Find("FactionUITester/_instructionText"));
+        }
+
+        [Fact]
+        public void CodexPlaygroundOpensTheCodex()
+        {
+            Host host = new Host("CodexMenuPlayground");
+            host.Frames(1);
+
+            Assert.Contains("MainTitle \"Tutorial/CodexCategory/Tutorials\"", host.Dump());
+        }
+    }
+}
