@@ -38,7 +38,11 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<LeakTracker>().AsSingle();
             Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
             Container.Bind<IMenuIconFactory>().FromInstance(UnityEngine.ScriptableObject.CreateInstance<MenuIconManifest>()).AsSingle();
+            Container.BindInterfacesTo<Audio.AudioListenerController>().AsSingle();
             BugReporterInstaller.Install(Container);
+            DebugStatsMonitorInstaller statsMonitor = UnityEngine.ScriptableObject.CreateInstance<DebugStatsMonitorInstaller>();
+            Container.Inject(statsMonitor);
+            statsMonitor.InstallBindings();
         }
     }
 }

@@ -250,6 +250,7 @@ namespace EnginePlayer
                 }
             }
 
+            // The scene's own objects stand below its installers' objects, so those are injected first.
             foreach (string typeName in definition.Components)
             {
                 Type type = FindType(scene.name, typeName);
