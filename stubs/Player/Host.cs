@@ -222,7 +222,8 @@ namespace EnginePlayer
             var roots = new List<GameObject>();
             GameObject NewRoot(string name)
             {
-                GameObject root = new GameObject(name);
+                // The installers and components of these scenes sit on canvases: their objects are UI objects.
+                GameObject root = new GameObject(name, typeof(RectTransform));
                 root.SetActive(false);
                 roots.Add(root);
                 return root;
@@ -263,7 +264,19 @@ namespace EnginePlayer
             context.Installers = installers.OfType<MonoInstaller>();
             context.ScriptableObjectInstallers = installers.OfType<ScriptableObjectInstaller>();
             context.NormalInstallers = installers.OfType<InstallerBase>();
-            context.Run(() => roots.ForEach(root => root.SetActive(true)));
+            MonoBehaviour.SceneObjectsAwaitingWake = true;
+            try
+            {
+                context.Run(() =>
+                {
+                    MonoBehaviour.SceneObjectsAwaitingWake = false;
+                    roots.ForEach(root => root.SetActive(true));
+                });
+            }
+            finally
+            {
+                MonoBehaviour.SceneObjectsAwaitingWake = false;
+            }
         }
 
         // Scene files name classes that are not built yet while the build grows; those are skipped with a warning.

@@ -42,6 +42,19 @@ namespace EnginePlayer
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.LoadingScreenInstaller" },
             },
+            ["Adventure"] = new SceneDefinition
+            {
+                Components = new[] { "UnityEngine.Camera" },
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
+                    "SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Adventure.AdventureSceneInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.AdventureHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.CommanderHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.Minimap.MinimapHUDInstaller",
+                },
+            },
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },

@@ -1,21 +1,62 @@
+using DG.Tweening;
 using Unity.Mathematics;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.Adventure
 {
     // The adventure map camera.
-    public class AdventureCameraController : AbstractCameraController
+    public class AdventureCameraController : AbstractCameraController, ICameraController
     {
         // A fixed panning speed for recordings; zero means the normal panning.
         public static float2 FIXED_PANNING;
+
+        private const float TravelDuration = 0.5f;
+
+        private Tween _travel;
 
         public AdventureCameraController(Settings settings) : base(settings)
         {
         }
 
+        public Camera Camera => Camera.main;
+
         public void SnapToPosition(Vector3 position)
         {
             Position = position;
+        }
+
+        public float GetDistanceFromGround()
+        {
+            return Position.y;
+        }
+
+        public void MoveToPosition(Vector3 position, bool isMovingFromRight = false, Vector3 offset = default, bool instant = false)
+        {
+            _travel?.Kill();
+            Vector3 target = new Vector3(position.x + offset.x, Position.y + offset.y, position.z + offset.z);
+            if (instant)
+            {
+                Position = target;
+                return;
+            }
+
+            _travel = DOTween.To(() => Position, x => Position = x, target, TravelDuration).SetEase(Ease.OutQuad);
+        }
+
+        public void MoveToIncludePosition(Vector3 position, float leftPadding, float rightPadding, float topPadding, float bottomPadding)
+        {
+            Camera camera = Camera;
+            if (camera == null)
+            {
+                MoveToPosition(position);
+                return;
+            }
+
+            Vector3 viewport = camera.ScreenToViewportPoint(camera.WorldToScreenPoint(position));
+            if (viewport.x < leftPadding || viewport.x > 1f - rightPadding || viewport.y < bottomPadding || viewport.y > 1f - topPadding)
+            {
+                MoveToPosition(position);
+            }
         }
     }
 }

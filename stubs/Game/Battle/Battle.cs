@@ -308,6 +308,7 @@ namespace SongsOfConquest.Common.Battle
         bool IsBattleActive { get; }
         ICommonBattleTeamFacade Teams { get; }
         ICommonBattleTroopFacade Troops { get; }
+        SongsOfConquest.Common.Gamestate.Facade.IBacteriasFacade Bacterias { get; }
     }
 
     // The battle held in memory: callers add the two teams and their troops, then the turn passes from troop to troop.
@@ -324,6 +325,8 @@ namespace SongsOfConquest.Common.Battle
         public bool IsBattleActive { get; private set; }
         public int Round { get; private set; }
         public ICommonBattleTeamFacade Teams => this;
+        // The bacteria owners of the battle, as set by whoever starts it.
+        public SongsOfConquest.Common.Gamestate.Facade.IBacteriasFacade Bacterias { get; set; }
         public ICommonBattleTroopFacade Troops => this;
 
         public ITeamState AttackingTeam { get; private set; }

@@ -223,7 +223,7 @@ namespace SongsOfConquest.Common.Bacterias
 
     public static class BacteriaModifierExtensions
     {
-        public static TooltipDescription GetTooltip(ILocalizationHandler loc, IFactionLookup factionLookup, BacteriaModifierType type, int amount,
+        public static TooltipDescription GetTooltip(this ILocalizationHandler loc, IFactionLookup factionLookup, BacteriaModifierType type, int amount,
             BacteriaModifierApplicationType applicationType, IEnumerable<BacteriaPropagationFilter> filters)
         {
             return new TooltipDescription(loc.GetText("Bacterias/Modifiers/" + type, amount));

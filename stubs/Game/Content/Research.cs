@@ -72,6 +72,34 @@ namespace SongsOfConquest.Common.GameActions
         Recapture,
     }
 
+    // An action a commander can take from its sheet; running it is recorded and calls what the start set.
+    public interface IGameAction
+    {
+        int ActionHUDIndex { get; }
+        string NameKey { get; }
+        bool RequiresConfirmation { get; }
+        string RequiresConfirmationHeaderKey { get; }
+        string RequiresConfirmationDescriptionKey { get; }
+        void Execute();
+    }
+
+    public class GameAction : IGameAction
+    {
+        public int ActionHUDIndex { get; set; }
+        public string NameKey { get; set; }
+        public bool RequiresConfirmation { get; set; }
+        public string RequiresConfirmationHeaderKey { get; set; }
+        public string RequiresConfirmationDescriptionKey { get; set; }
+        public Action OnExecute { get; set; }
+        public int TimesExecuted { get; private set; }
+
+        public void Execute()
+        {
+            TimesExecuted++;
+            OnExecute?.Invoke();
+        }
+    }
+
     public class BuildOnBuildSiteAction
     {
         public int BuildingBlueprintId;

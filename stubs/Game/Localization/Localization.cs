@@ -7,6 +7,22 @@ using Fennelia.Utilities;
 
 namespace SongsOfConquest.Common.Localization
 {
+    // Arguments for a localized text, handed to GetText as its argument list.
+    public readonly struct ParameterArray<T>
+    {
+        private readonly T[] _items;
+
+        public ParameterArray(params T[] items)
+        {
+            _items = items ?? new T[0];
+        }
+
+        public static implicit operator object[](ParameterArray<T> array)
+        {
+            return (array._items ?? new T[0]).Cast<object>().ToArray();
+        }
+    }
+
     public class Language
     {
         public string LanguageCode;

@@ -5,6 +5,9 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
+        // While a loading scene's context injects its objects, they count as active, as in the engine, though they wake only after.
+        internal static bool SceneObjectsAwaitingWake;
+
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -12,7 +15,7 @@ namespace UnityEngine
                 Debug.LogError("StartCoroutine called with a null routine.");
                 return null;
             }
-            if (isDestroyed || !owner.activeInHierarchy)
+            if (isDestroyed || !(owner.activeInHierarchy || SceneObjectsAwaitingWake && owner.activeSelf))
             {
                 Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;

@@ -62,6 +62,12 @@ namespace SongsOfConquest.Client.Adventure.UI
         public Action<MiniMenuActionButton> OnClicked { get; set; }
 
         public HUDActionType ActionType => _actionType;
+        public IGameAction GameAction { get; private set; }
+
+        public void SetAction(IGameAction action)
+        {
+            GameAction = action;
+        }
 
         public Selectable GetSelectable()
         {

@@ -22,6 +22,7 @@ namespace SongsOfConquest.Client.Adventure.UI
 				.NonLazy();
 
 			Container.Bind<NotificationHUD.Settings>().FromInstance(_settings).AsSingle();
+			Container.BindInterfacesTo<NotificationHUDRegistry>().AsSingle();
 			Container.BindInterfacesAndSelfTo<NotificationHUD>().AsSingle().NonLazy();
 			Container.BindInterfacesAndSelfTo<NotificationHUDListener>().AsSingle().NonLazy();
 		}

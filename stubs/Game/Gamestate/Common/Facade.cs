@@ -130,6 +130,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         int GetReviveCost(int commanderId);
         int GetRoundsUntilRevival(int commanderId);
         int GetTotalEssenceIncome(int commanderId, EssenceType type);
+        SongsOfConquest.Common.GameActions.IGameAction[] GetAvailableActions(int commanderId);
         void Add(ICommanderState commander);
         SongsOfConquest.Server.Gamestate.Facade.CommanderPayload CreateStartingCommanderInFull(CommanderReference reference, SongsOfConquest.Server.Gamestate.Facade.CommanderSpawnPoint spawnPoint, IAiAdventureDifficultySettings difficultySettings, bool isRandomReference);
     }

@@ -23,6 +23,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         private AdventureState State => _facade.State;
 
         public int LocalTeamInControlId { get; set; } = -1;
+        // Interaction states set by the start or the caller; a team without one gets the state worked out below.
+        public Dictionary<int, TeamInteractionState> InteractionStates { get; } = new Dictionary<int, TeamInteractionState>();
         public int Chapter { get; set; } = 1;
         public int Page { get; set; } = 1;
 
@@ -103,6 +105,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public TeamInteractionState GetTeamInteractionState(int teamId)
         {
+            if (InteractionStates.TryGetValue(teamId, out var set))
+            {
+                return set;
+            }
             var team = Find(teamId);
             if (team == null)
             {

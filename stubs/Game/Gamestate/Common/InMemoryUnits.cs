@@ -132,6 +132,11 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return commander != null && commander.EssenceIncome.TryGetValue(type, out var income) ? income : 0;
         }
 
+        public SongsOfConquest.Common.GameActions.IGameAction[] GetAvailableActions(int commanderId)
+        {
+            return Find(commanderId)?.Actions.ToArray() ?? new SongsOfConquest.Common.GameActions.IGameAction[0];
+        }
+
         public void Add(ICommanderState commander)
         {
             var state = commander as CommanderState ?? new CommanderState(commander.Id, commander.Reference)

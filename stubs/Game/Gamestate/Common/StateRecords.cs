@@ -195,6 +195,8 @@ namespace SongsOfConquest.Common.Gamestate
         public CommanderDestination Destination { get; } = new CommanderDestination();
         public CommanderAiState Ai { get; } = new CommanderAiState();
         public List<BacteriaReference> Bacterias { get; set; } = new List<BacteriaReference>();
+        // The actions offered on the commander's sheet.
+        public List<SongsOfConquest.Common.GameActions.IGameAction> Actions { get; } = new List<SongsOfConquest.Common.GameActions.IGameAction>();
         // An empty commander leads troops without a hero of its own.
         public bool IsEmpty { get; set; }
         public string Name { get; set; }

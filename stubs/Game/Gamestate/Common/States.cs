@@ -214,6 +214,12 @@ namespace SongsOfConquest.Common.Gamestate
             }
             return merged;
         }
+
+        // How many more units fit in the stack before it reaches its maximum size.
+        public static int AmountOfRoomLeft(this ITroopState troop)
+        {
+            return System.Math.Max(0, troop.Stats.MaxTroopSize.GetValue() - troop.Stats.Size);
+        }
     }
 
     public interface ITroopState : ICommonTroopState

@@ -1,0 +1,31 @@
+using SongsOfConquest.Client.Adventure.Minimap;
+using SongsOfConquest.Client.Adventure.UI;
+using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.Menu;
+using UnityEngine;
+using Zenject;
+
+namespace SongsOfConquest.Client.Adventure
+{
+    // The adventure scene's own parts that its HUDs and menus share: the map and its camera, the minimap's map, the menu icons and the marketplaces.
+    public class AdventureSceneInstaller : MonoInstaller<AdventureSceneInstaller>
+    {
+        [SerializeField]
+        private AbstractCameraController.Settings _cameraSettings;
+
+        [SerializeField]
+        private MenuIconManifest _menuIconManifest;
+
+        [Inject]
+        private IClientAdventureFacade _facade;
+
+        public override void InstallBindings()
+        {
+            Container.Bind<IMapProvider>().FromInstance(new MapProvider(_facade.Level.GetMap())).AsSingle();
+            Container.BindInterfacesTo<AdventureMinimapProvider>().AsSingle();
+            AbstractCameraController.Install<AdventureCameraController>(Container, _cameraSettings);
+            Container.Bind<IMenuIconFactory>().FromInstance(_menuIconManifest).AsSingle();
+            Container.BindInterfacesTo<MarketplaceSystem>().AsSingle();
+        }
+    }
+}

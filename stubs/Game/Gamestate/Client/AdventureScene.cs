@@ -1,0 +1,96 @@
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops and artifacts) and the selection and HUD signals.
+using Fennelia.Cartography;
+using Fennelia.Networking;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Artifacts;
+using SongsOfConquest.Common.Chat;
+using SongsOfConquest.Common.Economy;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.GameActions;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Map;
+using UnityEngine;
+using Zenject;
+
+namespace SongsOfConquest.Client.Gamestate
+{
+    public class AdventureSceneStandInInstaller : Installer<AdventureSceneStandInInstaller>
+    {
+        public const int MapSize = 32;
+
+        public override void InstallBindings()
+        {
+            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
+            if (!Container.HasBinding<IGame>())
+            {
+                IGame game = null;
+                Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => game = response.value);
+                Container.Bind<IGame>().FromInstance(game).AsSingle();
+            }
+            var chat = Container.Resolve<IGame>().client.Context.GetInstance<IClientChatSystem>();
+            Container.Bind<IClientChatSystem>().FromInstance(chat).AsSingle();
+            if (!Container.HasBinding<NetworkLocation>())
+            {
+                Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
+            }
+            var facade = new InMemoryAdventureFacade(null, Container.Resolve<IFactionLookup>(), Container.Resolve<IWielderLookup>(),
+                new ArtifactFacade(Container.Resolve<IArtifactLookup>()));
+            SetUp(facade);
+            Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
+            Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
+            Container.BindInterfacesTo<CartographyFacade>().AsSingle();
+            Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
+            Container.BindInterfacesTo<SelectionHandler>().AsSingle();
+            Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
+        }
+
+        // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.
+        public static void SetUp(InMemoryAdventureFacade facade)
+        {
+            var map = new MapFormat(MapSize, MapSize);
+            map.Metadata.Name = "Maps/Adventure/Name";
+            map.Metadata.Size = new Vector2Int(MapSize, MapSize);
+            map.Metadata.Image = new ImageData { Texture = new Texture2D(MapSize, MapSize) };
+            facade.LevelState.Map = map;
+            var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town);
+            facade.MapEntitiesState.Blueprints[town.Id] = town;
+            for (int teamId = 0; teamId < 2; teamId++)
+            {
+                var resources = new TeamResourcesState();
+                resources.GetResource(ResourceType.Gold).Amount = 1500 - teamId * 500;
+                resources.GetResource(ResourceType.Wood).Amount = 20;
+                resources.GetResource(ResourceType.Stone).Amount = 10;
+                var team = (TeamState)facade.Teams.Create(teamId, teamId, teamId, "Team " + (teamId + 1), resources, 4);
+                team.AiMode = teamId == 0 ? SongsOfConquest.Common.Ai.AiMode.Player : SongsOfConquest.Common.Ai.AiMode.Advanced;
+                team.Income[ResourceType.Gold] = 500;
+                facade.TeamsState.InteractionStates[teamId] = teamId == 0 ? TeamInteractionState.Outside : TeamInteractionState.AiControlsUnit;
+                for (int i = 0; i < 2; i++)
+                {
+                    string identifier = "Commander" + teamId + i;
+                    if (facade.WielderLookup is WielderLookup wielders && !wielders.HasByName(identifier))
+                    {
+                        wielders.Add(new CommanderDefinition(identifier, teamId, "Commanders/" + identifier + "/Name"));
+                    }
+                    var commander = new CommanderState(facade.State.TakeId(), new CommanderReference(identifier))
+                    {
+                        TeamId = teamId,
+                        TeamFactionIndex = teamId,
+                        Faction = teamId,
+                        Name = "Commanders/" + identifier + "/Name",
+                        Position = new Vector2Int(5 + i, 5 + teamId * 10),
+                        MovesLeft = 20,
+                    };
+                    commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
+                    facade.Commanders.Add(commander);
+                    facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.None), 10 + i, commander.Id, TroopParentType.Commander, 0);
+                    facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
+                }
+                IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
+                facade.MapEntities.AddState(entity);
+            }
+            facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));
+        }
+    }
+}

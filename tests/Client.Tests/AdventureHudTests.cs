@@ -1,0 +1,72 @@
+using EnginePlayer;
+using SongsOfConquest.Client.Adventure.UI;
+using SongsOfConquest.Client.Gamestate;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class AdventureHudTests
+    {
+        private static T Resolve<T>()
+        {
+            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
+        }
+
+        private static float Alpha(Host host, string path)
+        {
+            return host.Find(path).GetComponent<CanvasGroup>().alpha;
+        }
+
+        [Fact]
+        public void HudShowsForTheLocalTurnAndTheToggleHidesAndShowsIt()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(30);
+            var hud = Resolve<AdventureHUDStateHandler>();
+            Assert.True(hud.IsVisible);
+            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/WielderlistContainer"));
+
+            hud.ToggleHud();
+            host.Frames(30);
+            Assert.False(hud.IsVisible);
+            Assert.Equal(0f, Alpha(host, "AdventureHUDInstaller/WielderlistContainer"));
+
+            hud.ToggleHud();
+            host.Frames(30);
+            Assert.True(hud.IsVisible);
+            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/MiniMapContainer"));
+        }
+
+        [Fact]
+        public void AnElementHiddenOnPurposeStaysHiddenWhenTheHudShows()
+        {
+            Host host = new Host("Adventure");
+            var hud = Resolve<AdventureHUDStateHandler>();
+            hud.HideHUDElement(AdventureHUDElement.TownList);
+            hud.HideHUD();
+            hud.ShowHUD();
+            host.Frames(30);
+            Assert.Equal(0f, Alpha(host, "AdventureHUDInstaller/TownListContainer"));
+            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/ObjectivesContainer"));
+        }
+
+        [Fact]
+        public void WielderListShowsTheLocalCommandersAndClickingOneSelectsIt()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.NotNull(host.Find("WielderButton_Commander00"));
+            Assert.NotNull(host.Find("WielderButton_Commander01"));
+            Assert.Null(host.Find("WielderButton_Commander10"));
+            Assert.Contains("WielderAmount(2, 2)", host.Dump());
+
+            host.Click("WielderButton_Commander01");
+            Assert.Equal("Commander01", Resolve<ISelectionHandler>().SelectedCommander.Reference.Name);
+            Assert.Null(host.Find("WielderButton_Commander01"));
+            Assert.NotNull(host.Find("WielderButton_Commander00"));
+        }
+    }
+}
