@@ -222,7 +222,8 @@ namespace EnginePlayer
             var roots = new List<GameObject>();
             GameObject NewRoot(string name)
             {
-                GameObject root = new GameObject(name);
+                // The installers and components of these scenes sit on canvases: their objects are UI objects.
+                GameObject root = new GameObject(name, typeof(RectTransform));
                 root.SetActive(false);
                 roots.Add(root);
                 return root;
@@ -269,7 +270,19 @@ namespace EnginePlayer
                 context.ParentContainer = SceneManager.GetSceneByName(definition.Parent).GetRootGameObjects()
                     .Select(x => x.GetComponent<SceneContext>()).FirstOrDefault(x => x != null)?.Container;
             }
-            context.Run(() => roots.ForEach(root => root.SetActive(true)));
+            MonoBehaviour.SceneObjectsAwaitingWake = true;
+            try
+            {
+                context.Run(() =>
+                {
+                    MonoBehaviour.SceneObjectsAwaitingWake = false;
+                    roots.ForEach(root => root.SetActive(true));
+                });
+            }
+            finally
+            {
+                MonoBehaviour.SceneObjectsAwaitingWake = false;
+            }
         }
 
         // Scene files name classes that are not built yet while the build grows; those are skipped with a warning.

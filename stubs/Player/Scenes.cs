@@ -121,7 +121,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
                     "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
                     "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
-"SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Menu.TutorialInstaller",
                     "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
                     "SongsOfConquest.Client.Menu.CodexMenuInstaller",
                     "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
@@ -130,6 +130,19 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
                     "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
                     "SongsOfConquest.Client.SystemPopupInstaller",
+                },
+            },
+            ["Adventure"] = new SceneDefinition
+            {
+                Components = new[] { "UnityEngine.Camera" },
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
+                    "SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Adventure.AdventureSceneInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.AdventureHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.CommanderHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.Minimap.MinimapHUDInstaller",
                 },
             },
             ["MainMenuContentScene"] = new SceneDefinition
