@@ -314,6 +314,16 @@ namespace Zenject
             if (match == null)
             {
                 match = gameObject.GetComponentInChildren(componentType, true);
+                if (match == null && gameObject.GetComponent<BlankPlaceholder>() != null && typeof(Component).IsAssignableFrom(componentType) && !componentType.IsAbstract)
+                {
+                    // A blank placeholder prefab carries the component that the binding asks of it.
+                    MonoBehaviour added = (match = gameObject.AddComponent(componentType)) as MonoBehaviour;
+                    if (added != null)
+                    {
+                        TakeFromQueues(added);
+                        InjectMembers(added, componentType, args, context);
+                    }
+                }
                 if (match == null)
                 {
                     throw new ZenjectException("Could not find a component of type '" + TypeNames.Pretty(componentType) + "' in the new instance '" + gameObject.name + "'"

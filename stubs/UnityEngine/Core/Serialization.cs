@@ -160,7 +160,9 @@ namespace UnityEngine
             }
             if (type == typeof(GameObject))
             {
-                return NewChild(name, host, false);
+                GameObject blank = NewChild(name, host, false);
+                blank.AddComponent<BlankPlaceholder>();
+                return blank;
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
@@ -198,6 +200,11 @@ namespace UnityEngine
             }
             return new GameObject(name, rect, host.transform, null);
         }
+    }
+
+    // Marks a blank placeholder standing in for a prefab or object that scene data would give; its copies carry the mark too.
+    internal sealed class BlankPlaceholder : Component
+    {
     }
 
     // Instantiate: copies a hierarchy (or a scriptable object) with its serialized state, remapping internal references.
