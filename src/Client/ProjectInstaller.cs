@@ -23,6 +23,8 @@ namespace SongsOfConquest.Client
             Container.Bind<IMenuSystemManager>().To<MenuSystemManager>().AsSingle();
             Container.Bind<ZenjectSceneLoader>().AsSingle();
             Container.Bind<MainMenuManagerContainer>().AsSingle();
+            // The scene loader's operations are built from this container: they get the menu system of the loaded scene.
+            Container.Bind<IMenuSystem>().FromMethod(context => context.Container.Resolve<IMenuSystemManager>().Main).AsTransient();
             MenuSystemInstaller.InstallMenuSystemBase(Container);
 
             Container.BindInterfacesAndSelfTo<UnityInputManager>().AsSingle().NonLazy();

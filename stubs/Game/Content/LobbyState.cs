@@ -505,3 +505,38 @@ namespace SongsOfConquest.Common.Lobby.Commands
         }
     }
 }
+
+namespace SongsOfConquest.Common.Lobby
+{
+    using Client.Adventure.AsyncOperations;
+    using Gamestate.Global;
+    using Zenject;
+
+    // The host's lobby setup: the current game's lobby, on every side, starts over as a new lobby or as the lobby of a loaded save.
+    public static class LobbySetupCallbacks
+    {
+        public static Async SetupNewGameLobby(this IAOUtils aoUtils, NetworkLocation networkLocation, Action<OnProgressPayload> onProgress)
+        {
+            return Setup(LobbyStateType.New, onProgress);
+        }
+
+        public static Async SetupLoadedGameLobby(this IAOUtils aoUtils, AdventureState loadedState, SaveGameMetadata metadata)
+        {
+            return Setup(LobbyStateType.Loaded, null);
+        }
+
+        private static Async Setup(LobbyStateType stateType, Action<OnProgressPayload> onProgress)
+        {
+            IGame game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
+            foreach (LobbyFacade lobby in new[] { game?.server?.Context.GetInstance<LobbyFacade>(), game?.client.Context.GetInstance<LobbyFacade>() })
+            {
+                if (lobby != null)
+                {
+                    lobby.State.StateType = stateType;
+                }
+            }
+            onProgress?.Invoke(new OnProgressPayload { ProgressPercent = 1f });
+            return Async.MakePrecompleted();
+        }
+    }
+}

@@ -127,12 +127,14 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
     {
         private readonly IAOUtils _aoUtils;
         private readonly NetworkLocation _networkLocation;
+        private readonly ILavaNetManager _lavaNet;
 
-        public AOLocalAdventure(IMenuSystem menuSystem, ILocalizationHandler localization, IAOUtils aoUtils, NetworkLocation networkLocation)
+        public AOLocalAdventure(IMenuSystem menuSystem, ILocalizationHandler localization, IAOUtils aoUtils, NetworkLocation networkLocation, ILavaNetManager lavaNet)
             : base(menuSystem, localization)
         {
             _aoUtils = aoUtils;
             _networkLocation = networkLocation;
+            _lavaNet = lavaNet;
         }
 
         public override void Start()
@@ -147,7 +149,20 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
                     return;
                 }
 
-                _menuSystem.SceneLoader.Load(_networkLocation == NetworkLocation.OnlineGameList ? MainMenuSceneType.ServerBrowser : MainMenuSceneType.AdventureLobby);
+                if (_networkLocation == NetworkLocation.OnlineGameList)
+                {
+                    _menuSystem.SceneLoader.Load(MainMenuSceneType.ServerBrowser);
+                    return;
+                }
+
+                // The new game's lobby is set up and synced, and the sync opens the lobby scene.
+                _menuSystem.SceneLoader.StartAsyncOperation(container =>
+                {
+                    container.BindInterfacesAndSelfTo<AOSetupNewGameLobby>().AsSingle();
+                    container.Bind<IGame>().FromInstance(_lavaNet.currentGame).AsSingle();
+                    container.BindInstance(GameMode.Adventure).AsSingle();
+                    container.Bind<NetworkLocation>().FromInstance(_networkLocation).AsSingle();
+                });
             });
         }
     }

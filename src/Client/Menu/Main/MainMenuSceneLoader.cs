@@ -191,6 +191,7 @@ namespace SongsOfConquest.Client.Menu.Main
 
 				case MainMenuSceneType.CustomCampaignSelect:
 					return "CustomCampaignSelectScene";
+				case MainMenuSceneType.Lobby:
 				case MainMenuSceneType.AdventureLobby:
 					return "AdventureLobbyScene";
 				

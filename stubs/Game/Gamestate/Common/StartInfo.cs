@@ -67,6 +67,12 @@ namespace SongsOfConquest.Common.Gamestate.Global
         List<TroopState> Troops { get; }
     }
 
+    // The saved level: how it was started.
+    public class LevelState
+    {
+        public LevelStartInfo StartInfo = new LevelStartInfo();
+    }
+
     // The whole adventure state held in memory: teams, partnerships, commanders, troops, research and the round queue.
     public class AdventureState : IAdventureState
     {
@@ -78,6 +84,7 @@ namespace SongsOfConquest.Common.Gamestate.Global
         public AdventureRoundData Round = new AdventureRoundData();
         public TurnStyle TurnStyle = TurnStyle.Standard;
         public int NextId = 1;
+        public LevelState LevelState = new LevelState();
 
         public int TakeId()
         {
