@@ -7,7 +7,7 @@ namespace EnginePlayer
     {
         public static int Main(string[] args)
         {
-            Host host = new Host(args.Length > 0 ? args[0] : Scenes.First);
+            Host host = new Host(System.Array.Find(args, a => !a.StartsWith("--")) ?? Scenes.First);
             string line;
             while (!host.QuitRequested && (line = Console.ReadLine()) != null)
             {

@@ -56,6 +56,11 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSettingsMenuInstaller",
                 },
             },
+            ["OnlineGameListScene"] = new SceneDefinition
+            {
+                Parent = "MainMenu",
+                Installers = new[] { "SongsOfConquest.Client.Adventure.Menu.GameListMenuInstaller" },
+            },
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },

@@ -32,6 +32,8 @@ namespace EnginePlayer
             Container.BindInterfacesTo<LocalizationHandler>().AsSingle();
             Container.BindInterfacesTo<LanguageManifest>().AsSingle();
             Container.BindInterfacesAndSelfTo<SoundManager>().AsSingle();
+            Container.Bind<LobbyServer>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Utilities.AddonManager>().AsSingle();
             Container.BindInterfacesTo<LavaNetManager>().AsSingle();
             Container.BindInterfacesTo<NetworkProjectUpdater>().AsSingle();
 

@@ -1,8 +1,10 @@
 using EnginePlayer;
 using Fennelia.Networking;
+using SongsOfConquest.Client;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Menu.Main;
 using SongsOfConquest.Common.Lobby;
+using SongsOfConquest.SocialPlatforms;
 using Xunit;
 using Zenject;
 
@@ -12,6 +14,22 @@ namespace Client.Tests
     public class OnlineTests
     {
         private static T Project<T>() => ProjectContext.Instance.Container.Resolve<T>();
+
+        private static Host HostWithListedGame(string gameId, string gameName)
+        {
+            Host host = new Host();
+            host.Frames(2);
+            Project<LobbyServer>().Games.Add(new NetworkGameInfo { GameId = gameId, GameName = gameName, PlayerCount = 2, MaxPlayers = 4 });
+            return host;
+        }
+
+        private static void RunUntil(Host host, System.Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                host.Frames(1);
+            }
+        }
 
         [Fact]
         public void LocalGameReachesTheLobbyThroughItsSetup()
@@ -24,6 +42,63 @@ namespace Client.Tests
 
             Assert.NotNull(host.Find("LobbyNavigation"));
             Assert.Equal(LobbyStateType.New, Project<ILavaNetManager>().currentGame.client.Context.GetInstance<IClientLobbyFacade>().StateType);
+        }
+    
+        [Fact]
+        public void GameListShowsTheLobbyServersGames()
+        {
+            Host host = HostWithListedGame("G1", "Friday game");
+
+            Project<MainMenuManagerContainer>().CurrentManager.ChangeScene(MainMenuSceneType.ServerBrowser);
+            host.Frames(10);
+
+            string dump = host.Dump();
+            Assert.Contains("Friday game", dump);
+            Assert.Contains("2/<low>4</low>", dump);
+        }
+
+        [Fact]
+        public void QuickJoinWithNoOpenGameHostsANewListedOne()
+        {
+            Host host = new Host();
+            host.Frames(2);
+
+            Project<ISceneLoader>().StartAsyncOperation(x =>
+            {
+                x.BindInstance(GameMode.MultiPlayer).AsSingle();
+                x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
+            });
+            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+
+            IGame game = Project<ILavaNetManager>().currentGame;
+            Assert.True(game.isHosting && game.isOnline);
+            Assert.Equal(game.gameCode, Assert.Single(Project<LobbyServer>().Games).GameId);
+            Assert.NotNull(host.Find("LobbyNavigation"));
+        }
+
+        [Fact]
+        public void AcceptInviteConsoleLineJoinsTheInvitedLobby()
+        {
+            Host host = HostWithListedGame("G7", "Invited");
+
+            host.Execute("accept-multiplayer-invite \"--lbId=G7 --reg=UnitedStates\"");
+            RunUntil(host, () => Project<ILavaNetManager>().isInLobby);
+
+            Assert.Equal("G7", Project<ILavaNetManager>().currentLobby);
+            Assert.False(Project<ILavaNetManager>().currentGame.isHosting);
+        }
+
+        [Fact]
+        public void LaunchArgumentsJoinTheInvitedLobbyOnSignIn()
+        {
+            Host host = HostWithListedGame("G8", "Launched");
+            BasicSocialManager social = Project<BasicSocialManager>();
+            social.CommandLineArguments = new[] { "--lbId=G8", "--reg=UnitedStates" };
+
+            social.SignOut();
+            RunUntil(host, () => Project<ILavaNetManager>().isInLobby);
+
+            Assert.Equal("G8", Project<ILavaNetManager>().currentLobby);
         }
     }
 }

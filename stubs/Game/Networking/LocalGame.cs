@@ -1,4 +1,4 @@
-// Stand-in for the networking library's manager and games: a local game keeps its server and its client in memory; online calls fail, as there is no network.
+// Stand-in for the networking library's manager and games: a game keeps its server and its client in memory; online calls go to the in-memory lobby server.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,15 +17,22 @@ namespace Fennelia.Networking
         public static readonly List<Action<IGame, DiContainer>> ServerInstallers = new List<Action<IGame, DiContainer>>();
         public static readonly List<Action<IGame, DiContainer>> ClientInstallers = new List<Action<IGame, DiContainer>>();
 
+        private readonly LobbyServer _lobbyServer;
         private LocalGame _game;
+        private bool _connected;
+
+        public LavaNetManager(LobbyServer lobbyServer)
+        {
+            _lobbyServer = lobbyServer;
+        }
 
         public IGame currentGame => _game;
 
-        public bool isConnected => false;
+        public bool isConnected => _connected;
 
-        public bool isInLobby => false;
+        public bool isInLobby => currentLobby != null;
 
-        public string currentLobby => null;
+        public string currentLobby { get; private set; }
 
         public NetworkRegion currentRegion => NetworkRegion.Default;
 
@@ -38,26 +45,68 @@ namespace Fennelia.Networking
 
         public Async<AsyncNetworkResponse> ConnectOnline(string userId, NetworkRegion region)
         {
-            return Async<AsyncNetworkResponse>.MakePrecompleted(AsyncNetworkResponse.Failed(NetworkError.NoNetwork));
+            _connected = true;
+            return Async<AsyncNetworkResponse>.MakePrecompleted(new AsyncNetworkResponse { success = true });
         }
 
         public void DisconnectOnline()
         {
+            _connected = false;
         }
 
+        // Joins a listed open game that has room: this client gets its own view of that game.
         public Async<AsyncNetworkResponse> JoinOnlineLobby(string lobbyName)
         {
-            return Async<AsyncNetworkResponse>.MakePrecompleted(AsyncNetworkResponse.Failed(NetworkError.NotConnected));
+            NetworkGameInfo info = _lobbyServer.Find(lobbyName);
+            if (!_lobbyServer.CanJoin(info))
+            {
+                return Async<AsyncNetworkResponse>.MakePrecompleted(AsyncNetworkResponse.Failed(info == null ? NetworkError.LobbyNotFound : NetworkError.LobbyClosed));
+            }
+            Join(info, false);
+            return Async<AsyncNetworkResponse>.MakePrecompleted(new AsyncNetworkResponse { success = true });
         }
 
         public Async<AsyncNetworkResponse> LeaveOnlineLobby()
         {
-            return Async<AsyncNetworkResponse>.MakePrecompleted(AsyncNetworkResponse.Failed(NetworkError.NotInLobby));
+            if (!isInLobby)
+            {
+                return Async<AsyncNetworkResponse>.MakePrecompleted(AsyncNetworkResponse.Failed(NetworkError.NotInLobby));
+            }
+            NetworkGameInfo info = _lobbyServer.Find(currentLobby);
+            if (info != null && --info.PlayerCount <= 0)
+            {
+                _lobbyServer.Games.Remove(info);
+            }
+            LeaveGame();
+            return Async<AsyncNetworkResponse>.MakePrecompleted(new AsyncNetworkResponse { success = true });
         }
 
+        // Joins the first joinable listed game, or lists a new one that this client hosts.
         public Async<AsyncNetworkResponse<IGame>> JoinOnlineRandomOrCreateGame(int gameType)
         {
-            return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Failed(NetworkError.NotConnected));
+            NetworkGameInfo info = _lobbyServer.Games.FirstOrDefault(x => _lobbyServer.CanJoin(x) && !x.IsInviteOnly);
+            bool hosting = info == null;
+            if (hosting)
+            {
+                info = new NetworkGameInfo { GameId = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), PlayerCount = 0 };
+                info.GameName = info.GameId;
+                _lobbyServer.Games.Add(info);
+            }
+            Join(info, hosting);
+            return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Succeeded(_game));
+        }
+
+        public Async<AsyncNetworkResponse<INetworkGameInfo[]>> GetGameList()
+        {
+            return Async<AsyncNetworkResponse<INetworkGameInfo[]>>.MakePrecompleted(AsyncNetworkResponse<INetworkGameInfo[]>.Succeeded(_lobbyServer.Games.ToArray<INetworkGameInfo>()));
+        }
+
+        private void Join(NetworkGameInfo info, bool hosting)
+        {
+            LeaveGame();
+            _game = new LocalGame((byte)info.MaxPlayers, info.GameId, hosting);
+            info.PlayerCount++;
+            currentLobby = info.GameId;
         }
 
         // Ends the current game: its client leaves and both sides are dropped.
@@ -65,6 +114,7 @@ namespace Fennelia.Networking
         {
             _game?.Dispose();
             _game = null;
+            currentLobby = null;
         }
 
         // Host helper: makes the client side of a game injectable in a scene's container.
@@ -85,9 +135,15 @@ namespace Fennelia.Networking
         private readonly LocalClient _client;
         private LocalServer _server;
 
-        public LocalGame(byte maxPlayers)
+        private readonly bool _online;
+        private readonly bool _hosting = true;
+
+        // An online game keeps its host's side in this process too: only whether this client hosts it differs.
+        public LocalGame(byte maxPlayers, string onlineGameId = null, bool hosting = true)
         {
-            properties = new GameProperties(Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), maxPlayers);
+            _online = onlineGameId != null;
+            _hosting = hosting;
+            properties = new GameProperties(onlineGameId ?? Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), maxPlayers);
             _server = new LocalServer(this);
             _client = new LocalClient(this, 0);
             _server.Connect(_client);
@@ -99,9 +155,9 @@ namespace Fennelia.Networking
 
         public IServer server => _server;
 
-        public bool isHosting => _server != null;
+        public bool isHosting => _hosting && _server != null;
 
-        public bool isOnline => false;
+        public bool isOnline => _online;
 
         public string gameCode => properties.gameId;
 

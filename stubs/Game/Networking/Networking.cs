@@ -35,7 +35,9 @@ namespace Fennelia.Networking
         None,
         NoNetwork,
         NotConnected,
-        NotInLobby
+        NotInLobby,
+        LobbyNotFound,
+        LobbyClosed
     }
 
     public class AsyncNetworkResponse
@@ -274,6 +276,8 @@ namespace Fennelia.Networking
         Async<AsyncNetworkResponse> LeaveOnlineLobby();
 
         Async<AsyncNetworkResponse<IGame>> JoinOnlineRandomOrCreateGame(int gameType);
+
+        Async<AsyncNetworkResponse<INetworkGameInfo[]>> GetGameList();
     }
 
     public interface INetworkGameInfo

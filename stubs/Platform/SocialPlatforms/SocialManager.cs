@@ -27,7 +27,7 @@ namespace SongsOfConquest.SocialPlatforms
 
         public string userId => OfflineLocalUser.Primary.NativeID.StringValue;
 
-        public string[] CommandLineArguments => Environment.GetCommandLineArgs();
+        public string[] CommandLineArguments { get; set; } = Environment.GetCommandLineArgs();
 
         public event Action<ISocialManager, SocialUserEventType> OnUserEvent;
 

@@ -66,12 +66,24 @@ namespace SongsOfConquest.Client.Menu.Online
             });
         }
 
+        // Goes on with a game that this client already hosts: its lobby is set up and opened.
+        public static void HostGame(IMenuSystem menuSystem, IGame game, HostOnlineGameSettings settings)
+        {
+            menuSystem.SceneLoader.StartAsyncOperation(container =>
+            {
+                container.BindInterfacesAndSelfTo<SongsOfConquest.Common.Lobby.AOSetupNewGameLobby>().AsSingle();
+                container.Bind<IGame>().FromInstance(game).AsSingle();
+                container.BindInstance(settings.GameMode).AsSingle();
+                container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Host).AsSingle();
+            });
+        }
+
         /// <summary>
         /// _game is never assigned in this class, so AbandonGame receives its default value here.
         /// </summary>
         private void Stop()
         {
-            if (_settings.Type == HostOnlineGameSettings.Types.AdventureSession)
+            if (_settings.Type == HostOnlineGameType.AdventureSession)
             {
                 // An adventure session returns to the multiplayer lobby, which needs the game mode
                 // bound again; other setting types go back to the main menu with no extra

@@ -90,6 +90,18 @@ namespace SongsOfConquest.Client.Menu.Online
             });
         }
 
+        // Goes on with a game that this client has joined: the host's lobby state is synced and the lobby opened.
+        public static void JoinGame(IMenuSystem menuSystem, IGame game, GameMode gameMode, string nickname, int addons)
+        {
+            menuSystem.SceneLoader.StartAsyncOperation(container =>
+            {
+                container.BindInterfacesAndSelfTo<SongsOfConquest.Common.Lobby.AOSyncLobbyState>().AsSingle();
+                container.Bind<IGame>().FromInstance(game).AsSingle();
+                container.BindInstance(gameMode).AsSingle();
+                container.Bind<NetworkLocation>().FromInstance(NetworkLocation.OnlineClient).AsSingle();
+            });
+        }
+
         private void Stop()
         {
             // A failed join always returns to the multiplayer lobby, with the multiplayer mode

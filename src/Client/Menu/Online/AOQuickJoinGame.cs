@@ -83,7 +83,7 @@ namespace SongsOfConquest.Client.Menu.Online
                 // this client becomes its host.
                 if (_game.isHosting)
                 {
-                    AOHostOnlineGame.HostGame(_menuSystem, _game, new AOHostOnlineGame.Settings {Type = AOHostOnlineGame.HostType.New, GameMode = _gameMode});
+                    AOHostOnlineGame.HostGame(_menuSystem, _game, new HostOnlineGameSettings {Type = HostOnlineGameType.New, GameMode = _gameMode});
                     return;
                 }
 

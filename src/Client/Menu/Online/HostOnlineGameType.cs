@@ -3,6 +3,7 @@ namespace SongsOfConquest.Client.Menu.Online
     public enum HostOnlineGameType
     {
         New,
-        LoadedGame
+        LoadedGame,
+        AdventureSession
     }
 }

@@ -5,6 +5,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
     using Fennelia.Networking.Commands;
     using Fennelia.Sound;
     using SongsOfConquest.Client.Adventure.AsyncOperations;
+    using SongsOfConquest.Client.Audio;
     using SongsOfConquest.Client.Lobby;
     using SongsOfConquest.Client.Menu;
     using SongsOfConquest.Client.Menu.Main;

@@ -1,0 +1,32 @@
+// Stand-in for the online lobby server: the games it lists are kept in memory, set by the start or its callers; nothing reaches the network.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Fennelia.Networking
+{
+    public class NetworkGameInfo : INetworkGameInfo
+    {
+        public string GameId { get; set; }
+        public string GameName { get; set; }
+        public string ApplicationVersion { get; set; } = UnityEngine.Application.version;
+        public bool IsOpen { get; set; } = true;
+        public bool IsInviteOnly { get; set; }
+        public int PlayerCount { get; set; } = 1;
+        public int MaxPlayers { get; set; } = 8;
+    }
+
+    public class LobbyServer
+    {
+        public List<NetworkGameInfo> Games { get; } = new List<NetworkGameInfo>();
+
+        public NetworkGameInfo Find(string gameId)
+        {
+            return Games.FirstOrDefault(x => x.GameId == gameId);
+        }
+
+        public bool CanJoin(NetworkGameInfo game)
+        {
+            return game != null && game.IsOpen && game.PlayerCount < game.MaxPlayers;
+        }
+    }
+}
