@@ -40,6 +40,9 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<LeakTracker>().AsSingle();
             Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
             BugReporterInstaller.Install(Container);
+            RichPresence.RichPresenceInstaller.Install(Container);
+            Container.BindInterfacesTo<RichPresence.DiscordRichPresenceService>().AsSingle();
+            Container.BindInterfacesTo<RichPresence.SteamRichPresenceService>().AsSingle();
         }
     }
 }

@@ -100,5 +100,18 @@ namespace Client.Tests
 
             Assert.Equal("G8", Project<ILavaNetManager>().currentLobby);
         }
+    
+        [Fact]
+        public void OpenLobbySendsItsActivityToDiscordAndSteam()
+        {
+            Host host = new Host();
+            host.Frames(2);
+
+            Project<MainMenuManagerContainer>().CurrentManager.ChangeScene(MainMenuSceneType.OtherTestsAndStuff);
+            host.Frames(30);
+
+            Assert.Equal("RichPresence/Details/InSkirmishLobby", Discord.ActivityManager.LastActivity?.Details);
+            Assert.Equal("Skirmish - RichPresence/Details/InSkirmishLobby", Project<Fennelia.SocialPlatforms.Steam.SteamWrapper>().RichPresence["steam_display"]);
+        }
     }
 }
