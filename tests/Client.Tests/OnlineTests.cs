@@ -113,5 +113,32 @@ namespace Client.Tests
             Assert.Equal("RichPresence/Details/InSkirmishLobby", Discord.ActivityManager.LastActivity?.Details);
             Assert.Equal("Skirmish - RichPresence/Details/InSkirmishLobby", Project<Fennelia.SocialPlatforms.Steam.SteamWrapper>().RichPresence["steam_display"]);
         }
+    
+        [Fact]
+        public void QuickJoinOfAListedGameSendsItsRealmsAndTheHostAnswers()
+        {
+            Host host = HostWithListedGame("G9", "Open game");
+            var answers = new System.Collections.Generic.List<Fennelia.Networking.ICommandResponse>();
+            System.Action<IGame, DiContainer> record = (game, container) => game.client.Commands.OnResponseExecuted += answers.Add;
+            LavaNetManager.ClientInstallers.Add(record);
+            try
+            {
+                Project<ISceneLoader>().StartAsyncOperation(x =>
+                {
+                    x.BindInstance(GameMode.MultiPlayer).AsSingle();
+                    x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
+                });
+                RunUntil(host, () => host.Find("LobbyNavigation") != null);
+            }
+            finally
+            {
+                LavaNetManager.ClientInstallers.Remove(record);
+            }
+
+            Assert.Equal("G9", Project<ILavaNetManager>().currentLobby);
+            var answer = Assert.IsType<SongsOfConquest.Common.Lobby.Commands.ServerResponseToLobbySettingsOnJoinCommand.Response>(Assert.Single(answers));
+            Assert.Equal(Project<ILavaNetManager>().currentGame.client.ClientID, answer.ClientId);
+            Assert.NotNull(host.Find("LobbyNavigation"));
+        }
     }
 }

@@ -214,6 +214,16 @@ namespace Fennelia.Networking
             ServerTeams = new ServerTeamManager(SyncTeams);
             ServerPlayers = new ServerPlayerManager(SyncPlayers);
             Network = new NetworkServerEndpoint(this);
+            ServerCommands.OnResponseExecuted += AnswerJoiningClient;
+        }
+
+        // The host answers a joining client's realms; the lobby has no cross-play setting to change for them.
+        private void AnswerJoiningClient(ICommandResponse response)
+        {
+            if (response is global::SongsOfConquest.Common.Lobby.Commands.RequestLobbySettingsOnJoinCommand.Response join)
+            {
+                ServerCommands.ProcessServerRequest(new global::SongsOfConquest.Common.Lobby.Commands.ServerResponseToLobbySettingsOnJoinCommand.Request(join.ClientId, false));
+            }
         }
 
         public GameContext Context { get; }

@@ -1,4 +1,4 @@
-// Stand-in for the remaining networking namespaces: the lobby sync callback, and namespaces the client imports without using anything from them.
+// Stand-in for the remaining networking namespaces: the lobby sync callback (a joining client tells the host its cross-play realms), and namespaces the client imports without using anything from them.
 using System;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Adventure.AsyncOperations;
@@ -8,9 +8,15 @@ namespace Fennelia.Networking.NetworkCallbacks.Adventure
 {
     public static class LobbySyncCallbacks
     {
-        // Client and server of a local game share one process, so the lobby state is already in place: the sync completes at once.
+        // Client and server of a game share one process, so the lobby state is already in place: the sync completes at once.
         public static Async SyncLobbyState(this IAOUtils aoUtils, Action<OnProgressPayload> onProgress)
         {
+            IGame game = Zenject.ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
+            if (game != null && !game.isHosting)
+            {
+                // The offline platform has no cross-play realms.
+                game.client.Commands.SendRequest(new global::SongsOfConquest.Common.Lobby.Commands.RequestLobbySettingsOnJoinCommand.Request(new global::SongsOfConquest.SocialPlatforms.CrossplayRealm[0]));
+            }
             onProgress?.Invoke(new OnProgressPayload { ProgressPercent = 1f });
             return Async.MakePrecompleted();
         }
