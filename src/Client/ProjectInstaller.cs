@@ -23,6 +23,8 @@ namespace SongsOfConquest.Client
             Container.Bind<IMenuSystemManager>().To<MenuSystemManager>().AsSingle();
             Container.Bind<ZenjectSceneLoader>().AsSingle();
             Container.Bind<MainMenuManagerContainer>().AsSingle();
+            // The scene loader's operations are built from this container: they get the menu system of the loaded scene.
+            Container.Bind<IMenuSystem>().FromMethod(context => context.Container.Resolve<IMenuSystemManager>().Main).AsTransient();
             MenuSystemInstaller.InstallMenuSystemBase(Container);
 
             Container.BindInterfacesAndSelfTo<UnityInputManager>().AsSingle().NonLazy();
@@ -43,6 +45,9 @@ namespace SongsOfConquest.Client
             DebugStatsMonitorInstaller statsMonitor = UnityEngine.ScriptableObject.CreateInstance<DebugStatsMonitorInstaller>();
             Container.Inject(statsMonitor);
             statsMonitor.InstallBindings();
+            RichPresence.RichPresenceInstaller.Install(Container);
+            Container.BindInterfacesTo<RichPresence.DiscordRichPresenceService>().AsSingle();
+            Container.BindInterfacesTo<RichPresence.SteamRichPresenceService>().AsSingle();
         }
     }
 }

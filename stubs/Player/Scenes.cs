@@ -145,6 +145,11 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.Minimap.MinimapHUDInstaller",
                 },
             },
+            ["OnlineGameListScene"] = new SceneDefinition
+            {
+                Parent = "MainMenu",
+                Installers = new[] { "SongsOfConquest.Client.Adventure.Menu.GameListMenuInstaller" },
+            },
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
