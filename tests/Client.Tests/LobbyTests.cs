@@ -14,30 +14,24 @@ namespace Client.Tests
     [Collection("Player")]
     public class LobbyTests
     {
-        // From the main menu a local game is made and its lobby opened, with the bindings the lobby sync gives it.
+        // The main menu's skirmish button makes a local game and opens its lobby.
         private static Host OpenLobby(out IGame game)
         {
             Host host = new Host();
             host.Frames(2);
-            DiContainer project = ProjectContext.Instance.Container;
-            project.Resolve<IAOUtils>().LocalAdventure(NetworkLocation.Local);
-            IGame localGame = game = project.Resolve<ILavaNetManager>().currentGame;
-            project.Resolve<ISceneLoader>().Load(MainMenuSceneType.AdventureLobby, new SceneLoaderOptions { UseLoadingScreen = false }, x =>
-            {
-                x.Bind<IGame>().FromInstance(localGame).AsSingle();
-                x.Bind<GameMode>().FromInstance(GameMode.Adventure).AsSingle();
-                x.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
-            });
-            host.Frames(10);
+            host.Click("MainMenuInstaller/SkirmishButton/_button");
+            host.Frames(30);
+            game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
             return host;
         }
 
         [Fact]
         public void MainMenuOpensTheLobbyOnTheMapTypePage()
         {
-            Host host = OpenLobby(out _);
+            Host host = OpenLobby(out IGame game);
 
             Assert.NotNull(host.Find("LobbyNavigation"));
+            Assert.Equal(LobbyStateType.New, game.client.Context.GetInstance<IClientLobbyFacade>().StateType);
             Assert.Equal("Lobby/MapTypeMenu/Title", host.Find("MainMenuSceneInstaller/TitleText").GetComponent<UITextMesh>().Text);
             Assert.Equal("Common/BackToMainMenu", host.Find("LobbyNavigation/_commonBackButton/_text").GetComponent<TMPro.TMP_Text>().text);
         }

@@ -32,19 +32,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void LocalGameReachesTheLobbyThroughItsSetup()
-        {
-            Host host = new Host();
-            host.Frames(2);
-
-            Project<MainMenuManagerContainer>().CurrentManager.ChangeScene(MainMenuSceneType.OtherTestsAndStuff);
-            host.Frames(30);
-
-            Assert.NotNull(host.Find("LobbyNavigation"));
-            Assert.Equal(LobbyStateType.New, Project<ILavaNetManager>().currentGame.client.Context.GetInstance<IClientLobbyFacade>().StateType);
-        }
-    
-        [Fact]
         public void GameListShowsTheLobbyServersGames()
         {
             Host host = HostWithListedGame("G1", "Friday game");

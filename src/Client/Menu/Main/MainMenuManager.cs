@@ -103,14 +103,15 @@ namespace SongsOfConquest.Client.Menu.Main
             return null;
         }
 
+        // A local game reaches its lobby through the legacy local adventure operation, which binds the game to the lobby scene.
         public void StartHotseat()
         {
-            ChangeScene(MainMenuSceneType.Lobby);
+            ChangeScene(MainMenuSceneType.OtherTestsAndStuff);
         }
 
         public void StartSkirmish()
         {
-            ChangeScene(MainMenuSceneType.Lobby);
+            ChangeScene(MainMenuSceneType.OtherTestsAndStuff);
         }
 
         public Async<bool> HostOnlineGame(HostOnlineGameSettings hostSettings)
