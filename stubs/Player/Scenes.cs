@@ -153,7 +153,7 @@ namespace EnginePlayer
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
-                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager" },
+                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager" },
             },
             ["CampaignSelectScene"] = new SceneDefinition
             {

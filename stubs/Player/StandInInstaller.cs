@@ -56,6 +56,7 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.MapEntityManifestRetriever>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.ObjectSerializer>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.ModAdventureMapSubprovider>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.PlayerStatsReader>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.InternalLevelSerializer>().AsSingle();
             Container.Bind<SongsOfConquest.ILocalLevelSerializer>().To<SongsOfConquest.LocalLevelSerializer>().AsSingle();

@@ -100,6 +100,36 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         UniTask<List<MapFormat>> GetLevelsByTag(MapProviderType type, MapTag[] tags);
     }
 
+    // A level file's path as the map providers hand it on.
+    public readonly struct FileSystemPath
+    {
+        private readonly string _path;
+
+        public FileSystemPath(string path)
+        {
+            _path = path;
+        }
+
+        public override string ToString() => _path;
+    }
+
+    public interface IAdventureMapSubprovider
+    {
+        UniTask ListAllLevels(List<(FileSystemPath, string, string)> result);
+    }
+
+    // The levels that installed mods add: each with its file path, mod id and name, registered by the caller.
+    public class ModAdventureMapSubprovider : IAdventureMapSubprovider
+    {
+        public List<(FileSystemPath Path, string ModId, string Name)> Levels { get; } = new List<(FileSystemPath, string, string)>();
+
+        public UniTask ListAllLevels(List<(FileSystemPath, string, string)> result)
+        {
+            result.AddRange(Levels);
+            return UniTask.CompletedTask;
+        }
+    }
+
     // The maps known to the game, registered by the caller: each with its provider data, metadata and optional map format and tags.
     public class AdventureMapProvider : IAdventureMapProvider
     {

@@ -289,7 +289,7 @@ namespace SongsOfConquest.Client.Menu.Mods
             {
                 if (asset.Item2.Equals(_currentMod.Id))
                 {
-                    var fileName = Path.GetFileNameWithoutExtension(asset.Item1.ToString());
+                    var fileName = System.IO.Path.GetFileNameWithoutExtension(asset.Item1.ToString());
                     _playerPrefs.SetString("adventure.lobby.map", fileName);
                     _menuSystem.SceneLoader.StartAsyncOperation(container =>
                     {
