@@ -107,6 +107,11 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
                 },
             },
+            ["Cutscene"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.Cutscenes.CutscenePlayer" },
+                Installers = new[] { "SongsOfConquest.Client.Menu.Cutscenes.CutsceneSceneInstaller", "SongsOfConquest.Client.Menu.Cutscenes.SimpleCutscenePlayer" },
+            },
             ["CreditsScene"] = new SceneDefinition
             {
                 Components = new[] { "CreditsInstaller" },

@@ -4,6 +4,11 @@ using System.Reflection;
 using SongsOfConquest.Common.Utilities;
 using EnginePlayer;
 using Calviren.Platform;
+using RenderHeads.Media.AVProVideo;
+using SongsOfConquest;
+using SongsOfConquest.Client.Menu.Cutscenes;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Campaign;
 using Cysharp.Threading.Tasks;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.UI;
@@ -242,6 +247,34 @@ namespace Client.Tests
 
             host.Click("SaveLoadGameMenuInstaller/CloseButton");
             Assert.False(menuSystem.IsOpen<ISaveLoadGameMenu>());
+        }
+
+        [Fact]
+        public void CutscenePlaysTheIntroVideoAndTheTextsThenReturnsToTheCampaign()
+        {
+            try
+            {
+                Start(out Host host);
+                var campaign = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld);
+                campaign.Maps.Add(new CampaignMapDefinition("first") { IntroVideo = "intro.mp4" });
+                var cutscene = new SimpleCutscene { entries = new[] { new SimpleCutsceneEntry { showText = "Cutscene/Line", delay = 10f }, new SimpleCutsceneEntry { hideText = true } } };
+                ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.Cutscene, SceneLoaderOptions.NoLoadingScreen, container =>
+                {
+                    container.BindInstance(new CutscenePlayer.CampaignCutsceneData(campaign, new CampaignState { Identifier = "Arleon" }, true, false, "first"));
+                    container.BindInstance(cutscene);
+                });
+                host.Frames(3);
+                Assert.Equal("Cutscenes/intro.mp4", host.Find("CutsceneSceneInstaller/_avProMediaPlayerPrefab(Clone)").GetComponent<MediaPlayer>().MediaPath);
+                Assert.Contains("\"Cutscene/Line\"", host.Dump());
+
+                host.Frames(60 * 5);
+                Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
+            }
+            finally
+            {
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
         }
 
         // Made from a prefab as a scene would hold it: injected first, then woken.

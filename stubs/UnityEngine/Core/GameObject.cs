@@ -13,6 +13,8 @@ namespace UnityEngine
         internal SceneData rootScene;
         private bool activeSelfFlag = true;
         private string tagValue = "Untagged";
+        // A blank placeholder for a GameObject field (missing prefab art), and its clones: it carries whatever component the code reads from it.
+        internal bool blankPlaceholder;
 
         public GameObject() : this("New Game Object")
         {
@@ -150,7 +152,7 @@ namespace UnityEngine
                     return component;
                 }
             }
-            return null;
+            return blankPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface ? AddComponent(type) : null;
         }
 
         public bool TryGetComponent<T>(out T component)

@@ -127,6 +127,21 @@ namespace UnityEngine
                     }
                     continue;
                 }
+                if (current != null && field.FieldType.IsValueType && !field.FieldType.IsPrimitive && !field.FieldType.IsEnum && !chain.Contains(field.FieldType) && chain.Count < MaxDepth)
+                {
+                    // A serializable struct's own fields are filled too; the filled copy is stored back.
+                    chain.Add(field.FieldType);
+                    try
+                    {
+                        FillFields(current, host);
+                        field.SetValue(target, current);
+                    }
+                    finally
+                    {
+                        chain.RemoveAt(chain.Count - 1);
+                    }
+                    continue;
+                }
                 if (field.FieldType.IsValueType || current != null)
                 {
                     continue;
@@ -160,7 +175,9 @@ namespace UnityEngine
             }
             if (type == typeof(GameObject))
             {
-                return NewChild(name, host, false);
+                GameObject blank = NewChild(name, host, false);
+                blank.blankPlaceholder = true;
+                return blank;
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
@@ -262,6 +279,7 @@ namespace UnityEngine
             copy.layer = source.layer;
             copy.tag = source.tag;
             copy.hideFlags = source.hideFlags;
+            copy.blankPlaceholder = source.blankPlaceholder;
             map[source] = copy;
             map[source.transform] = copy.transform;
             CopyTransform(source.transform, copy.transform);
