@@ -107,6 +107,27 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
                 },
             },
+            ["CampaignMapSelect"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+                    "SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
+                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
+                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                    "SongsOfConquest.Client.Menu.CampaignMapSelectedInformationViewInstaller",
+                },
+            },
             ["Cutscene"] = new SceneDefinition
             {
                 Components = new[] { "SongsOfConquest.Client.Menu.Cutscenes.CutscenePlayer" },

@@ -55,6 +55,7 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.ObjectSerializer>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.PlayerStatsReader>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Lobby.LobbyStateFactory>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.InternalLevelSerializer>().AsSingle();
             Container.Bind<SongsOfConquest.ILocalLevelSerializer>().To<SongsOfConquest.LocalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();

@@ -4,6 +4,10 @@ using System.Reflection;
 using SongsOfConquest.Common.Utilities;
 using EnginePlayer;
 using Calviren.Platform;
+using Fennelia.Networking;
+using Fennelia.Networking.Games;
+using SongsOfConquest.Server.Adventure.Map.Provider;
+using SongsOfConquest.Common.Map;
 using RenderHeads.Media.AVProVideo;
 using SongsOfConquest;
 using SongsOfConquest.Client.Menu.Cutscenes;
@@ -275,6 +279,40 @@ namespace Client.Tests
                 MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
                 SceneLoader.IsInitialScene = true;
             }
+        }
+
+        [Fact]
+        public void CampaignMapPanelStartsTheMissionAsALocalGame()
+        {
+            Start(out Host host);
+            var map = new CampaignMapDefinition("first") { DisplayName = "First", WielderIdentifier = "Nobody" };
+            var mapData = new MapProviderData { name = "first-map", path = "first.map" };
+            map.Paths.Maps[default(CampaignDifficulty)] = mapData;
+            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(mapData, new MapFormat.AdventureMapMetadata());
+            var campaign = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld);
+            campaign.Maps.Add(map);
+            var factions = (FactionLookup)ProjectContext.Instance.Container.Resolve<IFactionLookup>();
+            factions.AddFaction(new FactionDefinition((int)FactionTypes.Neutral, "Factions/Neutral"));
+            factions.AddFaction(new FactionDefinition((int)FactionTypes.Arleon, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
+            var state = new CampaignState { Identifier = "Arleon", Levels = { new CampaignLevelState { Identifier = "first" } } };
+            ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.CampaignMapSelect, SceneLoaderOptions.NoLoadingScreen, container =>
+            {
+                container.BindInstance<ICampaignDefinition>(campaign);
+                container.BindInstance(state);
+            });
+            host.Frames(2);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
+
+            // The map nodes of the campaign map are scene data; the panel is shown as a node would show it.
+            scene.Resolve<ICampaignMapSelectedInformationView>().Show(map, new MapFormat(), "first.map");
+            host.Frames(1);
+            Assert.Contains("MissionCounterText \"Campaign/MapSelect/InformationView/MissionCounter(First)\"", host.Dump());
+            host.Click("StartGameButton");
+            host.Frames(5);
+
+            IGame game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
+            Assert.NotNull(game);
+            Assert.Contains(game.client.ClientID, game.server.Teams.Get(0).Clients);
         }
 
         // Made from a prefab as a scene would hold it: injected first, then woken.

@@ -19,6 +19,7 @@ namespace SongsOfConquest.SocialPlatforms
         {
             Container.BindInstance(PlatformInformation).AsSingle();
             Container.BindInterfacesAndSelfTo<OfflinePlatformManager>().AsSingle();
+            Container.Bind<Bitwave.Platform.ILocalUser>().FromInstance(Bitwave.Platform.OfflineLocalUser.Primary).AsSingle();
             Container.BindInterfacesAndSelfTo<PlatformUtility>().AsSingle();
             Container.BindInterfacesAndSelfTo<ProcessLifetimeManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<KeyLocalizationManager>().AsSingle();

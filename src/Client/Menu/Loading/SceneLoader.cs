@@ -150,6 +150,8 @@ namespace SongsOfConquest.Client.Menu.Loading
             StopCurrentOperation();
 
             DiContainer operationContainer = _container.CreateSubContainer();
+            // The operations report through the menu system of the scene that starts them.
+            operationContainer.Bind<IMenuSystem>().FromMethod(_ => _container.Resolve<IMenuSystemManager>().Main);
             operationBindings?.Invoke(operationContainer);
             _currentOperation = operationContainer.Resolve<IAsyncOperation>();
 
