@@ -250,12 +250,30 @@ namespace EnginePlayer
                 }
             }
 
-            foreach (string typeName in definition.Components)
+            foreach (string entry in definition.Components)
             {
-                Type type = FindType(scene.name, typeName);
-                if (type != null)
+                Type[] types = entry.Split('+').Select(typeName => FindType(scene.name, typeName)).ToArray();
+                if (types.Contains(null))
                 {
-                    NewRoot(type.Name).AddComponent(type);
+                    continue;
+                }
+                GameObject root = NewRoot(types[0].Name);
+                Component[] parts = types.Select(type => root.AddComponent(type)).ToArray();
+                // Components listed together ("A+B") share one object; a field of one that holds another's type points at it, not at a blank placeholder.
+                foreach (Component part in parts)
+                {
+                    foreach (System.Reflection.FieldInfo field in SerializedFields.Of(part.GetType()))
+                    {
+                        Component other = parts.FirstOrDefault(x => x != part && x.GetType() == field.FieldType);
+                        if (other != null)
+                        {
+                            if (field.GetValue(part) is Component blank && blank.gameObject != root)
+                            {
+                                UnityEngine.Object.DestroyImmediate(blank.gameObject);
+                            }
+                            field.SetValue(part, other);
+                        }
+                    }
                 }
             }
 

@@ -7,7 +7,7 @@ namespace EnginePlayer
     {
         // ScriptableObjectInstallers and MonoInstallers of the scene's SceneContext, by full type name.
         public string[] Installers = new string[0];
-        // Components that stand at the scene's root, one object each, by full type name.
+        // Components that stand at the scene's root, one object each, by full type name ("A+B": both on one object).
         public string[] Components = new string[0];
         // The loaded scene whose context is the parent of this one's (the scene's parent contract); none: the project context.
         public string Parent;
@@ -135,7 +135,7 @@ namespace EnginePlayer
             },
             ["CreditsScene"] = new SceneDefinition
             {
-                Components = new[] { "CreditsInstaller" },
+                Components = new[] { "CreditsInstaller+CreditsDraghandler" },
             },
         };
     }

@@ -21,6 +21,7 @@ using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Menu.Popup;
 using SongsOfConquest.Client.Settings;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using Xunit;
 using Zenject;
@@ -313,6 +314,41 @@ namespace Client.Tests
             IGame game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
             Assert.NotNull(game);
             Assert.Contains(game.client.ClientID, game.server.Teams.Get(0).Clients);
+        }
+
+        [Fact]
+        public void CreditsFollowADragAndTheBackButtonReturnsToTheMainMenu()
+        {
+            try
+            {
+                Start(out Host host);
+                // As at the end of a campaign: the main menu is loaded with the credits page.
+                ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(MainMenuSceneType.Credits, SceneLoaderOptions.NoLoadingScreen);
+                host.Frames(5);
+                GameObject credits = host.Find("CreditsInstaller");
+                // The drag's scale is scene data; the blank scene leaves it at zero.
+                typeof(CreditsInstaller).GetField("dragMulti", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(credits.GetComponent<CreditsInstaller>(), 50f);
+                host.Frames(60 * 4);
+                Transform scrollArea = host.Find("CreditsInstaller/ScrollArea").transform;
+
+                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current), ExecuteEvents.beginDragHandler);
+                float start = scrollArea.localPosition.y;
+                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current) { delta = new Vector2(0f, 3f) }, ExecuteEvents.dragHandler);
+                Assert.Equal(start + 50f, scrollArea.localPosition.y, 3);
+                host.Frames(10);
+                Assert.Equal(start + 50f, scrollArea.localPosition.y, 3);
+                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current), ExecuteEvents.endDragHandler);
+
+                host.Click("CreditsInstaller/backButton/_button");
+                host.Frames(3);
+                Assert.Null(host.Find("CreditsInstaller"));
+                Assert.NotNull(host.Find("MainMenuInstaller/CreditsButton"));
+            }
+            finally
+            {
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
         }
 
         // Made from a prefab as a scene would hold it: injected first, then woken.
