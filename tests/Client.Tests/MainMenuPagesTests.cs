@@ -351,6 +351,34 @@ namespace Client.Tests
             }
         }
 
+        [Fact]
+        public void GamepadDisconnectShowsTheBlockingPopupUntilAGamepadIsBack()
+        {
+            Start(out Host host);
+            var input = (SongsOfConquest.Client.InputManagement.InputManager)ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
+            var blocking = host.Find("SceneContext").GetComponent<SceneContext>().Container.Resolve<IBlockingSystemMessageMenu>();
+            UnityEngine.InputSystem.Gamepad pad = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
+            try
+            {
+                input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.Gamepad.CursorConfirm);
+                host.Frames(2);
+                Assert.False(blocking.IsOpen);
+
+                UnityEngine.InputSystem.InputSystem.RemoveDevice(pad);
+                host.Frames(2);
+                Assert.True(blocking.IsOpen);
+                Assert.Contains("Common/GamepadDisconnectMenu/Title.Gamepad", host.Dump());
+
+                pad = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
+                host.Frames(2);
+                Assert.False(blocking.IsOpen);
+            }
+            finally
+            {
+                UnityEngine.InputSystem.InputSystem.RemoveDevice(pad);
+            }
+        }
+
         // Made from a prefab as a scene would hold it: injected first, then woken.
         private static T MakeFromPrefab<T>(DiContainer container) where T : Component
         {

@@ -45,6 +45,17 @@ namespace SongsOfConquest.Client.InputManagement
         {
             LoadOverrides();
             InputManagerStaticAccessUnsafe.SetCurrent(this);
+            UnityEngine.InputSystem.InputSystem.onDeviceChange += HandleDeviceChange;
+        }
+
+        // A gamepad added or removed: it counts as connected while the input system holds one.
+        private void HandleDeviceChange(UnityEngine.InputSystem.InputDevice device, UnityEngine.InputSystem.InputDeviceChange change)
+        {
+            if (device is UnityEngine.InputSystem.Gamepad)
+            {
+                _gamepadSeen = UnityEngine.InputSystem.Gamepad.all.Count > 0;
+                OnControlsChanged?.Invoke();
+            }
         }
 
         public event Action OnControlsChanged;
@@ -215,7 +226,7 @@ namespace SongsOfConquest.Client.InputManagement
             return IsPressSeen(owner, action, 1) ? _presses[action].Value : Vector2.zero;
         }
 
-        // A gamepad counts as connected once a gamepad-only action has been pressed.
+        // A gamepad counts as connected once a gamepad-only action has been pressed, until the input system reports the last gamepad removed.
         public int GetConnectedGamepadCount()
         {
             return _gamepadSeen ? 1 : 0;
@@ -329,6 +340,7 @@ namespace SongsOfConquest.Client.InputManagement
 
         public void Dispose()
         {
+            UnityEngine.InputSystem.InputSystem.onDeviceChange -= HandleDeviceChange;
             if (ReferenceEquals(InputManagerStaticAccessUnsafe.Current, this))
             {
                 InputManagerStaticAccessUnsafe.SetCurrent(null);
