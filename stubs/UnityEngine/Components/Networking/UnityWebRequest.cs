@@ -1,6 +1,7 @@
-// Stand-in for the engine's UnityWebRequest: never touches the network; the host answers requests through UnityWebRequest.Handler.
+// Stand-in for the engine's UnityWebRequest: never touches the network; requests are answered by UnityWebRequest.Handler, or else by the files of a local page folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine.Networking
 {
@@ -16,8 +17,12 @@ namespace UnityEngine.Networking
         }
 
         // Set by the host: maps a URL to the response body; null means the page does not exist (HTTP 404).
-        // Without a handler, or when it throws, the request ends in a connection error.
+        // When it throws, the request ends in a connection error.
         public static Func<string, string> Handler;
+
+        // Without a handler, a URL (less its scheme) names a file in this folder: the setting WEB_PAGES, else "web" in the
+        // working directory. A missing file is a 404; a missing folder, a connection error.
+        public static string PageFolder = Environment.GetEnvironmentVariable("WEB_PAGES") ?? "web";
 
         private readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
         private UnityWebRequestAsyncOperation operation;
@@ -72,16 +77,10 @@ namespace UnityEngine.Networking
 
         private void Respond()
         {
-            if (Handler == null)
-            {
-                result = Result.ConnectionError;
-                error = "Cannot connect to destination host";
-                return;
-            }
             string body;
             try
             {
-                body = Handler(url);
+                body = (Handler ?? ReadPage)(url);
             }
             catch (Exception exception)
             {
@@ -99,6 +98,16 @@ namespace UnityEngine.Networking
             result = Result.Success;
             responseCode = 200;
             downloadHandler.text = body;
+        }
+
+        private static string ReadPage(string url)
+        {
+            if (!Directory.Exists(PageFolder))
+            {
+                throw new IOException("Cannot connect to destination host");
+            }
+            string path = Path.Combine(PageFolder, url.Contains("://") ? url.Substring(url.IndexOf("://") + 3) : url);
+            return File.Exists(path) ? File.ReadAllText(path) : null;
         }
 
         public void Dispose()
