@@ -7,7 +7,7 @@ namespace EnginePlayer
     {
         // ScriptableObjectInstallers and MonoInstallers of the scene's SceneContext, by full type name.
         public string[] Installers = new string[0];
-        // Components that stand at the scene's root, one object each, by full type name.
+        // Components that stand at the scene's root, one object each, by full type name ("A+B": both on one object).
         public string[] Components = new string[0];
         // The loaded scene whose context is the parent of this one's (the scene's parent contract); none: the project context.
         public string Parent;
@@ -176,9 +176,35 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
                 },
             },
+            ["CampaignMapSelect"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Installers = new[]
+                {
+                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+                    "SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
+                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
+                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                    "SongsOfConquest.Client.Menu.CampaignMapSelectedInformationViewInstaller",
+                },
+            },
+            ["Cutscene"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.Cutscenes.CutscenePlayer" },
+                Installers = new[] { "SongsOfConquest.Client.Menu.Cutscenes.CutsceneSceneInstaller", "SongsOfConquest.Client.Menu.Cutscenes.SimpleCutscenePlayer" },
+            },
             ["CreditsScene"] = new SceneDefinition
             {
-                Components = new[] { "CreditsInstaller" },
+                Components = new[] { "CreditsInstaller+CreditsDraghandler" },
             },
             ["Battle"] = new SceneDefinition
             {

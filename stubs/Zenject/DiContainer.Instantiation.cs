@@ -314,7 +314,7 @@ namespace Zenject
             if (match == null)
             {
                 match = gameObject.GetComponentInChildren(componentType, true);
-                if (match == null && gameObject.GetComponent<BlankPlaceholder>() != null && typeof(Component).IsAssignableFrom(componentType) && !componentType.IsAbstract)
+                if (match == null && gameObject.blankPlaceholder && typeof(Component).IsAssignableFrom(componentType) && !componentType.IsAbstract)
                 {
                     // A blank placeholder prefab carries the component that the binding asks of it.
                     MonoBehaviour added = (match = gameObject.AddComponent(componentType)) as MonoBehaviour;

@@ -4,6 +4,15 @@ using System.Reflection;
 using SongsOfConquest.Common.Utilities;
 using EnginePlayer;
 using Calviren.Platform;
+using Fennelia.Networking;
+using Fennelia.Networking.Games;
+using SongsOfConquest.Server.Adventure.Map.Provider;
+using SongsOfConquest.Common.Map;
+using RenderHeads.Media.AVProVideo;
+using SongsOfConquest;
+using SongsOfConquest.Client.Menu.Cutscenes;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Campaign;
 using Cysharp.Threading.Tasks;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.UI;
@@ -12,6 +21,7 @@ using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Menu.Popup;
 using SongsOfConquest.Client.Settings;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using Xunit;
 using Zenject;
@@ -242,6 +252,131 @@ namespace Client.Tests
 
             host.Click("SaveLoadGameMenuInstaller/CloseButton");
             Assert.False(menuSystem.IsOpen<ISaveLoadGameMenu>());
+        }
+
+        [Fact]
+        public void CutscenePlaysTheIntroVideoAndTheTextsThenReturnsToTheCampaign()
+        {
+            try
+            {
+                Start(out Host host);
+                var campaign = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld);
+                campaign.Maps.Add(new CampaignMapDefinition("first") { IntroVideo = "intro.mp4" });
+                var cutscene = new SimpleCutscene { entries = new[] { new SimpleCutsceneEntry { showText = "Cutscene/Line", delay = 10f }, new SimpleCutsceneEntry { hideText = true } } };
+                ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.Cutscene, SceneLoaderOptions.NoLoadingScreen, container =>
+                {
+                    container.BindInstance(new CutscenePlayer.CampaignCutsceneData(campaign, new CampaignState { Identifier = "Arleon" }, true, false, "first"));
+                    container.BindInstance(cutscene);
+                });
+                host.Frames(3);
+                Assert.Equal("Cutscenes/intro.mp4", host.Find("CutsceneSceneInstaller/_avProMediaPlayerPrefab(Clone)").GetComponent<MediaPlayer>().MediaPath);
+                Assert.Contains("\"Cutscene/Line\"", host.Dump());
+
+                host.Frames(60 * 5);
+                Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
+            }
+            finally
+            {
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
+        [Fact]
+        public void CampaignMapPanelStartsTheMissionAsALocalGame()
+        {
+            Start(out Host host);
+            var map = new CampaignMapDefinition("first") { DisplayName = "First", WielderIdentifier = "Nobody" };
+            var mapData = new MapProviderData { name = "first-map", path = "first.map" };
+            map.Paths.Maps[default(CampaignDifficulty)] = mapData;
+            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(mapData, new MapFormat.AdventureMapMetadata());
+            var campaign = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld);
+            campaign.Maps.Add(map);
+            var factions = (FactionLookup)ProjectContext.Instance.Container.Resolve<IFactionLookup>();
+            factions.AddFaction(new FactionDefinition((int)FactionTypes.Neutral, "Factions/Neutral"));
+            factions.AddFaction(new FactionDefinition((int)FactionTypes.Arleon, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
+            var state = new CampaignState { Identifier = "Arleon", Levels = { new CampaignLevelState { Identifier = "first" } } };
+            ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.CampaignMapSelect, SceneLoaderOptions.NoLoadingScreen, container =>
+            {
+                container.BindInstance<ICampaignDefinition>(campaign);
+                container.BindInstance(state);
+            });
+            host.Frames(2);
+            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
+
+            // The map nodes of the campaign map are scene data; the panel is shown as a node would show it.
+            scene.Resolve<ICampaignMapSelectedInformationView>().Show(map, new MapFormat(), "first.map");
+            host.Frames(1);
+            Assert.Contains("MissionCounterText \"Campaign/MapSelect/InformationView/MissionCounter(First)\"", host.Dump());
+            host.Click("StartGameButton");
+            host.Frames(5);
+
+            IGame game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
+            Assert.NotNull(game);
+            Assert.Contains(game.client.ClientID, game.server.Teams.Get(0).Clients);
+        }
+
+        [Fact]
+        public void CreditsFollowADragAndTheBackButtonReturnsToTheMainMenu()
+        {
+            try
+            {
+                Start(out Host host);
+                // As at the end of a campaign: the main menu is loaded with the credits page.
+                ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(MainMenuSceneType.Credits, SceneLoaderOptions.NoLoadingScreen);
+                host.Frames(5);
+                GameObject credits = host.Find("CreditsInstaller");
+                // The drag's scale is scene data; the blank scene leaves it at zero.
+                typeof(CreditsInstaller).GetField("dragMulti", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(credits.GetComponent<CreditsInstaller>(), 50f);
+                host.Frames(60 * 4);
+                Transform scrollArea = host.Find("CreditsInstaller/ScrollArea").transform;
+
+                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current), ExecuteEvents.beginDragHandler);
+                float start = scrollArea.localPosition.y;
+                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current) { delta = new Vector2(0f, 3f) }, ExecuteEvents.dragHandler);
+                Assert.Equal(start + 50f, scrollArea.localPosition.y, 3);
+                host.Frames(10);
+                Assert.Equal(start + 50f, scrollArea.localPosition.y, 3);
+                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current), ExecuteEvents.endDragHandler);
+
+                host.Click("CreditsInstaller/backButton/_button");
+                host.Frames(3);
+                Assert.Null(host.Find("CreditsInstaller"));
+                Assert.NotNull(host.Find("MainMenuInstaller/CreditsButton"));
+            }
+            finally
+            {
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
+        [Fact]
+        public void GamepadDisconnectShowsTheBlockingPopupUntilAGamepadIsBack()
+        {
+            Start(out Host host);
+            var input = (SongsOfConquest.Client.InputManagement.InputManager)ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
+            var blocking = host.Find("SceneContext").GetComponent<SceneContext>().Container.Resolve<IBlockingSystemMessageMenu>();
+            UnityEngine.InputSystem.Gamepad pad = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
+            try
+            {
+                input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.Gamepad.CursorConfirm);
+                host.Frames(2);
+                Assert.False(blocking.IsOpen);
+
+                UnityEngine.InputSystem.InputSystem.RemoveDevice(pad);
+                host.Frames(2);
+                Assert.True(blocking.IsOpen);
+                Assert.Contains("Common/GamepadDisconnectMenu/Title.Gamepad", host.Dump());
+
+                pad = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
+                host.Frames(2);
+                Assert.False(blocking.IsOpen);
+            }
+            finally
+            {
+                UnityEngine.InputSystem.InputSystem.RemoveDevice(pad);
+            }
         }
 
         // Made from a prefab as a scene would hold it: injected first, then woken.

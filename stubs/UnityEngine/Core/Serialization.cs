@@ -127,6 +127,21 @@ namespace UnityEngine
                     }
                     continue;
                 }
+                if (current != null && field.FieldType.IsValueType && !field.FieldType.IsPrimitive && !field.FieldType.IsEnum && !chain.Contains(field.FieldType) && chain.Count < MaxDepth)
+                {
+                    // A serializable struct's own fields are filled too; the filled copy is stored back.
+                    chain.Add(field.FieldType);
+                    try
+                    {
+                        FillFields(current, host);
+                        field.SetValue(target, current);
+                    }
+                    finally
+                    {
+                        chain.RemoveAt(chain.Count - 1);
+                    }
+                    continue;
+                }
                 if (field.FieldType.IsValueType || current != null)
                 {
                     continue;
@@ -161,7 +176,7 @@ namespace UnityEngine
             if (type == typeof(GameObject))
             {
                 GameObject blank = NewChild(name, host, false);
-                blank.AddComponent<BlankPlaceholder>();
+                blank.blankPlaceholder = true;
                 return blank;
             }
             if (typeof(Component).IsAssignableFrom(type))
@@ -200,11 +215,6 @@ namespace UnityEngine
             }
             return new GameObject(name, rect, host.transform, null);
         }
-    }
-
-    // Marks a blank placeholder standing in for a prefab or object that scene data would give; its copies carry the mark too.
-    internal sealed class BlankPlaceholder : Component
-    {
     }
 
     // Instantiate: copies a hierarchy (or a scriptable object) with its serialized state, remapping internal references.
@@ -269,6 +279,7 @@ namespace UnityEngine
             copy.layer = source.layer;
             copy.tag = source.tag;
             copy.hideFlags = source.hideFlags;
+            copy.blankPlaceholder = source.blankPlaceholder;
             map[source] = copy;
             map[source.transform] = copy.transform;
             CopyTransform(source.transform, copy.transform);
