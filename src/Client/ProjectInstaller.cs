@@ -36,6 +36,7 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<AOUtils>().AsSingle();
             Container.BindInterfacesTo<Adventure.AsyncOperations.Utils.AdventureGameFactory>().AsSingle();
             Container.BindInterfacesTo<LeakTracker>().AsSingle();
+            Container.BindInterfacesTo<CameraDebugController>().AsSingle();
             Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
             Container.Bind<IMenuIconFactory>().FromInstance(UnityEngine.ScriptableObject.CreateInstance<MenuIconManifest>()).AsSingle();
             Container.BindInterfacesTo<Audio.AudioListenerController>().AsSingle();

@@ -26,6 +26,7 @@ namespace SongsOfConquest.Client.Adventure
             AbstractCameraController.Install<AdventureCameraController>(Container, _cameraSettings);
             Container.Bind<IMenuIconFactory>().FromInstance(_menuIconManifest).AsSingle();
             Container.BindInterfacesTo<MarketplaceSystem>().AsSingle();
+            Container.BindInterfacesTo<FogManager>().AsSingle();
         }
     }
 }

@@ -1415,7 +1415,7 @@ namespace SongsOfConquest.Client.Debugging
 		void ResyncState()
 		{
 			var clientBattleFacade = _game.client.Context.GetInstance<IClientBattleFacade>();
-            _menuSystem.SyncAdventureState(true, clientBattleFacade.IsBattleActive && !clientBattleFacade.IsQuickBattle, _game, _networkLocation, _adventureFacade.MapSettings);
+            _menuSystem.SyncAdventureState(true, clientBattleFacade.IsBattleActive && !clientBattleFacade.IsQuickBattle, _game, _networkLocation, _adventureFacade.MapSettings, _adventureFacade.Teams.LocalTeamInControl.FactionIndex.GetFactionTypeFromIndex());
 		}
 
 		[CommandDescription("Sets the given team game criteria variable to the given value")]

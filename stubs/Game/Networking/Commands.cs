@@ -344,6 +344,8 @@ namespace Fennelia.Networking.Commands
 
         public List<(ICommandRequest Request, ValidationResult Result)> Rejected { get; } = new List<(ICommandRequest, ValidationResult)>();
 
+        public List<ICommandRequest> Accepted { get; } = new List<ICommandRequest>();
+
         public void SendRequest(ICommandRequest request)
         {
             ProcessServerRequest(request);
@@ -401,6 +403,7 @@ namespace Fennelia.Networking.Commands
                     return result;
                 }
             }
+            Accepted.Add(request);
             var builder = _handlers.Get<ICommandResponseBuilder>(types.ResponseBuilder);
             if (builder != null)
             {

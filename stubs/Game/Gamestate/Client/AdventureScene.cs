@@ -39,6 +39,22 @@ namespace SongsOfConquest.Client.Gamestate
                 new ArtifactFacade(Container.Resolve<IArtifactLookup>()));
             SetUp(facade);
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
+            // The local game's server and client sides work on the scene's adventure state.
+            var localGame = Container.Resolve<IGame>();
+            foreach (var context in new[] { localGame.server?.Context, localGame.client.Context })
+            {
+                if (context != null && !context.Container.HasBinding<InMemoryAdventureFacade>())
+                {
+                    context.Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
+                }
+            }
+            if (!Container.HasBinding<Fennelia.Networking.Commands.IClientCommandProcessor>())
+            {
+                LavaNetManager.BindClientServices(Container, localGame);
+            }
+            Container.Bind<ICartographyManifest>().To<CartographyManifest>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
+            Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();

@@ -31,6 +31,21 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         }
     }
 
+    public class MagicGateNotificationCommand : ICommandContainer
+    {
+        public class Response : IDebuggableCommandResponse
+        {
+            public int CommanderId;
+            public int MapEntityId;
+            public MagicGateStatus Status;
+
+            public string GetDebugInfo() => $"Commander {CommanderId} at magic gate {MapEntityId}: {Status}";
+        }
+    }
+}
+
+namespace SongsOfConquest.Common.Gamestate
+{
     public class KillTeamCommand : ICommandContainer
     {
         public class Request : IDebuggableCommandRequest
@@ -50,18 +65,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             public int teamId;
 
             public string GetDebugInfo() => $"Team {teamId} killed";
-        }
-    }
-
-    public class MagicGateNotificationCommand : ICommandContainer
-    {
-        public class Response : IDebuggableCommandResponse
-        {
-            public int CommanderId;
-            public int MapEntityId;
-            public MagicGateStatus Status;
-
-            public string GetDebugInfo() => $"Commander {CommanderId} at magic gate {MapEntityId}: {Status}";
         }
     }
 }

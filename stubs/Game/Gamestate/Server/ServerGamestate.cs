@@ -28,6 +28,20 @@ namespace SongsOfConquest.Server.Gamestate
     // Creates a map entity on the server; its validator tells where an entity may stand.
     public class CreateAdventureMapEntityCommand : Fennelia.Networking.Commands.ICommandContainer
     {
+        public class Request : SongsOfConquest.Common.Gamestate.RecordedRequest
+        {
+            public ushort Type;
+            public Vector2Int Position;
+            public int[] Arguments;
+
+            public Request(ushort type, Vector2Int position, int a, int b, int c, int d)
+            {
+                Type = type;
+                Position = position;
+                Arguments = new[] { a, b, c, d };
+            }
+        }
+
         public class RequestValidator
         {
             public static bool IsWalkableTerrain(int teamId, IServerAdventureFacade facade, Vector2Int position)

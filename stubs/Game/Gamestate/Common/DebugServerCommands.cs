@@ -1,0 +1,564 @@
+// Stand-in for the server commands that the adventure cheats send: resources, AI mode and commander position change the in-memory state; the rest are recorded in the server's list of accepted requests.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fennelia.Networking;
+using Fennelia.Networking.Commands;
+using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Bacterias;
+using SongsOfConquest.Common.Economy;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Common.Skills;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Server.Gamestate;
+using Fennelia.Utilities.Criteria;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Economy
+{
+    public enum ResourceOrigin
+    {
+        GameAction
+    }
+}
+
+namespace SongsOfConquest.Common.Ai.Adventure
+{
+    public interface IAdventureAi
+    {
+        void MakeDecision();
+    }
+}
+
+namespace SongsOfConquest.Common.Battle
+{
+    // Formation slots of an army: a slot is taken when a troop stands in it.
+    public static class BattleMapUtility
+    {
+        public const int FormationSlots = 7;
+
+        public static bool[] GetFormationStatus(IEnumerable<ITroopState> troops)
+        {
+            var status = new bool[FormationSlots];
+            foreach (var troop in troops)
+            {
+                if (troop.FormationIndex >= 0 && troop.FormationIndex < FormationSlots)
+                {
+                    status[troop.FormationIndex] = true;
+                }
+            }
+            return status;
+        }
+
+        public static IEnumerable<int> GetAvailableFormations(bool[] status)
+        {
+            return Enumerable.Range(0, status.Length).Where(i => !status[i]);
+        }
+    }
+}
+
+namespace SongsOfConquest.Common.Gamestate
+{
+    public enum DestroyReason
+    {
+        SystemAction
+    }
+
+    public enum AddCommanderXPType
+    {
+        AddNewance
+    }
+
+    public enum TeleportSource
+    {
+        GameAction
+    }
+
+    // A request that the server accepts and records in its list of accepted requests.
+    public abstract class RecordedRequest : IDebuggableCommandRequest
+    {
+        public string GetDebugInfo() => GetType().DeclaringType?.Name ?? GetType().Name;
+    }
+
+    public class AddResourceCommand : ICommandContainer
+    {
+        public class Request : IDebuggableCommandRequest
+        {
+            public int TeamId;
+            public ResourceType Type;
+            public int Amount;
+            public ResourceOrigin Origin;
+
+            public Request(int teamId, ResourceType type, int amount, ResourceOrigin origin)
+            {
+                TeamId = teamId;
+                Type = type;
+                Amount = amount;
+                Origin = origin;
+            }
+
+            public string GetDebugInfo() => $"Add {Amount} {Type} to team {TeamId}";
+        }
+
+        public class RequestValidator : AbstractCommandRequestValidator<Request>
+        {
+            private readonly IServerAdventureFacade _facade;
+
+            public RequestValidator(IServerAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
+            {
+                return _facade.Teams.Get(request.TeamId) != null && request.Amount >= 0 ? Succeed() : Fail(ValidationResult.NOT_ALLOWED);
+            }
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.Teams.Get(request.TeamId).Resources.GetResource(request.Type).Amount += request.Amount;
+                _facade.CommandsState.RaiseResourceUpdated(request.TeamId);
+            }
+        }
+    }
+
+    public class WithdrawResourceCommand : ICommandContainer
+    {
+        public enum ExpenseType
+        {
+            Debug
+        }
+
+        public class Request : IDebuggableCommandRequest
+        {
+            public int TeamId;
+            public ResourceType Type;
+            public int Amount;
+            public ExpenseType Expense;
+
+            public Request(int teamId, ResourceType type, int amount, ExpenseType expense)
+            {
+                TeamId = teamId;
+                Type = type;
+                Amount = amount;
+                Expense = expense;
+            }
+
+            public string GetDebugInfo() => $"Withdraw {Amount} {Type} from team {TeamId}";
+        }
+
+        public class RequestValidator : AbstractCommandRequestValidator<Request>
+        {
+            private readonly IServerAdventureFacade _facade;
+
+            public RequestValidator(IServerAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
+            {
+                var team = _facade.Teams.Get(request.TeamId);
+                if (team == null || request.Amount < 0)
+                {
+                    return Fail(ValidationResult.NOT_ALLOWED);
+                }
+                return team.Resources.CanAffordResource(request.Type, request.Amount) ? Succeed() : Fail(ValidationResult.NOT_ENOUGH_RESOURCES);
+            }
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.Teams.Get(request.TeamId).Resources.GetResource(request.Type).Amount -= request.Amount;
+                _facade.CommandsState.RaiseResourceUpdated(request.TeamId);
+            }
+        }
+    }
+
+    public class SetAiModeCommand : ICommandContainer
+    {
+        public enum Realm
+        {
+            Adventure,
+            Tactician
+        }
+
+        public class Request : IDebuggableCommandRequest
+        {
+            public int TeamId;
+            public AiMode Mode;
+            public AiDifficulty Difficulty;
+            public Realm TargetRealm;
+
+            public Request(int teamId, AiMode mode, AiDifficulty difficulty = default, Realm realm = Realm.Adventure)
+            {
+                TeamId = teamId;
+                Mode = mode;
+                Difficulty = difficulty;
+                TargetRealm = realm;
+            }
+
+            public string GetDebugInfo() => $"Team {TeamId} AI {Mode}";
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly IServerAdventureFacade _facade;
+
+            public ResponseBuilder(IServerAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                var team = _facade.Teams.Get(request.TeamId);
+                if (team != null)
+                {
+                    team.AiMode = request.Mode;
+                }
+            }
+        }
+    }
+
+    public class CreateArtifactCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public ArtifactTypes Type;
+            public int CommanderId;
+
+            public Request(ArtifactTypes type, int commanderId)
+            {
+                Type = type;
+                CommanderId = commanderId;
+            }
+        }
+    }
+
+    public class AddAdventureBacteriaCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int OwnerId;
+            public Type OwnerType;
+            public BacteriaTypes Bacteria;
+            public BacteriaDuration Duration;
+            public int Power;
+            public object Payload;
+
+            public Request(int ownerId, Type ownerType, BacteriaTypes bacteria, BacteriaDuration duration, int power, object payload)
+            {
+                OwnerId = ownerId;
+                OwnerType = ownerType;
+                Bacteria = bacteria;
+                Duration = duration;
+                Power = power;
+                Payload = payload;
+            }
+        }
+    }
+
+    public class AddCommanderXPCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int CommanderId;
+            public int Experience;
+            public AddCommanderXPType Type;
+            public XpSource Source;
+
+            public Request(int commanderId, int experience, AddCommanderXPType type, XpSource source)
+            {
+                CommanderId = commanderId;
+                Experience = experience;
+                Type = type;
+                Source = source;
+            }
+        }
+    }
+
+    public class AddSkillCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int CommanderId;
+            public SkillReference Skill;
+            public bool Free;
+
+            public Request(int commanderId, SkillReference skill, bool free)
+            {
+                CommanderId = commanderId;
+                Skill = skill;
+                Free = free;
+            }
+        }
+    }
+
+    public class AddRecruitmentPoolCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public List<TroopReference> Troops;
+            public int MapEntityId;
+
+            public Request(List<TroopReference> troops, int mapEntityId)
+            {
+                Troops = troops;
+                MapEntityId = mapEntityId;
+            }
+        }
+    }
+
+    public class AddTroopCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int ParentId;
+            public TroopParentType ParentType;
+            public int FactionIndex;
+            public int UnitIndex;
+            public int Count;
+            public TroopUpgradeType Upgrade;
+            public int Slot;
+
+            public Request(int parentId, TroopParentType parentType, int factionIndex, int unitIndex, int count, TroopUpgradeType upgrade, int slot)
+            {
+                ParentId = parentId;
+                ParentType = parentType;
+                FactionIndex = factionIndex;
+                UnitIndex = unitIndex;
+                Count = count;
+                Upgrade = upgrade;
+                Slot = slot;
+            }
+
+            public Request(ICommanderState commander, int factionIndex, int unitIndex, int count, TroopUpgradeType upgrade, int slot)
+                : this(commander.Id, TroopParentType.Commander, factionIndex, unitIndex, count, upgrade, slot)
+            {
+            }
+        }
+    }
+
+    public class RemoveTroopCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int TroopId;
+
+            public Request(int troopId)
+            {
+                TroopId = troopId;
+            }
+        }
+    }
+
+    public class RemoveCommanderCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int CommanderId;
+            public bool RemoveTroops;
+            public bool RemoveArtifacts;
+
+            public Request(int commanderId, bool removeTroops, bool removeArtifacts)
+            {
+                CommanderId = commanderId;
+                RemoveTroops = removeTroops;
+                RemoveArtifacts = removeArtifacts;
+            }
+        }
+    }
+
+    public class KillCommanderCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int CommanderId;
+
+            public Request(int commanderId)
+            {
+                CommanderId = commanderId;
+            }
+        }
+    }
+
+    public class DestroyMapEntityCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int MapEntityId;
+            public DestroyReason Reason;
+
+            public Request(int mapEntityId, DestroyReason reason)
+            {
+                MapEntityId = mapEntityId;
+                Reason = reason;
+            }
+        }
+    }
+
+    public class WinConditionCompletedCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int PartnershipId;
+            public AdventureWinCondition Condition;
+
+            public Request(int partnershipId, AdventureWinCondition condition)
+            {
+                PartnershipId = partnershipId;
+                Condition = condition;
+            }
+        }
+    }
+
+    public class UpdateRoundDataCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int TeamId;
+            public UpdateRoundDataAction Action;
+
+            public Request(int teamId, UpdateRoundDataAction action)
+            {
+                TeamId = teamId;
+                Action = action;
+            }
+        }
+    }
+
+    public class ClaimMapEntityCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int CommanderId;
+            public int MapEntityId;
+            public ClaimMapEntityAction Action;
+
+            public Request(int commanderId, int mapEntityId, ClaimMapEntityAction action)
+            {
+                CommanderId = commanderId;
+                MapEntityId = mapEntityId;
+                Action = action;
+            }
+        }
+    }
+
+    public class TeleportCommanderCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int CommanderId;
+            public TeleportSource Source;
+            public Vector2Int Location;
+        }
+    }
+
+    public class CommanderTownPortalCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int CommanderId;
+
+            public Request(int commanderId)
+            {
+                CommanderId = commanderId;
+            }
+        }
+    }
+
+    public class RandomEventCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public RandomEventReference Event;
+            public int TeamId;
+            public int Seed;
+
+            public Request(RandomEventReference randomEvent, int teamId, int seed)
+            {
+                Event = randomEvent;
+                TeamId = teamId;
+                Seed = seed;
+            }
+        }
+    }
+
+    public class GameCriteriaVariableCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public string Name;
+            public GameCriteriaVariableType Type;
+            public string Key;
+            public GameCriteriaVariableOperator Operator;
+            public int Value;
+
+            public Request(string name, GameCriteriaVariableType type, string key, GameCriteriaVariableOperator op, int value)
+            {
+                Name = name;
+                Type = type;
+                Key = key;
+                Operator = op;
+                Value = value;
+            }
+        }
+    }
+
+    // Commands gathered while a trigger runs, sent together afterwards.
+    public class TriggeredCommandsContainer
+    {
+        public List<ICommandRequest> Requests { get; } = new List<ICommandRequest>();
+
+        public void Execute(IServerCommandProcessor processor)
+        {
+            foreach (var request in Requests)
+            {
+                processor.ProcessServerRequest(request);
+            }
+        }
+    }
+
+    // Teleports a commander to the map entity of that name.
+    public static class TeleportTriggerData
+    {
+        public static bool TryTeleport(ICommonAdventureFacade facade, TriggeredCommandsContainer commands, ICommanderState commander, TeleportSource source, string name, bool checkWalkable, out string result, out Vector2Int tile)
+        {
+            var target = facade.MapEntities.All.FirstOrDefault(e => e.NameKey == name || e.NameKey.Split('/').Last() == name);
+            if (target == null)
+            {
+                result = $"No map entity named {name}";
+                tile = default;
+                return false;
+            }
+            tile = target.Position;
+            commands.Requests.Add(new TeleportCommanderCommand.Request { CommanderId = commander.Id, Source = source, Location = tile });
+            result = $"Teleporting to {name}";
+            return true;
+        }
+    }
+}
