@@ -314,14 +314,21 @@ namespace Zenject
             if (match == null)
             {
                 match = gameObject.GetComponentInChildren(componentType, true);
-                if (match == null && gameObject.GetComponent<BlankPlaceholder>() != null && typeof(Component).IsAssignableFrom(componentType) && !componentType.IsAbstract)
+                Type carried = componentType;
+                if (carried.IsAbstract)
+                {
+                    // Asked by an interface or base class: the one component class that is one.
+                    Type[] candidates = typeof(DiContainer).Assembly.GetTypes().Where(type => componentType.IsAssignableFrom(type) && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract).ToArray();
+                    carried = candidates.Length == 1 ? candidates[0] : carried;
+                }
+                if (match == null && gameObject.GetComponent<BlankPlaceholder>() != null && typeof(Component).IsAssignableFrom(carried) && !carried.IsAbstract)
                 {
                     // A blank placeholder prefab carries the component that the binding asks of it.
-                    MonoBehaviour added = (match = gameObject.AddComponent(componentType)) as MonoBehaviour;
+                    MonoBehaviour added = (match = gameObject.AddComponent(carried)) as MonoBehaviour;
                     if (added != null)
                     {
                         TakeFromQueues(added);
-                        InjectMembers(added, componentType, args, context);
+                        InjectMembers(added, carried, args, context);
                     }
                 }
                 if (match == null)

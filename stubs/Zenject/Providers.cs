@@ -1,5 +1,6 @@
 // Stand-in for Zenject's providers: the ways a binding produces its object (new, instance, method, prefab, component, sub-container, factory, pool) and caching.
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -139,6 +140,13 @@ namespace Zenject
                     }
                 }
             }
+            if (owner is GameObjectContext && owner.GetComponent<BlankPlaceholder>() != null && typeof(Component).IsAssignableFrom(componentType) && !componentType.IsAbstract)
+            {
+                // A blank placeholder context prefab carries the component that a binding of its context asks of its hierarchy.
+                Component added = owner.gameObject.AddComponent(componentType);
+                inject = () => Container.Inject(added);
+                return added;
+            }
             string where = owner != null ? "the hierarchy of context '" + owner.name + "'" : "the active scene";
             throw new ZenjectException("Could not find a component of type '" + TypeNames.Pretty(componentType) + "' in " + where
                 + " for a FromComponentInHierarchy binding. Object graph:\n" + context.ObjectGraph());
@@ -210,6 +218,18 @@ namespace Zenject
             inject = null;
             GameObject instance = Container.InstantiatePrefab(prefab, Container.ParentFor(parent, groupName), context);
             GameObjectContext subContext = instance.GetComponent<GameObjectContext>();
+            if (subContext == null && instance.GetComponent<BlankPlaceholder>() != null)
+            {
+                // A blank placeholder context prefab carries a GameObjectContext with the installer named after the type (IThing: ThingInstaller).
+                string installerName = (resolvedType.IsInterface && resolvedType.Name.StartsWith("I") ? resolvedType.Name.Substring(1) : resolvedType.Name) + "Installer";
+                Type installerType = typeof(MonoInstaller).Assembly.GetTypes().FirstOrDefault(type => type.Name == installerName && typeof(MonoInstaller).IsAssignableFrom(type) && !type.IsAbstract);
+                if (installerType != null)
+                {
+                    instance.AddComponent(installerType);
+                    subContext = instance.AddComponent<GameObjectContext>();
+                    Container.Inject(subContext);
+                }
+            }
             if (subContext == null || subContext.Container == null)
             {
                 throw new ZenjectException("Expected the prefab '" + prefab.name + "' to have a GameObjectContext on its root for FromSubContainerResolve().ByNewContextPrefab, while resolving "

@@ -26,6 +26,10 @@ namespace SongsOfConquest.Client.Adventure
             AbstractCameraController.Install<AdventureCameraController>(Container, _cameraSettings);
             Container.Bind<IMenuIconFactory>().FromInstance(_menuIconManifest).AsSingle();
             Container.BindInterfacesTo<MarketplaceSystem>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Entities.Adventure.MapEntityViewManager>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderViews>().AsSingle();
+            Container.BindInterfacesTo<HumanAdventureController>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.UI.AdventureUI.Dialogue>().AsSingle();
         }
     }
 }

@@ -13,7 +13,10 @@ namespace SongsOfConquest.Client.Menu.Options
             // Scoped with WhenInjectedInto so only OptionsMenu receives this settings instance;
             // other consumers cannot resolve it from this binding.
             Container.BindInstance(settings).AsSingle().WhenInjectedInto<OptionsMenu>();
-            FactorySettings.Install(Container);
+            if (!Container.HasBinding<IMenuFactoryCollection>())
+            {
+                FactorySettings.Install(Container);
+            }
 
             Container.BindInterfacesTo<OptionsMenuGameplayContent>().AsSingle();
             Container.BindInterfacesTo<OptionsMenuVideoContent>().AsSingle();

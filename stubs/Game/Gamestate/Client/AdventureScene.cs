@@ -44,6 +44,9 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
             Container.BindInterfacesTo<SelectionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();
         }
 
         // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.
