@@ -61,7 +61,6 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<SelectionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
-            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();
         }
 
