@@ -134,7 +134,7 @@ namespace EnginePlayer
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup" },
                 Installers = new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -143,6 +143,19 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.UI.AdventureHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.CommanderHUDInstaller",
                     "SongsOfConquest.Client.Adventure.Minimap.MinimapHUDInstaller",
+                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
+                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
+                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller",
                 },
             },
             ["MainMenuContentScene"] = new SceneDefinition

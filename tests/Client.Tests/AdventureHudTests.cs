@@ -68,5 +68,21 @@ namespace Client.Tests
             Assert.Null(host.Find("WielderButton_Commander01"));
             Assert.NotNull(host.Find("WielderButton_Commander00"));
         }
+    
+
+        [Fact]
+        public void KingdomHudPlayerButtonOpensThePlayerMenuWithBothTeams()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.Null(host.Find("adventurePlayerMenu"));
+
+            host.Click("KingdomInformationHUDInstaller/PlayerButton/_button");
+            host.Frames(30);
+            Assert.NotNull(host.Find("adventurePlayerMenu"));
+            string dump = host.Dump();
+            Assert.Contains("_nameText \"Team 1\"", dump);
+            Assert.Contains("_nameText \"Team 2\"", dump);
+        }
     }
 }

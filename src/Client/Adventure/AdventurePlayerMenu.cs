@@ -62,7 +62,7 @@ namespace SongsOfConquest.Client.Adventure
         [Inject]
         private void Initialize()
         {
-            
+            Hide();
             _entryPool = new SimpleGameObjectPool<AdventurePlayerMenuEntry>(playerMenuEntryPrefab, playerMenuEntryPrefab.transform.parent, _container);
             playerMenuEntryPrefab.gameObject.SetActive(false);
                 

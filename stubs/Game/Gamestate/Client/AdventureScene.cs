@@ -44,6 +44,9 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
             Container.BindInterfacesTo<SelectionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
+            // The scene's player context menu and report popup, bound where they stand.
+            Container.Bind<SongsOfConquest.Client.Menu.PlatformUserMenu>().FromComponentInHierarchy().AsSingle();
+            Container.Bind<SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup>().FromComponentInHierarchy().AsSingle();
         }
 
         // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.
