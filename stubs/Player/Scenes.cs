@@ -156,6 +156,9 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
                     "SongsOfConquest.Client.SystemPopupInstaller",
                     "SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.NotificationHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
                 },
             },
             ["MainMenuContentScene"] = new SceneDefinition

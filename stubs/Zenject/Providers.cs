@@ -210,6 +210,14 @@ namespace Zenject
             inject = null;
             GameObject instance = Container.InstantiatePrefab(prefab, Container.ParentFor(parent, groupName), context);
             GameObjectContext subContext = instance.GetComponent<GameObjectContext>();
+            Type installer = subContext == null && instance.GetComponent<BlankPlaceholder>() != null ? EntryInstaller() : null;
+            if (installer != null)
+            {
+                // A blank placeholder prefab carries a context with the installer named after the class that gives the type.
+                subContext = instance.AddComponent<GameObjectContext>();
+                subContext.Installers = new[] { (MonoInstaller)instance.AddComponent(installer) };
+                Container.Inject(subContext);
+            }
             if (subContext == null || subContext.Container == null)
             {
                 throw new ZenjectException("Expected the prefab '" + prefab.name + "' to have a GameObjectContext on its root for FromSubContainerResolve().ByNewContextPrefab, while resolving "
@@ -218,6 +226,19 @@ namespace Zenject
             InjectContext subRequest = new InjectContext(subContext.Container, resolvedType, null, false, context.ObjectType, context.ObjectInstance,
                 context.MemberName, context, true);
             return subContext.Container.ResolveContext(subRequest, out _);
+        }
+
+        private Type EntryInstaller()
+        {
+            foreach (Type type in resolvedType.Assembly.GetTypes())
+            {
+                Type installer = !type.IsAbstract && resolvedType.IsAssignableFrom(type) ? type.Assembly.GetType(type.FullName + "Installer") : null;
+                if (installer != null && typeof(MonoInstaller).IsAssignableFrom(installer))
+                {
+                    return installer;
+                }
+            }
+            return null;
         }
     }
 

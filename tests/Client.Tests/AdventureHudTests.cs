@@ -84,5 +84,38 @@ namespace Client.Tests
             Assert.Contains("_nameText \"Team 1\"", dump);
             Assert.Contains("_nameText \"Team 2\"", dump);
         }
+    
+
+        [Fact]
+        public void CommanderNotificationShowsInTheNotificationHud()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            int commanderId = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0].Id;
+            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().ShowCommanderNotification("Common/OutOfMovesNotification", commanderId);
+            host.Frames(2);
+            Assert.Contains("\"Common/OutOfMovesNotification\"", host.Dump());
+        }
+
+        [Fact]
+        public void ObjectivesHudListsTheLocalTeamsObjectives()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            string dump = host.Dump();
+            Assert.Contains("Objectives/Team0/Win", dump);
+            Assert.DoesNotContain("Objectives/Team1/Win", dump);
+        }
+
+        [Fact]
+        public void TownListListsTheLocalTowns()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var towns = Resolve<TownListUI>().Entries;
+            Assert.Single(towns);
+            Assert.Equal(new Vector2Int(3, 3), towns[0].Town.Position);
+            Assert.NotNull(host.Find("_entryParent/_entryPrefab(Clone)"));
+        }
     }
 }

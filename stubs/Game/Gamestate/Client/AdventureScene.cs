@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops and artifacts) and the selection and HUD signals.
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals.
 using Fennelia.Cartography;
 using Fennelia.Networking;
 using SongsOfConquest.Common;
@@ -34,6 +34,17 @@ namespace SongsOfConquest.Client.Gamestate
             if (!Container.HasBinding<NetworkLocation>())
             {
                 Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
+            }
+            // Each team's objective, kept where the client reads its objective providers.
+            DiContainer client = Container.Resolve<IGame>().client.Context.Container;
+            if (!client.HasBinding<SongsOfConquest.Common.Objectives.IObjectiveProvider>())
+            {
+                var objectives = new SongsOfConquest.Common.Objectives.ObjectiveProvider();
+                for (int teamId = 0; teamId < 2; teamId++)
+                {
+                    objectives.Add(teamId, new SongsOfConquest.Common.Objectives.Objective { identifier = "Win" + teamId, name = "Objectives/Team" + teamId + "/Win", maxValue = 1 });
+                }
+                client.Bind<SongsOfConquest.Common.Objectives.IObjectiveProvider>().FromInstance(objectives);
             }
             var facade = new InMemoryAdventureFacade(null, Container.Resolve<IFactionLookup>(), Container.Resolve<IWielderLookup>(),
                 new ArtifactFacade(Container.Resolve<IArtifactLookup>()));
