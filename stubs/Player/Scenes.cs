@@ -159,6 +159,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.UI.NotificationHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
                 },
             },
             ["MainMenuContentScene"] = new SceneDefinition

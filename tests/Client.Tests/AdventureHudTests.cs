@@ -117,5 +117,18 @@ namespace Client.Tests
             Assert.Equal(new Vector2Int(3, 3), towns[0].Town.Position);
             Assert.NotNull(host.Find("_entryParent/_entryPrefab(Clone)"));
         }
+    
+
+        [Fact]
+        public void PauseButtonOpensThePauseMenu()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var menuSystem = Resolve<SongsOfConquest.Client.Menu.IMenuSystem>();
+            Assert.False(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
+
+            Assert.True(host.Click("OptionsButtonInstaller/_button"));
+            Assert.True(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
+        }
     }
 }
