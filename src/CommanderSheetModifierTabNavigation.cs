@@ -129,6 +129,12 @@ public class CommanderSheetModifierTabNavigation : MonoBehaviour
         }
     }
 
+    public void CycleActiveTab(int direction)
+    {
+        _currentTabState = (TabState)(((int)_currentTabState + direction % 3 + 3) % 3);
+        UpdateTabNavigation();
+    }
+
     void HandleActiveTabIndicator(float xpos)
     {
         _activeTabIndicator.DOKill();

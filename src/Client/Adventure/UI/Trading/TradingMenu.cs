@@ -163,7 +163,7 @@ public class TradingMenu : ITradingMenu, IDisposable
         _settings.rightTroopHud.SetOwner(_rightCommanderId, TroopParentType.Commander, true);
         UpdateStats(_rightCommanderId);
 
-        _settings.background.AnimateEntry(onlyVignette: true);
+        _settings.background.AnimateEntry();
 
         // Each button's state is checked for its own direction, left to right or right to left,
         // because one side may be able to move troops when the other cannot. HandleTroopsUpdated
