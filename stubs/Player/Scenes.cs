@@ -134,7 +134,7 @@ namespace EnginePlayer
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands" },
                 Installers = new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -156,6 +156,11 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
                     "SongsOfConquest.Client.SystemPopupInstaller",
                     "SongsOfConquest.Client.Adventure.Debugging.SceneDebuggerWindowManagerInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.NotificationHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
+                    "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
                 },
             },
             ["OnlineGameListScene"] = new SceneDefinition

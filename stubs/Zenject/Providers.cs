@@ -218,17 +218,13 @@ namespace Zenject
             inject = null;
             GameObject instance = Container.InstantiatePrefab(prefab, Container.ParentFor(parent, groupName), context);
             GameObjectContext subContext = instance.GetComponent<GameObjectContext>();
-            if (subContext == null && instance.blankPlaceholder)
+            Type installer = subContext == null && instance.blankPlaceholder ? EntryInstaller() : null;
+            if (installer != null)
             {
-                // A blank placeholder context prefab carries a GameObjectContext with the installer named after the type (IThing: ThingInstaller).
-                string installerName = (resolvedType.IsInterface && resolvedType.Name.StartsWith("I") ? resolvedType.Name.Substring(1) : resolvedType.Name) + "Installer";
-                Type installerType = typeof(MonoInstaller).Assembly.GetTypes().FirstOrDefault(type => type.Name == installerName && typeof(MonoInstaller).IsAssignableFrom(type) && !type.IsAbstract);
-                if (installerType != null)
-                {
-                    instance.AddComponent(installerType);
-                    subContext = instance.AddComponent<GameObjectContext>();
-                    Container.Inject(subContext);
-                }
+                // A blank placeholder prefab carries a context with the installer named after the class that gives the type.
+                subContext = instance.AddComponent<GameObjectContext>();
+                subContext.Installers = new[] { (MonoInstaller)instance.AddComponent(installer) };
+                Container.Inject(subContext);
             }
             if (subContext == null || subContext.Container == null)
             {
@@ -238,6 +234,19 @@ namespace Zenject
             InjectContext subRequest = new InjectContext(subContext.Container, resolvedType, null, false, context.ObjectType, context.ObjectInstance,
                 context.MemberName, context, true);
             return subContext.Container.ResolveContext(subRequest, out _);
+        }
+
+        private Type EntryInstaller()
+        {
+            foreach (Type type in resolvedType.Assembly.GetTypes())
+            {
+                Type installer = !type.IsAbstract && resolvedType.IsAssignableFrom(type) ? type.Assembly.GetType(type.FullName + "Installer") : null;
+                if (installer != null && typeof(MonoInstaller).IsAssignableFrom(installer))
+                {
+                    return installer;
+                }
+            }
+            return null;
         }
     }
 

@@ -68,5 +68,67 @@ namespace Client.Tests
             Assert.Null(host.Find("WielderButton_Commander01"));
             Assert.NotNull(host.Find("WielderButton_Commander00"));
         }
+    
+
+        [Fact]
+        public void KingdomHudPlayerButtonOpensThePlayerMenuWithBothTeams()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.Null(host.Find("adventurePlayerMenu"));
+
+            host.Click("KingdomInformationHUDInstaller/PlayerButton/_button");
+            host.Frames(30);
+            Assert.NotNull(host.Find("adventurePlayerMenu"));
+            string dump = host.Dump();
+            Assert.Contains("_nameText \"Team 1\"", dump);
+            Assert.Contains("_nameText \"Team 2\"", dump);
+        }
+    
+
+        [Fact]
+        public void CommanderNotificationShowsInTheNotificationHud()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            int commanderId = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0].Id;
+            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().ShowCommanderNotification("Common/OutOfMovesNotification", commanderId);
+            host.Frames(2);
+            Assert.Contains("\"Common/OutOfMovesNotification\"", host.Dump());
+        }
+
+        [Fact]
+        public void ObjectivesHudListsTheLocalTeamsObjectives()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            string dump = host.Dump();
+            Assert.Contains("Objectives/Team0/Win", dump);
+            Assert.DoesNotContain("Objectives/Team1/Win", dump);
+        }
+
+        [Fact]
+        public void TownListListsTheLocalTowns()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var towns = Resolve<TownListUI>().Entries;
+            Assert.Single(towns);
+            Assert.Equal(new Vector2Int(3, 3), towns[0].Town.Position);
+            Assert.NotNull(host.Find("_entryParent/_entryPrefab(Clone)"));
+        }
+    
+
+        [Fact]
+        public void PauseButtonOpensThePauseMenu()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var menuSystem = Resolve<SongsOfConquest.Client.Menu.IMenuSystem>();
+            Assert.False(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
+
+            Assert.True(host.Click("OptionsButtonInstaller/_button"));
+            Assert.True(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
+        }
     }
 }

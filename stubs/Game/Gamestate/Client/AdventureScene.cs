@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops and artifacts) and the selection and HUD signals.
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals.
 using Fennelia.Cartography;
 using Fennelia.Networking;
 using SongsOfConquest.Common;
@@ -35,6 +35,17 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
             }
+            // Each team's objective, kept where the client reads its objective providers.
+            DiContainer client = Container.Resolve<IGame>().client.Context.Container;
+            if (!client.HasBinding<SongsOfConquest.Common.Objectives.IObjectiveProvider>())
+            {
+                var objectives = new SongsOfConquest.Common.Objectives.ObjectiveProvider();
+                for (int teamId = 0; teamId < 2; teamId++)
+                {
+                    objectives.Add(teamId, new SongsOfConquest.Common.Objectives.Objective { identifier = "Win" + teamId, name = "Objectives/Team" + teamId + "/Win", maxValue = 1 });
+                }
+                client.Bind<SongsOfConquest.Common.Objectives.IObjectiveProvider>().FromInstance(objectives);
+            }
             var facade = new InMemoryAdventureFacade(null, Container.Resolve<IFactionLookup>(), Container.Resolve<IWielderLookup>(),
                 new ArtifactFacade(Container.Resolve<IArtifactLookup>()));
             SetUp(facade);
@@ -62,6 +73,9 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();
+            // The scene's player context menu and report popup, bound where they stand.
+            Container.Bind<SongsOfConquest.Client.Menu.PlatformUserMenu>().FromComponentInHierarchy().AsSingle();
+            Container.Bind<SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup>().FromComponentInHierarchy().AsSingle();
         }
 
         // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.
