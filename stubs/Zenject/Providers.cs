@@ -217,7 +217,8 @@ namespace Zenject
         {
             inject = null;
             GameObject instance = Container.InstantiatePrefab(prefab, Container.ParentFor(parent, groupName), context);
-            GameObjectContext subContext = instance.GetComponent<GameObjectContext>();
+            // A blank placeholder would carry any component asked of it, so its context is made below.
+            GameObjectContext subContext = instance.blankPlaceholder ? null : instance.GetComponent<GameObjectContext>();
             Type installer = subContext == null && instance.blankPlaceholder ? EntryInstaller() : null;
             if (installer != null)
             {
