@@ -177,8 +177,25 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD" },
-                Installers = new[] { "EnginePlayer.BattleStandInInstaller" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD" },
+                Installers = new[]
+                {
+                    "EnginePlayer.BattleStandInInstaller",
+                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+                    "SongsOfConquest.Client.Menu.TutorialInstaller",
+                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
+                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
+                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+                    "SongsOfConquest.Client.SystemPopupInstaller",
+                    "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
+                },
             },
         };
     }

@@ -97,8 +97,6 @@ namespace EnginePlayer
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
-            // The HUD signals BattleViewInstaller binds, while its controller chain waits for the battle view managers.
-            Container.BindInterfacesAndSelfTo<BattleHudSignals>().AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
         }
     }

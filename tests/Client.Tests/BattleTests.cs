@@ -10,6 +10,16 @@ namespace Client.Tests
     public class BattleTests
     {
         [Fact]
+        public void SceneLoadsWithTheViewInstallerAndCreatesTheHumanController()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            Assert.NotNull(host.Find("BattleViewInstaller"));
+            Assert.NotNull(container.Resolve<SongsOfConquest.Client.Battle.Controller.HumanBattleController>());
+        }
+
+        [Fact]
         public void EndTurnButtonFollowsTheBattleAndEndsTheLocalTurn()
         {
             Host host = new Host("Battle");
