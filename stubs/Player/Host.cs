@@ -18,6 +18,7 @@ namespace EnginePlayer
         public Host(string firstScene = Scenes.First)
         {
             EngineLoop.Reset();
+            Input.mousePosition = Vector3.zero;
             SceneManager.SceneSetup = SetUpScene;
             GameObject eventSystem = new GameObject("EventSystem");
             UnityEngine.Object.DontDestroyOnLoad(eventSystem);

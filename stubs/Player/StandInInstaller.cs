@@ -87,8 +87,11 @@ namespace EnginePlayer
             battle.SetTeams(attacker, defender);
             battle.SetTeamClient(0, 0, true);
             battle.SetTeamClient(1, -1, false);
-            battle.AddTroop(0, new TroopReference(), new Vector2Int(1, 1), 10);
-            battle.AddTroop(1, new TroopReference(), new Vector2Int(8, 1), 10);
+            foreach (var troop in new[] { battle.AddTroop(0, new TroopReference(), new Vector2Int(1, 1), 10), battle.AddTroop(1, new TroopReference(), new Vector2Int(8, 1), 10) })
+            {
+                troop.Stats.Movement = new BattleStat(4);
+                troop.Stats.Damage = new BattleStat(1);
+            }
             var client = new InMemoryClientBattle(battle)
             {
                 Attacker = new CommanderState(0, new CommanderReference()) { TeamId = 0 },

@@ -20,6 +20,39 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void SecondaryClickMovesTheCurrentTroopAndNextTurnAttacksTheEnemyInReach()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            var battle = container.Resolve<InMemoryClientBattle>();
+            var converter = container.Resolve<Fennelia.Cartography.ICartographyConverter>();
+            var screen = container.Resolve<SongsOfConquest.Client.InputManagement.IInputManager>().Screen;
+            UnityEngine.Camera camera = UnityEngine.Camera.main;
+            camera.transform.position = new UnityEngine.Vector3(5f, 20f, -5f);
+            camera.transform.rotation = UnityEngine.Quaternion.Euler(60f, 0f, 0f);
+            void RightClick(int x, int y)
+            {
+                UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(converter.PointToWorld(new Unity.Mathematics.int2(x, y)));
+                screen.Secondary.OnClick();
+                host.Frames(3);
+            }
+            battle.Commands.Ready();
+            host.Frames(3);
+            var troop = battle.Troops.Current;
+
+            RightClick(4, 1);
+            Assert.Equal(new UnityEngine.Vector2Int(4, 1), troop.Position);
+
+            battle.Battle.EndTurn();
+            battle.Battle.EndTurn();
+            host.Frames(2);
+            battle.Battle.Move(battle.Troops.Get(1).Id, new UnityEngine.Vector2Int(5, 1));
+            RightClick(5, 1);
+            Assert.Equal(0, battle.Troops.Get(1).Stats.Size);
+        }
+
+        [Fact]
         public void EndTurnButtonFollowsTheBattleAndEndsTheLocalTurn()
         {
             Host host = new Host("Battle");

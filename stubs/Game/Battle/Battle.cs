@@ -552,6 +552,10 @@ namespace SongsOfConquest.Common.Battle
         private void RaiseNewTurn()
         {
             var troop = _troops.Count == 0 ? null : _troops[_currentIndex];
+            if (troop != null)
+            {
+                troop.MovesLeft = troop.Stats.Movement.GetValue();
+            }
             OnNewTurn?.Invoke(new OnNewTurnPayload { NewTroopId = troop?.Id ?? -1, NewTeamId = troop?.TeamId ?? -1, Round = Round });
         }
 

@@ -1,15 +1,77 @@
+using System.Linq;
+using Fennelia.Pathfinding;
 using SongsOfConquest.Client.InputManagement;
+using SongsOfConquest.Common.Battle;
 using UnityEngine;
+using MovementReason = SongsOfConquest.Client.Battle.Controller.HumanBattleController.MovementReason;
+using State = SongsOfConquest.Client.Battle.Controller.HumanBattleController.State;
 
 namespace SongsOfConquest.Client.Battle.Controller
 {
     // Mouse and keyboard input for the human battle controller: the hovered tile follows the
-    // pointer while the module is active.
+    // pointer while the module is active; a secondary click moves the current troop or attacks.
     public class MouseKeyboardHumanBattleControllerModule : HumanBattleController.AbstractInputModule
     {
         public override void SetActive(bool active)
         {
             _isActive = active;
+        }
+
+        public override void Initialize()
+        {
+            _inputManager.Screen.Secondary.OnClick += HandleSecondaryClick;
+        }
+
+        public override void Dispose()
+        {
+            _inputManager.Screen.Secondary.OnClick -= HandleSecondaryClick;
+        }
+
+        // An enemy in reach is attacked, an enemy further away is walked up to and then attacked,
+        // and a free tile within the troop's moves is walked to.
+        private void HandleSecondaryClick()
+        {
+            if (!_isActive || Controller == null || !_battleFacade.IsBattleActive || !_battleFacade.Teams.IsCurrentLocal
+                || Controller.StateMachine.CurrentStateType is State.SpellBookOpen or State.MenuSystemOpen or State.CastingSpell or State.TroopMoveToPoint or State.TroopAttack)
+            {
+                return;
+            }
+
+            IBattleTroopState current = _battleFacade.Troops.Current;
+            Vector2Int tile = _controllerUtility.GetTileAtMousePos();
+            IBattleTroopState target = _controllerUtility.GetTroopAtTile(tile);
+            Controller.PositionToAttack = tile;
+            State next = State.TroopMoveToPoint;
+            if (target != null && target.TeamId != current.TeamId)
+            {
+                Controller.MovementReason = MovementReason.Attack;
+                PathNode[] path = _battleFacade.Level.GetPathToFirstMeleeAttackPosition(current, tile).ToArray();
+                if (_battleFacade.Level.AllAttackableEnemiesFromCurrentPosition(current).Contains(target))
+                {
+                    next = State.TroopAttack;
+                }
+                else if (path.Length - 1 <= current.MovesLeft)
+                {
+                    Controller.MovementDestination = path[path.Length - 1].point.ToVector2Int();
+                }
+                else
+                {
+                    return;
+                }
+            }
+            else if (target == null && _battleFacade.Level.IsWalkable(current.TeamId, tile)
+                && Mathf.Max(Mathf.Abs(tile.x - current.Position.x), Mathf.Abs(tile.y - current.Position.y)) <= current.MovesLeft)
+            {
+                Controller.MovementReason = MovementReason.Explore;
+                Controller.MovementDestination = tile;
+            }
+            else
+            {
+                return;
+            }
+
+            _soundManager.PostEvent(Controller.MovementReason == MovementReason.Attack ? "Battle_ClickAttack" : "Common_SelectTile");
+            Controller.StateMachine.ChangeState(next);
         }
 
         public override void OnTick()

@@ -1,4 +1,4 @@
-// Stand-in for the engine's legacy Input: there is no keyboard or mouse, so nothing is ever pressed and the pointer rests at the origin.
+// Stand-in for the engine's legacy Input: there is no keyboard or mouse, so nothing is ever pressed; the pointer rests where the player puts it (the origin at start).
 namespace UnityEngine
 {
     public enum KeyCode
@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; set; }
 
         public static bool GetKeyDown(KeyCode key)
         {
