@@ -195,6 +195,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
                     "SongsOfConquest.Client.SystemPopupInstaller",
                     "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
+                    "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
                 },
             },
         };

@@ -92,10 +92,20 @@ namespace EnginePlayer
                 troop.Stats.Movement = new BattleStat(4);
                 troop.Stats.Damage = new BattleStat(1);
             }
+            var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();
+            foreach (var cost in new[] { 5, 10 })
+            {
+                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost);
+                spell.Cost.Add(new EssenceCost(EssenceType.Arcana, cost));
+                spells.Add(spell);
+            }
+            var wielders = (WielderLookup)Container.Resolve<IWielderLookup>();
+            wielders.Add(new CommanderDefinition("BattleAttacker", 0, "BattleAttacker"));
+            wielders.Add(new CommanderDefinition("BattleDefender", 1, "BattleDefender"));
             var client = new InMemoryClientBattle(battle)
             {
-                Attacker = new CommanderState(0, new CommanderReference()) { TeamId = 0 },
-                Defender = new CommanderState(1, new CommanderReference()) { TeamId = 1 },
+                Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0 },
+                Defender = new CommanderState(1, new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
             };
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();

@@ -53,6 +53,21 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void SpellsHUDCountsTheSpellsTheAttackerCanAfford()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
+            var amount = System.Linq.Enumerable.First(host.Find("BattleHUDInstaller").GetComponentsInChildren<UITextMesh>(true), t => t.name == "SpellAmount");
+            Assert.Equal("0", amount.Text);
+
+            battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 7);
+            Assert.Equal("1", amount.Text);
+            battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 3);
+            Assert.Equal("2", amount.Text);
+        }
+
+        [Fact]
         public void EndTurnButtonFollowsTheBattleAndEndsTheLocalTurn()
         {
             Host host = new Host("Battle");

@@ -897,6 +897,18 @@ namespace SongsOfConquest.Client.Battle
             _battle.Attack(troopId, defender.Id, damage, AttackTrigger.Normal, attacker.GetIsRanged() ? DamageType.Ranged : DamageType.Melee);
         }
 
+        // Puts essence in a commander's wallet and tells the client the wallet changed.
+        public void AddEssence(int commanderId, EssenceType type, int amount)
+        {
+            var commander = Get(commanderId);
+            if (commander == null)
+            {
+                return;
+            }
+            commander.EssenceWallet.Add(type, amount);
+            OnEssenceWalletChanged?.Invoke(new OnEssenceWalletChangedPayload { CommanderId = commanderId });
+        }
+
         public void TurnOnAiAutoBattler(int teamId)
         {
             var team = _battle.GetTeam(teamId);

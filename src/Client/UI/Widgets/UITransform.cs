@@ -23,7 +23,7 @@ namespace SongsOfConquest.Client.UI
         public Action OnDraggedOutside { get; set; }
         public Action OnRightDraggedOutside { get; set; }
 
-        public TooltipDescription Tooltip { get; set; }
+        public TooltipDescription Tooltip { get; set; } = new TooltipDescription(string.Empty);
         public IDetails Details { get; private set; }
         public IntegratedTooltip? IntegrateTooltip { get; set; }
 
