@@ -111,6 +111,22 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
+            Container.BindInstance(client.GameMode).AsSingle();
+            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
+            if (!Container.HasBinding<IGame>())
+            {
+                IGame game = null;
+                Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => game = response.value);
+                Container.Bind<IGame>().FromInstance(game).AsSingle();
+            }
+            if (!Container.HasBinding<NetworkLocation>())
+            {
+                Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
+            }
+            if (!Container.HasBinding<ITime>())
+            {
+                Container.BindInterfacesTo<UnityTime>().AsSingle();
+            }
         }
     }
 }

@@ -67,6 +67,22 @@ namespace Client.Tests
             Assert.Equal("2", amount.Text);
         }
 
+        [Theory]
+        [InlineData(1, "_victoryContainer", "_defeatContainer")]
+        [InlineData(0, "_defeatContainer", "_victoryContainer")]
+        public void ResultScreenShowsVictoryOrDefeatOfTheLocalSide(int beatenTroopId, string shown, string hidden)
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
+            battle.Commands.Ready();
+            host.Frames(2);
+            battle.Battle.Attack(1 - beatenTroopId, beatenTroopId, 1000, SongsOfConquest.Common.Battle.AttackTrigger.Normal, SongsOfConquest.Common.Battle.DamageType.Melee);
+            host.Frames(130);
+            Assert.NotNull(host.Find("BattleResultMenu/" + shown));
+            Assert.Null(host.Find("BattleResultMenu/" + hidden));
+        }
+
         [Fact]
         public void EndTurnButtonFollowsTheBattleAndEndsTheLocalTurn()
         {

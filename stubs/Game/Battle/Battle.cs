@@ -24,8 +24,8 @@ namespace SongsOfConquest.Common.Battle
         Victory,
         Defeat,
         Draw,
-        Win,
-        Loss
+        Win = Victory,
+        Loss = Defeat
     }
 
     public enum BattleType
