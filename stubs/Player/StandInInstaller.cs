@@ -91,19 +91,46 @@ namespace EnginePlayer
             battle.SetTeams(attacker, defender);
             battle.SetTeamClient(0, 0, true);
             battle.SetTeamClient(1, -1, false);
-            battle.AddTroop(0, new TroopReference(), new Vector2Int(1, 1), 10);
-            battle.AddTroop(1, new TroopReference(), new Vector2Int(8, 1), 10);
+            foreach (var troop in new[] { battle.AddTroop(0, new TroopReference(), new Vector2Int(1, 1), 10), battle.AddTroop(1, new TroopReference(), new Vector2Int(8, 1), 10) })
+            {
+                troop.Stats.Movement = new BattleStat(4);
+                troop.Stats.Damage = new BattleStat(1);
+            }
+            var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();
+            foreach (var cost in new[] { 5, 10 })
+            {
+                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost);
+                spell.Cost.Add(new EssenceCost(EssenceType.Arcana, cost));
+                spells.Add(spell);
+            }
+            var wielders = (WielderLookup)Container.Resolve<IWielderLookup>();
+            wielders.Add(new CommanderDefinition("BattleAttacker", 0, "BattleAttacker"));
+            wielders.Add(new CommanderDefinition("BattleDefender", 1, "BattleDefender"));
             var client = new InMemoryClientBattle(battle)
             {
-                Attacker = new CommanderState(0, new CommanderReference()) { TeamId = 0 },
-                Defender = new CommanderState(1, new CommanderReference()) { TeamId = 1 },
+                Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0 },
+                Defender = new CommanderState(1, new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
             };
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
-            // The HUD signals BattleViewInstaller binds, while its controller chain waits for the battle view managers.
-            Container.BindInterfacesAndSelfTo<BattleHudSignals>().AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
+            Container.BindInstance(client.GameMode).AsSingle();
+            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
+            if (!Container.HasBinding<IGame>())
+            {
+                IGame game = null;
+                Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => game = response.value);
+                Container.Bind<IGame>().FromInstance(game).AsSingle();
+            }
+            if (!Container.HasBinding<NetworkLocation>())
+            {
+                Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
+            }
+            if (!Container.HasBinding<ITime>())
+            {
+                Container.BindInterfacesTo<UnityTime>().AsSingle();
+            }
         }
     }
 }

@@ -10,6 +10,80 @@ namespace Client.Tests
     public class BattleTests
     {
         [Fact]
+        public void SceneLoadsWithTheViewInstallerAndCreatesTheHumanController()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            Assert.NotNull(host.Find("BattleViewInstaller"));
+            Assert.NotNull(container.Resolve<SongsOfConquest.Client.Battle.Controller.HumanBattleController>());
+        }
+
+        [Fact]
+        public void SecondaryClickMovesTheCurrentTroopAndNextTurnAttacksTheEnemyInReach()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            var battle = container.Resolve<InMemoryClientBattle>();
+            var converter = container.Resolve<Fennelia.Cartography.ICartographyConverter>();
+            var screen = container.Resolve<SongsOfConquest.Client.InputManagement.IInputManager>().Screen;
+            UnityEngine.Camera camera = UnityEngine.Camera.main;
+            camera.transform.position = new UnityEngine.Vector3(5f, 20f, -5f);
+            camera.transform.rotation = UnityEngine.Quaternion.Euler(60f, 0f, 0f);
+            void RightClick(int x, int y)
+            {
+                UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(converter.PointToWorld(new Unity.Mathematics.int2(x, y)));
+                screen.Secondary.OnClick();
+                host.Frames(3);
+            }
+            battle.Commands.Ready();
+            host.Frames(3);
+            var troop = battle.Troops.Current;
+
+            RightClick(4, 1);
+            Assert.Equal(new UnityEngine.Vector2Int(4, 1), troop.Position);
+
+            battle.Battle.EndTurn();
+            battle.Battle.EndTurn();
+            host.Frames(2);
+            battle.Battle.Move(battle.Troops.Get(1).Id, new UnityEngine.Vector2Int(5, 1));
+            RightClick(5, 1);
+            Assert.Equal(0, battle.Troops.Get(1).Stats.Size);
+        }
+
+        [Fact]
+        public void SpellsHUDCountsTheSpellsTheAttackerCanAfford()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
+            var amount = System.Linq.Enumerable.First(host.Find("BattleHUDInstaller").GetComponentsInChildren<UITextMesh>(true), t => t.name == "SpellAmount");
+            Assert.Equal("0", amount.Text);
+
+            battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 7);
+            Assert.Equal("1", amount.Text);
+            battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 3);
+            Assert.Equal("2", amount.Text);
+        }
+
+        [Theory]
+        [InlineData(1, "_victoryContainer", "_defeatContainer")]
+        [InlineData(0, "_defeatContainer", "_victoryContainer")]
+        public void ResultScreenShowsVictoryOrDefeatOfTheLocalSide(int beatenTroopId, string shown, string hidden)
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
+            battle.Commands.Ready();
+            host.Frames(2);
+            battle.Battle.Attack(1 - beatenTroopId, beatenTroopId, 1000, SongsOfConquest.Common.Battle.AttackTrigger.Normal, SongsOfConquest.Common.Battle.DamageType.Melee);
+            host.Frames(130);
+            Assert.NotNull(host.Find("BattleResultMenu/" + shown));
+            Assert.Null(host.Find("BattleResultMenu/" + hidden));
+        }
+
+        [Fact]
         public void EndTurnButtonFollowsTheBattleAndEndsTheLocalTurn()
         {
             Host host = new Host("Battle");

@@ -24,8 +24,8 @@ namespace SongsOfConquest.Common.Battle
         Victory,
         Defeat,
         Draw,
-        Win,
-        Loss
+        Win = Victory,
+        Loss = Defeat
     }
 
     public enum BattleType
@@ -552,6 +552,10 @@ namespace SongsOfConquest.Common.Battle
         private void RaiseNewTurn()
         {
             var troop = _troops.Count == 0 ? null : _troops[_currentIndex];
+            if (troop != null)
+            {
+                troop.MovesLeft = troop.Stats.Movement.GetValue();
+            }
             OnNewTurn?.Invoke(new OnNewTurnPayload { NewTroopId = troop?.Id ?? -1, NewTeamId = troop?.TeamId ?? -1, Round = Round });
         }
 
@@ -891,6 +895,18 @@ namespace SongsOfConquest.Client.Battle
             OnAttack?.Invoke(new OnAttackPayload { AttackerId = troopId, TargetId = defender.Id });
             var damage = attacker.Stats.Damage.GetValue() * attacker.Stats.Size;
             _battle.Attack(troopId, defender.Id, damage, AttackTrigger.Normal, attacker.GetIsRanged() ? DamageType.Ranged : DamageType.Melee);
+        }
+
+        // Puts essence in a commander's wallet and tells the client the wallet changed.
+        public void AddEssence(int commanderId, EssenceType type, int amount)
+        {
+            var commander = Get(commanderId);
+            if (commander == null)
+            {
+                return;
+            }
+            commander.EssenceWallet.Add(type, amount);
+            OnEssenceWalletChanged?.Invoke(new OnEssenceWalletChangedPayload { CommanderId = commanderId });
         }
 
         public void TurnOnAiAutoBattler(int teamId)
