@@ -1,5 +1,6 @@
 // Stand-in for the game's scene files: which installers and root components each scene's SceneContext holds.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace EnginePlayer
 {
@@ -17,28 +18,37 @@ namespace EnginePlayer
     {
         public const string First = "MainMenu";
 
+        // The menu system and its popups, as the main menu scene holds them; every scene with menus holds the same set.
+        private static readonly string[] MenuSystem =
+        {
+            "SongsOfConquest.Client.Menu.MenuSystemInstaller",
+            "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
+            "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
+            "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
+            "SongsOfConquest.Client.Menu.TutorialInstaller",
+            "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
+            "SongsOfConquest.Client.Menu.CodexMenuInstaller",
+            "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
+            "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
+            "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
+            "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
+            "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
+            "SongsOfConquest.Client.SystemPopupInstaller",
+        };
+
+        private static readonly string[] MenuSystemWithoutTutorial = MenuSystem.Where(x => !x.EndsWith(".TutorialInstaller")).ToArray();
+
+        private static string[] With(params string[][] parts) => parts.SelectMany(x => x).ToArray();
+
         public static readonly Dictionary<string, SceneDefinition> Table = new Dictionary<string, SceneDefinition>
         {
             ["MainMenu"] = new SceneDefinition
             {
                 Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Debugging.GlobalDebugConsoleCommands" },
-                Installers = new[]
+                Installers = With(MenuSystem, new[]
                 {
-                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
-                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
-                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
-                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
-                    "SongsOfConquest.Client.Menu.TutorialInstaller",
-                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
-                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
-                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
-                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
-                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
-                    "SongsOfConquest.Client.SystemPopupInstaller",
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
-                },
+                }),
             },
             ["BattleOnlyQuickPlayScene"] = new SceneDefinition
             {
@@ -48,22 +58,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
                     "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
                 },
-                Installers = new[]
-                {
-                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
-                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
-                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
-                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
-                    "SongsOfConquest.Client.Menu.TutorialInstaller",
-                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
-                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
-                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
-                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
-                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
-                    "SongsOfConquest.Client.SystemPopupInstaller",
-                },
+                Installers = MenuSystem,
             },
             ["LoadingScreen"] = new SceneDefinition
             {
@@ -115,27 +110,12 @@ namespace EnginePlayer
             ["CodexMenuPlayground"] = new SceneDefinition
             {
                 Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },
-                Installers = new[]
-                {
-                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
-                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
-                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
-                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
-                    "SongsOfConquest.Client.Menu.TutorialInstaller",
-                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
-                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
-                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
-                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
-                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
-                    "SongsOfConquest.Client.SystemPopupInstaller",
-                },
+                Installers = MenuSystem,
             },
             ["Adventure"] = new SceneDefinition
             {
                 Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands" },
-                Installers = new[]
+                Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
                     "SongsOfConquest.Client.Menu.TutorialInstaller",
@@ -143,25 +123,15 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.UI.AdventureHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.CommanderHUDInstaller",
                     "SongsOfConquest.Client.Adventure.Minimap.MinimapHUDInstaller",
-                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
-                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
-                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
-                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
-                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
-                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
-                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
-                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
-                    "SongsOfConquest.Client.SystemPopupInstaller",
+                }, MenuSystemWithoutTutorial, new[]
+                {
                     "SongsOfConquest.Client.Adventure.Debugging.SceneDebuggerWindowManagerInstaller",
                     "SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.NotificationHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
                     "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
-                },
+                }),
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {
@@ -176,44 +146,18 @@ namespace EnginePlayer
             ["CampaignSelectScene"] = new SceneDefinition
             {
                 Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
-                Installers = new[]
+                Installers = With(MenuSystem, new[]
                 {
-                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
-                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
-                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
-                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
-                    "SongsOfConquest.Client.Menu.TutorialInstaller",
-                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
-                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
-                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
-                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
-                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
-                    "SongsOfConquest.Client.SystemPopupInstaller",
                     "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
-                },
+                }),
             },
             ["CampaignMapSelect"] = new SceneDefinition
             {
                 Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
-                Installers = new[]
+                Installers = With(MenuSystem, new[]
                 {
-                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
-                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
-                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
-                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
-                    "SongsOfConquest.Client.Menu.TutorialInstaller",
-                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
-                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
-                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
-                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
-                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
-                    "SongsOfConquest.Client.SystemPopupInstaller",
                     "SongsOfConquest.Client.Menu.CampaignMapSelectedInformationViewInstaller",
-                },
+                }),
             },
             ["Cutscene"] = new SceneDefinition
             {
@@ -227,25 +171,14 @@ namespace EnginePlayer
             ["Battle"] = new SceneDefinition
             {
                 Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu" },
-                Installers = new[]
+                Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",
-                    "SongsOfConquest.Client.Menu.MenuSystemInstaller",
-                    "SongsOfConquest.Client.Menu.PauseMenuUIBlockerInstaller",
-                    "_8_UILayer.ClientView.Menu.Paus.PauseMenuInstaller",
-                    "SongsOfConquest.Client.Menu.SaveLoadGameMenuInstaller",
-                    "SongsOfConquest.Client.Menu.TutorialInstaller",
-                    "SongsOfConquest.Client.Menu.Options.OptionsMenuInstaller",
-                    "SongsOfConquest.Client.Menu.CodexMenuInstaller",
-                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterController",
-                    "SongsOfConquest.Client.Menu.Gamepad.GamepadMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.PopupMenuInstaller",
-                    "SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopupInstaller",
-                    "SongsOfConquest.Client.Menu.BlockingSystemMessageMenuInstaller",
-                    "SongsOfConquest.Client.SystemPopupInstaller",
+                }, MenuSystem, new[]
+                {
                     "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
                     "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
-                },
+                }),
             },
         };
     }
