@@ -127,6 +127,14 @@ namespace EnginePlayer
             {
                 Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
             }
+            // The game's server works on the scene's battle.
+            DiContainer server = Container.Resolve<IGame>().server?.Context.Container;
+            if (server != null && !server.HasBinding<InMemoryBattle>())
+            {
+                server.BindInterfacesAndSelfTo<InMemoryBattle>().FromInstance(battle).AsSingle();
+                server.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
+            }
+            Container.Bind<SongsOfConquest.Common.Battle.Debugging.BattleStateDebugger>().AsSingle();
             if (!Container.HasBinding<ITime>())
             {
                 Container.BindInterfacesTo<UnityTime>().AsSingle();

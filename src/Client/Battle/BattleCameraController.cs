@@ -1,3 +1,4 @@
+using Unity.Mathematics;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.Battle
@@ -5,6 +6,8 @@ namespace SongsOfConquest.Client.Battle
     // The battlefield camera.
     public class BattleCameraController : AbstractCameraController
     {
+        public static float2 FIXED_PANNING;
+
         public BattleCameraController(Settings settings) : base(settings)
         {
         }

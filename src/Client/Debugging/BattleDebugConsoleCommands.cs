@@ -315,7 +315,7 @@ namespace SongsOfConquest.Client.Debugging
         {
             // Resets the view as part of the sync, so camera and UI return to their default
             // framing.
-            _menuSystem.SyncBattleState(resetView: true, game: _game, networkLocation: _networkLocation, gameMode: _gameMode);
+            _menuSystem.SyncBattleState(isForceResync: true, game: _game, networkLocation: _networkLocation, gameMode: _gameMode);
         }
 
         [CommandDescription("Enables automatic camera panning at given speeds")]

@@ -514,12 +514,17 @@ namespace SongsOfConquest.Common.Battle
         // Removes units from the target: damage divided by the unit health, at least one unit per hit.
         public DamageResult Attack(int attackerId, int targetId, int damage, AttackTrigger trigger, DamageType type)
         {
-            var attacker = _troops.First(t => t.Id == attackerId);
+            _troops.First(t => t.Id == attackerId).AttacksMade++;
+            return Damage(attackerId, targetId, damage, trigger, type);
+        }
+
+        // Damage from any source (attackerId -1 when no troop dealt it).
+        public DamageResult Damage(int attackerId, int targetId, int damage, AttackTrigger trigger, DamageType type)
+        {
             var target = _troops.First(t => t.Id == targetId);
             var health = Math.Max(1, target.Stats.MaxHealth.GetValue());
             var kills = Math.Min(target.Stats.Size, Math.Max(1, damage / health));
             target.Stats.Size -= kills;
-            attacker.AttacksMade++;
             var result = new DamageResult { StateId = targetId, Damage = damage, Kills = kills, SizeAfter = target.Stats.Size, AttackTrigger = trigger, Type = type };
             OnDamage?.Invoke(new OnDamagePayload { AttackerId = attackerId, Result = result, TargetIsMapEntity = false });
             CheckForEnd();
@@ -688,6 +693,46 @@ namespace SongsOfConquest.Common.Battle.Facade
     {
         IEnumerable<IBattleTroopState> GetAllWithBacteriaType<TBacteria>(TBacteria bacteriaType);
         string GetName(int troopId, int size);
+    }
+}
+
+namespace SongsOfConquest.Common.Battle.Debugging
+{
+    // Saves the troops' positions and sizes to numbered slots (and a quick slot) and puts them back.
+    public class BattleStateDebugger
+    {
+        private const uint QuickSlot = uint.MaxValue;
+        private readonly InMemoryBattle _battle;
+        private readonly Dictionary<uint, List<(int Id, Vector2Int Position, int Size)>> _slots = new Dictionary<uint, List<(int, Vector2Int, int)>>();
+
+        public BattleStateDebugger(InMemoryBattle battle)
+        {
+            _battle = battle;
+        }
+
+        public void Save(uint slot)
+        {
+            _slots[slot] = _battle.All.Select(t => (t.Id, t.Position, t.Stats.Size)).ToList();
+        }
+
+        public void Load(uint slot)
+        {
+            if (!_slots.TryGetValue(slot, out var troops))
+            {
+                Debug.LogWarning($"No battle state saved in slot {slot}");
+                return;
+            }
+            foreach (var (id, position, size) in troops)
+            {
+                var troop = (BattleTroopState)_battle.Get(id);
+                troop.Position = position;
+                troop.Stats.Size = size;
+            }
+        }
+
+        public void Quicksave() => Save(QuickSlot);
+
+        public void Quickload() => Load(QuickSlot);
     }
 }
 
@@ -978,6 +1023,8 @@ namespace SongsOfConquest.Client.Battle
 
         public IDetails GetDetails(int commanderId) => new PlainTextDetails { Text = GetShortName(commanderId) };
         public string GetShortName(int commanderId) => Get(commanderId)?.Reference?.Name ?? string.Empty;
+
+        public int NextMapEntityId => _mapEntities.Count == 0 ? 1 : _mapEntities.Max(e => e.Id) + 1;
 
         public void AddMapEntity(IMapEntity entity)
         {

@@ -247,6 +247,12 @@ namespace SongsOfConquest
             }
         }
 
+        // Shuffles the list in place with the engine's random numbers.
+        public static void Shuffle<T>(this IList<T> list)
+        {
+            list.Shuffle(new System.Random(UnityEngine.Random.Range(0, int.MaxValue)));
+        }
+
         // Shuffles the list in place with that generator (Fisher-Yates).
         public static void Shuffle<T>(this IList<T> list, System.Random random)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure cheats send: resources, AI mode and commander position change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +17,7 @@ using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Server.Gamestate;
 using Fennelia.Utilities.Criteria;
 using UnityEngine;
+using Zenject;
 
 namespace SongsOfConquest.Common.Economy
 {
@@ -224,18 +225,21 @@ namespace SongsOfConquest.Common.Gamestate
             public string GetDebugInfo() => $"Team {TeamId} AI {Mode}";
         }
 
+        // The adventure realm sets the adventure team's mode, the tactician realm the battle team's.
         public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
         {
-            private readonly IServerAdventureFacade _facade;
+            private readonly DiContainer _container;
 
-            public ResponseBuilder(IServerAdventureFacade facade)
+            public ResponseBuilder(DiContainer container)
             {
-                _facade = facade;
+                _container = container;
             }
 
             protected override void Build(Request request, int clientID)
             {
-                var team = _facade.Teams.Get(request.TeamId);
+                var team = request.TargetRealm == Realm.Tactician
+                    ? _container.TryResolve<SongsOfConquest.Server.Battle.IServerBattleFacade>()?.Teams.Get(request.TeamId)
+                    : _container.TryResolve<IServerAdventureFacade>()?.Teams.Get(request.TeamId);
                 if (team != null)
                 {
                     team.AiMode = request.Mode;
@@ -559,6 +563,170 @@ namespace SongsOfConquest.Common.Gamestate
             commands.Requests.Add(new TeleportCommanderCommand.Request { CommanderId = commander.Id, Source = source, Location = tile });
             result = $"Teleporting to {name}";
             return true;
+        }
+    }
+}
+
+namespace SongsOfConquest.Common.Entities.Battle
+{
+    public enum MapEntityDataId : ushort
+    {
+        ClayBarrier = 1,
+        AcidCloud,
+        ExplosiveBarrel,
+        Palisade
+    }
+}
+
+namespace SongsOfConquest.Common.Battle
+{
+    using SongsOfConquest.Client.Battle;
+    using SongsOfConquest.Common.Entities.Battle;
+
+    // Damage dealt to a troop outside an attack: units fall as in an attack, the battle ends when a side has none left.
+    public class DamageBattleTroopCommand : ICommandContainer
+    {
+        public class Request : IDebuggableCommandRequest
+        {
+            public int TroopId;
+            public int Damage;
+            public DamageType Type;
+            public BattleCommandOrigin Origin;
+            public bool IsCritical;
+
+            public Request(int troopId, int damage, DamageType type, BattleCommandOrigin origin, bool isCritical)
+            {
+                TroopId = troopId;
+                Damage = damage;
+                Type = type;
+                Origin = origin;
+                IsCritical = isCritical;
+            }
+
+            public string GetDebugInfo() => $"Damage troop {TroopId} by {Damage}";
+        }
+
+        public class RequestValidator : AbstractCommandRequestValidator<Request>
+        {
+            private readonly InMemoryBattle _battle;
+
+            public RequestValidator(InMemoryBattle battle)
+            {
+                _battle = battle;
+            }
+
+            protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
+            {
+                return _battle.Get(request.TroopId)?.GetIsAlive() == true && request.Damage > 0 ? Succeed() : Fail(ValidationResult.NOT_ALLOWED);
+            }
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryBattle _battle;
+
+            public ResponseBuilder(InMemoryBattle battle)
+            {
+                _battle = battle;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _battle.Damage(-1, request.TroopId, request.Damage, AttackTrigger.Normal, request.Type);
+            }
+        }
+    }
+
+    public class DamageBattleMapEntityCommand : ICommandContainer
+    {
+        public class Request : RecordedRequest
+        {
+            public int MapEntityId;
+            public int Damage;
+            public BattleCommandOrigin Origin;
+            public DamageType Type;
+            public bool IsCritical;
+
+            public Request(int mapEntityId, int damage, BattleCommandOrigin origin, DamageType type, bool isCritical)
+            {
+                MapEntityId = mapEntityId;
+                Damage = damage;
+                Origin = origin;
+                Type = type;
+                IsCritical = isCritical;
+            }
+        }
+    }
+
+    // Places a battle map entity of that data id on the tile.
+    public class CreateBattleMapEntityCommand : ICommandContainer
+    {
+        public class Request : IDebuggableCommandRequest
+        {
+            public ushort DataId;
+            public Vector2Int Point;
+            public int TeamId;
+            public BattleCommandOrigin Origin;
+
+            public Request(ushort dataId, Vector2Int point, int teamId, BattleCommandOrigin origin)
+            {
+                DataId = dataId;
+                Point = point;
+                TeamId = teamId;
+                Origin = origin;
+            }
+
+            public string GetDebugInfo() => $"Create {(MapEntityDataId)DataId} at {Point}";
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryClientBattle _battle;
+
+            public ResponseBuilder(InMemoryClientBattle battle)
+            {
+                _battle = battle;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                var blueprint = new MapEntityBlueprint(request.DataId, $"MapEntities/{(MapEntityDataId)request.DataId}/Name", MapEntityCategory.Building);
+                _battle.AddMapEntity(new MapEntity(_battle.NextMapEntityId, blueprint, request.Point));
+            }
+        }
+    }
+
+    public class AddEssenceToWalletCommand : ICommandContainer
+    {
+        public class Request : IDebuggableCommandRequest
+        {
+            public int CommanderId;
+            public EssenceType Type;
+            public int Amount;
+
+            public Request(int commanderId, EssenceType type, int amount)
+            {
+                CommanderId = commanderId;
+                Type = type;
+                Amount = amount;
+            }
+
+            public string GetDebugInfo() => $"Add {Amount} {Type} to commander {CommanderId}";
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryClientBattle _battle;
+
+            public ResponseBuilder(InMemoryClientBattle battle)
+            {
+                _battle = battle;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _battle.AddEssence(request.CommanderId, request.Type, request.Amount);
+            }
         }
     }
 }
