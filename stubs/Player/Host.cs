@@ -231,10 +231,12 @@ namespace EnginePlayer
             }
 
             var installers = new List<IInstaller>();
-            foreach (string typeName in definition.Installers)
+            // An installer listed as "Installer+Component" shares its object with those components.
+            foreach (string entry in definition.Installers)
             {
-                Type type = FindType(scene.name, typeName);
-                if (type == null)
+                Type[] parts = entry.Split('+').Select(typeName => FindType(scene.name, typeName)).ToArray();
+                Type type = parts[0];
+                if (parts.Contains(null))
                 {
                     continue;
                 }
@@ -244,7 +246,9 @@ namespace EnginePlayer
                 }
                 else if (typeof(MonoBehaviour).IsAssignableFrom(type))
                 {
-                    installers.Add((IInstaller)NewRoot(type.Name).AddComponent(type));
+                    GameObject root = NewRoot(type.Name);
+                    installers.Add((IInstaller)root.AddComponent(type));
+                    parts.Skip(1).ToList().ForEach(part => root.AddComponent(part));
                 }
                 else
                 {

@@ -65,6 +65,30 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AiDebuggerButtonIsHiddenAndTogglesItsWindow()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(1);
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var window = new GameObject("AdventureAiDebugger");
+            window.transform.SetParent(prefabs.transform);
+            var installer = Object.FindObjectOfType<SceneDebuggerWindowManagerInstaller>();
+            var settings = (SceneDebuggerWindowManager.Settings)typeof(SceneDebuggerWindowManagerInstaller)
+                .GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer);
+            settings.Windows.Add(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AdventureAIDebuggerManager, Prefab = window.AddComponent<GameObjectContext>() });
+            ISceneDebuggerWindowManager manager = Object.FindObjectOfType<SceneContext>().Container.Resolve<ISceneDebuggerWindowManager>();
+            UIButton button = Object.FindObjectOfType<SongsOfConquest.Client.Debugging.AIDebuggerButtonInstaller>(true).GetComponent<UIButton>();
+            Assert.False(button.gameObject.activeSelf);
+
+            button.OnClicked();
+            Assert.True(manager.IsWindowOpen(SceneDebuggerWindowType.AdventureAIDebuggerManager));
+
+            button.OnClicked();
+            Assert.False(manager.IsWindowOpen(SceneDebuggerWindowType.AdventureAIDebuggerManager));
+        }
+
+        [Fact]
         public void AudioTesterPostsTheTypedEvent()
         {
             Host host = new Host("AudioTesterPlayground");
