@@ -71,6 +71,21 @@ namespace SongsOfConquest.Common.Battle
         Battle
     }
 
+    public enum BattlePathType
+    {
+        Normal
+    }
+
+    // Reach of a troop's attack from where it stands: melee to the next tiles, ranged within its range.
+    public static class BattleCalculator
+    {
+        public static bool GetIsWithinRange(IBattleTroopState troop, Vector2Int target, DamageType type, SongsOfConquest.Client.Battle.Facade.IClientBattleLevelFacade level)
+        {
+            var distance = Math.Max(Math.Abs(troop.Position.x - target.x), Math.Abs(troop.Position.y - target.y));
+            return type == DamageType.Ranged ? troop.GetIsRanged() && distance <= Math.Max(1, troop.Stats.Range.GetValue()) : distance == 1;
+        }
+    }
+
     public enum BattleTroopRestriction
     {
         Ammo,
@@ -142,7 +157,7 @@ namespace SongsOfConquest.Common.Battle
         bool GetIsRanged();
         bool GetCanAttackMelee();
         bool GetCanAttackRanged();
-        bool GetCanAttackOtherTroopMelee(IBattleTroopState other);
+        bool GetCanAttackOtherTroopMelee(IBattleTroopState other, bool checkStatuses = true);
         bool GetCanAttackOtherTroopRanged(IBattleTroopState other);
         bool GetCanAttackOtherTroopAtAll(IBattleTroopState other);
         bool IsImmuneToMagic();
@@ -184,7 +199,7 @@ namespace SongsOfConquest.Common.Battle
         public bool GetCanAttackRanged() => GetIsAlive() && IsRanged;
         public bool IsImmuneToMagic() => ImmuneToMagic;
 
-        public bool GetCanAttackOtherTroopMelee(IBattleTroopState other)
+        public bool GetCanAttackOtherTroopMelee(IBattleTroopState other, bool checkStatuses = true)
         {
             return GetCanAttackMelee() && other != null && other.GetIsAlive() && other.TeamId != TeamId;
         }
@@ -803,6 +818,8 @@ namespace SongsOfConquest.Client.Battle.Facade
         void Attack(int troopId, Vector2Int target);
         void TurnOnAiAutoBattler(int teamId);
         void UpdateSpellbookQuickbar(int commanderId, int[] quickbar);
+        bool CanAttack(int troopId, Vector2Int target);
+        void UseTroopAbility(int troopId, Vector2Int target);
     }
 
     public interface IClientBattleLevelFacade
@@ -816,6 +833,12 @@ namespace SongsOfConquest.Client.Battle.Facade
         IEnumerable<PathNode> GetPathToFirstMeleeAttackPosition(IBattleTroopState troop, Vector2Int target);
         IEnumerable<IBattleTroopState> AllAttackableEnemiesFromCurrentPosition(IBattleTroopState troop);
         IEnumerable<IMapEntity> AllAttackableMapEntitiesFromCurrentPosition(IBattleTroopState troop);
+        bool CanMeleeFromCurrentPosition(IBattleTroopState troop, Vector2Int target);
+        bool HasMeleeAttackableEnemiesAtCurrentPosition(IBattleTroopState troop);
+        List<IBattleTroopState> AllEnemiesWithinMeleeReach(IBattleTroopState troop, bool includeCurrentPosition = true);
+        IEnumerable<IMapEntity> AllMapEntitiesWithinMeleeReach(IBattleTroopState troop);
+        PathNode[] PointsInPath(IBattleTroopState troop, Vector2Int from, Vector2Int to, BattlePathType type = BattlePathType.Normal);
+        bool IsPointWithinReach(IBattleTroopState troop, Vector2Int from, Vector2Int to, int moves, BattlePathType type = BattlePathType.Normal);
     }
 
     public interface IClientBattleCommanderFacade
@@ -1005,6 +1028,57 @@ namespace SongsOfConquest.Client.Battle
         public IEnumerable<IMapEntity> AllAttackableMapEntitiesFromCurrentPosition(IBattleTroopState troop)
         {
             return _mapEntities.Where(e => e.GetComponent<IBattleAttackableComponent>() != null && AreNeighbours(troop.Position, e.Position));
+        }
+
+        public bool CanMeleeFromCurrentPosition(IBattleTroopState troop, Vector2Int target) => troop.GetCanAttackMelee() && AreNeighbours(troop.Position, target);
+        public bool HasMeleeAttackableEnemiesAtCurrentPosition(IBattleTroopState troop) => _battle.GetAllEnemiesOf(troop.TeamId).Any(e => AreNeighbours(troop.Position, e.Position));
+
+        // Enemies the troop can reach and strike in melee with its moves left (or from where it stands only).
+        public List<IBattleTroopState> AllEnemiesWithinMeleeReach(IBattleTroopState troop, bool includeCurrentPosition = true)
+        {
+            return troop == null ? new List<IBattleTroopState>() : _battle.GetAllEnemiesOf(troop.TeamId)
+                .Where(e => (includeCurrentPosition && AreNeighbours(troop.Position, e.Position)) || GetPathToFirstMeleeAttackPosition(troop, e.Position).Last().travelCost <= troop.MovesLeft).ToList();
+        }
+
+        public IEnumerable<IMapEntity> AllMapEntitiesWithinMeleeReach(IBattleTroopState troop)
+        {
+            return troop == null ? Enumerable.Empty<IMapEntity>() : _mapEntities.Where(e => e.GetComponent<IBattleAttackableComponent>() != null && GetPathToFirstMeleeAttackPosition(troop, e.Position).Last().travelCost <= troop.MovesLeft);
+        }
+
+        // A straight step-by-step path to the tile, one cost per step; null when the tile is not walkable.
+        public PathNode[] PointsInPath(IBattleTroopState troop, Vector2Int from, Vector2Int to, BattlePathType type = BattlePathType.Normal)
+        {
+            if (troop == null || !IsWalkable(troop.TeamId, to))
+            {
+                return null;
+            }
+            var path = new List<PathNode> { new PathNode(new Unity.Mathematics.int2(from.x, from.y), 0) };
+            for (var point = from; point != to;)
+            {
+                point += new Vector2Int(Math.Sign(to.x - point.x), Math.Sign(to.y - point.y));
+                path.Add(new PathNode(new Unity.Mathematics.int2(point.x, point.y), path.Count));
+            }
+            return path.ToArray();
+        }
+
+        public bool IsPointWithinReach(IBattleTroopState troop, Vector2Int from, Vector2Int to, int moves, BattlePathType type = BattlePathType.Normal)
+        {
+            return PointsInPath(troop, from, to, type).IsReachable(moves);
+        }
+
+        public bool CanAttack(int troopId, Vector2Int target)
+        {
+            var attacker = _battle.Get(troopId);
+            var defender = _battle.GetAtPoint(target);
+            return attacker != null && defender != null && (CanMeleeFromCurrentPosition(attacker, target) && attacker.GetCanAttackOtherTroopMelee(defender)
+                || attacker.GetCanAttackOtherTroopRanged(defender) && BattleCalculator.GetIsWithinRange(attacker, target, DamageType.Ranged, this));
+        }
+
+        // The troop's ability begins and completes at once on the target.
+        public void UseTroopAbility(int troopId, Vector2Int target)
+        {
+            OnTroopAbilityActivationBegun?.Invoke(troopId, default, target);
+            OnTroopAbilityActivationCompleted?.Invoke(troopId, default);
         }
 
         public ICommanderState Attacker { get; set; }

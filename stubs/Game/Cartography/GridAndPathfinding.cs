@@ -78,6 +78,12 @@ namespace Fennelia.Pathfinding
 
         // No step of the path is blocked (blocked steps cost infinity).
         public static bool IsFullyTraversable(this PathNode[] path) => path.GetIsValid() && path.All(n => !float.IsInfinity(n.travelCost));
+
+        // A path of at least one step whose last step costs no more than the moves (a start-only path is reachable when allowed).
+        public static bool IsReachable(this PathNode[] path, float moves, bool allowStartOnly = false)
+        {
+            return path.GetIsValid() && (path.Length > 1 || allowStartOnly) && path[path.Length - 1].travelCost <= moves;
+        }
     }
 
     public enum PathfinderMapType

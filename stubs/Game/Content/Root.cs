@@ -247,6 +247,11 @@ namespace SongsOfConquest
             }
         }
 
+        public static void Swap<T>(this IList<T> list, int first, int second)
+        {
+            (list[first], list[second]) = (list[second], list[first]);
+        }
+
         // Shuffles the list in place with the engine's random numbers.
         public static void Shuffle<T>(this IList<T> list)
         {

@@ -232,7 +232,7 @@ namespace SongsOfConquest.Client.Battle.Controller
             if (troop != null && _stateMachine.CurrentStateType != State.ChoosingAbilityTarget)
             {
                 var currentTroop = _battleFacade.Troops.Current;
-                if (_battleFacade.Teams.IsCurrentLocal && _battleSpellController.CurrentState == BattleSpellController.State.None)
+                if (_battleFacade.Teams.IsCurrentLocal && _battleSpellController.CurrentState == AbstractHumanBattleSpellController.State.None)
                 {
                     // The preview is rebuilt only when the troop under the cursor changes. This
                     // stops it from being re-shown on every tick.

@@ -254,7 +254,7 @@ namespace SongsOfConquest.Client.Battle.Controller
                 }
             }
             if (_stateMachine.CurrentStateType == State.ChoosingAbilityTarget) {
-                UI.ICamera camera = _camera.GetBrainCamera();
+                Camera camera = _camera.GetBrainCamera();
                 Vector2 inputPos = _inputManager.Screen.Primary.Position;
                 // A raycast hit on the map uses up the click even when the ability target is
                 // invalid; a miss falls through to ground handling.
@@ -291,7 +291,7 @@ namespace SongsOfConquest.Client.Battle.Controller
                 return;
             }
 
-            UI.ICamera camera = _camera.GetBrainCamera();
+            Camera camera = _camera.GetBrainCamera();
             Vector2 inputPos = _inputManager.Screen.Secondary.Position;
             
             // The raycast result is not checked; on a miss, mousePosition keeps whatever the call

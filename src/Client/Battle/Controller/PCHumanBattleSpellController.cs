@@ -73,7 +73,7 @@ namespace SongsOfConquest.Client.Battle.Controller
                     return;
                 }
             }
-            UI.ICamera camera = _camera.GetBrainCamera();
+            Camera camera = _camera.GetBrainCamera();
             // The ray is cast from the secondary pointer position.
             Vector2    mousePos = _inputManager.Screen.Secondary.Position;
             if (!_converter.Raycast(camera.ScreenPointToRay(new Vector3(mousePos.x, mousePos.y)), out int2 pos, out _)) {
