@@ -69,6 +69,12 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
             // The encrypted build settings (cipher text, key, initialization vector): empty here, and never decoded.
             Container.Bind<byte[][]>().FromInstance(new[] { new byte[0], new byte[0], new byte[0] }).AsSingle();
+            // A little of the game's data, so the pages that list it (the codex) have entries from the start.
+            ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Normal));
+            ((ArtifactLookup)Container.Resolve<IArtifactLookup>()).Add(new ArtifactDataDefinition(1, "Artifacts/Crown", ArtifactSlot.Helm));
+            var spell = new SpellDefinition(1, "Spells/Spark");
+            spell.Cost.Add(new EssenceCost(SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 40));
+            ((SpellManifest)Container.Resolve<ISpellsLookup>()).Add(spell);
         }
     }
 }

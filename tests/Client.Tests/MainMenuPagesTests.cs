@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using SongsOfConquest.Common.Utilities;
 using EnginePlayer;
@@ -49,6 +50,50 @@ namespace Client.Tests
             host.Click("ContentParent/TogglePrefab(Clone)EnableCloseupCamera/_toggle");
 
             Assert.Equal(!before, ProjectContext.Instance.Container.Resolve<IClientSettings>().EnableCloseupCamera);
+        }
+
+        [Fact]
+        public void EveryOptionsPageOpensFromTheMainMenuAndTheControlsPageKeepsTheGamepadSetting()
+        {
+            Start(out Host host);
+            host.Click("MainMenuInstaller/OptionsButton");
+            host.Frames(1);
+
+            foreach (string page in new[] { "Gameplay", "Video", "Audio", "Controls", "LevelEditor", "Other", "BlockedPlayers", "Trailer", "Tutorials" })
+            {
+                Assert.True(host.Click("OptionsMenuInstaller/TabParent/CleanButton(Clone)" + page + "/_button"), page);
+                Assert.True(host.Find("OptionsMenuInstaller/ContentParent").transform.childCount > 0, page);
+            }
+
+            host.Click("OptionsMenuInstaller/TabParent/CleanButton(Clone)Controls/_button");
+            bool before = ProjectContext.Instance.Container.Resolve<IClientSettings>().Gamepad.EnableGamepad;
+            host.Click("OptionsMenuInstaller/ContentParent/TogglePrefab(Clone)Enable/_toggle");
+            Assert.Equal(!before, ProjectContext.Instance.Container.Resolve<IClientSettings>().Gamepad.EnableGamepad);
+        }
+
+        [Fact]
+        public void CodexListsTheGameDataAndDrawsTheSelectedEntry()
+        {
+            Start(out Host host);
+            host.Execute("show-codex");
+            host.Frames(30);
+            Transform tabs = host.Find("CodexMenuInstaller/CategoryTabParent").transform;
+
+            // Skills, artifacts and spells: the fourth to sixth tabs, in the installer's order.
+            foreach ((int tab, string entry) in new[] { (3, "Skills/Command/Name"), (4, "Artifacts/Crown"), (5, "Spells/Spark") })
+            {
+                tabs.GetChild(tab).Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                host.Frames(1);
+                Transform content = host.Find("CodexMenuInstaller/ContentParent").transform;
+                Transform entryButton = host.Find("CodexMenuInstaller/CategorySectionParent").transform.GetChild(0).Find("_buttonParent").GetChild(0);
+                Transform shown = content.GetChild(0);
+
+                entryButton.Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                host.Frames(1);
+                Assert.Equal(1, content.childCount);
+                Assert.NotSame(shown, content.GetChild(0));
+                Assert.Contains(entry, string.Join("|", content.GetChild(0).GetComponentsInChildren<TMPro.TMP_Text>(true).Select(x => x.text)));
+            }
         }
 
         [Fact]
@@ -130,6 +175,28 @@ namespace Client.Tests
             finally
             {
                 // The chosen main-menu page outlives the scene, as in the game; the next start begins at the title again.
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
+        [Fact]
+        public void CreditsOpenedWithTheCreditsButtonLeaveForTheMainMenu()
+        {
+            try
+            {
+                Start(out Host host);
+                host.Click("MainMenuInstaller/CreditsButton");
+                host.Frames(5);
+
+                host.Click("CreditsInstaller/backButton/_button");
+                host.Frames(5);
+
+                Assert.Null(host.Find("CreditsInstaller"));
+                Assert.NotNull(host.Find("MainMenuInstaller/CreditsButton"));
+            }
+            finally
+            {
                 MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
                 SceneLoader.IsInitialScene = true;
             }

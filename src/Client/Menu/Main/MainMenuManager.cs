@@ -79,6 +79,11 @@ namespace SongsOfConquest.Client.Menu.Main
                         OnSceneLoaded.SafeInvoke(sceneType);
                     }
                 });
+                // The loader remembers the overlay page it loads; a later plain load of the main menu starts at the title.
+                if (MainMenuSceneUtility.IsMainMenuOverlayScene(sceneType))
+                {
+                    MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                }
             });
         }
 
