@@ -157,6 +157,50 @@ namespace Client.Tests
             }
         }
 
+        [Theory]
+        [InlineData("Neutral", "CutsceneSceneInstaller")]
+        [InlineData("Arleon", "CampaignMapSelectedInformationViewInstaller")]
+        public void CampaignSelectListsTheCampaignsAndPickingOneGoesToItsIntroOrItsMap(string picked, string reached)
+        {
+            try
+            {
+                Start(out Host host);
+                var manifest = (CampaignManifest)ProjectContext.Instance.Container.Resolve<ICampaignManifest>();
+                var withIntro = new CampaignDefinition("Neutral", FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral" };
+                withIntro.Maps.Add(new CampaignMapDefinition("intro") { IntroVideo = "intro.mp4" });
+                var withoutIntro = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld) { Title = "Campaign/Arleon" };
+                withoutIntro.Maps.Add(new CampaignMapDefinition("first"));
+                manifest.Add(withIntro);
+                manifest.Add(withoutIntro);
+                host.Click("MainMenuInstaller/CampaignButton");
+                host.Frames(3);
+
+                // The entries, one a faction, are scene data; the blank scene has none, so they are placed and the page lists again.
+                DiContainer scene = UnityEngine.Object.FindObjectsOfType<SceneContext>().Select(x => x.Container).First(x => x.HasBinding<CampaignSelectMenu>());
+                var settings = (CampaignSelectMenu.Settings)typeof(CampaignSelectMenuInstaller).GetField("_settings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Find("CampaignSelectMenuInstaller").GetComponent<CampaignSelectMenuInstaller>());
+                foreach (string name in new[] { "Neutral", "Arleon" })
+                {
+                    CampaignSelectMenuEntry entry = MakeFromPrefab<CampaignSelectMenuEntry>(scene);
+                    entry.name = name;
+                    settings._campaignEntries.Add(entry);
+                }
+                scene.Resolve<CampaignSelectMenu>().Initialize();
+                string page = host.Dump();
+                Assert.Contains("\"Campaign/Neutral\"", page);
+                Assert.Contains("\"Campaign/Arleon\"", page);
+
+                host.Click(picked + "/_startCampaignButton/_button");
+                host.Frames(3);
+
+                Assert.NotNull(host.Find(reached));
+            }
+            finally
+            {
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
         [Fact]
         public void CreditsScrollUpOverTheFrames()
         {
