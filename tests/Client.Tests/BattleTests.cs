@@ -101,5 +101,30 @@ namespace Client.Tests
             Assert.Equal(1, battle.Troops.Current.TeamId);
             Assert.False(endTurn.Interactable);
         }
+    
+
+        [Fact]
+        public void MovedTroopsFigureWalksToItsTileAndTheControllerReturnsToTheCurrentTroop()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            var battle = container.Resolve<InMemoryClientBattle>();
+            var converter = container.Resolve<Fennelia.Cartography.ICartographyConverter>();
+            var controller = (SongsOfConquest.Client.Battle.Controller.IHumanBattleControllerFacade)container.Resolve<SongsOfConquest.Client.Battle.Controller.HumanBattleController>();
+            var view = container.Resolve<SongsOfConquest.Client.Battle.View.IBattleViewManager>().GetTroopView(0);
+            battle.Commands.Ready();
+            host.Frames(3);
+
+            controller.MovementReason = SongsOfConquest.Client.Battle.Controller.HumanBattleController.MovementReason.Explore;
+            controller.MovementDestination = new UnityEngine.Vector2Int(4, 1);
+            controller.StateMachine.ChangeState(SongsOfConquest.Client.Battle.Controller.HumanBattleController.State.TroopMoveToPoint);
+            host.Frames(2);
+            Assert.Equal(SongsOfConquest.Client.Battle.View.BattleTroopViewStateType.Moving, view.LatestViewState);
+
+            host.Frames(120);
+            Assert.True(view.WorldPosition == (UnityEngine.Vector3)converter.PointToWorld(new Unity.Mathematics.int2(4, 1)));
+            Assert.Equal(SongsOfConquest.Client.Battle.Controller.HumanBattleController.State.ShowCurrentTroop, controller.StateMachine.CurrentStateType);
+        }
     }
 }

@@ -1,18 +1,41 @@
 using System.Collections.Generic;
+using Fennelia.Cartography;
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Client.Battle.View;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Details;
 using UnityEngine;
+using Zenject;
 
 namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
 {
     /// <summary>
-    /// The figures of the battle's troops, by troop id.
+    /// The figures of the battle's troops, by troop id: one troop view from the pool for each
+    /// troop of the battle state.
     /// </summary>
-    public class BattleViewManager : IBattleViewManager
+    public class BattleViewManager : IBattleViewManager, IInitializable
     {
         private readonly Dictionary<int, IBattleTroopView> _troopViews = new Dictionary<int, IBattleTroopView>();
+        private readonly IClientBattleFacade _battleFacade;
+        private readonly BattleTroopViewMonoContainer.Pool _troopViewPool;
+        private readonly ICartographyConverter _converter;
+
+        public BattleViewManager(IClientBattleFacade battleFacade, BattleTroopViewMonoContainer.Pool troopViewPool, ICartographyConverter converter)
+        {
+            _battleFacade = battleFacade;
+            _troopViewPool = troopViewPool;
+            _converter = converter;
+        }
+
+        public void Initialize()
+        {
+            foreach (IBattleTroopState troop in _battleFacade.Troops.All)
+            {
+                BattleTroopView view = _troopViewPool.Spawn().TroopView;
+                view.Setup(troop, _converter);
+                _troopViews[troop.Id] = view;
+            }
+        }
 
         public IBattleTroopView GetTroopView(int troopId)
         {
