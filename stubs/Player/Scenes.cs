@@ -170,7 +170,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",

@@ -106,6 +106,11 @@ namespace EnginePlayer
             var wielders = (WielderLookup)Container.Resolve<IWielderLookup>();
             wielders.Add(new CommanderDefinition("BattleAttacker", 0, "BattleAttacker"));
             wielders.Add(new CommanderDefinition("BattleDefender", 1, "BattleDefender"));
+            var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
+            if (factions.GetFaction(0) == null)
+            {
+                factions.AddFaction(new FactionDefinition(0, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
+            }
             var client = new InMemoryClientBattle(battle)
             {
                 Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0 },

@@ -126,5 +126,18 @@ namespace Client.Tests
             Assert.True(view.WorldPosition == (UnityEngine.Vector3)converter.PointToWorld(new Unity.Mathematics.int2(4, 1)));
             Assert.Equal(SongsOfConquest.Client.Battle.Controller.HumanBattleController.State.ShowCurrentTroop, controller.StateMachine.CurrentStateType);
         }
+    
+
+        [Fact]
+        public void CommanderHUDShowsTheAttackersLevelAndPortraitAndNoPlayerNameAgainstTheComputer()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
+            Assert.Equal(battle.Attacker.GetLevel().ToString(), host.Find("BattleCommanderHUD/_levelText").GetComponent<UITextMesh>().Text);
+            Assert.NotNull(host.Find("BattleCommanderHUD/_wielderPortraitContainer"));
+            Assert.Null(host.Find("BattleCommanderHUD/_hostileSymbolContainer"));
+            Assert.Null(host.Find("BattleCommanderHUD/_playerNameContainer"));
+        }
     }
 }
