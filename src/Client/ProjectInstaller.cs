@@ -42,6 +42,7 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
             Container.Bind<IMenuIconFactory>().FromInstance(UnityEngine.ScriptableObject.CreateInstance<MenuIconManifest>()).AsSingle();
             Container.BindInterfacesTo<Audio.AudioListenerController>().AsSingle();
+            Container.BindInterfacesTo<Logging.GameLog>().AsSingle();
             BugReporterInstaller.Install(Container);
             DebugStatsMonitorInstaller statsMonitor = UnityEngine.ScriptableObject.CreateInstance<DebugStatsMonitorInstaller>();
             Container.Inject(statsMonitor);

@@ -178,6 +178,7 @@ namespace EnginePlayer
                 {
                     "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
                     "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
+                    "SongsOfConquest.Client.Battle.BattleNameViewerInstaller",
                 }),
             },
         };

@@ -139,5 +139,20 @@ namespace Client.Tests
             Assert.Null(host.Find("BattleCommanderHUD/_hostileSymbolContainer"));
             Assert.Null(host.Find("BattleCommanderHUD/_playerNameContainer"));
         }
+    
+
+        [Fact]
+        public void AttackWritesOneBattleLogLine()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
+            var log = ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.Logging.IGameLog>();
+            battle.Commands.Ready();
+            host.Frames(2);
+            battle.Battle.Attack(0, 1, 3, SongsOfConquest.Common.Battle.AttackTrigger.Normal, SongsOfConquest.Common.Battle.DamageType.Melee);
+            var line = Assert.Single(log.GetEntries(SongsOfConquest.Client.Logging.GameLogType.BattleOnly));
+            Assert.StartsWith("BattleLog/TroopAttack/Basic(", line);
+        }
     }
 }

@@ -260,6 +260,8 @@ namespace SongsOfConquest.Client.Battle.View
           BindInterfacesAndSelfTo<BattleDamageNumberManager>().
           AsSingle().
           NonLazy();
+
+      Container.BindInterfacesTo<BattleLogCollector>().AsSingle();
     }
   }
 }
