@@ -28,6 +28,7 @@ namespace SongsOfConquest.Client
             MenuSystemInstaller.InstallMenuSystemBase(Container);
 
             Container.BindInterfacesAndSelfTo<UnityInputManager>().AsSingle().NonLazy();
+            Container.Bind<InputManager>().FromMethod(context => context.Container.Resolve<UnityInputManager>()).AsSingle();
             Container.Bind<IScreen>().FromMethod(context => context.Container.Resolve<IInputManager>().Screen).AsSingle();
             Container.BindInterfacesAndSelfTo<GamepadGlobalHotkeys>().AsSingle();
             Container.BindInterfacesAndSelfTo<ClientSettings>().AsSingle();

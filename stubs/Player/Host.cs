@@ -280,6 +280,17 @@ namespace EnginePlayer
                 }
             }
 
+            foreach (KeyValuePair<string, string[]> entry in definition.Contexts)
+            {
+                string[] path = entry.Key.Split('/');
+                var subContext = (GameObjectContext)roots.First(x => x.name == path[0]).GetComponents<Component>()
+                    .Select(x => SerializedFields.Of(x.GetType()).FirstOrDefault(f => f.Name == path[1])?.GetValue(x)).First(x => x != null);
+                foreach (Type type in entry.Value.Select(typeName => FindType(scene.name, typeName)).Where(type => type != null))
+                {
+                    subContext.gameObject.AddComponent(type);
+                }
+            }
+
             SceneContext context = new GameObject("SceneContext").AddComponent<SceneContext>();
             context.Installers = installers.OfType<MonoInstaller>();
             context.ScriptableObjectInstallers = installers.OfType<ScriptableObjectInstaller>();

@@ -12,6 +12,8 @@ namespace EnginePlayer
         public string[] Components = new string[0];
         // The loaded scene whose context is the parent of this one's (the scene's parent contract); none: the project context.
         public string Parent;
+        // The installers on a GameObjectContext that a scene object's field holds, by "Object/field" (the context's prefab data).
+        public Dictionary<string, string[]> Contexts = new Dictionary<string, string[]>();
     }
 
     public static class Scenes
@@ -167,6 +169,29 @@ namespace EnginePlayer
             ["CreditsScene"] = new SceneDefinition
             {
                 Components = new[] { "CreditsInstaller+CreditsDraghandler" },
+            },
+            ["ArmyCreator"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Installers = With(MenuSystem, new[]
+                {
+                    "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.BannerInstaller",
+                    "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmyCreatorInstaller",
+                }),
+                Contexts =
+                {
+                    ["ArmyCreatorInstaller/_factionSelectorContext"] = new[] { "SongsOfConquest.Client.View.Menu.ArmyCreator.FactionSelector.FactionSelectorInstaller", "SongsOfConquest.Client.View.Menu.ArmyCreator.FactionSelector.FactionButtonManagerInstaller" },
+                    ["ArmyCreatorInstaller/_armySelectorContext"] = new[]
+                    {
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.ArmySelectorInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.TroopPickerInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.LayoutInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.SpellWindowInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.TreasuryWindowInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.TroopDraggerInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.UnitSlotManagerInstaller",
+                    },
+                },
             },
             ["Battle"] = new SceneDefinition
             {

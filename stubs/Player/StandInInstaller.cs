@@ -40,6 +40,9 @@ namespace EnginePlayer
             Container.BindInterfacesAndSelfTo<InMemoryGameSaver>().AsSingle();
             Container.BindInterfacesTo<InMemoryGameLoader>().AsSingle();
             Container.BindInterfacesTo<FactionLookup>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Gamestate.TeamColorManifest>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();
             Container.BindInterfacesTo<WielderLookup>().AsSingle();
             Container.BindInterfacesTo<TroopLookup>().AsSingle();
             Container.BindInterfacesTo<SkillLookup>().AsSingle();
