@@ -28,6 +28,7 @@ namespace SongsOfConquest.Client
             MenuSystemInstaller.InstallMenuSystemBase(Container);
 
             Container.BindInterfacesAndSelfTo<UnityInputManager>().AsSingle().NonLazy();
+            Container.Bind<InputManager>().FromMethod(context => context.Container.Resolve<UnityInputManager>()).AsSingle();
             Container.Bind<IScreen>().FromMethod(context => context.Container.Resolve<IInputManager>().Screen).AsSingle();
             Container.BindInterfacesAndSelfTo<GamepadGlobalHotkeys>().AsSingle();
             Container.BindInterfacesAndSelfTo<ClientSettings>().AsSingle();
@@ -42,6 +43,7 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesTo<Audio.HotlinkManager>().AsSingle();
             Container.Bind<IMenuIconFactory>().FromInstance(UnityEngine.ScriptableObject.CreateInstance<MenuIconManifest>()).AsSingle();
             Container.BindInterfacesTo<Audio.AudioListenerController>().AsSingle();
+            Container.BindInterfacesTo<Logging.GameLog>().AsSingle();
             BugReporterInstaller.Install(Container);
             DebugStatsMonitorInstaller statsMonitor = UnityEngine.ScriptableObject.CreateInstance<DebugStatsMonitorInstaller>();
             Container.Inject(statsMonitor);

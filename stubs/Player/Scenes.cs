@@ -12,6 +12,8 @@ namespace EnginePlayer
         public string[] Components = new string[0];
         // The loaded scene whose context is the parent of this one's (the scene's parent contract); none: the project context.
         public string Parent;
+        // The installers on a GameObjectContext that a scene object's field holds, by "Object/field" (the context's prefab data).
+        public Dictionary<string, string[]> Contexts = new Dictionary<string, string[]>();
     }
 
     public static class Scenes
@@ -169,9 +171,32 @@ namespace EnginePlayer
             {
                 Components = new[] { "CreditsInstaller+CreditsDraghandler" },
             },
+            ["ArmyCreator"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Installers = With(MenuSystem, new[]
+                {
+                    "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.BannerInstaller",
+                    "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmyCreatorInstaller",
+                }),
+                Contexts =
+                {
+                    ["ArmyCreatorInstaller/_factionSelectorContext"] = new[] { "SongsOfConquest.Client.View.Menu.ArmyCreator.FactionSelector.FactionSelectorInstaller", "SongsOfConquest.Client.View.Menu.ArmyCreator.FactionSelector.FactionButtonManagerInstaller" },
+                    ["ArmyCreatorInstaller/_armySelectorContext"] = new[]
+                    {
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.ArmySelectorInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.TroopPickerInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.LayoutInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.SpellWindowInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.TreasuryWindowInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.TroopDraggerInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.UnitSlotManagerInstaller",
+                    },
+                },
+            },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",
@@ -179,6 +204,7 @@ namespace EnginePlayer
                 {
                     "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
                     "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
+                    "SongsOfConquest.Client.Battle.BattleNameViewerInstaller",
                 }),
             },
         };

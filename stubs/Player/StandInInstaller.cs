@@ -40,6 +40,9 @@ namespace EnginePlayer
             Container.BindInterfacesAndSelfTo<InMemoryGameSaver>().AsSingle();
             Container.BindInterfacesTo<InMemoryGameLoader>().AsSingle();
             Container.BindInterfacesTo<FactionLookup>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Gamestate.TeamColorManifest>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();
             Container.BindInterfacesTo<WielderLookup>().AsSingle();
             Container.BindInterfacesTo<TroopLookup>().AsSingle();
             Container.BindInterfacesTo<SkillLookup>().AsSingle();
@@ -112,6 +115,11 @@ namespace EnginePlayer
             var wielders = (WielderLookup)Container.Resolve<IWielderLookup>();
             wielders.Add(new CommanderDefinition("BattleAttacker", 0, "BattleAttacker"));
             wielders.Add(new CommanderDefinition("BattleDefender", 1, "BattleDefender"));
+            var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
+            if (factions.GetFaction(0) == null)
+            {
+                factions.AddFaction(new FactionDefinition(0, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
+            }
             var client = new InMemoryClientBattle(battle)
             {
                 Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0 },

@@ -101,5 +101,58 @@ namespace Client.Tests
             Assert.Equal(1, battle.Troops.Current.TeamId);
             Assert.False(endTurn.Interactable);
         }
+    
+
+        [Fact]
+        public void MovedTroopsFigureWalksToItsTileAndTheControllerReturnsToTheCurrentTroop()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            var battle = container.Resolve<InMemoryClientBattle>();
+            var converter = container.Resolve<Fennelia.Cartography.ICartographyConverter>();
+            var controller = (SongsOfConquest.Client.Battle.Controller.IHumanBattleControllerFacade)container.Resolve<SongsOfConquest.Client.Battle.Controller.HumanBattleController>();
+            var view = container.Resolve<SongsOfConquest.Client.Battle.View.IBattleViewManager>().GetTroopView(0);
+            battle.Commands.Ready();
+            host.Frames(3);
+
+            controller.MovementReason = SongsOfConquest.Client.Battle.Controller.HumanBattleController.MovementReason.Explore;
+            controller.MovementDestination = new UnityEngine.Vector2Int(4, 1);
+            controller.StateMachine.ChangeState(SongsOfConquest.Client.Battle.Controller.HumanBattleController.State.TroopMoveToPoint);
+            host.Frames(2);
+            Assert.Equal(SongsOfConquest.Client.Battle.View.BattleTroopViewStateType.Moving, view.LatestViewState);
+
+            host.Frames(120);
+            Assert.True(view.WorldPosition == (UnityEngine.Vector3)converter.PointToWorld(new Unity.Mathematics.int2(4, 1)));
+            Assert.Equal(SongsOfConquest.Client.Battle.Controller.HumanBattleController.State.ShowCurrentTroop, controller.StateMachine.CurrentStateType);
+        }
+    
+
+        [Fact]
+        public void CommanderHUDShowsTheAttackersLevelAndPortraitAndNoPlayerNameAgainstTheComputer()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
+            Assert.Equal(battle.Attacker.GetLevel().ToString(), host.Find("BattleCommanderHUD/_levelText").GetComponent<UITextMesh>().Text);
+            Assert.NotNull(host.Find("BattleCommanderHUD/_wielderPortraitContainer"));
+            Assert.Null(host.Find("BattleCommanderHUD/_hostileSymbolContainer"));
+            Assert.Null(host.Find("BattleCommanderHUD/_playerNameContainer"));
+        }
+    
+
+        [Fact]
+        public void AttackWritesOneBattleLogLine()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
+            var log = ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.Logging.IGameLog>();
+            battle.Commands.Ready();
+            host.Frames(2);
+            battle.Battle.Attack(0, 1, 3, SongsOfConquest.Common.Battle.AttackTrigger.Normal, SongsOfConquest.Common.Battle.DamageType.Melee);
+            var line = Assert.Single(log.GetEntries(SongsOfConquest.Client.Logging.GameLogType.BattleOnly));
+            Assert.StartsWith("BattleLog/TroopAttack/Basic(", line);
+        }
     }
 }
