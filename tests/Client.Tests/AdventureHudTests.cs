@@ -130,5 +130,22 @@ namespace Client.Tests
             Assert.True(host.Click("OptionsButtonInstaller/_button"));
             Assert.True(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
         }
+    
+        [Fact]
+        public void SelectingACommanderFillsTheCommanderHud()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0].EssenceWallet.Add(SongsOfConquest.Common.Gamestate.EssenceType.Order, 3);
+            host.Click("WielderButton_Commander00");
+            host.Frames(2);
+            Assert.Equal("Commanders/Commander00/Name", host.Find("CommanderHUDInstaller/NameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
+            var experience = host.Find("CommanderHUDInstaller/ExperienceText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>();
+            Assert.Equal("0 / 1000", experience.Text);
+            Assert.IsType<ExperienceBarDetails>(experience.Details);
+            var order = Resolve<CommanderHUD>().EssenceTexts[0];
+            Assert.Equal("3", order.Text);
+            Assert.Equal(SongsOfConquest.Common.Gamestate.EssenceType.Order, ((EssenceDetails)order.Details).Type);
+        }
     }
 }

@@ -4,8 +4,11 @@ using System.Linq;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.InputManagement.Icons;
 using SongsOfConquest.Client.UI;
+using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Objectives;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -22,18 +25,29 @@ namespace SongsOfConquest.Client.Adventure.UI
             public GameObject Root;
             public CommanderHUDPortrait Portrait;
             public UITextMesh NameText;
+            public MovementActionButton MoveButton;
+            public UITextMesh ExperienceText;
+            public UITextMesh EssenceTextPrefab;
+            public Transform EssenceParent;
         }
+
+        private static readonly EssenceType[] ShownEssences = { EssenceType.Order, EssenceType.Creation, EssenceType.Chaos, EssenceType.Arcana, EssenceType.Destruction };
 
         private readonly Settings _settings;
         private readonly ISelectionHandler _selectionHandler;
         private readonly IClientAdventureFacade _facade;
+        private readonly IFactionLookup _factionLookup;
+        private readonly List<UITextMesh> _essenceTexts = new List<UITextMesh>();
 
-        public CommanderHUD(Settings settings, ISelectionHandler selectionHandler, IClientAdventureFacade facade)
+        public CommanderHUD(Settings settings, ISelectionHandler selectionHandler, IClientAdventureFacade facade, IFactionLookup factionLookup)
         {
             _settings = settings;
             _selectionHandler = selectionHandler;
             _facade = facade;
+            _factionLookup = factionLookup;
         }
+
+        public IReadOnlyList<UITextMesh> EssenceTexts => _essenceTexts;
 
         public void Initialize()
         {
@@ -64,6 +78,57 @@ namespace SongsOfConquest.Client.Adventure.UI
             if (_settings.NameText != null)
             {
                 _settings.NameText.Text = _facade.Commanders.GetName(commander.Id);
+            }
+
+            _settings.MoveButton?.SetCommander(commander);
+            _settings.MoveButton?.SetCanMove(commander.MovesLeft > 0);
+            RefreshExperience(commander);
+            RefreshEssences(commander);
+        }
+
+        private void RefreshExperience(Common.Gamestate.ICommanderState commander)
+        {
+            if (_settings.ExperienceText == null)
+            {
+                return;
+            }
+
+            (bool hasLimit, int limit) = _facade.Teams.CommanderLevelLimit(commander.TeamId);
+            var details = new ExperienceBarDetails
+            {
+                Current = commander.Stats.Experience,
+                Max = CommanderLevelUtility.GetExperienceForLevel(commander.Level + 1),
+                ReachedLevelMax = hasLimit && commander.Level >= limit,
+                LocalizedName = _facade.Commanders.GetName(commander.Id),
+            };
+            _settings.ExperienceText.Text = details.ReachedLevelMax ? details.Current.ToString() : details.Current + " / " + details.Max;
+            _settings.ExperienceText.SetDetails(details);
+        }
+
+        private void RefreshEssences(Common.Gamestate.ICommanderState commander)
+        {
+            if (_settings.EssenceTextPrefab == null)
+            {
+                return;
+            }
+
+            for (int i = 0; i < ShownEssences.Length; i++)
+            {
+                if (_essenceTexts.Count <= i)
+                {
+                    _essenceTexts.Add(UnityEngine.Object.Instantiate(_settings.EssenceTextPrefab, _settings.EssenceParent));
+                }
+
+                EssenceType type = ShownEssences[i];
+                _essenceTexts[i].Text = commander.EssenceWallet.Get(type).ToString();
+                _essenceTexts[i].SetDetails(new EssenceDetails
+                {
+                    Type = type,
+                    IncomeFromTroops = _facade.Commanders.GetTotalEssenceIncome(commander.Id, type),
+                    FactionLookup = _factionLookup,
+                    AdventureFacade = _facade,
+                    InAdventure = true,
+                });
             }
         }
     }
