@@ -1,6 +1,10 @@
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure.UI;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Map;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -146,6 +150,32 @@ namespace Client.Tests
             var order = Resolve<CommanderHUD>().EssenceTexts[0];
             Assert.Equal("3", order.Text);
             Assert.Equal(SongsOfConquest.Common.Gamestate.EssenceType.Order, ((EssenceDetails)order.Details).Type);
+        }
+    
+        [Fact]
+        public void ResearchButtonOpensTheResearchMenuWithTheFactionsResearchBuilding()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            facade.Teams.Get(0).FactionIndex = (int)SongsOfConquest.FactionTypes.Arleon;
+            var library = new MapEntityBlueprint(50, "MapEntities/Library/Name", MapEntityCategory.Residential);
+            var research = new BuyResearchActionProvider();
+            research.Categories.Add(new SongsOfConquest.Common.GameActions.ResearchCategory { LocalizationKey = "Research/Category/Magic" });
+            research.Categories[0].Stacks.Add(new SongsOfConquest.Common.GameActions.ResearchStack { NameKey = "Research/Stack/Spells" });
+            research.Categories[0].Stacks[0].Definitions.Add(new SongsOfConquest.Common.Research.ResearchDefinition());
+            var providers = new ActionProviderComponent();
+            providers.ActionProviders.Add(research);
+            library.AddComponentBlueprint(providers);
+            facade.MapEntitiesState.Blueprints[library.Id] = library;
+            ((ConvertTownTable)Resolve<IConvertTownTable>()).LargeResearchBuildings[(int)SongsOfConquest.FactionTypes.Arleon] =
+                new System.Collections.Generic.List<MapEntityType> { (MapEntityType)library.Id };
+
+            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnOpenResearchMenu(-1);
+            host.Frames(30);
+            string dump = host.Dump();
+            Assert.Contains("MapEntities/Library/Name", dump);
+            Assert.Contains("Research/Category/Magic", dump);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace UnityEngine
         internal SceneData rootScene;
         private bool activeSelfFlag = true;
         private string tagValue = "Untagged";
-        // A blank placeholder for a GameObject field (missing prefab art), and its clones: it carries whatever component the code reads from it.
+        // A blank placeholder for a GameObject or component field (missing prefab art), and its clones: it carries whatever component the code reads from it.
         internal bool blankPlaceholder;
 
         public GameObject() : this("New Game Object")
@@ -145,6 +145,11 @@ namespace UnityEngine
 
         public Component GetComponent(Type type)
         {
+            return GetExistingComponent(type) ?? (blankPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface ? AddComponent(type) : null);
+        }
+
+        internal Component GetExistingComponent(Type type)
+        {
             foreach (Component component in components)
             {
                 if (type.IsInstanceOfType(component) && IsAlive(component))
@@ -152,7 +157,7 @@ namespace UnityEngine
                     return component;
                 }
             }
-            return blankPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface ? AddComponent(type) : null;
+            return null;
         }
 
         public bool TryGetComponent<T>(out T component)

@@ -83,14 +83,14 @@ namespace UnityEngine
                 }
                 return gameObject.transform;
             }
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && gameObject.GetComponent(type) != null)
+            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && gameObject.GetExistingComponent(type) != null)
             {
                 Debug.LogWarning("Can't add component '" + type.Name + "' to " + gameObject.name + " because such a component is already added to the game object!");
                 return null;
             }
             foreach (Type required in RequiredComponents(type))
             {
-                if (gameObject.GetComponent(required) == null && !required.IsAbstract && !required.IsInterface)
+                if (gameObject.GetExistingComponent(required) == null && !required.IsAbstract && !required.IsInterface)
                 {
                     AddComponent(gameObject, required, fill);
                 }
