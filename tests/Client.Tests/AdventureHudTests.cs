@@ -177,5 +177,17 @@ namespace Client.Tests
             Assert.Contains("MapEntities/Library/Name", dump);
             Assert.Contains("Research/Category/Magic", dump);
         }
+    
+        [Fact]
+        public void OwnedEntitiesButtonListsTheLocalTeamsBuildings()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
+            host.Frames(30);
+            string dump = host.Dump();
+            Assert.Contains("_categoryText \"Adventure/KingdomEntityOverview/Category/Claimed\"", dump);
+            Assert.Contains("_text \"MapEntities/Town/Name(1)\"", dump);
+        }
     }
 }
