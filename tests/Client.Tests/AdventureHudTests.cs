@@ -189,5 +189,21 @@ namespace Client.Tests
             Assert.Contains("_categoryText \"Adventure/KingdomEntityOverview/Category/Claimed\"", dump);
             Assert.Contains("_text \"MapEntities/Town/Name(1)\"", dump);
         }
+    
+        [Fact]
+        public void TeamQueueListsBothTeamsAndTheRoundAdvancesPastTheHud()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var entries = host.Find("TeamQueueHUDBehaviour/_entryContainer").GetComponentsInChildren<TeamQueueEntryBehaviour>();
+            Assert.Equal(new[] { 0, 1 }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(entries, x => x.TeamState.Id)));
+
+            var facade = Resolve<IClientAdventureFacade>();
+            facade.Commands.SetReadyToEndTurn(0, true);
+            facade.Commands.SetReadyToEndTurn(1, true);
+            host.Frames(2);
+            Assert.Equal(1, facade.Teams.CurrentRound);
+            Assert.NotNull(host.Find("WielderButton_Commander00"));
+        }
     }
 }

@@ -361,7 +361,7 @@ namespace SongsOfConquest.Client.Adventure.UI
             
             // The dead check runs on every new turn regardless of team, so the revival countdown
             // always advances.
-            if ( !Commander.IsAlive )
+            if ( Commander != null && !Commander.IsAlive )
             {
                 SetDeadStatus();
             }
