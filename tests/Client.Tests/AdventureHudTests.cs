@@ -205,5 +205,29 @@ namespace Client.Tests
             Assert.Equal(1, facade.Teams.CurrentRound);
             Assert.NotNull(host.Find("WielderButton_Commander00"));
         }
+    
+        [Fact]
+        public void SpellbookOpensForTheCommanderFromTheWielderList()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var opener = Object.FindObjectOfType<WielderListHUD>(true).GetComponentInChildren<AdventureSpellbookOpener>(true);
+            Assert.False(opener.IsOpen);
+            var commander = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0];
+            opener.ShowForCommander(commander);
+            host.Frames(30);
+            Assert.True(opener.IsOpen);
+        }
+    
+        [Fact]
+        public void ClickingTheMinimapMovesTheCamera()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var camera = Resolve<SongsOfConquest.Client.ICameraController>();
+            Assert.True(host.Click("MinimapHUDInstaller/transform"));
+            host.Frames(60);
+            Assert.Equal(new Vector3(-16f, 0f, -16f), camera.Position);
+        }
     }
 }
