@@ -1,6 +1,10 @@
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure.UI;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Map;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -129,6 +133,101 @@ namespace Client.Tests
 
             Assert.True(host.Click("OptionsButtonInstaller/_button"));
             Assert.True(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
+        }
+    
+        [Fact]
+        public void SelectingACommanderFillsTheCommanderHud()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0].EssenceWallet.Add(SongsOfConquest.Common.Gamestate.EssenceType.Order, 3);
+            host.Click("WielderButton_Commander00");
+            host.Frames(2);
+            Assert.Equal("Commanders/Commander00/Name", host.Find("CommanderHUDInstaller/NameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
+            var experience = host.Find("CommanderHUDInstaller/ExperienceText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>();
+            Assert.Equal("0 / 1000", experience.Text);
+            Assert.IsType<ExperienceBarDetails>(experience.Details);
+            var order = Resolve<CommanderHUD>().EssenceTexts[0];
+            Assert.Equal("3", order.Text);
+            Assert.Equal(SongsOfConquest.Common.Gamestate.EssenceType.Order, ((EssenceDetails)order.Details).Type);
+        }
+    
+        [Fact]
+        public void ResearchButtonOpensTheResearchMenuWithTheFactionsResearchBuilding()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            facade.Teams.Get(0).FactionIndex = (int)SongsOfConquest.FactionTypes.Arleon;
+            var library = new MapEntityBlueprint(50, "MapEntities/Library/Name", MapEntityCategory.Residential);
+            var research = new BuyResearchActionProvider();
+            research.Categories.Add(new SongsOfConquest.Common.GameActions.ResearchCategory { LocalizationKey = "Research/Category/Magic" });
+            research.Categories[0].Stacks.Add(new SongsOfConquest.Common.GameActions.ResearchStack { NameKey = "Research/Stack/Spells" });
+            research.Categories[0].Stacks[0].Definitions.Add(new SongsOfConquest.Common.Research.ResearchDefinition());
+            var providers = new ActionProviderComponent();
+            providers.ActionProviders.Add(research);
+            library.AddComponentBlueprint(providers);
+            facade.MapEntitiesState.Blueprints[library.Id] = library;
+            ((ConvertTownTable)Resolve<IConvertTownTable>()).LargeResearchBuildings[(int)SongsOfConquest.FactionTypes.Arleon] =
+                new System.Collections.Generic.List<MapEntityType> { (MapEntityType)library.Id };
+
+            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnOpenResearchMenu(-1);
+            host.Frames(30);
+            string dump = host.Dump();
+            Assert.Contains("MapEntities/Library/Name", dump);
+            Assert.Contains("Research/Category/Magic", dump);
+        }
+    
+        [Fact]
+        public void OwnedEntitiesButtonListsTheLocalTeamsBuildings()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
+            host.Frames(30);
+            string dump = host.Dump();
+            Assert.Contains("_categoryText \"Adventure/KingdomEntityOverview/Category/Claimed\"", dump);
+            Assert.Contains("_text \"MapEntities/Town/Name(1)\"", dump);
+        }
+    
+        [Fact]
+        public void TeamQueueListsBothTeamsAndTheRoundAdvancesPastTheHud()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var entries = host.Find("TeamQueueHUDBehaviour/_entryContainer").GetComponentsInChildren<TeamQueueEntryBehaviour>();
+            Assert.Equal(new[] { 0, 1 }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(entries, x => x.TeamState.Id)));
+
+            var facade = Resolve<IClientAdventureFacade>();
+            facade.Commands.SetReadyToEndTurn(0, true);
+            facade.Commands.SetReadyToEndTurn(1, true);
+            host.Frames(2);
+            Assert.Equal(1, facade.Teams.CurrentRound);
+            Assert.NotNull(host.Find("WielderButton_Commander00"));
+        }
+    
+        [Fact]
+        public void SpellbookOpensForTheCommanderFromTheWielderList()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var opener = Object.FindObjectOfType<WielderListHUD>(true).GetComponentInChildren<AdventureSpellbookOpener>(true);
+            Assert.False(opener.IsOpen);
+            var commander = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0];
+            opener.ShowForCommander(commander);
+            host.Frames(30);
+            Assert.True(opener.IsOpen);
+        }
+    
+        [Fact]
+        public void ClickingTheMinimapMovesTheCamera()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var camera = Resolve<SongsOfConquest.Client.ICameraController>();
+            Assert.True(host.Click("MinimapHUDInstaller/transform"));
+            host.Frames(60);
+            Assert.Equal(new Vector3(-16f, 0f, -16f), camera.Position);
         }
     }
 }
