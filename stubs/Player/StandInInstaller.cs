@@ -54,6 +54,8 @@ namespace EnginePlayer
             Container.Bind<SongsOfConquest.Common.Ai.DebugTrackValues>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Server.Adventure.Map.Provider.RandomMapGenerator>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.MapEntityManifestRetriever>().AsSingle();
+            // The map-object blueprints of the game, which the server's adventure state builds map entities from.
+            Container.Bind<SongsOfConquest.Common.Entities.MapEntityManifest>().FromInstance(ScriptableObject.CreateInstance<SongsOfConquest.Common.Entities.MapEntityManifest>()).AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.ObjectSerializer>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.ModAdventureMapSubprovider>().AsSingle();

@@ -250,6 +250,8 @@ namespace SongsOfConquest.Common.Entities
             return _blueprints.Where(x => x.Category == category).ToList();
         }
 
+        public IEnumerable<IMapEntityBlueprint> All => _blueprints;
+
         public MapEntityCategory[] GetAllValidCategories(Fennelia.GameConfig.IGameConfig config, Fennelia.Utilities.ContentProfileType profile)
         {
             return _blueprints.Select(x => x.Category).Distinct().ToArray();

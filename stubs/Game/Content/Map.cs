@@ -47,7 +47,7 @@ namespace SongsOfConquest.Common.Map
     [Serializable]
     public class ImageData
     {
-        public Texture2D Texture;
+        [Newtonsoft.Json.JsonIgnore] public Texture2D Texture;
     }
 
     // A saved adventure map: what it is (metadata) and what is on it (contents, one cell per tile).
@@ -190,6 +190,17 @@ namespace SongsOfConquest.Common.Map.Cache
     public interface ICacheManager
     {
         void ResetCaches(int width, int height);
+    }
+
+    // The map caches' size, set on each reset.
+    public class CacheManager : ICacheManager
+    {
+        public UnityEngine.Vector2Int Size { get; private set; }
+
+        public void ResetCaches(int width, int height)
+        {
+            Size = new UnityEngine.Vector2Int(width, height);
+        }
     }
 }
 

@@ -257,10 +257,29 @@ namespace Fennelia.Networking
             container.Bind<ICommandLookup>().FromInstance(_lookup);
             container.Bind<INetworkServer>().FromInstance(Network);
             container.BindInterfacesAndSelfTo<global::SongsOfConquest.Common.Lobby.LobbyFacade>().AsSingle();
+            // The server's adventure state, made when first asked for: in memory, on the level of the lobby's chosen map.
+            container.Bind(typeof(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade), typeof(global::SongsOfConquest.Server.Gamestate.IServerAdventureFacade))
+                .FromMethod(_ => NewAdventureState(container)).AsSingle();
+            container.Bind<global::SongsOfConquest.Common.Map.Cache.ICacheManager>().WithId(global::SongsOfConquest.Common.ContextIdentifier.AdventureScene)
+                .To<global::SongsOfConquest.Common.Map.Cache.CacheManager>().AsSingle();
             foreach (var installer in LavaNetManager.ServerInstallers)
             {
                 installer(_game, container);
             }
+        }
+
+        private static global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade NewAdventureState(DiContainer container)
+        {
+            var facade = new global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade(null,
+                container.TryResolve<global::SongsOfConquest.Common.IFactionLookup>(), container.TryResolve<global::SongsOfConquest.Common.IWielderLookup>(),
+                new global::SongsOfConquest.Common.Artifacts.ArtifactFacade(container.TryResolve<global::SongsOfConquest.Common.Artifacts.IArtifactLookup>()));
+            foreach (var blueprint in container.TryResolve<global::SongsOfConquest.Common.Entities.MapEntityManifest>()?.All ?? Enumerable.Empty<global::SongsOfConquest.Common.Entities.IMapEntityBlueprint>())
+            {
+                facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            }
+            var lobby = container.Resolve<global::SongsOfConquest.Common.Lobby.LobbyFacade>();
+            facade.LevelState.Map = container.TryResolve<global::SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>()?.GetFormat(lobby.CurrentMapProviderData);
+            return facade;
         }
 
         public void Connect(LocalClient client)

@@ -148,6 +148,12 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             _entries.Add(new Entry { Data = data, Metadata = metadata, Format = format, Tags = tags ?? Array.Empty<MapTag>() });
         }
 
+        // The registered map format of a level (what the server loads to start it).
+        public MapFormat GetFormat(MapProviderData data)
+        {
+            return _entries.FirstOrDefault(e => e.Data == data || (e.Data.path == data?.path && e.Data.type == data?.type))?.Format;
+        }
+
         public UniTask<AdventureMapMetadata> GetLevelMetadata(MapProviderData data, CancellationToken cancellationToken = default)
         {
             var entry = _entries.FirstOrDefault(e => e.Data == data || (e.Data.path == data.path && e.Data.type == data.type));

@@ -78,7 +78,7 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
         {
             Report(0f, "Common/Loading");
             Async created = _gameFactory != null
-                ? _gameFactory.Create(_game, null, _mapSettings, (progress, text) => OnProgress.SafeInvoke(new OnProgressPayload { ProgressPercent = progress * 0.9f, LoadingText = text }))
+                ? _gameFactory.Create(_game, new TeamResourcesState(), _mapSettings, (progress, text) => OnProgress.SafeInvoke(new OnProgressPayload { ProgressPercent = progress * 0.9f, LoadingText = text }))
                 : Async.MakePrecompleted();
             created.Wait(() =>
             {

@@ -46,9 +46,13 @@ namespace SongsOfConquest.Client.Gamestate
                 }
                 client.Bind<SongsOfConquest.Common.Objectives.IObjectiveProvider>().FromInstance(objectives);
             }
-            var facade = new InMemoryAdventureFacade(null, Container.Resolve<IFactionLookup>(), Container.Resolve<IWielderLookup>(),
+            // The game's server holds the adventure state (built there by the game factory); a state with no teams yet gets the two teams below.
+            var facade = Container.Resolve<IGame>().server?.Context.GetInstance<InMemoryAdventureFacade>() ?? new InMemoryAdventureFacade(null, Container.Resolve<IFactionLookup>(), Container.Resolve<IWielderLookup>(),
                 new ArtifactFacade(Container.Resolve<IArtifactLookup>()));
-            SetUp(facade);
+            if (facade.State.Teams.Count == 0)
+            {
+                SetUp(facade);
+            }
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
             // The local game's server and client sides work on the scene's adventure state.
             var localGame = Container.Resolve<IGame>();

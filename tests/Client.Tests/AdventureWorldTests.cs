@@ -1,0 +1,69 @@
+using System.Linq;
+using EnginePlayer;
+using SongsOfConquest.Client.Adventure.AsyncOperations;
+using SongsOfConquest.Client.Adventure.AsyncOperations.Utils;
+using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server.Adventure.Map.Provider;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class AdventureWorldTests
+    {
+        private static T Resolve<T>()
+        {
+            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
+        }
+
+        [Fact]
+        public void LocalQuickPlayBuildsTheMatchFromPresetsAndOpensTheAdventure()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            var project = ProjectContext.Instance.Container;
+            var town = new MapEntityBlueprint(40, "MapEntities/Town/Name", MapEntityCategory.Town);
+            project.Resolve<MapEntityManifest>().Add(town);
+            var map = new MapFormat(16, 16);
+            map.Metadata.Size = new Vector2Int(16, 16);
+            map.Metadata.Image = new ImageData { Texture = new Texture2D(16, 16) };
+            map.Metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
+            map.Metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
+            map.Contents.MapEntities.Add(new MapEntityFormat(4, 5, town.Id));
+            var data = new MapProviderData { name = "Maps/Quick", path = "quick", type = MapProviderType.Internal };
+            project.Resolve<AdventureMapProvider>().Add(data, map.Metadata, map);
+            var presets = new QuickPlaySettings
+            {
+                Players = new[]
+                {
+                    new QuickPlayPlayerSettings { TeamId = 0, Color = 3, Name = "Lobby/Me", AiMode = QuickPlayAiMode.Human, StartingWielder = CommanderReference.Random },
+                    new QuickPlayPlayerSettings { TeamId = 1, Color = 5, Name = "Lobby/Them", AiMode = QuickPlayAiMode.Fair, StartingWielder = CommanderReference.Random, FactionIndex = 1 },
+                },
+            };
+
+            Resolve<IMenuSystem>().SceneLoader.StartAsyncOperation(x =>
+            {
+                x.Bind<MapProviderData>().FromInstance(data).AsSingle();
+                x.Bind<LevelStartInfo>().FromInstance(new LevelStartInfo()).AsSingle();
+                x.Bind<QuickPlaySettings>().FromInstance(presets).AsSingle();
+                x.Bind<IAdventureGamePostProcessor>().FromInstance(null).AsSingle();
+                x.BindInterfacesAndSelfTo<AOLocalQuickPlay>().AsSingle();
+            }, true);
+            host.Frames(120);
+
+            var state = Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<InMemoryAdventureFacade>()).Single(x => x != null);
+            Assert.Equal(new[] { 0, 1 }, state.Teams.All.Select(t => t.Id).OrderBy(x => x).ToArray());
+            Assert.Equal(1, state.Teams.All.Single(t => t.Id == 1).FactionIndex);
+            Assert.Equal(new Vector2Int(4, 5), state.MapEntities.All.Single().Position);
+            Assert.Equal(2, state.State.Round.Turns.Count);
+        }
+    }
+}
