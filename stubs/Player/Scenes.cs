@@ -131,6 +131,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
                     "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
+                    "SongsOfConquest.Client.Grid.GridInstaller",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

@@ -1,7 +1,10 @@
 using System.Linq;
+using System.Reflection;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure.AsyncOperations;
 using SongsOfConquest.Client.Adventure.AsyncOperations.Utils;
+using Fennelia.Cartography;
+using SongsOfConquest.Client.Grid;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
@@ -10,6 +13,7 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Adventure.Map.Provider;
+using Unity.Mathematics;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -64,6 +68,29 @@ namespace Client.Tests
             Assert.Equal(1, state.Teams.All.Single(t => t.Id == 1).FactionIndex);
             Assert.Equal(new Vector2Int(4, 5), state.MapEntities.All.Single().Position);
             Assert.Equal(2, state.State.Round.Turns.Count);
+        }
+
+        [Fact]
+        public void GridSetDrawsTheEnabledRenderersAndTheRangedAreaTellsInsideFromOutside()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var context = Object.FindObjectOfType<SceneContext>();
+            var settings = (GridSettings)typeof(GridInstaller).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(context.ScriptableObjectInstallers.OfType<GridInstaller>().Single());
+            settings.movementRange.sprite.enabled = true;
+            settings.movementRange.sprite.type = GridSpriteType.Filled;
+            settings.movementRange.range.enabled = true;
+            var grid = context.Container.Resolve<IGrid>();
+            var area = Enumerable.Range(2, 5).SelectMany(x => Enumerable.Range(2, 5).Select(y => new int2(x, y))).ToArray();
+
+            grid.Set(new int2(4, 4), area, GridType.MovementRange);
+            host.Frames(1);
+
+            Assert.Equal(25, Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.gameObject.name == "Grid Sprite" && r.gameObject.activeInHierarchy));
+            Assert.Contains(Object.FindObjectsOfType<LineRenderer>(), r => r.gameObject.name == "Range Outline");
+            Assert.True(grid.IsPointInArea(area, new int2(4, 4)));
+            Assert.False(grid.IsPointInArea(area, new int2(9, 4)));
         }
     }
 }

@@ -31,6 +31,8 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderViews>().AsSingle();
             Container.BindInterfacesTo<HumanAdventureController>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.AdventureUI.Dialogue>().AsSingle();
+            Container.BindInterfacesTo<AdventureGridProvider>().AsSingle();
+            Container.BindInterfacesTo<MapManager>().AsSingle();
         }
     }
 }

@@ -72,6 +72,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().AsSingle();
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
             Container.BindInterfacesTo<SelectionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
