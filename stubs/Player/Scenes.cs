@@ -132,6 +132,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
                     "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
                     "SongsOfConquest.Client.Grid.GridInstaller",
+                    "SongsOfConquest.Client.Path.LinePathInstaller",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

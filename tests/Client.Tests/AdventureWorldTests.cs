@@ -4,6 +4,7 @@ using EnginePlayer;
 using SongsOfConquest.Client.Adventure.AsyncOperations;
 using SongsOfConquest.Client.Adventure.AsyncOperations.Utils;
 using Fennelia.Cartography;
+using Fennelia.Pathfinding;
 using SongsOfConquest.Client.Grid;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
@@ -91,6 +92,22 @@ namespace Client.Tests
             Assert.Contains(Object.FindObjectsOfType<LineRenderer>(), r => r.gameObject.name == "Range Outline");
             Assert.True(grid.IsPointInArea(area, new int2(4, 4)));
             Assert.False(grid.IsPointInArea(area, new int2(9, 4)));
+        }
+
+        [Fact]
+        public void PathLineSplitsThisTurnsReachFromTheNextAndCountsTurns()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var paths = Resolve<_6_GameLogicLayer.Battle.Client.PathRenderer.IPathRenderer>();
+            var path = Enumerable.Range(0, 8).Select(i => new PathNode(new int2(i, 3), i * 2)).ToArray();
+
+            paths.Draw(path, 5, 4, path[2], path[7]);
+
+            var lines = Object.FindObjectsOfType<LineRenderer>().Where(l => l.gameObject.name == "Path").ToArray();
+            Assert.Equal(new[] { 3, 6 }, lines.Select(l => l.positionCount).OrderBy(x => x).ToArray());
+            var ends = Object.FindObjectsOfType<_6_GameLogicLayer.Battle.Client.PathRenderer.PathDestination>().Where(d => d.gameObject.activeSelf).ToArray();
+            Assert.Equal(new[] { 0, 3 }, ends.Select(d => d.TurnCount).OrderBy(x => x).ToArray());
         }
     }
 }
