@@ -5,6 +5,7 @@ using SongsOfConquest.Client.Adventure.AsyncOperations;
 using SongsOfConquest.Client.Adventure.AsyncOperations.Utils;
 using Fennelia.Cartography;
 using Fennelia.Pathfinding;
+using SongsOfConquest.Client.Animation.Internal;
 using SongsOfConquest.Client.Grid;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
@@ -108,6 +109,46 @@ namespace Client.Tests
             Assert.Equal(new[] { 3, 6 }, lines.Select(l => l.positionCount).OrderBy(x => x).ToArray());
             var ends = Object.FindObjectsOfType<_6_GameLogicLayer.Battle.Client.PathRenderer.PathDestination>().Where(d => d.gameObject.activeSelf).ToArray();
             Assert.Equal(new[] { 0, 3 }, ends.Select(d => d.TurnCount).OrderBy(x => x).ToArray());
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy).SetValue(target, value);
+        }
+
+        [Fact]
+        public void SpriteMeshAnimatorStepsFramesByFrameRateAndTheMeshFlips()
+        {
+            Host host = new Host("Adventure");
+            var sprites = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
+            var frames = Enumerable.Range(0, 3).Select(i => new Frame()).ToArray();
+            for (int i = 0; i < frames.Length; i++)
+            {
+                SetField(frames[i], "_index", i);
+            }
+            var clip = new Clip();
+            SetField(clip, "_loop", true);
+            SetField(clip, "_frameRate", 6f);
+            SetField(clip, "_frames", frames);
+            var banner = new GameObject("Banner");
+            banner.AddComponent<MeshFilter>();
+            banner.AddComponent<MeshRenderer>();
+            var mesh = banner.AddComponent<SpriteMesh>();
+            mesh.Material = new Material(Shader.Find("Sprites/Default"));
+            var animator = banner.AddComponent<SpriteMeshAnimator>();
+            typeof(SpriteMeshAnimator).GetField("_sprites", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animator, sprites);
+            typeof(AbstractSpriteAnimator).GetField("_clips", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animator, new[] { clip });
+
+            host.Frames(1);
+            Assert.Same(sprites[0], mesh.Sprite);
+            animator.Flip = true;
+            host.Frames(14);
+            Assert.Same(sprites[1], mesh.Sprite);
+            Assert.True(banner.GetComponent<MeshFilter>().mesh.vertices.All(v => v.x <= 0f));
+            host.Frames(10);
+            Assert.Same(sprites[2], mesh.Sprite);
+            host.Frames(10);
+            Assert.Same(sprites[0], mesh.Sprite);
         }
     }
 }
