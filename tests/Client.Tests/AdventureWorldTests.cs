@@ -3,9 +3,11 @@ using System.Reflection;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure.AsyncOperations;
 using SongsOfConquest.Client.Adventure.AsyncOperations.Utils;
+using Fennelia.AtmosphereNS;
 using Fennelia.Cartography;
 using Fennelia.Pathfinding;
 using SongsOfConquest.Client.Animation.Internal;
+using SongsOfConquest.Client.AtmosphereNS;
 using SongsOfConquest.Client.Grid;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
@@ -149,6 +151,31 @@ namespace Client.Tests
             Assert.Same(sprites[2], mesh.Sprite);
             host.Frames(10);
             Assert.Same(sprites[0], mesh.Sprite);
+        }
+
+        [Fact]
+        public void TimeOfDayAndWeatherFollowTheAtmosphereAndTheConsoleOverridesThem()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Atmosphere.time = 1f;
+            Atmosphere.rain = 0f;
+            host.Frames(1);
+            Color day = Atmosphere.ambience.skyColor;
+
+            host.Execute("adv-time 0");
+            host.Execute("adv-rain 0.8");
+            host.Frames(1);
+            Assert.True(Resolve<IAtmosphereAdapter>().IsOverridden);
+            Assert.Equal(DayTime.Night, Atmosphere.dayTime);
+            Assert.Equal(0.8f, Atmosphere.rain);
+
+            host.Execute("adv-reset-atmosphere");
+            host.Frames(1);
+            Assert.False(Resolve<IAtmosphereAdapter>().IsOverridden);
+            Assert.Equal(DayTime.Day, Atmosphere.dayTime);
+            Assert.Equal(0f, Atmosphere.rain);
+            Assert.Equal(day, Atmosphere.ambience.skyColor);
         }
     }
 }

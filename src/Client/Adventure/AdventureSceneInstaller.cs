@@ -33,6 +33,7 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.AdventureUI.Dialogue>().AsSingle();
             Container.BindInterfacesTo<AdventureGridProvider>().AsSingle();
             Container.BindInterfacesTo<MapManager>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.AtmosphereNS.AtmosphereAdapter>().AsSingle();
         }
     }
 }
