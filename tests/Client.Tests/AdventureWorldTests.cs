@@ -19,6 +19,7 @@ using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using Unity.Mathematics;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Zenject;
 
@@ -176,6 +177,24 @@ namespace Client.Tests
             Assert.Equal(DayTime.Day, Atmosphere.dayTime);
             Assert.Equal(0f, Atmosphere.rain);
             Assert.Equal(day, Atmosphere.ambience.skyColor);
+        }
+
+        [Fact]
+        public void SmallVisualBehavioursMoveOverFrames()
+        {
+            Host host = new Host("Adventure");
+            var spinner = new GameObject("Spinner").AddComponent<RotateSprite>();
+            SetField(spinner, "speed", 90f);
+            var pulse = new GameObject("Pulse").AddComponent<ScalePulseSprite>();
+            SetField(pulse, "_scale", 0.5f);
+            SetField(pulse, "_speed", 1f);
+            var spun = ((Image)typeof(RotateSprite).GetField("SpriteToRotate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(spinner)).transform;
+            var pulsed = (Transform)typeof(ScalePulseSprite).GetField("_spriteToPulse", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pulse);
+
+            host.Frames(30);
+            Assert.NotEqual(Vector3.one, pulsed.localScale);
+            host.Frames(30);
+            Assert.InRange(spun.eulerAngles.z, 85f, 95f);
         }
     }
 }
