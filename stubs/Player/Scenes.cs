@@ -133,6 +133,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
                     "SongsOfConquest.Client.Grid.GridInstaller",
                     "SongsOfConquest.Client.Path.LinePathInstaller",
+                    "SongsOfConquest.Client.Audio.MusicSceneInstaller",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

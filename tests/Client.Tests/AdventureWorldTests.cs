@@ -8,8 +8,11 @@ using Fennelia.Cartography;
 using Fennelia.Pathfinding;
 using SongsOfConquest.Client.Animation.Internal;
 using SongsOfConquest.Client.AtmosphereNS;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Grid;
 using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Client.Menu.Loading;
+using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -195,6 +198,20 @@ namespace Client.Tests
             Assert.NotEqual(Vector3.one, pulsed.localScale);
             host.Frames(30);
             Assert.InRange(spun.eulerAngles.z, 85f, 95f);
+        }
+
+        [Fact]
+        public void MusicFollowsTheSceneAndTheLocalFaction()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            Resolve<IMenuSystem>().SceneLoader.Load(SceneType.Adventure);
+            host.Frames(60);
+            var facade = Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<InMemoryAdventureFacade>()).Single(x => x != null);
+            var music = (MusicManager)Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<IMusicManager>()).First(x => x != null);
+            Assert.Equal(facade.Level.GetMap().Metadata.TypeOfMusic, music.CurrentType);
+            Assert.Equal((FactionTypes)facade.Teams.Get(0).FactionIndex, music.CurrentFaction);
+            Assert.False(music.IsBattle);
         }
     }
 }
