@@ -1,0 +1,217 @@
+using System.Linq;
+using System.Reflection;
+using EnginePlayer;
+using SongsOfConquest.Client.Adventure.AsyncOperations;
+using SongsOfConquest.Client.Adventure.AsyncOperations.Utils;
+using Fennelia.AtmosphereNS;
+using Fennelia.Cartography;
+using Fennelia.Pathfinding;
+using SongsOfConquest.Client.Animation.Internal;
+using SongsOfConquest.Client.AtmosphereNS;
+using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.Grid;
+using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Client.Menu.Loading;
+using SongsOfConquest;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server.Adventure.Map.Provider;
+using Unity.Mathematics;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Zenject;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class AdventureWorldTests
+    {
+        private static T Resolve<T>()
+        {
+            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
+        }
+
+        [Fact]
+        public void LocalQuickPlayBuildsTheMatchFromPresetsAndOpensTheAdventure()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            var project = ProjectContext.Instance.Container;
+            var town = new MapEntityBlueprint(40, "MapEntities/Town/Name", MapEntityCategory.Town);
+            project.Resolve<MapEntityManifest>().Add(town);
+            var map = new MapFormat(16, 16);
+            map.Metadata.Size = new Vector2Int(16, 16);
+            map.Metadata.Image = new ImageData { Texture = new Texture2D(16, 16) };
+            map.Metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
+            map.Metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
+            map.Contents.MapEntities.Add(new MapEntityFormat(4, 5, town.Id));
+            var data = new MapProviderData { name = "Maps/Quick", path = "quick", type = MapProviderType.Internal };
+            project.Resolve<AdventureMapProvider>().Add(data, map.Metadata, map);
+            var presets = new QuickPlaySettings
+            {
+                Players = new[]
+                {
+                    new QuickPlayPlayerSettings { TeamId = 0, Color = 3, Name = "Lobby/Me", AiMode = QuickPlayAiMode.Human, StartingWielder = CommanderReference.Random },
+                    new QuickPlayPlayerSettings { TeamId = 1, Color = 5, Name = "Lobby/Them", AiMode = QuickPlayAiMode.Fair, StartingWielder = CommanderReference.Random, FactionIndex = 1 },
+                },
+            };
+
+            Resolve<IMenuSystem>().SceneLoader.StartAsyncOperation(x =>
+            {
+                x.Bind<MapProviderData>().FromInstance(data).AsSingle();
+                x.Bind<LevelStartInfo>().FromInstance(new LevelStartInfo()).AsSingle();
+                x.Bind<QuickPlaySettings>().FromInstance(presets).AsSingle();
+                x.Bind<IAdventureGamePostProcessor>().FromInstance(null).AsSingle();
+                x.BindInterfacesAndSelfTo<AOLocalQuickPlay>().AsSingle();
+            }, true);
+            host.Frames(120);
+
+            var state = Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<InMemoryAdventureFacade>()).Single(x => x != null);
+            Assert.Equal(new[] { 0, 1 }, state.Teams.All.Select(t => t.Id).OrderBy(x => x).ToArray());
+            Assert.Equal(1, state.Teams.All.Single(t => t.Id == 1).FactionIndex);
+            Assert.Equal(new Vector2Int(4, 5), state.MapEntities.All.Single().Position);
+            Assert.Equal(2, state.State.Round.Turns.Count);
+        }
+
+        [Fact]
+        public void GridSetDrawsTheEnabledRenderersAndTheRangedAreaTellsInsideFromOutside()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var context = Object.FindObjectOfType<SceneContext>();
+            var settings = (GridSettings)typeof(GridInstaller).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(context.ScriptableObjectInstallers.OfType<GridInstaller>().Single());
+            settings.movementRange.sprite.enabled = true;
+            settings.movementRange.sprite.type = GridSpriteType.Filled;
+            settings.movementRange.range.enabled = true;
+            var grid = context.Container.Resolve<IGrid>();
+            var area = Enumerable.Range(2, 5).SelectMany(x => Enumerable.Range(2, 5).Select(y => new int2(x, y))).ToArray();
+
+            grid.Set(new int2(4, 4), area, GridType.MovementRange);
+            host.Frames(1);
+
+            Assert.Equal(25, Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.gameObject.name == "Grid Sprite" && r.gameObject.activeInHierarchy));
+            Assert.Contains(Object.FindObjectsOfType<LineRenderer>(), r => r.gameObject.name == "Range Outline");
+            Assert.True(grid.IsPointInArea(area, new int2(4, 4)));
+            Assert.False(grid.IsPointInArea(area, new int2(9, 4)));
+        }
+
+        [Fact]
+        public void PathLineSplitsThisTurnsReachFromTheNextAndCountsTurns()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var paths = Resolve<_6_GameLogicLayer.Battle.Client.PathRenderer.IPathRenderer>();
+            var path = Enumerable.Range(0, 8).Select(i => new PathNode(new int2(i, 3), i * 2)).ToArray();
+
+            paths.Draw(path, 5, 4, path[2], path[7]);
+
+            var lines = Object.FindObjectsOfType<LineRenderer>().Where(l => l.gameObject.name == "Path").ToArray();
+            Assert.Equal(new[] { 3, 6 }, lines.Select(l => l.positionCount).OrderBy(x => x).ToArray());
+            var ends = Object.FindObjectsOfType<_6_GameLogicLayer.Battle.Client.PathRenderer.PathDestination>().Where(d => d.gameObject.activeSelf).ToArray();
+            Assert.Equal(new[] { 0, 3 }, ends.Select(d => d.TurnCount).OrderBy(x => x).ToArray());
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy).SetValue(target, value);
+        }
+
+        [Fact]
+        public void SpriteMeshAnimatorStepsFramesByFrameRateAndTheMeshFlips()
+        {
+            Host host = new Host("Adventure");
+            var sprites = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
+            var frames = Enumerable.Range(0, 3).Select(i => new Frame()).ToArray();
+            for (int i = 0; i < frames.Length; i++)
+            {
+                SetField(frames[i], "_index", i);
+            }
+            var clip = new Clip();
+            SetField(clip, "_loop", true);
+            SetField(clip, "_frameRate", 6f);
+            SetField(clip, "_frames", frames);
+            var banner = new GameObject("Banner");
+            banner.AddComponent<MeshFilter>();
+            banner.AddComponent<MeshRenderer>();
+            var mesh = banner.AddComponent<SpriteMesh>();
+            mesh.Material = new Material(Shader.Find("Sprites/Default"));
+            var animator = banner.AddComponent<SpriteMeshAnimator>();
+            typeof(SpriteMeshAnimator).GetField("_sprites", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animator, sprites);
+            typeof(AbstractSpriteAnimator).GetField("_clips", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animator, new[] { clip });
+
+            host.Frames(1);
+            Assert.Same(sprites[0], mesh.Sprite);
+            animator.Flip = true;
+            host.Frames(14);
+            Assert.Same(sprites[1], mesh.Sprite);
+            Assert.True(banner.GetComponent<MeshFilter>().mesh.vertices.All(v => v.x <= 0f));
+            host.Frames(10);
+            Assert.Same(sprites[2], mesh.Sprite);
+            host.Frames(10);
+            Assert.Same(sprites[0], mesh.Sprite);
+        }
+
+        [Fact]
+        public void TimeOfDayAndWeatherFollowTheAtmosphereAndTheConsoleOverridesThem()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Atmosphere.time = 1f;
+            Atmosphere.rain = 0f;
+            host.Frames(1);
+            Color day = Atmosphere.ambience.skyColor;
+
+            host.Execute("adv-time 0");
+            host.Execute("adv-rain 0.8");
+            host.Frames(1);
+            Assert.True(Resolve<IAtmosphereAdapter>().IsOverridden);
+            Assert.Equal(DayTime.Night, Atmosphere.dayTime);
+            Assert.Equal(0.8f, Atmosphere.rain);
+
+            host.Execute("adv-reset-atmosphere");
+            host.Frames(1);
+            Assert.False(Resolve<IAtmosphereAdapter>().IsOverridden);
+            Assert.Equal(DayTime.Day, Atmosphere.dayTime);
+            Assert.Equal(0f, Atmosphere.rain);
+            Assert.Equal(day, Atmosphere.ambience.skyColor);
+        }
+
+        [Fact]
+        public void SmallVisualBehavioursMoveOverFrames()
+        {
+            Host host = new Host("Adventure");
+            var spinner = new GameObject("Spinner").AddComponent<RotateSprite>();
+            SetField(spinner, "speed", 90f);
+            var pulse = new GameObject("Pulse").AddComponent<ScalePulseSprite>();
+            SetField(pulse, "_scale", 0.5f);
+            SetField(pulse, "_speed", 1f);
+            var spun = ((Image)typeof(RotateSprite).GetField("SpriteToRotate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(spinner)).transform;
+            var pulsed = (Transform)typeof(ScalePulseSprite).GetField("_spriteToPulse", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pulse);
+
+            host.Frames(30);
+            Assert.NotEqual(Vector3.one, pulsed.localScale);
+            host.Frames(30);
+            Assert.InRange(spun.eulerAngles.z, 85f, 95f);
+        }
+
+        [Fact]
+        public void MusicFollowsTheSceneAndTheLocalFaction()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            Resolve<IMenuSystem>().SceneLoader.Load(SceneType.Adventure);
+            host.Frames(60);
+            var facade = Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<InMemoryAdventureFacade>()).Single(x => x != null);
+            var music = (MusicManager)Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<IMusicManager>()).First(x => x != null);
+            Assert.Equal(facade.Level.GetMap().Metadata.TypeOfMusic, music.CurrentType);
+            Assert.Equal((FactionTypes)facade.Teams.Get(0).FactionIndex, music.CurrentFaction);
+            Assert.False(music.IsBattle);
+        }
+    }
+}
