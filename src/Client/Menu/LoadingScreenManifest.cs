@@ -16,9 +16,9 @@ namespace SongsOfConquest.Client.Menu
         public LoadingScreenDefinition[] All => _objects.ToArray();
 
         /// <summary>
-        /// Single throws when no definition has the id, or when more than one does.
+        /// Null when no definition has the id, as the loading screen expects; more than one throws.
         /// </summary>
-        public LoadingScreenDefinition Get(ushort Id) => _objects.Single(x => x.Id == Id);
+        public LoadingScreenDefinition Get(ushort Id) => _objects.SingleOrDefault(x => x.Id == Id);
 
         protected override string StripNameForEnum(string enumName)
         {
