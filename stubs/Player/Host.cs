@@ -231,9 +231,11 @@ namespace EnginePlayer
             }
 
             var installers = new List<IInstaller>();
-            foreach (string typeName in definition.Installers)
+            foreach (string entry in definition.Installers)
             {
-                Type type = FindType(scene.name, typeName);
+                // "Installer+Component": the installer's object carries that component too.
+                string[] typeNames = entry.Split('+');
+                Type type = FindType(scene.name, typeNames[0]);
                 if (type == null)
                 {
                     continue;
@@ -244,7 +246,9 @@ namespace EnginePlayer
                 }
                 else if (typeof(MonoBehaviour).IsAssignableFrom(type))
                 {
-                    installers.Add((IInstaller)NewRoot(type.Name).AddComponent(type));
+                    GameObject root = NewRoot(type.Name);
+                    typeNames.Skip(1).Select(typeName => FindType(scene.name, typeName)).Where(x => x != null).ToList().ForEach(x => root.AddComponent(x));
+                    installers.Add((IInstaller)root.AddComponent(type));
                 }
                 else
                 {

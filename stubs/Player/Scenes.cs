@@ -6,7 +6,7 @@ namespace EnginePlayer
 {
     public class SceneDefinition
     {
-        // ScriptableObjectInstallers and MonoInstallers of the scene's SceneContext, by full type name.
+        // ScriptableObjectInstallers and MonoInstallers of the scene's SceneContext, by full type name ("A+B": installer A's object carries component B).
         public string[] Installers = new string[0];
         // Components that stand at the scene's root, one object each, by full type name ("A+B": both on one object).
         public string[] Components = new string[0];
@@ -131,6 +131,9 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
                     "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
+                    "SongsOfConquest.Client.Menu.DialogueMenuInstaller",
+                    "SongsOfConquest.Client.Adventure.AdventureNameViewerInstaller+UnityEngine.Canvas",
+                    "SongsOfConquest.Client.Adventure.Menu.AdventureMenuSystemInstaller",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

@@ -324,11 +324,14 @@ namespace Zenject
                 if (match == null && gameObject.blankPlaceholder && typeof(Component).IsAssignableFrom(carried) && !carried.IsAbstract)
                 {
                     // A blank placeholder prefab carries the component that the binding asks of it.
+                    // The parts its own blank fields got are injected with it, children first, as a prefab's are.
                     MonoBehaviour added = (match = gameObject.AddComponent(carried)) as MonoBehaviour;
-                    if (added != null)
+                    List<MonoBehaviour> parts = new List<MonoBehaviour>();
+                    CollectInjectables(gameObject, parts);
+                    foreach (MonoBehaviour part in parts.Where(part => !injectables.Contains(part)))
                     {
-                        TakeFromQueues(added);
-                        InjectMembers(added, carried, args, context);
+                        TakeFromQueues(part);
+                        InjectMembers(part, part.GetType(), part == added ? args : null, context);
                     }
                 }
                 if (match == null)

@@ -223,9 +223,13 @@ namespace Zenject
             if (installer != null)
             {
                 // A blank placeholder prefab carries a context with the installer named after the class that gives the type.
+                // Made inactive, as a prefab is, so that the installer's blank parts wake only once injected.
+                bool active = instance.activeSelf;
+                instance.SetActive(false);
                 subContext = instance.AddComponent<GameObjectContext>();
                 subContext.Installers = new[] { (MonoInstaller)instance.AddComponent(installer) };
                 Container.Inject(subContext);
+                instance.SetActive(active);
             }
             if (subContext == null || subContext.Container == null)
             {

@@ -2,6 +2,7 @@ using SongsOfConquest.Client.Adventure.Minimap;
 using SongsOfConquest.Client.Adventure.UI;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu;
+using Fennelia.Utilities;
 using UnityEngine;
 using Zenject;
 
@@ -15,6 +16,12 @@ namespace SongsOfConquest.Client.Adventure
 
         [SerializeField]
         private MenuIconManifest _menuIconManifest;
+
+        [SerializeField]
+        private GameObject _inventoryArtifactPrefab;
+
+        [SerializeField]
+        private SongsOfConquest.Client.View.Effects.SpecialEffectsManifest _specialEffectsManifest;
 
         [Inject]
         private IClientAdventureFacade _facade;
@@ -31,6 +38,12 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderViews>().AsSingle();
             Container.BindInterfacesTo<HumanAdventureController>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.AdventureUI.Dialogue>().AsSingle();
+            Container.Bind<SongsOfConquest.Client.View.Effects.ISpecialEffectsManifest>().FromInstance(_specialEffectsManifest).AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.View.Effects.SpecialEffectsManager>().AsSingle();
+            // The artifacts shown in every inventory (commander sheet, trading, market) come from one pool, so they can be dragged between them.
+            Container.Bind<SimplePool<InventoryArtifactMovable>>().FromMethod(_ => new SimplePool<InventoryArtifactMovable>(
+                () => Container.InstantiatePrefabForComponent<InventoryArtifactMovable>(_inventoryArtifactPrefab, transform), 0, true,
+                x => x.gameObject.SetActive(true), x => x.gameObject.SetActive(false))).AsSingle();
         }
     }
 }

@@ -15,6 +15,7 @@ namespace SongsOfConquest.Client.Menu
         {
             Container.Bind<AdventureBattleMenu.Settings>().FromInstance(_settings).AsSingle().WhenInjectedInto<AdventureBattleMenu>();
             Container.BindInterfacesTo<AdventureBattleMenu>().AsSingle().NonLazy();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Deployment.DeploymentMenu>().AsSingle();
         }
     }
 }

@@ -83,7 +83,7 @@ namespace UnityEngine
                 }
                 return gameObject.transform;
             }
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && gameObject.GetComponent(type) != null)
+            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && gameObject.GetComponents<Component>().Any(type.IsInstanceOfType))
             {
                 Debug.LogWarning("Can't add component '" + type.Name + "' to " + gameObject.name + " because such a component is already added to the game object!");
                 return null;

@@ -183,6 +183,8 @@ namespace UnityEngine
             {
                 bool rect = type == typeof(RectTransform) || type == typeof(Transform) || Lifecycle.RequiredComponents(type).Contains(typeof(RectTransform));
                 GameObject child = NewChild(name, host, rect);
+                // Its object is blank art too: it carries any other component the code asks of it.
+                child.blankPlaceholder = true;
                 return typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))

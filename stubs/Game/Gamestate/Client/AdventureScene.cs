@@ -76,6 +76,11 @@ namespace SongsOfConquest.Client.Gamestate
             // The scene's player context menu and report popup, bound where they stand.
             Container.Bind<SongsOfConquest.Client.Menu.PlatformUserMenu>().FromComponentInHierarchy().AsSingle();
             Container.Bind<SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup>().FromComponentInHierarchy().AsSingle();
+            // The artifact moves of the adventure menus' inventories.
+            var inventory = new ArtifactInventory(facade.Artifacts, Container.Resolve<IArtifactLookup>(), null);
+            Container.Bind<IArtifactInventory>().FromInstance(inventory).AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Facade.ClientSyncStateLookup>().AsSingle();
         }
 
         // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.
