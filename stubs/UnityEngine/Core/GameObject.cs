@@ -152,8 +152,16 @@ namespace UnityEngine
                     return component;
                 }
             }
+            if (blankPlaceholder && (type.IsAbstract || type.IsInterface))
+            {
+                // Asked by an interface or base class: the one component class that is one.
+                type = carried.GetOrAdd(type, asked => { Type[] found = asked.Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).Distinct()
+                    .Where(x => asked.IsAssignableFrom(x) && typeof(Component).IsAssignableFrom(x) && !x.IsAbstract).ToArray(); return found.Length == 1 ? found[0] : asked; });
+            }
             return blankPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface ? AddComponent(type) : null;
         }
+
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, Type> carried = new System.Collections.Concurrent.ConcurrentDictionary<Type, Type>();
 
         public bool TryGetComponent<T>(out T component)
         {
