@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using Fennelia.Utilities;
 using SongsOfConquest;
@@ -33,48 +34,37 @@ namespace Client.Tests
             public int GetAvailableTroops(int factionIndex, int unitIndex, TroopUpgradeType upgradeType) => 0;
         }
 
-        private static DiContainer StartAdventure(out Host host, out InMemoryAdventureFacade facade)
+        private static InMemoryAdventureFacade StartAdventure(out Host host)
         {
-            host = new Host();
+            host = new Host("Adventure");
             host.Frames(2);
-            DiContainer container = Object.FindObjectOfType<SceneContext>().Container.CreateSubContainer();
-            facade = new InMemoryAdventureFacade(null, container.Resolve<IFactionLookup>(), container.Resolve<IWielderLookup>());
-            facade.LevelState.Map = new SongsOfConquest.Common.Map.MapFormat();
-            container.Bind<IClientAdventureFacade>().FromInstance(facade).AsSingle();
-            var icons = ScriptableObject.CreateInstance<SongsOfConquest.Client.Menu.MenuIconManifest>();
-            container.Bind<IMenuIconFactory>().FromInstance(icons).AsSingle();
-            DetailsDrawer.Install(container, ScriptableObject.CreateInstance<DetailsComponentManifest>(), icons, ScriptableObject.CreateInstance<SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings>());
-            container.Bind<GamepadTroopManagementMenu>().FromNewComponentOn(new GameObject("GamepadTroopManagementMenu")).AsSingle();
-            return container;
+            return Resolve<InMemoryAdventureFacade>();
         }
 
-        private static CommanderState AddCommander(InMemoryAdventureFacade facade, int teamId, FactionTypes faction)
+        private static T Resolve<T>()
         {
-            facade.TeamsState.Create(teamId, teamId, (int)faction, "Team", null, 5);
-            ((WielderLookup)facade.WielderLookup).Add(new CommanderDefinition("Wielder" + teamId, (int)faction, "Wielder" + teamId));
-            var commander = new CommanderState(facade.State.TakeId(), new CommanderReference("Wielder" + teamId)) { TeamId = teamId, TeamFactionIndex = (int)faction };
-            facade.CommandersState.Add(commander);
+            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
+        }
+
+        // The scene's first local commander, of the given faction.
+        private static CommanderState LocalCommander(InMemoryAdventureFacade facade, FactionTypes faction)
+        {
+            var commander = (CommanderState)facade.Commanders.All.First(x => x.TeamId == 0);
+            commander.TeamFactionIndex = (int)faction;
             return commander;
         }
 
-        // The menu as its prefab would be: built once inactive (its blank placeholder parts made), then copied and injected whole.
-        // Parts the prefab carries: the header's team colour node and the purchase entries.
+        private static string PathOf(Transform part)
+        {
+            return part.parent == null ? part.name : PathOf(part.parent) + "/" + part.name;
+        }
+
+        // The part as its prefab would be: built once inactive (its blank placeholder parts made), then copied and injected whole by the scene.
         private static T Spawn<T>(DiContainer container) where T : MonoBehaviour
         {
             var template = new GameObject(typeof(T).Name);
             template.SetActive(false);
             template.AddComponent<T>();
-            foreach (Transform part in template.GetComponentsInChildren<Transform>(true))
-            {
-                if (part.name == "_customNameContainer")
-                {
-                    part.gameObject.AddComponent<SongsOfConquest.Client.MapEntities.TeamColorUINode>();
-                }
-                else if (part.name == "_activeEntryPrefab" || part.name == "_inactiveEntryPrefab")
-                {
-                    part.gameObject.AddComponent<PurchaseTroopsInactiveEntry>();
-                }
-            }
             T menu = container.InstantiatePrefabForComponent<T>(template, null);
             menu.gameObject.SetActive(true);
             return menu;
@@ -83,11 +73,19 @@ namespace Client.Tests
         [Fact]
         public void DwellingMenuShowsTheDwellingForTheCommanderAndClosesFromItsHeader()
         {
-            DiContainer container = StartAdventure(out Host host, out InMemoryAdventureFacade facade);
-            CommanderState commander = AddCommander(facade, 1, FactionTypes.Loth);
+            InMemoryAdventureFacade facade = StartAdventure(out Host host);
+            CommanderState commander = LocalCommander(facade, FactionTypes.Loth);
             var blueprint = new MapEntityBlueprint(3, "Adventure/Dwelling/Barracks", MapEntityCategory.Building);
             var dwelling = new Dwelling { MapEntity = new MapEntity(facade.State.TakeId(), blueprint, new Vector2Int(2, 2)) };
-            var menu = Spawn<DwellingInteractionMenu>(container);
+            var menu = Resolve<DwellingInteractionMenu>();
+            // The purchase entries its prefab parts carry.
+            foreach (Transform part in menu.GetComponentsInChildren<Transform>(true))
+            {
+                if ((part.name == "_activeEntryPrefab" || part.name == "_inactiveEntryPrefab") && part.GetComponents<PurchaseTroopsInactiveEntry>().Length == 0)
+                {
+                    part.gameObject.AddComponent<PurchaseTroopsInactiveEntry>();
+                }
+            }
             host.Frames(1);
 
             // The background art of each faction, as the prefab holds it.
@@ -104,7 +102,7 @@ namespace Client.Tests
             Assert.Contains("\"Adventure/Dwelling/Barracks\"", host.Dump());
             Assert.Same(sprites["_lothBackgroundSprite"], background.transform.Find("_backgroundImage").GetComponent<UIImage>().Sprite);
 
-            host.Click("_wielderInteractHeader/_closeButton");
+            host.Click(PathOf(menu.transform) + "/_wielderInteractHeader/_closeButton");
             host.Frames(30);
             Assert.True(closed.IsCompleted);
         }
@@ -112,12 +110,11 @@ namespace Client.Tests
         [Fact]
         public void DefenceTowerEntryShowsAPillagedTowerWithItsLevelTooltip()
         {
-            DiContainer container = StartAdventure(out Host host, out InMemoryAdventureFacade facade);
-            AddCommander(facade, 1, FactionTypes.Arleon);
+            InMemoryAdventureFacade facade = StartAdventure(out Host host);
             var blueprint = new MapEntityBlueprint(7, "Adventure/DefenceTower", MapEntityCategory.Building);
             facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
             var tower = new MapEntity(facade.State.TakeId(), blueprint, new Vector2Int(4, 4)) { IsPillaged = true };
-            var entry = Spawn<DefenceTowerEntry>(container);
+            var entry = Spawn<DefenceTowerEntry>(Resolve<DiContainer>());
 
             entry.Setup(tower);
             host.Frames(1);
