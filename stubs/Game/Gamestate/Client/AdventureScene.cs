@@ -81,6 +81,11 @@ namespace SongsOfConquest.Client.Gamestate
             // The scene's player context menu and report popup, bound where they stand.
             Container.Bind<SongsOfConquest.Client.Menu.PlatformUserMenu>().FromComponentInHierarchy().AsSingle();
             Container.Bind<SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup>().FromComponentInHierarchy().AsSingle();
+            // The artifact moves of the adventure menus' inventories.
+            var inventory = new ArtifactInventory(facade.Artifacts, Container.Resolve<IArtifactLookup>(), null);
+            Container.Bind<IArtifactInventory>().FromInstance(inventory).AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Facade.ClientSyncStateLookup>().AsSingle();
         }
 
         // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.
@@ -91,6 +96,7 @@ namespace SongsOfConquest.Client.Gamestate
             map.Metadata.Size = new Vector2Int(MapSize, MapSize);
             map.Metadata.Image = new ImageData { Texture = new Texture2D(MapSize, MapSize) };
             facade.LevelState.Map = map;
+            facade.LevelState.StartInfo.Mode = AdventureGameMode.SoloSkirmish;
             var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town);
             facade.MapEntitiesState.Blueprints[town.Id] = town;
             for (int teamId = 0; teamId < 2; teamId++)
