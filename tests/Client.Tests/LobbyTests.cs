@@ -6,6 +6,9 @@ using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Lobby;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server.Adventure.Map.Provider;
+using System.Linq;
 using Xunit;
 using Zenject;
 
@@ -15,10 +18,11 @@ namespace Client.Tests
     public class LobbyTests
     {
         // The main menu's skirmish button makes a local game and opens its lobby.
-        private static Host OpenLobby(out IGame game)
+        private static Host OpenLobby(out IGame game, System.Action before = null)
         {
             Host host = new Host();
             host.Frames(2);
+            before?.Invoke();
             host.Click("MainMenuInstaller/SkirmishButton/_button");
             host.Frames(30);
             game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
@@ -51,6 +55,43 @@ namespace Client.Tests
             host.Click("_lobbyMapSettingsMenu/_contentContainer/TogglePrefab(Clone)DisableRandomEvents/_toggle");
             host.Click("_lobbyMapSettingsMenu/_applyButton/_button");
             Assert.True(lobby.MapSettings.DisableRandomEvents);
+        }
+
+        private static MapProviderData AddMap(string name, int players, int size)
+        {
+            var data = new MapProviderData { name = name, path = name + ".map", type = MapProviderType.Internal };
+            var metadata = new MapFormat.AdventureMapMetadata { Name = name, Size = new UnityEngine.Vector2Int(size, size), WinConditions = new[] { AdventureWinCondition.LastTeamStanding }, MapTags = new[] { MapTag.Duel } };
+            for (int i = 0; i < players; i++)
+            {
+                metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
+            }
+            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(data, metadata);
+            return data;
+        }
+
+        [Fact]
+        public void AllMapsPickerFiltersByPlayersAndSetsTheChosenMap()
+        {
+            MapProviderData duel = null;
+            Host host = OpenLobby(out IGame game, () =>
+            {
+                duel = AddMap("duel", 2, 40);
+                AddMap("big", 4, 150);
+            });
+
+            host.Click("LobbyNavigation/_mapTypeMenu/_allMapsButton/_button");
+            UnityEngine.Transform options = host.Find("Filters/_playersDropdown/_optionContainer").transform;
+            options.Cast<UnityEngine.Transform>().Single(x => x.Find("_text").GetComponent<TMPro.TMP_Text>().text == "4").Find("_toggle").GetComponent<UnityEngine.UI.Toggle>().isOn = false;
+            host.Frames(1);
+
+            var shown = host.Find("LobbyMapSettingsMenuInstaller/LevelContainer").transform.Cast<UnityEngine.Transform>().Where(x => x.gameObject.activeSelf).ToList();
+            Assert.Equal("duel", Assert.Single(shown).GetComponent<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenuEntry>().MapData.name);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(shown[0].Find("_button/_button").gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            host.Click("LobbyMapSettingsMenuInstaller/SelectButton/_button");
+
+            Assert.Equal(duel.path, game.client.Context.GetInstance<IClientLobbyFacade>().CurrentMapProviderData.path);
+            Assert.Null(host.Find("LobbyNavigation/_mapSelectMenu"));
+            Assert.NotNull(host.Find("LobbyNavigation/_lobbyMenu"));
         }
     }
 }

@@ -1,11 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Fennelia.Networking;
+using Fennelia.Utilities;
+using SongsOfConquest.Client.Adventure.Menu.Lobby;
+using SongsOfConquest.Client.Lobby;
+using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using UnityEngine;
+using Zenject;
 
 namespace SongsOfConquest.Client.Menu
 {
@@ -19,6 +26,11 @@ namespace SongsOfConquest.Client.Menu
         public event Action OnCancel;
 
         public bool CanChangeMap { get; private set; }
+
+        [Inject] private ILobbyMapSelectMenu _lobbyMapSelectMenu;
+        [Inject] private IClientLobbyFacade _lobbyFacade;
+        [Inject] private IAdventureMapProvider _mapProvider;
+        [Inject] private NetworkLocation _networkLocation;
 
         private void Awake()
         {
@@ -43,6 +55,23 @@ namespace SongsOfConquest.Client.Menu
             }
 
             gameObject.SetActive(true);
+            _lobbyMapSelectMenu.Show().Wait(HandleMapChosen);
+        }
+
+        // The picker's choice becomes the lobby's map; no choice goes back.
+        private void HandleMapChosen(MapProviderData? map)
+        {
+            if (map == null)
+            {
+                Close(OnCancel);
+                return;
+            }
+
+            _mapProvider.GetLevelMetadata(map).Wait(metadata =>
+            {
+                _lobbyFacade.Commands.SetNewMap(map, metadata, new List<MiniMapPreviewStartingLocation>(), _networkLocation == NetworkLocation.Server);
+                Close(OnConfirm);
+            });
         }
 
         public void Hide()

@@ -274,7 +274,8 @@ namespace UnityEngine
         {
             for (int pass = 0; pass < 100; pass++)
             {
-                Behaviour[] pending = behaviours.Where(behaviour => !behaviour.startCalled && behaviour.enableCalled && !behaviour.isDestroyed).ToArray();
+                // The objects a behaviour's fields hold (its placeholders, below it) start before it, as scene objects it refers to.
+                Behaviour[] pending = behaviours.Where(behaviour => !behaviour.startCalled && behaviour.enableCalled && !behaviour.isDestroyed).OrderByDescending(behaviour => Depth(behaviour.transform)).ToArray();
                 if (pending.Length == 0)
                 {
                     return;
@@ -294,6 +295,8 @@ namespace UnityEngine
                 }
             }
         }
+
+        private static int Depth(Transform transform) => transform.parent == null ? 0 : 1 + Depth(transform.parent);
 
         public static void RunMessage(string message)
         {

@@ -50,6 +50,8 @@ namespace UnityEngine
         }
     }
 
+    // A canvas group sits on a UI object, so its placeholder gets a RectTransform.
+    [RequireComponent(typeof(RectTransform))]
     public sealed class CanvasGroup : Behaviour
     {
         [SerializeField] private float groupAlpha = 1f;

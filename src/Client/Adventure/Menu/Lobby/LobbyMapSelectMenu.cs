@@ -206,7 +206,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
                 entry.gameObject.SetActive(true);
                 // The selection is matched by name here and in Show, but by path in
                 // HandleEntryClicked.
-                if (_selectedMap.name == entry.MapData.name)
+                if (_selectedMap?.name == entry.MapData.name)
                 {
                     isMatchingSelectedMap = true;
                 }
@@ -577,7 +577,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             DeselectAllEntries();
 
             // This has to be computed before SetSelectedMap can replace _selectedMap.
-            var isSelectedAgain = (mapData.path == _selectedMap.path);
+            var isSelectedAgain = (mapData.path == _selectedMap?.path);
 
             SetSelectedMap(mapData);
             // With gamepad input, clicking the already selected map confirms it, because Confirm
@@ -625,7 +625,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             // Can't select a disabled button.
             foreach (var entry in _entries)
             {
-                if(entry.MapData.name == _selectedMap.name)
+                if(entry.MapData.name == _selectedMap?.name)
                 {
                     EventSystem.current.SetSelectedGameObject(entry.Button.gameObject);
                     entry.SetSelected();
