@@ -67,13 +67,14 @@ namespace EnginePlayer
             ["AdventureLobbyScene"] = new SceneDefinition
             {
                 Parent = "MainMenu",
-                Components = new[] { "SongsOfConquest.Client.Menu.LobbyNavigation", "SongsOfConquest.Client.Lobby.LobbyMapSettings" },
+                Components = new[] { "SongsOfConquest.Client.Menu.LobbyNavigation", "SongsOfConquest.Client.Lobby.LobbyMapSettings", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup" },
                 Installers = new[]
                 {
                     "SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionInstaller",
                     "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMenuSceneInstaller",
                     "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMenuButtonsInstaller",
                     "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSettingsMenuInstaller",
+                    "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyPlayerMenuInstaller",
                 },
             },
             ["AudioTesterPlayground"] = new SceneDefinition

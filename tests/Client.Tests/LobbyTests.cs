@@ -93,5 +93,26 @@ namespace Client.Tests
             Assert.Null(host.Find("LobbyNavigation/_mapSelectMenu"));
             Assert.NotNull(host.Find("LobbyNavigation/_lobbyMenu"));
         }
+
+        [Fact]
+        public void PlayerListShowsTheMapsTeamsAndItsDropdownsSetFactionAndComputerPlayer()
+        {
+            Host host = OpenLobby(out IGame game, () => AddMap("duel", 2, 40));
+            IClientLobbyFacade lobby = game.client.Context.GetInstance<IClientLobbyFacade>();
+            host.Click("LobbyNavigation/_mapTypeMenu/_allMapsButton/_button");
+            UnityEngine.EventSystems.ExecuteEvents.Execute(host.Find("LevelContainer/EntryPrefab(Clone)/_button/_button"), new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            host.Click("LobbyMapSettingsMenuInstaller/SelectButton/_button");
+
+            Assert.Equal(2, host.Find("LobbyPlayerMenuInstaller/ContentParent").transform.Cast<UnityEngine.Transform>().Count(x => x.gameObject.activeSelf));
+            var dropdown = host.Find("LobbyPlayerMenuInstaller/IconDropdown").GetComponent<SongsOfConquest.Client.Adventure.Menu.Lobby.IconDropdown>();
+            dropdown.Open(IconDropdownType.Faction, 1);
+            dropdown.ChooseFaction(3);
+            dropdown.Open(IconDropdownType.AiMode, 1);
+            dropdown.ChooseAiMode(SongsOfConquest.Common.Ai.AiMode.ComputerPlayer, SongsOfConquest.Common.Ai.AiDifficulty.Hard);
+
+            Assert.Equal(3, lobby.GetTeamState(1).FactionIndex);
+            Assert.Equal(SongsOfConquest.Common.Ai.AiDifficulty.Hard, lobby.GetTeamState(1).AiDifficulty);
+            Assert.Equal(0, lobby.GetTeamState(0).FactionIndex);
+        }
     }
 }

@@ -93,7 +93,11 @@ namespace SongsOfConquest.Common.Lobby
         public MapFormat.AdventureMapMetadata CurrentMap = new MapFormat.AdventureMapMetadata();
         public MapSettings MapSettings = new MapSettings();
         public List<MiniMapPreviewStartingLocation> StartingLocations = new List<MiniMapPreviewStartingLocation>();
-        public List<LobbyTeamState> Teams = new List<LobbyTeamState>();
+        // A lobby holds every team slot a map can have; a map shows the first of them.
+        public const int MaxTeams = 8;
+        public List<LobbyTeamState> Teams = Slots(MaxTeams);
+
+        public static List<LobbyTeamState> Slots(int count) => Enumerable.Range(0, Math.Max(MaxTeams, count)).Select(i => new LobbyTeamState { Id = i, Color = i }).ToList();
     }
 
     public interface ILobbyState
@@ -203,7 +207,7 @@ namespace SongsOfConquest.Common.Lobby
             state.CurrentMapProviderData = mapData;
             state.CurrentMap = metadata;
             state.StartingLocations = startingLocations ?? new List<MiniMapPreviewStartingLocation>();
-            state.Teams = Enumerable.Range(0, metadata.GetTotalPlayerCount()).Select(i => new LobbyTeamState { Id = i, Color = i }).ToList();
+            state.Teams.AddRange(LobbyState.Slots(metadata.GetTotalPlayerCount()).Skip(state.Teams.Count));
             OnMapChanged?.Invoke(new OnMapChangedPayload { MapData = mapData, Metadata = metadata });
         }
 
@@ -404,7 +408,7 @@ namespace SongsOfConquest.Common.Lobby
             _mapProvider.GetLevelMetadata(mapData).FromUniTask().Wait(metadata =>
             {
                 var state = new LobbyState { CurrentMapProviderData = mapData, CurrentMap = metadata ?? new MapFormat.AdventureMapMetadata() };
-                state.Teams = Enumerable.Range(0, state.CurrentMap.GetTotalPlayerCount()).Select(i => new LobbyTeamState { Id = i, Color = i }).ToList();
+                state.Teams = LobbyState.Slots(state.CurrentMap.GetTotalPlayerCount());
                 onProgress?.Invoke(new OnProgressPayload { ProgressPercent = 1f });
                 result.Complete(state);
             });
