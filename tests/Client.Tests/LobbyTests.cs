@@ -1,5 +1,6 @@
 using EnginePlayer;
 using Fennelia.Networking;
+using Fennelia.Utilities;
 using SongsOfConquest.Client;
 using SongsOfConquest.Client.Adventure.AsyncOperations;
 using SongsOfConquest.Client.Menu.Loading;
@@ -57,10 +58,10 @@ namespace Client.Tests
             Assert.True(lobby.MapSettings.DisableRandomEvents);
         }
 
-        private static MapProviderData AddMap(string name, int players, int size)
+        private static MapProviderData AddMap(string name, int players, int size, MapProviderType type = MapProviderType.Internal)
         {
-            var data = new MapProviderData { name = name, path = name + ".map", type = MapProviderType.Internal };
-            var metadata = new MapFormat.AdventureMapMetadata { Name = name, Size = new UnityEngine.Vector2Int(size, size), WinConditions = new[] { AdventureWinCondition.LastTeamStanding }, MapTags = new[] { MapTag.Duel } };
+            var data = new MapProviderData { name = name, path = name + ".map", type = type };
+            var metadata = new MapFormat.AdventureMapMetadata { Name = name, Layouts = new[] { new MapFormat.AdventureMapMetadata.Layout { isOfficial = true } }, Size = new UnityEngine.Vector2Int(size, size), WinConditions = new[] { AdventureWinCondition.LastTeamStanding }, MapTags = new[] { MapTag.Duel } };
             for (int i = 0; i < players; i++)
             {
                 metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
@@ -99,9 +100,7 @@ namespace Client.Tests
         {
             Host host = OpenLobby(out IGame game, () => AddMap("duel", 2, 40));
             IClientLobbyFacade lobby = game.client.Context.GetInstance<IClientLobbyFacade>();
-            host.Click("LobbyNavigation/_mapTypeMenu/_allMapsButton/_button");
-            UnityEngine.EventSystems.ExecuteEvents.Execute(host.Find("LevelContainer/EntryPrefab(Clone)/_button/_button"), new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-            host.Click("LobbyMapSettingsMenuInstaller/SelectButton/_button");
+            PickMap(host);
 
             Assert.Equal(2, host.Find("LobbyPlayerMenuInstaller/ContentParent").transform.Cast<UnityEngine.Transform>().Count(x => x.gameObject.activeSelf));
             var dropdown = host.Find("LobbyPlayerMenuInstaller/IconDropdown").GetComponent<SongsOfConquest.Client.Adventure.Menu.Lobby.IconDropdown>();
@@ -113,6 +112,65 @@ namespace Client.Tests
             Assert.Equal(3, lobby.GetTeamState(1).FactionIndex);
             Assert.Equal(SongsOfConquest.Common.Ai.AiDifficulty.Hard, lobby.GetTeamState(1).AiDifficulty);
             Assert.Equal(0, lobby.GetTeamState(0).FactionIndex);
+        }
+
+        private static void PickMap(Host host)
+        {
+            host.Click("LobbyNavigation/_mapTypeMenu/_allMapsButton/_button");
+            UnityEngine.EventSystems.ExecuteEvents.Execute(host.Find("LevelContainer/EntryPrefab(Clone)/_button/_button"), new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            host.Click("LobbyMapSettingsMenuInstaller/SelectButton/_button");
+        }
+
+        [Fact]
+        public void StartButtonOpensOnceTheLocalPlayerHoldsATeamAndClosesTheGame()
+        {
+            Host host = OpenLobby(out IGame game, () => AddMap("duel", 2, 40));
+            UIButton start = host.Find("LobbyMenuButtonsInstaller/StartGameButton").GetComponent<UIButton>();
+            Assert.False(start.Interactable);
+
+            game.client.Teams.Join(0, null);
+            PickMap(host);
+            Assert.True(start.Interactable);
+            host.Click("LobbyMenuButtonsInstaller/StartGameButton/_button");
+
+            Assert.False(game.properties.isOpen);
+        }
+
+        [Fact]
+        public void RandomMapPageSetsTheAgreedTemplate()
+        {
+            MapProviderData template = null;
+            Host host = OpenLobby(out IGame game, () =>
+            {
+                AddMap("duel", 2, 40);
+                template = AddMap("template", 3, 100, MapProviderType.Random);
+            });
+
+            host.Click("LobbyNavigation/_mapTypeMenu/_randomMapsButton/_button");
+            host.Frames(10);
+            host.Click("LobbyNavigation/_randomMapMenu/_confirmButton/_button");
+
+            Assert.Equal(template.path, game.client.Context.GetInstance<IClientLobbyFacade>().CurrentMapProviderData.path);
+            Assert.Equal(3, host.Find("LobbyPlayerMenuInstaller/ContentParent").transform.Cast<UnityEngine.Transform>().Count(x => x.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void LobbyPreviewShowsTheChosenMapsNameAndDescription()
+        {
+            Host host = OpenLobby(out IGame game, () =>
+            {
+                AddMap("duel", 2, 40);
+                var metadata = (MapFormat.AdventureMapMetadata)null;
+                ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().GetLevelMetadata(new MapProviderData { name = "duel", path = "duel.map" }).Wait(x => metadata = x);
+                metadata.Description = "Maps/Duel/Description";
+                metadata.ForcedAis = new[] { new MapFormat.AdventureMapMetadata.ForcedAi { Team = 1, IsForced = true } };
+            });
+            PickMap(host);
+
+            Assert.Equal("duel", host.Find("_lobbyMenu/_mapPreview/_mapNameHeader").GetComponent<UITextMesh>().Text);
+            string info = host.Find("_lobbyMenu/_mapPreview/_mpInfo").GetComponent<UITextMesh>().Text;
+            Assert.Contains("Maps/Duel/Description", info);
+            Assert.Contains("Lobby/MapSelect/ForcedAIHeader", info);
         }
     }
 }
