@@ -171,7 +171,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "BattleTurnTimerHUD" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",

@@ -127,5 +127,20 @@ namespace Client.Tests
             Assert.Equal(Project<ILavaNetManager>().currentGame.client.ClientID, answer.ClientId);
             Assert.NotNull(host.Find("LobbyNavigation"));
         }
+
+        [Fact]
+        public void BattleTurnTimerShowsItsCountdownInTheLastSeconds()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var timer = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Server.Battle.BattleTurnTimerManager>();
+            Assert.Null(host.Find("BattleTurnTimerHUD/_container"));
+
+            timer.Tick(50f);
+            host.Frames(60);
+
+            Assert.NotNull(host.Find("BattleTurnTimerHUD/_container"));
+            Assert.InRange(timer.TimeLeftInSeconds(), 38.9f, 39.1f);
+        }
     }
 }

@@ -205,9 +205,11 @@ namespace SongsOfConquest.Server.Battle
         float TimeLeftInSeconds();
     }
 
-    // Counts down a fixed time per turn; StartTurn restarts it, Tick spends the elapsed seconds.
-    public class BattleTurnTimerManager : IBattleTurnTimerManager
+    // Counts down a fixed time per turn; StartTurn restarts it, Tick spends the elapsed seconds (each frame's, where bound).
+    public class BattleTurnTimerManager : IBattleTurnTimerManager, Zenject.ITickable
     {
+        public void Tick() => Tick(UnityEngine.Time.unscaledDeltaTime);
+
         private float _timeLeft;
 
         public BattleTurnTimerManager(float secondsPerTurn)
