@@ -142,5 +142,20 @@ namespace Client.Tests
             Assert.NotNull(host.Find("BattleTurnTimerHUD/_container"));
             Assert.InRange(timer.TimeLeftInSeconds(), 38.9f, 39.1f);
         }
+
+        [Fact]
+        public void PauseMenuQuitAbandonsTheGameAndReturnsToTheMainMenu()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+
+            UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Menu.IMenuSystem>().ShowPause();
+            host.Frames(2);
+            host.Click("QuitToMainMenuButton/_button");
+            RunUntil(host, () => host.Find("MainMenuSceneInstaller") != null);
+
+            Assert.NotNull(host.Find("MainMenuSceneInstaller"));
+            Assert.Null(host.Find("BattleViewInstaller"));
+        }
     }
 }
