@@ -157,5 +157,29 @@ namespace Client.Tests
             Assert.NotNull(host.Find("MainMenuSceneInstaller"));
             Assert.Null(host.Find("BattleViewInstaller"));
         }
+
+        // With the flag on, the ping comes back to the minimap, whose partner ping has no colour node yet (minimap HUD).
+        [Fact]
+        public void MinimapPingIsNotSentWhenCoopPingsAreOff()
+        {
+            string enabled = "false";
+            Host host = new Host();
+            host.Frames(2);
+            Project<Fennelia.GameConfig.IGameConfig>().SetValue("co-op.enableMiniMapPings", enabled);
+            host.Load("Adventure");
+            host.Frames(2);
+            var pings = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.MinimapPinging.IMinimapPingManager>();
+            var got = new System.Collections.Generic.List<SongsOfConquest.MinimapPinging.MinimapPingUpdate>();
+            pings.OnPingReceived += got.Add;
+
+            host.Frames(20);
+            // The local team is held by the local client.
+            var facade = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
+            ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(0)).ClientId = Project<ILavaNetManager>().currentGame.client.ClientID;
+            pings.Ping(3, 4);
+            host.Frames(1);
+
+            Assert.Empty(got);
+        }
     }
 }

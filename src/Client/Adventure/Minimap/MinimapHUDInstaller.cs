@@ -37,6 +37,7 @@ using Fennelia.Networking;
 
             Container.Bind<MinimapHUD.Settings>().FromInstance(_settings).AsSingle().WhenInjectedInto<MinimapHUD>();
             Container.BindInterfacesAndSelfTo<MinimapHUD>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.MinimapPinging.MinimapPingManager>().AsSingle();
 
             // Without a game, the drawer still receives an empty provider array, so its objective
             // dependency is always bound.
