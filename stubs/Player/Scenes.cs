@@ -115,7 +115,7 @@ namespace EnginePlayer
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "AdventureTurnTimerHUD" },
                 Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
