@@ -69,13 +69,14 @@ namespace EnginePlayer
             ["AdventureLobbyScene"] = new SceneDefinition
             {
                 Parent = "MainMenu",
-                Components = new[] { "SongsOfConquest.Client.Menu.LobbyNavigation", "SongsOfConquest.Client.Lobby.LobbyMapSettings" },
+                Components = new[] { "SongsOfConquest.Client.Menu.LobbyNavigation", "SongsOfConquest.Client.Lobby.LobbyMapSettings", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup" },
                 Installers = new[]
                 {
                     "SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionInstaller",
                     "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMenuSceneInstaller",
                     "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMenuButtonsInstaller",
                     "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSettingsMenuInstaller",
+                    "SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyPlayerMenuInstaller",
                 },
             },
             ["AudioTesterPlayground"] = new SceneDefinition
@@ -116,7 +117,7 @@ namespace EnginePlayer
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "AdventureTurnTimerHUD" },
                 Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -202,7 +203,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",

@@ -127,5 +127,59 @@ namespace Client.Tests
             Assert.Equal(Project<ILavaNetManager>().currentGame.client.ClientID, answer.ClientId);
             Assert.NotNull(host.Find("LobbyNavigation"));
         }
+
+        [Fact]
+        public void BattleTurnTimerShowsItsCountdownInTheLastSeconds()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            var timer = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Server.Battle.BattleTurnTimerManager>();
+            Assert.Null(host.Find("BattleTurnTimerHUD/_container"));
+
+            timer.Tick(50f);
+            host.Frames(60);
+
+            Assert.NotNull(host.Find("BattleTurnTimerHUD/_container"));
+            Assert.InRange(timer.TimeLeftInSeconds(), 38.9f, 39.1f);
+        }
+
+        [Fact]
+        public void PauseMenuQuitAbandonsTheGameAndReturnsToTheMainMenu()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+
+            UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Menu.IMenuSystem>().ShowPause();
+            host.Frames(2);
+            host.Click("QuitToMainMenuButton/_button");
+            RunUntil(host, () => host.Find("MainMenuSceneInstaller") != null);
+
+            Assert.NotNull(host.Find("MainMenuSceneInstaller"));
+            Assert.Null(host.Find("BattleViewInstaller"));
+        }
+
+        // With the flag on, the ping comes back to the minimap, whose partner ping has no colour node yet (minimap HUD).
+        [Fact]
+        public void MinimapPingIsNotSentWhenCoopPingsAreOff()
+        {
+            string enabled = "false";
+            Host host = new Host();
+            host.Frames(2);
+            Project<Fennelia.GameConfig.IGameConfig>().SetValue("co-op.enableMiniMapPings", enabled);
+            host.Load("Adventure");
+            host.Frames(2);
+            var pings = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.MinimapPinging.IMinimapPingManager>();
+            var got = new System.Collections.Generic.List<SongsOfConquest.MinimapPinging.MinimapPingUpdate>();
+            pings.OnPingReceived += got.Add;
+
+            host.Frames(20);
+            // The local team is held by the local client.
+            var facade = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
+            ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(0)).ClientId = Project<ILavaNetManager>().currentGame.client.ClientID;
+            pings.Ping(3, 4);
+            host.Frames(1);
+
+            Assert.Empty(got);
+        }
     }
 }
