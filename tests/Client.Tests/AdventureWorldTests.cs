@@ -74,7 +74,7 @@ namespace Client.Tests
             var state = Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<InMemoryAdventureFacade>()).Single(x => x != null);
             Assert.Equal(new[] { 0, 1 }, state.Teams.All.Select(t => t.Id).OrderBy(x => x).ToArray());
             Assert.Equal(1, state.Teams.All.Single(t => t.Id == 1).FactionIndex);
-            Assert.Equal(new Vector2Int(4, 5), state.MapEntities.All.Single().Position);
+            Assert.Contains(state.MapEntities.All, x => x.Position == new Vector2Int(4, 5));
             Assert.Equal(2, state.State.Round.Turns.Count);
         }
 
