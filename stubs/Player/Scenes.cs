@@ -110,6 +110,11 @@ namespace EnginePlayer
             {
                 Components = new[] { "FactionUITester" },
             },
+            ["BattleUITester"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Tools.Battle.UI.BattleUITesterMenu" },
+                Installers = new[] { "EnginePlayer.BattleStandInInstaller", "SongsOfConquest.Tools.Battle.UI.BattleUITesterMenuInstaller" },
+            },
             ["CodexMenuPlayground"] = new SceneDefinition
             {
                 Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },

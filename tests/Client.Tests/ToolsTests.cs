@@ -40,19 +40,14 @@ namespace Client.Tests
         [Fact]
         public void BattleAiDebuggerWindowOpensTheLogWindowFromItsToggle()
         {
-            Host host = new Host();
-            DiContainer container = Object.FindObjectOfType<SceneContext>().Container.CreateSubContainer();
-            var root = new GameObject("SceneDebuggerWindowManager");
-            root.SetActive(false);
-            var installer = root.AddComponent<SceneDebuggerWindowManagerInstaller>();
+            Host host = new Host("Adventure");
+            host.Frames(1);
+            var installer = Object.FindObjectOfType<SceneDebuggerWindowManagerInstaller>();
             var settings = (SceneDebuggerWindowManager.Settings)typeof(SceneDebuggerWindowManagerInstaller)
                 .GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer);
             settings.Windows.Add(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.BattleAIDebuggerManager, Prefab = WindowPrefab<BattleAiDebuggerManagerInstaller>("BattleAiDebugger") });
             settings.Windows.Add(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AiLog, Prefab = WindowPrefab<AiLogWindowInstaller>("AiLog") });
-            container.Inject(installer);
-            installer.InstallBindings();
-            root.SetActive(true);
-            ISceneDebuggerWindowManager manager = container.Resolve<ISceneDebuggerWindowManager>();
+            ISceneDebuggerWindowManager manager = Object.FindObjectOfType<SceneContext>().Container.Resolve<ISceneDebuggerWindowManager>();
             AiDebugLogger.ClearLog();
             AiDebugLogger.Log("commander 3 chose to attack");
 
@@ -122,6 +117,17 @@ namespace Client.Tests
 
             Assert.Contains("_text \"5\"", host.Dump());
             Assert.Equal(5, host.Find("Container").transform.childCount);
+        }
+
+        [Fact]
+        public void BattleUITesterShowsItsMenuOverTheBattle()
+        {
+            Host host = new Host("BattleUITester");
+            host.Frames(1);
+
+            var menu = Object.FindObjectOfType<SongsOfConquest.Tools.Battle.UI.BattleUITesterMenu>();
+            Assert.True(menu.ShowOnStart && menu.Active);
+            Assert.NotNull(typeof(SongsOfConquest.Tools.Battle.UI.BattleUITesterMenu).GetField("_battleFacade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu));
         }
 
         [Fact]
