@@ -59,14 +59,13 @@ namespace QFSW.QC
 
     // Commands are the methods (static or instance, any visibility) that carry [Command] or
     // [CommandDescription]. A command's name is
-    //     class prefix + group prefix + alias
-    // where the class prefix is the [CommandPrefix] of the declaring class (or ""), the group
-    // prefix is "actions-" for [Command(Prefix = PrefixType.Actions)] (or ""), and the alias is the
+    //     class prefix + alias
+    // where the class prefix is the [CommandPrefix] of the declaring class (or ""), and the alias is the
     // [Command] alias when one is given, else the method name in kebab case: words split at each
     // capital (a run of capitals is one word), lower-cased and joined by '-'. So in a class with
     // [CommandPrefix("adv-")], AddGold is "adv-add-gold" and HideHUD is "adv-hide-hud"; in
     // [CommandPrefix("battle-")], KillTroop is "battle-kill-troop"; [Command("set-timescale")] is
-    // "set-timescale"; [Command(Prefix = PrefixType.Actions)] LoadScene is "actions-load-scene".
+    // "set-timescale"; [Command(Prefix = PrefixType.Actions)] LoadScene is "load-scene" (the prefix type only groups it).
     // Names are matched ignoring case. Overloads share a name and are told apart by the argument
     // count, then by which one the arguments convert to. Instance commands run on the first live
     // instance of their class: instances given to Register first, then live MonoBehaviours.
@@ -338,8 +337,7 @@ namespace QFSW.QC
                 foreach (CommandAttribute attribute in attributes)
                 {
                     string alias = string.IsNullOrEmpty(attribute.Alias) ? CommandNaming.ToKebabCase(method.Name) : attribute.Alias;
-                    string groupPrefix = attribute.Prefix == PrefixType.Actions ? "actions-" : "";
-                    string name = classPrefix + groupPrefix + alias;
+                    string name = classPrefix + alias;
                     if (!commands.TryGetValue(name, out List<CommandData> overloads))
                     {
                         overloads = new List<CommandData>();

@@ -21,7 +21,7 @@ namespace Client.Tests
             string[] lines = host.Execute("get-commands").Split('\n');
 
             Assert.Contains(lines, line => line.StartsWith("set-timescale <Single timescale>: Sets the timescale"));
-            Assert.Contains(lines, line => line.StartsWith("actions-load-scene"));
+            Assert.Contains(lines, line => line.StartsWith("load-scene"));
             Assert.Single(lines, line => line.StartsWith("toggle-collect-missing-translations"));
         }
 
@@ -42,7 +42,7 @@ namespace Client.Tests
             Host host = new Host();
             GameObject context = host.Find("SceneContext");
 
-            host.Execute("actions-load-scene");
+            host.Execute("load-scene");
             for (int i = 0; i < 50 && context != null; i++)
             {
                 host.Frames(1);
