@@ -10,6 +10,7 @@ using SongsOfConquest.Client.Animation.Internal;
 using SongsOfConquest.Client.AtmosphereNS;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Grid;
+using SongsOfConquest.Client.MapEntities;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest;
@@ -212,6 +213,52 @@ namespace Client.Tests
             Assert.Equal(facade.Level.GetMap().Metadata.TypeOfMusic, music.CurrentType);
             Assert.Equal((FactionTypes)facade.Teams.Get(0).FactionIndex, music.CurrentFaction);
             Assert.False(music.IsBattle);
+        }
+
+        [Fact]
+        public void MapObjectsShowTheirArtByLevelAndBrokenStateAsTheStateChanges()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var prefab = new GameObject("Shrine");
+            prefab.SetActive(false);
+            prefab.AddComponent<LevelController>();
+            prefab.AddComponent<IsBrokenController>();
+            var tower = new GameObject("Level2").AddComponent<LevelNode>();
+            SetField(tower, "_visibleAtLevels", new[] { 2, 3 });
+            tower.transform.SetParent(prefab.transform);
+            new GameObject("Tower").transform.SetParent(tower.transform);
+            var ruin = new GameObject("Ruin").AddComponent<IsBrokenNode>();
+            ruin.transform.SetParent(prefab.transform);
+            var rubble = new GameObject("Rubble");
+            rubble.transform.SetParent(ruin.transform);
+            rubble.SetActive(false);
+            var blueprint = new MapEntityBlueprint(77, "MapEntities/Shrine/Name", MapEntityCategory.Building);
+            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(8, 9, blueprint.Id), -1);
+            var level = new EntityLevel { MaxLevel = 3 };
+            var broken = new EntityIsBroken();
+            entity.AddComponent(level);
+            entity.AddComponent(broken);
+
+            facade.MapEntities.AddState(entity);
+            var view = Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
+            GameObject Art(string name) => view.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject;
+            Assert.False(Art("Tower").activeSelf);
+
+            level.SetLevel(2);
+            broken.SetIsBroken(true);
+            host.Frames(120);
+            Assert.True(Art("Tower").activeSelf);
+            Assert.True(Art("Rubble").activeSelf);
+            broken.SetIsBroken(false);
+            level.SetLevel(1);
+            host.Frames(120);
+            Assert.False(Art("Tower").activeSelf);
+            Assert.False(Art("Rubble").activeSelf);
+            Assert.Equal(new int2(8, 9), Resolve<ICartographyConverter>().WorldToPoint(view.transform.position));
         }
     }
 }

@@ -34,7 +34,7 @@ namespace SongsOfConquest.Client.Adventure
             Container.Bind<IMenuIconFactory>().FromInstance(_menuIconManifest).AsSingle();
             Container.BindInterfacesTo<MarketplaceSystem>().AsSingle();
             Container.BindInterfacesTo<FogManager>().AsSingle();
-            Container.BindInterfacesTo<SongsOfConquest.Client.Entities.Adventure.MapEntityViewManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Entities.Adventure.MapEntityViewManager>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderViews>().AsSingle();
             Container.BindInterfacesTo<HumanAdventureController>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.AdventureUI.Dialogue>().AsSingle();

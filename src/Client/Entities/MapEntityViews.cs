@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Client.View.Effects;
+using SongsOfConquest.Common.Entities;
 using UnityEngine;
+using Zenject;
 
 namespace SongsOfConquest.Client.Entities
 {
@@ -48,6 +50,26 @@ namespace SongsOfConquest.Client.Entities
         public Vector3 WorldPosition => transform.position;
         public ITransform WorldTransform => GetComponent<UnityTransform>() ?? gameObject.AddComponent<UnityTransform>();
         public ICharacterNodes CharacterNodes => GetComponentInChildren<ICharacterNodes>();
+
+        private Adventure.MapEntityViewManager _viewManager;
+
+        // A view built for a map entity takes its id and registers with the scene's views.
+        [Inject]
+        private void Register([InjectOptional] IMapEntity mapEntity, [InjectOptional] Adventure.MapEntityViewManager viewManager)
+        {
+            if (mapEntity == null || viewManager == null)
+            {
+                return;
+            }
+            TargetId = mapEntity.Id;
+            _viewManager = viewManager;
+            _viewManager.AddView(mapEntity.Id, this);
+        }
+
+        private void OnDestroy()
+        {
+            _viewManager?.RemoveView(TargetId);
+        }
     }
 }
 

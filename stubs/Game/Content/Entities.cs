@@ -265,6 +265,21 @@ namespace SongsOfConquest.Common.Entities
         event Action<int, int> OnLevelSet;
     }
 
+    // An entity's runtime level: SetLevel keeps the new level and announces it with the old one.
+    public class EntityLevel : ILevelComponent
+    {
+        public int Level { get; private set; } = 1;
+        public int MaxLevel { get; set; } = 1;
+        public event Action<int, int> OnLevelSet;
+
+        public void SetLevel(int level)
+        {
+            int old = Level;
+            Level = level;
+            OnLevelSet?.Invoke(old, level);
+        }
+    }
+
     public class HealthChangePayload
     {
         public float ResultingHealthPercent;

@@ -276,6 +276,19 @@ namespace SongsOfConquest.Common.Entities.Adventure
         Action OnChanged { get; set; }
     }
 
+    // An entity's runtime broken state: SetIsBroken keeps it and announces the change.
+    public class EntityIsBroken : IIsBrokenComponent
+    {
+        public bool IsBroken { get; private set; }
+        public Action OnChanged { get; set; }
+
+        public void SetIsBroken(bool isBroken)
+        {
+            IsBroken = isBroken;
+            OnChanged?.Invoke();
+        }
+    }
+
     public interface IGhostComponentOverridableData
     {
         bool DestroyInstantly { get; }

@@ -86,6 +86,9 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<IArtifactInventory>().FromInstance(inventory).AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInterfacesAndSelfTo<Facade.ClientSyncStateLookup>().AsSingle();
+            // The map objects of the state's entities, and the serializer their views read overridable data with.
+            Container.BindInterfacesTo<MapObjectBuilder>().AsSingle();
+            Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
         }
 
         // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.

@@ -1,0 +1,85 @@
+// Stand-in for the game's map-object layer: builds each map entity's map-object prefab (its view blueprint's default prefab, else a blank object) at its tile, under its own context holding the entity, as the adventure state gains entities.
+using System;
+using SongsOfConquest.Client.Entities;
+using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Common.Entities;
+using Unity.Mathematics;
+using UnityEngine;
+using Zenject;
+using Object = UnityEngine.Object;
+
+namespace Fennelia.Cartography
+{
+    public class MapObjectBuilder : IInitializable, IDisposable
+    {
+        private readonly DiContainer _container;
+        private readonly IClientAdventureFacade _facade;
+        private readonly ICartographyConverter _converter;
+        private Transform _root;
+
+        public MapObjectBuilder(DiContainer container, IClientAdventureFacade facade, ICartographyConverter converter)
+        {
+            _container = container;
+            _facade = facade;
+            _converter = converter;
+        }
+
+        public void Initialize()
+        {
+            _root = new GameObject("MapObjects").transform;
+            foreach (IMapEntity entity in _facade.MapEntities.All)
+            {
+                Build(entity.Id);
+            }
+            _facade.Commands.OnMapEntityCreated += Build;
+        }
+
+        public void Dispose()
+        {
+            _facade.Commands.OnMapEntityCreated -= Build;
+        }
+
+        private void Build(int mapEntityId)
+        {
+            IMapEntity entity = _facade.MapEntities.Get(mapEntityId);
+            GameObject prefab = (entity as MapEntity)?.Blueprint.GetComponentBlueprint<ViewComponent>()?._defaultPrefab;
+            GameObject view;
+            if (prefab != null)
+            {
+                bool active = prefab.activeSelf;
+                prefab.SetActive(false);
+                view = Object.Instantiate(prefab, _root);
+                prefab.SetActive(active);
+            }
+            else
+            {
+                view = new GameObject(entity.NameKey);
+                view.SetActive(false);
+                view.transform.SetParent(_root, false);
+            }
+            view.transform.position = _converter.PointToWorld(new int2(entity.Position.x, entity.Position.y));
+            if (view.GetComponent<MapEntityView>() == null)
+            {
+                view.AddComponent<MapEntityView>();
+            }
+            view.AddComponent<GameObjectContext>().NormalInstallers = new InstallerBase[] { new MapObjectInstaller(entity) };
+            _container.Inject(view.GetComponent<GameObjectContext>());
+            view.SetActive(true);
+        }
+
+        private class MapObjectInstaller : Installer
+        {
+            private readonly IMapEntity _entity;
+
+            public MapObjectInstaller(IMapEntity entity)
+            {
+                _entity = entity;
+            }
+
+            public override void InstallBindings()
+            {
+                Container.Bind<IMapEntity>().FromInstance(_entity).AsSingle();
+            }
+        }
+    }
+}
