@@ -47,6 +47,7 @@ namespace SongsOfConquest.Client.Adventure
             Container.Bind<SimplePool<InventoryArtifactMovable>>().FromMethod(_ => new SimplePool<InventoryArtifactMovable>(
                 () => Container.InstantiatePrefabForComponent<InventoryArtifactMovable>(_inventoryArtifactPrefab, transform), 0, true,
                 x => x.gameObject.SetActive(true), x => x.gameObject.SetActive(false))).AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderMovementDetector>().AsSingle();
         }
     }
 }
