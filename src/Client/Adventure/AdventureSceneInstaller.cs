@@ -34,7 +34,7 @@ namespace SongsOfConquest.Client.Adventure
             Container.Bind<IMenuIconFactory>().FromInstance(_menuIconManifest).AsSingle();
             Container.BindInterfacesTo<MarketplaceSystem>().AsSingle();
             Container.BindInterfacesTo<FogManager>().AsSingle();
-            Container.BindInterfacesTo<SongsOfConquest.Client.Entities.Adventure.MapEntityViewManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Entities.Adventure.MapEntityViewManager>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderViews>().AsSingle();
             Container.BindInterfacesTo<HumanAdventureController>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.AdventureUI.Dialogue>().AsSingle();
@@ -47,6 +47,7 @@ namespace SongsOfConquest.Client.Adventure
             Container.Bind<SimplePool<InventoryArtifactMovable>>().FromMethod(_ => new SimplePool<InventoryArtifactMovable>(
                 () => Container.InstantiatePrefabForComponent<InventoryArtifactMovable>(_inventoryArtifactPrefab, transform), 0, true,
                 x => x.gameObject.SetActive(true), x => x.gameObject.SetActive(false))).AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderMovementDetector>().AsSingle();
         }
     }
 }
