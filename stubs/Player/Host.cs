@@ -295,6 +295,18 @@ namespace EnginePlayer
                 }
             }
 
+            // The game's data that the scene objects' fields hold.
+            foreach (Component part in roots.SelectMany(x => x.GetComponents<Component>()))
+            {
+                foreach (System.Reflection.FieldInfo field in SerializedFields.Of(part.GetType()))
+                {
+                    if (field.GetValue(part) != null && Scenes.Assets.TryGetValue(part.GetType().FullName + "/" + field.Name, out Action<object> fill))
+                    {
+                        fill(field.GetValue(part));
+                    }
+                }
+            }
+
             SceneContext context = new GameObject("SceneContext").AddComponent<SceneContext>();
             context.Installers = installers.OfType<MonoInstaller>();
             context.ScriptableObjectInstallers = installers.OfType<ScriptableObjectInstaller>();

@@ -1,6 +1,16 @@
 // Stand-in for the game's scene files: which installers and root components each scene's SceneContext holds.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using SongsOfConquest;
+using SongsOfConquest.Client.Menu;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.GameActions;
+using SongsOfConquest.Common.Research;
+using UnityEngine;
+using Zenject;
 
 namespace EnginePlayer
 {
@@ -215,5 +225,35 @@ namespace EnginePlayer
                 }),
             },
         };
+
+        // The game's data assets that scene objects' fields hold, by "Type/field", wherever that type stands: a little of the data, so the codex lists an entry of each kind.
+        public static readonly Dictionary<string, Action<object>> Assets = new Dictionary<string, Action<object>>
+        {
+            ["SongsOfConquest.Client.Menu.TutorialInstaller/_tutorialManifest"] = manifest =>
+            {
+                // A codex entry that no tutorial type asks for.
+                var entry = Set(ScriptableObject.CreateInstance<TutorialEntry>(), ("_id", (ushort)100), ("_layout", TutorialLayout.Simple), ("_headerKey", "Tutorial/Movement/Header"), ("_simpleDescriptionKey", "Tutorial/Movement/Text"));
+                ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
+            },
+            ["SongsOfConquest.Client.Menu.CodexMenuInstaller/_adventureMapEntityManifest"] = manifest =>
+            {
+                // A faction building of Arleon with one research.
+                var building = new MapEntityBlueprint(200, "MapEntities/Barracks/Name", MapEntityCategory.Building) { DescriptionKey = "MapEntities/Barracks/Description" };
+                building.AddComponentBlueprint(new FactionComponent { Faction = (FactionDefinition)ProjectContext.Instance.Container.Resolve<IFactionLookup>().GetFaction((int)FactionTypes.Arleon) });
+                var research = new ResearchCategory { LocalizationKey = "Research/Category/Military", Stacks = { new ResearchStack { NameKey = "Research/Drill/Name", DescriptionKey = "Research/Drill/Description" } } };
+                building.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { research } } } });
+                ((MapEntityManifest)manifest).Add(building);
+            },
+        };
+
+        // Sets an asset's serialized fields by name, as its data would.
+        private static T Set<T>(T target, params (string Field, object Value)[] values)
+        {
+            foreach ((string field, object value) in values)
+            {
+                SerializedFields.Of(target.GetType()).First(x => x.Name == field).SetValue(target, value);
+            }
+            return target;
+        }
     }
 }

@@ -3,6 +3,7 @@ using Fennelia.GameConfig;
 using Fennelia.Networking;
 using Fennelia.Sound;
 using Fennelia.Utilities;
+using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Artifacts;
 using SongsOfConquest.Common.Bacterias;
@@ -80,6 +81,15 @@ namespace EnginePlayer
             var spell = new SpellDefinition(1, "Spells/Spark");
             spell.Cost.Add(new EssenceCost(SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 40));
             ((SpellManifest)Container.Resolve<ISpellsLookup>()).Add(spell);
+            // Two factions with a unit each; the neutral one has no wielders, as in the game.
+            var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
+            foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
+            {
+                var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
+                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition() });
+                factions.AddFaction(faction);
+            }
+            ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
         }
     }
 }

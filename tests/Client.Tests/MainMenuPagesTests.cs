@@ -79,8 +79,10 @@ namespace Client.Tests
             host.Frames(30);
             Transform tabs = host.Find("CodexMenuInstaller/CategoryTabParent").transform;
 
-            // Skills, artifacts and spells: the fourth to sixth tabs, in the installer's order.
-            foreach ((int tab, string entry) in new[] { (3, "Skills/Command/Name"), (4, "Artifacts/Crown"), (5, "Spells/Spark") })
+            // Every provider, in the installer's order: tutorials, wielders, units, skills, artifacts, spells, buildings, research.
+            string[] entries = { "Tutorial/Movement/Header", "Wielders/Ela", "Arleon/Militia/Name", "Skills/Command/Name", "Artifacts/Crown", "Spells/Spark", "MapEntities/Barracks/Name", "Research/Drill/Name" };
+            Assert.Equal(entries.Length, tabs.childCount);
+            foreach ((string entry, int tab) in entries.Select((x, i) => (x, i)))
             {
                 tabs.GetChild(tab).Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 host.Frames(1);
@@ -403,9 +405,7 @@ namespace Client.Tests
             ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(mapData, new MapFormat.AdventureMapMetadata());
             var campaign = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld);
             campaign.Maps.Add(map);
-            var factions = (FactionLookup)ProjectContext.Instance.Container.Resolve<IFactionLookup>();
-            factions.AddFaction(new FactionDefinition((int)FactionTypes.Neutral, "Factions/Neutral"));
-            factions.AddFaction(new FactionDefinition((int)FactionTypes.Arleon, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
+            // The start's factions (neutral and Arleon) are the campaign's.
             var state = new CampaignState { Identifier = "Arleon", Levels = { new CampaignLevelState { Identifier = "first" } } };
             ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.CampaignMapSelect, SceneLoaderOptions.NoLoadingScreen, container =>
             {

@@ -17,4 +17,29 @@ namespace SongsOfConquest.Common.Gamestate.Unit
         ContentProfileType ContentProfile { get; }
         TooltipDescription GetTooltip(ILocalizationHandler localizationHandler);
     }
+
+    // Plain unit definition: its values are set by whoever creates it.
+    public class UnitDefinition : IUnitDefinition
+    {
+        public UnitDefinition(int factionIndex, int unitIndex, string nameKeyNoPath, string languageKey)
+        {
+            FactionIndex = factionIndex;
+            UnitIndex = unitIndex;
+            NameKeyNoPath = nameKeyNoPath;
+            NameKey = languageKey + "/" + nameKeyNoPath + "/Name";
+        }
+
+        public string NameKey { get; }
+        public string NameKeyNoPath { get; }
+        public int FactionIndex { get; }
+        public int UnitIndex { get; }
+        public Cost Cost { get; set; } = new Cost();
+        public TroopStats Stats { get; set; } = new TroopStats();
+        public ContentProfileType ContentProfile { get; set; }
+
+        public TooltipDescription GetTooltip(ILocalizationHandler localizationHandler)
+        {
+            return new TooltipDescription(localizationHandler.GetText(NameKey));
+        }
+    }
 }
