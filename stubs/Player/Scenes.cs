@@ -79,7 +79,7 @@ namespace EnginePlayer
             ["AdventureLobbyScene"] = new SceneDefinition
             {
                 Parent = "MainMenu",
-                Components = new[] { "SongsOfConquest.Client.Menu.LobbyNavigation", "SongsOfConquest.Client.Lobby.LobbyMapSettings", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.LobbyNavigation", "SongsOfConquest.Client.Lobby.LobbyMapSettings", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Adventure.Menu.ModsIoButton" },
                 Installers = new[]
                 {
                     "SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionInstaller",

@@ -490,6 +490,29 @@ namespace Client.Tests
             }
         }
 
+        [Fact]
+        public void LobbyModsButtonOpensTheAdventureMenuPageThatReturnsToTheMainMenu()
+        {
+            try
+            {
+                Start(out Host host);
+                host.Click("MainMenuInstaller/SkirmishButton/_button");
+                host.Frames(30);
+
+                Assert.True(host.Click("ModsIoButton/_button/_button"));
+                host.Frames(5);
+
+                Assert.Null(host.Find("LobbyNavigation"));
+                SceneContext page = UnityEngine.SceneManagement.SceneManager.GetSceneByName("MainMenuContentScene").GetRootGameObjects().Select(x => x.GetComponent<SceneContext>()).First(x => x != null);
+                Assert.Equal(MainMenuSceneType.MainMenu, page.Container.Resolve<ReturnScene>().Scene);
+            }
+            finally
+            {
+                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+                SceneLoader.IsInitialScene = true;
+            }
+        }
+
         // Made from a prefab as a scene would hold it: injected first, then woken.
         private static T MakeFromPrefab<T>(DiContainer container) where T : Component
         {
