@@ -295,6 +295,16 @@ namespace EnginePlayer
                 }
             }
 
+            foreach (KeyValuePair<string, int> entry in definition.ArraySizes)
+            {
+                string[] path = entry.Key.Split('/');
+                foreach (Component owner in roots.SelectMany(x => x.GetComponentsInChildren<Component>(true)).Where(x => x.GetType().Name == path[0]))
+                {
+                    System.Reflection.FieldInfo field = SerializedFields.Of(owner.GetType()).First(f => f.Name == path[1]);
+                    field.SetValue(owner, Placeholders.Sized(field.FieldType.GetElementType(), field.Name, owner.gameObject, entry.Value));
+                }
+            }
+
             SceneContext context = new GameObject("SceneContext").AddComponent<SceneContext>();
             context.Installers = installers.OfType<MonoInstaller>();
             context.ScriptableObjectInstallers = installers.OfType<ScriptableObjectInstaller>();

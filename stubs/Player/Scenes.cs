@@ -14,6 +14,8 @@ namespace EnginePlayer
         public string Parent;
         // The installers on a GameObjectContext that a scene object's field holds, by "Object/field" (the context's prefab data).
         public Dictionary<string, string[]> Contexts = new Dictionary<string, string[]>();
+        // The length of a serialized array that the scene data fills, by "Component/field" (the component's class anywhere in the scene): that many blank placeholders.
+        public Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
     }
 
     public static class Scenes
@@ -180,7 +182,7 @@ namespace EnginePlayer
             },
             ["ArmyCreator"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "UnityEngine.Camera" },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.BannerInstaller",
@@ -198,8 +200,11 @@ namespace EnginePlayer
                         "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.TreasuryWindowInstaller",
                         "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.TroopDraggerInstaller",
                         "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.UnitSlotManagerInstaller",
+                        "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.CommanderPickerInstaller",
                     },
                 },
+                // One board position per unit slot of the army (ArmyCreatorInstaller's slot count).
+                ArraySizes = { ["UnitSlotManagerInstaller/_slotTransforms"] = 9 },
             },
             ["Battle"] = new SceneDefinition
             {

@@ -442,6 +442,7 @@ namespace SongsOfConquest.Common
         {
             switch (upgradeType)
             {
+                case TroopUpgradeType.None:
                 case TroopUpgradeType.Regular:
                     return Vanilla;
                 case TroopUpgradeType.Upgrade:

@@ -154,6 +154,17 @@ namespace UnityEngine
             }
         }
 
+        // An array that scene data fills: that many blank placeholders of its element type.
+        public static Array Sized(Type elementType, string name, GameObject host, int count)
+        {
+            Array array = Array.CreateInstance(elementType, count);
+            for (int i = 0; i < count; i++)
+            {
+                array.SetValue(Create(elementType, name + i, host), i);
+            }
+            return array;
+        }
+
         private static object Create(Type type, string name, GameObject host)
         {
             if (type == typeof(string))

@@ -17,4 +17,28 @@ namespace SongsOfConquest.Common.Gamestate.Unit
         ContentProfileType ContentProfile { get; }
         TooltipDescription GetTooltip(ILocalizationHandler localizationHandler);
     }
+    // A unit's definition as the content would give it: the values set by whoever adds the unit.
+    public class UnitDefinition : IUnitDefinition
+    {
+        public UnitDefinition(int factionIndex, int unitIndex, string nameKey, int goldCost)
+        {
+            FactionIndex = factionIndex;
+            UnitIndex = unitIndex;
+            NameKey = nameKey;
+            Cost.Add(ResourceType.Gold, goldCost);
+        }
+
+        public string NameKey { get; }
+        public string NameKeyNoPath => NameKey.Substring(NameKey.LastIndexOf('/') + 1);
+        public int FactionIndex { get; }
+        public int UnitIndex { get; }
+        public Cost Cost { get; } = new Cost();
+        public TroopStats Stats { get; } = new TroopStats();
+        public ContentProfileType ContentProfile { get; set; }
+
+        public TooltipDescription GetTooltip(ILocalizationHandler localizationHandler)
+        {
+            return new TooltipDescription(localizationHandler.GetText(NameKey), string.Empty, FactionIndex);
+        }
+    }
 }

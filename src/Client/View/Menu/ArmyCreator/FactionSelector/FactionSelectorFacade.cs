@@ -14,6 +14,8 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.FactionSelector
         MonoBehaviour
         , IFactionSelectorFacade
         , IMenu
+        , IInitializable
+        , System.IDisposable
     {
         /// <summary>
         /// Field injection happens after construction, so this is only usable from Initialize
