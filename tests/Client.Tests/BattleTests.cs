@@ -53,6 +53,37 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void APrimaryClickOnAnEnemyCastsTheAimedSpellOnIt()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            var battle = container.Resolve<InMemoryClientBattle>();
+            var converter = container.Resolve<Fennelia.Cartography.ICartographyConverter>();
+            UnityEngine.Camera camera = UnityEngine.Camera.main;
+            camera.transform.position = new UnityEngine.Vector3(5f, 20f, -5f);
+            camera.transform.rotation = UnityEngine.Quaternion.Euler(60f, 0f, 0f);
+            battle.Commands.Ready();
+            host.Frames(3);
+            battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 7);
+            var spell = new SongsOfConquest.Common.Spells.SpellDefinition(7, "Spells/Bolt") { Tiers = { new SongsOfConquest.Common.Spells.SpellTier { Target = SongsOfConquest.Common.Spells.SpellTargetType.SingleEnemy } } };
+            spell.Cost.Add(new SongsOfConquest.Common.Spells.EssenceCost(SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 5));
+            ((SongsOfConquest.Common.Spells.SpellManifest)container.Resolve<SongsOfConquest.Common.Spells.ISpellsLookup>()).Add(spell);
+
+            container.Resolve<IBattleHudSignals>().OnBeginCast(spell);
+            host.Frames(2);
+            UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(converter.PointToWorld(new Unity.Mathematics.int2(8, 1)));
+            host.Frames(2);
+            container.Resolve<SongsOfConquest.Client.InputManagement.IInputManager>().Screen.Primary.OnClick();
+            host.Frames(2);
+
+            var cast = Assert.Single(battle.CastSpells);
+            Assert.Equal(new[] { new UnityEngine.Vector2Int(8, 1) }, cast.TargetPoints);
+            Assert.Equal(battle.Troops.Get(1).Id, Assert.Single(cast.TargetsAffected).Id);
+            Assert.Equal(2, battle.Attacker.EssenceWallet.Get(SongsOfConquest.Common.Gamestate.EssenceType.Arcana));
+        }
+
+        [Fact]
         public void SpellsHUDCountsTheSpellsTheAttackerCanAfford()
         {
             Host host = new Host("Battle");

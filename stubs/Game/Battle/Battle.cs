@@ -820,6 +820,7 @@ namespace SongsOfConquest.Client.Battle.Facade
         void UpdateSpellbookQuickbar(int commanderId, int[] quickbar);
         bool CanAttack(int troopId, Vector2Int target);
         void UseTroopAbility(int troopId, Vector2Int target);
+        void CastSpell(ISpellDefinition spell, int tier, List<Vector2Int> targets);
     }
 
     public interface IClientBattleLevelFacade
@@ -984,6 +985,25 @@ namespace SongsOfConquest.Client.Battle
             {
                 team.AiMode = AiMode.Advanced;
             }
+        }
+
+        // The casts the current side's commander made, in order.
+        public List<SpellCastResponse> CastSpells { get; } = new List<SpellCastResponse>();
+
+        // The current side's commander pays the spell's essence and the troops on the target tiles are the ones affected.
+        public void CastSpell(ISpellDefinition spell, int tier, List<Vector2Int> targets)
+        {
+            var commander = Current;
+            if (commander == null || !commander.EssenceWallet.CanAffordToCast(spell))
+            {
+                return;
+            }
+            spell.Cost.ForEach(cost => commander.EssenceWallet.Add(cost.Type, -cost.Amount));
+            var response = new SpellCastResponse { Identifier = (SpellTypes)spell.Id, Tier = tier, TargetPoints = targets.ToList() };
+            response.TargetsAffected.AddRange(targets.Select(_battle.GetAtPoint).Where(x => x != null).Select(x => new SpellTargetDefinition { TargetType = SpellTargetDefinition.Type.Troop, Id = x.Id }));
+            CastSpells.Add(response);
+            OnEssenceWalletChanged?.Invoke(new OnEssenceWalletChangedPayload { CommanderId = commander.Id });
+            OnSpellCasted?.Invoke(response);
         }
 
         public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)

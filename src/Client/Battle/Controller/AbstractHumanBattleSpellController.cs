@@ -214,7 +214,9 @@ namespace SongsOfConquest.Client.Battle.Controller
 
             ISpellDefinition spell = _currentSpell;
             List<Vector2Int> targets = _selectedTargets.ToList();
+            int tier = spell.Tiers.IndexOf(_currentSpellTier);
             ClearCast();
+            _battleFacade.Commands.CastSpell(spell, tier, targets);
             OnSpellCast?.Invoke(spell, targets);
         }
 

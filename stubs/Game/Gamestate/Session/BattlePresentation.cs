@@ -116,11 +116,7 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
 
 namespace SongsOfConquest.Client.Session.Battle.Presentation.State
 {
-    public class GamepadHumanBattleSpellModule
-    {
-    }
-
-    public class MouseKeyboardHumanBattleSpellModule
+    internal static class NamespaceMarker
     {
     }
 }
