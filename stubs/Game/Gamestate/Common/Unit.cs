@@ -29,17 +29,27 @@ namespace SongsOfConquest.Common.Gamestate.Unit
             NameKey = languageKey + "/" + nameKeyNoPath + "/Name";
         }
 
+        public UnitDefinition(int factionIndex, int unitIndex, string nameKey, int goldCost)
+        {
+            FactionIndex = factionIndex;
+            UnitIndex = unitIndex;
+            NameKey = nameKey;
+            NameKeyNoPath = nameKey.Substring(nameKey.LastIndexOf('/') + 1);
+            Cost.Add(ResourceType.Gold, goldCost);
+        }
+
         public string NameKey { get; }
         public string NameKeyNoPath { get; }
         public int FactionIndex { get; }
         public int UnitIndex { get; }
         public Cost Cost { get; set; } = new Cost();
         public TroopStats Stats { get; set; } = new TroopStats();
+
         public ContentProfileType ContentProfile { get; set; }
 
         public TooltipDescription GetTooltip(ILocalizationHandler localizationHandler)
         {
-            return new TooltipDescription(localizationHandler.GetText(NameKey));
+            return new TooltipDescription(localizationHandler.GetText(NameKey), string.Empty, FactionIndex);
         }
     }
 }
