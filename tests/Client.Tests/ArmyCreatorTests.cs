@@ -83,13 +83,19 @@ namespace Client.Tests
             var wielders = (SongsOfConquest.Common.WielderLookup)ProjectContext.Instance.Container.Resolve<SongsOfConquest.Common.IWielderLookup>();
             foreach (int index in new[] { 0, 1, 2 })
             {
-                var faction = new SongsOfConquest.Common.FactionDefinition(index, "Factions/" + index) { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
+                // The start's factions (Neutral, Arleon) get their units replaced by two priced ones each; a third faction is added.
+                bool seeded = index < factions.FactionCount;
+                var faction = seeded ? (SongsOfConquest.Common.FactionDefinition)factions.GetFaction(index) : new SongsOfConquest.Common.FactionDefinition(index, "Factions/" + index) { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
+                faction.Units.Clear();
                 foreach (int unit in new[] { 0, 1 })
                 {
                     faction.Units.Add(new SongsOfConquest.Common.FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(index, unit, "Units/" + index + unit, 10 * (unit + 1)), Visuals = new SongsOfConquest.Common.UnitVisualDefinition { Prefab = new UnityEngine.GameObject("Unit" + index + unit) } });
                     UnityEngine.Object.DontDestroyOnLoad(faction.Units[unit].Visuals.Prefab);
                 }
-                factions.AddFaction(faction);
+                if (!seeded)
+                {
+                    factions.AddFaction(faction);
+                }
                 foreach (int commander in new[] { 0, 1, 2 })
                 {
                     wielders.Add(new SongsOfConquest.Common.CommanderDefinition("Commander" + index + commander, index, "Commanders/" + index + commander));
@@ -124,7 +130,7 @@ namespace Client.Tests
             var battleScene = System.Linq.Enumerable.First(UnityEngine.SceneManagement.SceneManager.GetSceneByName("Battle").GetRootGameObjects(), x => x.GetComponent<SceneContext>() != null).GetComponent<SceneContext>();
             var settings = battleScene.Container.Resolve<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>();
             Assert.Equal(new[] { (1, 0, 1), (1, 0, 1) }, System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(settings.AttackerArmy.Troops, t => t.Size > 0), t => (t.FactionIndex, t.UnitIndex, t.Size)));
-            Assert.Equal("Commander10", settings.AttackerArmy.Commander.Name);
+            Assert.Equal("Ela", settings.AttackerArmy.Commander.Name);
             Assert.Equal(new[] { (2, 1, 1), (2, 1, 1) }, System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(settings.DefenderArmy.Troops, t => t.Size > 0), t => (t.FactionIndex, t.UnitIndex, t.Size)));
             Assert.Equal("Commander20", settings.DefenderArmy.Commander.Name);
         }
