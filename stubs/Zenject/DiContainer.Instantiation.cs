@@ -309,7 +309,7 @@ namespace Zenject
             }
             if (componentType == null)
             {
-                return null;
+                return CarryInjection(gameObject, context);
             }
             if (match == null)
             {
@@ -341,7 +341,30 @@ namespace Zenject
                 }
             }
             CheckArgumentsUsed(args, componentType);
+            CarryInjection(gameObject, context);
             return match;
+        }
+
+        // A blank placeholder copy carries what the code later reads from it (GetComponent adds it): the new parts are injected before they wake.
+        private object CarryInjection(GameObject gameObject, InjectContext context)
+        {
+            if (gameObject.blankPlaceholder)
+            {
+                List<MonoBehaviour> injected = new List<MonoBehaviour>();
+                CollectInjectables(gameObject, injected);
+                HashSet<MonoBehaviour> done = new HashSet<MonoBehaviour>(injected);
+                gameObject.injectCarried = () =>
+                {
+                    List<MonoBehaviour> parts = new List<MonoBehaviour>();
+                    CollectInjectables(gameObject, parts);
+                    foreach (MonoBehaviour part in parts.Where(done.Add))
+                    {
+                        TakeFromQueues(part);
+                        InjectMembers(part, part.GetType(), null, context);
+                    }
+                };
+            }
+            return null;
         }
 
         // Children first, then the object's own behaviours; below a GameObjectContext only the context itself is taken.

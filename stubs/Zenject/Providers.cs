@@ -226,6 +226,7 @@ namespace Zenject
                 // Made inactive, as a prefab is, so that the installer's blank parts wake only once injected.
                 bool active = instance.activeSelf;
                 instance.SetActive(false);
+                instance.injectCarried = null;
                 subContext = instance.AddComponent<GameObjectContext>();
                 subContext.Installers = new[] { (MonoInstaller)instance.AddComponent(installer) };
                 Container.Inject(subContext);

@@ -15,6 +15,8 @@ namespace UnityEngine
         private string tagValue = "Untagged";
         // A blank placeholder for a GameObject or component field (missing prefab art), and its clones: it carries whatever component the code reads from it.
         internal bool blankPlaceholder;
+        // Set on a blank placeholder copy made by a container: a component later read from it is injected before it wakes, as its prefab's own would be.
+        internal Action injectCarried;
 
         public GameObject() : this("New Game Object")
         {
@@ -156,7 +158,21 @@ namespace UnityEngine
                 type = carried.GetOrAdd(type, asked => { Type[] found = asked.Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).Distinct()
                     .Where(x => asked.IsAssignableFrom(x) && typeof(Component).IsAssignableFrom(x) && !x.IsAbstract).ToArray(); return found.Length == 1 ? found[0] : asked; });
             }
-            return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface ? AddComponent(type) : null;
+            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
+            {
+                return null;
+            }
+            if (injectCarried == null)
+            {
+                return AddComponent(type);
+            }
+            bool active = activeSelfFlag;
+            activeSelfFlag = false;
+            Component added = AddComponent(type);
+            activeSelfFlag = active;
+            injectCarried();
+            Lifecycle.Activate(this);
+            return added;
         }
 
         internal Component GetExistingComponent(Type type)
