@@ -158,7 +158,7 @@ namespace Client.Tests
             Assert.Null(host.Find("BattleViewInstaller"));
         }
 
-        // With the flag on, the ping comes back to the minimap, whose partner ping has no colour node yet (minimap HUD).
+        // With the flag off, nothing goes out and nothing comes back.
         [Fact]
         public void MinimapPingIsNotSentWhenCoopPingsAreOff()
         {
@@ -180,6 +180,32 @@ namespace Client.Tests
             host.Frames(1);
 
             Assert.Empty(got);
+        }
+
+        // With the flag on, the ping goes out to the local partnership and comes back to the minimap as a partner ping in the team's colour.
+        [Fact]
+        public void MinimapPingComesBackAsPartnerPingWhenCoopPingsAreOn()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            Project<Fennelia.GameConfig.IGameConfig>().SetValue("co-op.enableMiniMapPings", "true");
+            host.Load("Adventure");
+            host.Frames(2);
+            var scene = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            var pings = scene.Resolve<SongsOfConquest.MinimapPinging.IMinimapPingManager>();
+            var got = new System.Collections.Generic.List<SongsOfConquest.MinimapPinging.MinimapPingUpdate>();
+            pings.OnPingReceived += got.Add;
+            var facade = scene.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
+            ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(0)).ClientId = Project<ILavaNetManager>().currentGame.client.ClientID;
+
+            host.Frames(20);
+            pings.Ping(3, 4);
+            host.Frames(1);
+
+            var ping = Assert.Single(got);
+            Assert.Equal((3, 4, 0), (ping.x, ping.y, ping.team));
+            var shown = System.Array.Find(UnityEngine.Object.FindObjectsOfType<SongsOfConquest.Client.UI.MiniMapHUDPartnerPing>(), x => x.name.EndsWith("(Clone)"));
+            Assert.Equal(facade.Teams.Get(0).Color, shown.GetComponent<SongsOfConquest.Client.MapEntities.TeamColorController>().Color);
         }
     }
 }
