@@ -80,8 +80,8 @@ namespace EnginePlayer
                     return root;
                 }
                 string path = nameOrPath.StartsWith(root.name + "/") ? nameOrPath.Substring(root.name.Length + 1) : nameOrPath;
-                Transform found = root.transform.Find(path);
-                if (found != null && found.gameObject.activeInHierarchy)
+                Transform found = FindActive(root.transform, path.Split('/'), 0);
+                if (found != null)
                 {
                     return found.gameObject;
                 }
@@ -89,6 +89,24 @@ namespace EnginePlayer
                 if (found != null)
                 {
                     return found.gameObject;
+                }
+            }
+            return null;
+        }
+
+        // A path through active objects only, so that a pooled inactive copy of the same name does not hide the active one.
+        private static Transform FindActive(Transform parent, string[] names, int index)
+        {
+            if (index == names.Length)
+            {
+                return parent;
+            }
+            foreach (Transform child in parent)
+            {
+                Transform found = child.name == names[index] && child.gameObject.activeSelf ? FindActive(child, names, index + 1) : null;
+                if (found != null)
+                {
+                    return found;
                 }
             }
             return null;

@@ -34,6 +34,27 @@ namespace Client.Tests
             public int GetAvailableTroops(int factionIndex, int unitIndex, TroopUpgradeType upgradeType) => 0;
         }
 
+        private class Town : Dwelling, ITownRecruitmentPoolComponent
+        {
+            public int Available;
+            public TroopReference[] AllIncomes => AllEntries;
+            public new int GetAvailableTroops(TroopReference troop) => Available;
+            public new TroopUpgradeType GetTroopUpgradeType(int factionIndex, int unitIndex) => TroopUpgradeType.Regular;
+            public new bool GetIsProducing(TroopReference troop) => AllEntries.Any(x => x.IsSameKind(troop));
+        }
+
+        private class Unit : SongsOfConquest.Common.Gamestate.Unit.IUnitDefinition
+        {
+            public string NameKey => "Units/Arleon/Militia";
+            public string NameKeyNoPath => "Militia";
+            public int FactionIndex => (int)FactionTypes.Arleon;
+            public int UnitIndex => 0;
+            public SongsOfConquest.Common.Economy.Cost Cost { get; } = new SongsOfConquest.Common.Economy.Cost(new[] { new SongsOfConquest.Common.Economy.Cost.CostEntry(SongsOfConquest.Common.Economy.ResourceType.Gold, 10) });
+            public TroopStats Stats { get; } = new TroopStats { MaxTroopSize = new StatValue(20) };
+            public ContentProfileType ContentProfile => default;
+            public SongsOfConquest.Client.Menu.Tooltip.TooltipDescription GetTooltip(SongsOfConquest.Common.Localization.ILocalizationHandler localizationHandler) => null;
+        }
+
         private static InMemoryAdventureFacade StartAdventure(out Host host)
         {
             host = new Host("Adventure");
@@ -123,6 +144,48 @@ namespace Client.Tests
             Assert.Equal("Adventure/DefenceTower", details.Header);
             Assert.Equal("Adventure/TroopManagementMenu/DefendingTowerLevel1IntroText", details.IntroText);
             Assert.True(details.IsPillaged);
+        }
+
+        [Fact]
+        public void BuyingTroopsInTheTownMenuSpendsGoldAndAddsTheTroopToTheCommander()
+        {
+            InMemoryAdventureFacade facade = StartAdventure(out Host host);
+            CommanderState commander = LocalCommander(facade, FactionTypes.Arleon);
+            // The faction's units as its data holds them; the town shows its third unit as the preview.
+            var faction = new FactionDefinition((int)FactionTypes.Arleon, "Factions/Arleon");
+            var unitPrefab = new GameObject("UnitPrefab");
+            unitPrefab.SetActive(false);
+            unitPrefab.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+            for (int i = 0; i < 3; i++)
+            {
+                faction.Units.Add(new FactionUnitEntry { Vanilla = new Unit(), Upgraded = new Unit(), Visuals = new UnitVisualDefinition { Prefab = unitPrefab } });
+            }
+            ((FactionLookup)Resolve<IFactionLookup>()).AddFaction(faction);
+            facade.TeamsState.Find(0).ResourcesState.Gold.Amount = 100;
+            var blueprint = new MapEntityBlueprint(5, "Adventure/Town", MapEntityCategory.Town);
+            var reference = new TroopReference((int)FactionTypes.Arleon, 0, TroopUpgradeType.Regular);
+            var town = new Town { MapEntity = new MapEntity(facade.State.TakeId(), blueprint, new Vector2Int(2, 2)), AllEntries = new[] { reference }, Available = 4 };
+            var menu = Resolve<TownInteractionMenu>();
+            // The purchase entries its prefab parts carry (a prefab is not awake).
+            foreach (Transform part in menu.GetComponentsInChildren<Transform>(true).Where(x => x.name == "_activeEntryPrefab" || x.name == "_inactiveEntryPrefab"))
+            {
+                part.gameObject.SetActive(false);
+                part.gameObject.AddComponent<UITransform>();
+                part.gameObject.AddComponent<PurchaseTroopsEntry>();
+            }
+            host.Frames(1);
+
+            Resolve<ISelectionHandler>().Select(commander, SelectionSource.UI);
+            menu.Show(town, commander.Id);
+            host.Frames(1);
+            Assert.True(host.Click(PathOf(menu.transform) + "/_purchaseTroopsButton/_button"));
+            host.Frames(1);
+            Assert.True(host.Click(PathOf(menu.transform) + "/_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button"));
+            host.Frames(1);
+
+            Assert.Equal(60, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
+            var troop = Assert.Single(facade.GetChildTroops(commander.Id, TroopParentType.Commander), x => x.Reference.IsSameKind(reference));
+            Assert.Equal(4, troop.Stats.Size);
         }
     }
 }

@@ -47,6 +47,8 @@ namespace SongsOfConquest.Client.Adventure
             Container.Bind<SimplePool<InventoryArtifactMovable>>().FromMethod(_ => new SimplePool<InventoryArtifactMovable>(
                 () => Container.InstantiatePrefabForComponent<InventoryArtifactMovable>(_inventoryArtifactPrefab, transform), 0, true,
                 x => x.gameObject.SetActive(true), x => x.gameObject.SetActive(false))).AsSingle();
+            // The essence icons of the troop views (purchase entries, spellbook) come from one pool held under this installer.
+            Container.BindInterfacesTo<SongsOfConquest.Client.UI.EssenceOrbPool>().AsSingle().WithArguments(transform);
         }
     }
 }

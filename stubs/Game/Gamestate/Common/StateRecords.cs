@@ -68,7 +68,7 @@ namespace SongsOfConquest.Common.Gamestate
             }
             if (cost != null)
             {
-                foreach (ResourceType type in Enum.GetValues(typeof(ResourceType)))
+                foreach (ResourceType type in Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Distinct())
                 {
                     GetResource(type).Amount -= cost.GetAmount(type);
                 }
