@@ -151,8 +151,9 @@ namespace Client.Tests
         {
             InMemoryAdventureFacade facade = StartAdventure(out Host host);
             CommanderState commander = LocalCommander(facade, FactionTypes.Arleon);
-            // The faction's units as its data holds them; the town shows its third unit as the preview.
-            var faction = new FactionDefinition((int)FactionTypes.Arleon, "Factions/Arleon");
+            // The start's Arleon gets its units as its data holds them; the town shows its third unit as the preview.
+            var faction = (FactionDefinition)Resolve<IFactionLookup>().GetFaction((int)FactionTypes.Arleon);
+            faction.Units.Clear();
             var unitPrefab = new GameObject("UnitPrefab");
             unitPrefab.SetActive(false);
             unitPrefab.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
@@ -160,7 +161,6 @@ namespace Client.Tests
             {
                 faction.Units.Add(new FactionUnitEntry { Vanilla = new Unit(), Upgraded = new Unit(), Visuals = new UnitVisualDefinition { Prefab = unitPrefab } });
             }
-            ((FactionLookup)Resolve<IFactionLookup>()).AddFaction(faction);
             facade.TeamsState.Find(0).ResourcesState.Gold.Amount = 100;
             var blueprint = new MapEntityBlueprint(5, "Adventure/Town", MapEntityCategory.Town);
             var reference = new TroopReference((int)FactionTypes.Arleon, 0, TroopUpgradeType.Regular);
