@@ -172,5 +172,24 @@ namespace Client.Tests
             Assert.Contains("Maps/Duel/Description", info);
             Assert.Contains("Lobby/MapSelect/ForcedAIHeader", info);
         }
-    }
+    
+        [Fact]
+        public void APlayerLeavingFreesTheirTeams()
+        {
+            Host host = OpenLobby(out IGame game, () => AddMap("duel", 2, 40));
+            IClientLobbyFacade lobby = game.client.Context.GetInstance<IClientLobbyFacade>();
+            PickMap(host);
+            ((LocalGame)game).Connect(1, "Friend").Teams.Join(1, null);
+            var dropdown = host.Find("LobbyPlayerMenuInstaller/IconDropdown").GetComponent<SongsOfConquest.Client.Adventure.Menu.Lobby.IconDropdown>();
+            dropdown.Open(IconDropdownType.Faction, 1);
+            dropdown.ChooseFaction(3);
+            Assert.Equal(1, lobby.GetClientForTeam(1));
+
+            ((LocalGame)game).Disconnect(1);
+            host.Frames(2);
+
+            Assert.Equal(-1, lobby.GetClientForTeam(1));
+            Assert.Equal(0, lobby.GetTeamState(1).FactionIndex);
+        }
+}
 }

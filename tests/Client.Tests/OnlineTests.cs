@@ -106,7 +106,7 @@ namespace Client.Tests
         {
             Host host = HostWithListedGame("G9", "Open game");
             var answers = new System.Collections.Generic.List<Fennelia.Networking.ICommandResponse>();
-            System.Action<IGame, DiContainer> record = (game, container) => game.client.Commands.OnResponseExecuted += answers.Add;
+            System.Action<IGame, DiContainer> record = (game, container) => container.Resolve<Fennelia.Networking.Commands.IClientCommandProcessor>().OnResponseExecuted += answers.Add;
             LavaNetManager.ClientInstallers.Add(record);
             try
             {
@@ -181,5 +181,25 @@ namespace Client.Tests
 
             Assert.Empty(got);
         }
-    }
+    
+        [Fact]
+        public void HostLeavingAJoinedLobbyReturnsTheClientToTheMainMenu()
+        {
+            Host host = HostWithListedGame("G5", "Left");
+            Project<ISceneLoader>().StartAsyncOperation(x =>
+            {
+                x.BindInstance(GameMode.MultiPlayer).AsSingle();
+                x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
+            });
+            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+            var game = (LocalGame)Project<ILavaNetManager>().currentGame;
+
+            game.Disconnect(0);
+            RunUntil(host, () => host.Find("LobbyNavigation") == null && host.Find("MainMenuInstaller") != null);
+
+            Assert.Null(Project<ILavaNetManager>().currentGame);
+            Assert.Null(host.Find("LobbyNavigation"));
+            Assert.NotNull(host.Find("MainMenuInstaller"));
+        }
+}
 }

@@ -228,7 +228,12 @@ namespace SongsOfConquest.Common.Lobby
             {
                 return;
             }
-            _facade.State.Teams[_facade.State.Teams.IndexOf(team)] = new LobbyTeamState { Id = team.Id, Color = team.Color };
+            // Reset in place: callers may be walking the teams.
+            LobbyTeamState fresh = new LobbyTeamState { Id = team.Id, Color = team.Color };
+            foreach (var property in typeof(LobbyTeamState).GetProperties())
+            {
+                property.SetValue(team, property.GetValue(fresh));
+            }
             RaiseTeamUpdated(teamId);
         }
 

@@ -145,10 +145,35 @@ namespace Fennelia.Networking
             _hosting = hosting;
             properties = new GameProperties(onlineGameId ?? Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), maxPlayers);
             _server = new LocalServer(this);
-            _client = new LocalClient(this, 0);
+            // A joined game's host is its own client (id 0) on the same server; this client comes after it.
+            _client = new LocalClient(this, hosting ? 0 : 1);
+            if (!hosting)
+            {
+                Connect(0, string.Empty);
+            }
             _server.Connect(_client);
             _server.Install();
             _client.Install();
+        }
+
+        // Another player's client joins this game's server under its own id, with its player set up.
+        public LocalClient Connect(int clientId, string name)
+        {
+            var other = new LocalClient(this, clientId);
+            _server.Connect(other);
+            other.Install();
+            other.Players.Setup(name, 0);
+            return other;
+        }
+
+        // That client leaves the game's server.
+        public void Disconnect(int clientId)
+        {
+            var other = _server?.Clients.FirstOrDefault(x => x.ClientID == clientId);
+            if (other != null)
+            {
+                _server.Disconnect(other);
+            }
         }
 
         public IClient client => _client;
@@ -299,8 +324,9 @@ namespace Fennelia.Networking
                 return;
             }
             client.ClientPlayers.Receive(Array.Empty<Games.Players.Player>());
-            ServerTeams.RemoveClient(client.ClientID);
+            // The others hear of the player leaving while its teams still name it; then the teams let it go.
             ServerPlayers.Remove(client.ClientID);
+            ServerTeams.RemoveClient(client.ClientID);
         }
 
         public void SendResponse(ICommandResponse response, int clientId, int senderId)
