@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using Fennelia.Networking;
 using SongsOfConquest.Client;
@@ -200,6 +201,54 @@ namespace Client.Tests
             Assert.Null(Project<ILavaNetManager>().currentGame);
             Assert.Null(host.Find("LobbyNavigation"));
             Assert.NotNull(host.Find("MainMenuInstaller"));
+        }
+
+        [Fact]
+        public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()
+        {
+            Host host = HostWithListedGame("G4", "Migrated");
+            Project<ILavaNetManager>().JoinOnlineLobby("G4");
+            var game = (LocalGame)Project<ILavaNetManager>().currentGame;
+            Project<ISceneLoader>().Load(SceneType.Adventure, null, x =>
+            {
+                x.Bind<IGame>().FromInstance(game).AsSingle();
+                x.Bind<GameMode>().FromInstance(GameMode.MultiPlayer).AsSingle();
+            });
+            RunUntil(host, () => UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Menu.HostDisconnectMenuInstaller>() != null);
+            host.Frames(2);
+            var state = game.client.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+            state.IsGameStarted = true;
+            var header = host.Find("BlockingSystemMessageMenuInstaller/HeaderText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>();
+
+            game.Disconnect(0);
+            Assert.Equal("Common/HostDisconnectMenu/Title", header.Text);
+            Assert.NotNull(host.Find("BlockingSystemMessageMenuInstaller/UIBlocker"));
+            host.Frames(2);
+
+            Assert.True(game.isHosting);
+            var served = game.server.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+            Assert.NotSame(state, served);
+            Assert.Equal(state.State.Teams.Select(x => x.Name), served.State.Teams.Select(x => x.Name));
+            Assert.Null(host.Find("BlockingSystemMessageMenuInstaller/UIBlocker"));
+        }
+
+        [Fact]
+        public void AcceptingAnInviteInAGameAbandonsItAndJoinsTheInvitedLobby()
+        {
+            Host host = HostWithListedGame("G3", "Next");
+            Project<ISceneLoader>().StartAsyncOperation(x =>
+            {
+                x.BindInstance(GameMode.MultiPlayer).AsSingle();
+                x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
+            });
+            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+            var first = (LocalGame)Project<ILavaNetManager>().currentGame;
+
+            host.Execute("accept-multiplayer-invite \"--lbId=G3 --reg=UnitedStates\"");
+            RunUntil(host, () => Project<ILavaNetManager>().currentGame != null && Project<ILavaNetManager>().currentGame != first);
+
+            Assert.True(first.IsDisposed);
+            Assert.Equal("G3", Project<ILavaNetManager>().currentLobby);
         }
 }
 }

@@ -136,7 +136,7 @@ namespace Fennelia.Networking
         private LocalServer _server;
 
         private readonly bool _online;
-        private readonly bool _hosting = true;
+        private bool _hosting = true;
 
         // An online game keeps its host's side in this process too: only whether this client hosts it differs.
         public LocalGame(byte maxPlayers, string onlineGameId = null, bool hosting = true)
@@ -170,9 +170,18 @@ namespace Fennelia.Networking
         public void Disconnect(int clientId)
         {
             var other = _server?.Clients.FirstOrDefault(x => x.ClientID == clientId);
-            if (other != null)
+            if (other == null)
             {
-                _server.Disconnect(other);
+                return;
+            }
+            bool hostLeft = clientId == _server.HostClientId;
+            _server.Disconnect(other);
+            // The host takes its server with it; the library names the first client left the new host.
+            var left = _server?.Clients.ToList();
+            if (hostLeft && !IsDisposed && left.Count > 0)
+            {
+                _server = null;
+                left.ForEach(x => x.Network.SwitchHost(new NetworkPlayer(left[0].ClientID, string.Empty)));
             }
         }
 
@@ -205,6 +214,7 @@ namespace Fennelia.Networking
                 return;
             }
             _server = new LocalServer(this);
+            _hosting = true;
             _server.Connect(_client);
             _server.Install();
         }
@@ -461,7 +471,7 @@ namespace Fennelia.Networking
 
         public event Action<NetworkMessage> onMessageReceived;
 
-        // A local game keeps its host, so no switch is ever announced.
+        // Announced when the game's host leaves (LocalGame.Disconnect).
         public event Action<INetworkPlayer> OnHostSwitched
         {
             add => _hostSwitched += value;
@@ -471,6 +481,11 @@ namespace Fennelia.Networking
         public void Send(NetworkMessage message)
         {
             _send(message);
+        }
+
+        public void SwitchHost(INetworkPlayer newHost)
+        {
+            _hostSwitched?.Invoke(newHost);
         }
 
         public void Receive(NetworkMessage message)

@@ -35,6 +35,10 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
             }
+            if (!Container.HasBinding<GameMode>())
+            {
+                Container.Bind<GameMode>().FromInstance(GameMode.Standalone).AsSingle();
+            }
             // Each team's objective, kept where the client reads its objective providers.
             DiContainer client = Container.Resolve<IGame>().client.Context.Container;
             if (!client.HasBinding<SongsOfConquest.Common.Objectives.IObjectiveProvider>())
