@@ -250,5 +250,25 @@ namespace Client.Tests
             Assert.True(first.IsDisposed);
             Assert.Equal("G3", Project<ILavaNetManager>().currentLobby);
         }
+
+        [Fact]
+        public void OnlinePlayersPanelListsTheHumanTeams()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            ((SongsOfConquest.Common.FactionLookup)Project<SongsOfConquest.Common.IFactionLookup>()).AddFaction(new SongsOfConquest.Common.FactionDefinition(0, "Factions/First"));
+            host.Load("Adventure");
+            host.Frames(2);
+
+            host.Execute("adv-show-online-client-menu");
+            host.Frames(2);
+
+            var entries = host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>().ToList();
+            Assert.Equal("Team 1", Assert.Single(entries).Find("_nameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
+            host.Click("OnlineClientStatusMenu(Clone)/CloseButton/_button");
+            host.Frames(1);
+            Assert.Null(host.Find("OnlineClientStatusMenu(Clone)/Root"));
+            Assert.Empty(host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>());
+        }
 }
 }
