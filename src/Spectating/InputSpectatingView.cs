@@ -34,6 +34,7 @@ namespace SongsOfConquest.Spectating
             _entryPrefab.gameObject.SetActive(false);
             Container.BindInstance(pool).AsSingle().WhenInjectedInto<InputSpectatingViewBehavior>();
             Container.BindInterfacesTo<InputSpectatingViewBehavior>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<InputSpectating>().AsSingle();
         }
     }
     public class InputSpectatingViewBehavior : IInitializable, IDisposable

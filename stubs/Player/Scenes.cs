@@ -142,6 +142,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.AdventureNameViewerInstaller+UnityEngine.Canvas",
                     "SongsOfConquest.Client.Adventure.Menu.AdventureMenuSystemInstaller",
                     "SongsOfConquest.Client.Menu.HostDisconnectMenuInstaller",
+                    "SongsOfConquest.Spectating.InputSpectatingView",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

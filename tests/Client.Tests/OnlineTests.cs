@@ -270,5 +270,23 @@ namespace Client.Tests
             Assert.Null(host.Find("OnlineClientStatusMenu(Clone)/Root"));
             Assert.Empty(host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>());
         }
+
+        [Fact]
+        public void PartnersCursorShowsWithItsTeamsNameWhenInputSpectatingIsAllowed()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            Project<Fennelia.GameConfig.IGameConfig>().SetValue("co-op.allowInputSpectating", "true");
+            host.Load("Adventure");
+            host.Frames(2);
+            var partner = ((LocalGame)Project<ILavaNetManager>().currentGame).Connect(1, "Partner");
+
+            var update = new SongsOfConquest.Spectating.InputSpectatingUpdate(1, new UnityEngine.Vector2(5, 6));
+            partner.Messages.Send(new Fennelia.Networking.Messages.Message(0x50, update.Pack()), new[] { 0 }, false);
+            host.Frames(1);
+
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<SongsOfConquest.Spectating.InputSpectatingViewEntry>());
+            Assert.Equal("Team 2", host.Find("InputSpectatingView/_entryPrefab(Clone)/_textMesh").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().text);
+        }
 }
 }
