@@ -288,5 +288,29 @@ namespace Client.Tests
             Assert.Single(UnityEngine.Object.FindObjectsOfType<SongsOfConquest.Spectating.InputSpectatingViewEntry>());
             Assert.Equal("Team 2", host.Find("InputSpectatingView/_entryPrefab(Clone)/_textMesh").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().text);
         }
+
+        [Fact]
+        public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
+        {
+            SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 2;
+            try
+            {
+                Host host = new Host("Adventure");
+                host.Frames(2);
+                var facade = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+                facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings { TurnTimesEnabled = true };
+                Assert.Null(host.Find("AdventureTurnTimerHUD/_container"));
+
+                Project<ILavaNetManager>().currentGame.server.Context.GetInstance<INetworkServer>().SendAll(new NetworkMessage("AdvTurnTimerSync", "60"));
+                host.Frames(2);
+
+                Assert.NotNull(host.Find("AdventureTurnTimerHUD/_container"));
+                Assert.Equal("01:00", host.Find("AdventureTurnTimerHUD/_timerText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
+            }
+            finally
+            {
+                SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
+            }
+        }
 }
 }

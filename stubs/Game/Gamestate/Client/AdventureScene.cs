@@ -20,6 +20,9 @@ namespace SongsOfConquest.Client.Gamestate
     {
         public const int MapSize = 32;
 
+        // How many of the two teams are human (set before the scene loads); the rest are AIs.
+        public static int HumanTeams = 1;
+
         public override void InstallBindings()
         {
             // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
@@ -92,7 +95,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesAndSelfTo<Facade.ClientSyncStateLookup>().AsSingle();
         }
 
-        // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.
+        // Two teams, the first local and human, the second an AI (or human, see HumanTeams); each with two commanders and their troops, a town and resources.
         public static void SetUp(InMemoryAdventureFacade facade)
         {
             var map = new MapFormat(MapSize, MapSize);
@@ -110,7 +113,7 @@ namespace SongsOfConquest.Client.Gamestate
                 resources.GetResource(ResourceType.Wood).Amount = 20;
                 resources.GetResource(ResourceType.Stone).Amount = 10;
                 var team = (TeamState)facade.Teams.Create(teamId, teamId, teamId, "Team " + (teamId + 1), resources, 4);
-                team.AiMode = teamId == 0 ? SongsOfConquest.Common.Ai.AiMode.Player : SongsOfConquest.Common.Ai.AiMode.Advanced;
+                team.AiMode = teamId < HumanTeams ? SongsOfConquest.Common.Ai.AiMode.Player : SongsOfConquest.Common.Ai.AiMode.Advanced;
                 team.Income[ResourceType.Gold] = 500;
                 facade.TeamsState.InteractionStates[teamId] = teamId == 0 ? TeamInteractionState.Outside : TeamInteractionState.AiControlsUnit;
                 for (int i = 0; i < 2; i++)
