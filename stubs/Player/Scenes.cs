@@ -158,6 +158,8 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.DialogueMenuInstaller",
                     "SongsOfConquest.Client.Adventure.AdventureNameViewerInstaller+UnityEngine.Canvas",
                     "SongsOfConquest.Client.Adventure.Menu.AdventureMenuSystemInstaller",
+                    "SongsOfConquest.Client.Menu.HostDisconnectMenuInstaller",
+                    "SongsOfConquest.Spectating.InputSpectatingView",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using Fennelia.Networking;
 using SongsOfConquest.Client;
@@ -106,7 +107,7 @@ namespace Client.Tests
         {
             Host host = HostWithListedGame("G9", "Open game");
             var answers = new System.Collections.Generic.List<Fennelia.Networking.ICommandResponse>();
-            System.Action<IGame, DiContainer> record = (game, container) => game.client.Commands.OnResponseExecuted += answers.Add;
+            System.Action<IGame, DiContainer> record = (game, container) => container.Resolve<Fennelia.Networking.Commands.IClientCommandProcessor>().OnResponseExecuted += answers.Add;
             LavaNetManager.ClientInstallers.Add(record);
             try
             {
@@ -207,5 +208,135 @@ namespace Client.Tests
             var shown = System.Array.Find(UnityEngine.Object.FindObjectsOfType<SongsOfConquest.Client.UI.MiniMapHUDPartnerPing>(), x => x.name.EndsWith("(Clone)"));
             Assert.Equal(facade.Teams.Get(0).Color, shown.GetComponent<SongsOfConquest.Client.MapEntities.TeamColorController>().Color);
         }
-    }
+    
+        [Fact]
+        public void HostLeavingAJoinedLobbyReturnsTheClientToTheMainMenu()
+        {
+            Host host = HostWithListedGame("G5", "Left");
+            Project<ISceneLoader>().StartAsyncOperation(x =>
+            {
+                x.BindInstance(GameMode.MultiPlayer).AsSingle();
+                x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
+            });
+            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+            var game = (LocalGame)Project<ILavaNetManager>().currentGame;
+
+            game.Disconnect(0);
+            RunUntil(host, () => host.Find("LobbyNavigation") == null && host.Find("MainMenuInstaller") != null);
+
+            Assert.Null(Project<ILavaNetManager>().currentGame);
+            Assert.Null(host.Find("LobbyNavigation"));
+            Assert.NotNull(host.Find("MainMenuInstaller"));
+        }
+
+        [Fact]
+        public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()
+        {
+            Host host = HostWithListedGame("G4", "Migrated");
+            Project<ILavaNetManager>().JoinOnlineLobby("G4");
+            var game = (LocalGame)Project<ILavaNetManager>().currentGame;
+            Project<ISceneLoader>().Load(SceneType.Adventure, null, x =>
+            {
+                x.Bind<IGame>().FromInstance(game).AsSingle();
+                x.Bind<GameMode>().FromInstance(GameMode.MultiPlayer).AsSingle();
+            });
+            RunUntil(host, () => UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Menu.HostDisconnectMenuInstaller>() != null);
+            host.Frames(2);
+            var state = game.client.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+            state.IsGameStarted = true;
+            var header = host.Find("BlockingSystemMessageMenuInstaller/HeaderText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>();
+
+            game.Disconnect(0);
+            Assert.Equal("Common/HostDisconnectMenu/Title", header.Text);
+            Assert.NotNull(host.Find("BlockingSystemMessageMenuInstaller/UIBlocker"));
+            host.Frames(2);
+
+            Assert.True(game.isHosting);
+            var served = game.server.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+            Assert.NotSame(state, served);
+            Assert.Equal(state.State.Teams.Select(x => x.Name), served.State.Teams.Select(x => x.Name));
+            Assert.Null(host.Find("BlockingSystemMessageMenuInstaller/UIBlocker"));
+        }
+
+        [Fact]
+        public void AcceptingAnInviteInAGameAbandonsItAndJoinsTheInvitedLobby()
+        {
+            Host host = HostWithListedGame("G3", "Next");
+            Project<ISceneLoader>().StartAsyncOperation(x =>
+            {
+                x.BindInstance(GameMode.MultiPlayer).AsSingle();
+                x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
+            });
+            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+            var first = (LocalGame)Project<ILavaNetManager>().currentGame;
+
+            host.Execute("accept-multiplayer-invite \"--lbId=G3 --reg=UnitedStates\"");
+            RunUntil(host, () => Project<ILavaNetManager>().currentGame != null && Project<ILavaNetManager>().currentGame != first);
+
+            Assert.True(first.IsDisposed);
+            Assert.Equal("G3", Project<ILavaNetManager>().currentLobby);
+        }
+
+        [Fact]
+        public void OnlinePlayersPanelListsTheHumanTeams()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            ((SongsOfConquest.Common.FactionLookup)Project<SongsOfConquest.Common.IFactionLookup>()).AddFaction(new SongsOfConquest.Common.FactionDefinition(0, "Factions/First"));
+            host.Load("Adventure");
+            host.Frames(2);
+
+            host.Execute("adv-show-online-client-menu");
+            host.Frames(2);
+
+            var entries = host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>().ToList();
+            Assert.Equal("Team 1", Assert.Single(entries).Find("_nameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
+            host.Click("OnlineClientStatusMenu(Clone)/CloseButton/_button");
+            host.Frames(1);
+            Assert.Null(host.Find("OnlineClientStatusMenu(Clone)/Root"));
+            Assert.Empty(host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>());
+        }
+
+        [Fact]
+        public void PartnersCursorShowsWithItsTeamsNameWhenInputSpectatingIsAllowed()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            Project<Fennelia.GameConfig.IGameConfig>().SetValue("co-op.allowInputSpectating", "true");
+            host.Load("Adventure");
+            host.Frames(2);
+            var partner = ((LocalGame)Project<ILavaNetManager>().currentGame).Connect(1, "Partner");
+
+            var update = new SongsOfConquest.Spectating.InputSpectatingUpdate(1, new UnityEngine.Vector2(5, 6));
+            partner.Messages.Send(new Fennelia.Networking.Messages.Message(0x50, update.Pack()), new[] { 0 }, false);
+            host.Frames(1);
+
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<SongsOfConquest.Spectating.InputSpectatingViewEntry>());
+            Assert.Equal("Team 2", host.Find("InputSpectatingView/_entryPrefab(Clone)/_textMesh").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().text);
+        }
+
+        [Fact]
+        public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
+        {
+            SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 2;
+            try
+            {
+                Host host = new Host("Adventure");
+                host.Frames(2);
+                var facade = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+                facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings { TurnTimesEnabled = true };
+                Assert.Null(host.Find("AdventureTurnTimerHUD/_container"));
+
+                Project<ILavaNetManager>().currentGame.server.Context.GetInstance<INetworkServer>().SendAll(new NetworkMessage("AdvTurnTimerSync", "60"));
+                host.Frames(2);
+
+                Assert.NotNull(host.Find("AdventureTurnTimerHUD/_container"));
+                Assert.Equal("01:00", host.Find("AdventureTurnTimerHUD/_timerText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
+            }
+            finally
+            {
+                SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
+            }
+        }
+}
 }

@@ -136,7 +136,7 @@ namespace Fennelia.Networking
         private LocalServer _server;
 
         private readonly bool _online;
-        private readonly bool _hosting = true;
+        private bool _hosting = true;
 
         // An online game keeps its host's side in this process too: only whether this client hosts it differs.
         public LocalGame(byte maxPlayers, string onlineGameId = null, bool hosting = true)
@@ -145,10 +145,44 @@ namespace Fennelia.Networking
             _hosting = hosting;
             properties = new GameProperties(onlineGameId ?? Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), maxPlayers);
             _server = new LocalServer(this);
-            _client = new LocalClient(this, 0);
+            // A joined game's host is its own client (id 0) on the same server; this client comes after it.
+            _client = new LocalClient(this, hosting ? 0 : 1);
+            if (!hosting)
+            {
+                Connect(0, string.Empty);
+            }
             _server.Connect(_client);
             _server.Install();
             _client.Install();
+        }
+
+        // Another player's client joins this game's server under its own id, with its player set up.
+        public LocalClient Connect(int clientId, string name)
+        {
+            var other = new LocalClient(this, clientId);
+            _server.Connect(other);
+            other.Install();
+            other.Players.Setup(name, 0);
+            return other;
+        }
+
+        // That client leaves the game's server.
+        public void Disconnect(int clientId)
+        {
+            var other = _server?.Clients.FirstOrDefault(x => x.ClientID == clientId);
+            if (other == null)
+            {
+                return;
+            }
+            bool hostLeft = clientId == _server.HostClientId;
+            _server.Disconnect(other);
+            // The host takes its server with it; the library names the first client left the new host.
+            var left = _server?.Clients.ToList();
+            if (hostLeft && !IsDisposed && left.Count > 0)
+            {
+                _server = null;
+                left.ForEach(x => x.Network.SwitchHost(new NetworkPlayer(left[0].ClientID, string.Empty)));
+            }
         }
 
         public IClient client => _client;
@@ -180,6 +214,7 @@ namespace Fennelia.Networking
                 return;
             }
             _server = new LocalServer(this);
+            _hosting = true;
             _server.Connect(_client);
             _server.Install();
         }
@@ -299,8 +334,9 @@ namespace Fennelia.Networking
                 return;
             }
             client.ClientPlayers.Receive(Array.Empty<Games.Players.Player>());
-            ServerTeams.RemoveClient(client.ClientID);
+            // The others hear of the player leaving while its teams still name it; then the teams let it go.
             ServerPlayers.Remove(client.ClientID);
+            ServerTeams.RemoveClient(client.ClientID);
         }
 
         public void SendResponse(ICommandResponse response, int clientId, int senderId)
@@ -435,7 +471,7 @@ namespace Fennelia.Networking
 
         public event Action<NetworkMessage> onMessageReceived;
 
-        // A local game keeps its host, so no switch is ever announced.
+        // Announced when the game's host leaves (LocalGame.Disconnect).
         public event Action<INetworkPlayer> OnHostSwitched
         {
             add => _hostSwitched += value;
@@ -445,6 +481,11 @@ namespace Fennelia.Networking
         public void Send(NetworkMessage message)
         {
             _send(message);
+        }
+
+        public void SwitchHost(INetworkPlayer newHost)
+        {
+            _hostSwitched?.Invoke(newHost);
         }
 
         public void Receive(NetworkMessage message)
