@@ -4,6 +4,8 @@ using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Adventure.FightOrFlight;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
@@ -54,6 +56,43 @@ namespace Client.Tests
 
             Assert.NotNull(host.Find("PostAdventureMenuPrefab(Clone)"));
             Assert.Contains("\"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", host.Dump());
+        }
+
+        [Fact]
+        public void AHostileOfferingToJoinOpensTheJoinMenuWhichAcceptsTheOffer()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var hostile = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+
+            facade.CommandsState.RaiseHostileOffersToJoin(new OnHostileOffersToJoinPayload { AttackingCommanderId = attacker.Id, DefendingCommanderId = hostile.Id, Type = HostileJoinType.Dishonorable });
+            host.Frames(30);
+            Assert.Contains("\"Adventure/FightOrFlight/Join/JoinForFreeText\"", host.Dump());
+
+            host.Click("HostileJoinMenuPrefab(Clone)/YesButton");
+            host.Click("HostileJoinMenuPrefab(Clone)/DoneButton");
+            host.Frames(5);
+
+            Assert.Equal(new[] { $"AcceptOfferToJoin({attacker.Id}, {hostile.Id})", $"DisbandJoiningHostileCommander({attacker.Id}, {hostile.Id})" },
+                facade.CommandsState.SentCommands.Where(x => x.Contains("Join")));
+        }
+
+        [Fact]
+        public void ARandomEventOnTheLocalTeamOpensTheRandomEventMenuUntilConfirmed()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            ((RandomEventsManager)Resolve<IRandomEventsManager>()).Add(new RandomEventDefinition("Windfall") { NameKey = "Adventure/RandomEvents/Windfall/Name", DescriptionKey = "Adventure/RandomEvents/Windfall/Description" });
+
+            host.Execute("adv-run-all-random-events");
+            host.Frames(30);
+            Assert.Contains("\"Adventure/RandomEvents/Windfall/Name\"", host.Dump());
+
+            host.Click("RandomEventMenuPrefab(Clone)/ConfirmButton");
+            host.Frames(5);
+            Assert.Null(host.Find("RandomEventMenuPrefab(Clone)/TopGameObject"));
         }
     }
 }

@@ -510,6 +510,22 @@ namespace SongsOfConquest.Common.Gamestate
                 Seed = seed;
             }
         }
+
+        // The event befalls the team.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.RaiseRandomEvent(new RandomEventResult { EventReference = request.Event, TeamId = request.TeamId, RecipientId = request.TeamId, RecipientType = BacteriaOwnerType.Team, EventSeed = request.Seed });
+            }
+        }
     }
 
     public class GameCriteriaVariableCommand : ICommandContainer

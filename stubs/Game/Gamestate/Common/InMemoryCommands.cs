@@ -735,6 +735,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnCommanderMovementDecreased?.Invoke(commander);
         }
 
+        // A hostile the commander met offers to join it instead of fighting.
+        public void RaiseHostileOffersToJoin(OnHostileOffersToJoinPayload payload)
+        {
+            OnHostileOffersToJoin?.Invoke(payload);
+        }
+
+        public void RaiseRandomEvent(RandomEventResult result)
+        {
+            OnRandomEvent?.Invoke(result);
+        }
+
         public void RaiseMapEntityClaimed(OnMapEntityClaimedPayload payload)
         {
             OnMapEntityClaimed?.Invoke(payload);
