@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Gamestate;
@@ -11,6 +13,7 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Skills;
+using SongsOfConquest.Common.Utilities;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -23,6 +26,14 @@ namespace Client.Tests
         private static T Resolve<T>()
         {
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
+        }
+
+        // The tutorial the game's tutorial manifest holds for that step.
+        private static void AddTutorial(TutorialType type)
+        {
+            var entry = ScriptableObject.CreateInstance<TutorialEntry>();
+            typeof(ManifestableObject).GetField("_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, (ushort)type);
+            ((List<TutorialEntry>)typeof(AbstractManifest<TutorialEntry>).GetField("_objects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<ITutorialManifest>())).Add(entry);
         }
 
         [Fact]
@@ -93,6 +104,27 @@ namespace Client.Tests
             host.Click("RandomEventMenuPrefab(Clone)/ConfirmButton");
             host.Frames(5);
             Assert.Null(host.Find("RandomEventMenuPrefab(Clone)/TopGameObject"));
+        }
+
+        [Fact]
+        public void AnAttackOpensThePreBattleMenuWhoseQuickBattleReadiesTheAttacker()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+
+            AddTutorial(TutorialType.Conquest_BattlePrep);
+
+            facade.Commands.Attack(attacker.Id, defender.Id, AttackCommanderCommand.FightOrFlightHandling.Fight);
+            host.Frames(30);
+            Assert.Contains("\"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", host.Dump());
+
+            host.Click("BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton");
+            host.Frames(90);
+
+            Assert.Contains($"SetAsReadyForBattle({attacker.Id}, True)", facade.CommandsState.SentCommands);
         }
     }
 }

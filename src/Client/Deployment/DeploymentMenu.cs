@@ -72,7 +72,11 @@ namespace SongsOfConquest.Client.Deployment
             {
                 DefenderPlacements = placements;
             }
-            OnChanged?.Invoke(new OnChangedPayload { IsValid = _teamValidator(side) });
+            // Only the side being placed reports its placement; the other side is shown as scouted.
+            if (_teamValidator(side))
+            {
+                OnChanged?.Invoke(new OnChangedPayload { IsValid = true });
+            }
         }
 
         public void SetupNavigation(BattleSide activeTeam)

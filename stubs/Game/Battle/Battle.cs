@@ -31,11 +31,11 @@ namespace SongsOfConquest.Common.Battle
     public enum BattleType
     {
         None,
-        Cancel,
         Quick,
-        QuickBattle,
-        Manual,
-        Conquest
+        Conquest,
+        Cancel = None,
+        QuickBattle = Quick,
+        Manual = Conquest
     }
 
     public enum BattleMode

@@ -266,6 +266,7 @@ namespace SongsOfConquest.Common
 
     public enum CommanderUsageType
     {
+        None,
         Nomad,
         SiegeBallista,
         SiegeCatapult,

@@ -152,9 +152,9 @@ namespace UnityEngine
             }
             if (type.IsAbstract || type.IsInterface)
             {
-                // Asked by an interface or base class: the one component class that is one.
+                // Asked by an interface or base class: the one component class that is one (or, of several, the one the interface is named after).
                 type = carried.GetOrAdd(type, asked => { Type[] found = asked.Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).Distinct()
-                    .Where(x => asked.IsAssignableFrom(x) && typeof(Component).IsAssignableFrom(x) && !x.IsAbstract).ToArray(); return found.Length == 1 ? found[0] : asked; });
+                    .Where(x => asked.IsAssignableFrom(x) && typeof(Component).IsAssignableFrom(x) && !x.IsAbstract).ToArray(); return found.Length == 1 ? found[0] : found.FirstOrDefault(x => "I" + x.Name == asked.Name) ?? asked; });
             }
             return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface ? AddComponent(type) : null;
         }

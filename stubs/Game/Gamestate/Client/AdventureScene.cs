@@ -97,6 +97,7 @@ namespace SongsOfConquest.Client.Gamestate
             map.Metadata.Image = new ImageData { Texture = new Texture2D(MapSize, MapSize) };
             facade.LevelState.Map = map;
             facade.LevelState.StartInfo.Mode = AdventureGameMode.SoloSkirmish;
+            facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings();
             var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town);
             facade.MapEntitiesState.Blueprints[town.Id] = town;
             for (int teamId = 0; teamId < 2; teamId++)

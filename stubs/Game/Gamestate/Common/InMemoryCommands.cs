@@ -815,12 +815,28 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnCommanderAttackInitiated?.Invoke(attacker, defender, _facade.LevelState.Map,
                 _facade.GetAllBattlingTroopsForCommander(attackingCommanderId).Select(t => t.Id).ToArray(),
                 _facade.GetAllBattlingTroopsForCommander(defendingCommanderId).Select(t => t.Id).ToArray());
+            _attack = (attackingCommanderId, defendingCommanderId);
+            StartBattleWhenReady();
+        }
+
+        // The attack waiting for its human sides to be made ready for battle.
+        private (int Attacker, int Defender)? _attack;
+
+        // The battle starts once each side of the attack is ready: a computer side always is, a human side once its placements are in.
+        private void StartBattleWhenReady()
+        {
+            if (_attack == null || !new[] { _attack.Value.Attacker, _attack.Value.Defender }.All(id => BattlePlacements.ContainsKey(id) || _facade.TeamsState.Find(_facade.CommandersState.Find(id)?.TeamId ?? -1)?.AiMode != AiMode.None))
+            {
+                return;
+            }
+            _attack = null;
             OnBattleInitiated?.Invoke();
         }
 
         public void CancelAttack(int attackingCommanderId, int defendingCommanderId)
         {
             Record(nameof(CancelAttack), attackingCommanderId, defendingCommanderId);
+            _attack = null;
             var attacker = _facade.CommandersState.Find(attackingCommanderId);
             var defender = _facade.CommandersState.Find(defendingCommanderId);
             if (attacker != null)
@@ -865,6 +881,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             Record(nameof(SetAsReadyForBattle), commanderId, quickBattle);
             BattlePlacements[commanderId] = placements;
+            StartBattleWhenReady();
         }
     }
 }
