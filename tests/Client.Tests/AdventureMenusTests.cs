@@ -8,6 +8,8 @@ using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Adventure.FightOrFlight;
+using SongsOfConquest;
+using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
@@ -125,6 +127,27 @@ namespace Client.Tests
             host.Frames(90);
 
             Assert.Contains($"SetAsReadyForBattle({attacker.Id}, True)", facade.CommandsState.SentCommands);
+        }
+
+        [Fact]
+        public void ABattleWonByTheLocalAttackerShowsItsLootAfterTheBattle()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+            var result = new BattleResult { Loot = new BattleLoot { Artifacts = new[] { (ArtifactTypes)0, (ArtifactTypes)1 } } };
+            result.Statistics.Attacker = new BattleTeamStatistics { TeamId = attacker.TeamId, Outcome = BattleOutcome.Win, Commander = new BattleCommanderStatistics { Id = attacker.Id } };
+            result.Statistics.Defender = new BattleTeamStatistics { TeamId = defender.TeamId, Outcome = BattleOutcome.Loss, Commander = new BattleCommanderStatistics { Id = defender.Id } };
+
+            facade.CommandsState.ReportBattleResult(result);
+            host.Frames(30);
+            Assert.Equal(2, host.Find("BattleMenuPrefab(Clone)/PostBattleMenu/_lootContainer/_entryParent").transform.Cast<Transform>().Count(x => x.gameObject.activeSelf));
+
+            host.Click("BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton");
+            host.Frames(5);
+            Assert.Null(host.Find("BattleMenuPrefab(Clone)/PostBattleMenu"));
         }
     }
 }

@@ -268,6 +268,7 @@ namespace SongsOfConquest.Common.Battle
         BattleStatistics Statistics { get; }
         int MapEntityId { get; }
         ClaimMapEntityAction[] ClaimActions { get; }
+        BattleLoot Loot { get; }
     }
 
     public class BattleResult : IBattleResult
@@ -275,6 +276,7 @@ namespace SongsOfConquest.Common.Battle
         public BattleStatistics Statistics { get; set; } = new BattleStatistics();
         public int MapEntityId { get; set; }
         public ClaimMapEntityAction[] ClaimActions { get; set; } = Array.Empty<ClaimMapEntityAction>();
+        public BattleLoot Loot { get; set; } = new BattleLoot();
     }
 
     public struct ThreatLevelResult

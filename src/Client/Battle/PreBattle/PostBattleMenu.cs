@@ -15,6 +15,7 @@ namespace SongsOfConquest.Client.Battle.PreBattle
         }
 
         [SerializeField] private UIButton _confirmButton;
+        [SerializeField] private Client.Menu.PostBattleLootContainer _lootContainer;
 
         public event Action<HideAction> OnHidePostBattle;
 
@@ -32,6 +33,7 @@ namespace SongsOfConquest.Client.Battle.PreBattle
         {
             Result = result;
             gameObject.SetActive(true);
+            _lootContainer.Show(result.Loot);
         }
 
         public void Hide()
