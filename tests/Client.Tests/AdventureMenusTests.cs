@@ -149,5 +149,26 @@ namespace Client.Tests
             host.Frames(5);
             Assert.Null(host.Find("BattleMenuPrefab(Clone)/PostBattleMenu"));
         }
+
+        [Fact]
+        public void TheLocalPartnershipWinningOpensTheVictoryScreenWithObjectivesAndStats()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            // The victory art of each faction, as the prefab holds it.
+            var sprites = Enumerable.Range(0, 4).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+            typeof(PostAdventureMenu).GetField("_victoryImages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Resolve<IPostAdventureMenu>(), sprites);
+
+            Resolve<Fennelia.Networking.IGame>().client.Context.GetInstance<SongsOfConquest.Common.Objectives.IObjectiveProvider>().GetAllForTeam(facade.Teams.LocalTeamInControlId).First().currentValue = 1;
+
+            facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = facade.Teams.GetPartnershipByTeamId(facade.Teams.LocalTeamInControlId).Id });
+            host.Frames(30);
+            Assert.Contains("\"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", host.Dump());
+            Assert.NotNull(host.Find("PostAdventureMenuPrefab(Clone)/_objectiveEntryContainer/_objectiveEntryPrefab(Clone)"));
+
+            host.Click("PostAdventureMenuPrefab(Clone)/_statsButton");
+            Assert.True(Resolve<IPostAdventureStatsMenu>().Active);
+        }
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals.
+using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
 using SongsOfConquest.Common;
@@ -134,6 +135,8 @@ namespace SongsOfConquest.Client.Gamestate
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
                 facade.MapEntities.AddState(entity);
             }
+            // Each team plays in a partnership of its own.
+            facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));
             facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));
         }
     }
