@@ -170,5 +170,24 @@ namespace Client.Tests
             host.Click("PostAdventureMenuPrefab(Clone)/_statsButton");
             Assert.True(Resolve<IPostAdventureStatsMenu>().Active);
         }
+
+        [Fact]
+        public void ADialogueTriggerOpensTheDialogueWhichTypesItsLines()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var dialogue = new SongsOfConquest.Common.Dialogue.DialogueDefinition();
+            dialogue.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { UniqueIdentifier = "1", Header = "Dialogue/Header", Message = "Dialogue/FirstLine" });
+            dialogue.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { UniqueIdentifier = "2", Header = "Dialogue/Header", Message = "Dialogue/SecondLine" });
+
+            facade.CommandsState.RaiseTrigger(new OnTriggerPayload { InteractingCommanderId = commander.Id, InteractingCommanderTeamId = commander.TeamId, TriggerData = new TriggerData { Type = TriggerType.DialogueTrigger, DialogueDefinition = dialogue } });
+            host.Frames(3);
+            Assert.DoesNotContain("DialogueText \"Dialogue/FirstLine\"", host.Dump());
+
+            host.Frames(120);
+            Assert.Contains("DialogueText \"Dialogue/FirstLine\"", host.Dump());
+        }
     }
 }

@@ -741,6 +741,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnHostileOffersToJoin?.Invoke(payload);
         }
 
+        // A story trigger of the map fired.
+        public void RaiseTrigger(OnTriggerPayload payload)
+        {
+            OnTrigger?.Invoke(payload);
+        }
+
         public void RaiseRandomEvent(RandomEventResult result)
         {
             OnRandomEvent?.Invoke(result);
