@@ -1,14 +1,21 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Adventure.FightOrFlight;
+using SongsOfConquest;
+using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Skills;
+using SongsOfConquest.Common.Utilities;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -21,6 +28,14 @@ namespace Client.Tests
         private static T Resolve<T>()
         {
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
+        }
+
+        // The tutorial the game's tutorial manifest holds for that step.
+        private static void AddTutorial(TutorialType type)
+        {
+            var entry = ScriptableObject.CreateInstance<TutorialEntry>();
+            typeof(ManifestableObject).GetField("_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, (ushort)type);
+            ((List<TutorialEntry>)typeof(AbstractManifest<TutorialEntry>).GetField("_objects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<ITutorialManifest>())).Add(entry);
         }
 
         [Fact]
@@ -54,6 +69,125 @@ namespace Client.Tests
 
             Assert.NotNull(host.Find("PostAdventureMenuPrefab(Clone)"));
             Assert.Contains("\"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", host.Dump());
+        }
+
+        [Fact]
+        public void AHostileOfferingToJoinOpensTheJoinMenuWhichAcceptsTheOffer()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var hostile = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+
+            facade.CommandsState.RaiseHostileOffersToJoin(new OnHostileOffersToJoinPayload { AttackingCommanderId = attacker.Id, DefendingCommanderId = hostile.Id, Type = HostileJoinType.Dishonorable });
+            host.Frames(30);
+            Assert.Contains("\"Adventure/FightOrFlight/Join/JoinForFreeText\"", host.Dump());
+
+            host.Click("HostileJoinMenuPrefab(Clone)/YesButton");
+            host.Click("HostileJoinMenuPrefab(Clone)/DoneButton");
+            host.Frames(5);
+
+            Assert.Equal(new[] { $"AcceptOfferToJoin({attacker.Id}, {hostile.Id})", $"DisbandJoiningHostileCommander({attacker.Id}, {hostile.Id})" },
+                facade.CommandsState.SentCommands.Where(x => x.Contains("Join")));
+        }
+
+        [Fact]
+        public void ARandomEventOnTheLocalTeamOpensTheRandomEventMenuUntilConfirmed()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            ((RandomEventsManager)Resolve<IRandomEventsManager>()).Add(new RandomEventDefinition("Windfall") { NameKey = "Adventure/RandomEvents/Windfall/Name", DescriptionKey = "Adventure/RandomEvents/Windfall/Description" });
+
+            host.Execute("adv-run-all-random-events");
+            host.Frames(30);
+            Assert.Contains("\"Adventure/RandomEvents/Windfall/Name\"", host.Dump());
+
+            host.Click("RandomEventMenuPrefab(Clone)/ConfirmButton");
+            host.Frames(5);
+            Assert.Null(host.Find("RandomEventMenuPrefab(Clone)/TopGameObject"));
+        }
+
+        [Fact]
+        public void AnAttackOpensThePreBattleMenuWhoseQuickBattleReadiesTheAttacker()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+
+            AddTutorial(TutorialType.Conquest_BattlePrep);
+
+            facade.Commands.Attack(attacker.Id, defender.Id, AttackCommanderCommand.FightOrFlightHandling.Fight);
+            host.Frames(30);
+            Assert.Contains("\"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", host.Dump());
+
+            host.Click("BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton");
+            host.Frames(90);
+
+            Assert.Contains($"SetAsReadyForBattle({attacker.Id}, True)", facade.CommandsState.SentCommands);
+        }
+
+        [Fact]
+        public void ABattleWonByTheLocalAttackerShowsItsLootAfterTheBattle()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+            var result = new BattleResult { Loot = new BattleLoot { Artifacts = new[] { (ArtifactTypes)0, (ArtifactTypes)1 } } };
+            result.Statistics.Attacker = new BattleTeamStatistics { TeamId = attacker.TeamId, Outcome = BattleOutcome.Win, Commander = new BattleCommanderStatistics { Id = attacker.Id } };
+            result.Statistics.Defender = new BattleTeamStatistics { TeamId = defender.TeamId, Outcome = BattleOutcome.Loss, Commander = new BattleCommanderStatistics { Id = defender.Id } };
+
+            facade.CommandsState.ReportBattleResult(result);
+            host.Frames(30);
+            Assert.Equal(2, host.Find("BattleMenuPrefab(Clone)/PostBattleMenu/_lootContainer/_entryParent").transform.Cast<Transform>().Count(x => x.gameObject.activeSelf));
+
+            host.Click("BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton");
+            host.Frames(5);
+            Assert.Null(host.Find("BattleMenuPrefab(Clone)/PostBattleMenu"));
+        }
+
+        [Fact]
+        public void TheLocalPartnershipWinningOpensTheVictoryScreenWithObjectivesAndStats()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            // The victory art of each faction, as the prefab holds it.
+            var sprites = Enumerable.Range(0, 4).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+            typeof(PostAdventureMenu).GetField("_victoryImages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Resolve<IPostAdventureMenu>(), sprites);
+
+            Resolve<Fennelia.Networking.IGame>().client.Context.GetInstance<SongsOfConquest.Common.Objectives.IObjectiveProvider>().GetAllForTeam(facade.Teams.LocalTeamInControlId).First().currentValue = 1;
+
+            facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = facade.Teams.GetPartnershipByTeamId(facade.Teams.LocalTeamInControlId).Id });
+            host.Frames(30);
+            Assert.Contains("\"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", host.Dump());
+            Assert.NotNull(host.Find("PostAdventureMenuPrefab(Clone)/_objectiveEntryContainer/_objectiveEntryPrefab(Clone)"));
+
+            host.Click("PostAdventureMenuPrefab(Clone)/_statsButton");
+            Assert.True(Resolve<IPostAdventureStatsMenu>().Active);
+        }
+
+        [Fact]
+        public void ADialogueTriggerOpensTheDialogueWhichTypesItsLines()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var dialogue = new SongsOfConquest.Common.Dialogue.DialogueDefinition();
+            dialogue.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { UniqueIdentifier = "1", Header = "Dialogue/Header", Message = "Dialogue/FirstLine" });
+            dialogue.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { UniqueIdentifier = "2", Header = "Dialogue/Header", Message = "Dialogue/SecondLine" });
+
+            facade.CommandsState.RaiseTrigger(new OnTriggerPayload { InteractingCommanderId = commander.Id, InteractingCommanderTeamId = commander.TeamId, TriggerData = new TriggerData { Type = TriggerType.DialogueTrigger, DialogueDefinition = dialogue } });
+            host.Frames(3);
+            Assert.DoesNotContain("DialogueText \"Dialogue/FirstLine\"", host.Dump());
+
+            host.Frames(120);
+            Assert.Contains("DialogueText \"Dialogue/FirstLine\"", host.Dump());
         }
     }
 }
