@@ -282,7 +282,6 @@ namespace Client.Tests
         {
             Host host = new Host();
             host.Frames(2);
-            ((SongsOfConquest.Common.FactionLookup)Project<SongsOfConquest.Common.IFactionLookup>()).AddFaction(new SongsOfConquest.Common.FactionDefinition(0, "Factions/First"));
             host.Load("Adventure");
             host.Frames(2);
 
@@ -338,5 +337,5 @@ namespace Client.Tests
                 SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
             }
         }
-}
+    }
 }
