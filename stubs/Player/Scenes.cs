@@ -256,6 +256,11 @@ namespace EnginePlayer
                 building.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { research } } } });
                 ((MapEntityManifest)manifest).Add(building);
             },
+            ["SongsOfConquest.Tools.MapEntityPlaygroundMenu/_mapEntityManifest"] = manifest =>
+            {
+                // One camp to preview.
+                ((MapEntityManifest)manifest).Add(new MapEntityBlueprint(300, "MapEntities/Camp/Name", MapEntityCategory.Camps));
+            },
         };
 
         // Sets an asset's serialized fields by name, as its data would.

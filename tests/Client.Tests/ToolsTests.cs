@@ -120,6 +120,17 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void MapEntityPlaygroundOpensOnTheCampsWithTheirFirstEntity()
+        {
+            Host host = new Host("MapEntityPlayground");
+            host.Frames(2);
+
+            string dump = host.Dump();
+            Assert.Contains("_categoryText \"MapEntities/Category/Camps\"", dump);
+            Assert.Contains("_entityText \"MapEntities/Camp/Name\"", dump);
+        }
+
+        [Fact]
         public void BattleUITesterShowsItsMenuOverTheBattle()
         {
             Host host = new Host("BattleUITester");
