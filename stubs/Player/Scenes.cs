@@ -141,6 +141,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.DialogueMenuInstaller",
                     "SongsOfConquest.Client.Adventure.AdventureNameViewerInstaller+UnityEngine.Canvas",
                     "SongsOfConquest.Client.Adventure.Menu.AdventureMenuSystemInstaller",
+                    "SongsOfConquest.Client.Adventure.EndTurnHUDInstaller",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

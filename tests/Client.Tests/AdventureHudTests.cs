@@ -229,5 +229,26 @@ namespace Client.Tests
             host.Frames(60);
             Assert.Equal(new Vector3(-16f, 0f, -16f), camera.Position);
         }
+
+        [Fact]
+        public void EndTurnButtonEndsTheLocalTurn()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<IClientAdventureFacade>();
+            Assert.True(facade.Teams.IsCurrentLocal);
+            Assert.True(host.Click("EndTurnHUDInstaller/EndTurnButton"));
+            Assert.False(facade.Teams.IsCurrentLocal);
+            Assert.Contains("SetReadyToEndTurn(0, True)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+        }
+
+        [Fact]
+        public void MultiplayerSettingsAreRemovedOutsideAHostedHumanGame()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.Null(host.Find("EndTurnHUDInstaller/MultiplayerSettingsMenu"));
+            Assert.NotNull(host.Find("EndTurnHUDInstaller/EndTurnButton"));
+        }
     }
 }

@@ -86,6 +86,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<IArtifactInventory>().FromInstance(inventory).AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInterfacesAndSelfTo<Facade.ClientSyncStateLookup>().AsSingle();
+            Container.BindInterfacesTo<Facade.EndTurnProvider>().AsSingle();
         }
 
         // Two teams, the first local and human, the second an AI; each with two commanders and their troops, a town and resources.
