@@ -250,5 +250,34 @@ namespace Client.Tests
             Assert.Null(host.Find("EndTurnHUDInstaller/MultiplayerSettingsMenu"));
             Assert.NotNull(host.Find("EndTurnHUDInstaller/EndTurnButton"));
         }
+
+        // The panel's slots are children found at runtime, so the panel is built as its prefab holds it: a backpack and the equip slots.
+        [Fact]
+        public void InventoryEquipsABackpackArtifactIntoItsSlot()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var panel = new GameObject("Inventory");
+            panel.SetActive(false);
+            foreach (SongsOfConquest.Common.InventorySlot slot in System.Enum.GetValues(typeof(SongsOfConquest.Common.InventorySlot)))
+            {
+                var slotObject = new GameObject(slot.ToString());
+                slotObject.transform.SetParent(panel.transform);
+                slotObject.AddComponent<UnityEngine.UI.Image>();
+                slotObject.AddComponent<InventoryHUDSlot>().Slot = slot;
+            }
+            panel.AddComponent<InventoryHUD>();
+            var inventory = Resolve<DiContainer>().InstantiatePrefabForComponent<InventoryHUD>(panel, null);
+            inventory.gameObject.SetActive(true);
+            var facade = Resolve<IClientAdventureFacade>();
+            var commander = facade.Commanders.GetForTeam(0)[0];
+            inventory.SetOwner(commander.Id);
+            host.Frames(2);
+            var artifact = facade.Artifacts.GetForOwner(commander.Id)[0];
+            ((SongsOfConquest.Common.Artifacts.ArtifactLookup)Resolve<SongsOfConquest.Common.Artifacts.IArtifactLookup>()).Add(new SongsOfConquest.Common.Artifacts.ArtifactDataDefinition((int)artifact.Type, "Artifacts/Sword", SongsOfConquest.Common.Artifacts.ArtifactSlot.MainHand));
+            inventory.EquipArtifact(inventory.GetComponentInChildren<InventoryArtifactMovable>(true));
+            Assert.Equal(SongsOfConquest.Common.InventorySlot.MainHand, artifact.EquippedInSlot);
+            Assert.Contains($"RearrangeArtifact({artifact.Id}, MainHand, 0)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+        }
     }
 }

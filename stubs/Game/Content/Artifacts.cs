@@ -50,27 +50,28 @@ namespace SongsOfConquest.Common
 
 namespace SongsOfConquest.Common.Artifacts
 {
+    // The equip slots share their numbers with InventorySlot, as the inventory casts one to the other.
     public enum ArtifactSlot
     {
-        Helm,
-        Chest,
+        Helm = 0,
+        Chest = 10,
         BodyArmor,
         ArmorAgile,
         ArmorProtective,
         ArmorShadows,
         Boot,
-        MainHand,
-        OffHand,
-        OneHanded,
+        MainHand = 1,
+        OffHand = 2,
+        OneHanded = 16,
         TwoHanded,
         Sword,
         Mace,
         Shield,
         Ring,
-        Ring1,
-        Ring2,
-        Ring3,
-        RingFirst,
+        Ring1 = 4,
+        Ring2 = 5,
+        Ring3 = 6,
+        RingFirst = 22,
         Relic,
     }
 
