@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure.UI;
 using SongsOfConquest.Client.Gamestate;
@@ -278,6 +279,36 @@ namespace Client.Tests
             inventory.EquipArtifact(inventory.GetComponentInChildren<InventoryArtifactMovable>(true));
             Assert.Equal(SongsOfConquest.Common.InventorySlot.MainHand, artifact.EquippedInSlot);
             Assert.Contains($"RearrangeArtifact({artifact.Id}, MainHand, 0)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+        }
+
+        // The panel's slot list is scene data: the prefab lists its nine slot entries, as set up here.
+        [Fact]
+        public void TroopPanelShowsTheCommandersTroopsInTheirSlots()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var prefab = new GameObject("TroopHUD");
+            prefab.SetActive(false);
+            var troopHud = prefab.AddComponent<TroopHUD>();
+            var slots = new System.Collections.Generic.List<TroopHUDEntry>();
+            for (int i = 0; i < 9; i++)
+            {
+                var slot = new GameObject("Slot" + i);
+                slot.transform.SetParent(prefab.transform);
+                slots.Add(slot.AddComponent<TroopHUDEntry>());
+            }
+            typeof(TroopHUD).GetField("_troops", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(troopHud, slots);
+            var panel = Resolve<DiContainer>().InstantiatePrefabForComponent<TroopHUD>(prefab, null);
+            var facade = Resolve<IClientAdventureFacade>();
+            var commander = facade.Commanders.GetForTeam(0)[1];
+            ((SongsOfConquest.Common.Gamestate.Commander.CommanderStats)commander.Stats).Command = new SongsOfConquest.Common.Gamestate.StatValue(3);
+            panel.SetOwner(commander.Id);
+            host.Frames(2);
+            var entries = panel.GetComponentsInChildren<TroopHUDEntry>(true);
+            Assert.Equal(facade.Troops.GetForCommander(commander.Id).Single().Id, entries[0].Troop.Id);
+            Assert.Equal("11", entries[0].AmountText);
+            Assert.Null(entries[1].Troop);
+            Assert.False(entries[3].IsUnlocked);
         }
     }
 }
