@@ -310,5 +310,24 @@ namespace Client.Tests
             Assert.Null(entries[1].Troop);
             Assert.False(entries[3].IsUnlocked);
         }
+
+        // The entry prefab is an asset outside the sheet (its blank placeholder is a child, which the summary drops on Awake), so it is set as the scene holds it.
+        [Fact]
+        public void CommanderSheetSumsTheCommandersTroopModifiers()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var summary = Object.FindObjectOfType<CommanderSheetTroopSummary>(true);
+            var entryPrefab = new GameObject("SummaryEntryPrefab").AddComponent<CommanderSheetSummaryEntry>();
+            typeof(CommanderSheetTroopSummary).GetField("_entryPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(summary, entryPrefab);
+            var commander = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0];
+            var stats = (SongsOfConquest.Common.Gamestate.Commander.CommanderStats)commander.Stats;
+            stats.Offense = new SongsOfConquest.Common.Gamestate.StatValue(3);
+            stats.Defense = new SongsOfConquest.Common.Gamestate.StatValue(2);
+            Object.FindObjectOfType<CommanderSheet>(true).Open(commander.Id);
+            host.Frames(2);
+            Assert.Equal(3, summary.GetComponentsInChildren<CommanderSheetSummaryEntry>(true).Length);
+            Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", host.Dump());
+        }
     }
 }
