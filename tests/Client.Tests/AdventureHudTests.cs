@@ -2,6 +2,7 @@ using System.Linq;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure.UI;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
@@ -328,6 +329,30 @@ namespace Client.Tests
             host.Frames(2);
             Assert.Equal(3, summary.GetComponentsInChildren<CommanderSheetSummaryEntry>(true).Length);
             Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", host.Dump());
+        }
+
+        [Fact]
+        // The HUD's troop-income button opens it only for control and residential entities with income; the scene's menu is shown for the team here.
+        public void TroopOverviewListsTheTownsWeeklyTroops()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<IClientAdventureFacade>();
+            var town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            var pool = new TownRecruitmentPoolComponent { MapEntity = town, AllIncomes = new[] { new TroopReference(7, 1, 12, TroopUpgradeType.Regular) } };
+            pool.Available[(7, 1, TroopUpgradeType.Regular)] = 4;
+            ((SongsOfConquest.Common.Entities.MapEntity)town).AddComponent(pool);
+            ((SongsOfConquest.Common.Entities.MapEntity)town).AddComponent(new SongsOfConquest.Common.Entities.LevelComponentState { Level = 2, MaxLevel = 3 });
+            var faction = new FactionDefinition(7, "Factions/Barya");
+            faction.Units.Add(new FactionUnitEntry());
+            faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition { NameKey = "Units/Barya/Pikeman", FactionIndex = 7, UnitIndex = 1 } });
+            ((FactionLookup)Resolve<IFactionLookup>()).AddFaction(faction);
+            Object.FindObjectOfType<SongsOfConquest.Client.Adventure.KingdomTroopOverviewMenu>(true).Show(0);
+            host.Frames(30);
+            string dump = host.Dump();
+            Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((2, 3))\"", dump);
+            Assert.Contains("Units/Barya/Pikeman", dump);
+            Assert.Contains("4</color> (+12)", dump);
         }
     }
 }

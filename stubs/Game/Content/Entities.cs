@@ -265,6 +265,14 @@ namespace SongsOfConquest.Common.Entities
         event Action<int, int> OnLevelSet;
     }
 
+    // A map entity's upgrade level, as set by the map or its upgrades.
+    public class LevelComponentState : ILevelComponent
+    {
+        public int Level { get; set; } = 1;
+        public int MaxLevel { get; set; } = 1;
+        public event Action<int, int> OnLevelSet;
+    }
+
     public class HealthChangePayload
     {
         public float ResultingHealthPercent;

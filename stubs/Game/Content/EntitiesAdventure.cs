@@ -161,6 +161,44 @@ namespace SongsOfConquest.Common.Entities.Adventure
         TroopReference[] AllIncomes { get; }
     }
 
+    // A town's recruitment pool: the troops it recruits, the ones it gains each week and how many of each are available, as set by the map.
+    public class TownRecruitmentPoolComponent : ITownRecruitmentPoolComponent
+    {
+        public IMapEntity MapEntity { get; set; }
+        public bool IsNeutral { get; set; }
+        public float UnitCostMultiplier { get; set; } = 1f;
+        public TroopReference[] AllEntries { get; set; } = new TroopReference[0];
+        public TroopReference[] AllIncomes { get; set; } = new TroopReference[0];
+        public Dictionary<(int, int, TroopUpgradeType), int> Available { get; } = new Dictionary<(int, int, TroopUpgradeType), int>();
+
+        public TroopUpgradeType GetTroopUpgradeType(int factionIndex, int unitIndex)
+        {
+            foreach (TroopReference troop in AllEntries)
+            {
+                if (troop.FactionIndex == factionIndex && troop.UnitIndex == unitIndex)
+                {
+                    return troop.UpgradeType;
+                }
+            }
+            return TroopUpgradeType.None;
+        }
+
+        public bool GetIsProducing(TroopReference troop)
+        {
+            return Array.Exists(AllIncomes, x => x.FactionIndex == troop.FactionIndex && x.UnitIndex == troop.UnitIndex);
+        }
+
+        public int GetAvailableTroops(TroopReference troop)
+        {
+            return GetAvailableTroops(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType);
+        }
+
+        public int GetAvailableTroops(int factionIndex, int unitIndex, TroopUpgradeType upgradeType)
+        {
+            return Available.TryGetValue((factionIndex, unitIndex, upgradeType), out int amount) ? amount : 0;
+        }
+    }
+
     public interface IRallyPointRecruitmentPoolComponent : IRecruitmentPoolComponent
     {
         event Action<ITownRecruitmentPoolComponent> OnSelectedTownUpdated;

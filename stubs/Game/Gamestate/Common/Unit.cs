@@ -17,4 +17,21 @@ namespace SongsOfConquest.Common.Gamestate.Unit
         ContentProfileType ContentProfile { get; }
         TooltipDescription GetTooltip(ILocalizationHandler localizationHandler);
     }
+
+    // One unit of a faction's roster, as the content defines it.
+    public class UnitDefinition : IUnitDefinition
+    {
+        public string NameKey { get; set; }
+        public string NameKeyNoPath { get; set; }
+        public int FactionIndex { get; set; }
+        public int UnitIndex { get; set; }
+        public Cost Cost { get; set; }
+        public TroopStats Stats { get; set; }
+        public ContentProfileType ContentProfile { get; set; }
+
+        public TooltipDescription GetTooltip(ILocalizationHandler localizationHandler)
+        {
+            return new TooltipDescription(localizationHandler.GetText(NameKey), string.Empty, FactionIndex);
+        }
+    }
 }
