@@ -160,6 +160,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.Menu.AdventureMenuSystemInstaller",
                     "SongsOfConquest.Client.Menu.HostDisconnectMenuInstaller",
                     "SongsOfConquest.Spectating.InputSpectatingView",
+                    "SongsOfConquest.Client.Adventure.EndTurnHUDInstaller",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

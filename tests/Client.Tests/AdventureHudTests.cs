@@ -1,6 +1,8 @@
+using System.Linq;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure.UI;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
@@ -228,6 +230,131 @@ namespace Client.Tests
             Assert.True(host.Click("MinimapHUDInstaller/transform"));
             host.Frames(60);
             Assert.Equal(new Vector3(-16f, 0f, -16f), camera.Position);
+        }
+
+        [Fact]
+        public void EndTurnButtonEndsTheLocalTurn()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<IClientAdventureFacade>();
+            Assert.True(facade.Teams.IsCurrentLocal);
+            Assert.True(host.Click("EndTurnHUDInstaller/EndTurnButton"));
+            Assert.False(facade.Teams.IsCurrentLocal);
+            Assert.Contains("SetReadyToEndTurn(0, True)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+        }
+
+        [Fact]
+        public void MultiplayerSettingsAreRemovedOutsideAHostedHumanGame()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.Null(host.Find("EndTurnHUDInstaller/MultiplayerSettingsMenu"));
+            Assert.NotNull(host.Find("EndTurnHUDInstaller/EndTurnButton"));
+        }
+
+        // The panel's slots are children found at runtime, so the panel is built as its prefab holds it: a backpack and the equip slots.
+        [Fact]
+        public void InventoryEquipsABackpackArtifactIntoItsSlot()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var panel = new GameObject("Inventory");
+            panel.SetActive(false);
+            foreach (SongsOfConquest.Common.InventorySlot slot in System.Enum.GetValues(typeof(SongsOfConquest.Common.InventorySlot)))
+            {
+                var slotObject = new GameObject(slot.ToString());
+                slotObject.transform.SetParent(panel.transform);
+                slotObject.AddComponent<UnityEngine.UI.Image>();
+                slotObject.AddComponent<InventoryHUDSlot>().Slot = slot;
+            }
+            panel.AddComponent<InventoryHUD>();
+            var inventory = Resolve<DiContainer>().InstantiatePrefabForComponent<InventoryHUD>(panel, null);
+            inventory.gameObject.SetActive(true);
+            var facade = Resolve<IClientAdventureFacade>();
+            var commander = facade.Commanders.GetForTeam(0)[0];
+            inventory.SetOwner(commander.Id);
+            host.Frames(2);
+            var artifact = facade.Artifacts.GetForOwner(commander.Id)[0];
+            ((SongsOfConquest.Common.Artifacts.ArtifactLookup)Resolve<SongsOfConquest.Common.Artifacts.IArtifactLookup>()).Add(new SongsOfConquest.Common.Artifacts.ArtifactDataDefinition((int)artifact.Type, "Artifacts/Sword", SongsOfConquest.Common.Artifacts.ArtifactSlot.MainHand));
+            inventory.EquipArtifact(inventory.GetComponentInChildren<InventoryArtifactMovable>(true));
+            Assert.Equal(SongsOfConquest.Common.InventorySlot.MainHand, artifact.EquippedInSlot);
+            Assert.Contains($"RearrangeArtifact({artifact.Id}, MainHand, 0)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+        }
+
+        // The panel's slot list is scene data: the prefab lists its nine slot entries, as set up here.
+        [Fact]
+        public void TroopPanelShowsTheCommandersTroopsInTheirSlots()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var prefab = new GameObject("TroopHUD");
+            prefab.SetActive(false);
+            var troopHud = prefab.AddComponent<TroopHUD>();
+            var slots = new System.Collections.Generic.List<TroopHUDEntry>();
+            for (int i = 0; i < 9; i++)
+            {
+                var slot = new GameObject("Slot" + i);
+                slot.transform.SetParent(prefab.transform);
+                slots.Add(slot.AddComponent<TroopHUDEntry>());
+            }
+            typeof(TroopHUD).GetField("_troops", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(troopHud, slots);
+            var panel = Resolve<DiContainer>().InstantiatePrefabForComponent<TroopHUD>(prefab, null);
+            var facade = Resolve<IClientAdventureFacade>();
+            var commander = facade.Commanders.GetForTeam(0)[1];
+            ((SongsOfConquest.Common.Gamestate.Commander.CommanderStats)commander.Stats).Command = new SongsOfConquest.Common.Gamestate.StatValue(3);
+            panel.SetOwner(commander.Id);
+            host.Frames(2);
+            var entries = panel.GetComponentsInChildren<TroopHUDEntry>(true);
+            Assert.Equal(facade.Troops.GetForCommander(commander.Id).Single().Id, entries[0].Troop.Id);
+            Assert.Equal("11", entries[0].AmountText);
+            Assert.Null(entries[1].Troop);
+            Assert.False(entries[3].IsUnlocked);
+        }
+
+        // The entry prefab is an asset outside the sheet (its blank placeholder is a child, which the summary drops on Awake), so it is set as the scene holds it.
+        [Fact]
+        public void CommanderSheetSumsTheCommandersTroopModifiers()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var summary = Object.FindObjectOfType<CommanderSheetTroopSummary>(true);
+            var entryPrefab = new GameObject("SummaryEntryPrefab").AddComponent<CommanderSheetSummaryEntry>();
+            typeof(CommanderSheetTroopSummary).GetField("_entryPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(summary, entryPrefab);
+            var commander = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0];
+            var stats = (SongsOfConquest.Common.Gamestate.Commander.CommanderStats)commander.Stats;
+            stats.Offense = new SongsOfConquest.Common.Gamestate.StatValue(3);
+            stats.Defense = new SongsOfConquest.Common.Gamestate.StatValue(2);
+            Object.FindObjectOfType<CommanderSheet>(true).Open(commander.Id);
+            host.Frames(2);
+            Assert.Equal(3, summary.GetComponentsInChildren<CommanderSheetSummaryEntry>(true).Length);
+            Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", host.Dump());
+        }
+
+        [Fact]
+        // The HUD's troop-income button opens it only for control and residential entities with income; the scene's menu is shown for the team here.
+        public void TroopOverviewListsTheTownsWeeklyTroops()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<IClientAdventureFacade>();
+            var town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            var pool = new TownRecruitmentPoolComponent { MapEntity = town, AllIncomes = new[] { new TroopReference(7, 1, 12, TroopUpgradeType.Regular) } };
+            pool.Available[(7, 1, TroopUpgradeType.Regular)] = 4;
+            ((SongsOfConquest.Common.Entities.MapEntity)town).AddComponent(pool);
+            var level = new SongsOfConquest.Common.Entities.EntityLevel { MaxLevel = 3 };
+            level.SetLevel(2);
+            ((SongsOfConquest.Common.Entities.MapEntity)town).AddComponent(level);
+            var faction = new FactionDefinition(7, "Factions/Barya");
+            faction.Units.Add(new FactionUnitEntry());
+            faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(7, 1, "Units/Barya/Pikeman", 0) });
+            ((FactionLookup)Resolve<IFactionLookup>()).AddFaction(faction);
+            Object.FindObjectOfType<SongsOfConquest.Client.Adventure.KingdomTroopOverviewMenu>(true).Show(0);
+            host.Frames(30);
+            string dump = host.Dump();
+            Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((2, 3))\"", dump);
+            Assert.Contains("Units/Barya/Pikeman", dump);
+            Assert.Contains("4</color> (+12)", dump);
         }
     }
 }

@@ -97,6 +97,7 @@ namespace SongsOfConquest.Client.Gamestate
             // The map objects of the state's entities, and the serializer their views read overridable data with.
             Container.BindInterfacesTo<MapObjectBuilder>().AsSingle();
             Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
+            Container.BindInterfacesTo<Facade.EndTurnProvider>().AsSingle();
         }
 
         // Two teams, the first local and human, the second an AI (or human, see HumanTeams); each with two commanders and their troops, a town and resources.
