@@ -356,5 +356,40 @@ namespace Client.Tests
             Assert.Contains("Units/Barya/Pikeman", dump);
             Assert.Contains("4</color> (+12)", dump);
         }
+    
+
+        // The widgets' sizes and scales are prefab data, set here as the prefab would.
+        [Fact]
+        public void SmallWidgetsSizeByAspectScaleOnHoverAndPingANewArtifact()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var aspect = new GameObject("Portrait").AddComponent<SongsOfConquest.Client.UI.AspectLayoutElement>();
+            aspect.GetComponent<RectTransform>().sizeDelta = new Vector2(200f, 0f);
+            aspect.AspectRatio = 2f;
+            aspect.CalculateLayoutInputVertical();
+            Assert.Equal(100f, aspect.preferredHeight);
+
+            var hover = new GameObject("Button").AddComponent<SongsOfConquest.Client.UI.HoverAnimationBehaviour>();
+            typeof(SongsOfConquest.Client.UI.HoverAnimationBehaviour).GetField("_scaleSize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(hover, 1.2f);
+            hover.OnPointerEnter(null);
+            host.Frames(30);
+            Assert.Equal(1.2f, hover.transform.localScale.x, 2);
+            hover.OnPointerExit(null);
+            host.Frames(30);
+            Assert.Equal(1f, hover.transform.localScale.x, 2);
+
+            var facade = Resolve<IClientAdventureFacade>();
+            var commander = facade.Commanders.GetForTeam(facade.Teams.LocalTeamInControlId)[0];
+            var artifact = facade.Artifacts.GetForOwner(commander.Id)[0];
+            var ring = host.Find("UIRoundPingEffect").GetComponent<SongsOfConquest.Client.UI.UIRoundPingEffect>().transform.Find("pingEffect1");
+            facade.Commands.GiveArtifact(commander.Id, artifact.Id, SongsOfConquest.Common.InventorySlot.Backpack, 0);
+            host.Frames(10);
+            Assert.InRange(ring.localScale.x, 0.67f, 0.99f);
+            Assert.InRange(ring.GetComponent<CanvasGroup>().alpha, 0.01f, 0.99f);
+            host.Frames(90);
+            Assert.Equal(0.32f, ring.localScale.x, 2);
+            Assert.Equal(0f, host.Find("UIRoundPingEffect/masterCanvas").GetComponent<CanvasGroup>().alpha, 2);
+        }
     }
 }
