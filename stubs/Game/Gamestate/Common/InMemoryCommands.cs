@@ -8,6 +8,7 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Adventure.UpdateMapSettingsCommand;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Lobby;
@@ -481,7 +482,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnResearchStateChanged?.Invoke(state.Id, true);
         }
 
-        // Artifacts: recorded and announced; the artifact state itself lives in the artifact facade.
+        // Artifacts: recorded and announced; buying and selling move the artifact and pay its market price.
 
         public ValidationResult CanBuyArtifactFromMarket(int commanderId, int marketId, int artifactId)
         {
@@ -491,6 +492,13 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void BuyArtifactFromMarket(int commanderId, int marketId, int artifactId)
         {
             Record(nameof(BuyArtifactFromMarket), commanderId, marketId, artifactId);
+            IArtifactState artifact = _facade.Artifacts.Get(artifactId);
+            if (!_facade.TeamsState.Find(_facade.CommandersState.Find(commanderId).TeamId).ResourcesState.Spend(_facade.Artifacts.GetArtifactMarketBuyCost(artifact, _facade.CommandersState.Find(commanderId))))
+            {
+                return;
+            }
+            artifact.OwnerId = commanderId;
+            artifact.EquippedInSlot = InventorySlot.Backpack;
             OnArtifactChanged?.Invoke(artifactId, true);
             OnArtifactMarketUpdated?.Invoke(new ArtifactMarketUpdatedPayoad { MapEntityId = marketId, InteractingCommanderId = commanderId });
         }
@@ -503,6 +511,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void SellArtifactToMarket(int ownerId, int marketId, int artifactId)
         {
             Record(nameof(SellArtifactToMarket), ownerId, marketId, artifactId);
+            IArtifactState artifact = _facade.Artifacts.Get(artifactId);
+            foreach (Cost.CostEntry entry in _facade.Artifacts.GetArtifactMarketSellValue(artifact.Type).CostEntries)
+            {
+                _facade.TeamsState.Find(_facade.CommandersState.Find(ownerId).TeamId).ResourcesState.GetResource(entry.Type).Amount += entry.Amount;
+            }
+            artifact.OwnerId = -1;
             OnArtifactChanged?.Invoke(artifactId, false);
             OnArtifactMarketUpdated?.Invoke(new ArtifactMarketUpdatedPayoad { MapEntityId = marketId, InteractingCommanderId = ownerId });
         }
