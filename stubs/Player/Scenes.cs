@@ -226,7 +226,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",

@@ -104,6 +104,9 @@ namespace EnginePlayer
     // The battle the game's client context would hand the battle scene: the local attacker against a computer defender, one troop each.
     public class BattleStandInInstaller : Installer<BattleStandInInstaller>
     {
+        // The kind of map the next battle is fought on.
+        public static SongsOfConquest.Common.Map.MapType MapType = SongsOfConquest.Common.Map.MapType.Adventure;
+
         public override void InstallBindings()
         {
             var battle = new InMemoryBattle();
@@ -136,6 +139,7 @@ namespace EnginePlayer
             {
                 Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0 },
                 Defender = new CommanderState(1, new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
+                MapType = MapType,
             };
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();

@@ -185,5 +185,26 @@ namespace Client.Tests
             var line = Assert.Single(log.GetEntries(SongsOfConquest.Client.Logging.GameLogType.BattleOnly));
             Assert.StartsWith("BattleLog/TroopAttack/Basic(", line);
         }
+
+        [Fact]
+        public void OnASiegeMapTheAmbienceStaysAndSpawnsEffects()
+        {
+            EnginePlayer.BattleStandInInstaller.MapType = SongsOfConquest.Common.Map.MapType.Siege;
+            try
+            {
+                Host host = new Host("Battle");
+                host.Frames(2);
+                var effects = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.View.Effects.SpecialEffectsManager>();
+                int spawned = 0;
+                effects.OnSpecialEffectComplete += _ => spawned++;
+                host.Frames(310);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<BattleSiegeAmbienceManager>());
+                Assert.True(spawned > 0);
+            }
+            finally
+            {
+                EnginePlayer.BattleStandInInstaller.MapType = SongsOfConquest.Common.Map.MapType.Adventure;
+            }
+        }
     }
 }
