@@ -206,5 +206,34 @@ namespace Client.Tests
                 EnginePlayer.BattleStandInInstaller.MapType = SongsOfConquest.Common.Map.MapType.Adventure;
             }
         }
+
+        [Fact]
+        public void ATroopDroppedInThePreBattleDeploymentMovesOnlyWithinItsSidesFormation()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            var facade = container.Resolve<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+            var attacker = System.Linq.Enumerable.First(facade.Commanders.All, x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var defender = System.Linq.Enumerable.First(facade.Commanders.All, x => x.TeamId != facade.Teams.LocalTeamInControlId);
+            // The battle-preparation tutorial the game's tutorial manifest holds.
+            var tutorial = UnityEngine.ScriptableObject.CreateInstance<SongsOfConquest.Client.Menu.TutorialEntry>();
+            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            typeof(SongsOfConquest.Common.Utilities.ManifestableObject).GetField("_id", Private).SetValue(tutorial, (ushort)SongsOfConquest.Client.Menu.TutorialType.Conquest_BattlePrep);
+            ((System.Collections.Generic.List<SongsOfConquest.Client.Menu.TutorialEntry>)typeof(SongsOfConquest.Common.Utilities.AbstractManifest<SongsOfConquest.Client.Menu.TutorialEntry>).GetField("_objects", Private).GetValue(container.Resolve<SongsOfConquest.Client.Menu.ITutorialManifest>())).Add(tutorial);
+            facade.Commands.Attack(attacker.Id, defender.Id, SongsOfConquest.Common.Gamestate.Facade.AttackCommanderCommand.FightOrFlightHandling.Fight);
+            host.Frames(30);
+            var view = container.Resolve<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().Last;
+            var menu = host.Find("BattleMenuPrefab(Clone)/PreBattleMenu").GetComponent<SongsOfConquest.Client.Menu.PreBattleMenu>();
+            Assert.Equal(new UnityEngine.Vector2Int(0, 0), menu.AttackerPlacements[0].Position);
+
+            view.Drop(0, 104);
+            host.Frames(2);
+            Assert.Equal(new UnityEngine.Vector2Int(0, 0), menu.AttackerPlacements[0].Position);
+
+            view.Drop(0, 4);
+            host.Frames(2);
+            Assert.Equal(new UnityEngine.Vector2Int(0, 8), menu.AttackerPlacements[0].Position);
+        }
     }
 }

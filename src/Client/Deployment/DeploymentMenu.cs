@@ -5,6 +5,7 @@ using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Map;
 using UnityEngine;
 using UnityEngine.UI;
+using Zenject;
 
 namespace SongsOfConquest.Client.Deployment
 {
@@ -17,6 +18,12 @@ namespace SongsOfConquest.Client.Deployment
         private RawImage _image;
         private bool _canBeInteractedWith;
         private BattleSide _activeTeam;
+        // Spawn points and troops are numbered by side: the side's index times SideIds plus the formation slot or troop index.
+        private const int SideIds = 100;
+        private static readonly int Slots = SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.y / 2;
+        [Inject]
+        private IDeploymentUIControllerFactory _controllerFactory;
+        private IDeploymentUIController _controller;
 
         public Action<OnChangedPayload> OnChanged { get; set; }
         public Action<OnTroopHoveredPayload> OnTroopHovered { get; set; }
@@ -31,23 +38,39 @@ namespace SongsOfConquest.Client.Deployment
             _teams[1] = defender;
             _teamValidator = teamValidator;
             _image.gameObject.SetActive(true);
+            _controller?.Dispose();
+            _controller = _controllerFactory.Create(image, attacker, defender, TroopValidator, SpawnpointValidator);
+            _controller.OnTroopSpawnpointChanged += HandleTroopSpawnpointChanged;
+            _controller.SetMap(mapFormat);
+            foreach (BattleSide side in new[] { BattleSide.Attacker, BattleSide.Defender })
+            {
+                for (int slot = 0; slot < Slots; slot++)
+                {
+                    Vector2Int position = SlotPosition(side, slot);
+                    _controller.AddSpawnpoint(SideIndex(side) * SideIds + slot, side, new Unity.Mathematics.int2(position.x, position.y));
+                }
+            }
         }
 
         public void Hide()
         {
             Clear();
             _image?.gameObject.SetActive(false);
+            _controller?.Dispose();
+            _controller = null;
         }
 
         public void Update(bool canBeInteractedWith)
         {
             _canBeInteractedWith = canBeInteractedWith;
+            _controller?.Update(canBeInteractedWith);
         }
 
         public void ClearTroops()
         {
             AttackerPlacements = new BattleTroopPlacementDefinition[0];
             DefenderPlacements = new BattleTroopPlacementDefinition[0];
+            _controller?.ClearTroops();
         }
 
         public void Clear()
@@ -60,10 +83,13 @@ namespace SongsOfConquest.Client.Deployment
         public void CreateTroopsFor(BattleSide side, bool showDetails)
         {
             DeploymentTeam team = side == BattleSide.Attacker ? _teams[0] : _teams[1];
-            int column = side == BattleSide.Attacker ? 0 : SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.x - 1;
             BattleTroopPlacementDefinition[] placements = team.Troops
-                .Select((troop, index) => new BattleTroopPlacementDefinition { TroopIndex = index, Position = new Vector2Int(column, index * 2) })
+                .Select((troop, index) => new BattleTroopPlacementDefinition { TroopIndex = index, Position = SlotPosition(side, index) })
                 .ToArray();
+            for (int index = 0; index < team.Troops.Length; index++)
+            {
+                _controller?.AddTroop(SideIndex(side) * SideIds + index, side, SideIndex(side) * SideIds + index, team.Color, team.Troops[index].Reference, team.ColorIndex, string.Empty, !showDetails, !_teamValidator(side));
+            }
             if (side == BattleSide.Attacker)
             {
                 AttackerPlacements = placements;
@@ -82,6 +108,39 @@ namespace SongsOfConquest.Client.Deployment
         public void SetupNavigation(BattleSide activeTeam)
         {
             _activeTeam = activeTeam;
+            _controller?.SetupNavigation(activeTeam);
+        }
+
+        private static int SideIndex(BattleSide side) => side == BattleSide.Attacker ? 0 : 1;
+
+        private static BattleSide SideOf(int id) => id / SideIds == 0 ? BattleSide.Attacker : BattleSide.Defender;
+
+        private static Vector2Int SlotPosition(BattleSide side, int slot)
+        {
+            return new Vector2Int(side == BattleSide.Attacker ? 0 : SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.x - 1, slot * 2);
+        }
+
+        private BattleTroopPlacementDefinition[] PlacementsOf(BattleSide side) => side == BattleSide.Attacker ? AttackerPlacements : DefenderPlacements;
+
+        private bool TroopValidator(int troopId) => _canBeInteractedWith && _teamValidator(SideOf(troopId));
+
+        // A troop may move only to a free spawn point of its own side.
+        private bool SpawnpointValidator(int troopId, int spawnpointId)
+        {
+            BattleSide side = SideOf(troopId);
+            Vector2Int position = SlotPosition(side, spawnpointId % SideIds);
+            return SideOf(spawnpointId) == side && PlacementsOf(side).All(placement => placement.Position != position);
+        }
+
+        private void HandleTroopSpawnpointChanged(int troopId, int spawnpointId)
+        {
+            BattleSide side = SideOf(troopId);
+            BattleTroopPlacementDefinition placement = PlacementsOf(side).FirstOrDefault(x => x.TroopIndex == troopId % SideIds);
+            if (placement != null)
+            {
+                placement.Position = SlotPosition(side, spawnpointId % SideIds);
+                OnChanged?.Invoke(new OnChangedPayload { IsValid = _teamValidator(side) });
+            }
         }
     }
 }
