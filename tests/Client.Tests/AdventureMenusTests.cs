@@ -33,9 +33,7 @@ namespace Client.Tests
         // The tutorial the game's tutorial manifest holds for that step.
         private static void AddTutorial(TutorialType type)
         {
-            var entry = ScriptableObject.CreateInstance<TutorialEntry>();
-            typeof(ManifestableObject).GetField("_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, (ushort)type);
-            ((List<TutorialEntry>)typeof(AbstractManifest<TutorialEntry>).GetField("_objects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<ITutorialManifest>())).Add(entry);
+            TutorialData.Add(Resolve<ITutorialManifest>(), type);
         }
 
         [Fact]

@@ -217,10 +217,7 @@ namespace Client.Tests
             var attacker = System.Linq.Enumerable.First(facade.Commanders.All, x => x.TeamId == facade.Teams.LocalTeamInControlId);
             var defender = System.Linq.Enumerable.First(facade.Commanders.All, x => x.TeamId != facade.Teams.LocalTeamInControlId);
             // The battle-preparation tutorial the game's tutorial manifest holds.
-            var tutorial = UnityEngine.ScriptableObject.CreateInstance<SongsOfConquest.Client.Menu.TutorialEntry>();
-            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            typeof(SongsOfConquest.Common.Utilities.ManifestableObject).GetField("_id", Private).SetValue(tutorial, (ushort)SongsOfConquest.Client.Menu.TutorialType.Conquest_BattlePrep);
-            ((System.Collections.Generic.List<SongsOfConquest.Client.Menu.TutorialEntry>)typeof(SongsOfConquest.Common.Utilities.AbstractManifest<SongsOfConquest.Client.Menu.TutorialEntry>).GetField("_objects", Private).GetValue(container.Resolve<SongsOfConquest.Client.Menu.ITutorialManifest>())).Add(tutorial);
+            TutorialData.Add(container.Resolve<SongsOfConquest.Client.Menu.ITutorialManifest>(), SongsOfConquest.Client.Menu.TutorialType.Conquest_BattlePrep);
             facade.Commands.Attack(attacker.Id, defender.Id, SongsOfConquest.Common.Gamestate.Facade.AttackCommanderCommand.FightOrFlightHandling.Fight);
             host.Frames(30);
             var view = container.Resolve<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().Last;

@@ -123,10 +123,8 @@ namespace Client.Tests
             host.Frames(3);
             DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
             var manifest = (TutorialManifest)scene.Resolve<ITutorialManifest>();
-            var entry = ScriptableObject.CreateInstance<TutorialEntry>();
-            typeof(ManifestableObject).GetField("_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, (ushort)TutorialType.EndTurn);
+            var entry = TutorialData.Add(manifest, TutorialType.EndTurn);
             typeof(TutorialEntry).GetField("_layout", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, TutorialLayout.Simple);
-            ((List<TutorialEntry>)typeof(AbstractManifest<TutorialEntry>).GetField("_objects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manifest)).Add(entry);
             ITutorialManager tutorials = scene.Resolve<ITutorialManager>();
 
             tutorials.ShowTutorial(TutorialType.EndTurn);
