@@ -50,6 +50,12 @@ namespace Client.Tests
             host.Click("CustomMessageMenuPrefab(Clone)/_positiveButton");
             Assert.True(positive && custom.IsCompleted);
 
+            var lore = menus.ShowWorldNotification(facade.MapEntities.All.First().Id, commander.Id, "Lore/Header", "Lore/Body", "");
+            host.Frames(2);
+            Assert.Contains("\"Lore/Body\"", host.Dump());
+            host.Click("LoreWorldPanelPrefab(Clone)/_closeButton");
+            Assert.True(lore.IsCompleted);
+
             var hint = menus.ShowHintPopup("Hint/Header", "Hint/Body", null, default);
             host.Frames(2);
             Assert.Contains("\"Hint/Body\"", host.Dump());
