@@ -337,5 +337,34 @@ namespace Client.Tests
                 SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
             }
         }
+
+        [Fact]
+        public void AClientLeavingLetsTheHostTurnItsTeamIntoAnAi()
+        {
+            SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 2;
+            try
+            {
+                Host host = new Host("Adventure");
+                host.Frames(2);
+                var game = (LocalGame)Project<ILavaNetManager>().currentGame;
+                var facade = game.client.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+                ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(0)).ClientId = game.Connect(1, "Partner").ClientID;
+                ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(1)).ClientId = game.client.ClientID;
+
+                game.Disconnect(1);
+                host.Frames(1);
+                var row = "ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/";
+                Assert.Equal("Common/ClientDisconnectMenu/Entry/NameFormat(Team 1, Common/ClientDisconnectMenu/Entry/Disconnected)", host.Find(row + "_nameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
+                host.Click(row + "_setAIButton/_button");
+
+                Assert.Equal(SongsOfConquest.Common.Ai.AiMode.ComputerPlayer, facade.Teams.Get(0).AiMode);
+                Assert.Null(host.Find("ClientDisconnectMenuInstaller/ContainerCanvasGroup"));
+                Assert.Null(host.Find(row + "_nameText"));
+            }
+            finally
+            {
+                SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
+            }
+        }
     }
 }

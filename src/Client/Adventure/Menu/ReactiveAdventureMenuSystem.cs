@@ -81,6 +81,7 @@ namespace SongsOfConquest.Client.Adventure.Menu
         [Inject] private ISkillLookup _skillLookup;
         [Inject] private IFogManager _fogManager;
         [InjectOptional] private INewHost _newHost;
+        [InjectOptional] private IClientDisconnectMenu _clientDisconnectMenu;
         [Inject] private IPlatformNameManager _platformNameManager;
 
         /// <summary>
@@ -409,6 +410,7 @@ namespace SongsOfConquest.Client.Adventure.Menu
         private void HandleClientDisconnected(ClientDisconnectedPayload payload)
         {
             _adventureMenuSystem.ShowOnlineClientMenu();
+            _clientDisconnectMenu?.Open();
         }
 
         private void HandleGainedXP(CommanderGainedXpPayload payload)

@@ -71,6 +71,7 @@ namespace SongsOfConquest.Client.Gamestate
                     context.Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
                 }
             }
+            localGame.client.Players.OnPlayerDisconnected += player => facade.CommandsState.ClientDisconnected(player.ClientID);
             if (!Container.HasBinding<Fennelia.Networking.Commands.IClientCommandProcessor>())
             {
                 LavaNetManager.BindClientServices(Container, localGame);

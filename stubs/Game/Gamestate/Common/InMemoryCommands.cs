@@ -210,6 +210,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnMapSettingsUpdated?.Invoke();
         }
 
+        // A client left the game: its teams no longer name it, and the clients hear of it.
+        public void ClientDisconnected(int clientId)
+        {
+            foreach (var team in State.Teams.Where(t => t.ClientId == clientId))
+            {
+                team.ClientId = -1;
+            }
+            OnClientDisconnected?.Invoke(new ClientDisconnectedPayload { ClientId = clientId });
+        }
+
         public void MakeDisconnectedTeamDecision(int teamId, DisconnectedTeamDecisionType decision)
         {
             Record(nameof(MakeDisconnectedTeamDecision), teamId, decision);
