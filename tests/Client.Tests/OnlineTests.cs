@@ -339,6 +339,26 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void HostingALoadedSaveOpensTheLobbyOfTheLoadedGame()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            IGame game = null;
+            Project<ILavaNetManager>().JoinOnlineRandomOrCreateGame((int)GameMode.MultiPlayer).Wait(x => game = x.value);
+
+            SongsOfConquest.Client.Menu.Online.AOHostOnlineGame.HostGame(UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Menu.IMenuSystem>(), game, new SongsOfConquest.Client.Menu.Online.HostOnlineGameSettings
+            {
+                Type = SongsOfConquest.Client.Menu.Online.HostOnlineGameType.LoadedGame,
+                LoadedState = new SongsOfConquest.Common.Gamestate.Global.AdventureState(),
+                LoadedMetadata = new SongsOfConquest.Common.SaveGameMetadata(),
+            });
+            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+
+            Assert.Equal(LobbyStateType.Loaded, game.client.Context.GetInstance<LobbyFacade>().State.StateType);
+            Assert.NotNull(host.Find("LobbyNavigation"));
+        }
+
+        [Fact]
         public void AClientLeavingLetsTheHostTurnItsTeamIntoAnAi()
         {
             SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 2;

@@ -69,6 +69,19 @@ namespace SongsOfConquest.Client.Menu.Online
         // Goes on with a game that this client already hosts: its lobby is set up and opened.
         public static void HostGame(IMenuSystem menuSystem, IGame game, HostOnlineGameSettings settings)
         {
+            if (settings.Type == HostOnlineGameType.LoadedGame)
+            {
+                // A continued save sets up its lobby from the loaded state and metadata.
+                menuSystem.SceneLoader.StartAsyncOperation(container =>
+                {
+                    container.BindInterfacesAndSelfTo<SongsOfConquest.Common.Lobby.AOSetupLoadedGameLobby>().AsSingle();
+                    container.Bind<IGame>().FromInstance(game).AsSingle();
+                    container.BindInstance(settings.LoadedMetadata).AsSingle();
+                    container.BindInstance(settings.LoadedState).AsSingle();
+                });
+                return;
+            }
+
             menuSystem.SceneLoader.StartAsyncOperation(container =>
             {
                 container.BindInterfacesAndSelfTo<SongsOfConquest.Common.Lobby.AOSetupNewGameLobby>().AsSingle();
