@@ -10,6 +10,7 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Adventure.FightOrFlight;
 using SongsOfConquest;
 using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
@@ -270,6 +271,25 @@ namespace Client.Tests
 
             Assert.Contains(facade.CommandsState.SentCommands, x => x == $"SiegeLoot({commander.Id}, {entityId})");
             Assert.True(claim.IsCompleted);
+        }
+
+        [Fact]
+        public void ACancelledAttackOnTheLocalDefenderShowsANotificationAndANamedEntityGetsItsNameLabel()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var defender = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var attacker = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+
+            facade.Commands.CancelAttack(attacker.Id, defender.Id);
+            host.Frames(2);
+            Assert.Contains("\"Adventure/Notification/BattleRetreat\"", host.Dump());
+
+            ((MapEntity)facade.MapEntities.All.First()).CustomNameKey = "MapEntities/Names/Aldergate";
+            Resolve<AdventureMenuSystem>().HideAll();
+            host.Frames(1);
+            Assert.Contains("\"MapEntities/Names/Aldergate\"", host.Dump());
         }
     }
 }
