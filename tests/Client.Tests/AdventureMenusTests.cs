@@ -291,5 +291,23 @@ namespace Client.Tests
             host.Frames(1);
             Assert.Contains("\"MapEntities/Names/Aldergate\"", host.Dump());
         }
+
+        [Fact]
+        public void TheDetailsDrawerOfTheAdventureMenusBuildsACommandersTooltip()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var drawer = Resolve<SongsOfConquest.Common.Details.DetailsDrawer>();
+            var tooltip = new GameObject("Tooltip").AddComponent<SongsOfConquest.Client.UI.UITransform>();
+
+            drawer.StartBuild(tooltip, tooltip);
+            facade.Commanders.GetDetails(commander.Id).Draw(drawer, Resolve<SongsOfConquest.Common.Localization.ILocalizationHandler>());
+
+            var texts = tooltip.GetComponentsInChildren<SongsOfConquest.Client.UI.UITextMesh>(true).Select(x => x.Text).ToList();
+            Assert.Contains(facade.Commanders.GetName(commander.Id), texts);
+            Assert.Contains("Commanders/Tooltip/Level", texts);
+        }
     }
 }
