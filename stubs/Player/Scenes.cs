@@ -9,6 +9,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Research;
+using SongsOfConquest.Common.Spells;
 using UnityEngine;
 using Zenject;
 
@@ -261,6 +262,14 @@ namespace EnginePlayer
             {
                 // One camp to preview.
                 ((MapEntityManifest)manifest).Add(new MapEntityBlueprint(300, "MapEntities/Camp/Name", MapEntityCategory.Camps));
+            },
+            ["SongsOfConquest.Tools.Effects.TroopEffectPlaygroundSpellMenu/_spellManifest"] = manifest =>
+            {
+                // Every spell type the playground cycles through, each with one tier.
+                foreach (SpellTypes type in Enum.GetValues(typeof(SpellTypes)))
+                {
+                    ((SpellManifest)manifest).Add(new SpellDefinition((int)type, "Spells/" + type + "/Name") { Tiers = { new SpellTier { Target = SpellTargetType.EnemySingle } } });
+                }
             },
         };
 

@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using EnginePlayer;
 using Fennelia.Sound;
+using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Adventure.Debugging;
 using SongsOfConquest.Client.UI;
+using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Debug;
 using UnityEngine;
 using Xunit;
@@ -21,6 +23,15 @@ namespace Client.Tests
             window.transform.SetParent(prefabs.transform);
             window.AddComponent<TInstaller>();
             return window.AddComponent<GameObjectContext>();
+        }
+
+        // The adventure scene's debugger window manager, with these windows added to its settings.
+        private static ISceneDebuggerWindowManager WindowManager(params SceneDebuggerWindowManager.Window[] windows)
+        {
+            var installer = Object.FindObjectOfType<SceneDebuggerWindowManagerInstaller>();
+            ((SceneDebuggerWindowManager.Settings)typeof(SceneDebuggerWindowManagerInstaller)
+                .GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer)).Windows.AddRange(windows);
+            return Object.FindObjectOfType<SceneContext>().Container.Resolve<ISceneDebuggerWindowManager>();
         }
 
         [Fact]
@@ -42,12 +53,9 @@ namespace Client.Tests
         {
             Host host = new Host("Adventure");
             host.Frames(1);
-            var installer = Object.FindObjectOfType<SceneDebuggerWindowManagerInstaller>();
-            var settings = (SceneDebuggerWindowManager.Settings)typeof(SceneDebuggerWindowManagerInstaller)
-                .GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer);
-            settings.Windows.Add(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.BattleAIDebuggerManager, Prefab = WindowPrefab<BattleAiDebuggerManagerInstaller>("BattleAiDebugger") });
-            settings.Windows.Add(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AiLog, Prefab = WindowPrefab<AiLogWindowInstaller>("AiLog") });
-            ISceneDebuggerWindowManager manager = Object.FindObjectOfType<SceneContext>().Container.Resolve<ISceneDebuggerWindowManager>();
+            ISceneDebuggerWindowManager manager = WindowManager(
+                new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.BattleAIDebuggerManager, Prefab = WindowPrefab<BattleAiDebuggerManagerInstaller>("BattleAiDebugger") },
+                new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AiLog, Prefab = WindowPrefab<AiLogWindowInstaller>("AiLog") });
             AiDebugLogger.ClearLog();
             AiDebugLogger.Log("commander 3 chose to attack");
 
@@ -60,6 +68,23 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AdventureAiDebuggerFogToggleTurnsTheFogOff()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(1);
+            ISceneDebuggerWindowManager manager = WindowManager(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AdventureAIDebuggerManager, Prefab = WindowPrefab<AdventureAiDebuggerManagerInstaller>("AdventureAiDebugger") });
+            IFogManager fog = Object.FindObjectOfType<SceneContext>().Container.Resolve<IFogManager>();
+            Assert.Equal(FogManagerState.Enabled, fog.State);
+
+            manager.OpenWindow(SceneDebuggerWindowType.AdventureAIDebuggerManager);
+            host.Frames(1);
+            host.Click("AdventureAiDebugger(Clone)/AdventureFogToggle/_toggle");
+
+            Assert.Equal(FogManagerState.Disabled, fog.State);
+            Assert.False(fog.Visible);
+        }
+
+        [Fact]
         public void AiDebuggerButtonIsHiddenAndTogglesItsWindow()
         {
             Host host = new Host("Adventure");
@@ -68,11 +93,7 @@ namespace Client.Tests
             prefabs.SetActive(false);
             var window = new GameObject("AdventureAiDebugger");
             window.transform.SetParent(prefabs.transform);
-            var installer = Object.FindObjectOfType<SceneDebuggerWindowManagerInstaller>();
-            var settings = (SceneDebuggerWindowManager.Settings)typeof(SceneDebuggerWindowManagerInstaller)
-                .GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer);
-            settings.Windows.Add(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AdventureAIDebuggerManager, Prefab = window.AddComponent<GameObjectContext>() });
-            ISceneDebuggerWindowManager manager = Object.FindObjectOfType<SceneContext>().Container.Resolve<ISceneDebuggerWindowManager>();
+            ISceneDebuggerWindowManager manager = WindowManager(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AdventureAIDebuggerManager, Prefab = window.AddComponent<GameObjectContext>() });
             UIButton button = Object.FindObjectOfType<SongsOfConquest.Client.Debugging.AIDebuggerButtonInstaller>(true).GetComponent<UIButton>();
             Assert.False(button.gameObject.activeSelf);
 
@@ -101,6 +122,8 @@ namespace Client.Tests
         {
             Host host = new Host("TroopEffectPlayground");
             SoundManager sound = ProjectContext.Instance.Container.Resolve<SoundManager>();
+            // The spell menu's start ran through: the default spell's data was there.
+            Assert.Contains("_targetName \"Right_Troop\"", host.Dump());
 
             host.Click("TroopEffectPlaygroundSettings/_soundToggleButton/_button");
             Assert.Equal(0f, sound.GetMasterVolume());
@@ -157,6 +180,16 @@ namespace Client.Tests
             host.Frames(1);
 
             Assert.Contains("MainTitle \"Tutorial/CodexCategory/Tutorials\"", host.Dump());
+        }
+
+        [Fact]
+        public void DebugValueListLeavesOutNoneAndAllAndTrackingAddsTheNamedValue()
+        {
+            Host host = new Host();
+
+            Assert.Equal("Options, Considerations, Timings", host.Execute("list-track-debug-values"));
+            host.Execute("track-debug-value Timings");
+            Assert.Equal(DebugTrackValues.DebugStats.Timings, ProjectContext.Instance.Container.Resolve<DebugTrackValues>().Stats);
         }
     }
 }
