@@ -208,6 +208,40 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void HoveringAnEnemyPointsTheOverlayServicesAtItAndItsInspectDetailsShowItsTooltip()
+        {
+            Host host = new Host("Battle");
+            host.Frames(2);
+            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            var battle = container.Resolve<InMemoryClientBattle>();
+            UnityEngine.Camera camera = UnityEngine.Camera.main;
+            camera.transform.position = new UnityEngine.Vector3(5f, 20f, -5f);
+            camera.transform.rotation = UnityEngine.Quaternion.Euler(60f, 0f, 0f);
+            battle.Commands.Ready();
+            host.Frames(3);
+            var enemy = battle.Troops.Get(1);
+            UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(container.Resolve<Fennelia.Cartography.ICartographyConverter>().PointToWorld(new Unity.Mathematics.int2(8, 1)));
+            host.Frames(3);
+
+            var cursor = container.Resolve<BattleCursorManager>();
+            Assert.Equal((new UnityEngine.Vector2Int(8, 1), BattleCursorManager.State.InspectTroop), (cursor.CurrentTile, cursor.CurrentState));
+            Assert.Equal(BattleHighlightManager.State.InspectTroop, container.Resolve<BattleHighlightManager>().CurrentState);
+            Assert.Same(enemy, container.Resolve<BattleGridManager>().InspectedTroop);
+            Assert.Equal(BattlePathManager.State.InspectTroop, container.Resolve<BattlePathManager>().CurrentState);
+
+            var controller = (SongsOfConquest.Client.Battle.Controller.IHumanBattleControllerFacade)container.Resolve<SongsOfConquest.Client.Battle.Controller.HumanBattleController>();
+            controller.ShowInspectDetails(enemy);
+            var tooltip = container.Resolve<SongsOfConquest.Client.Session.Battle.Presentation.Session.BattleTooltipUtility>();
+            Assert.Equal(battle.Troops.GetName(1, 10), ((SongsOfConquest.Common.Details.PlainTextDetails)tooltip.ShownDetails).Text);
+            Assert.Equal(enemy.Position, tooltip.ShownTile);
+
+            UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(container.Resolve<Fennelia.Cartography.ICartographyConverter>().PointToWorld(new Unity.Mathematics.int2(4, 4)));
+            host.Frames(3);
+            Assert.Null(tooltip.ShownDetails);
+            Assert.Equal(BattleCursorManager.State.CurrentTroop, cursor.CurrentState);
+        }
+
+        [Fact]
         public void ATroopDroppedInThePreBattleDeploymentMovesOnlyWithinItsSidesFormation()
         {
             Host host = new Host("Adventure");
