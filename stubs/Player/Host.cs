@@ -284,12 +284,17 @@ namespace EnginePlayer
                 }
                 GameObject root = NewRoot(types[0].Name);
                 Component[] parts = types.Select(type => root.AddComponent(type)).ToArray();
-                // Components listed together ("A+B") share one object; a field of one that holds another's type points at it, not at a blank placeholder.
+                // Components listed together ("A+B") share one object; a field of one that holds another's type (or a base of it) points at it, not at a blank placeholder.
                 foreach (Component part in parts)
                 {
                     foreach (System.Reflection.FieldInfo field in SerializedFields.Of(part.GetType()))
                     {
-                        Component other = parts.FirstOrDefault(x => x != part && x.GetType() == field.FieldType);
+                        if (field.FieldType == typeof(Component[]))
+                        {
+                            // A list of components (a ZenjectBinding's) holds the object's other scripts.
+                            field.SetValue(part, parts.Where(x => x != part && x is MonoBehaviour).ToArray());
+                        }
+                        Component other = parts.FirstOrDefault(x => x != part && field.FieldType.IsInstanceOfType(x));
                         if (other != null)
                         {
                             if (field.GetValue(part) is Component blank && blank.gameObject != root)

@@ -226,7 +226,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",
@@ -235,6 +235,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
                     "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
                     "SongsOfConquest.Client.Battle.BattleNameViewerInstaller",
+                    "SongsOfConquest.Client.View.Menu.MenuViewInstaller",
                 }),
             },
         };

@@ -44,7 +44,7 @@ namespace Zenject
             list.AddRange(copy);
         }
 
-        // Queues the hierarchy, runs extra bindings and the installers (plain, scriptable object, then mono),
+        // Queues the hierarchy, runs extra bindings, the hierarchy's ZenjectBindings and the installers (plain, scriptable object, then mono),
         // injects what is still queued, builds the kernel and creates the NonLazy bindings. Initialize is left to the caller.
         internal MonoKernel InstallAndResolve(DiContainer container, Type kernelType, Action<DiContainer> extraBindings)
         {
@@ -59,6 +59,7 @@ namespace Zenject
                 }
             }
             extraBindings?.Invoke(container);
+            injectables.OfType<ZenjectBinding>().ToList().ForEach(binding => binding.Install(container));
             List<IInstaller> installers = new List<IInstaller>();
             installers.AddRange(normalInstallers);
             installers.AddRange(scriptableObjectInstallers.Where(installer => installer != null));

@@ -432,7 +432,7 @@ namespace SongsOfConquest.Common.Battle
         public bool GetIsLocal(int teamId) => _localTeams.Contains(teamId);
         public int GetClientForTeam(int teamId) => _clientOfTeam.TryGetValue(teamId, out var client) ? client : -1;
         public bool GetContainsClient(int teamId, int clientId) => GetClientForTeam(teamId) == clientId;
-        public string GetName(int teamId) => _teamNames.TryGetValue(teamId, out var name) ? name : string.Empty;
+        public string GetName(int teamId) => _teamNames.TryGetValue(teamId, out var name) ? name : GetTeam(teamId)?.Name ?? string.Empty;
 
         public void SetTeamName(int teamId, string name)
         {

@@ -4,6 +4,7 @@ using JetBrains.Annotations;
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
+using Zenject;
 
 namespace SongsOfConquest.Client.View.Menu {
 	[Obsolete][UsedImplicitly]
@@ -19,6 +20,16 @@ namespace SongsOfConquest.Client.View.Menu {
 			// The prefab is a hidden template inside the list, and clones are made next to it
 			// under the same parent.
 			_entryPrefab.gameObject.SetActive(false);
+		}
+
+		[Inject]
+		private void Construct(IClientBattleFacade battleFacade) {
+			// The list shows the battle's teams, the one whose turn it is selected.
+			foreach (ITeamState team in battleFacade.Teams.All) {
+				AddPlayer(team, battleFacade);
+			}
+
+			SelectPlayer(battleFacade.Teams.Current);
 		}
 
 		protected void AddPlayer(ITeamState playerState, IClientBattleFacade battleFacade) {
