@@ -174,6 +174,15 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TroopViewPlaygroundLoadsItsInstallersControlsAndBindsNoViewer()
+        {
+            Host host = new Host("TroopView");
+
+            Assert.NotNull(host.Find("TroopViewInstaller/NextButton"));
+            Assert.False(Object.FindObjectOfType<SceneContext>().Container.HasBinding<SongsOfConquest.Tools.Troops.ITroopView>());
+        }
+
+        [Fact]
         public void CodexPlaygroundOpensTheCodex()
         {
             Host host = new Host("CodexMenuPlayground");
