@@ -368,8 +368,13 @@ namespace Zenject
         }
 
         // Children first, then the object's own behaviours; below a GameObjectContext only the context itself is taken.
+        // A blank placeholder of a prefab field ("...Prefab") stands for a prefab asset, which nothing injects but its copies.
         internal static void CollectInjectables(GameObject gameObject, List<MonoBehaviour> result)
         {
+            if (gameObject.blankPlaceholder && gameObject.name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
             MonoBehaviour[] behaviours = gameObject.GetComponents<MonoBehaviour>();
             GameObjectContext context = behaviours.OfType<GameObjectContext>().FirstOrDefault();
             if (context != null)

@@ -260,5 +260,31 @@ namespace Client.Tests
             Assert.False(Art("Rubble").activeSelf);
             Assert.Equal(new int2(8, 9), Resolve<ICartographyConverter>().WorldToPoint(view.transform.position));
         }
+
+        [Fact]
+        public void GateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var prefab = new GameObject("Gate");
+            prefab.SetActive(false);
+            prefab.AddComponent<SongsOfConquest.Client.Gates.GateController>();
+            var blueprint = new MapEntityBlueprint(78, "MapEntities/Gate/Name", MapEntityCategory.Building);
+            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            var entity = facade.MapEntities.CreateState(new MapEntityFormat(5, 7, blueprint.Id), -1);
+            facade.MapEntities.AddState(entity);
+            var gate = Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject.GetComponentInChildren<SongsOfConquest.Client.Gates.GateController>();
+            var door = (Transform)typeof(SongsOfConquest.Client.Gates.GateController).GetField("_eastDoor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gate);
+            int commanderId = facade.Commanders.GetForTeam(0)[0].Id;
+
+            facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 6), new Vector2Int(5, 7) });
+            host.Frames(60);
+            Assert.InRange(door.localEulerAngles.y, 113f, 115f);
+            facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 8) });
+            host.Frames(100);
+            Assert.InRange(Mathf.DeltaAngle(door.localEulerAngles.y, 0f), -1f, 1f);
+        }
     }
 }
