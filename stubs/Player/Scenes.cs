@@ -161,6 +161,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.HostDisconnectMenuInstaller",
                     "SongsOfConquest.Spectating.InputSpectatingView",
                     "SongsOfConquest.Client.Adventure.EndTurnHUDInstaller",
+                    "SongsOfConquest.Client.Target.LineTargetInstaller",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

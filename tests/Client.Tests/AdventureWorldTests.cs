@@ -112,7 +112,7 @@ namespace Client.Tests
 
             paths.Draw(path, 5, 4, path[2], path[7]);
 
-            var lines = Object.FindObjectsOfType<LineRenderer>().Where(l => l.gameObject.name == "Path").ToArray();
+            var lines = Object.FindObjectsOfType<LineRenderer>().Where(l => l.gameObject.name == "Path" && l.transform.parent.name != "LineTarget").ToArray();
             Assert.Equal(new[] { 3, 6 }, lines.Select(l => l.positionCount).OrderBy(x => x).ToArray());
             var ends = Object.FindObjectsOfType<_6_GameLogicLayer.Battle.Client.PathRenderer.PathDestination>().Where(d => d.gameObject.activeSelf).ToArray();
             Assert.Equal(new[] { 0, 3 }, ends.Select(d => d.TurnCount).OrderBy(x => x).ToArray());
@@ -285,6 +285,58 @@ namespace Client.Tests
             facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 8) });
             host.Frames(100);
             Assert.InRange(Mathf.DeltaAngle(door.localEulerAngles.y, 0f), -1f, 1f);
+        }
+
+        [Fact]
+        public void CrittersOfASpotWanderWithinItsRange()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            int size = AdventureSceneStandInInstaller.MapSize;
+            Resolve<PathfinderCacheProvider>().SetCache(PathfinderMapType.Grid, PathfinderCacheType.Default, new PathfinderCache(new int2(size, size)));
+            var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
+            SetField(Resolve<SongsOfConquest.Client.NPC.INPCDefinition>(), "_pig", new SongsOfConquest.Client.NPC.NPCDefinition.AnimationSet { movementSpeed = new float2(1f, 1f), sprites = new[] { sprite } });
+            var prefab = new GameObject("CritterSpot");
+            prefab.SetActive(false);
+            SetField(prefab.AddComponent<SongsOfConquest.Client.NPC.NPCInstaller>(), "_maxDistanceFromOrigin", 1.5f);
+            prefab.AddComponent<LevelController>();
+            var node = new GameObject("Critters").AddComponent<SongsOfConquest.Client.NPC.NPCLevelNode>();
+            node.transform.SetParent(prefab.transform);
+            SetField(node, "_levelEntries", new[] { new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new SongsOfConquest.Client.NPC.NPCTypes[0] }, new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new[] { SongsOfConquest.Client.NPC.NPCTypes.Pig } } });
+            var blueprint = new MapEntityBlueprint(79, "MapEntities/Pigsty/Name", MapEntityCategory.Building);
+            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(10, 10, blueprint.Id), -1);
+            var level = new EntityLevel { MaxLevel = 2 };
+            entity.AddComponent(level);
+            facade.MapEntities.AddState(entity);
+            var view = Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
+            var manager = view.GetComponent<GameObjectContext>().Container.Resolve<SongsOfConquest.Client.NPC.INPCManager>();
+            Vector3 Critter()
+            {
+                var list = manager.GetType().GetField("_nativeNPCs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+                var critter = list.GetType().GetProperty("Item").GetValue(list, new object[] { 0 });
+                return (float3)critter.GetType().GetField("currentPosition").GetValue(critter);
+            }
+
+            level.SetLevel(2);
+            var seen = new System.Collections.Generic.HashSet<Vector3>();
+            for (int i = 0; i < 60; i++)
+            {
+                host.Frames(10);
+                seen.Add(Critter());
+                Assert.InRange(Vector3.Distance(Critter(), view.transform.position), 0f, 1.5f);
+            }
+            Assert.True(seen.Count > 5);
+        }
+
+        [Fact]
+        public void TargetLineStandsReadyAndEmptyInTheAdventure()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.Equal(0, host.Find("LineTarget/Path").GetComponent<LineRenderer>().positionCount);
         }
     }
 }

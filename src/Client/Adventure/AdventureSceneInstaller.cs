@@ -23,6 +23,9 @@ namespace SongsOfConquest.Client.Adventure
         [SerializeField]
         private SongsOfConquest.Client.View.Effects.SpecialEffectsManifest _specialEffectsManifest;
 
+        [SerializeField]
+        private SongsOfConquest.Client.NPC.NPCDefinition _npcDefinition;
+
         [Inject]
         private IClientAdventureFacade _facade;
 
@@ -43,6 +46,8 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesTo<SongsOfConquest.Client.AtmosphereNS.AtmosphereAdapter>().AsSingle();
             Container.Bind<SongsOfConquest.Client.View.Effects.ISpecialEffectsManifest>().FromInstance(_specialEffectsManifest).AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.View.Effects.SpecialEffectsManager>().AsSingle();
+            // The critters' looks and speeds, which the critter spots on the map read.
+            Container.Bind<SongsOfConquest.Client.NPC.INPCDefinition>().FromInstance(_npcDefinition).AsSingle();
             // The artifacts shown in every inventory (commander sheet, trading, market) come from one pool, so they can be dragged between them.
             Container.Bind<SimplePool<InventoryArtifactMovable>>().FromMethod(_ => new SimplePool<InventoryArtifactMovable>(
                 () => Container.InstantiatePrefabForComponent<InventoryArtifactMovable>(_inventoryArtifactPrefab, transform), 0, true,
