@@ -123,6 +123,21 @@ namespace Client.Tests
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy).SetValue(target, value);
         }
 
+        // A map entity whose view blueprint holds the prefab, with its components, added to the state; returns the view the map built.
+        private static GameObject PlaceOnMap(InMemoryAdventureFacade facade, GameObject prefab, byte x, byte y, params object[] components)
+        {
+            var blueprint = new MapEntityBlueprint(70, "MapEntities/" + prefab.name + "/Name", MapEntityCategory.Building);
+            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), -1);
+            foreach (var component in components)
+            {
+                entity.AddComponent(component);
+            }
+            facade.MapEntities.AddState(entity);
+            return Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
+        }
+
         [Fact]
         public void SpriteMeshAnimatorStepsFramesByFrameRateAndTheMeshFlips()
         {
@@ -234,17 +249,9 @@ namespace Client.Tests
             var rubble = new GameObject("Rubble");
             rubble.transform.SetParent(ruin.transform);
             rubble.SetActive(false);
-            var blueprint = new MapEntityBlueprint(77, "MapEntities/Shrine/Name", MapEntityCategory.Building);
-            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(8, 9, blueprint.Id), -1);
             var level = new EntityLevel { MaxLevel = 3 };
             var broken = new EntityIsBroken();
-            entity.AddComponent(level);
-            entity.AddComponent(broken);
-
-            facade.MapEntities.AddState(entity);
-            var view = Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
+            var view = PlaceOnMap(facade, prefab, 8, 9, level, broken);
             GameObject Art(string name) => view.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject;
             Assert.False(Art("Tower").activeSelf);
 
@@ -270,12 +277,7 @@ namespace Client.Tests
             var prefab = new GameObject("Gate");
             prefab.SetActive(false);
             prefab.AddComponent<SongsOfConquest.Client.Gates.GateController>();
-            var blueprint = new MapEntityBlueprint(78, "MapEntities/Gate/Name", MapEntityCategory.Building);
-            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var entity = facade.MapEntities.CreateState(new MapEntityFormat(5, 7, blueprint.Id), -1);
-            facade.MapEntities.AddState(entity);
-            var gate = Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject.GetComponentInChildren<SongsOfConquest.Client.Gates.GateController>();
+            var gate = PlaceOnMap(facade, prefab, 5, 7).GetComponent<SongsOfConquest.Client.Gates.GateController>();
             var door = (Transform)typeof(SongsOfConquest.Client.Gates.GateController).GetField("_eastDoor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gate);
             int commanderId = facade.Commanders.GetForTeam(0)[0].Id;
 
@@ -304,14 +306,8 @@ namespace Client.Tests
             var node = new GameObject("Critters").AddComponent<SongsOfConquest.Client.NPC.NPCLevelNode>();
             node.transform.SetParent(prefab.transform);
             SetField(node, "_levelEntries", new[] { new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new SongsOfConquest.Client.NPC.NPCTypes[0] }, new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new[] { SongsOfConquest.Client.NPC.NPCTypes.Pig } } });
-            var blueprint = new MapEntityBlueprint(79, "MapEntities/Pigsty/Name", MapEntityCategory.Building);
-            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(10, 10, blueprint.Id), -1);
             var level = new EntityLevel { MaxLevel = 2 };
-            entity.AddComponent(level);
-            facade.MapEntities.AddState(entity);
-            var view = Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
+            var view = PlaceOnMap(facade, prefab, 10, 10, level);
             var manager = view.GetComponent<GameObjectContext>().Container.Resolve<SongsOfConquest.Client.NPC.INPCManager>();
             Vector3 Critter()
             {
