@@ -163,6 +163,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Spectating.InputSpectatingView",
                     "SongsOfConquest.Client.Adventure.EndTurnHUDInstaller",
                     "SongsOfConquest.Client.Menu.ClientDisconnectMenuInstaller",
+                    "SongsOfConquest.Client.Target.LineTargetInstaller",
                 }),
             },
             ["OnlineGameListScene"] = new SceneDefinition

@@ -112,7 +112,7 @@ namespace Client.Tests
 
             paths.Draw(path, 5, 4, path[2], path[7]);
 
-            var lines = Object.FindObjectsOfType<LineRenderer>().Where(l => l.gameObject.name == "Path").ToArray();
+            var lines = Object.FindObjectsOfType<LineRenderer>().Where(l => l.gameObject.name == "Path" && l.transform.parent.name != "LineTarget").ToArray();
             Assert.Equal(new[] { 3, 6 }, lines.Select(l => l.positionCount).OrderBy(x => x).ToArray());
             var ends = Object.FindObjectsOfType<_6_GameLogicLayer.Battle.Client.PathRenderer.PathDestination>().Where(d => d.gameObject.activeSelf).ToArray();
             Assert.Equal(new[] { 0, 3 }, ends.Select(d => d.TurnCount).OrderBy(x => x).ToArray());
@@ -121,6 +121,21 @@ namespace Client.Tests
         private static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy).SetValue(target, value);
+        }
+
+        // A map entity whose view blueprint holds the prefab, with its components, added to the state; returns the view the map built.
+        private static GameObject PlaceOnMap(InMemoryAdventureFacade facade, GameObject prefab, byte x, byte y, params object[] components)
+        {
+            var blueprint = new MapEntityBlueprint(70, "MapEntities/" + prefab.name + "/Name", MapEntityCategory.Building);
+            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), -1);
+            foreach (var component in components)
+            {
+                entity.AddComponent(component);
+            }
+            facade.MapEntities.AddState(entity);
+            return Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
         }
 
         [Fact]
@@ -234,17 +249,9 @@ namespace Client.Tests
             var rubble = new GameObject("Rubble");
             rubble.transform.SetParent(ruin.transform);
             rubble.SetActive(false);
-            var blueprint = new MapEntityBlueprint(77, "MapEntities/Shrine/Name", MapEntityCategory.Building);
-            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(8, 9, blueprint.Id), -1);
             var level = new EntityLevel { MaxLevel = 3 };
             var broken = new EntityIsBroken();
-            entity.AddComponent(level);
-            entity.AddComponent(broken);
-
-            facade.MapEntities.AddState(entity);
-            var view = Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
+            var view = PlaceOnMap(facade, prefab, 8, 9, level, broken);
             GameObject Art(string name) => view.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject;
             Assert.False(Art("Tower").activeSelf);
 
@@ -259,6 +266,73 @@ namespace Client.Tests
             Assert.False(Art("Tower").activeSelf);
             Assert.False(Art("Rubble").activeSelf);
             Assert.Equal(new int2(8, 9), Resolve<ICartographyConverter>().WorldToPoint(view.transform.position));
+        }
+
+        [Fact]
+        public void GateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var prefab = new GameObject("Gate");
+            prefab.SetActive(false);
+            prefab.AddComponent<SongsOfConquest.Client.Gates.GateController>();
+            var gate = PlaceOnMap(facade, prefab, 5, 7).GetComponent<SongsOfConquest.Client.Gates.GateController>();
+            var door = (Transform)typeof(SongsOfConquest.Client.Gates.GateController).GetField("_eastDoor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gate);
+            int commanderId = facade.Commanders.GetForTeam(0)[0].Id;
+
+            facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 6), new Vector2Int(5, 7) });
+            host.Frames(60);
+            Assert.InRange(door.localEulerAngles.y, 113f, 115f);
+            facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 8) });
+            host.Frames(100);
+            Assert.InRange(Mathf.DeltaAngle(door.localEulerAngles.y, 0f), -1f, 1f);
+        }
+
+        [Fact]
+        public void CrittersOfASpotWanderWithinItsRange()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            int size = AdventureSceneStandInInstaller.MapSize;
+            Resolve<PathfinderCacheProvider>().SetCache(PathfinderMapType.Grid, PathfinderCacheType.Default, new PathfinderCache(new int2(size, size)));
+            var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
+            SetField(Resolve<SongsOfConquest.Client.NPC.INPCDefinition>(), "_pig", new SongsOfConquest.Client.NPC.NPCDefinition.AnimationSet { movementSpeed = new float2(1f, 1f), sprites = new[] { sprite } });
+            var prefab = new GameObject("CritterSpot");
+            prefab.SetActive(false);
+            SetField(prefab.AddComponent<SongsOfConquest.Client.NPC.NPCInstaller>(), "_maxDistanceFromOrigin", 1.5f);
+            prefab.AddComponent<LevelController>();
+            var node = new GameObject("Critters").AddComponent<SongsOfConquest.Client.NPC.NPCLevelNode>();
+            node.transform.SetParent(prefab.transform);
+            SetField(node, "_levelEntries", new[] { new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new SongsOfConquest.Client.NPC.NPCTypes[0] }, new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new[] { SongsOfConquest.Client.NPC.NPCTypes.Pig } } });
+            var level = new EntityLevel { MaxLevel = 2 };
+            var view = PlaceOnMap(facade, prefab, 10, 10, level);
+            var manager = view.GetComponent<GameObjectContext>().Container.Resolve<SongsOfConquest.Client.NPC.INPCManager>();
+            Vector3 Critter()
+            {
+                var list = manager.GetType().GetField("_nativeNPCs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+                var critter = list.GetType().GetProperty("Item").GetValue(list, new object[] { 0 });
+                return (float3)critter.GetType().GetField("currentPosition").GetValue(critter);
+            }
+
+            level.SetLevel(2);
+            var seen = new System.Collections.Generic.HashSet<Vector3>();
+            for (int i = 0; i < 60; i++)
+            {
+                host.Frames(10);
+                seen.Add(Critter());
+                Assert.InRange(Vector3.Distance(Critter(), view.transform.position), 0f, 1.5f);
+            }
+            Assert.True(seen.Count > 5);
+        }
+
+        [Fact]
+        public void TargetLineStandsReadyAndEmptyInTheAdventure()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            Assert.Equal(0, host.Find("LineTarget/Path").GetComponent<LineRenderer>().positionCount);
         }
     }
 }
