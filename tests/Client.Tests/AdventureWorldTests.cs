@@ -295,8 +295,6 @@ namespace Client.Tests
             Host host = new Host("Adventure");
             host.Frames(2);
             var facade = Resolve<InMemoryAdventureFacade>();
-            int size = AdventureSceneStandInInstaller.MapSize;
-            Resolve<PathfinderCacheProvider>().SetCache(PathfinderMapType.Grid, PathfinderCacheType.Default, new PathfinderCache(new int2(size, size)));
             var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
             SetField(Resolve<SongsOfConquest.Client.NPC.INPCDefinition>(), "_pig", new SongsOfConquest.Client.NPC.NPCDefinition.AnimationSet { movementSpeed = new float2(1f, 1f), sprites = new[] { sprite } });
             var prefab = new GameObject("CritterSpot");

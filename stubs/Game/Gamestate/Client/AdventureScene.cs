@@ -81,7 +81,10 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
-            Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().AsSingle();
+            // The map's walkable grid, as the pathfinder caches it when the map loads.
+            var caches = new Fennelia.Pathfinding.PathfinderCacheProvider();
+            caches.SetCache(Fennelia.Pathfinding.PathfinderMapType.Grid, Fennelia.Pathfinding.PathfinderCacheType.Default, new Fennelia.Pathfinding.PathfinderCache(new Unity.Mathematics.int2(MapSize, MapSize)));
+            Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().FromInstance(caches).AsSingle();
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
             Container.BindInterfacesTo<SelectionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
