@@ -391,5 +391,33 @@ namespace Client.Tests
             Assert.Equal(0.32f, ring.localScale.x, 2);
             Assert.Equal(0f, host.Find("UIRoundPingEffect/masterCanvas").GetComponent<CanvasGroup>().alpha, 2);
         }
+
+        // The trading menu's two inventories as its prefab holds them: their slots are children, found when they are injected.
+        [Fact]
+        public void TradingMenuOpensForTwoCommandersAndMovesAllTroopsAcross()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            foreach (var inventory in host.Find("TradingMenuPrefab(Clone)").GetComponentsInChildren<InventoryHUD>(true))
+            {
+                foreach (SongsOfConquest.Common.InventorySlot slot in System.Enum.GetValues(typeof(SongsOfConquest.Common.InventorySlot)))
+                {
+                    var slotObject = new GameObject(slot.ToString());
+                    slotObject.transform.SetParent(inventory.transform);
+                    slotObject.AddComponent<UnityEngine.UI.Image>();
+                    Resolve<DiContainer>().Inject(slotObject.AddComponent<InventoryHUDSlot>());
+                    slotObject.GetComponent<InventoryHUDSlot>().Slot = slot;
+                }
+                Resolve<DiContainer>().Inject(inventory);
+            }
+            var facade = Resolve<IClientAdventureFacade>();
+            var commanders = facade.Commanders.GetForTeam(0);
+            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnTradeInitiated(new SongsOfConquest.Client.Adventure.TradeInitiatedPayload(commanders[0].Id, commanders[1].Id));
+            host.Frames(30);
+            // The commander further left on the map stands on the left panel.
+            Assert.True(host.Click("TradingMenuPrefab(Clone)/leftMoveAllButton"));
+            Assert.Empty(facade.Troops.GetForCommander(commanders[0].Id));
+            Assert.NotEmpty(facade.Troops.GetForCommander(commanders[1].Id));
+        }
     }
 }
