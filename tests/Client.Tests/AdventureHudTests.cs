@@ -419,5 +419,19 @@ namespace Client.Tests
             Assert.Empty(facade.Troops.GetForCommander(commanders[0].Id));
             Assert.NotEmpty(facade.Troops.GetForCommander(commanders[1].Id));
         }
+    
+        // The fog over the town is lifted as the fog renderer would once it is seen.
+        [Fact]
+        public void GamepadCursorOverATownShowsItsNameInTheHudTooltip()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var town = Resolve<IClientAdventureFacade>().MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            Resolve<Fennelia.Cartography.FogRenderer>().SetFog(town.Position.x, town.Position.y, 255);
+            Resolve<SongsOfConquest.Client.Adventure.Map.IAdventureTooltipManager>().ShowStaticTooltipForTile(town.Position);
+            var tooltip = Resolve<SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip>();
+            Assert.Equal("MapEntities/Town/Name", ((SongsOfConquest.Common.Details.PlainTextDetails)tooltip.Details).Text);
+            Assert.True(tooltip.gameObject.activeSelf);
+        }
     }
 }

@@ -23,6 +23,12 @@ namespace SongsOfConquest.Client.Adventure
         [SerializeField]
         private SongsOfConquest.Client.View.Effects.SpecialEffectsManifest _specialEffectsManifest;
 
+        [SerializeField]
+        private SongsOfConquest.Client.Adventure.Map.AdventureTooltipManager.Settings _tooltipSettings;
+
+        [SerializeField]
+        private SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip _gamepadHUDTooltip;
+
         [Inject]
         private IClientAdventureFacade _facade;
 
@@ -50,6 +56,11 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderMovementDetector>().AsSingle();
             // The essence icons of the troop views (purchase entries, spellbook) come from one pool held under this installer.
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.EssenceOrbPool>().AsSingle().WithArguments(transform);
+            // The map's hover tooltips: the tile under the cursor, found through the map objects' hit boxes, shown by the tooltip manager or the gamepad HUD panel.
+            Container.BindInterfacesTo<SongsOfConquest.Client.View.ObjectRaycaster>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Menu.Tooltip.TooltipManager>().AsSingle();
+            Container.Bind<SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip>().FromInstance(_gamepadHUDTooltip).AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Map.AdventureTooltipManager>().AsSingle().WithArguments(_tooltipSettings);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace SongsOfConquest.Client.Adventure.Map
         private IArtifactLookup _artifactLookup;
         private GamepadAdventureHUDTooltip _hudTooltip;
 
-        private PlainTextDetails _tooltip;
+        private PlainTextDetails _tooltip = new PlainTextDetails();
         private RuntimeSceneTooltipBehavior _tooltipBehavior;
         private IFogRenderer _fogRenderer;
         private IMenuSystem _menuSystem;

@@ -79,6 +79,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
+            Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).To<FogRenderer>().AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
             Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().AsSingle();
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
