@@ -433,5 +433,39 @@ namespace Client.Tests
             Assert.Equal("MapEntities/Town/Name", ((SongsOfConquest.Common.Details.PlainTextDetails)tooltip.Details).Text);
             Assert.True(tooltip.gameObject.activeSelf);
         }
+    
+        // The layout element's line limit and offset are prefab data, set here as the prefab would.
+        [Fact]
+        public void GamepadWidgetsFollowTheHoverStateTheStickAndTheirText()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var input = (SongsOfConquest.Client.InputManagement.InputManager)Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
+            var scroll = host.Find("ScrollWithGamepad").GetComponent<UnityEngine.UI.ScrollRect>();
+            Assert.Equal(10f, scroll.scrollSensitivity);
+            input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.UI.Scroll, new Vector2(0f, -1f));
+            Assert.Equal(new Vector2(0f, 10f), scroll.content.anchoredPosition);
+
+            var crosshair = host.Find("GamepadCrosshair/_image").GetComponent<SongsOfConquest.Client.UI.UIImage>();
+            Assert.Equal(Color.white.g, crosshair.SpriteColor.g);
+            var town = Resolve<IClientAdventureFacade>().MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            Resolve<SongsOfConquest.Client.Adventure.GamepadHumanAdventureControllerModule>().SetHoverState(new SongsOfConquest.Client.Adventure.AdventureHoverState { MapEntity = town, DestinationReachable = true });
+            input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.Gamepad.DebugModifier);
+            host.Frames(2);
+            Assert.Equal(Color.yellow.b, crosshair.SpriteColor.b);
+
+            var bubble = Resolve<SongsOfConquest.Client.UI.ISpeechbubble>();
+            bubble.Show("Hello", true);
+            Assert.Equal(-1f, bubble.Transform.Scale.x);
+            Assert.Contains("\"Hello\"", host.Dump());
+
+            var title = host.Find("TitleTextLayoutElement").GetComponent<SongsOfConquest.Client.UI.TitleTextLayoutElement>();
+            title.GetComponent<SongsOfConquest.Client.UI.UITextMesh>().text = "One\nTwo\nThree";
+            title.Lines = 2;
+            title.Offset = 4f;
+            title.CalculateLayoutInputVertical();
+            // Two of the three lines of the default font's 60-unit line, and the offset.
+            Assert.Equal(124f, title.preferredHeight);
+        }
     }
 }

@@ -43,6 +43,8 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Entities.Adventure.MapEntityViewManager>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderViews>().AsSingle();
             Container.BindInterfacesTo<HumanAdventureController>().AsSingle();
+            Container.Bind<GamepadHumanAdventureControllerModule>().AsSingle();
+            Container.BindInterfacesTo<GamepadCrosshair>().FromComponentInHierarchy().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.AdventureUI.Dialogue>().AsSingle();
             Container.BindInterfacesTo<AdventureGridProvider>().AsSingle();
             Container.BindInterfacesTo<MapManager>().AsSingle();
