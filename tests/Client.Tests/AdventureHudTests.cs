@@ -391,5 +391,81 @@ namespace Client.Tests
             Assert.Equal(0.32f, ring.localScale.x, 2);
             Assert.Equal(0f, host.Find("UIRoundPingEffect/masterCanvas").GetComponent<CanvasGroup>().alpha, 2);
         }
+
+        // The trading menu's two inventories as its prefab holds them: their slots are children, found when they are injected.
+        [Fact]
+        public void TradingMenuOpensForTwoCommandersAndMovesAllTroopsAcross()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            foreach (var inventory in host.Find("TradingMenuPrefab(Clone)").GetComponentsInChildren<InventoryHUD>(true))
+            {
+                foreach (SongsOfConquest.Common.InventorySlot slot in System.Enum.GetValues(typeof(SongsOfConquest.Common.InventorySlot)))
+                {
+                    var slotObject = new GameObject(slot.ToString());
+                    slotObject.transform.SetParent(inventory.transform);
+                    slotObject.AddComponent<UnityEngine.UI.Image>();
+                    Resolve<DiContainer>().Inject(slotObject.AddComponent<InventoryHUDSlot>());
+                    slotObject.GetComponent<InventoryHUDSlot>().Slot = slot;
+                }
+                Resolve<DiContainer>().Inject(inventory);
+            }
+            var facade = Resolve<IClientAdventureFacade>();
+            var commanders = facade.Commanders.GetForTeam(0);
+            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnTradeInitiated(new SongsOfConquest.Client.Adventure.TradeInitiatedPayload(commanders[0].Id, commanders[1].Id));
+            host.Frames(30);
+            // The commander further left on the map stands on the left panel.
+            Assert.True(host.Click("TradingMenuPrefab(Clone)/leftMoveAllButton"));
+            Assert.Empty(facade.Troops.GetForCommander(commanders[0].Id));
+            Assert.NotEmpty(facade.Troops.GetForCommander(commanders[1].Id));
+        }
+    
+        // The fog over the town is lifted as the fog renderer would once it is seen.
+        [Fact]
+        public void GamepadCursorOverATownShowsItsNameInTheHudTooltip()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var town = Resolve<IClientAdventureFacade>().MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            Resolve<Fennelia.Cartography.FogRenderer>().SetFog(town.Position.x, town.Position.y, 255);
+            Resolve<SongsOfConquest.Client.Adventure.Map.IAdventureTooltipManager>().ShowStaticTooltipForTile(town.Position);
+            var tooltip = Resolve<SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip>();
+            Assert.Equal("MapEntities/Town/Name", ((SongsOfConquest.Common.Details.PlainTextDetails)tooltip.Details).Text);
+            Assert.True(tooltip.gameObject.activeSelf);
+        }
+    
+        // The layout element's line limit and offset are prefab data, set here as the prefab would.
+        [Fact]
+        public void GamepadWidgetsFollowTheHoverStateTheStickAndTheirText()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var input = (SongsOfConquest.Client.InputManagement.InputManager)Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
+            var scroll = host.Find("ScrollWithGamepad").GetComponent<UnityEngine.UI.ScrollRect>();
+            Assert.Equal(10f, scroll.scrollSensitivity);
+            input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.UI.Scroll, new Vector2(0f, -1f));
+            Assert.Equal(new Vector2(0f, 10f), scroll.content.anchoredPosition);
+
+            var crosshair = host.Find("GamepadCrosshair/_image").GetComponent<SongsOfConquest.Client.UI.UIImage>();
+            Assert.Equal(Color.white.g, crosshair.SpriteColor.g);
+            var town = Resolve<IClientAdventureFacade>().MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            Resolve<SongsOfConquest.Client.Adventure.GamepadHumanAdventureControllerModule>().SetHoverState(new SongsOfConquest.Client.Adventure.AdventureHoverState { MapEntity = town, DestinationReachable = true });
+            input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.Gamepad.DebugModifier);
+            host.Frames(2);
+            Assert.Equal(Color.yellow.b, crosshair.SpriteColor.b);
+
+            var bubble = Resolve<SongsOfConquest.Client.UI.ISpeechbubble>();
+            bubble.Show("Hello", true);
+            Assert.Equal(-1f, bubble.Transform.Scale.x);
+            Assert.Contains("\"Hello\"", host.Dump());
+
+            var title = host.Find("TitleTextLayoutElement").GetComponent<SongsOfConquest.Client.UI.TitleTextLayoutElement>();
+            title.GetComponent<SongsOfConquest.Client.UI.UITextMesh>().text = "One\nTwo\nThree";
+            title.Lines = 2;
+            title.Offset = 4f;
+            title.CalculateLayoutInputVertical();
+            // Two of the three lines of the default font's 60-unit line, and the offset.
+            Assert.Equal(124f, title.preferredHeight);
+        }
     }
 }

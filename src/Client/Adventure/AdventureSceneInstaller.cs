@@ -26,6 +26,12 @@ namespace SongsOfConquest.Client.Adventure
         [SerializeField]
         private SongsOfConquest.Client.NPC.NPCDefinition _npcDefinition;
 
+        [SerializeField]
+        private SongsOfConquest.Client.Adventure.Map.AdventureTooltipManager.Settings _tooltipSettings;
+
+        [SerializeField]
+        private SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip _gamepadHUDTooltip;
+
         [Inject]
         private IClientAdventureFacade _facade;
 
@@ -40,6 +46,8 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Entities.Adventure.MapEntityViewManager>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderViews>().AsSingle();
             Container.BindInterfacesTo<HumanAdventureController>().AsSingle();
+            Container.Bind<GamepadHumanAdventureControllerModule>().AsSingle();
+            Container.BindInterfacesTo<GamepadCrosshair>().FromComponentInHierarchy().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.AdventureUI.Dialogue>().AsSingle();
             Container.BindInterfacesTo<AdventureGridProvider>().AsSingle();
             Container.BindInterfacesTo<MapManager>().AsSingle();
@@ -55,6 +63,11 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Commander.CommanderMovementDetector>().AsSingle();
             // The essence icons of the troop views (purchase entries, spellbook) come from one pool held under this installer.
             Container.BindInterfacesTo<SongsOfConquest.Client.UI.EssenceOrbPool>().AsSingle().WithArguments(transform);
+            // The map's hover tooltips: the tile under the cursor, found through the map objects' hit boxes, shown by the tooltip manager or the gamepad HUD panel.
+            Container.BindInterfacesTo<SongsOfConquest.Client.View.ObjectRaycaster>().AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Menu.Tooltip.TooltipManager>().AsSingle();
+            Container.Bind<SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip>().FromInstance(_gamepadHUDTooltip).AsSingle();
+            Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Map.AdventureTooltipManager>().AsSingle().WithArguments(_tooltipSettings);
         }
     }
 }

@@ -80,6 +80,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
+            Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).To<FogRenderer>().AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
             // The map's walkable grid, as the pathfinder caches it when the map loads.
             var caches = new Fennelia.Pathfinding.PathfinderCacheProvider();
