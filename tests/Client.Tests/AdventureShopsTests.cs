@@ -33,19 +33,17 @@ namespace Client.Tests
             return part.parent == null ? part.name : PathOf(part.parent) + "/" + part.name;
         }
 
-        [Fact]
-        public void BuyingAtTheArtifactMarketPaysItsPriceAndGivesTheCommanderTheArtifact()
+        // An artifact market on the map with the artifact of that definition (for sale, or in the commander's backpack), open for the first commander of team 0.
+        private static ArtifactMarketMenu ShowMarket(Host host, ArtifactDataDefinition definition, bool owned, out ArtifactState artifact)
         {
-            Host host = new Host("Adventure");
             host.Frames(2);
             var facade = Resolve<InMemoryAdventureFacade>();
             var commander = facade.Commanders.GetForTeam(0)[0];
-            var definition = new ArtifactDataDefinition(900, "Artifacts/Crown", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) };
             ((ArtifactLookup)Resolve<IArtifactLookup>()).Add(definition);
-            var artifact = new ArtifactState(facade.State.TakeId(), (ArtifactTypes)900, -1);
+            artifact = new ArtifactState(facade.State.TakeId(), (ArtifactTypes)definition.Id, owned ? commander.Id : -1);
             facade.Artifacts.Add(artifact);
             var market = new MapEntity(facade.State.TakeId(), new MapEntityBlueprint(11, "Adventure/ArtifactMarket", MapEntityCategory.Building), new Vector2Int(3, 3));
-            market.AddComponent(new Market { ArtifactsForSale = new[] { artifact.Id } });
+            market.AddComponent(new Market { ArtifactsForSale = owned ? new int[0] : new[] { artifact.Id } });
             facade.MapEntitiesState.Blueprints[market.BlueprintId] = market.Blueprint;
             facade.MapEntitiesState.AddState(market);
             facade.TeamsState.Find(0).ResourcesState.Gold.Amount = 100;
@@ -65,14 +63,43 @@ namespace Client.Tests
 
             menu.Show(market.Id, commander.Id);
             host.Frames(1);
+            return menu;
+        }
+
+        [Fact]
+        public void BuyingAtTheArtifactMarketPaysItsPriceAndGivesTheCommanderTheArtifact()
+        {
+            Host host = new Host("Adventure");
+            var menu = ShowMarket(host, new ArtifactDataDefinition(900, "Artifacts/Crown", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) }, false, out var artifact);
+
             var entry = menu.GetComponentsInChildren<ArtifactMarketEntry>(true).Single(x => x.ArtifactState == artifact);
             Assert.True(host.Click(PathOf(entry.transform) + "/_button"));
             host.Frames(1);
             Assert.True(host.Click(PathOf(menu.transform) + "/_buyButton/_button"));
             host.Frames(1);
 
+            var facade = Resolve<InMemoryAdventureFacade>();
             Assert.Equal(70, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
-            Assert.Equal(commander.Id, artifact.OwnerId);
+            Assert.Equal(facade.Commanders.GetForTeam(0)[0].Id, artifact.OwnerId);
+        }
+
+        [Fact]
+        public void SellingAtTheArtifactMarketWithTheMouseTakesTheArtifactAndPaysItsValue()
+        {
+            Host host = new Host("Adventure");
+            var menu = ShowMarket(host, new ArtifactDataDefinition(901, "Artifacts/Ring", ArtifactSlot.Helm) { MarketSellValue = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 40) }) }, true, out var artifact);
+
+            // Keyboard-and-mouse mode: a click on the artifact in the inventory picks it for selling.
+            var movable = menu.GetComponentsInChildren<SongsOfConquest.Client.Adventure.UI.InventoryArtifactMovable>(true).Single(x => x.State == artifact);
+            // The backpack's pooled icons share one name; this one is told apart from the commander's other artifacts.
+            movable.name = "Ring";
+            Assert.True(host.Click(PathOf(movable.transform) + "/_button"));
+            host.Frames(1);
+            Assert.True(host.Click(PathOf(menu.transform) + "/_sellButton/_button"));
+            host.Frames(1);
+
+            Assert.Equal(140, Resolve<InMemoryAdventureFacade>().TeamsState.Find(0).ResourcesState.Gold.Amount);
+            Assert.Equal(-1, artifact.OwnerId);
         }
     }
 }
