@@ -1,6 +1,7 @@
 using System.Linq;
 using EnginePlayer;
 using SongsOfConquest;
+using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Adventure.Menu;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
@@ -100,6 +101,63 @@ namespace Client.Tests
 
             Assert.Equal(140, Resolve<InMemoryAdventureFacade>().TeamsState.Find(0).ResourcesState.Gold.Amount);
             Assert.Equal(-1, artifact.OwnerId);
+        }
+
+        // A village of that team, made from a claimable blueprint.
+        private static MapEntity Village(InMemoryAdventureFacade facade, int teamId)
+        {
+            var blueprint = new MapEntityBlueprint(60, "MapEntities/Village/Name", MapEntityCategory.Settlement);
+            blueprint.AddComponentBlueprint(new ClaimableComponent { IncomeReward = new Income { Resources = new[] { new Resource(ResourceType.Gold, 100) } } });
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            var village = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(8, 8, blueprint.Id), teamId);
+            village.AddComponent(new EntityLevel());
+            facade.MapEntities.AddState(village);
+            return village;
+        }
+
+        [Fact]
+        public void OccupyingAnEnemyVillageFromTheClaimMenuSendsTheSiegeAndTheVillageIsOccupied()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var commander = facade.Commanders.GetForTeam(0)[0];
+            var village = Village(facade, 1);
+
+            Resolve<IAdventureMenuSystem>().ShowClaimMenu(village.Id, commander.Id, new[] { ClaimMapEntityAction.Occupy, ClaimMapEntityAction.Raze });
+            host.Frames(30);
+            // The occupy option shows the village's income.
+            Assert.Contains("OccupyDescriptionText \"100 <sprite name=\"Gold\">", host.Dump());
+            Assert.True(host.Click("OccupyToggle"));
+            host.Frames(2);
+
+            Assert.Contains($"SiegeOccupy({commander.Id}, {village.Id})", facade.CommandsState.SentCommands);
+            Assert.Equal(MapEntityClaimState.Occupying, village.GetComponent<IClaimableComponent>().Status);
+        }
+
+        [Fact]
+        public void HiringACommanderAtAVillageAddsTheCommanderToTheTeamAndPaysThePrice()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            ((WielderLookup)facade.WielderLookup).Add(new CommanderDefinition("Commander02", 0, "Commanders/Commander02/Name"));
+            facade.CommandsState.CommanderCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 500) });
+            var village = Village(facade, 0);
+
+            // The hire button of the selected building's HUD.
+            Resolve<SongsOfConquest.Client.Gamestate.ISelectionHandler>().Select(village, SelectionSource.Unknown);
+            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnTogglePurchaseWielder();
+            host.Frames(30);
+            var menu = Resolve<SongsOfConquest.Client.UI.PurchaseWielderMenu>();
+            var entry = menu.GetComponentsInChildren<SongsOfConquest.Client.UI.PurchaseWielderEntry>().Single(x => x.CommanderDefinition?.Identifier == "Commander02");
+            entry.name = "Commander02";
+            Assert.True(host.Click(PathOf(entry.transform)));
+            Assert.True(host.Click(PathOf(menu.transform) + "/_wielderDetails/_purchaseButton"));
+            host.Frames(2);
+
+            Assert.Contains(facade.Commanders.GetForTeam(0), x => x.Reference.Name == "Commander02" && x.Position == village.Position);
+            Assert.Equal(1000, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
         }
     }
 }

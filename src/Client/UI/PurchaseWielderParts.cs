@@ -1,8 +1,10 @@
 using System;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Zenject;
 
 namespace SongsOfConquest.Client.UI
 {
@@ -49,6 +51,8 @@ namespace SongsOfConquest.Client.UI
     public class PurchaseWielderDetails : MonoBehaviour
     {
         [SerializeField] private UIButton _purchaseButton;
+
+        [Inject] private IClientAdventureFacade _adventureFacade;
 
         public event Action OnPurchase;
 
@@ -100,6 +104,10 @@ namespace SongsOfConquest.Client.UI
 
         public void HandlePurchase()
         {
+            if (CanPurchase)
+            {
+                _adventureFacade.Commands.PurchaseCommander(MapEntityId, NonOwnedWielder.GetReference());
+            }
             OnPurchase?.Invoke();
         }
 

@@ -223,6 +223,54 @@ namespace SongsOfConquest.Common.Entities.Adventure
         BacteriaDefinitionReference GetBacteriaReward(int factionIndex, int level);
     }
 
+    // An entity's claim: the team holding it, its siege state, and the income and effect that occupying it gives.
+    // Held by a blueprint, it is the template that each entity made from the blueprint copies.
+    public class ClaimableComponent : IClaimableComponent
+    {
+        public MapEntityClaimState Status { get; set; }
+        public int ClaimedTeamId { get; private set; } = -1;
+        public int TeamId { get; private set; } = -1;
+        public int OriginalOwnerTeamId { get; private set; } = -1;
+        public int RoundWhenStatusChanged { get; set; }
+        public string SoundKey { get; set; }
+        public StartingTeamInfo StartingTeamInfo { get; set; }
+        public bool IsClaimedFromStart { get; set; }
+        public Income IncomeReward { get; set; } = new Income();
+        public BacteriaDefinitionReference BacteriaReward { get; set; } = new BacteriaDefinitionReference();
+        public event Action<int> OnClaimedTeamSet;
+
+        public void SetClaimedTeam(int teamId)
+        {
+            ClaimedTeamId = teamId;
+            OnClaimedTeamSet?.Invoke(teamId);
+        }
+
+        public void SetOriginalOwnerTeamId(int teamId)
+        {
+            OriginalOwnerTeamId = teamId;
+        }
+
+        public void SetIntendedOwnerTeamId(int teamId)
+        {
+            TeamId = teamId;
+        }
+
+        public Income GetIncomeReward(int factionIndex, int level)
+        {
+            return IncomeReward;
+        }
+
+        public BacteriaDefinitionReference GetBacteriaReward(int factionIndex, int level)
+        {
+            return BacteriaReward;
+        }
+
+        public ClaimableComponent Copy()
+        {
+            return (ClaimableComponent)MemberwiseClone();
+        }
+    }
+
     public interface ITroopStorageComponent
     {
         bool HasStoredTroops { get; }

@@ -120,6 +120,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         ValidationResult CanChoseSkillSkill(int commanderId);
         void InitiateSkillSelectionForCommander(int commanderId);
         void ChooseCommanderSkill(int commanderId, SkillReference skill);
+        void PurchaseCommander(int mapEntityId, CommanderReference commander);
         void UpdateSpellbookQuickbar(int commanderId, int[] quickbar);
         ValidationResult CanEjectCommander(int mapEntityId);
         void EjectCommander(int mapEntityId);

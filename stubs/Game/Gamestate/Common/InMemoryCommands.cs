@@ -32,6 +32,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         // Every command sent, in order, as "Name(arguments)".
         public List<string> SentCommands { get; } = new List<string>();
 
+        // The price of hiring a commander, set by the start or the caller.
+        public Cost CommanderCost { get; set; } = new Cost();
+
         // The troop placements each commander was made ready for battle with.
         public Dictionary<int, BattleTroopPlacementDefinition[]> BattlePlacements { get; } = new Dictionary<int, BattleTroopPlacementDefinition[]>();
 
@@ -648,6 +651,27 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             commander.Skills.Add(skill);
             OnCommanderSkillAdded?.Invoke(commander, skill);
             OnCommanderInternalStateChanged?.Invoke(commander);
+        }
+
+        // Hires the commander for the team that holds the entity: the team pays the hiring price and the commander stands at the entity.
+        public void PurchaseCommander(int mapEntityId, CommanderReference reference)
+        {
+            Record(nameof(PurchaseCommander), mapEntityId, reference);
+            var entity = _facade.MapEntities.Get(mapEntityId);
+            var team = _facade.TeamsState.Find(_facade.MapEntities.GetOwningTeamId(mapEntityId));
+            if (entity == null || team == null || !team.ResourcesState.Spend(CommanderCost))
+            {
+                return;
+            }
+            var definition = _facade.WielderLookup.Get(reference);
+            _facade.Commanders.Add(new CommanderState(State.TakeId(), reference)
+            {
+                TeamId = team.Id,
+                TeamFactionIndex = team.FactionIndex,
+                Faction = definition.FactionIndex,
+                Name = definition.NameKey,
+                Position = entity.Position,
+            });
         }
 
         public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)

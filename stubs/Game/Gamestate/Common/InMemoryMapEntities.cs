@@ -173,6 +173,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 _originalOwners[mapEntityId] = teamId;
             }
             _owners[mapEntityId] = teamId;
+            Get(mapEntityId)?.GetComponent<IClaimableComponent>()?.SetClaimedTeam(teamId);
             _facade.CommandsState.RaiseMapEntityClaimed(new OnMapEntityClaimedPayload
             {
                 MapEntityId = mapEntityId,
@@ -242,6 +243,11 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             SiegeStates[mapEntityId] = state;
             RoundsSpent[mapEntityId] = 0;
+            if (Get(mapEntityId)?.GetComponent<IClaimableComponent>() is ClaimableComponent claimable)
+            {
+                claimable.Status = state;
+                claimable.RoundWhenStatusChanged = _facade.Teams.CurrentRound;
+            }
         }
 
         public void SetPillaged(int mapEntityId, bool isPillaged)
@@ -291,10 +297,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 throw new System.InvalidOperationException($"Map entity blueprint {format.BlueprintId} is not registered.");
             }
             var entity = new SongsOfConquest.Common.Entities.MapEntity(_facade.State.TakeId(), blueprint, new Vector2Int(format.X, format.Y));
+            // A claimable blueprint gives each of its entities a claim of its own.
+            if (blueprint.TryGetComponentBlueprint(out ClaimableComponent claimable))
+            {
+                entity.AddComponent(claimable = claimable.Copy());
+            }
             if (teamId >= 0)
             {
                 _owners[entity.Id] = teamId;
                 _originalOwners[entity.Id] = teamId;
+                claimable?.SetOriginalOwnerTeamId(teamId);
+                claimable?.SetClaimedTeam(teamId);
             }
             return entity;
         }
