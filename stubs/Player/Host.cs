@@ -248,6 +248,9 @@ namespace EnginePlayer
                 return root;
             }
 
+            // Scene-data arrays that the scenes table gives a length, filled as their owners are made (in the scene and its prefabs).
+            Placeholders.ArraySizes = definition.ArraySizes;
+
             var installers = new List<IInstaller>();
             // An installer listed as "Installer+Component" shares its object with those components.
             foreach (string entry in definition.Installers)
@@ -322,17 +325,6 @@ namespace EnginePlayer
                     {
                         fill(field.GetValue(part));
                     }
-                }
-            }
-
-            // Scene-data arrays that the scenes table gives a length.
-            foreach (KeyValuePair<string, int> entry in definition.ArraySizes)
-            {
-                string[] path = entry.Key.Split('/');
-                foreach (Component owner in roots.SelectMany(x => x.GetComponentsInChildren<Component>(true)).Where(x => x.GetType().Name == path[0]))
-                {
-                    System.Reflection.FieldInfo field = SerializedFields.Of(owner.GetType()).First(f => f.Name == path[1]);
-                    field.SetValue(owner, Placeholders.Sized(field.FieldType.GetElementType(), field.Name, owner.gameObject, entry.Value));
                 }
             }
 

@@ -24,7 +24,7 @@ namespace EnginePlayer
         public string Parent;
         // The installers on a GameObjectContext that a scene object's field holds, by "Object/field" (the context's prefab data).
         public Dictionary<string, string[]> Contexts = new Dictionary<string, string[]>();
-        // The length of a serialized array that the scene data fills, by "Component/field" (the component's class anywhere in the scene): that many blank placeholders.
+        // The length of a serialized array that the scene data fills, by "Owner/field" (the class holding the field anywhere in the scene or its prefabs, "Outer+Inner" for a nested class): that many blank placeholders.
         public Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
     }
 
@@ -162,6 +162,8 @@ namespace EnginePlayer
                     "SongsOfConquest.Spectating.InputSpectatingView",
                     "SongsOfConquest.Client.Adventure.EndTurnHUDInstaller",
                 }),
+                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command).
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {

@@ -4,12 +4,16 @@ using SongsOfConquest;
 using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Adventure.Menu;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Artifacts;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.GameActions;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Skills;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -146,11 +150,11 @@ namespace Client.Tests
             var village = Village(facade, 0);
 
             // The hire button of the selected building's HUD.
-            Resolve<SongsOfConquest.Client.Gamestate.ISelectionHandler>().Select(village, SelectionSource.Unknown);
-            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnTogglePurchaseWielder();
+            Resolve<ISelectionHandler>().Select(village, SelectionSource.Unknown);
+            Resolve<IHUDActionSignals>().OnTogglePurchaseWielder();
             host.Frames(30);
-            var menu = Resolve<SongsOfConquest.Client.UI.PurchaseWielderMenu>();
-            var entry = menu.GetComponentsInChildren<SongsOfConquest.Client.UI.PurchaseWielderEntry>().Single(x => x.CommanderDefinition?.Identifier == "Commander02");
+            var menu = Resolve<PurchaseWielderMenu>();
+            var entry = menu.GetComponentsInChildren<PurchaseWielderEntry>().Single(x => x.CommanderDefinition?.Identifier == "Commander02");
             entry.name = "Commander02";
             Assert.True(host.Click(PathOf(entry.transform)));
             Assert.True(host.Click(PathOf(menu.transform) + "/_wielderDetails/_purchaseButton"));
@@ -158,6 +162,30 @@ namespace Client.Tests
 
             Assert.Contains(facade.Commanders.GetForTeam(0), x => x.Reference.Name == "Commander02" && x.Position == village.Position);
             Assert.Equal(1000, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
+        }
+
+        [Fact]
+        public void ALevelUpOpensTheLevelUpMenuAndThePickedSkillIsGivenToTheCommander()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var commander = (CommanderState)facade.Commanders.GetForTeam(0)[0];
+            var skills = (SkillLookup)Resolve<ISkillLookup>();
+            skills.Add(new SkillDefinition(SkillTypes.Newcomer, SkillVariant.Normal));
+            skills.Add(new SkillDefinition(SkillTypes.TroopSize, SkillVariant.Normal));
+
+            facade.CommandsState.GainExperience(commander, SongsOfConquest.Common.Gamestate.Commander.CommanderLevelUtility.GetExperienceForLevel(2), XpSource.Unknown);
+            host.Frames(30);
+            var installer = Object.FindObjectOfType<CommanderLevelUpMenuInstaller>();
+            // The two skills take the left and middle choices; the command takes the right one.
+            Assert.Contains("Skills/Newcomer", host.Dump());
+            Assert.True(host.Click(PathOf(installer.transform) + "/LeftSkill/_button"));
+            host.Frames(2);
+
+            Assert.Contains(facade.CommandsState.SentCommands, x => x.StartsWith($"ChooseCommanderSkill({commander.Id},"));
+            Assert.Contains(commander.Skills, x => x.Skill == SkillTypes.Newcomer && x.Level == 1);
+            Assert.Equal(0, commander.UnspentSkillPoints);
         }
     }
 }

@@ -95,6 +95,12 @@ namespace UnityEngine
         private const int MaxDepth = 10;
         private static readonly List<Type> chain = new List<Type>();
 
+        // The length of a serialized array that the loaded scene's data (its objects and prefabs) fills, by "Owner/field"
+        // (the owner's class name, "Outer+Inner" for a nested class): that many blank placeholders instead of an empty array.
+        public static Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
+
+        private static string OwnerName(Type type) => type.IsNested ? OwnerName(type.DeclaringType) + "+" + type.Name : type.Name;
+
         public static void Fill(Object target, GameObject host)
         {
             chain.Add(target.GetType());
@@ -146,7 +152,9 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                object value = Create(field.FieldType, field.Name, host);
+                object value = field.FieldType.IsArray && ArraySizes.TryGetValue(OwnerName(target.GetType()) + "/" + field.Name, out int count)
+                    ? Sized(field.FieldType.GetElementType(), field.Name, host, count)
+                    : Create(field.FieldType, field.Name, host);
                 if (value != null)
                 {
                     field.SetValue(target, value);

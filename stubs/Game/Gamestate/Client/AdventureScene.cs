@@ -61,6 +61,7 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 SetUp(facade);
             }
+            facade.SkillLookup = Container.Resolve<SongsOfConquest.Common.Skills.ISkillLookup>();
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
             // The local game's server and client sides work on the scene's adventure state.
             var localGame = Container.Resolve<IGame>();

@@ -37,6 +37,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public AdventureState State { get; private set; } = new AdventureState();
         public IFactionLookup FactionLookup { get; set; }
         public IWielderLookup WielderLookup { get; set; }
+        // The skills a commander may be offered when it gains a level.
+        public Skills.ISkillLookup SkillLookup { get; set; }
         public TeamColorManifest ColorManifest { get; set; }
 
         public InMemoryTeams TeamsState { get; }

@@ -735,6 +735,11 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             commander.StatsState.Experience += experience;
             int levelsGained = commander.Level - levelBefore;
             commander.UnspentSkillPoints += levelsGained;
+            // A level gained offers the skills the commander could take next.
+            if (levelsGained > 0 && _facade.SkillLookup != null)
+            {
+                commander.SkillChoices = _facade.SkillLookup.GetChoosableSkills(_facade.Teams, commander, _facade.InstanceRandomSeed, false);
+            }
             OnCommanderGainedXP?.Invoke(new CommanderGainedXpPayload { Commander = commander, XpGained = experience, LevelsGained = levelsGained, Source = source });
         }
 
