@@ -32,6 +32,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         // Every command sent, in order, as "Name(arguments)".
         public List<string> SentCommands { get; } = new List<string>();
 
+        // The price of hiring a commander, set by the start or the caller.
+        public Cost CommanderCost { get; set; } = new Cost();
+
         // The troop placements each commander was made ready for battle with.
         public Dictionary<int, BattleTroopPlacementDefinition[]> BattlePlacements { get; } = new Dictionary<int, BattleTroopPlacementDefinition[]>();
 
@@ -660,6 +663,27 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnCommanderInternalStateChanged?.Invoke(commander);
         }
 
+        // Hires the commander for the team that holds the entity: the team pays the hiring price and the commander stands at the entity.
+        public void PurchaseCommander(int mapEntityId, CommanderReference reference)
+        {
+            Record(nameof(PurchaseCommander), mapEntityId, reference);
+            var entity = _facade.MapEntities.Get(mapEntityId);
+            var team = _facade.TeamsState.Find(_facade.MapEntities.GetOwningTeamId(mapEntityId));
+            if (entity == null || team == null || !team.ResourcesState.Spend(CommanderCost))
+            {
+                return;
+            }
+            var definition = _facade.WielderLookup.Get(reference);
+            _facade.Commanders.Add(new CommanderState(State.TakeId(), reference)
+            {
+                TeamId = team.Id,
+                TeamFactionIndex = team.FactionIndex,
+                Faction = definition.FactionIndex,
+                Name = definition.NameKey,
+                Position = entity.Position,
+            });
+        }
+
         public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)
         {
             Record(nameof(UpdateSpellbookQuickbar), commanderId, string.Join(" ", quickbar));
@@ -721,6 +745,11 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             commander.StatsState.Experience += experience;
             int levelsGained = commander.Level - levelBefore;
             commander.UnspentSkillPoints += levelsGained;
+            // A level gained offers the skills the commander could take next.
+            if (levelsGained > 0 && _facade.SkillLookup != null)
+            {
+                commander.SkillChoices = _facade.SkillLookup.GetChoosableSkills(_facade.Teams, commander, _facade.InstanceRandomSeed, false);
+            }
             OnCommanderGainedXP?.Invoke(new CommanderGainedXpPayload { Commander = commander, XpGained = experience, LevelsGained = levelsGained, Source = source });
         }
 
