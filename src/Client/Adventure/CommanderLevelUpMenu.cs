@@ -414,7 +414,7 @@ namespace SongsOfConquest.Client.Adventure
                     return _settings.LeftSkill;
                 case 1:
                     return _settings.MiddleSkill;
-                case 3:
+                case 2:
                     return _settings.RightSkill;
                 default:
                     Debug.LogWarning($"Can't use index {index}");

@@ -629,7 +629,7 @@ namespace SongsOfConquest.Client.Adventure.UI
         {
             // Mouse clicks and keyboard or controller selection are routed to different callbacks,
             // so each action fires only in its own input mode.
-            if (_inputManager.CurrentInputMode == InputMode.Gamepad)
+            if (_inputManager.CurrentInputMode == InputMode.GamepadOrKeyboard)
             {
                 return;
             }
@@ -639,7 +639,7 @@ namespace SongsOfConquest.Client.Adventure.UI
 
         private void HandleArtifactSelected(InventoryArtifactMovable artifactMovable, bool selected)
         {
-            if (_inputManager.CurrentInputMode != InputMode.Gamepad)
+            if (_inputManager.CurrentInputMode != InputMode.GamepadOrKeyboard)
             {
                 return;
             }
@@ -1087,7 +1087,7 @@ namespace SongsOfConquest.Client.Adventure.UI
             var text = _localizationHandler.GetText(key);
             // Keyboard or controller users get the message at the element. Other input modes get
             // it at the cursor.
-            if (_inputManager.CurrentInputMode == InputMode.Gamepad)
+            if (_inputManager.CurrentInputMode == InputMode.GamepadOrKeyboard)
             {
                 _adventureNotification.ShowSimpleNotification(text, screenPos);
             }
