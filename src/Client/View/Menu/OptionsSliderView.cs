@@ -26,6 +26,7 @@ namespace SongsOfConquest.Client.View.Menu
 
             _slider.minValue = minMax.min;
             _slider.maxValue = minMax.max;
+            SetValue(value);
             _slider.enabled = enabled;
 
             _slider.onValueChanged.AddListener(HandleSliderChanged);
