@@ -20,9 +20,6 @@ namespace SongsOfConquest.Client.View.Menu
         {
             RemoveListeners();
             _labelText.text = label;
-            // SetValue runs before min and max are set, so Unity clamps the value to the slider's
-            // previous range and may then clamp it again to the new one.
-            SetValue(value);
 
             _slider.minValue = minMax.min;
             _slider.maxValue = minMax.max;
