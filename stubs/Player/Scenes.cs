@@ -240,7 +240,7 @@ namespace EnginePlayer
                 {
                     "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
                     "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
-                    "SongsOfConquest.Client.Battle.BattleNameViewerInstaller",
+                    "SongsOfConquest.Client.Battle.BattleNameViewerInstaller+UnityEngine.Canvas",
                     "SongsOfConquest.Client.View.Menu.MenuViewInstaller",
                 }),
             },

@@ -15,6 +15,8 @@ namespace UnityEngine
         private string tagValue = "Untagged";
         // A blank placeholder for a GameObject or component field (missing prefab art), and its clones: it carries whatever component the code reads from it.
         internal bool blankPlaceholder;
+        // A blank placeholder for a prefab field: the prefab itself stays out of the running scene (it never wakes), its copies run.
+        internal bool blankPrefab;
         // Set on a blank placeholder copy made by a container: a component later read from it is injected before it wakes, as its prefab's own would be.
         internal Action injectCarried;
 
@@ -75,7 +77,7 @@ namespace UnityEngine
                 Transform current = transformComponent;
                 while (true)
                 {
-                    if (!current.owner.activeSelfFlag)
+                    if (!current.owner.activeSelfFlag || current.owner.blankPrefab)
                     {
                         return false;
                     }

@@ -196,6 +196,7 @@ namespace UnityEngine
             {
                 GameObject blank = NewChild(name, host, false);
                 blank.blankPlaceholder = true;
+                blank.blankPrefab = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase);
                 return blank;
             }
             if (typeof(Component).IsAssignableFrom(type))
@@ -204,6 +205,7 @@ namespace UnityEngine
                 GameObject child = NewChild(name, host, rect);
                 // Its object is blank art too: it carries any other component the code asks of it.
                 child.blankPlaceholder = true;
+                child.blankPrefab = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase);
                 return typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -301,6 +303,7 @@ namespace UnityEngine
             copy.tag = source.tag;
             copy.hideFlags = source.hideFlags;
             copy.blankPlaceholder = source.blankPlaceholder;
+            copy.blankPrefab = parent != null && source.blankPrefab;
             map[source] = copy;
             map[source.transform] = copy.transform;
             CopyTransform(source.transform, copy.transform);
