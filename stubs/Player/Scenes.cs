@@ -27,6 +27,8 @@ namespace EnginePlayer
         public Dictionary<string, string[]> Contexts = new Dictionary<string, string[]>();
         // The length of a serialized array that the scene data fills, by "Owner/field" (the class holding the field anywhere in the scene or its prefabs, "Outer+Inner" for a nested class): that many blank placeholders.
         public Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
+        // The fields, by "Owner/field", whose object the scene data keeps switched off until the code shows it.
+        public HashSet<string> Inactive = new HashSet<string>();
     }
 
     public static class Scenes
@@ -168,6 +170,8 @@ namespace EnginePlayer
                 }),
                 // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command).
                 ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3 },
+                // The town and dwelling menus' troop purchase pages, hidden until the purchase page is opened.
+                Inactive = { "TownInteractionMenu/_purchaseTroopsSubMenu", "DwellingInteractionMenu/_purchaseTroopsSubMenu" },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {

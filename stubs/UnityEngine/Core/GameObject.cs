@@ -75,7 +75,8 @@ namespace UnityEngine
                 Transform current = transformComponent;
                 while (true)
                 {
-                    if (!current.owner.activeSelfFlag)
+                    // A blank placeholder of a prefab field ("...Prefab") stands for a prefab asset: it never wakes, only its copies do.
+                    if (!current.owner.activeSelfFlag || current.owner.blankPlaceholder && current.owner.name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
                     {
                         return false;
                     }

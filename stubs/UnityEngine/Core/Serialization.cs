@@ -99,6 +99,9 @@ namespace UnityEngine
         // (the owner's class name, "Outer+Inner" for a nested class): that many blank placeholders instead of an empty array.
         public static Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
 
+        // The fields, by "Owner/field", whose object the loaded scene's data keeps switched off until the code shows it.
+        public static HashSet<string> Inactive = new HashSet<string>();
+
         private static string OwnerName(Type type) => type.IsNested ? OwnerName(type.DeclaringType) + "+" + type.Name : type.Name;
 
         public static void Fill(Object target, GameObject host)
@@ -158,6 +161,10 @@ namespace UnityEngine
                 if (value != null)
                 {
                     field.SetValue(target, value);
+                    if (value is Component part && Inactive.Contains(OwnerName(target.GetType()) + "/" + field.Name))
+                    {
+                        part.gameObject.SetActive(false);
+                    }
                 }
             }
         }
