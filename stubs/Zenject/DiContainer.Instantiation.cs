@@ -371,7 +371,7 @@ namespace Zenject
         // A blank placeholder of a prefab field ("...Prefab") stands for a prefab asset, which nothing injects but its copies.
         internal static void CollectInjectables(GameObject gameObject, List<MonoBehaviour> result)
         {
-            if (gameObject.blankPlaceholder && gameObject.name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
+            if (gameObject.blankPrefab)
             {
                 return;
             }
