@@ -251,6 +251,7 @@ namespace EnginePlayer
             // Scene-data arrays that the scenes table gives a length, filled as their owners are made (in the scene and its prefabs).
             Placeholders.ArraySizes = definition.ArraySizes;
             Placeholders.Inactive = definition.Inactive;
+            Placeholders.Prefabs = Scenes.Prefabs;
 
             var installers = new List<IInstaller>();
             // An installer listed as "Installer+Component" shares its object with those components.

@@ -283,6 +283,27 @@ namespace EnginePlayer
             },
         };
 
+        // The parts of the game's prefabs and assets that the code finds without a field, by class name, wherever the class stands: added to each object of the class as it is made.
+        public static readonly Dictionary<string, Action<UnityEngine.Object>> Prefabs = new Dictionary<string, Action<UnityEngine.Object>>
+        {
+            // An inventory panel (the trading menu's two, the artifact market's) holds a child slot of each kind.
+            ["InventoryHUD"] = panel =>
+            {
+                foreach (InventorySlot slot in Enum.GetValues(typeof(InventorySlot)))
+                {
+                    var slotObject = new GameObject(slot.ToString(), typeof(RectTransform), typeof(UnityEngine.UI.Image));
+                    slotObject.transform.SetParent(((Component)panel).transform);
+                    slotObject.AddComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>().Slot = slot;
+                }
+            },
+            // The widget factory's layout prefabs carry their layout groups.
+            ["MenuFactoryCollectionSettings"] = settings =>
+            {
+                ((SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings)settings).HorizontalLayoutPrefab.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+                ((SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings)settings).VerticalLayoutPrefab.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            },
+        };
+
         // Sets an asset's serialized fields by name, as its data would.
         private static T Set<T>(T target, params (string Field, object Value)[] values)
         {

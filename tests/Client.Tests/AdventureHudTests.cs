@@ -253,7 +253,6 @@ namespace Client.Tests
             Assert.NotNull(host.Find("EndTurnHUDInstaller/EndTurnButton"));
         }
 
-        // The panel's slots are children found at runtime, so the panel is built as its prefab holds it: a backpack and the equip slots.
         [Fact]
         public void InventoryEquipsABackpackArtifactIntoItsSlot()
         {
@@ -261,13 +260,6 @@ namespace Client.Tests
             host.Frames(2);
             var panel = new GameObject("Inventory");
             panel.SetActive(false);
-            foreach (SongsOfConquest.Common.InventorySlot slot in System.Enum.GetValues(typeof(SongsOfConquest.Common.InventorySlot)))
-            {
-                var slotObject = new GameObject(slot.ToString());
-                slotObject.transform.SetParent(panel.transform);
-                slotObject.AddComponent<UnityEngine.UI.Image>();
-                slotObject.AddComponent<InventoryHUDSlot>().Slot = slot;
-            }
             panel.AddComponent<InventoryHUD>();
             var inventory = Resolve<DiContainer>().InstantiatePrefabForComponent<InventoryHUD>(panel, null);
             inventory.gameObject.SetActive(true);
@@ -392,24 +384,11 @@ namespace Client.Tests
             Assert.Equal(0f, host.Find("UIRoundPingEffect/masterCanvas").GetComponent<CanvasGroup>().alpha, 2);
         }
 
-        // The trading menu's two inventories as its prefab holds them: their slots are children, found when they are injected.
         [Fact]
         public void TradingMenuOpensForTwoCommandersAndMovesAllTroopsAcross()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            foreach (var inventory in host.Find("TradingMenuPrefab(Clone)").GetComponentsInChildren<InventoryHUD>(true))
-            {
-                foreach (SongsOfConquest.Common.InventorySlot slot in System.Enum.GetValues(typeof(SongsOfConquest.Common.InventorySlot)))
-                {
-                    var slotObject = new GameObject(slot.ToString());
-                    slotObject.transform.SetParent(inventory.transform);
-                    slotObject.AddComponent<UnityEngine.UI.Image>();
-                    Resolve<DiContainer>().Inject(slotObject.AddComponent<InventoryHUDSlot>());
-                    slotObject.GetComponent<InventoryHUDSlot>().Slot = slot;
-                }
-                Resolve<DiContainer>().Inject(inventory);
-            }
             var facade = Resolve<IClientAdventureFacade>();
             var commanders = facade.Commanders.GetForTeam(0);
             Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnTradeInitiated(new SongsOfConquest.Client.Adventure.TradeInitiatedPayload(commanders[0].Id, commanders[1].Id));

@@ -53,19 +53,6 @@ namespace Client.Tests
             facade.MapEntitiesState.AddState(market);
             facade.TeamsState.Find(0).ResourcesState.Gold.Amount = 100;
             var menu = Resolve<ArtifactMarketMenu>();
-            // The inventory's slots are children of the menu prefab's inventory, found when it is injected.
-            Transform inventory = menu.transform.Find("_inventoryHUD");
-            foreach (InventorySlot slot in System.Enum.GetValues(typeof(InventorySlot)))
-            {
-                var slotObject = new GameObject(slot.ToString());
-                slotObject.transform.SetParent(inventory);
-                slotObject.AddComponent<UnityEngine.UI.Image>();
-                slotObject.AddComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>().Slot = slot;
-                Resolve<DiContainer>().Inject(slotObject.GetComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>());
-            }
-            Resolve<DiContainer>().Inject(inventory.GetComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUD>());
-            host.Frames(1);
-
             menu.Show(market.Id, commander.Id);
             host.Frames(1);
             return menu;

@@ -105,6 +105,8 @@ namespace Fennelia.Networking
         {
             LeaveGame();
             _game = new LocalGame((byte)info.MaxPlayers, info.GameId, hosting);
+            _game.properties.gameName = info.GameName;
+            _game.properties.isInviteOnly = info.IsInviteOnly;
             info.PlayerCount++;
             currentLobby = info.GameId;
         }

@@ -102,6 +102,9 @@ namespace UnityEngine
         // The fields, by "Owner/field", whose object the loaded scene's data keeps switched off until the code shows it.
         public static HashSet<string> Inactive = new HashSet<string>();
 
+        // The parts of the game's prefabs and assets that the code finds without a field (child objects, components of an abstract type), by the class's name: added to each object of that class once its fields are filled.
+        public static Dictionary<string, Action<Object>> Prefabs = new Dictionary<string, Action<Object>>();
+
         private static string OwnerName(Type type) => type.IsNested ? OwnerName(type.DeclaringType) + "+" + type.Name : type.Name;
 
         public static void Fill(Object target, GameObject host)
@@ -114,6 +117,10 @@ namespace UnityEngine
             finally
             {
                 chain.RemoveAt(chain.Count - 1);
+            }
+            if (Prefabs.TryGetValue(OwnerName(target.GetType()), out Action<Object> parts))
+            {
+                parts(target);
             }
         }
 
