@@ -296,6 +296,14 @@ namespace EnginePlayer
                     slotObject.AddComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>().Slot = slot;
                 }
             },
+            // A menu's inventory panel stands in the menu's content, which the menu hides until it opens.
+            ["ArtifactMarketMenu"] = menu => Get<Component>(menu, "_inventoryHUD").transform.SetParent(Get<Component>(menu, "_topCanvasGroup").transform),
+            ["TradingMenuInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.Trading.TradingMenu.Settings>(installer, "_settings");
+                settings.leftInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
+                settings.rightInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {
@@ -303,6 +311,9 @@ namespace EnginePlayer
                 ((SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings)settings).VerticalLayoutPrefab.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
             },
         };
+
+        // An object's serialized field by name.
+        private static T Get<T>(object target, string field) => (T)SerializedFields.Of(target.GetType()).First(x => x.Name == field).GetValue(target);
 
         // Sets an asset's serialized fields by name, as its data would.
         private static T Set<T>(T target, params (string Field, object Value)[] values)

@@ -65,6 +65,8 @@ namespace Client.Tests
                 Assert.True(host.Find("OptionsMenuInstaller/ContentParent").transform.childCount > 0, page);
             }
 
+            host.Click("OptionsMenuInstaller/TabParent/CleanButton(Clone)Other/_button");
+            Assert.Contains("_text \"Analytics/OptOutButton\"", host.Dump());
             host.Click("OptionsMenuInstaller/TabParent/CleanButton(Clone)Controls/_button");
             bool before = ProjectContext.Instance.Container.Resolve<IClientSettings>().Gamepad.EnableGamepad;
             host.Click("OptionsMenuInstaller/ContentParent/TogglePrefab(Clone)Enable/_toggle");

@@ -62,6 +62,8 @@ namespace Client.Tests
             Assert.True(game.isHosting && game.isOnline);
             Assert.Equal(game.gameCode, Assert.Single(Project<LobbyServer>().Games).GameId);
             Assert.NotNull(host.Find("LobbyNavigation"));
+            // The host's match rules show the listed game's name for editing.
+            Assert.Contains($"[input \"{game.gameCode}\"]", host.Dump());
         }
 
         [Fact]
