@@ -66,7 +66,7 @@ namespace Client.Tests
             {
                 metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
             }
-            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(data, metadata);
+            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(data, metadata, new MapFormat(size, size) { Metadata = metadata });
             return data;
         }
 
@@ -134,6 +134,7 @@ namespace Client.Tests
             host.Click("LobbyMenuButtonsInstaller/StartGameButton/_button");
 
             Assert.False(game.properties.isOpen);
+            Assert.Equal(40, game.server.Context.GetInstance<SongsOfConquest.Server.Gamestate.IServerAdventureFacade>().Level.GetMapFormat().Width);
         }
 
         [Fact]

@@ -400,7 +400,8 @@ namespace Client.Tests
             var map = new CampaignMapDefinition("first") { DisplayName = "First", WielderIdentifier = "Nobody" };
             var mapData = new MapProviderData { name = "first-map", path = "first.map" };
             map.Paths.Maps[default(CampaignDifficulty)] = mapData;
-            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(mapData, new MapFormat.AdventureMapMetadata());
+            var format = new MapFormat();
+            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(mapData, format.Metadata, format);
             var campaign = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld);
             campaign.Maps.Add(map);
             // The start's factions (neutral and Arleon) are the campaign's.

@@ -425,7 +425,16 @@ namespace Fennelia.Networking
             container.Bind<IMessageProcessor>().FromInstance(Messages);
             container.Bind<IInputReporter>().FromInstance(InputReporter);
             container.Bind<IClientChatSystem>().FromInstance(Chat);
-            container.BindInterfacesAndSelfTo<global::SongsOfConquest.Common.Lobby.LobbyFacade>().AsSingle();
+            // The lobby is kept by the server: a client's lobby facade is the server's, so the lobby commands a client sends change the server's lobby.
+            var lobby = _game.Host?.Context.GetInstance<global::SongsOfConquest.Common.Lobby.LobbyFacade>();
+            if (lobby != null)
+            {
+                container.BindInterfacesAndSelfTo<global::SongsOfConquest.Common.Lobby.LobbyFacade>().FromInstance(lobby);
+            }
+            else
+            {
+                container.BindInterfacesAndSelfTo<global::SongsOfConquest.Common.Lobby.LobbyFacade>().AsSingle();
+            }
             container.BindInterfacesTo<global::SongsOfConquest.Common.Ai.AiAdventureDifficultySettings>().AsSingle();
             foreach (var installer in LavaNetManager.ClientInstallers)
             {

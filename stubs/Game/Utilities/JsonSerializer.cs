@@ -14,7 +14,9 @@ namespace Fennelia.Utilities
     {
         private readonly JsonSerializerSettings _settings = new JsonSerializerSettings
         {
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            // A read gives back what was written: lists a class fills when made are replaced, not added to.
+            ObjectCreationHandling = ObjectCreationHandling.Replace
         };
 
         public string ToJson(object value)

@@ -131,7 +131,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 return TeamInteractionState.AiControlsUnit;
             }
-            return team.IsLocal ? TeamInteractionState.UserControlled : TeamInteractionState.Watching;
+            return team.IsLocal ? TeamInteractionState.Outside : TeamInteractionState.Watching;
         }
 
         public ITurnData GetTurnData(int teamId)
