@@ -191,6 +191,15 @@ namespace Client.Tests
 
             host.Frames(120);
             Assert.Contains("DialogueText \"Dialogue/FirstLine\"", host.Dump());
+
+            var input = (SongsOfConquest.Client.InputManagement.InputManager)Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
+            Assert.NotNull(host.Find("DialogueMenuInstaller/Container"));
+            for (int i = 0; i < 3; i++)
+            {
+                input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.UI.Confirm);
+                host.Frames(60);
+            }
+            Assert.Null(host.Find("DialogueMenuInstaller/Container"));
         }
 
         [Fact]

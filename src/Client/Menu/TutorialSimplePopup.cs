@@ -87,8 +87,9 @@ namespace SongsOfConquest.Client.Menu
             // keep the object inactive.
             if (_async != null)
             {
-                _async.Complete();
+                var async = _async;
                 _async = null;
+                async.Complete();
                 _soundManager?.PostEvent("Common_DefaultPopupClose");
             }
             
