@@ -424,6 +424,7 @@ namespace Client.Tests
             IGame game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
             Assert.NotNull(game);
             Assert.Contains(game.client.ClientID, game.server.Teams.Get(0).Clients);
+            Assert.NotEmpty(game.server.Context.GetInstance<SongsOfConquest.Server.Gamestate.IServerAdventureFacade>().Teams.All);
         }
 
         [Fact]
