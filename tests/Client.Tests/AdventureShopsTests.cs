@@ -23,11 +23,6 @@ namespace Client.Tests
     [Collection("Player")]
     public class AdventureShopsTests
     {
-        private class Market : IArtifactMarketComponent
-        {
-            public System.Collections.Generic.IEnumerable<int> ArtifactsForSale { get; set; }
-        }
-
         private static T Resolve<T>()
         {
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
@@ -48,14 +43,13 @@ namespace Client.Tests
             artifact = new ArtifactState(facade.State.TakeId(), (ArtifactTypes)definition.Id, owned ? commander.Id : -1);
             facade.Artifacts.Add(artifact);
             var market = new MapEntity(facade.State.TakeId(), new MapEntityBlueprint(11, "Adventure/ArtifactMarket", MapEntityCategory.Building), new Vector2Int(3, 3));
-            market.AddComponent(new Market { ArtifactsForSale = owned ? new int[0] : new[] { artifact.Id } });
+            market.AddComponent(new ArtifactMarketComponent { ArtifactsForSale = owned ? new() : new() { artifact.Id } });
             facade.MapEntitiesState.Blueprints[market.BlueprintId] = market.Blueprint;
             facade.MapEntitiesState.AddState(market);
             facade.TeamsState.Find(0).ResourcesState.Gold.Amount = 100;
-            var menu = Resolve<ArtifactMarketMenu>();
-            menu.Show(market.Id, commander.Id);
+            Resolve<AdventureMenuSystem>().ShowArtifactMarketMenu(market.Id, commander.Id);
             host.Frames(1);
-            return menu;
+            return Resolve<ArtifactMarketMenu>();
         }
 
         [Fact]
@@ -73,6 +67,7 @@ namespace Client.Tests
             var facade = Resolve<InMemoryAdventureFacade>();
             Assert.Equal(70, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
             Assert.Equal(facade.Commanders.GetForTeam(0)[0].Id, artifact.OwnerId);
+            Assert.DoesNotContain(menu.GetComponentsInChildren<ArtifactMarketEntry>(), x => x.ArtifactState == artifact);
         }
 
         [Fact]
@@ -92,6 +87,7 @@ namespace Client.Tests
 
             Assert.Equal(140, Resolve<InMemoryAdventureFacade>().TeamsState.Find(0).ResourcesState.Gold.Amount);
             Assert.Equal(-1, artifact.OwnerId);
+            Assert.Contains(menu.GetComponentsInChildren<ArtifactMarketEntry>(), x => x.ArtifactState == artifact);
         }
 
         // A village of that team, made from a claimable blueprint.

@@ -356,6 +356,13 @@ namespace SongsOfConquest.Common.Entities.Adventure
         IEnumerable<int> ArtifactsForSale { get; }
     }
 
+    // A market's stock: the ids of the artifacts it has for sale.
+    public class ArtifactMarketComponent : IArtifactMarketComponent
+    {
+        public List<int> ArtifactsForSale { get; set; } = new List<int>();
+        IEnumerable<int> IArtifactMarketComponent.ArtifactsForSale => ArtifactsForSale;
+    }
+
     public interface IIsBrokenComponent
     {
         bool IsBroken { get; }

@@ -495,7 +495,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnResearchStateChanged?.Invoke(state.Id, true);
         }
 
-        // Artifacts: recorded and announced; buying and selling move the artifact and pay its market price.
+        // Artifacts: recorded and announced; buying and selling move the artifact between the market's stock and the commander and pay its market price.
 
         public ValidationResult CanBuyArtifactFromMarket(int commanderId, int marketId, int artifactId)
         {
@@ -512,6 +512,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
             artifact.OwnerId = commanderId;
             artifact.EquippedInSlot = InventorySlot.Backpack;
+            _facade.MapEntities.Get(marketId)?.GetComponent<ArtifactMarketComponent>()?.ArtifactsForSale.Remove(artifactId);
             OnArtifactChanged?.Invoke(artifactId, true);
             OnArtifactMarketUpdated?.Invoke(new ArtifactMarketUpdatedPayoad { MapEntityId = marketId, InteractingCommanderId = commanderId });
         }
@@ -530,6 +531,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 _facade.TeamsState.Find(_facade.CommandersState.Find(ownerId).TeamId).ResourcesState.GetResource(entry.Type).Amount += entry.Amount;
             }
             artifact.OwnerId = -1;
+            artifact.MarketSellerTeamId = _facade.CommandersState.Find(ownerId).TeamId;
+            _facade.MapEntities.Get(marketId)?.GetComponent<ArtifactMarketComponent>()?.ArtifactsForSale.Add(artifactId);
             OnArtifactChanged?.Invoke(artifactId, false);
             OnArtifactMarketUpdated?.Invoke(new ArtifactMarketUpdatedPayoad { MapEntityId = marketId, InteractingCommanderId = ownerId });
         }
