@@ -125,6 +125,8 @@ namespace Client.Tests
             facade.Commands.Attack(attacker.Id, defender.Id, AttackCommanderCommand.FightOrFlightHandling.Fight);
             host.Frames(30);
             Assert.Contains("\"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", host.Dump());
+            Vector3 figure = Resolve<SongsOfConquest.Client.Adventure.Commander.ICommanderViewManager>().GetViewLookup(attacker.Id).WorldPosition, camera = Resolve<SongsOfConquest.Client.ICameraController>().Position;
+            Assert.Equal(new Vector2(figure.x, figure.z + 1), new Vector2(camera.x, camera.z));
 
             host.Click("BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton");
             host.Frames(90);

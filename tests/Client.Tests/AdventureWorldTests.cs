@@ -332,5 +332,27 @@ namespace Client.Tests
             host.Frames(2);
             Assert.Equal(0, host.Find("LineTarget/Path").GetComponent<LineRenderer>().positionCount);
         }
+
+        [Fact]
+        public void ACommandersFigureStandsAtItsTileAndWalksItsMove()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var converter = Resolve<ICartographyConverter>();
+            var views = Resolve<SongsOfConquest.Client.Adventure.Commander.ICommanderViewManager>();
+            var commander = facade.Commanders.GetForTeam(0)[0];
+            var figure = views.GetViewLookup(commander.Id);
+            Assert.Equal(commander.Position, figure.TilePosition);
+            Assert.Equal((Vector3)converter.PointToWorld(new int2(commander.Position.x, commander.Position.y)), figure.WorldPosition);
+
+            facade.CommandsState.MoveCommander(commander.Id, new[] { new Vector2Int(5, 6), new Vector2Int(5, 7) });
+            host.Frames(1);
+            Assert.Equal(commander.Id, views.MovingCommanderId);
+            host.Frames(60);
+            Assert.Equal(-1, views.MovingCommanderId);
+            Assert.Equal(new Vector2Int(5, 7), figure.TilePosition);
+            Assert.Equal((Vector3)converter.PointToWorld(new int2(5, 7)), figure.WorldTransform.Position);
+        }
     }
 }
