@@ -317,9 +317,9 @@ namespace Zenject
                 Type carried = componentType;
                 if (carried.IsAbstract)
                 {
-                    // Asked by an interface or base class: the one component class that is one.
+                    // Asked by an interface or base class: the one component class that is one (or, of several, the one the interface is named after).
                     Type[] candidates = typeof(DiContainer).Assembly.GetTypes().Where(type => componentType.IsAssignableFrom(type) && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract).ToArray();
-                    carried = candidates.Length == 1 ? candidates[0] : carried;
+                    carried = candidates.Length == 1 ? candidates[0] : candidates.FirstOrDefault(type => "I" + type.Name == componentType.Name) ?? carried;
                 }
                 if (match == null && gameObject.blankPlaceholder && typeof(Component).IsAssignableFrom(carried) && !carried.IsAbstract)
                 {

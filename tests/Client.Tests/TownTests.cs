@@ -1,11 +1,8 @@
 using System.Linq;
 using EnginePlayer;
-using Fennelia.Utilities;
 using SongsOfConquest;
 using SongsOfConquest.Client.Adventure;
-using SongsOfConquest.Client.Adventure.UI;
 using SongsOfConquest.Client.Gamestate;
-using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Details;
@@ -13,6 +10,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Gamestate.Unit;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -22,39 +20,6 @@ namespace Client.Tests
     [Collection("Player")]
     public class TownTests
     {
-        private class Dwelling : IRecruitmentPoolComponent
-        {
-            public IMapEntity MapEntity { get; set; }
-            public bool IsNeutral { get; set; }
-            public float UnitCostMultiplier => 1f;
-            public TroopReference[] AllEntries { get; set; } = new TroopReference[0];
-            public TroopUpgradeType GetTroopUpgradeType(int factionIndex, int unitIndex) => TroopUpgradeType.None;
-            public bool GetIsProducing(TroopReference troop) => true;
-            public int GetAvailableTroops(TroopReference troop) => 0;
-            public int GetAvailableTroops(int factionIndex, int unitIndex, TroopUpgradeType upgradeType) => 0;
-        }
-
-        private class Town : Dwelling, ITownRecruitmentPoolComponent
-        {
-            public int Available;
-            public TroopReference[] AllIncomes => AllEntries;
-            public new int GetAvailableTroops(TroopReference troop) => Available;
-            public new TroopUpgradeType GetTroopUpgradeType(int factionIndex, int unitIndex) => TroopUpgradeType.Regular;
-            public new bool GetIsProducing(TroopReference troop) => AllEntries.Any(x => x.IsSameKind(troop));
-        }
-
-        private class Unit : SongsOfConquest.Common.Gamestate.Unit.IUnitDefinition
-        {
-            public string NameKey => "Units/Arleon/Militia";
-            public string NameKeyNoPath => "Militia";
-            public int FactionIndex => (int)FactionTypes.Arleon;
-            public int UnitIndex => 0;
-            public SongsOfConquest.Common.Economy.Cost Cost { get; } = new SongsOfConquest.Common.Economy.Cost(new[] { new SongsOfConquest.Common.Economy.Cost.CostEntry(SongsOfConquest.Common.Economy.ResourceType.Gold, 10) });
-            public TroopStats Stats { get; } = new TroopStats { MaxTroopSize = new StatValue(20) };
-            public ContentProfileType ContentProfile => default;
-            public SongsOfConquest.Client.Menu.Tooltip.TooltipDescription GetTooltip(SongsOfConquest.Common.Localization.ILocalizationHandler localizationHandler) => null;
-        }
-
         private static InMemoryAdventureFacade StartAdventure(out Host host)
         {
             host = new Host("Adventure");
@@ -67,12 +32,36 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        // The scene's first local commander, of the given faction.
-        private static CommanderState LocalCommander(InMemoryAdventureFacade facade, FactionTypes faction)
+        // The start's faction (the local commanders') as the game holds it: three units of 20 at 10 gold, 15 upgraded, with their art; the first commander's troop regular.
+        private static ICommanderState Units(InMemoryAdventureFacade facade)
         {
-            var commander = (CommanderState)facade.Commanders.All.First(x => x.TeamId == 0);
-            commander.TeamFactionIndex = (int)faction;
+            var faction = (FactionDefinition)Resolve<IFactionLookup>().GetFaction(0);
+            var art = new GameObject("UnitPrefab");
+            art.SetActive(false);
+            art.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+            faction.Units.Clear();
+            for (int i = 0; i < 3; i++)
+            {
+                UnitDefinition Unit(int gold) => new UnitDefinition(0, i, "Units/Unit" + i + gold, gold) { Stats = new TroopStats { MaxTroopSize = new StatValue(20) } };
+                faction.Units.Add(new FactionUnitEntry { Vanilla = Unit(10), Upgraded = Unit(15), Visuals = new UnitVisualDefinition { Prefab = art } });
+            }
+            ICommanderState commander = facade.Commanders.GetForTeam(0)[0];
+            ((TroopState)facade.Troops.GetForCommander(commander.Id).Single()).Reference = new TroopReference(0, 0, 10, TroopUpgradeType.Regular);
             return commander;
+        }
+
+        // The commander enters the entity, which recruits the one troop (4 available), as the game's interaction opens its menu.
+        private static string Enter(Host host, ICommanderState commander, IMapEntity entity, RecruitmentPoolComponent pool, TroopReference troop)
+        {
+            pool.MapEntity = entity;
+            pool.AllEntries = new[] { troop };
+            (pool as TownRecruitmentPoolComponent ?? new TownRecruitmentPoolComponent()).AllIncomes = pool.AllEntries;
+            pool.Available[(0, troop.UnitIndex, troop.UpgradeType)] = 4;
+            ((MapEntity)entity).AddComponent(pool);
+            Resolve<ISelectionHandler>().Select(commander, SelectionSource.UI);
+            Resolve<AdventureMenuSystem>().PurchaseTroopToWielder(pool, commander.Id, TroopParentType.Commander);
+            host.Frames(1);
+            return PathOf((pool is TownRecruitmentPoolComponent ? Resolve<TownInteractionMenu>() : (Component)Resolve<DwellingInteractionMenu>()).transform);
         }
 
         private static string PathOf(Transform part)
@@ -92,40 +81,25 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void DwellingMenuShowsTheDwellingForTheCommanderAndClosesFromItsHeader()
+        public void DwellingMenuBuysFromTheDwellingAndClosesFromItsHeader()
         {
             InMemoryAdventureFacade facade = StartAdventure(out Host host);
-            CommanderState commander = LocalCommander(facade, FactionTypes.Loth);
+            ICommanderState commander = Units(facade);
             var blueprint = new MapEntityBlueprint(3, "Adventure/Dwelling/Barracks", MapEntityCategory.Building);
-            var dwelling = new Dwelling { MapEntity = new MapEntity(facade.State.TakeId(), blueprint, new Vector2Int(2, 2)) };
-            var menu = Resolve<DwellingInteractionMenu>();
-            // The purchase entries its prefab parts carry.
-            foreach (Transform part in menu.GetComponentsInChildren<Transform>(true))
-            {
-                if ((part.name == "_activeEntryPrefab" || part.name == "_inactiveEntryPrefab") && part.GetComponents<PurchaseTroopsInactiveEntry>().Length == 0)
-                {
-                    part.gameObject.AddComponent<PurchaseTroopsInactiveEntry>();
-                }
-            }
-            host.Frames(1);
-
-            // The background art of each faction, as the prefab holds it.
-            var background = menu.GetComponentInChildren<AdventureMenuBackgroundImage>(true);
-            var sprites = new System.Collections.Generic.Dictionary<string, Sprite>();
-            foreach (string field in new[] { "_arleonBackgroundSprite", "_lothBackgroundSprite", "_baryaBackgroundSprite", "_ranaBackgroundSprite" })
-            {
-                sprites[field] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-                typeof(AdventureMenuBackgroundImage).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(background, sprites[field]);
-            }
-
-            Async closed = menu.Show(dwelling, commander.Id);
-            host.Frames(1);
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            IMapEntity dwelling = facade.MapEntities.CreateState(new MapEntityFormat(2, 2, blueprint.Id), -1);
+            facade.MapEntities.AddState(dwelling);
+            var pool = new RecruitmentPoolComponent();
+            string menu = Enter(host, commander, dwelling, pool, new TroopReference(0, 1, TroopUpgradeType.Regular));
             Assert.Contains("\"Adventure/Dwelling/Barracks\"", host.Dump());
-            Assert.Same(sprites["_lothBackgroundSprite"], background.transform.Find("_backgroundImage").GetComponent<UIImage>().Sprite);
 
-            host.Click(PathOf(menu.transform) + "/_wielderInteractHeader/_closeButton");
-            host.Frames(30);
-            Assert.True(closed.IsCompleted);
+            Assert.True(host.Click(menu + "/_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button"));
+            Assert.Equal(1460, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
+            Assert.Equal(4, facade.Troops.GetForCommander(commander.Id).Single(x => x.Reference.UnitIndex == 1).Stats.Size);
+            Assert.Equal(0, pool.GetAvailableTroops(pool.AllEntries[0]));
+
+            Assert.True(host.Click(menu + "/_wielderInteractHeader/_closeButton"));
+            Assert.True(Resolve<IHumanAdventureController>().CanInteract);
         }
 
         [Fact]
@@ -150,42 +124,49 @@ namespace Client.Tests
         public void BuyingTroopsInTheTownMenuSpendsGoldAndAddsTheTroopToTheCommander()
         {
             InMemoryAdventureFacade facade = StartAdventure(out Host host);
-            CommanderState commander = LocalCommander(facade, FactionTypes.Arleon);
-            // The start's Arleon gets its units as its data holds them; the town shows its third unit as the preview.
-            var faction = (FactionDefinition)Resolve<IFactionLookup>().GetFaction((int)FactionTypes.Arleon);
-            faction.Units.Clear();
-            var unitPrefab = new GameObject("UnitPrefab");
-            unitPrefab.SetActive(false);
-            unitPrefab.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
-            for (int i = 0; i < 3; i++)
-            {
-                faction.Units.Add(new FactionUnitEntry { Vanilla = new Unit(), Upgraded = new Unit(), Visuals = new UnitVisualDefinition { Prefab = unitPrefab } });
-            }
-            facade.TeamsState.Find(0).ResourcesState.Gold.Amount = 100;
-            var blueprint = new MapEntityBlueprint(5, "Adventure/Town", MapEntityCategory.Town);
-            var reference = new TroopReference((int)FactionTypes.Arleon, 0, TroopUpgradeType.Regular);
-            var town = new Town { MapEntity = new MapEntity(facade.State.TakeId(), blueprint, new Vector2Int(2, 2)), AllEntries = new[] { reference }, Available = 4 };
-            var menu = Resolve<TownInteractionMenu>();
-            // The purchase entries its prefab parts carry (a prefab is not awake).
-            foreach (Transform part in menu.GetComponentsInChildren<Transform>(true).Where(x => x.name == "_activeEntryPrefab" || x.name == "_inactiveEntryPrefab"))
-            {
-                part.gameObject.SetActive(false);
-                part.gameObject.AddComponent<UITransform>();
-                part.gameObject.AddComponent<PurchaseTroopsEntry>();
-            }
-            host.Frames(1);
+            ICommanderState commander = Units(facade);
+            IMapEntity town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            string menu = Enter(host, commander, town, new TownRecruitmentPoolComponent(), new TroopReference(0, 1, TroopUpgradeType.Regular));
 
-            Resolve<ISelectionHandler>().Select(commander, SelectionSource.UI);
-            menu.Show(town, commander.Id);
-            host.Frames(1);
-            Assert.True(host.Click(PathOf(menu.transform) + "/_purchaseTroopsButton/_button"));
-            host.Frames(1);
-            Assert.True(host.Click(PathOf(menu.transform) + "/_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button"));
-            host.Frames(1);
+            Assert.True(host.Click(menu + "/_purchaseTroopsButton/_button"));
+            Assert.True(host.Click(menu + "/_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button"));
 
-            Assert.Equal(60, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
-            var troop = Assert.Single(facade.GetChildTroops(commander.Id, TroopParentType.Commander), x => x.Reference.IsSameKind(reference));
-            Assert.Equal(4, troop.Stats.Size);
+            Assert.Equal(1460, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
+            Assert.Equal(4, facade.Troops.GetForCommander(commander.Id).Single(x => x.Reference.UnitIndex == 1).Stats.Size);
+        }
+
+        [Fact]
+        public void UpgradingTroopsInTheTownMenuSpendsTheDifferenceAndUpgradesTheCommandersTroop()
+        {
+            InMemoryAdventureFacade facade = StartAdventure(out Host host);
+            ICommanderState commander = Units(facade);
+            IMapEntity town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            string menu = Enter(host, commander, town, new TownRecruitmentPoolComponent(), new TroopReference(0, 0, TroopUpgradeType.Upgrade));
+
+            Assert.True(host.Click(menu + "/_upgradeTroopsButton/_button"));
+            string entry = menu + "/_upgradeTroopsSubMenu/_upgradeTroopsContainer/_upgradeEntryPrefab(Clone)";
+            Assert.True(host.Click(entry + "/_targetTroopButton/_button"));
+            Assert.True(host.Click(entry + "/_purchaseButton/_button"));
+
+            Assert.Equal(1450, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
+            Assert.Equal(TroopUpgradeType.Upgrade, facade.Troops.GetForCommander(commander.Id).Single().Reference.UpgradeType);
+        }
+
+        [Fact]
+        public void DefenceMenuOfTheSelectedTownMovesTheStoredCommandersTroopsIntoItsDefence()
+        {
+            InMemoryAdventureFacade facade = StartAdventure(out Host host);
+            ICommanderState commander = facade.Commanders.GetForTeam(0)[0];
+            IMapEntity town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            facade.Commands.StoreCommander(commander.Id, town.Id);
+            Resolve<ISelectionHandler>().Select(town, SelectionSource.UI);
+            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnManageDefence();
+            host.Frames(30);
+
+            Assert.True(host.Click(PathOf(Resolve<DefenceMenu>().transform) + "/_defencePanel/_defencePanelTroops/_moveToDefenceButton/_button"));
+
+            Assert.Empty(facade.Troops.GetForCommander(commander.Id));
+            Assert.Equal(10, facade.MapEntities.GetStoredTroops(town.Id).Single().Stats.Size);
         }
     }
 }

@@ -162,13 +162,23 @@ namespace SongsOfConquest.Common.Entities.Adventure
     }
 
     // A town's recruitment pool: the troops it recruits, the ones it gains each week and how many of each are available, as set by the map.
-    public class TownRecruitmentPoolComponent : ITownRecruitmentPoolComponent
+    public class TownRecruitmentPoolComponent : RecruitmentPoolComponent, ITownRecruitmentPoolComponent
+    {
+        public TroopReference[] AllIncomes { get; set; } = new TroopReference[0];
+
+        public override bool GetIsProducing(TroopReference troop)
+        {
+            return Array.Exists(AllIncomes, x => x.FactionIndex == troop.FactionIndex && x.UnitIndex == troop.UnitIndex);
+        }
+    }
+
+    // A dwelling's recruitment pool: the troops it recruits and how many of each are available, as set by the map.
+    public class RecruitmentPoolComponent : IRecruitmentPoolComponent
     {
         public IMapEntity MapEntity { get; set; }
         public bool IsNeutral { get; set; }
         public float UnitCostMultiplier { get; set; } = 1f;
         public TroopReference[] AllEntries { get; set; } = new TroopReference[0];
-        public TroopReference[] AllIncomes { get; set; } = new TroopReference[0];
         public Dictionary<(int, int, TroopUpgradeType), int> Available { get; } = new Dictionary<(int, int, TroopUpgradeType), int>();
 
         public TroopUpgradeType GetTroopUpgradeType(int factionIndex, int unitIndex)
@@ -183,9 +193,9 @@ namespace SongsOfConquest.Common.Entities.Adventure
             return TroopUpgradeType.None;
         }
 
-        public bool GetIsProducing(TroopReference troop)
+        public virtual bool GetIsProducing(TroopReference troop)
         {
-            return Array.Exists(AllIncomes, x => x.FactionIndex == troop.FactionIndex && x.UnitIndex == troop.UnitIndex);
+            return Array.Exists(AllEntries, x => x.FactionIndex == troop.FactionIndex && x.UnitIndex == troop.UnitIndex);
         }
 
         public int GetAvailableTroops(TroopReference troop)

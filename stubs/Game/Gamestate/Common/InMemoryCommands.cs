@@ -406,6 +406,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             foreach (var reference in troops)
             {
                 team.ResourcesState.Spend(_facade.TroopsState.GetTotalPurchaseCost(reference, recruitmentPool, team, reference.Size));
+                if (recruitmentPool is RecruitmentPoolComponent pool)
+                {
+                    pool.Available[(reference.FactionIndex, reference.UnitIndex, reference.UpgradeType)] = pool.GetAvailableTroops(reference) - reference.Size;
+                }
                 var same = _facade.TroopsState.GetChildren(parentId, parentType).FirstOrDefault(t => t.Reference.IsSameKind(reference));
                 if (same != null)
                 {
@@ -432,7 +436,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 return ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
             }
-            return ValidationResult.Succeed();
+            return _facade.TeamsState.Find(troop.TeamId).ResourcesState.CanAffordCost(UpgradeCost(troop, upgradeType, recruitmentPool, amount))
+                ? ValidationResult.Succeed()
+                : ValidationResult.Fail(ValidationResult.NOT_ENOUGH_RESOURCES);
+        }
+
+        // The difference between the target and current unit's cost, for that many, at the pool's price.
+        private Cost UpgradeCost(ITroopState troop, TroopUpgradeType upgradeType, IRecruitmentPoolComponent recruitmentPool, int amount)
+        {
+            Cost cost = _facade.FactionLookup.GetBaseTroopUpgradeCost(troop.Reference, amount, upgradeType);
+            cost.Multiply(recruitmentPool?.UnitCostMultiplier ?? 1f);
+            return cost;
         }
 
         public void UpgradeTroops(int troopId, TroopUpgradeType upgradeType, IRecruitmentPoolComponent recruitmentPool, int amount)
@@ -443,6 +457,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return;
             }
             var troop = _facade.TroopsState.Find(troopId);
+            _facade.TeamsState.Find(troop.TeamId).ResourcesState.Spend(UpgradeCost(troop, upgradeType, recruitmentPool, amount));
             var upgraded = new TroopReference(troop.Reference.FactionIndex, troop.Reference.UnitIndex, amount, upgradeType);
             if (amount == troop.Stats.Size)
             {
