@@ -153,11 +153,15 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void DefenceMenuOfTheSelectedTownMovesTheStoredCommandersTroopsIntoItsDefence()
+        public void DefenceMenuOfTheSelectedTownMovesTheStoredCommandersTroopsIntoItsDefenceAndDraftsDefenders()
         {
             InMemoryAdventureFacade facade = StartAdventure(out Host host);
-            ICommanderState commander = facade.Commanders.GetForTeam(0)[0];
+            ICommanderState commander = Units(facade);
             IMapEntity town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
+            var pool = new TownRecruitmentPoolComponent { MapEntity = town, AllEntries = new[] { new TroopReference(0, 1, TroopUpgradeType.Regular) } };
+            pool.AllIncomes = pool.AllEntries;
+            pool.Available[(0, 1, TroopUpgradeType.Regular)] = 4;
+            ((MapEntity)town).AddComponent(pool);
             facade.Commands.StoreCommander(commander.Id, town.Id);
             Resolve<ISelectionHandler>().Select(town, SelectionSource.UI);
             Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnManageDefence();
@@ -167,6 +171,11 @@ namespace Client.Tests
 
             Assert.Empty(facade.Troops.GetForCommander(commander.Id));
             Assert.Equal(10, facade.MapEntities.GetStoredTroops(town.Id).Single().Stats.Size);
+
+            // Drafting buys a defender into the town's garrison.
+            Assert.True(host.Click(PathOf(Resolve<DefenceMenu>().transform) + "/_purchaseTroopsButton/_button"));
+            Assert.True(host.Click(PathOf(Resolve<DefenceMenu>().transform) + "/_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button"));
+            Assert.Equal(4, facade.MapEntities.GetStoredTroops(town.Id).Single(x => x.Reference.UnitIndex == 1).Stats.Size);
         }
     }
 }

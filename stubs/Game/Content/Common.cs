@@ -25,7 +25,8 @@ namespace SongsOfConquest.Common
         Building,
         MapEntity,
         Faction,
-        Purchasable,
+        // The purchase sub-menu's name for a map entity that buys troops into its garrison.
+        Purchasable = MapEntity,
         MergedRef,
         TroopManager,
     }

@@ -118,6 +118,8 @@ namespace SongsOfConquest.Client.Gamestate
             facade.LevelState.StartInfo.Mode = AdventureGameMode.SoloSkirmish;
             facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings();
             var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town);
+            // A town is claimed by the team it starts with.
+            town.AddComponentBlueprint(new ClaimableComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
             for (int teamId = 0; teamId < 2; teamId++)
             {
