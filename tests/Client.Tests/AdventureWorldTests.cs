@@ -269,6 +269,51 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void MapObjectsShowTheirClaimTheirTeamsAddOnsAndTheirGroundTheme()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            var facade = Resolve<InMemoryAdventureFacade>();
+            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
+            var prefab = new GameObject("Mill");
+            prefab.SetActive(false);
+            prefab.AddComponent<ClaimedController>();
+            prefab.AddComponent<AddonController>();
+            prefab.AddComponent<GroundThemeController>();
+            var flag = new GameObject("Flag");
+            flag.transform.SetParent(prefab.transform);
+            var clips = ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>();
+            SetField(clips, "_clips", new[] { "Off", "On" }.Select(n => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = n }).ToList());
+            flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().Animation = clips;
+            flag.AddComponent<ClaimedAnimationNode>();
+            var addon = new GameObject("Addon").AddComponent<AddonNode>();
+            addon.transform.SetParent(prefab.transform);
+            new GameObject("Dock").transform.SetParent(addon.transform);
+            foreach (var faction in new[] { FactionTypes.Arleon, FactionTypes.Barya })
+            {
+                var ground = new GameObject("Ground" + faction).AddComponent<GroundThemeNode>();
+                SetField(ground, "_factions", new[] { faction });
+                ground.transform.SetParent(prefab.transform);
+            }
+            var claim = new ClaimableComponent();
+            claim.SetClaimedTeam(InMemoryAdventureFacade.FirstNeutralTeamId);
+            var view = PlaceOnMap(facade, prefab, 6, 9, claim);
+            GameObject Art(string name) => view.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject;
+            string Clip() => Art("Flag").GetComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().CurrentClipName;
+            host.Frames(1);
+            Assert.True(Art("GroundArleon").activeSelf);
+            Assert.False(Art("GroundBarya").activeSelf);
+
+            claim.SetClaimedTeam(0);
+            host.Frames(1);
+            Assert.Equal("On", Clip());
+            Assert.False(Art("Dock").activeSelf);
+            claim.SetClaimedTeam(InMemoryAdventureFacade.FirstNeutralTeamId);
+            host.Frames(1);
+            Assert.Equal("Off", Clip());
+        }
+
+        [Fact]
         public void GateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
         {
             Host host = new Host("Adventure");

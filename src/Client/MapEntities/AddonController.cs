@@ -48,9 +48,9 @@ namespace SongsOfConquest.Client.MapEntities
 
 		protected virtual void HandleChanges(bool shouldAnimate)
 		{
-			// Nothing updates unless a team component was found, so a claimable entity without one
-			// is skipped even after it is claimed.
-			if (_teamComponent == null)
+			// Nothing updates unless the team can be found: from the claim, a team component or the
+			// commander state.
+			if (_teamComponent == null && _claimableComponent == null && _commanderState == null)
 			{
 				return;
 			}
