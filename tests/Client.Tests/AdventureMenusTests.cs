@@ -244,11 +244,10 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TheEntityMiniMenuReturnsTheChosenAction()
+        public void PickingATownInTheTownListOpensItsMiniMenuAndRecaptureKeepsTheHudHidden()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
             var miniMenu = Resolve<MapEntityMiniMenu>();
             // The recapture button, as the prefab holds it.
             var button = new GameObject("RecaptureButton").AddComponent<MiniMenuActionButton>();
@@ -258,11 +257,15 @@ namespace Client.Tests
             var actions = (MiniMenuActions)typeof(MapEntityMiniMenu).GetField("_actions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(miniMenu);
             ((List<MiniMenuActionButton>)typeof(MiniMenuActions).GetField("_buttons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(actions)).Add(button);
 
-            var chosen = miniMenu.Show(facade.MapEntities.All.First().Id);
+            // Picking the town in the town list selects it, and the selection opens its mini-menu.
+            Assert.True(host.Click("TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button"));
             host.Frames(30);
             Assert.True(host.Click("RecaptureButton"));
 
-            Assert.Equal(HUDActionType.Recapture, chosen.Result);
+            // Recapture keeps the wielder list hidden for the targeting that follows; the selection is cleared.
+            host.Frames(30);
+            Assert.Equal(0f, host.Find("AdventureHUDInstaller/WielderlistContainer").GetComponent<CanvasGroup>().alpha);
+            Assert.Null(Resolve<ISelectionHandler>().SelectedMapEntity);
         }
 
         [Fact]
