@@ -2,6 +2,7 @@ using System.Linq;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure.UI;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -302,6 +303,12 @@ namespace Client.Tests
             Assert.Equal("11", entries[0].AmountText);
             Assert.Null(entries[1].Troop);
             Assert.False(entries[3].IsUnlocked);
+
+            // Hovering a stack and pressing a split key splits three off into the first empty slot.
+            entries[0].OnPointerEnter(null);
+            ((InputManager)Resolve<IInputManager>()).TriggerAction(InputActions.Adventure.SplitTroopSize3);
+            Assert.Equal(new[] { 8, 3 }, facade.Troops.GetForCommander(commander.Id).Select(x => x.Stats.Size));
+            Assert.Equal("3", entries[1].AmountText);
         }
 
         // The entry prefab is an asset outside the sheet (its blank placeholder is a child, which the summary drops on Awake), so it is set as the scene holds it.
@@ -317,31 +324,39 @@ namespace Client.Tests
             var stats = (SongsOfConquest.Common.Gamestate.Commander.CommanderStats)commander.Stats;
             stats.Offense = new SongsOfConquest.Common.Gamestate.StatValue(3);
             stats.Defense = new SongsOfConquest.Common.Gamestate.StatValue(2);
-            Object.FindObjectOfType<CommanderSheet>(true).Open(commander.Id);
+            // The gamepad browses the wielder list onto the commander's entry and opens its sheet; the list's portrait (the commander HUD's in the scene) shows the selected commander.
+            Object.FindObjectOfType<WielderListHUD>(true).GetComponentInChildren<CommanderHUDPortrait>(true).SetCommander(Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[1]);
+            var input = (InputManager)Resolve<IInputManager>();
+            input.TriggerAction(InputActions.Gamepad.SelectWielderList);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(host.Find("WielderButton_Commander00"));
+            input.TriggerAction(InputActions.Gamepad.WielderListOpenWielderSheet);
             host.Frames(2);
             Assert.Equal(3, summary.GetComponentsInChildren<CommanderSheetSummaryEntry>(true).Length);
             Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", host.Dump());
         }
 
         [Fact]
-        // The HUD's troop-income button opens it only for control and residential entities with income; the scene's menu is shown for the team here.
-        public void TroopOverviewListsTheTownsWeeklyTroops()
+        public void TroopIncomeButtonListsAStrongholdsWeeklyTroops()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            var facade = Resolve<IClientAdventureFacade>();
-            var town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
-            var pool = new TownRecruitmentPoolComponent { MapEntity = town, AllIncomes = new[] { new TroopReference(7, 1, 12, TroopUpgradeType.Regular) } };
+            var facade = Resolve<InMemoryAdventureFacade>();
+            // A stronghold of the local team with weekly troops; placing it makes the HUD's troop-income button active.
+            var blueprint = new MapEntityBlueprint(60, "MapEntities/Stronghold/Name", MapEntityCategory.Residential);
+            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            var stronghold = (SongsOfConquest.Common.Entities.MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(8, 8, blueprint.Id), 0);
+            var pool = new TownRecruitmentPoolComponent { MapEntity = stronghold, AllIncomes = new[] { new TroopReference(7, 1, 12, TroopUpgradeType.Regular) } };
             pool.Available[(7, 1, TroopUpgradeType.Regular)] = 4;
-            ((SongsOfConquest.Common.Entities.MapEntity)town).AddComponent(pool);
+            stronghold.AddComponent(pool);
             var level = new SongsOfConquest.Common.Entities.EntityLevel { MaxLevel = 3 };
             level.SetLevel(2);
-            ((SongsOfConquest.Common.Entities.MapEntity)town).AddComponent(level);
+            stronghold.AddComponent(level);
             var faction = new FactionDefinition(7, "Factions/Barya");
             faction.Units.Add(new FactionUnitEntry());
             faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(7, 1, "Units/Barya/Pikeman", 0) });
             ((FactionLookup)Resolve<IFactionLookup>()).AddFaction(faction);
-            Object.FindObjectOfType<SongsOfConquest.Client.Adventure.KingdomTroopOverviewMenu>(true).Show(0);
+            facade.MapEntities.AddState(stronghold);
+            Assert.True(host.Click("KingdomInformationHUDInstaller/TroopIncomeButton/_button"));
             host.Frames(30);
             string dump = host.Dump();
             Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((2, 3))\"", dump);
