@@ -25,7 +25,7 @@ namespace SongsOfConquest.Client.Adventure.UI
 	/// or any input handler, because they read _entity, and all but Tick read it without a null
 	/// check.
 	/// </summary>
-	public class TownListHUDEntry : ITownListHUDEntry, IInitializable, System.IDisposable
+	public class TownListHUDEntry : ITownListHUDEntry, IInitializable, ITickable, System.IDisposable
 	{
 		
 		[System.Serializable]
