@@ -27,6 +27,16 @@ namespace Client.Tests
             return host.Find(path).GetComponent<CanvasGroup>().alpha;
         }
 
+        // The gamepad browses the wielder list onto the first commander's entry and presses the hotkey; the list's portrait (the commander HUD's in the scene) shows the selected commander.
+        private static void WielderListHotkey(Host host, ActionReference hotkey)
+        {
+            Object.FindObjectOfType<WielderListHUD>(true).GetComponentInChildren<CommanderHUDPortrait>(true).SetCommander(Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[1]);
+            var input = (InputManager)Resolve<IInputManager>();
+            input.TriggerAction(InputActions.Gamepad.SelectWielderList);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(host.Find("WielderButton_Commander00"));
+            input.TriggerAction(hotkey);
+        }
+
         [Fact]
         public void HudShowsForTheLocalTurnAndTheToggleHidesAndShowsIt()
         {
@@ -216,8 +226,7 @@ namespace Client.Tests
             host.Frames(2);
             var opener = Object.FindObjectOfType<WielderListHUD>(true).GetComponentInChildren<AdventureSpellbookOpener>(true);
             Assert.False(opener.IsOpen);
-            var commander = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0];
-            opener.ShowForCommander(commander);
+            WielderListHotkey(host, InputActions.Gamepad.WielderListOpenSpellbook);
             host.Frames(30);
             Assert.True(opener.IsOpen);
         }
@@ -324,12 +333,7 @@ namespace Client.Tests
             var stats = (SongsOfConquest.Common.Gamestate.Commander.CommanderStats)commander.Stats;
             stats.Offense = new SongsOfConquest.Common.Gamestate.StatValue(3);
             stats.Defense = new SongsOfConquest.Common.Gamestate.StatValue(2);
-            // The gamepad browses the wielder list onto the commander's entry and opens its sheet; the list's portrait (the commander HUD's in the scene) shows the selected commander.
-            Object.FindObjectOfType<WielderListHUD>(true).GetComponentInChildren<CommanderHUDPortrait>(true).SetCommander(Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[1]);
-            var input = (InputManager)Resolve<IInputManager>();
-            input.TriggerAction(InputActions.Gamepad.SelectWielderList);
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(host.Find("WielderButton_Commander00"));
-            input.TriggerAction(InputActions.Gamepad.WielderListOpenWielderSheet);
+            WielderListHotkey(host, InputActions.Gamepad.WielderListOpenWielderSheet);
             host.Frames(2);
             Assert.Equal(3, summary.GetComponentsInChildren<CommanderSheetSummaryEntry>(true).Length);
             Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", host.Dump());
