@@ -103,6 +103,7 @@ namespace Client.Tests
             PickMap(host);
 
             Assert.Equal(2, host.Find("LobbyPlayerMenuInstaller/ContentParent").transform.Cast<UnityEngine.Transform>().Count(x => x.gameObject.activeSelf));
+            // Nothing in the client opens the rows' dropdown or picks its items, so the test does.
             var dropdown = host.Find("LobbyPlayerMenuInstaller/IconDropdown").GetComponent<SongsOfConquest.Client.Adventure.Menu.Lobby.IconDropdown>();
             dropdown.Open(IconDropdownType.Faction, 1);
             dropdown.ChooseFaction(3);
