@@ -41,6 +41,18 @@ namespace Client.Tests
             TutorialData.Add(Resolve<ITutorialManifest>(), type);
         }
 
+        // The local team's first commander wins a battle against the other team's first one.
+        private static void ReportLocalWin(Host host, BattleResult result)
+        {
+            var facade = Resolve<InMemoryAdventureFacade>();
+            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+            result.Statistics.Attacker = new BattleTeamStatistics { TeamId = attacker.TeamId, Outcome = BattleOutcome.Win, Commander = new BattleCommanderStatistics { Id = attacker.Id } };
+            result.Statistics.Defender = new BattleTeamStatistics { TeamId = defender.TeamId, Outcome = BattleOutcome.Loss, Commander = new BattleCommanderStatistics { Id = defender.Id } };
+            facade.CommandsState.ReportBattleResult(result);
+            host.Frames(30);
+        }
+
         [Fact]
         public void NewRoundPopupOpensThroughTheAdventureMenuSystemAndClosesOnConfirm()
         {
@@ -139,15 +151,7 @@ namespace Client.Tests
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
-            var result = new BattleResult { Loot = new BattleLoot { Artifacts = new[] { (ArtifactTypes)0, (ArtifactTypes)1 } } };
-            result.Statistics.Attacker = new BattleTeamStatistics { TeamId = attacker.TeamId, Outcome = BattleOutcome.Win, Commander = new BattleCommanderStatistics { Id = attacker.Id } };
-            result.Statistics.Defender = new BattleTeamStatistics { TeamId = defender.TeamId, Outcome = BattleOutcome.Loss, Commander = new BattleCommanderStatistics { Id = defender.Id } };
-
-            facade.CommandsState.ReportBattleResult(result);
-            host.Frames(30);
+            ReportLocalWin(host, new BattleResult { Loot = new BattleLoot { Artifacts = new[] { (ArtifactTypes)0, (ArtifactTypes)1 } } });
             Assert.Equal(2, host.Find("BattleMenuPrefab(Clone)/PostBattleMenu/_lootContainer/_entryParent").transform.Cast<Transform>().Count(x => x.gameObject.activeSelf));
 
             host.Click("BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton");
@@ -277,14 +281,16 @@ namespace Client.Tests
             var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
             int entityId = facade.MapEntities.All.First(x => facade.MapEntities.GetOwningTeamId(x.Id) != commander.TeamId).Id;
 
-            var claim = Resolve<IAdventureMenuSystem>().ShowClaimMenu(entityId, commander.Id, new[] { ClaimMapEntityAction.Loot, ClaimMapEntityAction.Raze });
+            // The local attacker wins a battle at the entity; the claim menu follows the post-battle menu.
+            ReportLocalWin(host, new BattleResult { MapEntityId = entityId, ClaimActions = new[] { ClaimMapEntityAction.Loot, ClaimMapEntityAction.Raze } });
+            host.Click("BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton");
             host.Frames(30);
             Assert.Contains("\"Adventure/ClaimMenu/RazeDescription\"", host.Dump());
             Assert.True(host.Click("LootToggle"));
             host.Frames(2);
 
             Assert.Contains(facade.CommandsState.SentCommands, x => x == $"SiegeLoot({commander.Id}, {entityId})");
-            Assert.True(claim.IsCompleted);
+            Assert.True(Resolve<IHumanAdventureController>().CanInteract);
         }
 
         [Fact]
