@@ -172,7 +172,7 @@ namespace Client.Tests
             host.Frames(2);
             var facade = Resolve<InMemoryAdventureFacade>();
             facade.Teams.Get(0).FactionIndex = (int)SongsOfConquest.FactionTypes.Arleon;
-            var library = new MapEntityBlueprint(50, "MapEntities/Library/Name", MapEntityCategory.Residential);
+            var library = new MapEntityBlueprint(50, "MapEntities/Library/Name", MapEntityCategory.Building);
             var research = new BuyResearchActionProvider();
             research.Categories.Add(new SongsOfConquest.Common.GameActions.ResearchCategory { LocalizationKey = "Research/Category/Magic" });
             research.Categories[0].Stacks.Add(new SongsOfConquest.Common.GameActions.ResearchStack { NameKey = "Research/Stack/Spells" });
@@ -184,7 +184,9 @@ namespace Client.Tests
             ((ConvertTownTable)Resolve<IConvertTownTable>()).LargeResearchBuildings[(int)SongsOfConquest.FactionTypes.Arleon] =
                 new System.Collections.Generic.List<MapEntityType> { (MapEntityType)library.Id };
 
-            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnOpenResearchMenu(-1);
+            // The team builds its library; the HUD's research button turns on and opens the menu.
+            facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(5, 5, library.Id), 0));
+            Assert.True(host.Click("KingdomInformationHUDInstaller/ResearchButton/_button"));
             host.Frames(30);
             string dump = host.Dump();
             Assert.Contains("MapEntities/Library/Name", dump);
