@@ -250,7 +250,6 @@ namespace EnginePlayer
 
             // Scene-data arrays that the scenes table gives a length, filled as their owners are made (in the scene and its prefabs).
             Placeholders.ArraySizes = definition.ArraySizes;
-            Placeholders.Inactive = definition.Inactive;
             Placeholders.Prefabs = Scenes.Prefabs;
 
             var installers = new List<IInstaller>();

@@ -27,8 +27,6 @@ namespace EnginePlayer
         public Dictionary<string, string[]> Contexts = new Dictionary<string, string[]>();
         // The length of a serialized array that the scene data fills, by "Owner/field" (the class holding the field anywhere in the scene or its prefabs, "Outer+Inner" for a nested class): that many blank placeholders.
         public Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
-        // The fields, by "Owner/field", whose object the scene data keeps switched off until the code shows it.
-        public HashSet<string> Inactive = new HashSet<string>();
     }
 
     public static class Scenes
@@ -170,8 +168,6 @@ namespace EnginePlayer
                 }),
                 // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command).
                 ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3 },
-                // The town and dwelling menus' troop purchase pages, hidden until the purchase page is opened.
-                Inactive = { "TownInteractionMenu/_purchaseTroopsSubMenu", "DwellingInteractionMenu/_purchaseTroopsSubMenu" },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {
@@ -304,6 +300,9 @@ namespace EnginePlayer
                 settings.leftInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
                 settings.rightInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
             },
+            // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
+            ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
+            ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

@@ -32,6 +32,22 @@ namespace Client.Tests
             }
         }
 
+        // The adventure started with two human teams (the stand-in's count is set back after).
+        private static void WithTwoHumanTeams(System.Action<Host> test)
+        {
+            SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 2;
+            try
+            {
+                Host host = new Host("Adventure");
+                host.Frames(2);
+                test(host);
+            }
+            finally
+            {
+                SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
+            }
+        }
+
         [Fact]
         public void GameListShowsTheLobbyServersGames()
         {
@@ -319,11 +335,8 @@ namespace Client.Tests
         [Fact]
         public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
         {
-            SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 2;
-            try
+            WithTwoHumanTeams(host =>
             {
-                Host host = new Host("Adventure");
-                host.Frames(2);
                 var facade = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
                 facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings { TurnTimesEnabled = true };
                 Assert.Null(host.Find("AdventureTurnTimerHUD/_container"));
@@ -333,11 +346,7 @@ namespace Client.Tests
 
                 Assert.NotNull(host.Find("AdventureTurnTimerHUD/_container"));
                 Assert.Equal("01:00", host.Find("AdventureTurnTimerHUD/_timerText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
-            }
-            finally
-            {
-                SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
-            }
+            });
         }
 
         [Fact]
@@ -363,11 +372,8 @@ namespace Client.Tests
         [Fact]
         public void AClientLeavingLetsTheHostTurnItsTeamIntoAnAi()
         {
-            SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 2;
-            try
+            WithTwoHumanTeams(host =>
             {
-                Host host = new Host("Adventure");
-                host.Frames(2);
                 var game = (LocalGame)Project<ILavaNetManager>().currentGame;
                 var facade = game.client.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
                 ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(0)).ClientId = game.Connect(1, "Partner").ClientID;
@@ -382,11 +388,7 @@ namespace Client.Tests
                 Assert.Equal(SongsOfConquest.Common.Ai.AiMode.ComputerPlayer, facade.Teams.Get(0).AiMode);
                 Assert.Null(host.Find("ClientDisconnectMenuInstaller/ContainerCanvasGroup"));
                 Assert.Null(host.Find(row + "_nameText"));
-            }
-            finally
-            {
-                SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
-            }
+            });
         }
     }
 }

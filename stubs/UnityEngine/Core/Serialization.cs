@@ -99,9 +99,6 @@ namespace UnityEngine
         // (the owner's class name, "Outer+Inner" for a nested class): that many blank placeholders instead of an empty array.
         public static Dictionary<string, int> ArraySizes = new Dictionary<string, int>();
 
-        // The fields, by "Owner/field", whose object the loaded scene's data keeps switched off until the code shows it.
-        public static HashSet<string> Inactive = new HashSet<string>();
-
         // The parts of the game's prefabs and assets that the code finds without a field (child objects, components of an abstract type), by the class's name: added to each object of that class once its fields are filled.
         public static Dictionary<string, Action<Object>> Prefabs = new Dictionary<string, Action<Object>>();
 
@@ -168,10 +165,6 @@ namespace UnityEngine
                 if (value != null)
                 {
                     field.SetValue(target, value);
-                    if (value is Component part && Inactive.Contains(OwnerName(target.GetType()) + "/" + field.Name))
-                    {
-                        part.gameObject.SetActive(false);
-                    }
                 }
             }
         }
