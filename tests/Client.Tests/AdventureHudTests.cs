@@ -201,8 +201,9 @@ namespace Client.Tests
             Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
             host.Frames(30);
             string dump = host.Dump();
-            Assert.Contains("_categoryText \"Adventure/KingdomEntityOverview/Category/Claimed\"", dump);
-            Assert.Contains("_text \"MapEntities/Town/Name(1)\"", dump);
+            // The town heads its own category, with its level.
+            Assert.Contains("_categoryText \"MapEntities/Town/Name\"", dump);
+            Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((1, 3))\"", dump);
         }
     
         [Fact]

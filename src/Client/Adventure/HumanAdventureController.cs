@@ -1,11 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using _6_GameLogicLayer.Battle.Client.PathRenderer;
+using Fennelia.Cartography;
+using Fennelia.Networking.Commands;
+using Fennelia.Pathfinding;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.Grid;
+using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Utilities;
+using UnityEngine;
+using Zenject;
 
 namespace SongsOfConquest.Client.Adventure
 {
@@ -26,23 +36,63 @@ namespace SongsOfConquest.Client.Adventure
         bool TrySelectNextIdleCommander();
     }
 
-    // Holds whether the controller takes input, and cycles the selection through the local team's
-    // commanders and towns.
-    public class HumanAdventureController : IHumanAdventureController
+    // Takes the local player's map input: a primary click on an own commander selects it, a click on
+    // another tile (or a secondary click on any tile) sets the selected commander's destination and
+    // shows its path, and a second click there, the move button or its key sends the move. Also
+    // cycles the selection through the local team's commanders and towns.
+    public class HumanAdventureController : IHumanAdventureController, IInitializable, IDisposable
     {
         private readonly IClientAdventureFacade _facade;
         private readonly ISelectionHandler _selectionHandler;
+        private readonly IInputManager _inputManager;
+        private readonly ICartographyConverter _converter;
+        private readonly ICameraLookup _cameraLookup;
+        private readonly IPathRenderer _pathRenderer;
+        private readonly IGrid _grid;
+        private readonly IHUDActionSignals _actionSignals;
+        private readonly IClientCommandProcessor _commandProcessor;
         private bool _enabled = true;
+        // The own commander that a sent move takes to another of the team's commanders, to trade on arrival.
+        private (int CommanderId, int TargetId)? _tradeOnArrival;
 
         public event Action<OnDeniedEntityInteractionPayload> OnDeniedEntityInteraction;
         public event Action<DeniedMoveReason> OnDeniedMove;
         public event Action<TradeInitiatedPayload> OnTradeInitiated;
         public event Action<int> OnDestinationSet;
 
-        public HumanAdventureController(IClientAdventureFacade facade, ISelectionHandler selectionHandler)
+        public HumanAdventureController(IClientAdventureFacade facade, ISelectionHandler selectionHandler, IInputManager inputManager,
+            ICartographyConverter converter, ICameraLookup cameraLookup, IPathRenderer pathRenderer, IGrid grid,
+            IHUDActionSignals actionSignals, IClientCommandProcessor commandProcessor)
         {
             _facade = facade;
             _selectionHandler = selectionHandler;
+            _inputManager = inputManager;
+            _converter = converter;
+            _cameraLookup = cameraLookup;
+            _pathRenderer = pathRenderer;
+            _grid = grid;
+            _actionSignals = actionSignals;
+            _commandProcessor = commandProcessor;
+        }
+
+        public void Initialize()
+        {
+            _inputManager.Screen.Primary.OnClick += HandlePrimaryClick;
+            _inputManager.Screen.Secondary.OnClick += HandleSecondaryClick;
+            _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.MoveToDestination, HandleMoveToDestinationKey);
+            _actionSignals.OnMoveToDestination += MoveToDestination;
+            _selectionHandler.OnCommanderChanged += HandleCommanderChanged;
+            _facade.Commands.OnCommanderMoved += HandleCommanderMoved;
+        }
+
+        public void Dispose()
+        {
+            _inputManager.Screen.Primary.OnClick -= HandlePrimaryClick;
+            _inputManager.Screen.Secondary.OnClick -= HandleSecondaryClick;
+            _inputManager.Unregister(this);
+            _actionSignals.OnMoveToDestination -= MoveToDestination;
+            _selectionHandler.OnCommanderChanged -= HandleCommanderChanged;
+            _facade.Commands.OnCommanderMoved -= HandleCommanderMoved;
         }
 
         // The HUD is the local team's while one of its teams is in control.
@@ -107,15 +157,194 @@ namespace SongsOfConquest.Client.Adventure
             return true;
         }
 
-        // Reports a move order that could not be carried out.
-        public void DenyMove(DeniedMoveReason reason)
+        private void HandlePrimaryClick()
         {
-            OnDeniedMove?.Invoke(reason);
+            if (!TryGetClickedTile(out Vector2Int tile))
+            {
+                return;
+            }
+
+            ICommanderState commander = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControlId, tile);
+            if (commander != null && commander.TeamId == _facade.Teams.LocalTeamInControlId)
+            {
+                _selectionHandler.Select(commander, SelectionSource.Unknown);
+                return;
+            }
+
+            ClickDestination(tile);
         }
 
-        public void DenyEntityInteraction(OnDeniedEntityInteractionPayload payload)
+        private void HandleSecondaryClick()
         {
-            OnDeniedEntityInteraction?.Invoke(payload);
+            if (TryGetClickedTile(out Vector2Int tile))
+            {
+                ClickDestination(tile);
+            }
+        }
+
+        // The map tile under the pointer, while the controller takes input and the pointer is not over the HUD.
+        private bool TryGetClickedTile(out Vector2Int tile)
+        {
+            tile = default;
+            if (!CanInteract || _inputManager.Screen.Primary.IsOverUI)
+            {
+                return false;
+            }
+
+            Vector2 position = _inputManager.Screen.Primary.Position;
+            if (!_converter.Raycast(_cameraLookup.GetBrainCamera().ScreenPointToRay(new Vector3(position.x, position.y)), out Unity.Mathematics.int2 point, out _))
+            {
+                return false;
+            }
+
+            tile = point.ToVector2Int();
+            return true;
+        }
+
+        // A second click on the shown destination sends the move; a click elsewhere sets the destination there.
+        private void ClickDestination(Vector2Int tile)
+        {
+            ICommanderState commander = SelectedOwnCommander();
+            if (commander == null)
+            {
+                return;
+            }
+
+            if (commander.Destination.HasDestination && commander.Destination.Point == tile)
+            {
+                _actionSignals.OnMoveToDestination.SafeInvoke();
+                return;
+            }
+
+            SetDestination(commander, tile);
+        }
+
+        private ICommanderState SelectedOwnCommander()
+        {
+            ICommanderState commander = _selectionHandler.SelectedCommander;
+            return commander != null && commander.IsAlive && commander.TeamId == _facade.Teams.LocalTeamInControlId ? commander : null;
+        }
+
+        // Shows the path to the tile with the part reachable this turn, marks it on the grid and reports the destination.
+        private void SetDestination(ICommanderState commander, Vector2Int tile)
+        {
+            if (!TryGetPath(commander, tile, out PathNode[] path))
+            {
+                return;
+            }
+
+            commander.Destination.HasDestination = true;
+            commander.Destination.Point = tile;
+            PathNode reachable = path.LastOrDefault(node => node.travelCost <= commander.MovesLeft);
+            _pathRenderer.Draw(path, commander.MovesLeft, commander.Stats.Movement.GetValue(), reachable, path[path.Length - 1]);
+            _grid.Clear();
+            _grid.Set(path[0].point, path.Select(node => node.point).ToArray(), GridType.Path);
+            _grid.Refresh();
+            OnDestinationSet?.Invoke(commander.Id);
+        }
+
+        private bool TryGetPath(ICommanderState commander, Vector2Int tile, out PathNode[] path)
+        {
+            path = null;
+            if (!_facade.Level.IsPointWithinMapForTravel(tile) || tile == commander.Position
+                || !_facade.Level.TryGetShortestPathToPoints(commander.TeamId, commander.Position, new[] { tile }, out _, out path))
+            {
+                OnDeniedMove?.Invoke(DeniedMoveReason.NoPath);
+                return false;
+            }
+
+            return true;
+        }
+
+        private void HandleMoveToDestinationKey()
+        {
+            if (CanInteract && SelectedOwnCommander() != null)
+            {
+                _actionSignals.OnMoveToDestination.SafeInvoke();
+            }
+        }
+
+        // Sends the selected commander along its path to the destination; a move onto another of the
+        // team's commanders ends beside it in a trade.
+        private void MoveToDestination()
+        {
+            ICommanderState commander = SelectedOwnCommander();
+            if (commander == null || !commander.Destination.HasDestination)
+            {
+                return;
+            }
+
+            Vector2Int destination = commander.Destination.Point;
+            ClearDestination(commander);
+            if (!CanInteract)
+            {
+                OnDeniedMove?.Invoke(DeniedMoveReason.NotYourTurn);
+                return;
+            }
+
+            if (commander.MovesLeft <= 0)
+            {
+                OnDeniedMove?.Invoke(DeniedMoveReason.OutOfMoves);
+                return;
+            }
+
+            if (!TryGetPath(commander, destination, out PathNode[] path))
+            {
+                return;
+            }
+
+            ICommanderState target = _facade.Commanders.GetAtPoint(commander.TeamId, destination);
+            _tradeOnArrival = target != null && target.TeamId == commander.TeamId ? (commander.Id, target.Id) : ((int, int)?)null;
+            // An ally's buildings are not the commander's to enter.
+            IMapEntity entity = _facade.MapEntities.GetAt(commander.TeamId, destination);
+            int owner = entity != null ? _facade.MapEntities.GetOwningTeamId(entity.Id) : -1;
+            if (owner >= 0 && owner != commander.TeamId && _facade.Teams.IsInPartnership(owner, commander.TeamId))
+            {
+                OnDeniedEntityInteraction?.Invoke(new OnDeniedEntityInteractionPayload
+                {
+                    EntityId = entity.Id,
+                    CommanderId = commander.Id,
+                    LocalizedEntityName = entity.NameKey,
+                    LocalizedMessage = "Adventure/Notification/CannotInteract",
+                    UseSmallerNotification = true,
+                });
+                return;
+            }
+
+            _commandProcessor.SendRequest(new MoveCommanderCommand.Request(commander.Id, path.Skip(1).Select(node => node.point.ToVector2Int()).ToArray()));
+        }
+
+        private void ClearDestination(ICommanderState commander)
+        {
+            commander.Destination.HasDestination = false;
+            _pathRenderer.Clear();
+            _grid.Clear();
+        }
+
+        private void HandleCommanderChanged(CommanderChangedPayload payload)
+        {
+            if (payload.DeselectedCommander != null && payload.DeselectedCommander.Destination.HasDestination)
+            {
+                ClearDestination(payload.DeselectedCommander);
+            }
+        }
+
+        // A move that ended beside the commander it was sent to opens the trade between the two.
+        private void HandleCommanderMoved(OnCommanderMovedPayload payload)
+        {
+            if (_tradeOnArrival == null || _tradeOnArrival.Value.CommanderId != payload.CommanderId)
+            {
+                return;
+            }
+
+            (int commanderId, int targetId) = _tradeOnArrival.Value;
+            _tradeOnArrival = null;
+            ICommanderState commander = _facade.Commanders.Get(commanderId);
+            ICommanderState target = _facade.Commanders.Get(targetId);
+            if (commander != null && target != null && Mathf.Abs(commander.Position.x - target.Position.x) <= 1 && Mathf.Abs(commander.Position.y - target.Position.y) <= 1)
+            {
+                InitiateTrade(new TradeInitiatedPayload(commanderId, targetId));
+            }
         }
 
         public void InitiateTrade(TradeInitiatedPayload payload)
@@ -124,11 +353,6 @@ namespace SongsOfConquest.Client.Adventure
             {
                 OnTradeInitiated?.Invoke(payload);
             }
-        }
-
-        public void SetDestination(int commanderId)
-        {
-            OnDestinationSet?.Invoke(commanderId);
         }
 
         private static T NextAfter<T>(List<T> items, T current, Func<T, int> id) where T : class

@@ -61,6 +61,12 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 SetUp(facade);
             }
+            SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
+            var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
+            if (artifacts.GetDefinition((ArtifactTypes)MarketArtifact) == null)
+            {
+                artifacts.Add(new ArtifactDataDefinition(MarketArtifact, "Artifacts/Ring", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) });
+            }
             facade.SkillLookup = Container.Resolve<SongsOfConquest.Common.Skills.ISkillLookup>();
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
             // The local game's server and client sides work on the scene's adventure state.
@@ -89,6 +95,8 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().FromInstance(caches).AsSingle();
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
             Container.BindInterfacesTo<SelectionHandler>().AsSingle();
+            // The action layer that hands a local commander's arrival at a map entity to the menus.
+            Container.BindInterfacesTo<AdventureInteractionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();
@@ -105,6 +113,57 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
             Container.BindInterfacesTo<Facade.EndTurnProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().AsSingle();
+        }
+
+        // The artifact that the market sells (its definition is added to the artifact lookup with its price).
+        public const int MarketArtifact = 2;
+
+        // The two teams' factions sell three units each (for gold, upgraded for more, in stacks of up to 20, drawn by one animated art), as the towns' purchase pages and troop previews need.
+        private static void SetUpUnits(FactionLookup factions)
+        {
+            GameObject art = null;
+            for (int factionIndex = 0; factionIndex < 2; factionIndex++)
+            {
+                var faction = (FactionDefinition)factions.GetFaction(factionIndex);
+                if (faction == null || faction.Units.Count >= 3)
+                {
+                    continue;
+                }
+                if (art == null)
+                {
+                    art = new GameObject("UnitArt");
+                    art.SetActive(false);
+                    art.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+                    Object.DontDestroyOnLoad(art);
+                }
+                string language = faction.LanguageKey ?? ((FactionTypes)factionIndex).ToString();
+                string[] units = { "Militia", "Archer", "Knight" };
+                faction.Units.Clear();
+                for (int unit = 0; unit < units.Length; unit++)
+                {
+                    SongsOfConquest.Common.Gamestate.Unit.UnitDefinition Unit(string name, int gold) => new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(factionIndex, unit, name, language)
+                    {
+                        Cost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, gold) }),
+                        Stats = new TroopStats { MaxTroopSize = new StatValue(20) },
+                    };
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = Unit(units[unit], 10 + unit * 20), Upgraded = Unit(units[unit] + "Upgraded", 15 + unit * 20), Visuals = new UnitVisualDefinition { Prefab = art } });
+                }
+            }
+        }
+
+        private static void AddRecruitment(IMapEntity entity, RecruitmentPoolComponent pool, params TroopReference[] troops)
+        {
+            pool.MapEntity = entity;
+            pool.AllEntries = troops;
+            if (pool is TownRecruitmentPoolComponent town)
+            {
+                town.AllIncomes = troops;
+            }
+            foreach (var troop in troops)
+            {
+                pool.Available[(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType)] = 4;
+            }
+            ((MapEntity)entity).AddComponent(pool);
         }
 
         // Two teams, the first local and human, the second an AI (or human, see HumanTeams); each with two commanders and their troops, a town and resources.
@@ -147,6 +206,7 @@ namespace SongsOfConquest.Client.Gamestate
                         Position = new Vector2Int(5 + i, 5 + teamId * 10),
                         MovesLeft = 20,
                     };
+                    commander.StatsState.Movement = new StatValue(20);
                     commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
                     facade.Commanders.Add(commander);
                     facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.None), 10 + i, commander.Id, TroopParentType.Commander, 0);
@@ -154,7 +214,38 @@ namespace SongsOfConquest.Client.Gamestate
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
                 facade.MapEntities.AddState(entity);
+                // The town (at its first level of three) recruits its team's faction's unit, plain and upgraded, four of each this week.
+                var level = new EntityLevel { MaxLevel = 3 };
+                level.SetLevel(1);
+                ((MapEntity)entity).AddComponent(level);
+                AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Regular), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade));
             }
+            // Beside the first team: a dwelling of the faction's upgraded unit, an artifact market with one artifact for sale, and a small hostile army.
+            var dwelling = new MapEntityBlueprint(3, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[dwelling.Id] = dwelling;
+            IMapEntity dwellingEntity = facade.MapEntities.CreateState(new MapEntityFormat(9, 5, dwelling.Id), -1);
+            facade.MapEntities.AddState(dwellingEntity);
+            AddRecruitment(dwellingEntity, new RecruitmentPoolComponent(), new TroopReference(0, 0, TroopUpgradeType.Upgrade));
+            var market = new MapEntityBlueprint(4, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[market.Id] = market;
+            var marketEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 8, market.Id), -1);
+            var forSale = new ArtifactState(facade.State.TakeId(), (ArtifactTypes)MarketArtifact, -1);
+            facade.Artifacts.Add(forSale);
+            marketEntity.AddComponent(new ArtifactMarketComponent { ArtifactsForSale = { forSale.Id } });
+            facade.MapEntities.AddState(marketEntity);
+            var hostiles = facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, InMemoryAdventureFacade.FirstNeutralTeamId, 0, "Hostiles", new TeamResourcesState(), 0);
+            if (facade.WielderLookup is WielderLookup lookup && !lookup.HasByName("Hostile0"))
+            {
+                lookup.Add(new CommanderDefinition("Hostile0", -1, "Commanders/Hostile0/Name"));
+            }
+            var hostile = new CommanderState(facade.State.TakeId(), new CommanderReference("Hostile0"))
+            {
+                TeamId = hostiles.Id,
+                Name = "Commanders/Hostile0/Name",
+                Position = new Vector2Int(12, 5),
+            };
+            facade.Commanders.Add(hostile);
+            facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.Regular), 3, hostile.Id, TroopParentType.Commander, 0);
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));
             facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));

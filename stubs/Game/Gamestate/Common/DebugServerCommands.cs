@@ -470,6 +470,38 @@ namespace SongsOfConquest.Common.Gamestate
                 Action = action;
             }
         }
+
+        // A claim gives the entity to the commander's team; the other actions lay siege to it.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                var commander = _facade.CommandersState.Find(request.CommanderId);
+                if (commander == null || _facade.MapEntities.Get(request.MapEntityId) == null)
+                {
+                    return;
+                }
+                switch (request.Action)
+                {
+                    case ClaimMapEntityAction.Claim:
+                        _facade.MapEntitiesState.SetOwner(request.MapEntityId, commander.TeamId, commander.Id);
+                        break;
+                    case ClaimMapEntityAction.Occupy:
+                        _facade.CommandsState.SiegeOccupy(commander.Id, request.MapEntityId);
+                        break;
+                    case ClaimMapEntityAction.Raze:
+                        _facade.CommandsState.SiegeRaze(commander.Id, request.MapEntityId);
+                        break;
+                }
+            }
+        }
     }
 
     public class TeleportCommanderCommand : ICommandContainer

@@ -812,6 +812,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnHostileOffersToJoin?.Invoke(payload);
         }
 
+        // The commander reached the map entity and interacts with it.
+        public void RaiseInteractionResult(int commanderId, int mapEntityId)
+        {
+            OnInteractionResult?.Invoke((commanderId, mapEntityId));
+        }
+
         // A story trigger of the map fired.
         public void RaiseTrigger(OnTriggerPayload payload)
         {

@@ -1,0 +1,73 @@
+// Stand-in for the game's adventure action layer on the client: when a local commander's move ends at a map entity, it hands the interaction to the client's openers (recruitment, artifact market, build and claim menus) or claims the entity, as the game does.
+using System;
+using Fennelia.Networking.Commands;
+using SongsOfConquest.Client.Adventure;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate;
+using Zenject;
+
+namespace SongsOfConquest.Client.Gamestate
+{
+    public class AdventureInteractionHandler : IInitializable, IDisposable
+    {
+        private readonly IClientAdventureFacade _facade;
+        private readonly AdventureMenuSystem _menuSystem;
+        private readonly IClientCommandProcessor _commandProcessor;
+
+        public AdventureInteractionHandler(IClientAdventureFacade facade, AdventureMenuSystem menuSystem, IClientCommandProcessor commandProcessor)
+        {
+            _facade = facade;
+            _menuSystem = menuSystem;
+            _commandProcessor = commandProcessor;
+        }
+
+        public void Initialize()
+        {
+            _facade.Commands.OnInteractionResult += HandleInteractionResult;
+        }
+
+        public void Dispose()
+        {
+            _facade.Commands.OnInteractionResult -= HandleInteractionResult;
+        }
+
+        // Only the local team's commanders open menus here; the others' interactions are their clients' (or AI's).
+        private void HandleInteractionResult((int commanderId, int nodeId) result)
+        {
+            ICommanderState commander = _facade.Commanders.Get(result.commanderId);
+            IMapEntity entity = _facade.MapEntities.Get(result.nodeId);
+            if (commander == null || entity == null || commander.TeamId != _facade.Teams.LocalTeamInControlId)
+            {
+                return;
+            }
+
+            int owner = _facade.MapEntities.GetOwningTeamId(entity.Id);
+            bool claimable = entity.TryGetComponent(out IClaimableComponent _);
+            if (entity.TryGetComponent(out IArtifactMarketComponent _))
+            {
+                _menuSystem.ShowArtifactMarketMenu(entity.Id, commander.Id);
+                return;
+            }
+            if (claimable && owner >= 0 && owner != commander.TeamId)
+            {
+                _menuSystem.ShowClaimMenu(entity.Id, commander.Id, new[] { ClaimMapEntityAction.Occupy, ClaimMapEntityAction.Raze });
+                return;
+            }
+            // An unowned entity is claimed on arrival, and then serves its new owner.
+            if (claimable && owner < 0)
+            {
+                _commandProcessor.SendRequest(new ClaimMapEntityCommand.Request(commander.Id, entity.Id, ClaimMapEntityAction.Claim));
+            }
+            if (entity.TryGetComponent(out IIsBuildSiteComponent _))
+            {
+                _menuSystem.ShowBuildMenu(entity.Id);
+            }
+            else if (entity.TryGetComponent(out IRecruitmentPoolComponent pool))
+            {
+                _menuSystem.PurchaseTroopToWielder(pool, commander.Id, TroopParentType.Commander);
+            }
+        }
+    }
+}
