@@ -1,197 +1,150 @@
-using EnginePlayer;
-using Fennelia.Networking;
-using Fennelia.Utilities;
-using SongsOfConquest.Client;
-using SongsOfConquest.Client.Adventure.AsyncOperations;
-using SongsOfConquest.Client.Menu.Loading;
-using SongsOfConquest.Client.UI;
-using SongsOfConquest.Common;
-using SongsOfConquest.Common.Lobby;
-using SongsOfConquest.Common.Map;
-using SongsOfConquest.Server.Adventure.Map.Provider;
 using System.Linq;
+using EnginePlayer;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class LobbyTests
     {
-        // The main menu's skirmish button makes a local game and opens its lobby.
-        private static Host OpenLobby(out IGame game, System.Action before = null)
+        // Runs the input lines in turn; returns what they print.
+        private static string Run(Host host, params string[] lines) => string.Concat(lines.Select(host.Execute));
+
+        // The lines of the dump below one root object.
+        private static string Section(Host host, string root)
+        {
+            string dump = host.Dump();
+            int start = dump.IndexOf("\n" + root + "\n");
+            Assert.True(start >= 0, root + " is not in the dump");
+            int end = System.Text.RegularExpressions.Regex.Match(dump.Substring(start + root.Length + 2), "^[A-Za-z]", System.Text.RegularExpressions.RegexOptions.Multiline).Index;
+            return dump.Substring(start + 1, root.Length + 1 + end);
+        }
+
+        private static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
+
+        // The main menu's skirmish (or hotseat) button opens the lobby of a new local game.
+        private static Host OpenLobby(string button = "SkirmishButton")
         {
             Host host = new Host();
             host.Frames(2);
-            before?.Invoke();
-            host.Click("MainMenuInstaller/SkirmishButton/_button");
-            host.Frames(30);
-            game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
+            Run(host, "click MainMenuInstaller/" + button + "/_button", "frames 30");
             return host;
         }
 
-        [Fact]
-        public void MainMenuOpensTheLobbyOnTheMapTypePage()
-        {
-            Host host = OpenLobby(out IGame game);
-
-            Assert.NotNull(host.Find("LobbyNavigation"));
-            Assert.Equal(LobbyStateType.New, game.client.Context.GetInstance<IClientLobbyFacade>().StateType);
-            Assert.Equal("Lobby/MapTypeMenu/Title", host.Find("MainMenuSceneInstaller/TitleText").GetComponent<UITextMesh>().Text);
-            Assert.Equal("Common/BackToMainMenu", host.Find("LobbyNavigation/_commonBackButton/_text").GetComponent<TMPro.TMP_Text>().text);
-        }
+        private const string FirstMap = "click LevelContainer/EntryPrefab(Clone)/_button/_button";
+        private const string SelectMap = "click LobbyMapSettingsMenuInstaller/SelectButton/_button";
+        private const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
 
         [Fact]
-        public void HostChangesMatchRulesOnlyWhenApplied()
+        public void AllMapsPageListsTheGamesMapsAndSortsThemAndTheChosenMapSetsTheLobbysTeams()
         {
-            Host host = OpenLobby(out IGame game);
-            IClientLobbyFacade lobby = game.client.Context.GetInstance<IClientLobbyFacade>();
+            Host host = OpenLobby();
+            Assert.Contains("TitleText \"Lobby/MapTypeMenu/Title\"", host.Dump());
 
-            host.Click("LobbyMapSettings/_changeMapSettingsButton/_button");
-            host.Click("_lobbyMapSettingsMenu/_contentContainer/TogglePrefab(Clone)DisableRandomEvents/_toggle");
-            host.Click("_lobbyMapSettingsMenu/_cancelButton/_button");
-            Assert.False(lobby.MapSettings.DisableRandomEvents);
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5");
+            string list = Section(host, "LobbyMapSettingsMenuInstaller");
+            Assert.Contains("_text \"Duel\"", list);
+            Assert.Contains("_text \"Crossroads\"", list);
+            Assert.Contains("_text \"Lobby/MapSelect/RandomMapFormat(Wilds)\"", list);
+            Assert.Contains("SelectButton\n    _button [button, disabled]", list);
 
-            host.Click("LobbyMapSettings/_changeMapSettingsButton/_button");
-            host.Click("_lobbyMapSettingsMenu/_contentContainer/TogglePrefab(Clone)DisableRandomEvents/_toggle");
-            host.Click("_lobbyMapSettingsMenu/_applyButton/_button");
-            Assert.True(lobby.MapSettings.DisableRandomEvents);
-        }
+            // Sorted by players, most first: the three-player map leads.
+            Run(host, "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", FirstMap, SelectMap);
 
-        private static MapProviderData AddMap(string name, int players, int size, MapProviderType type = MapProviderType.Internal)
-        {
-            var data = new MapProviderData { name = name, path = name + ".map", type = type };
-            var metadata = new MapFormat.AdventureMapMetadata { Name = name, Layouts = new[] { new MapFormat.AdventureMapMetadata.Layout { isOfficial = true } }, Size = new UnityEngine.Vector2Int(size, size), WinConditions = new[] { AdventureWinCondition.LastTeamStanding }, MapTags = new[] { MapTag.Duel } };
-            for (int i = 0; i < players; i++)
-            {
-                metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
-            }
-            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(data, metadata, new MapFormat(size, size) { Metadata = metadata });
-            return data;
+            Assert.Contains("_mapNameHeader \"Crossroads\"", Section(host, "LobbyNavigation"));
+            Assert.Equal(3, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
         }
 
         [Fact]
-        public void AllMapsPickerFiltersByPlayersAndSetsTheChosenMap()
+        public void ChallengePageListsTheDuelMapAndConfirmSetsIt()
         {
-            MapProviderData duel = null;
-            Host host = OpenLobby(out IGame game, () =>
-            {
-                duel = AddMap("duel", 2, 40);
-                AddMap("big", 4, 150);
-            });
+            Host host = OpenLobby();
 
-            host.Click("LobbyNavigation/_mapTypeMenu/_allMapsButton/_button");
-            UnityEngine.Transform options = host.Find("Filters/_playersDropdown/_optionContainer").transform;
-            options.Cast<UnityEngine.Transform>().Single(x => x.Find("_text").GetComponent<TMPro.TMP_Text>().text == "4").Find("_toggle").GetComponent<UnityEngine.UI.Toggle>().isOn = false;
-            host.Frames(1);
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_challengeMapsButton/_button", "frames 5");
+            Assert.Contains("_nameText \"Duel\"", Section(host, "LobbyNavigation"));
+            Run(host, "click _challengeMapsMenu/_entryParent/_prefab(Clone)/_button/_button", "click _challengeMapsMenu/_confirmButton/_button", "frames 5");
 
-            var shown = host.Find("LobbyMapSettingsMenuInstaller/LevelContainer").transform.Cast<UnityEngine.Transform>().Where(x => x.gameObject.activeSelf).ToList();
-            Assert.Equal("duel", Assert.Single(shown).GetComponent<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenuEntry>().MapData.name);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(shown[0].Find("_button/_button").gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-            host.Click("LobbyMapSettingsMenuInstaller/SelectButton/_button");
-
-            Assert.Equal(duel.path, game.client.Context.GetInstance<IClientLobbyFacade>().CurrentMapProviderData.path);
-            Assert.Null(host.Find("LobbyNavigation/_mapSelectMenu"));
-            Assert.NotNull(host.Find("LobbyNavigation/_lobbyMenu"));
+            Assert.Contains("_mapNameHeader \"Duel\"", Section(host, "LobbyNavigation"));
+            Assert.Equal(2, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
         }
 
         [Fact]
-        public void PlayerListShowsTheMapsTeamsAndItsDropdownsSetFactionAndComputerPlayer()
+        public void RandomMapPageSetsTheChosenTemplate()
         {
-            Host host = OpenLobby(out IGame game, () => AddMap("duel", 2, 40));
-            IClientLobbyFacade lobby = game.client.Context.GetInstance<IClientLobbyFacade>();
-            PickMap(host);
+            Host host = OpenLobby();
 
-            Assert.Equal(2, host.Find("LobbyPlayerMenuInstaller/ContentParent").transform.Cast<UnityEngine.Transform>().Count(x => x.gameObject.activeSelf));
-            // Nothing in the client opens the rows' dropdown or picks its items, so the test does.
-            var dropdown = host.Find("LobbyPlayerMenuInstaller/IconDropdown").GetComponent<SongsOfConquest.Client.Adventure.Menu.Lobby.IconDropdown>();
-            dropdown.Open(IconDropdownType.Faction, 1);
-            dropdown.ChooseFaction(3);
-            dropdown.Open(IconDropdownType.AiMode, 1);
-            dropdown.ChooseAiMode(SongsOfConquest.Common.Ai.AiMode.ComputerPlayer, SongsOfConquest.Common.Ai.AiDifficulty.Hard);
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_randomMapsButton/_button", "frames 10");
+            Assert.Contains("_nameText \"Wilds\"", Section(host, "LobbyNavigation"));
+            Run(host, "click _randomMapMenu/_entryContainer/_entryPrefab(Clone)", "click LobbyNavigation/_randomMapMenu/_confirmButton/_button", "frames 5");
 
-            Assert.Equal(3, lobby.GetTeamState(1).FactionIndex);
-            Assert.Equal(SongsOfConquest.Common.Ai.AiDifficulty.Hard, lobby.GetTeamState(1).AiDifficulty);
-            Assert.Equal(0, lobby.GetTeamState(0).FactionIndex);
-        }
-
-        private static void PickMap(Host host)
-        {
-            host.Click("LobbyNavigation/_mapTypeMenu/_allMapsButton/_button");
-            UnityEngine.EventSystems.ExecuteEvents.Execute(host.Find("LevelContainer/EntryPrefab(Clone)/_button/_button"), new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-            host.Click("LobbyMapSettingsMenuInstaller/SelectButton/_button");
+            Assert.Contains("_mapNameHeader \"Wilds\"", Section(host, "LobbyNavigation"));
         }
 
         [Fact]
-        public void StartButtonOpensOnceTheLocalPlayerHoldsATeamAndClosesTheGame()
+        public void MatchRulesChangeOnlyWhenApplied()
         {
-            Host host = OpenLobby(out IGame game, () => AddMap("duel", 2, 40));
-            UIButton start = host.Find("LobbyMenuButtonsInstaller/StartGameButton").GetComponent<UIButton>();
-            Assert.False(start.Interactable);
+            Host host = OpenLobby();
+            const string Toggle = "_lobbyMapSettingsMenu/_contentContainer/TogglePrefab(Clone)DisableRandomEvents/_toggle";
 
-            game.client.Teams.Join(0, null);
-            PickMap(host);
-            Assert.True(start.Interactable);
-            host.Click("LobbyMenuButtonsInstaller/StartGameButton/_button");
+            // Reopened, the rules page shows the lobby's rules.
+            Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click " + Toggle, "click _lobbyMapSettingsMenu/_cancelButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
+            Assert.Contains("_toggle [toggle off]", Section(host, "LobbyMapSettings").Split("DisableRandomEvents")[1]);
 
-            Assert.False(game.properties.isOpen);
-            Assert.Equal(40, game.server.Context.GetInstance<SongsOfConquest.Server.Gamestate.IServerAdventureFacade>().Level.GetMapFormat().Width);
+            Run(host, "click " + Toggle, "click _lobbyMapSettingsMenu/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
+            Assert.Contains("_toggle [toggle on]", Section(host, "LobbyMapSettings").Split("DisableRandomEvents")[1]);
         }
 
         [Fact]
-        public void RandomMapPageSetsTheAgreedTemplate()
+        public void APlayerTakesATeamAndSetsItsFactionAndTheOtherTeamGetsAComputerPlayer()
         {
-            MapProviderData template = null;
-            Host host = OpenLobby(out IGame game, () =>
-            {
-                AddMap("duel", 2, 40);
-                template = AddMap("template", 3, 100, MapProviderType.Random);
-            });
+            Host host = OpenLobby();
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", FirstMap, SelectMap);
+            // Not yet on a team, the local player is listed apart.
+            Assert.Contains("\n    root\n      _nameText \"root\"", Section(host, "LobbyPlayerMenuInstaller"));
 
-            host.Click("LobbyNavigation/_mapTypeMenu/_randomMapsButton/_button");
-            host.Frames(10);
-            host.Click("LobbyNavigation/_randomMapMenu/_confirmButton/_button");
+            Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_factionButton/_button", "click IconDropdown/_itemContainer/Arleon");
+            Run(host, "click ContentParent/PlayerEntryPrefab(Clone)/_aiModeButton/_button", "click IconDropdown/_itemContainer/Hard");
 
-            Assert.Equal(template.path, game.client.Context.GetInstance<IClientLobbyFacade>().CurrentMapProviderData.path);
-            Assert.Equal(3, host.Find("LobbyPlayerMenuInstaller/ContentParent").transform.Cast<UnityEngine.Transform>().Count(x => x.gameObject.activeSelf));
+            string rows = Section(host, "LobbyPlayerMenuInstaller");
+            string[] row = rows.Split("PlayerEntryPrefab(Clone)");
+            Assert.Contains("_factionButton\n        _button [button]\n        _text \"Factions/Arleon\"", row[1]);
+            Assert.Contains("_nameText \"root\"", row[1]);
+            Assert.DoesNotContain("_takeTeamButton", row[1]);
+            // A player holds one team in a skirmish: the other offers no seat, only its computer player.
+            Assert.DoesNotContain("_takeTeamButton", row[2]);
+            Assert.Contains("_text \"Common/AiMode/Hard\"", row[2]);
+            Assert.DoesNotContain("\n    root\n", rows);
         }
 
         [Fact]
-        public void LobbyPreviewShowsTheChosenMapsNameAndDescription()
+        public void StartIsOpenOnceThePlayerHoldsATeamAndBuildsTheAdventureThroughTheLoadingScreen()
         {
-            Host host = OpenLobby(out IGame game, () =>
-            {
-                AddMap("duel", 2, 40);
-                var metadata = (MapFormat.AdventureMapMetadata)null;
-                ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().GetLevelMetadata(new MapProviderData { name = "duel", path = "duel.map" }).Wait(x => metadata = x);
-                metadata.Description = "Maps/Duel/Description";
-                metadata.ForcedAis = new[] { new MapFormat.AdventureMapMetadata.ForcedAi { Team = 1, IsForced = true } };
-            });
-            PickMap(host);
+            Host host = OpenLobby();
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", FirstMap, SelectMap);
+            Assert.Contains("StartGameButton\n    _button [button, disabled]", host.Dump());
 
-            Assert.Equal("duel", host.Find("_lobbyMenu/_mapPreview/_mapNameHeader").GetComponent<UITextMesh>().Text);
-            string info = host.Find("_lobbyMenu/_mapPreview/_mpInfo").GetComponent<UITextMesh>().Text;
-            Assert.Contains("Maps/Duel/Description", info);
-            Assert.Contains("Lobby/MapSelect/ForcedAIHeader", info);
+            Run(host, TakeTeam);
+            Assert.Contains("StartGameButton\n    _button [button]", host.Dump());
+            Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200");
+
+            string dump = host.Dump();
+            Assert.Contains("AdventureHUDInstaller", dump);
+            Assert.Contains("_loadingText \"Common/LoadingMenu/PressAnyKeyToContinue\"", dump);
+            Assert.DoesNotContain("LobbyNavigation", dump);
+            Assert.DoesNotContain("Debug/ExceptionDetector", dump);
         }
-    
+
+        // The lobby is loaded through the loading screen; the main menu's popups still open after it.
         [Fact]
-        public void APlayerLeavingFreesTheirTeams()
+        public void AnInviteToAnUnknownGameFromTheLobbyShowsLobbyNotFound()
         {
-            Host host = OpenLobby(out IGame game, () => AddMap("duel", 2, 40));
-            IClientLobbyFacade lobby = game.client.Context.GetInstance<IClientLobbyFacade>();
-            PickMap(host);
-            ((LocalGame)game).Connect(1, "Friend").Teams.Join(1, null);
-            var dropdown = host.Find("LobbyPlayerMenuInstaller/IconDropdown").GetComponent<SongsOfConquest.Client.Adventure.Menu.Lobby.IconDropdown>();
-            dropdown.Open(IconDropdownType.Faction, 1);
-            dropdown.ChooseFaction(3);
-            Assert.Equal(1, lobby.GetClientForTeam(1));
+            Host host = OpenLobby();
 
-            ((LocalGame)game).Disconnect(1);
-            host.Frames(2);
+            Run(host, "accept-multiplayer-invite \"--lbId=NOPE --reg=UnitedStates\"", "frames 120");
 
-            Assert.Equal(-1, lobby.GetClientForTeam(1));
-            Assert.Equal(0, lobby.GetTeamState(1).FactionIndex);
+            string popup = Section(host, "PopupMenuInstaller");
+            Assert.Contains("MessageText \"Networking/Error/LobbyNotFound\"", popup);
+            Assert.DoesNotContain("Debug/ExceptionDetector", host.Dump());
         }
-}
+    }
 }

@@ -259,7 +259,7 @@ namespace SongsOfConquest.Common.Lobby
             RaiseTeamUpdated(teamId);
         }
 
-        private void RaiseTeamUpdated(int teamId)
+        public void RaiseTeamUpdated(int teamId)
         {
             OnTeamUpdated?.Invoke(new OnTeamUpdatedPayload { TeamId = teamId });
         }
@@ -312,6 +312,27 @@ namespace SongsOfConquest.Common.Lobby
             _game = game;
             _serializer = serializer;
             Commands = new LobbyCommands(this);
+            if (_game.client != null)
+            {
+                _game.client.Teams.OnSynced += RaiseTeamsWithNewClients;
+            }
+        }
+
+        // The clients of each network team, as last synced.
+        private readonly Dictionary<int, string> _teamClients = new Dictionary<int, string>();
+
+        // A team that a client took or left is an updated team of the lobby.
+        private void RaiseTeamsWithNewClients()
+        {
+            foreach (Team team in _game.client.Teams.All)
+            {
+                string clients = string.Join(",", team.Clients);
+                if (_teamClients.TryGetValue(team.TeamID, out string before) ? before != clients : team.HasClient)
+                {
+                    _teamClients[team.TeamID] = clients;
+                    Commands.RaiseTeamUpdated(team.TeamID);
+                }
+            }
         }
 
         public LobbyState State { get; private set; } = new LobbyState();

@@ -1,4 +1,4 @@
-// Stand-in for the game's server side: the adventure map catalogue (maps registered by the caller, with their metadata) and the battle's server view and turn timer.
+// Stand-in for the game's server side: the adventure map catalogue (the game's stand-in maps and maps registered by the caller, with their metadata) and the battle's server view and turn timer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -130,7 +130,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         }
     }
 
-    // The maps known to the game, registered by the caller: each with its provider data, metadata and optional map format and tags.
+    // The maps known to the game: the game's own stand-in maps (two skirmish maps and a random-map template) and those registered by the caller, each with its provider data, metadata and optional map format and tags.
     public class AdventureMapProvider : IAdventureMapProvider
     {
         private class Entry
@@ -142,6 +142,32 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         }
 
         private readonly List<Entry> _entries = new List<Entry>();
+
+        public AdventureMapProvider()
+        {
+            Add("Duel", MapProviderType.Internal, 2, 32, MapTag.Duel);
+            Add("Crossroads", MapProviderType.Internal, 3, 48, MapTag.None);
+            Add("Wilds", MapProviderType.Random, 2, 32, MapTag.None);
+        }
+
+        // A map of this many team slots, official, won by the last team standing.
+        private void Add(string name, MapProviderType type, int teams, int size, params MapTag[] tags)
+        {
+            var format = new MapFormat(size, size);
+            format.Metadata.Name = name;
+            format.Metadata.Description = "Maps/" + name + "/Description";
+            format.Metadata.Size = new UnityEngine.Vector2Int(size, size);
+            format.Metadata.Image = new ImageData { Texture = new UnityEngine.Texture2D(size, size) };
+            format.Metadata.IsRandomlyGenerated = type == MapProviderType.Random;
+            format.Metadata.Layouts = new[] { new AdventureMapMetadata.Layout { isOfficial = true } };
+            format.Metadata.WinConditions = new[] { AdventureWinCondition.LastTeamStanding };
+            format.Metadata.MapTags = tags;
+            for (int i = 0; i < teams; i++)
+            {
+                format.Metadata.Teams.Add(new AdventureMapMetadata.TeamSlot());
+            }
+            Add(new MapProviderData { name = name, path = "Maps/" + name + ".map", type = type }, format.Metadata, format, tags);
+        }
 
         public void Add(MapProviderData data, AdventureMapMetadata metadata, MapFormat format = null, params MapTag[] tags)
         {

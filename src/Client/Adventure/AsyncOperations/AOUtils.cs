@@ -17,11 +17,15 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
     {
         private readonly ILavaNetManager _lavaNet;
         private readonly ILocalizationHandler _localization;
+        private readonly Fennelia.SocialPlatforms.ISocialManager _socialManager;
+        private readonly IAddonManager _addonManager;
 
-        public AOUtils(ILavaNetManager lavaNet, ILocalizationHandler localization)
+        public AOUtils(ILavaNetManager lavaNet, ILocalizationHandler localization, Fennelia.SocialPlatforms.ISocialManager socialManager, IAddonManager addonManager)
         {
             _lavaNet = lavaNet;
             _localization = localization;
+            _socialManager = socialManager;
+            _addonManager = addonManager;
         }
 
         // Asks the lobby's players whether the map or request may be used. Only this machine can
@@ -66,6 +70,8 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
             Report(onProgress, 0f, "Networking/Progress/CreatingLocalGame");
             _lavaNet.CreateLocalGame().Wait(response =>
             {
+                // The local player joins the new game under its platform name.
+                response.value?.client.Players.Setup(_socialManager.GetNickname(), _addonManager.AllAsInt);
                 Report(onProgress, 1f, "Networking/Progress/CreatingLocalGame");
                 result.Complete(new LocalAdventureResult { Success = response.success, ErrorMessage = ErrorText(response) });
             });

@@ -92,7 +92,8 @@ namespace SongsOfConquest.Client.Menu.Loading
                 yield break;
             }
 
-            // The loading screen scene stays over the old and the new scene until the load is finalized.
+            // The loading screen scene stays until the load is finalized; the old scenes are gone before the new one
+            // loads, as in a single-scene load, so that only the new scene's menus are found.
             var oldScenes = new List<Scene>();
             for (int i = 0; i < SceneManager.sceneCount; i++)
             {
@@ -102,10 +103,6 @@ namespace SongsOfConquest.Client.Menu.Loading
             {
                 yield return _zenjectSceneLoader.LoadSceneAsync(LoadingScreenScene, LoadSceneMode.Additive);
             }
-
-            _loadOperation = _zenjectSceneLoader.LoadSceneAsync(sceneType.ToString(), LoadSceneMode.Additive, extraBindings);
-            yield return _loadOperation;
-            SceneManager.SetActiveScene(SceneManager.GetSceneByName(sceneType.ToString()));
             foreach (Scene scene in oldScenes)
             {
                 if (scene.isLoaded && scene.name != LoadingScreenScene)
@@ -113,6 +110,10 @@ namespace SongsOfConquest.Client.Menu.Loading
                     yield return SceneManager.UnloadSceneAsync(scene);
                 }
             }
+
+            _loadOperation = _zenjectSceneLoader.LoadSceneAsync(sceneType.ToString(), LoadSceneMode.Additive, extraBindings);
+            yield return _loadOperation;
+            SceneManager.SetActiveScene(SceneManager.GetSceneByName(sceneType.ToString()));
 
             CompleteLoad(sceneType, SceneLoaderState.NeedFinishingStep);
         }

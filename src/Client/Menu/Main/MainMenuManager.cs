@@ -108,10 +108,15 @@ namespace SongsOfConquest.Client.Menu.Main
             return null;
         }
 
-        // A local game reaches its lobby through the legacy local adventure operation, which binds the game to the lobby scene.
+        // A local game reaches its lobby through the legacy local adventure operation, which binds the game to the lobby scene;
+        // a hotseat game's lobby seats several humans on this machine.
         public void StartHotseat()
         {
-            ChangeScene(MainMenuSceneType.OtherTestsAndStuff);
+            _sceneLoader.StartAsyncOperation(container =>
+            {
+                container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Adventure.AsyncOperations.AOLocalAdventure>().AsSingle();
+                container.Bind<SongsOfConquest.Common.NetworkLocation>().FromInstance(SongsOfConquest.Common.NetworkLocation.Hotseat);
+            });
         }
 
         public void StartSkirmish()

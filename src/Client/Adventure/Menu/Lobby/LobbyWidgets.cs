@@ -6,21 +6,35 @@ using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Lobby;
+using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Zenject;
 
 namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 {
-    // One team's row of the lobby player list.
+    // One team's row of the lobby player list: who plays the team, and buttons that take the open team for the local
+    // player and open the dropdown of its colour, faction, starting commander and computer player.
     public class LobbyPlayerEntry : MonoBehaviour
     {
         [SerializeField] private TeamColorController _colorController;
         [SerializeField] private FactionUIController _factionController;
         [SerializeField] private UITextMesh _nameText;
         [SerializeField] private UIButton _settingsButton;
+        [SerializeField] private UIButton _takeTeamButton;
+        [SerializeField] private UIButton _colorButton;
+        [SerializeField] private UIButton _factionButton;
+        [SerializeField] private UIButton _wielderButton;
+        [SerializeField] private UIButton _aiModeButton;
+
+        [Inject] private IClientLobbyFacade _lobbyFacade;
+        [Inject] private NetworkLocation _networkLocation;
+        [Inject] private IFactionLookup _factionLookup;
+        [Inject] private IWielderLookup _wielderLookup;
+        [Inject] private ILocalizationHandler _localization;
 
         private IconDropdown _iconDropdown;
         private PlatformUserMenu _platformUserMenu;
@@ -36,10 +50,12 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 
         private void Awake()
         {
-            if (_settingsButton != null)
-            {
-                _settingsButton.OnClicked += () => OnSettingsClicked?.Invoke(this);
-            }
+            _settingsButton.OnClicked += () => OnSettingsClicked?.Invoke(this);
+            _takeTeamButton.OnClicked += () => _lobbyFacade.NetworkTeamManager.Join(TeamId, null);
+            _colorButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Color, TeamId);
+            _factionButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Faction, TeamId);
+            _wielderButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Wielder, TeamId);
+            _aiModeButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.AiMode, TeamId);
         }
 
         public void SetEntry(ILobbyTeamState team, Team networkTeam, IconDropdown iconDropdown, PlatformUserMenu platformUserMenu)
@@ -59,12 +75,26 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
                 return;
             }
 
-            if (_nameText != null)
-            {
-                _nameText.Text = LobbyTeamState.StoredName;
-            }
+            // A team held by a player shows the player; an open team its computer player or that it is open.
+            bool hasClient = _lobbyFacade.HasClient(TeamId);
+            bool isLocal = _lobbyFacade.IsClientInTeam(TeamId, _lobbyFacade.LocalClientId);
+            _nameText.Text = hasClient ? _lobbyFacade.GetClientName(_lobbyFacade.GetClientForTeam(TeamId)) : LobbyTeamState.StoredName;
+            _factionController.SetFaction(LobbyTeamState.FactionIndex);
+            _colorController.Color = LobbyTeamState.Color;
 
-            _factionController?.SetFaction(LobbyTeamState.FactionIndex);
+            // One machine seats a human on each team it takes in hotseat; elsewhere a player holds one team.
+            bool canTake = _networkLocation == NetworkLocation.Hotseat || _lobbyFacade.GetForClient(_lobbyFacade.LocalClientId).Length == 0;
+            _takeTeamButton.Active = isOpen && !hasClient && LobbyTeamState.AiMode == AiMode.None && canTake;
+            bool canEdit = isOpen && (_lobbyFacade.IsHosting || isLocal);
+            _colorButton.Interactable = canEdit;
+            _factionButton.Interactable = canEdit;
+            _wielderButton.Interactable = canEdit;
+            _aiModeButton.Active = isOpen && _lobbyFacade.IsHosting && !hasClient;
+
+            _colorButton.Text = LobbyTeamState.Color.ToString();
+            _factionButton.Text = IconDropdown.FactionText(LobbyTeamState.FactionIndex, _factionLookup, _localization);
+            _wielderButton.Text = IconDropdown.WielderText(LobbyTeamState.StartingCommander, _wielderLookup, _localization);
+            _aiModeButton.Text = IconDropdown.AiModeText(LobbyTeamState.AiMode, LobbyTeamState.AiDifficulty, _localization);
         }
 
         // Shows the team's colour again after it changed.
@@ -85,10 +115,25 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         }
     }
 
-    // The dropdowns of a lobby row: colour, faction, starting wielder, computer player and
-    // partnership; each change is raised with the team it is for.
+    // The dropdown of a lobby row: colour, faction, starting wielder, computer player or
+    // partnership; opened for a team, it lists an item button per choice, and a pick is raised with the team it is for.
     public class IconDropdown : MonoBehaviour
     {
+        // The computer players' difficulties offered, easiest first.
+        private static readonly AiDifficulty[] Difficulties = { AiDifficulty.Simple, AiDifficulty.Fair, AiDifficulty.Risky, AiDifficulty.Worthy, AiDifficulty.Challenging, AiDifficulty.Overwhelming, AiDifficulty.Deadly };
+        // The faction index that the game turns into a random playable faction when it starts.
+        private const int RandomFaction = 99;
+
+        [SerializeField] private UITransform _itemContainer;
+        [SerializeField] private UIButton _itemPrefab;
+
+        [Inject] private IClientLobbyFacade _lobbyFacade;
+        [Inject] private IFactionLookup _factionLookup;
+        [Inject] private IWielderLookup _wielderLookup;
+        [Inject] private ILocalizationHandler _localization;
+
+        private readonly System.Collections.Generic.List<UIButton> _items = new System.Collections.Generic.List<UIButton>();
+
         public event Action<int, int> OnChangeColor;
         public event Action<int, int> OnChangeFaction;
         public event Action<CommanderReference, int> OnChangeWielder;
@@ -98,15 +143,87 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         public IconDropdownType OpenType { get; private set; }
         public int TeamId { get; private set; } = -1;
 
+        public static string FactionText(int factionIndex, IFactionLookup factions, ILocalizationHandler localization)
+        {
+            return localization.GetText(factionIndex == RandomFaction ? "Common/Random" : factions.GetFaction(factionIndex)?.NameKey ?? "Common/None");
+        }
+
+        public static string WielderText(CommanderReference wielder, IWielderLookup wielders, ILocalizationHandler localization)
+        {
+            return localization.GetText(wielder == null || wielder == CommanderReference.Random ? "Common/Random" : wielders.Get(wielder)?.NameKey ?? wielder.Name);
+        }
+
+        public static string AiModeText(AiMode aiMode, AiDifficulty difficulty, ILocalizationHandler localization)
+        {
+            return localization.GetText(aiMode == AiMode.None ? "Common/AiMode/Human" : $"Common/AiMode/{difficulty}");
+        }
+
         public void Open(IconDropdownType type, int teamId)
         {
+            Close();
             OpenType = type;
             TeamId = teamId;
             gameObject.SetActive(true);
+            ILobbyTeamState team = _lobbyFacade.GetTeamState(teamId);
+            switch (type)
+            {
+                case IconDropdownType.Color:
+                    for (int color = 0; color < LobbyState.MaxTeams; color++)
+                    {
+                        int picked = color;
+                        AddItem("Color" + color, color.ToString(), () => ChooseColor(picked));
+                    }
+                    break;
+                case IconDropdownType.Faction:
+                    AddItem("Random", FactionText(RandomFaction, _factionLookup, _localization), () => ChooseFaction(RandomFaction));
+                    foreach (var faction in _factionLookup.GetPlayableFactions())
+                    {
+                        AddItem(faction.ToString(), FactionText((int)faction, _factionLookup, _localization), () => ChooseFaction((int)faction));
+                    }
+                    break;
+                case IconDropdownType.Wielder:
+                    AddItem("Random", WielderText(CommanderReference.Random, _wielderLookup, _localization), () => ChooseWielder(CommanderReference.Random));
+                    foreach (var wielder in _wielderLookup.GetByFaction(team.FactionIndex))
+                    {
+                        AddItem(wielder.Identifier, _localization.GetText(wielder.NameKey), () => ChooseWielder(new CommanderReference(wielder)));
+                    }
+                    break;
+                case IconDropdownType.AiMode:
+                case IconDropdownType.QuickPlayAiMode:
+                    AddItem("Human", AiModeText(AiMode.None, AiDifficulty.Passive, _localization), () => ChooseAiMode(AiMode.None, AiDifficulty.Passive));
+                    foreach (var difficulty in Difficulties)
+                    {
+                        AddItem(difficulty.ToString(), AiModeText(AiMode.ComputerPlayer, difficulty, _localization), () => ChooseAiMode(AiMode.ComputerPlayer, difficulty));
+                    }
+                    break;
+                case IconDropdownType.Partnership:
+                    for (int partnership = -1; partnership < _lobbyFacade.CurrentMap.GetTotalPlayerCount(); partnership++)
+                    {
+                        int picked = partnership;
+                        AddItem("Partnership" + partnership, partnership.ToString(), () => ChoosePartnership(picked));
+                    }
+                    break;
+            }
+        }
+
+        // An item button named by its choice, with the choice's text.
+        private void AddItem(string name, string text, Action choose)
+        {
+            UIButton item = Instantiate(_itemPrefab, _itemContainer.MonoTransform);
+            item.name = name;
+            item.Text = text;
+            item.Active = true;
+            item.OnClicked += () => choose();
+            _items.Add(item);
         }
 
         public void Close()
         {
+            foreach (UIButton item in _items)
+            {
+                Destroy(item.gameObject);
+            }
+            _items.Clear();
             OpenType = IconDropdownType.None;
             gameObject.SetActive(false);
         }
