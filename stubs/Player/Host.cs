@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Zenject;
 
@@ -54,99 +55,55 @@ namespace EnginePlayer
         }
 
         // Clicks (or submits) the selectable of the active object with that name or path; false when none is found.
-        public bool Click(string nameOrPath)
+        public bool Click(string nameOrPath, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
         {
             GameObject target = Find(nameOrPath);
             if (target == null)
             {
                 return false;
             }
-            bool handled = ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler)
-                || ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            bool handled = ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = button }, ExecuteEvents.pointerClickHandler)
+                || button == PointerEventData.InputButton.Left && ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
             Frames(1);
             return handled;
         }
 
+        // The active object with that name, or whose path ends with that path; "<name>#<n>" picks the n-th of them (from 1), in dump order.
         public GameObject Find(string nameOrPath)
         {
-            foreach (GameObject root in AllRoots())
+            int hash = nameOrPath.LastIndexOf('#');
+            int index = 1;
+            if (hash > 0 && int.TryParse(nameOrPath.Substring(hash + 1), out int n) && n > 0)
             {
-                if (!root.activeInHierarchy)
-                {
-                    continue;
-                }
-                if (root.name == nameOrPath)
-                {
-                    return root;
-                }
-                string path = nameOrPath.StartsWith(root.name + "/") ? nameOrPath.Substring(root.name.Length + 1) : nameOrPath;
-                Transform found = FindActive(root.transform, path.Split('/'), 0);
-                if (found != null)
-                {
-                    return found.gameObject;
-                }
-                found = FindByName(root.transform, nameOrPath);
-                if (found != null)
-                {
-                    return found.gameObject;
-                }
+                index = n;
+                nameOrPath = nameOrPath.Substring(0, hash);
             }
-            return null;
+            return AllRoots().Where(root => root.activeSelf).SelectMany(root => Matches(root.transform, root.name, nameOrPath))
+                .Skip(index - 1).FirstOrDefault();
         }
 
-        // A path through active objects only, so that a pooled inactive copy of the same name does not hide the active one.
-        private static Transform FindActive(Transform parent, string[] names, int index)
+        private static IEnumerable<GameObject> Matches(Transform transform, string path, string nameOrPath)
         {
-            if (index == names.Length)
+            if (transform.name == nameOrPath || path == nameOrPath || path.EndsWith("/" + nameOrPath))
             {
-                return parent;
+                yield return transform.gameObject;
             }
-            foreach (Transform child in parent)
+            foreach (Transform child in transform)
             {
-                Transform found = child.name == names[index] && child.gameObject.activeSelf ? FindActive(child, names, index + 1) : null;
-                if (found != null)
+                if (child.gameObject.activeSelf)
                 {
-                    return found;
+                    foreach (GameObject found in Matches(child, path + "/" + child.name, nameOrPath))
+                    {
+                        yield return found;
+                    }
                 }
             }
-            return null;
         }
 
-        private static Transform FindByName(Transform parent, string name)
-        {
-            foreach (Transform child in parent)
-            {
-                if (!child.gameObject.activeSelf)
-                {
-                    continue;
-                }
-                if (child.name == name)
-                {
-                    return child;
-                }
-                Transform byPath = name.Contains("/") ? child.Find(name) : null;
-                if (byPath != null && byPath.gameObject.activeInHierarchy)
-                {
-                    return byPath;
-                }
-                Transform found = FindByName(child, name);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
+        // The loaded scenes' roots, then the objects kept across loads (DontDestroyOnLoad).
         private static IEnumerable<GameObject> AllRoots()
         {
-            var roots = new List<GameObject>();
-            for (int i = 0; i < SceneManager.sceneCount; i++)
-            {
-                roots.AddRange(SceneManager.GetSceneAt(i).GetRootGameObjects());
-            }
-            roots.AddRange(UnityEngine.Object.FindObjectsOfType<ProjectContext>().Select(x => x.gameObject));
-            return roots.Distinct();
+            return SceneManager.AllRootObjects();
         }
 
         // The active hierarchy, one object a line, with its texts and the state of its selectables.
@@ -155,19 +112,23 @@ namespace EnginePlayer
             var text = new StringBuilder();
             foreach (GameObject root in AllRoots())
             {
-                Dump(root.transform, 0, text);
+                Dump(root.transform, 0, false, text);
             }
             return text.ToString();
         }
 
-        private static void Dump(Transform transform, int depth, StringBuilder text)
+        // Marks the object with gamepad focus, and each object under a hidden or non-interactable canvas group.
+        private static void Dump(Transform transform, int depth, bool hidden, StringBuilder text)
         {
             if (!transform.gameObject.activeSelf)
             {
                 return;
             }
+            // GetComponents, as GetComponent would give a blank placeholder the component asked for.
+            Component[] components = transform.GetComponents<Component>();
+            hidden |= components.OfType<CanvasGroup>().Any(group => group.alpha <= 0f || !group.interactable);
             text.Append(' ', depth * 2).Append(transform.name);
-            foreach (Component component in transform.GetComponents<Component>())
+            foreach (Component component in components)
             {
                 switch (component)
                 {
@@ -191,10 +152,14 @@ namespace EnginePlayer
                         break;
                 }
             }
-            text.Append('\n');
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == transform.gameObject)
+            {
+                text.Append(" [focus]");
+            }
+            text.Append(hidden ? " [hidden]\n" : "\n");
             foreach (Transform child in transform)
             {
-                Dump(child, depth + 1, text);
+                Dump(child, depth + 1, hidden, text);
             }
         }
 
@@ -210,7 +175,28 @@ namespace EnginePlayer
                 case "":
                     return "";
                 case "click":
-                    return Click(argument) ? "" : "Nothing to click at '" + argument + "'.";
+                    bool right = argument.EndsWith(" right") && Find(argument) == null;
+                    return Click(right ? argument.Substring(0, argument.Length - 6) : argument, right ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left)
+                        ? "" : "Nothing to click at '" + argument + "'.";
+                case "type":
+                    return Type(argument);
+                case "key":
+                    if (!InputSystem.PressButton(argument))
+                    {
+                        return "No connected device has '" + argument + "'.";
+                    }
+                    Frames(1);
+                    return "";
+                case "gamepad":
+                    return Gamepad(argument);
+                case "tile":
+                case "hover":
+                    string[] words = argument.Split(' ');
+                    if (words.Length >= 2 && int.TryParse(words[0], out int x) && int.TryParse(words[1], out int y))
+                    {
+                        return PointAtTile(x, y, command == "hover" ? null : words.Length > 2 && words[2] == "right" ? "Right Button" : "Left Button");
+                    }
+                    return command == "hover" ? Hover(argument) : "Usage: tile <x> <y> [right]";
                 case "frames":
                     Frames(int.TryParse(argument, out int count) ? count : 1);
                     return "";
@@ -228,6 +214,105 @@ namespace EnginePlayer
                     Frames(1);
                     return result;
             }
+        }
+
+        // Types the text into the input field at or under the object named first (the longest name that is found), then ends the edit.
+        private string Type(string argument)
+        {
+            string[] words = argument.Split(' ');
+            for (int count = words.Length - 1; count >= 1; count--)
+            {
+                GameObject target = Find(string.Join(" ", words.Take(count)));
+                if (target == null)
+                {
+                    continue;
+                }
+                string text = string.Join(" ", words.Skip(count));
+                TMPro.TMP_InputField field = target.GetComponentInChildren<TMPro.TMP_InputField>();
+                UnityEngine.UI.InputField plainField = field == null ? target.GetComponentInChildren<UnityEngine.UI.InputField>() : null;
+                if (field == null && plainField == null)
+                {
+                    return "No input field at '" + target.name + "'.";
+                }
+                // Selecting the field starts the edit, the text arrives, leaving the field ends the edit.
+                EventSystem.current.SetSelectedGameObject(field != null ? field.gameObject : plainField.gameObject);
+                if (field != null)
+                {
+                    field.text = text;
+                    field.DeactivateInputField();
+                }
+                else
+                {
+                    plainField.text = text;
+                    plainField.DeactivateInputField();
+                }
+                Frames(1);
+                return "";
+            }
+            return "Nothing to type into at '" + argument + "'.";
+        }
+
+        private string Gamepad(string argument)
+        {
+            if (argument == "connect")
+            {
+                InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
+            }
+            else if (argument == "disconnect" && UnityEngine.InputSystem.Gamepad.all.Count > 0)
+            {
+                InputSystem.RemoveDevice(UnityEngine.InputSystem.Gamepad.all.Last());
+            }
+            else
+            {
+                return "Usage: gamepad connect|disconnect (with a gamepad connected)";
+            }
+            Frames(1);
+            return "";
+        }
+
+        private GameObject _hovered;
+
+        // Pointer enter on the object, and pointer exit on the one pointed at before.
+        private string Hover(string nameOrPath)
+        {
+            GameObject target = Find(nameOrPath);
+            if (target == null)
+            {
+                return "Nothing to hover at '" + nameOrPath + "'.";
+            }
+            LeaveHovered();
+            _hovered = target;
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            Frames(1);
+            return "";
+        }
+
+        private void LeaveHovered()
+        {
+            if (_hovered != null)
+            {
+                ExecuteEvents.Execute(_hovered, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
+            }
+            _hovered = null;
+        }
+
+        // Puts the pointer on the map tile as the scene's camera shows it, and presses the button if one is given.
+        private string PointAtTile(int x, int y, string button)
+        {
+            Fennelia.Cartography.ICartographyConverter converter = UnityEngine.Object.FindObjectsOfType<SceneContext>()
+                .Select(context => context.Container.TryResolve<Fennelia.Cartography.ICartographyConverter>()).LastOrDefault(found => found != null);
+            if (converter == null || Camera.main == null)
+            {
+                return "No map in this scene.";
+            }
+            LeaveHovered();
+            Input.mousePosition = Camera.main.WorldToScreenPoint(converter.PointToWorld(new Unity.Mathematics.int2(x, y)));
+            if (button != null)
+            {
+                InputSystem.PressButton(button);
+            }
+            Frames(1);
+            return "";
         }
 
         private static void SetUpScene(Scene scene, LoadSceneMode mode)

@@ -7,19 +7,29 @@ namespace EnginePlayer
     {
         public static int Main(string[] args)
         {
-            Host host = new Host(System.Array.Find(args, a => !a.StartsWith("--")) ?? Scenes.First);
-            string line;
-            while (!host.QuitRequested && (line = Console.ReadLine()) != null)
+            // The player keeps its preferences in a file from one start to the next.
+            UnityEngine.PlayerPrefs.FilePath = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "prefs");
+            try
             {
-                if (line.Trim() == "quit")
+                Host host = new Host(System.Array.Find(args, a => !a.StartsWith("--")) ?? Scenes.First);
+                string line;
+                while (!host.QuitRequested && (line = Console.ReadLine()) != null)
                 {
-                    break;
+                    if (line.Trim() == "quit")
+                    {
+                        break;
+                    }
+                    string output = host.Execute(line);
+                    if (output.Length > 0)
+                    {
+                        Console.WriteLine(output.TrimEnd('\n'));
+                    }
                 }
-                string output = host.Execute(line);
-                if (output.Length > 0)
-                {
-                    Console.WriteLine(output.TrimEnd('\n'));
-                }
+                UnityEngine.PlayerPrefs.Save();
+            }
+            finally
+            {
+                UnityEngine.PlayerPrefs.FilePath = null;
             }
             return 0;
         }

@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro's dropdown: the engine dropdown's option list and chosen index, shown in a TMP caption; Show and Hide only open and close it.
+// Stand-in for TextMesh Pro's dropdown: the engine dropdown's option list, chosen index and clickable item list, shown in TMP texts.
 using UnityEngine.UI;
 
 namespace TMPro

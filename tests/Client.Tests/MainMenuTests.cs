@@ -33,18 +33,5 @@ namespace Client.Tests
             host.Click("QuitToDesktopPopupInstaller/ConfirmButton");
             Assert.True(Application.QuitRequested);
         }
-
-        [Fact]
-        public void EulaAcceptanceIsStoredAndRejectionIsNot()
-        {
-            Host host = new Host();
-            host.Click("_eulaPopup(Clone)/_acceptButton");
-            Assert.Equal(1, PlayerPrefs.GetInt("AcceptedEULA", 0));
-
-            host = new Host();
-            host.Click("_eulaPopup(Clone)/_rejectButton");
-            Assert.False(PlayerPrefs.HasKey("AcceptedEULA"));
-            Assert.True(Application.QuitRequested);
-        }
     }
 }

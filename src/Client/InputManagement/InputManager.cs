@@ -8,8 +8,9 @@ using UnityEngine;
 namespace SongsOfConquest.Client.InputManagement
 {
     // Keeps action callbacks and button pollers per input level and routes each pressed action
-    // to the highest level that listens for it. No input device is attached, so presses come only
-    // from TriggerAction; a press is seen by pollers during the frame after it.
+    // to the highest level that listens for it. A key or button pressed on a device triggers the
+    // actions bound to it (or the action it names); a mouse button clicks the screen. A press is
+    // seen by pollers during the frame after it.
     public class InputManager : IInputManager, IDisposable
     {
         private const string OverridesKey = "Input/BindingOverrides";
@@ -46,15 +47,51 @@ namespace SongsOfConquest.Client.InputManagement
             LoadOverrides();
             InputManagerStaticAccessUnsafe.SetCurrent(this);
             UnityEngine.InputSystem.InputSystem.onDeviceChange += HandleDeviceChange;
+            UnityEngine.InputSystem.InputSystem.onAnyButtonPress += HandleButtonPress;
         }
 
-        // A gamepad added or removed: it counts as connected while the input system holds one.
+        // A gamepad added or removed: it counts as connected while the input system holds one. A
+        // new gamepad takes over the scheme; the scheme stays when one goes, until another device is used.
         private void HandleDeviceChange(UnityEngine.InputSystem.InputDevice device, UnityEngine.InputSystem.InputDeviceChange change)
         {
             if (device is UnityEngine.InputSystem.Gamepad)
             {
                 _gamepadSeen = UnityEngine.InputSystem.Gamepad.all.Count > 0;
-                OnControlsChanged?.Invoke();
+                if (change != UnityEngine.InputSystem.InputDeviceChange.Added || !SetInputMode(InputMode.Gamepad))
+                {
+                    OnControlsChanged?.Invoke();
+                }
+            }
+        }
+
+        // A mouse button clicks the screen; a key or gamepad button names an action or triggers
+        // every action whose binding on that device holds it.
+        private void HandleButtonPress(UnityEngine.InputSystem.InputControl control)
+        {
+            if (control.device is UnityEngine.InputSystem.Mouse)
+            {
+                SetInputMode(InputMode.KeyboardMouse);
+                ((ScreenInputResponse)(control.name == "Right Button" ? Screen.Secondary : Screen.Primary)).Click();
+                return;
+            }
+
+            var named = new ActionReference(control.name);
+            if (Defaults.ContainsKey(named))
+            {
+                TriggerAction(named);
+                return;
+            }
+
+            bool gamepad = control.device is UnityEngine.InputSystem.Gamepad;
+            SetInputMode(gamepad ? InputMode.Gamepad : InputMode.KeyboardMouse);
+            foreach (KeyValuePair<ActionReference, DefaultBinding> entry in Defaults)
+            {
+                string binding = gamepad ? entry.Value.Gamepad
+                    : _overrides.TryGetValue(entry.Key, out string custom) ? custom : entry.Value.Keyboard;
+                if (binding != null && binding.Split(" | ").Contains(control.name))
+                {
+                    TriggerAction(entry.Key);
+                }
             }
         }
 
@@ -341,6 +378,7 @@ namespace SongsOfConquest.Client.InputManagement
         public void Dispose()
         {
             UnityEngine.InputSystem.InputSystem.onDeviceChange -= HandleDeviceChange;
+            UnityEngine.InputSystem.InputSystem.onAnyButtonPress -= HandleButtonPress;
             if (ReferenceEquals(InputManagerStaticAccessUnsafe.Current, this))
             {
                 InputManagerStaticAccessUnsafe.SetCurrent(null);
@@ -441,15 +479,21 @@ namespace SongsOfConquest.Client.InputManagement
             }
 
             _gamepadSeen |= gamepad;
-            InputMode mode = gamepad ? InputMode.Gamepad : InputMode.KeyboardMouse;
+            SetInputMode(gamepad ? InputMode.Gamepad : InputMode.KeyboardMouse);
+        }
+
+        // False when the scheme already was that one.
+        private bool SetInputMode(InputMode mode)
+        {
             if (mode == CurrentInputMode)
             {
-                return;
+                return false;
             }
 
             CurrentInputMode = mode;
             OnControlsChanged?.Invoke();
             InputManagerStaticAccessUnsafe.NotifyControlsChanged(this);
+            return true;
         }
 
         private static void Invoke(InputCallback callback, Vector2 value)
@@ -486,7 +530,7 @@ namespace SongsOfConquest.Client.InputManagement
             Add(InputActions.UI.SwitchTab, "Q | E", "Left Shoulder | Right Shoulder");
 
             Hotkey(InputActions.Common.EndTurn, "Shift | Enter", "Select");
-            Hotkey(InputActions.Common.ToggleHUD, "Ctrl | H");
+            Hotkey(InputActions.Common.ToggleHUD, "Ctrl+H");
             Hotkey(InputActions.Common.TogglePauseMenu, "Escape", "Start");
             Hotkey(InputActions.Common.ToggleSpellBook, "B");
 
@@ -509,7 +553,7 @@ namespace SongsOfConquest.Client.InputManagement
             };
             for (int i = 0; i < splits.Length; i++)
             {
-                Hotkey(splits[i], "Shift | " + ((i + 1) % 10), null, "SplitTroop");
+                Hotkey(splits[i], "Shift+" + ((i + 1) % 10), null, "SplitTroop");
             }
 
             Hotkey(InputActions.Adventure.ToggleInfoMode, "Alt", "Right Trigger");
@@ -542,8 +586,8 @@ namespace SongsOfConquest.Client.InputManagement
             Add(InputActions.Gamepad.WielderListOpenSpellbook, null, "Left Trigger");
             Add(InputActions.Gamepad.WielderListOpenWielderSheet, null, "Right Trigger");
 
-            Add(InputActions.Trailer.Lighting_Heavy, "Ctrl | F11", null);
-            Add(InputActions.Trailer.Lighting_Light, "Ctrl | F12", null);
+            Add(InputActions.Trailer.Lighting_Heavy, "Ctrl+F11", null);
+            Add(InputActions.Trailer.Lighting_Light, "Ctrl+F12", null);
 
             return defaults;
         }

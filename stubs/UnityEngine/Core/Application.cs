@@ -42,11 +42,15 @@ namespace UnityEngine
 
         public static string dataPath => AppContext.BaseDirectory;
 
+        // Under XDG_CONFIG_HOME when it is set, as the engine's Linux player keeps it.
         public static string persistentDataPath
         {
             get
             {
-                string path = Path.Combine(Path.GetTempPath(), "GameClient", "PersistentData");
+                string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+                string path = string.IsNullOrEmpty(config)
+                    ? Path.Combine(Path.GetTempPath(), "GameClient", "PersistentData")
+                    : Path.Combine(config, "unity3d", "GameClient");
                 Directory.CreateDirectory(path);
                 return path;
             }

@@ -32,7 +32,7 @@ namespace UnityEngine
             InvokeScheduler.Clear();
             Time.Reset();
             Screen.Reset();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Load();
             Application.QuitRequested = false;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Dropdown: an option list with a chosen index; Show builds a list of item objects that can be clicked to choose.
+// Stand-in for the engine's Dropdown: an option list with a chosen index; Show builds a list of item objects that can be clicked to choose (TextMesh Pro's dropdown shares it).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -102,8 +102,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public virtual bool IsExpanded { get; protected set; }
-
         public void SetValueWithoutNotify(int input)
         {
             Set(input, false);
@@ -157,18 +155,133 @@ namespace UnityEngine.UI
             }
         }
 
+        // One entry of the shown list; clicking or submitting it chooses its option.
+        public class DropdownItem : MonoBehaviour, IPointerClickHandler, ISubmitHandler, ICancelHandler
+        {
+            [SerializeField] private TLabel _text;
+            [SerializeField] private Image _image;
+            internal DropdownBase<TLabel> dropdown;
+            internal int index;
+
+            public TLabel text
+            {
+                get { return _text; }
+                set { _text = value; }
+            }
+
+            public Image image
+            {
+                get { return _image; }
+                set { _image = value; }
+            }
+            public RectTransform rectTransform => transform as RectTransform;
+
+            public virtual void OnPointerClick(PointerEventData eventData)
+            {
+                Choose();
+            }
+
+            public virtual void OnSubmit(BaseEventData eventData)
+            {
+                Choose();
+            }
+
+            public virtual void OnCancel(BaseEventData eventData)
+            {
+                if (dropdown != null)
+                {
+                    dropdown.Hide();
+                }
+            }
+
+            private void Choose()
+            {
+                if (dropdown != null)
+                {
+                    dropdown.value = index;
+                    dropdown.Hide();
+                }
+            }
+        }
+
+        private GameObject _list;
+        // Optional list prototype; its first DropdownItem (if any) is the item prototype.
+        public RectTransform template { get; set; }
+
+        // Builds the list under this object: one item per option, made through CreateItem.
         public virtual void Show()
         {
-            if (IsActive() && IsInteractable())
+            if (!IsActive() || !IsInteractable() || _list != null)
             {
-                IsExpanded = true;
+                return;
+            }
+
+            _list = CreateDropdownList(template != null ? template.gameObject : null);
+            _list.transform.SetParent(transform, false);
+            _list.SetActive(true);
+
+            DropdownItem prototype = _list.GetComponentInChildren<DropdownItem>(true);
+            if (prototype == null)
+            {
+                var prototypeObject = new GameObject("Item");
+                prototypeObject.transform.SetParent(_list.transform, false);
+                prototype = prototypeObject.AddComponent<DropdownItem>();
+            }
+
+            prototype.gameObject.SetActive(false);
+            for (int i = 0; i < options.Count; i++)
+            {
+                DropdownItem item = CreateItem(prototype);
+                item.transform.SetParent(prototype.transform.parent, false);
+                item.name = "Item " + i + ": " + options[i].text;
+                item.dropdown = this;
+                item.index = i;
+                if (item.text != null)
+                {
+                    SetLabel(item.text, options[i].text ?? string.Empty);
+                }
+
+                if (item.image != null)
+                {
+                    item.image.sprite = options[i].image;
+                }
+
+                item.gameObject.SetActive(true);
             }
         }
 
         public virtual void Hide()
         {
-            IsExpanded = false;
+            if (_list == null)
+            {
+                return;
+            }
+
+            GameObject list = _list;
+            _list = null;
+            DestroyDropdownList(list);
+            if (IsActive())
+            {
+                Select();
+            }
         }
+
+        protected virtual GameObject CreateDropdownList(GameObject template)
+        {
+            return template != null ? Instantiate(template) : new GameObject("Dropdown List");
+        }
+
+        protected virtual void DestroyDropdownList(GameObject dropdownList)
+        {
+            Destroy(dropdownList);
+        }
+
+        protected virtual DropdownItem CreateItem(DropdownItem itemTemplate)
+        {
+            return Instantiate(itemTemplate);
+        }
+
+        public virtual bool IsExpanded => _list != null;
 
         protected abstract void SetLabel(TLabel label, string value);
 
@@ -218,134 +331,6 @@ namespace UnityEngine.UI
 
     public class Dropdown : DropdownBase<Text>
     {
-        // One entry of the shown list; clicking or submitting it chooses its option.
-        public class DropdownItem : MonoBehaviour, IPointerClickHandler, ISubmitHandler, ICancelHandler
-        {
-            [SerializeField] private Text _text;
-            [SerializeField] private Image _image;
-            internal Dropdown dropdown;
-            internal int index;
-
-            public Text text
-            {
-                get { return _text; }
-                set { _text = value; }
-            }
-
-            public Image image
-            {
-                get { return _image; }
-                set { _image = value; }
-            }
-            public RectTransform rectTransform => transform as RectTransform;
-
-            public virtual void OnPointerClick(PointerEventData eventData)
-            {
-                Choose();
-            }
-
-            public virtual void OnSubmit(BaseEventData eventData)
-            {
-                Choose();
-            }
-
-            public virtual void OnCancel(BaseEventData eventData)
-            {
-                if (dropdown != null)
-                {
-                    dropdown.Hide();
-                }
-            }
-
-            private void Choose()
-            {
-                if (dropdown != null)
-                {
-                    dropdown.value = index;
-                    dropdown.Hide();
-                }
-            }
-        }
-
-        private GameObject _list;
-        // Optional list prototype; its first DropdownItem (if any) is the item prototype.
-        public RectTransform template { get; set; }
-
-        // Builds the list under this object: one item per option, made through CreateItem.
-        public override void Show()
-        {
-            if (!IsActive() || !IsInteractable() || _list != null)
-            {
-                return;
-            }
-
-            _list = CreateDropdownList(template != null ? template.gameObject : null);
-            _list.transform.SetParent(transform, false);
-            _list.SetActive(true);
-
-            DropdownItem prototype = _list.GetComponentInChildren<DropdownItem>(true);
-            if (prototype == null)
-            {
-                var prototypeObject = new GameObject("Item");
-                prototypeObject.transform.SetParent(_list.transform, false);
-                prototype = prototypeObject.AddComponent<DropdownItem>();
-            }
-
-            prototype.gameObject.SetActive(false);
-            for (int i = 0; i < options.Count; i++)
-            {
-                DropdownItem item = CreateItem(prototype);
-                item.transform.SetParent(prototype.transform.parent, false);
-                item.name = "Item " + i + ": " + options[i].text;
-                item.dropdown = this;
-                item.index = i;
-                if (item.text != null)
-                {
-                    item.text.text = options[i].text ?? string.Empty;
-                }
-
-                if (item.image != null)
-                {
-                    item.image.sprite = options[i].image;
-                }
-
-                item.gameObject.SetActive(true);
-            }
-        }
-
-        public override void Hide()
-        {
-            if (_list == null)
-            {
-                return;
-            }
-
-            GameObject list = _list;
-            _list = null;
-            DestroyDropdownList(list);
-            if (IsActive())
-            {
-                Select();
-            }
-        }
-
-        protected virtual GameObject CreateDropdownList(GameObject template)
-        {
-            return template != null ? Instantiate(template) : new GameObject("Dropdown List");
-        }
-
-        protected virtual void DestroyDropdownList(GameObject dropdownList)
-        {
-            Destroy(dropdownList);
-        }
-
-        protected virtual DropdownItem CreateItem(DropdownItem itemTemplate)
-        {
-            return Instantiate(itemTemplate);
-        }
-
-        public override bool IsExpanded => _list != null;
-
         protected override void SetLabel(Text label, string value)
         {
             label.text = value;

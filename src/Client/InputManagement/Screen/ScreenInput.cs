@@ -42,18 +42,38 @@ namespace SongsOfConquest.Client.InputManagement.Screen
 
         public float Height => UnityEngine.Screen.height;
 
-        public IScreenInputResponse Primary { get; } = new ScreenInputResponse();
+        public IScreenInputResponse Primary { get; } = new ScreenInputResponse(0);
 
-        public IScreenInputResponse Secondary { get; } = new ScreenInputResponse();
+        public IScreenInputResponse Secondary { get; } = new ScreenInputResponse(1);
     }
 
-    // Reads the engine pointer. No pointer device is attached here, so a button is never down
-    // and the click, drag and end handlers are kept but never run.
+    // Reads the engine pointer and one of its buttons. A click is a press and release within one
+    // frame: the click handler runs, then the end handler; the button reads down during the frame
+    // after the press.
     public class ScreenInputResponse : IScreenInputResponse
     {
+        private readonly int _button;
+
+        public ScreenInputResponse(int button)
+        {
+            _button = button;
+        }
+
         public Vector2 Position => UnityEngine.Input.mousePosition;
 
-        public bool IsActive => false;
+        public bool IsActive => UnityEngine.Input.GetMouseButtonDown(_button);
+
+        // A click that lands on the UI is the UI's, not the screen's.
+        public void Click()
+        {
+            if (IsOverUI)
+            {
+                return;
+            }
+
+            OnClick?.Invoke();
+            OnEnd?.Invoke();
+        }
 
         public bool IsOverUI => EventSystem.current != null && EventSystem.current.IsPointerOverGameObject();
 

@@ -1,4 +1,4 @@
-// Stand-in for the input system's devices and controls: no device is connected unless a caller adds one (gamepads only), every current device is null and controls rest.
+// Stand-in for the input system's devices and controls: a keyboard and a mouse are attached, gamepads are added and removed by callers; a button the player presses is reported to onAnyButtonPress and reads pressed during the next frame; axes rest.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +20,9 @@ namespace UnityEngine.InputSystem
 
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
 
+        // Each press of a button or key, with the control that was pressed.
+        public static event Action<InputControl> onAnyButtonPress;
+
         public static TDevice AddDevice<TDevice>() where TDevice : InputDevice, new()
         {
             TDevice device = new TDevice();
@@ -35,15 +38,32 @@ namespace UnityEngine.InputSystem
                 onDeviceChange?.Invoke(device, InputDeviceChange.Removed);
             }
         }
+
+        // Presses the control of that name on the device that has it (a gamepad's buttons, the mouse's buttons, else a keyboard key); false when no connected device has it.
+        public static bool PressButton(string name)
+        {
+            InputDevice device = Gamepad.ButtonNames.Contains(name) ? Gamepad.all.LastOrDefault()
+                : Mouse.ButtonNames.Contains(name) ? Mouse.current : Keyboard.current;
+            if (device == null)
+            {
+                return false;
+            }
+            Input.Press(device is Mouse ? "Mouse" + Array.IndexOf(Mouse.ButtonNames, name) : name);
+            onAnyButtonPress?.Invoke(new Controls.ButtonControl(name, device));
+            return true;
+        }
     }
 
     public abstract class InputControl
     {
+        public string name { get; protected set; }
+
+        public InputDevice device { get; protected set; }
     }
 
     public abstract class InputControl<TValue> : InputControl where TValue : struct
     {
-        // Nothing feeds a control, so it reads its resting value.
+        // Nothing feeds an axis, so it reads its resting value.
         public TValue ReadValue()
         {
             return default;
@@ -54,11 +74,20 @@ namespace UnityEngine.InputSystem
     {
         public class ButtonControl : InputControl<float>
         {
-            public bool wasPressedThisFrame => false;
+            public ButtonControl(string name, InputDevice device)
+            {
+                this.name = name;
+                this.device = device;
+            }
+
+            public bool wasPressedThisFrame => Input.IsDown(name);
         }
 
         public class KeyControl : ButtonControl
         {
+            public KeyControl(string name, InputDevice device) : base(name, device)
+            {
+            }
         }
 
         public class Vector2Control : InputControl<Vector2>
@@ -72,20 +101,33 @@ namespace UnityEngine.InputSystem
 
     public class Keyboard : InputDevice
     {
-        public static Keyboard current => null;
+        public static Keyboard current { get; } = new Keyboard();
 
-        public Controls.KeyControl bKey { get; } = new Controls.KeyControl();
+        public Keyboard()
+        {
+            bKey = new Controls.KeyControl("B", this);
+        }
+
+        public Controls.KeyControl bKey { get; }
     }
 
     public class Mouse : InputDevice
     {
-        public static Mouse current => null;
+        internal static readonly string[] ButtonNames = { "Left Button", "Right Button" };
+
+        public static Mouse current { get; } = new Mouse();
 
         public Controls.Vector2Control scroll { get; } = new Controls.Vector2Control();
     }
 
     public class Gamepad : InputDevice
     {
+        internal static readonly string[] ButtonNames =
+        {
+            "Button South", "Button East", "Button North", "Button West", "Dpad Up", "Dpad Down", "Dpad Left", "Dpad Right",
+            "Left Shoulder", "Right Shoulder", "Left Trigger", "Right Trigger", "Left Stick Press", "Right Stick Press", "Select", "Start"
+        };
+
         public static IReadOnlyList<Gamepad> all => InputSystem.devices.OfType<Gamepad>().ToList();
     }
 }

@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using EnginePlayer;
+using Xunit;
+
+namespace Client.Tests
+{
+    [Collection("Player")]
+    public class PlayerInputTests
+    {
+        // Runs the player program over the input lines, with its preferences in the given folder; returns what it prints.
+        private static string Start(string configFolder, string input)
+        {
+            TextReader stdin = Console.In;
+            TextWriter stdout = Console.Out;
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            var output = new StringWriter();
+            try
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configFolder);
+                Console.SetIn(new StringReader(input));
+                Console.SetOut(output);
+                Assert.Equal(0, Program.Main(new string[0]));
+            }
+            finally
+            {
+                Console.SetIn(stdin);
+                Console.SetOut(stdout);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            }
+            return output.ToString();
+        }
+
+        // The lines of one root object of the dump.
+        private static string Section(string dump, string root)
+        {
+            int start = dump.IndexOf("\n" + root + "\n") + 1;
+            int end = start;
+            while ((end = dump.IndexOf('\n', end) + 1) > 0 && end < dump.Length && dump[end] == ' ')
+            {
+            }
+            return dump.Substring(start, (end > 0 ? end : dump.Length) - start);
+        }
+
+        [Fact]
+        public void AnAcceptedEulaIsNotAskedAgainAtTheNextStartAndARejectedOneIs()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "PlayerInputTests" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Assert.Contains("_eulaPopup(Clone)", Start(folder, "dump\nclick _eulaPopup(Clone)/_rejectButton\n"));
+                Assert.Contains("_eulaPopup(Clone)", Start(folder, "dump\nclick _eulaPopup(Clone)/_acceptButton\nquit\n"));
+                Assert.DoesNotContain("_eulaPopup(Clone)", Start(folder, "dump\nquit\n"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
+        {
+            Host host = new Host();
+            host.Execute("click MainMenuInstaller/OptionsButton");
+            host.Execute("click CleanButton(Clone)Video/_button");
+            host.Execute("click TextMeshDropdownPrefab(Clone)UISize/_dropdown");
+            Assert.Contains("Item 2: Options/UISize/Large", host.Dump());
+
+            Assert.Equal("", host.Execute("click Item 2: Options/UISize/Large"));
+            host.Execute("click OptionsMenuInstaller/CloseButton");
+            host.Execute("click MainMenuInstaller/OptionsButton");
+            host.Execute("click CleanButton(Clone)Video/_button");
+            Assert.Contains("_captionText \"Options/UISize/Large\"", host.Dump());
+        }
+
+        [Fact]
+        public void AGamepadThatGoesAwayAsksForItUntilTheKeyboardIsUsed()
+        {
+            Host host = new Host();
+            Assert.StartsWith("No connected device", host.Execute("key Button South"));
+            host.Execute("gamepad connect");
+            Assert.DoesNotContain("GamepadDisconnectMenu", host.Dump());
+
+            host.Execute("gamepad disconnect");
+            host.Frames(1);
+            Assert.Contains("\"Common/GamepadDisconnectMenu/Title.Gamepad\"", host.Dump());
+            Assert.Contains("UIBlocker", Section(host.Dump(), "BlockingSystemMessageMenuInstaller"));
+
+            host.Execute("key Escape");
+            host.Frames(1);
+            Assert.DoesNotContain("UIBlocker", Section(host.Dump(), "BlockingSystemMessageMenuInstaller"));
+        }
+
+        [Fact]
+        public void AGameSavedUnderATypedNameIsListedForLoadingAndTheQuickSaveKeySaves()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(5);
+            host.Execute("key Escape");
+            host.Execute("click PauseMenuInstaller/SaveGameButton");
+            Assert.Equal("", host.Execute("type NameInputField My first kingdom"));
+            host.Execute("click SaveLoadGameMenuInstaller/SaveButton");
+            host.Frames(5);
+            Assert.Contains("\"Common/GameSaved\"", host.Dump());
+
+            host.Execute("key Escape");
+            host.Execute("click PauseMenuInstaller/LoadGameButton");
+            Assert.Contains("_text \"My first kingdom\"", host.Dump());
+            Assert.DoesNotContain("_text \"QuickSave\"", host.Dump());
+            host.Execute("click SaveLoadGameMenuInstaller/CloseButton");
+            host.Execute("key Escape");
+
+            host.Execute("key F5");
+            host.Frames(5);
+            host.Execute("key Escape");
+            host.Execute("click PauseMenuInstaller/LoadGameButton");
+            Assert.Contains("_text \"QuickSave\"", host.Dump());
+        }
+    }
+}
