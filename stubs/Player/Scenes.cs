@@ -249,6 +249,9 @@ namespace EnginePlayer
         // The game's data assets that scene objects' fields hold, by "Type/field", wherever that type stands: a little of the data, so the codex lists an entry of each kind.
         public static readonly Dictionary<string, Action<object>> Assets = new Dictionary<string, Action<object>>
         {
+            // The map cameras stand above the map's near edge, looking down onto it.
+            ["SongsOfConquest.Client.Adventure.AdventureSceneInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 16f),
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 6f),
             ["SongsOfConquest.Client.Menu.TutorialInstaller/_tutorialManifest"] = manifest =>
             {
                 // A codex entry that no tutorial type asks for.
@@ -310,6 +313,12 @@ namespace EnginePlayer
                 ((SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings)settings).VerticalLayoutPrefab.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
             },
         };
+
+        private static void PlaceCamera(object settings, float mapCentre)
+        {
+            ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(mapCentre, 20f, -4f);
+            ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(55f, 0f, 0f);
+        }
 
         // An object's serialized field by name.
         private static T Get<T>(object target, string field) => (T)SerializedFields.Of(target.GetType()).First(x => x.Name == field).GetValue(target);

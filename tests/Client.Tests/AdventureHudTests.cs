@@ -241,7 +241,7 @@ namespace Client.Tests
             var camera = Resolve<SongsOfConquest.Client.ICameraController>();
             Assert.True(host.Click("MinimapHUDInstaller/transform"));
             host.Frames(60);
-            Assert.Equal(new Vector3(-16f, 0f, -16f), camera.Position);
+            Assert.Equal(new Vector3(-16f, 20f, -16f), camera.Position);
         }
 
         [Fact]
