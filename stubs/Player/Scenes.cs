@@ -315,7 +315,7 @@ namespace EnginePlayer
         private static T Get<T>(object target, string field) => (T)SerializedFields.Of(target.GetType()).First(x => x.Name == field).GetValue(target);
 
         // Sets an asset's serialized fields by name, as its data would.
-        private static T Set<T>(T target, params (string Field, object Value)[] values)
+        internal static T Set<T>(T target, params (string Field, object Value)[] values)
         {
             foreach ((string field, object value) in values)
             {

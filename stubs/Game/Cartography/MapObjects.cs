@@ -63,8 +63,9 @@ namespace Fennelia.Cartography
                 view.AddComponent<MapEntityView>();
             }
             view.AddComponent<GameObjectContext>().NormalInstallers = new InstallerBase[] { new MapObjectInstaller(entity) };
-            _container.Inject(view.GetComponent<GameObjectContext>());
+            // Placed in the scene first, then injected, so its parts find themselves active as they set up.
             view.SetActive(true);
+            _container.Inject(view.GetComponent<GameObjectContext>());
         }
 
         private class MapObjectInstaller : Installer

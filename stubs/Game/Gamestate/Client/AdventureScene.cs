@@ -13,6 +13,7 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
 using UnityEngine;
+using EnginePlayer;
 using Zenject;
 
 namespace SongsOfConquest.Client.Gamestate
@@ -117,10 +118,23 @@ namespace SongsOfConquest.Client.Gamestate
             facade.LevelState.Map = map;
             facade.LevelState.StartInfo.Mode = AdventureGameMode.SoloSkirmish;
             facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings();
-            var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town);
-            // A town is claimed by the team it starts with.
+            var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town).WithView(MapEntityPrefabs.Town());
+            // A town is claimed by the team it starts with; it rises to level 3 and can be broken.
             town.AddComponentBlueprint(new ClaimableComponent());
+            town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
+            town.AddComponentBlueprint(new IsBrokenComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
+            // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
+            var mill = new MapEntityBlueprint(2, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
+            mill.AddComponentBlueprint(new ClaimableComponent());
+            var gate = new MapEntityBlueprint(3, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
+            var critters = new MapEntityBlueprint(4, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
+            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
+            foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)9, (byte)5), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
+            {
+                facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+                facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), InMemoryAdventureFacade.FirstNeutralTeamId));
+            }
             for (int teamId = 0; teamId < 2; teamId++)
             {
                 var resources = new TeamResourcesState();

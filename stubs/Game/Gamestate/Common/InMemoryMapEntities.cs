@@ -302,6 +302,15 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 entity.AddComponent(claimable = claimable.Copy());
             }
+            // A blueprint with levels gives its entity a level from the first, one that can be broken a broken state.
+            if (blueprint.TryGetComponentBlueprint(out LevelComponent levels))
+            {
+                entity.AddComponent(new EntityLevel { MaxLevel = levels.LevelUpgrades.Count + 1 });
+            }
+            if (blueprint.TryGetComponentBlueprint(out IsBrokenComponent _))
+            {
+                entity.AddComponent(new EntityIsBroken());
+            }
             if (teamId >= 0)
             {
                 _owners[entity.Id] = teamId;

@@ -1,0 +1,108 @@
+// Stand-in for the game's map-object prefabs: the view prefabs (controllers, their nodes and art, animators) that the blueprints' view components hold, kept out of the scenes as assets.
+using System.Linq;
+using SongsOfConquest.Client.Animation.Internal;
+using SongsOfConquest.Client.Gates;
+using SongsOfConquest.Client.MapEntities;
+using SongsOfConquest.Client.NPC;
+using SongsOfConquest;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Entities;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace EnginePlayer
+{
+    public static class MapEntityPrefabs
+    {
+        // Gives the blueprint a view component holding the prefab.
+        public static MapEntityBlueprint WithView(this MapEntityBlueprint blueprint, GameObject prefab)
+        {
+            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
+            return blueprint;
+        }
+
+        // A town: its keep at level 1, towers from level 2, rubble while broken, a flag that waves once claimed, a dock for the add-on and a ground of each theme.
+        public static GameObject Town()
+        {
+            GameObject town = Root("Town", typeof(LevelController), typeof(IsBrokenController), typeof(ClaimedController), typeof(AddonController), typeof(GroundThemeController));
+            Art(Node<LevelNode>(town, "Level1", ("_visibleAtLevels", new[] { 1 })), "Keep");
+            Art(Node<LevelNode>(town, "Level2", ("_visibleAtLevels", new[] { 2, 3 })), "Towers");
+            Art(Node<IsBrokenNode>(town, "Broken"), "Rubble").SetActive(false);
+            Flag(town);
+            Art(Node<AddonNode>(town, "Addon"), "Dock");
+            foreach (FactionTypes faction in new[] { FactionTypes.Arleon, FactionTypes.Barya })
+            {
+                Node<GroundThemeNode>(town, "Ground" + faction, ("_factions", new[] { faction }));
+            }
+            return town;
+        }
+
+        // A claimable building with a flag and a smoke image.
+        public static GameObject Mill()
+        {
+            GameObject mill = Root("Mill", typeof(ClaimedController));
+            Flag(mill);
+            Scenes.Set(Node<ImageAnimator>(mill, "Smoke"), ("_sprites", Sprites(2)), ("_clips", new[] { Clip("Smoke", 2) }));
+            return mill;
+        }
+
+        // A gate in a wall: its doors turn about its rotation.
+        public static GameObject Gate()
+        {
+            return Root("Gate", typeof(GateController));
+        }
+
+        // A spot where critters wander within a tile and a half: two pigs at level 1, one more at level 2.
+        public static GameObject CritterSpot()
+        {
+            GameObject spot = Root("CritterSpot", typeof(NPCInstaller), typeof(LevelController));
+            Scenes.Set(spot.GetComponent<NPCInstaller>(), ("_maxDistanceFromOrigin", 1.5f));
+            Node<NPCLevelNode>(spot, "Critters", ("_levelEntries", new[]
+            {
+                new NPCLevelNode.LevelEntry { types = new[] { NPCTypes.Pig, NPCTypes.Pig } },
+                new NPCLevelNode.LevelEntry { types = new[] { NPCTypes.Pig } },
+            }));
+            return spot;
+        }
+
+        // The flag: a sprite mesh whose animator plays the claimed clip ("On") or the unclaimed one ("Off").
+        private static void Flag(GameObject parent)
+        {
+            var flag = Node<ClaimedAnimationNode>(parent, "Flag").gameObject;
+            flag.AddComponent<MeshFilter>();
+            flag.AddComponent<MeshRenderer>();
+            Scenes.Set(flag.AddComponent<SpriteMeshAnimator>(), ("_sprites", Sprites(3)), ("_clips", new[] { Clip("Off", 1), Clip("On", 3) }));
+        }
+
+        private static Sprite[] Sprites(int count)
+        {
+            return Enumerable.Range(0, count).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
+        }
+
+        // A looping clip of the first frames, six a second.
+        private static Clip Clip(string name, int frames)
+        {
+            return Scenes.Set(new Clip(), ("_name", name), ("_loop", true), ("_frames", Enumerable.Range(0, frames).Select(i => Scenes.Set(new Frame(), ("_index", i))).ToArray()));
+        }
+
+        private static GameObject Root(string name, params System.Type[] components)
+        {
+            var root = new GameObject(name, false, null, SceneManager.AssetStore);
+            foreach (System.Type type in components)
+            {
+                root.AddComponent(type);
+            }
+            return root;
+        }
+
+        private static T Node<T>(GameObject parent, string name, params (string Field, object Value)[] values) where T : Component
+        {
+            return Scenes.Set(new GameObject(name, false, parent.transform, null).AddComponent<T>(), values);
+        }
+
+        private static GameObject Art(Component node, string name)
+        {
+            return new GameObject(name, false, node.transform, null);
+        }
+    }
+}
