@@ -19,7 +19,7 @@ namespace SongsOfConquest.Client
     /// Completes an Async when the response type matching a sent request has executed on the
     /// client.
     /// </summary>
-    public class ResponseExecutionWaiter : IResponseExecutionWaiter
+    public class ResponseExecutionWaiter : SongsOfConquest.IResponseExecutionWaiter
     {
         private ICommandLookup _commandLookup;
         private IClientCommandProcessor _commandProcessor;

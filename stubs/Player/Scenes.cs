@@ -135,7 +135,7 @@ namespace EnginePlayer
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
+                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
                 Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -154,6 +154,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
                     "SongsOfConquest.Client.Debugging.AIDebuggerButtonInstaller+SongsOfConquest.Client.UI.UIButton",
                     "SongsOfConquest.Client.Grid.GridInstaller",
+                    "SongsOfConquest.Client.EmissionManifest",
                     "SongsOfConquest.Client.Path.LinePathInstaller",
                     "SongsOfConquest.Client.Audio.MusicSceneInstaller",
                     "SongsOfConquest.Client.Menu.DialogueMenuInstaller",
@@ -264,6 +265,10 @@ namespace EnginePlayer
                 building.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { research } } } });
                 ((MapEntityManifest)manifest).Add(building);
             },
+            ["SongsOfConquest.Client.AtmosphereNS.DayNightCycle/_settings"] = AtmosphereSettings,
+            ["SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
+            ["SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
+            ["SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
             ["SongsOfConquest.Tools.MapEntityPlaygroundMenu/_mapEntityManifest"] = manifest =>
             {
                 // One camp to preview.
@@ -278,6 +283,36 @@ namespace EnginePlayer
                 }
             },
         };
+
+        // The adventure's atmosphere asset: a dark blue night, an orange dusk and a bright day with the sun turning over them; rain, wind and thunder that emit.
+        private static void AtmosphereSettings(object asset)
+        {
+            var settings = (Fennelia.AtmosphereNS.AtmosphereSettings)asset;
+            foreach ((Fennelia.AtmosphereNS.AtmosphereSettings.Group group, Color sky, Color sun, float angle, float intensity) in new[]
+            {
+                (settings.night, new Color(0.1f, 0.12f, 0.3f), new Color(0.4f, 0.5f, 0.9f), -10f, 0.2f),
+                (settings.dusk, new Color(0.8f, 0.45f, 0.3f), new Color(1f, 0.6f, 0.3f), 15f, 0.6f),
+                (settings.day, new Color(0.75f, 0.85f, 1f), Color.white, 50f, 1f),
+            })
+            {
+                group.ambientColorSky = sky;
+                group.ambientColorEquator = Color.Lerp(sky, Color.white, 0.3f);
+                group.ambientColorGround = sky * 0.5f;
+                group.lightMapBackgroundColor = sky * 0.8f;
+                group.sunColor = sun;
+                group.sunRotation = new Unity.Mathematics.float2(angle, 30f);
+                group.sunIntensity = intensity;
+                group.sunShadowStrength = intensity;
+            }
+            settings.rain.maxEmissionPerTile = 4f;
+            settings.rain.maxEmissionPerTileForSplashes = 1f;
+            settings.rain.windContribution = 2f;
+            settings.rain.minMaxLength = new Vector2(0.5f, 1.5f);
+            settings.rain.minMaxSpeed = new Vector2(8f, 14f);
+            settings.wind.maxEmissionPerTile = 0.5f;
+            settings.thunder.lightThunder = new Fennelia.AtmosphereNS.AtmosphereSettings.ThunderSettings.ThunderEntry { amplitude = 0.2f, frequency = 10f, duration = 0.5f };
+            settings.thunder.heavyThunder = new Fennelia.AtmosphereNS.AtmosphereSettings.ThunderSettings.ThunderEntry { amplitude = 0.6f, frequency = 20f, duration = 1f };
+        }
 
         // The parts of the game's prefabs and assets that the code finds without a field, by class name, wherever the class stands: added to each object of the class as it is made.
         public static readonly Dictionary<string, Action<UnityEngine.Object>> Prefabs = new Dictionary<string, Action<UnityEngine.Object>>

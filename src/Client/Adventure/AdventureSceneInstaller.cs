@@ -52,6 +52,7 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesTo<AdventureGridProvider>().AsSingle();
             Container.BindInterfacesTo<MapManager>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.AtmosphereNS.AtmosphereAdapter>().AsSingle();
+            Container.BindInterfacesTo<ResponseExecutionWaiter>().AsSingle();
             Container.Bind<SongsOfConquest.Client.View.Effects.ISpecialEffectsManifest>().FromInstance(_specialEffectsManifest).AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.View.Effects.SpecialEffectsManager>().AsSingle();
             // The critters' looks and speeds, which the critter spots on the map read.

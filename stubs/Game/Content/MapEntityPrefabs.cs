@@ -1,5 +1,7 @@
 // Stand-in for the game's map-object prefabs: the view prefabs (controllers, their nodes and art, animators) that the blueprints' view components hold, kept out of the scenes as assets.
 using System.Linq;
+using Fennelia.AtmosphereNS;
+using SongsOfConquest.Client.Adventure.Map;
 using SongsOfConquest.Client.Animation.Internal;
 using SongsOfConquest.Client.Gates;
 using SongsOfConquest.Client.MapEntities;
@@ -21,7 +23,7 @@ namespace EnginePlayer
             return blueprint;
         }
 
-        // A town: its keep at level 1, towers from level 2, rubble while broken, a flag that waves once claimed, a dock for the add-on and a ground of each theme.
+        // A town: its keep at level 1, towers from level 2, rubble while broken, a flag that waves once claimed, a dock for the add-on, a ground of each theme, lanterns lit at night, pennants by day and a few flowers scattered about.
         public static GameObject Town()
         {
             GameObject town = Root("Town", typeof(LevelController), typeof(IsBrokenController), typeof(ClaimedController), typeof(AddonController), typeof(GroundThemeController));
@@ -34,15 +36,24 @@ namespace EnginePlayer
             {
                 Node<GroundThemeNode>(town, "Ground" + faction, ("_factions", new[] { faction }));
             }
+            Art(Node<DayNightEnabler>(town, "NightLights", ("EnableOn", DayTime.Night)), "Lanterns");
+            Art(Node<DayNightEnabler>(town, "DayBanners", ("EnableOn", DayTime.Day)), "Pennants");
+            ObjectPlacer flowers = Node<ObjectPlacer>(town, "Flowers", ("TintGradient", new Gradient()));
+            for (int i = 0; i < 4; i++)
+            {
+                Art(flowers, "Flower");
+            }
             return town;
         }
 
-        // A claimable building with a flag and a smoke image.
+        // A claimable building with a flag, a smoke image and a faded shadow.
         public static GameObject Mill()
         {
             GameObject mill = Root("Mill", typeof(ClaimedController));
             Flag(mill);
             Scenes.Set(Node<ImageAnimator>(mill, "Smoke"), ("_sprites", Sprites(2)), ("_clips", new[] { Clip("Smoke", 2) }));
+            // Its shadow, drawn unlit, half faded.
+            Scenes.Set(mill.AddComponent<UnlitSpriteFader>(), ("Fade", 0.5f), ("_sprites", new[] { Node<SpriteMesh>(mill, "Shadow") }));
             return mill;
         }
 

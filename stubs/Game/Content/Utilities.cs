@@ -100,18 +100,20 @@ namespace SongsOfConquest.Utilities
         CinemachineBrain GetBrain();
     }
 
-    // Finds the camera that renders the scene (the main camera) and its Cinemachine brain.
+    // Finds the Cinemachine brain and the camera it drives.
     public class CameraLookup : ICameraLookup
     {
+        // The camera that the brain drives; without a brain, the main camera.
         public Camera GetBrainCamera()
         {
-            return Camera.main;
+            CinemachineBrain brain = GetBrain();
+            return brain != null ? brain.GetComponent<Camera>() : Camera.main;
         }
 
+        // The brain, wherever it stands: while a scene loads over another (the adventure over a finished battle), the main camera may be the other scene's.
         public CinemachineBrain GetBrain()
         {
-            Camera camera = GetBrainCamera();
-            return camera != null ? camera.GetComponent<CinemachineBrain>() : null;
+            return UnityEngine.Object.FindObjectOfType<CinemachineBrain>();
         }
     }
 

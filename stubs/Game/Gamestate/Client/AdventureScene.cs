@@ -81,6 +81,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<ICartographyManifest>().To<CartographyManifest>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
             Container.BindInterfacesTo<MusicManager>().AsSingle();
+            Container.BindInterfacesTo<Fennelia.AtmosphereNS.MapAtmosphere>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
             Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).To<FogRenderer>().AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
@@ -115,6 +116,9 @@ namespace SongsOfConquest.Client.Gamestate
             map.Metadata.Name = "Maps/Adventure/Name";
             map.Metadata.Size = new Vector2Int(MapSize, MapSize);
             map.Metadata.Image = new ImageData { Texture = new Texture2D(MapSize, MapSize) };
+            map.Metadata.TypeOfMusic = MusicType.Peaceful;
+            // A clear day with a breeze.
+            map.Metadata.DefaultAtmosphereCondition = new Fennelia.AtmosphereNS.AtmosphereCondition { time = 1f, wind = 0.3f };
             facade.LevelState.Map = map;
             facade.LevelState.StartInfo.Mode = AdventureGameMode.SoloSkirmish;
             facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings();

@@ -94,7 +94,11 @@ namespace SongsOfConquest.Client.Gamestate
 
     public enum MusicType
     {
-        Default
+        Default,
+        Peaceful,
+        Mysterious,
+        Dark,
+        Epic,
     }
 
     public enum MusicImportance
@@ -116,7 +120,7 @@ namespace SongsOfConquest.Client.Gamestate
         public MusicType CurrentType { get; private set; }
         public MusicImportance CurrentImportance { get; private set; }
         public bool IsBattle { get; private set; }
-        public FactionTypes CurrentFaction { get; private set; }
+        public FactionTypes CurrentFaction { get; private set; } = FactionTypes.None;
 
         public void SetType(MusicType type, MusicImportance importance, bool isBattle)
         {
