@@ -146,6 +146,7 @@ namespace EnginePlayer
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
             Container.BindInstance(client.GameMode).AsSingle();
+            Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f)).AsSingle();
             // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
             if (!Container.HasBinding<IGame>())

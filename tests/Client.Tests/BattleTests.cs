@@ -9,14 +9,59 @@ namespace Client.Tests
     [Collection("Player")]
     public class BattleTests
     {
+        private const string EndTurnEnabled = "  _endTurnButton\n    _button [button]\n";
+        private const string EndTurnDisabled = "  _endTurnButton\n    _button [button, disabled]\n";
+
+        // What the lines print to the console while they run.
+        private static string Console(System.Action run)
+        {
+            var output = new System.IO.StringWriter();
+            System.IO.TextWriter previous = System.Console.Out;
+            System.Console.SetOut(output);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                System.Console.SetOut(previous);
+            }
+            return output.ToString();
+        }
+
         [Fact]
-        public void SceneLoadsWithTheViewInstallerAndCreatesTheHumanController()
+        public void TheStartPopupAnnouncesTheBattleAndThenReadiesIt()
         {
             Host host = new Host("Battle");
-            host.Frames(2);
-            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            Assert.NotNull(host.Find("BattleViewInstaller"));
-            Assert.NotNull(container.Resolve<SongsOfConquest.Client.Battle.Controller.HumanBattleController>());
+            host.Execute("frames 100");
+            string dump = host.Dump();
+            Assert.Contains("_titleText \"Battle/Notifications/BeginBattle\"", dump);
+            Assert.Contains(EndTurnDisabled, dump);
+
+            host.Execute("frames 60");
+            dump = host.Dump();
+            Assert.DoesNotContain("Battle/Notifications/BeginBattle", dump);
+            Assert.Contains(EndTurnEnabled, dump);
+        }
+
+        [Fact]
+        public void EndingTheTurnHandsItToTheComputerWhoseTroopWalksUpAndStrikesUntilTheBattleIsLost()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+
+            host.Execute("click BattleEndTurnHUD/_endTurnButton");
+            host.Execute("frames 5");
+            Assert.Contains(EndTurnDisabled, host.Dump());
+            string log = Console(() => host.Execute("frames 70"));
+            Assert.DoesNotContain("[Game log]", log);
+            Assert.Contains(EndTurnEnabled, host.Dump());
+
+            host.Execute("click BattleEndTurnHUD/_endTurnButton");
+            log = Console(() => host.Execute("frames 200"));
+            Assert.Contains("[Game log] BattleLog/TroopAttack/Basic(", log);
+            Assert.NotNull(host.Find("BattleResultMenu/_defeatContainer"));
+            Assert.Null(host.Find("BattleResultMenu/_victoryContainer"));
         }
 
         [Fact]
@@ -115,26 +160,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void EndTurnButtonFollowsTheBattleAndEndsTheLocalTurn()
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
-            UIButton endTurn = host.Find("BattleEndTurnHUD/_endTurnButton").GetComponent<UIButton>();
-            Assert.False(endTurn.Interactable);
-
-            battle.Commands.Ready();
-            host.Frames(5);
-            Assert.True(endTurn.Interactable);
-
-            host.Click("BattleEndTurnHUD/_endTurnButton");
-            host.Frames(5);
-            Assert.Equal(1, battle.Troops.Current.TeamId);
-            Assert.False(endTurn.Interactable);
-        }
-    
-
-        [Fact]
         public void MovedTroopsFigureWalksToItsTileAndTheControllerReturnsToTheCurrentTroop()
         {
             Host host = new Host("Battle");
@@ -171,20 +196,6 @@ namespace Client.Tests
             Assert.Null(host.Find("BattleCommanderHUD/_playerNameContainer"));
         }
     
-
-        [Fact]
-        public void AttackWritesOneBattleLogLine()
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
-            var log = ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.Logging.IGameLog>();
-            battle.Commands.Ready();
-            host.Frames(2);
-            battle.Battle.Attack(0, 1, 3, SongsOfConquest.Common.Battle.AttackTrigger.Normal, SongsOfConquest.Common.Battle.DamageType.Melee);
-            var line = Assert.Single(log.GetEntries(SongsOfConquest.Client.Logging.GameLogType.BattleOnly));
-            Assert.StartsWith("BattleLog/TroopAttack/Basic(", line);
-        }
 
         [Fact]
         public void OnASiegeMapTheAmbienceStaysAndSpawnsEffects()

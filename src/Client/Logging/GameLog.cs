@@ -5,7 +5,8 @@ using System.Linq;
 namespace SongsOfConquest.Client.Logging
 {
     /// <summary>
-    /// The game log's entries, in the order they were added.
+    /// The game log's entries, in the order they were added; each one shows in the log output as
+    /// it comes.
     /// </summary>
     public class GameLog : IGameLog
     {
@@ -21,6 +22,7 @@ namespace SongsOfConquest.Client.Logging
         public void AddEntry(string logText, GameLogType type, GameLogImportance importance = GameLogImportance.Normal)
         {
             _entries.Add((type, logText));
+            UnityEngine.Debug.Log("[Game log] " + logText);
             OnUpdated?.Invoke(type, logText, importance);
         }
 
