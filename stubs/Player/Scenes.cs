@@ -232,7 +232,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",

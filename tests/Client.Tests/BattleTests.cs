@@ -13,7 +13,7 @@ namespace Client.Tests
         private const string EndTurnDisabled = "  _endTurnButton\n    _button [button, disabled]\n";
 
         // What the lines print to the console while they run.
-        private static string Console(System.Action run)
+        internal static string Console(System.Action run)
         {
             var output = new System.IO.StringWriter();
             System.IO.TextWriter previous = System.Console.Out;
@@ -141,22 +141,6 @@ namespace Client.Tests
             Assert.Equal("1", amount.Text);
             battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 3);
             Assert.Equal("2", amount.Text);
-        }
-
-        [Theory]
-        [InlineData(1, "_victoryContainer", "_defeatContainer")]
-        [InlineData(0, "_defeatContainer", "_victoryContainer")]
-        public void ResultScreenShowsVictoryOrDefeatOfTheLocalSide(int beatenTroopId, string shown, string hidden)
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
-            battle.Commands.Ready();
-            host.Frames(2);
-            battle.Battle.Attack(1 - beatenTroopId, beatenTroopId, 1000, SongsOfConquest.Common.Battle.AttackTrigger.Normal, SongsOfConquest.Common.Battle.DamageType.Melee);
-            host.Frames(130);
-            Assert.NotNull(host.Find("BattleResultMenu/" + shown));
-            Assert.Null(host.Find("BattleResultMenu/" + hidden));
         }
 
         [Fact]

@@ -2,14 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Client.Battle.HUD;
+using UnityEngine;
+using Zenject;
 
 namespace SongsOfConquest.Client.Battle.UI
 {
-    // Which battle HUD elements are visible, and which side's spellbook HUD is where.
+    // Which battle HUD elements are visible, and which side's spellbook HUD is where; the scene's
+    // HUD parts show and hide with their elements.
     public class BattleHUDStateHandler : IBattleHUDStateHandler, IBattleHUDStateHandlerDebugger
     {
         private readonly HashSet<BattleHUDElement> _hidden = new HashSet<BattleHUDElement>();
         private readonly HashSet<BattleHUDElement> _forcedHidden = new HashSet<BattleHUDElement>();
+
+        [InjectOptional] private BattleEndTurnHUD _endTurnHUD;
+        // The scene's commander panel, the attacker's.
+        [InjectOptional] private BattleCommanderHUD _attackingCommanderHUD;
 
         public event Action<BattleHUDGamepadSelectionState> OnSelectionStateChanged;
 
@@ -42,11 +49,13 @@ namespace SongsOfConquest.Client.Battle.UI
             }
 
             SetSelectionState(BattleHUDGamepadSelectionState.None);
+            Refresh();
         }
 
         public void ShowHUD()
         {
             _hidden.Clear();
+            Refresh();
         }
 
         // A spellbook is about to open: gamepad selection leaves the HUD regions.
@@ -61,21 +70,44 @@ namespace SongsOfConquest.Client.Battle.UI
             {
                 _forcedHidden.Add(element);
             }
+            Refresh();
         }
 
         public void HideHUDElement(BattleHUDElement element)
         {
             _forcedHidden.Add(element);
+            Refresh();
         }
 
         public void ShowHUDForced()
         {
             _forcedHidden.Clear();
+            Refresh();
         }
 
         public void ShowHUDElement(BattleHUDElement element)
         {
             _forcedHidden.Remove(element);
+            Refresh();
+        }
+
+        private void Refresh()
+        {
+            SetVisible(_endTurnHUD, BattleHUDElement.EndTurn);
+            SetVisible(_attackingCommanderHUD, BattleHUDElement.AttackingCommander);
+            foreach (SpellsHUD spellsHUD in new[] { AttackerSpellsHUD, DefenderSpellsHUD }.Where(x => x != null))
+            {
+                SetVisible(spellsHUD.SpellbookButton, BattleHUDElement.Spells);
+                SetVisible(spellsHUD.Quickbar, BattleHUDElement.Spells);
+            }
+        }
+
+        private void SetVisible(Component part, BattleHUDElement element)
+        {
+            if (part != null)
+            {
+                part.gameObject.SetActive(IsVisible(element));
+            }
         }
 
         private void SetSelectionState(BattleHUDGamepadSelectionState state)
