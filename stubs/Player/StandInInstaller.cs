@@ -120,11 +120,12 @@ namespace EnginePlayer
                 troop.Stats.Movement = new BattleStat(4);
                 troop.Stats.Damage = new BattleStat(1);
             }
+            // Two spells that strike one enemy, paid with the essence the commanders gather (and the battle cheat adds).
             var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();
             foreach (var cost in new[] { 5, 10 })
             {
-                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost);
-                spell.Cost.Add(new EssenceCost(EssenceType.Arcana, cost));
+                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost) { Tiers = { new SpellTier { Target = SpellTargetType.SingleEnemy } } };
+                spell.Cost.Add(new EssenceCost(EssenceType.Regular, cost));
                 spells.Add(spell);
             }
             var wielders = (WielderLookup)Container.Resolve<IWielderLookup>();
@@ -137,7 +138,7 @@ namespace EnginePlayer
             }
             var client = new InMemoryClientBattle(battle)
             {
-                Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0 },
+                Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
                 Defender = new CommanderState(1, new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
                 MapType = MapType,
             };

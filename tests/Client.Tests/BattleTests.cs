@@ -129,18 +129,28 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void SpellsHUDCountsTheSpellsTheAttackerCanAfford()
+        public void EssenceMakesTheSpellsCastableAndASpellPickedInTheSpellbookOrOnTheQuickbarIsAimed()
         {
             Host host = new Host("Battle");
-            host.Frames(2);
-            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
-            var amount = System.Linq.Enumerable.First(host.Find("BattleHUDInstaller").GetComponentsInChildren<UITextMesh>(true), t => t.name == "SpellAmount");
-            Assert.Equal("0", amount.Text);
+            host.Execute("frames 160");
+            Assert.Contains("SpellAmount \"0\"", host.Dump());
 
-            battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 7);
-            Assert.Equal("1", amount.Text);
-            battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 3);
-            Assert.Equal("2", amount.Text);
+            host.Execute("battle-add-essence 5");
+            Assert.Contains("SpellAmount \"1\"", host.Dump());
+            host.Execute("click BattleHUDInstaller/SpellbookButton");
+            string dump = host.Dump();
+            Assert.Contains("BattleSpell5 [button]\n", dump);
+            Assert.Contains("BattleSpell10 [button, disabled]\n", dump);
+
+            host.Execute("click BattleSpell5");
+            dump = host.Dump();
+            Assert.DoesNotContain("BattleSpell5", dump);
+            Assert.Contains("CancelSpellButton", dump);
+
+            host.Execute("click CancelSpellButton");
+            Assert.DoesNotContain("CancelSpellButton", host.Dump());
+            host.Execute("click Quickbar/Slot0");
+            Assert.Contains("CancelSpellButton", host.Dump());
         }
 
         [Fact]

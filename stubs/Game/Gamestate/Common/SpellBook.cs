@@ -1,7 +1,9 @@
-// Stand-in for the spellbook panel: opened for a commander, it hands out spell casts, quickbar changes and close requests.
+// Stand-in for the spellbook panel: opened for a commander, it shows a button per spell of the game (usable when the commander can cast it) and hands out spell casts, quickbar changes and close requests.
 using System;
+using System.Collections.Generic;
 using SongsOfConquest.Common.Spells;
 using UnityEngine;
+using Zenject;
 
 namespace SongsOfConquest.Common.Gamestate.Facade
 {
@@ -10,6 +12,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public event Action<int, int[]> OnQuickbarUpdated;
         public event Action<ISpellDefinition> OnCastSpell;
         public event Action OnRequestClose;
+
+        [InjectOptional] private ISpellsLookup _spells;
+        private readonly List<GameObject> _spellButtons = new List<GameObject>();
 
         public RectTransform GamepadLocation { get; set; }
         public RectTransform GamepadTooltipLocation { get; set; }
@@ -23,6 +28,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             CanCast = canCast;
             IsOpen = true;
             gameObject.SetActive(true);
+            _spellButtons.ForEach(Destroy);
+            _spellButtons.Clear();
+            foreach (ISpellDefinition spell in _spells?.GetAllSpellDefinitions() ?? new List<ISpellDefinition>())
+            {
+                var button = new GameObject(spell.NameKey, typeof(RectTransform)).AddComponent<UnityEngine.UI.Button>();
+                button.transform.SetParent(transform, false);
+                button.interactable = canCast && commander != null && commander.EssenceWallet.CanAffordToCast(spell);
+                button.onClick.AddListener(() => CastSpell(spell));
+                _spellButtons.Add(button.gameObject);
+            }
         }
 
         public void Close(bool silentClose = false)
