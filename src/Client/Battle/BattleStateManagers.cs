@@ -110,9 +110,20 @@ namespace SongsOfConquest.Client.Battle
         }
     }
 
-    // Troop highlights: the highlighted troops and the tile under the cursor.
+    // Troop highlights: the highlighted troops and the tile under the cursor. Outlined are the
+    // current troop, the highlighted troops and, while a troop is inspected, the troop under the
+    // cursor.
     public class BattleHighlightManager : IBattleHighlightManager
     {
+        private readonly ITroopHighlightUtility _troopHighlightUtility;
+        private readonly IClientBattleFacade _battleFacade;
+
+        public BattleHighlightManager(ITroopHighlightUtility troopHighlightUtility, IClientBattleFacade battleFacade)
+        {
+            _troopHighlightUtility = troopHighlightUtility;
+            _battleFacade = battleFacade;
+        }
+
         public enum State
         {
             None,
@@ -124,6 +135,7 @@ namespace SongsOfConquest.Client.Battle
         }
 
         private readonly HashSet<int> _highlightedTroops = new HashSet<int>();
+        private Vector2Int _currentTile;
 
         public State CurrentState { get; private set; }
         public Vector2 CurrentTile { get; private set; }
@@ -134,11 +146,14 @@ namespace SongsOfConquest.Client.Battle
         public void SetCurrentTile(Vector2Int currentTile)
         {
             CurrentTile = currentTile;
+            _currentTile = currentTile;
+            RefreshOutlines();
         }
 
         public void SetState(State state)
         {
             CurrentState = state;
+            RefreshOutlines();
         }
 
         public void SetCurrentSpell(ISpellDefinition spellDefinition, SpellTier tier)
@@ -156,6 +171,28 @@ namespace SongsOfConquest.Client.Battle
             else
             {
                 _highlightedTroops.Add(troopId);
+            }
+            RefreshOutlines();
+        }
+
+        private void RefreshOutlines()
+        {
+            _troopHighlightUtility.ClearOutlines();
+            if (CurrentState == State.None)
+            {
+                return;
+            }
+            foreach (int troopId in _highlightedTroops)
+            {
+                _troopHighlightUtility.SetOutline(troopId, Color.yellow);
+            }
+            if (_battleFacade.Troops.Current is IBattleTroopState current)
+            {
+                _troopHighlightUtility.SetOutline(current.Id, Color.white);
+            }
+            if (CurrentState == State.InspectTroop && _battleFacade.Troops.GetAtPoint(_currentTile) is IBattleTroopState inspected)
+            {
+                _troopHighlightUtility.SetOutline(inspected.Id, Color.red);
             }
         }
     }

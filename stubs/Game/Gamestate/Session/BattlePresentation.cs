@@ -101,12 +101,60 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
     {
     }
 
-    public class TroopHighlightUtility
+    // Outlines troop figures by troop id: a troop's figure carries an outline while the troop is outlined.
+    public class TroopHighlightUtility : SongsOfConquest.Client.Battle.ITroopHighlightUtility
     {
+        private readonly SongsOfConquest.Client.Battle.View.IBattleViewManager _views;
+        private readonly System.Collections.Generic.Dictionary<int, Color> _outlines = new System.Collections.Generic.Dictionary<int, Color>();
+
+        public TroopHighlightUtility(SongsOfConquest.Client.Battle.View.IBattleViewManager views)
+        {
+            _views = views;
+        }
+
+        public System.Collections.Generic.IReadOnlyDictionary<int, Color> Outlines => _outlines;
+
+        public void SetOutline(int troopId, Color outlineColor)
+        {
+            _outlines[troopId] = outlineColor;
+            SetFigureOutlined(troopId, true);
+        }
+
+        public void ClearOutlines()
+        {
+            foreach (int troopId in _outlines.Keys)
+            {
+                SetFigureOutlined(troopId, false);
+            }
+            _outlines.Clear();
+        }
+
+        private void SetFigureOutlined(int troopId, bool outlined)
+        {
+            if (_views.GetTroopView(troopId) is Component figure)
+            {
+                var outline = figure.GetComponent<cakeslice.Outline>() ?? figure.gameObject.AddComponent<cakeslice.Outline>();
+                outline.enabled = outlined;
+            }
+        }
     }
 
-    public class MapEntityHighlightUtility
+    // Outlines battle map entities by id; the battle here shows no map entity figures, so it keeps the outlined ids.
+    public class MapEntityHighlightUtility : SongsOfConquest.Client.Battle.IMapEntityHighlightUtility
     {
+        private readonly System.Collections.Generic.Dictionary<int, Color> _outlines = new System.Collections.Generic.Dictionary<int, Color>();
+
+        public System.Collections.Generic.IReadOnlyDictionary<int, Color> Outlines => _outlines;
+
+        public void SetOutline(int mapEntityId, Color outlineColor)
+        {
+            _outlines[mapEntityId] = outlineColor;
+        }
+
+        public void ClearOutlines()
+        {
+            _outlines.Clear();
+        }
     }
 
     public class BattleParameterAudioReporter
