@@ -303,6 +303,25 @@ namespace EnginePlayer
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
+            // The adventure HUD's parts stand under the containers that the HUD state handler fades.
+            ["AdventureHUDInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
+                settings.WielderList.transform.SetParent(settings.WielderlistContainer.transform);
+                Get<Component>(UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.AdventureSceneInstaller>(true), "_gamepadHUDTooltip").transform.SetParent(settings.GamepadTooltipHUD.transform);
+            },
+            ["CommanderHUDInstaller"] = part => InHudContainer(part, "SelectionHUDContainer"),
+            ["MinimapHUDInstaller"] = part => InHudContainer(part, "MiniMapContainer"),
+            ["EndTurnHUDInstaller"] = part => InHudContainer(part, "EndTurnContainer"),
+            ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),
+            ["ObjectivesHUDInstaller"] = part => InHudContainer(part, "ObjectivesContainer"),
+            ["TownListHUDInstaller"] = part => InHudContainer(part, "TownListContainer"),
+            ["NotificationHUDInstaller"] = part => InHudContainer(part, "NotificationHUDContainer"),
+            ["KingdomInformationHUDInstaller"] = part => InHudContainer(part, "KingdomOverviewContainer"),
+            ["OptionsButtonInstaller"] = part => InHudContainer(part, "OptionsButtonsContainer"),
+            ["AIDebuggerButtonInstaller"] = part => InHudContainer(part, "UtilityButtons"),
+            ["GameLogHandleUI"] = part => InHudContainer(part, "UtilityButtons"),
+            ["GamepadCrosshair"] = part => InHudContainer(part, "GamepadCrosshair"),
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {
@@ -310,6 +329,14 @@ namespace EnginePlayer
                 ((SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings)settings).VerticalLayoutPrefab.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
             },
         };
+
+        // A part of the adventure HUD, made at the scene's root, stands under its container in the HUD (a field of the HUD installer's settings).
+        private static void InHudContainer(UnityEngine.Object part, string container)
+        {
+            var installer = UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.AdventureHUDInstaller>(true);
+            var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
+            ((Component)part).transform.SetParent(((GameObject)settings.GetType().GetField(container).GetValue(settings)).transform);
+        }
 
         // An object's serialized field by name.
         private static T Get<T>(object target, string field) => (T)SerializedFields.Of(target.GetType()).First(x => x.Name == field).GetValue(target);
