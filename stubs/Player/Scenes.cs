@@ -148,6 +148,7 @@ namespace EnginePlayer
                 {
                     "SongsOfConquest.Client.Adventure.Debugging.SceneDebuggerWindowManagerInstaller",
                     "SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterButtonInstaller",
                     "SongsOfConquest.Client.Adventure.UI.NotificationHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
@@ -319,6 +320,18 @@ namespace EnginePlayer
             ["NotificationHUDInstaller"] = part => InHudContainer(part, "NotificationHUDContainer"),
             ["KingdomInformationHUDInstaller"] = part => InHudContainer(part, "KingdomOverviewContainer"),
             ["OptionsButtonInstaller"] = part => InHudContainer(part, "OptionsButtonsContainer"),
+            // The kingdom HUD's bug-report button carries the bug reporter button's installer, with the hold-to-submit of its gamepad hotkey.
+            ["BugReporterButtonInstaller"] = installer =>
+            {
+                var button = ((Component)installer).GetComponent<SongsOfConquest.Client.UI.UIButton>();
+                var hud = UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller>(true);
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.KingdomInformationHUD.Settings>(hud, "_hudSettings");
+                UnityEngine.Object.DestroyImmediate(settings.BugReportButton.gameObject);
+                settings.BugReportButton = button;
+                button.name = "BugReportButton";
+                button.transform.SetParent(hud.transform);
+                new GameObject("HoldToSubmit").AddComponent<SongsOfConquest.Client.InputManagement.HoldToSubmit>().transform.SetParent(button.transform);
+            },
             ["AIDebuggerButtonInstaller"] = part => InHudContainer(part, "UtilityButtons"),
             ["GameLogHandleUI"] = part => InHudContainer(part, "UtilityButtons"),
             ["GamepadCrosshair"] = part => InHudContainer(part, "GamepadCrosshair"),

@@ -22,6 +22,18 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
+        // The adventure from its start, after the given input lines.
+        private static Host Start(params string[] lines)
+        {
+            Host host = new Host("Adventure");
+            host.Execute("frames 2");
+            foreach (string line in lines)
+            {
+                host.Execute(line);
+            }
+            return host;
+        }
+
         private static float Alpha(Host host, string path)
         {
             return host.Find(path).GetComponent<CanvasGroup>().alpha;
@@ -149,20 +161,47 @@ namespace Client.Tests
         }
     
         [Fact]
-        public void SelectingACommanderFillsTheCommanderHud()
+        public void TheCommanderHudFollowsTheSelectedCommandersExperience()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0].EssenceWallet.Add(SongsOfConquest.Common.Gamestate.EssenceType.Order, 3);
-            host.Click("WielderButton_Commander00");
-            host.Frames(2);
-            Assert.Equal("Commanders/Commander00/Name", host.Find("CommanderHUDInstaller/NameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
-            var experience = host.Find("CommanderHUDInstaller/ExperienceText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>();
-            Assert.Equal("0 / 1000", experience.Text);
-            Assert.IsType<ExperienceBarDetails>(experience.Details);
-            var order = Resolve<CommanderHUD>().EssenceTexts[0];
-            Assert.Equal("3", order.Text);
-            Assert.Equal(SongsOfConquest.Common.Gamestate.EssenceType.Order, ((EssenceDetails)order.Details).Type);
+            Host host = Start("click WielderButton_Commander00");
+            string dump = host.Execute("dump");
+            Assert.Contains("NameText \"Commanders/Commander00/Name\"", dump);
+            Assert.Contains("ExperienceText \"0 / 1000\"", dump);
+
+            host.Execute("adv-get-experience 700");
+            Assert.Contains("ExperienceText \"700 / 1000\"", host.Execute("dump"));
+        }
+
+        [Fact]
+        public void TheBugReportButtonOpensTheBugReporter()
+        {
+            Host host = Start();
+            Assert.DoesNotContain("BugReporter/BugOrFeedback/Header", host.Execute("dump"));
+            Assert.Equal("", host.Execute("click KingdomInformationHUDInstaller/BugReportButton/_button"));
+            Assert.Contains("_headerText \"BugReporter/BugOrFeedback/Header\"", host.Execute("dump"));
+        }
+
+        [Fact]
+        public void ThePactButtonKeepsAndEndsAPactWithTheOtherTeam()
+        {
+            Host host = Start("click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
+            Assert.Contains("\"Adventure/NonAggressionPact/HostileStatus\"", host.Execute("dump"));
+
+            host.Execute("click _nonAggressionPactButton/_button/_button");
+            Assert.Contains("\"Adventure/NonAggressionPact/FriendlyStatus\"", host.Execute("dump"));
+            host.Execute("click _nonAggressionPactButton/_button/_button");
+            Assert.Contains("\"Adventure/NonAggressionPact/HostileStatus\"", host.Execute("dump"));
+        }
+
+        [Fact]
+        public void ClickingTheCommanderPortraitCentresTheCameraOnTheCommander()
+        {
+            Host host = Start();
+            Assert.Equal("The camera is located at 0 x 0", host.Execute("adv-move-camera-to"));
+            host.Execute("click WielderButton_Commander01");
+            host.Execute("click _commanderHUDPortrait");
+            host.Execute("frames 60");
+            Assert.Equal("The camera is located at 6 x 5", host.Execute("adv-move-camera-to"));
         }
     
         [Fact]

@@ -1,11 +1,14 @@
 using DG.Tweening;
+using Fennelia.Cartography;
+using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Common.GameActions;
 using Unity.Mathematics;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.Adventure
 {
-    // The adventure map camera.
-    public class AdventureCameraController : AbstractCameraController, ICameraController
+    // The adventure map camera; the HUD's centre-selection signal moves it to the selected commander or map entity.
+    public class AdventureCameraController : AbstractCameraController, ICameraController, System.IDisposable
     {
         // A fixed panning speed for recordings; zero means the normal panning.
         public static float2 FIXED_PANNING;
@@ -13,9 +16,35 @@ namespace SongsOfConquest.Client.Adventure
         private const float TravelDuration = 0.5f;
 
         private Tween _travel;
+        private readonly IHUDActionSignals _actionSignals;
+        private readonly ISelectionHandler _selectionHandler;
+        private readonly ICartographyConverter _converter;
 
-        public AdventureCameraController(Settings settings) : base(settings)
+        public AdventureCameraController(Settings settings, IHUDActionSignals actionSignals, ISelectionHandler selectionHandler, ICartographyConverter converter) : base(settings)
         {
+            _actionSignals = actionSignals;
+            _selectionHandler = selectionHandler;
+            _converter = converter;
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            _actionSignals.OnCenterSelection += CenterSelection;
+        }
+
+        public void Dispose()
+        {
+            _actionSignals.OnCenterSelection -= CenterSelection;
+        }
+
+        private void CenterSelection()
+        {
+            Vector2Int? point = _selectionHandler.SelectedCommander?.Position ?? _selectionHandler.SelectedMapEntity?.Position;
+            if (point.HasValue)
+            {
+                MoveToPosition(_converter.PointToWorld(point.Value.ToInt2()).ToVector3());
+            }
         }
 
         public Camera Camera => Camera.main;

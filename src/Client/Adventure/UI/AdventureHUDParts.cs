@@ -10,6 +10,10 @@ using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.Gamestate.Facade;
+using SongsOfConquest.Common.Localization;
+using SongsOfConquest.SocialPlatforms;
 
 namespace SongsOfConquest.Client.Adventure.UI
 {
@@ -39,17 +43,81 @@ namespace SongsOfConquest.Client.Adventure.UI
         }
     }
 
-    // The button for a non-aggression pact with another team.
+    // The button for a non-aggression pact with another team, in that team's row of the player menu: shown for a team outside the local
+    // partnership, it keeps or ends the local team's pact towards it, tells both teams' stances in its text and tooltip, and pings the
+    // player menu's button when the other team changes its stance towards the local team.
     public class NonAggressionPactButton : MonoBehaviour
     {
         [SerializeField] private UIButton _button;
 
+        [Zenject.Inject] private IClientAdventureFacade _facade;
+        [Zenject.Inject] private IHUDActionSignals _hudActionSignals;
+        [Zenject.Inject] private ILocalizationHandler _localization;
+        [Zenject.Inject] private IPlatformNameManager _platformNameManager;
+        [Zenject.Inject] private ITeamColorManifest _teamColorManifest;
+
         public int RemoteTeamId { get; private set; } = -1;
         public Selectable Selectable => _button != null ? _button.GetSelectable() : null;
+
+        private int LocalTeamId => _facade.Teams.LocalTeamInControlId;
+
+        [Zenject.Inject]
+        private void Initialize()
+        {
+            _button.OnClicked += HandleClicked;
+            _facade.Commands.OnNonAggressionPactChanged += HandlePactChanged;
+        }
+
+        private void OnDestroy()
+        {
+            if (_facade != null)
+            {
+                _button.OnClicked -= HandleClicked;
+                _facade.Commands.OnNonAggressionPactChanged -= HandlePactChanged;
+            }
+        }
 
         public void SetRemoteTeam(int teamId)
         {
             RemoteTeamId = teamId;
+            ITeamState team = _facade.Teams.Get(teamId);
+            gameObject.SetActive(team != null && team.IsAlive && !_facade.Teams.IsInPartnership(LocalTeamId, teamId));
+            Refresh();
+        }
+
+        private void HandleClicked()
+        {
+            _facade.Commands.SetNonAggressionPact(LocalTeamId, RemoteTeamId, !_facade.Teams.HasNonAggressionPact(LocalTeamId, RemoteTeamId));
+        }
+
+        private void HandlePactChanged(int teamId, int otherTeamId)
+        {
+            if (teamId == RemoteTeamId && otherTeamId == LocalTeamId)
+            {
+                _hudActionSignals.OnNonAggressionPing?.Invoke();
+            }
+            if ((teamId == RemoteTeamId && otherTeamId == LocalTeamId) || (teamId == LocalTeamId && otherTeamId == RemoteTeamId))
+            {
+                Refresh();
+            }
+        }
+
+        private void Refresh()
+        {
+            ITeamState team = _facade.Teams.Get(RemoteTeamId);
+            if (team == null)
+            {
+                return;
+            }
+            var details = new NonAggressionPactDetails
+            {
+                LocalTeamIsFriendly = _facade.Teams.HasNonAggressionPact(LocalTeamId, RemoteTeamId),
+                RemoteTeamIsFriendly = _facade.Teams.HasNonAggressionPact(RemoteTeamId, LocalTeamId),
+                RemoteTeamColor = _teamColorManifest.GetTeamColor(team.Color).Primary,
+                RemotePlayerName = _platformNameManager.GetName(team),
+            };
+            _button.Text = _localization.GetText(details.LocalTeamIsFriendly ? "Adventure/NonAggressionPact/FriendlyStatus" : "Adventure/NonAggressionPact/HostileStatus");
+            _button.SetDetails(details);
         }
     }
 

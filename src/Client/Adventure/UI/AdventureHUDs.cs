@@ -16,7 +16,7 @@ using Zenject;
 
 namespace SongsOfConquest.Client.Adventure.UI
 {
-    // The panel of the selected commander: its portrait and name.
+    // The panel of the selected commander: its portrait, name, movement, experience and essences, kept up as they change; an essence that rises bursts at its text.
     public class CommanderHUD : IInitializable, IDisposable
     {
         [Serializable]
@@ -29,6 +29,7 @@ namespace SongsOfConquest.Client.Adventure.UI
             public UITextMesh ExperienceText;
             public UITextMesh EssenceTextPrefab;
             public Transform EssenceParent;
+            public EssenceVFXHandler EssenceVFXPrefab;
         }
 
         private static readonly EssenceType[] ShownEssences = { EssenceType.Order, EssenceType.Creation, EssenceType.Chaos, EssenceType.Arcana, EssenceType.Destruction };
@@ -38,6 +39,9 @@ namespace SongsOfConquest.Client.Adventure.UI
         private readonly IClientAdventureFacade _facade;
         private readonly IFactionLookup _factionLookup;
         private readonly List<UITextMesh> _essenceTexts = new List<UITextMesh>();
+        // The commander and the essence amounts that the texts show, so that a rise is seen.
+        private int _shownCommanderId = -1;
+        private readonly int[] _shownEssences = new int[ShownEssences.Length];
 
         public CommanderHUD(Settings settings, ISelectionHandler selectionHandler, IClientAdventureFacade facade, IFactionLookup factionLookup)
         {
@@ -52,17 +56,36 @@ namespace SongsOfConquest.Client.Adventure.UI
         public void Initialize()
         {
             _selectionHandler.OnCommanderChanged += HandleCommanderChanged;
+            _facade.Commands.OnCommanderGainedXP += HandleCommanderGainedXP;
+            _facade.Commands.OnCommanderMovementDecreased += HandleCommanderStateChanged;
+            _facade.Commands.OnCommanderInternalStateChanged += HandleCommanderStateChanged;
             Refresh();
         }
 
         public void Dispose()
         {
             _selectionHandler.OnCommanderChanged -= HandleCommanderChanged;
+            _facade.Commands.OnCommanderGainedXP -= HandleCommanderGainedXP;
+            _facade.Commands.OnCommanderMovementDecreased -= HandleCommanderStateChanged;
+            _facade.Commands.OnCommanderInternalStateChanged -= HandleCommanderStateChanged;
         }
 
         private void HandleCommanderChanged(CommanderChangedPayload payload)
         {
             Refresh();
+        }
+
+        private void HandleCommanderGainedXP(Common.Gamestate.Facade.CommanderGainedXpPayload payload)
+        {
+            HandleCommanderStateChanged(payload.Commander);
+        }
+
+        private void HandleCommanderStateChanged(Common.Gamestate.ICommanderState commander)
+        {
+            if (commander.Id == _selectionHandler.SelectedCommander?.Id)
+            {
+                Refresh();
+            }
         }
 
         private void Refresh()
@@ -120,7 +143,13 @@ namespace SongsOfConquest.Client.Adventure.UI
                 }
 
                 EssenceType type = ShownEssences[i];
-                _essenceTexts[i].Text = commander.EssenceWallet.Get(type).ToString();
+                int amount = commander.EssenceWallet.Get(type);
+                if (commander.Id == _shownCommanderId && amount > _shownEssences[i] && _settings.EssenceVFXPrefab != null)
+                {
+                    UnityEngine.Object.Instantiate(_settings.EssenceVFXPrefab, _settings.EssenceParent).Setup(type, _essenceTexts[i].transform.localPosition);
+                }
+                _shownEssences[i] = amount;
+                _essenceTexts[i].Text = amount.ToString();
                 _essenceTexts[i].SetDetails(new EssenceDetails
                 {
                     Type = type,
@@ -130,6 +159,7 @@ namespace SongsOfConquest.Client.Adventure.UI
                     InAdventure = true,
                 });
             }
+            _shownCommanderId = commander.Id;
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals.
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications).
 using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
@@ -90,6 +90,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
             Container.BindInterfacesTo<SelectionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
+            Container.BindInterfacesTo<CommanderNotificationSignals>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();
             // The scene's player context menu and report popup, bound where they stand.
@@ -148,6 +149,8 @@ namespace SongsOfConquest.Client.Gamestate
                         MovesLeft = 20,
                     };
                     commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
+                    // The essence that the troops bring each day.
+                    commander.EssenceIncome[EssenceType.Order] = 1 + i;
                     facade.Commanders.Add(commander);
                     facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.None), 10 + i, commander.Id, TroopParentType.Commander, 0);
                     facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));

@@ -38,6 +38,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         event Action<int> OnCommanderStatisticsChanged;
         event Action<int, int> OnCommanderStoredInBuilding;
         event Action<OnConstructionCompletedPayload> OnConstructionCompleted;
+        event Action<int, int> OnNonAggressionPactChanged;
         event Action<OnDisconnectedTeamDecisionMadePayload> OnDisconnectedTeamDecisionMade;
         event Action OnFadeToBlack;
         event Action<OnHostMigratedPayload> OnHostMigrated;
@@ -73,6 +74,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         void StartGame();
         bool CanSetReadyToEndTurn(int teamId, bool isReady);
         void SetReadyToEndTurn(int teamId, bool isReady);
+        void SetNonAggressionPact(int teamId, int otherTeamId, bool keepPeace);
         void SetTurnStyle(TurnStyle turnStyle);
         void SetMapSettings(MapSettings mapSettings);
         void ToggleHumanFightForHostile(ChangeType changeType);

@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position and experience, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -301,6 +301,26 @@ namespace SongsOfConquest.Common.Gamestate
                 Experience = experience;
                 Type = type;
                 Source = source;
+            }
+        }
+
+        // The commander gains the experience (and the levels it reaches).
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                var commander = _facade.CommandersState.Find(request.CommanderId);
+                if (commander != null)
+                {
+                    _facade.CommandsState.GainExperience(commander, request.Experience, request.Source);
+                }
             }
         }
     }

@@ -94,6 +94,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         IPartnershipState GetPartnershipByTeamId(int teamId);
         IPartnershipState GetPartnershipByPartnershipId(int partnershipId);
         bool IsInPartnership(int teamId, int otherTeamId);
+        bool HasNonAggressionPact(int teamId, int otherTeamId);
         TeamInteractionState GetTeamInteractionState(int teamId);
         ITurnData GetTurnData(int teamId);
         bool IsBanned(int teamId, CommanderReference commander);

@@ -61,6 +61,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public event Action<int> OnCommanderStatisticsChanged;
         public event Action<int, int> OnCommanderStoredInBuilding;
         public event Action<OnConstructionCompletedPayload> OnConstructionCompleted;
+        public event Action<int, int> OnNonAggressionPactChanged;
         public event Action<OnDisconnectedTeamDecisionMadePayload> OnDisconnectedTeamDecisionMade;
         public event Action OnFadeToBlack;
         public event Action<OnHostMigratedPayload> OnHostMigrated;
@@ -119,6 +120,20 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return turnData != null && turnData.IsAlive && !turnData.IsCurrentlyInBattle && turnData.IsReadyToEndTurn != isReady;
         }
 
+        // The team keeps (or ends) a non-aggression pact towards the other team.
+        public void SetNonAggressionPact(int teamId, int otherTeamId, bool keepPeace)
+        {
+            Record(nameof(SetNonAggressionPact), teamId, otherTeamId, keepPeace);
+            if (teamId == otherTeamId || _facade.TeamsState.Find(otherTeamId) == null)
+            {
+                return;
+            }
+            if (keepPeace ? _facade.TeamsState.NonAggressionPacts.Add((teamId, otherTeamId)) : _facade.TeamsState.NonAggressionPacts.Remove((teamId, otherTeamId)))
+            {
+                OnNonAggressionPactChanged?.Invoke(teamId, otherTeamId);
+            }
+        }
+
         // Marks the team (not) ready; once every team of the current turn is ready the queue moves on.
         public void SetReadyToEndTurn(int teamId, bool isReady)
         {
@@ -161,11 +176,20 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnNewTurn?.Invoke(new OnNewTurnPayload { NewTurn = round.CurrentTurn, RoundNumber = round.RoundNumber });
         }
 
+        // A new day refills the commanders' moves and adds their essence income to their wallets.
         private void RefillMoves()
         {
             foreach (var commander in State.Commanders.Where(c => c.IsAlive))
             {
                 commander.MovesLeft = commander.StatsState.Movement.GetValue();
+                foreach (var income in commander.EssenceIncome.Where(x => x.Value > 0))
+                {
+                    commander.EssenceWallet.Add(income.Key, income.Value);
+                }
+                if (commander.EssenceIncome.Values.Any(x => x > 0))
+                {
+                    OnCommanderInternalStateChanged?.Invoke(commander);
+                }
             }
         }
 

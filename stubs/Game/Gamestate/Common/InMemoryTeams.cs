@@ -98,6 +98,14 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return State.Partnerships.FirstOrDefault(p => p.Id == partnershipId);
         }
 
+        // The teams (first) that keep a non-aggression pact towards another (second).
+        public HashSet<(int TeamId, int OtherTeamId)> NonAggressionPacts { get; } = new HashSet<(int, int)>();
+
+        public bool HasNonAggressionPact(int teamId, int otherTeamId)
+        {
+            return NonAggressionPacts.Contains((teamId, otherTeamId));
+        }
+
         public bool IsInPartnership(int teamId, int otherTeamId)
         {
             return teamId == otherTeamId || State.Partnerships.Any(p => p.TeamsInPartnership.Contains(teamId) && p.TeamsInPartnership.Contains(otherTeamId));
