@@ -148,6 +148,7 @@ namespace EnginePlayer
                 {
                     "SongsOfConquest.Client.Adventure.Debugging.SceneDebuggerWindowManagerInstaller",
                     "SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterButtonInstaller",
                     "SongsOfConquest.Client.Adventure.UI.NotificationHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
@@ -351,6 +352,37 @@ namespace EnginePlayer
                     Get<List<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>>(quickbar, "_entries").Add(slot.AddComponent<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>());
                 }
             },
+            // The adventure HUD's parts stand under the containers that the HUD state handler fades.
+            ["AdventureHUDInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
+                settings.WielderList.transform.SetParent(settings.WielderlistContainer.transform);
+                Get<Component>(UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.AdventureSceneInstaller>(true), "_gamepadHUDTooltip").transform.SetParent(settings.GamepadTooltipHUD.transform);
+            },
+            ["CommanderHUDInstaller"] = part => InHudContainer(part, "SelectionHUDContainer"),
+            ["MinimapHUDInstaller"] = part => InHudContainer(part, "MiniMapContainer"),
+            ["EndTurnHUDInstaller"] = part => InHudContainer(part, "EndTurnContainer"),
+            ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),
+            ["ObjectivesHUDInstaller"] = part => InHudContainer(part, "ObjectivesContainer"),
+            ["TownListHUDInstaller"] = part => InHudContainer(part, "TownListContainer"),
+            ["NotificationHUDInstaller"] = part => InHudContainer(part, "NotificationHUDContainer"),
+            ["KingdomInformationHUDInstaller"] = part => InHudContainer(part, "KingdomOverviewContainer"),
+            ["OptionsButtonInstaller"] = part => InHudContainer(part, "OptionsButtonsContainer"),
+            // The kingdom HUD's bug-report button carries the bug reporter button's installer, with the hold-to-submit of its gamepad hotkey.
+            ["BugReporterButtonInstaller"] = installer =>
+            {
+                var button = ((Component)installer).GetComponent<SongsOfConquest.Client.UI.UIButton>();
+                var hud = UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller>(true);
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.KingdomInformationHUD.Settings>(hud, "_hudSettings");
+                UnityEngine.Object.DestroyImmediate(settings.BugReportButton.gameObject);
+                settings.BugReportButton = button;
+                button.name = "BugReportButton";
+                button.transform.SetParent(hud.transform);
+                new GameObject("HoldToSubmit").AddComponent<SongsOfConquest.Client.InputManagement.HoldToSubmit>().transform.SetParent(button.transform);
+            },
+            ["AIDebuggerButtonInstaller"] = part => InHudContainer(part, "UtilityButtons"),
+            ["GameLogHandleUI"] = part => InHudContainer(part, "UtilityButtons"),
+            ["GamepadCrosshair"] = part => InHudContainer(part, "GamepadCrosshair"),
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {
@@ -363,6 +395,14 @@ namespace EnginePlayer
         {
             ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(mapCentre, 20f, -4f);
             ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(55f, 0f, 0f);
+        }
+
+        // A part of the adventure HUD, made at the scene's root, stands under its container in the HUD (a field of the HUD installer's settings).
+        private static void InHudContainer(UnityEngine.Object part, string container)
+        {
+            var installer = UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.AdventureHUDInstaller>(true);
+            var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
+            ((Component)part).transform.SetParent(((GameObject)settings.GetType().GetField(container).GetValue(settings)).transform);
         }
 
         // An object's serialized field by name.
