@@ -251,18 +251,24 @@ namespace EnginePlayer
         {
             ["SongsOfConquest.Client.Menu.TutorialInstaller/_tutorialManifest"] = manifest =>
             {
-                // A codex entry that no tutorial type asks for.
-                var entry = Set(ScriptableObject.CreateInstance<TutorialEntry>(), ("_id", (ushort)100), ("_layout", TutorialLayout.Simple), ("_headerKey", "Tutorial/Movement/Header"), ("_simpleDescriptionKey", "Tutorial/Movement/Text"));
-                ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
+                // One simple tutorial of each type, as the game's manifest holds them.
+                foreach (TutorialType type in Enum.GetValues(typeof(TutorialType)))
+                {
+                    var entry = Set(ScriptableObject.CreateInstance<TutorialEntry>(), ("_id", (ushort)type), ("_layout", TutorialLayout.Simple), ("_headerKey", "Tutorial/" + type + "/Header"), ("_simpleDescriptionKey", "Tutorial/" + type + "/Text"));
+                    ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
+                }
             },
             ["SongsOfConquest.Client.Menu.CodexMenuInstaller/_adventureMapEntityManifest"] = manifest =>
             {
-                // A faction building of Arleon with one research.
-                var building = new MapEntityBlueprint(200, "MapEntities/Barracks/Name", MapEntityCategory.Building) { DescriptionKey = "MapEntities/Barracks/Description" };
-                building.AddComponentBlueprint(new FactionComponent { Faction = (FactionDefinition)ProjectContext.Instance.Container.Resolve<IFactionLookup>().GetFaction((int)FactionTypes.Arleon) });
-                var research = new ResearchCategory { LocalizationKey = "Research/Category/Military", Stacks = { new ResearchStack { NameKey = "Research/Drill/Name", DescriptionKey = "Research/Drill/Description" } } };
-                building.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { research } } } });
-                ((MapEntityManifest)manifest).Add(building);
+                // Two faction buildings of Arleon with one research each.
+                foreach ((ushort id, string name, string researchName) in new[] { ((ushort)200, "Barracks", "Drill"), ((ushort)201, "Library", "Lore") })
+                {
+                    var building = new MapEntityBlueprint(id, "MapEntities/" + name + "/Name", MapEntityCategory.Building) { DescriptionKey = "MapEntities/" + name + "/Description" };
+                    building.AddComponentBlueprint(new FactionComponent { Faction = (FactionDefinition)ProjectContext.Instance.Container.Resolve<IFactionLookup>().GetFaction((int)FactionTypes.Arleon) });
+                    var research = new ResearchCategory { LocalizationKey = "Research/Category/Military", Stacks = { new ResearchStack { NameKey = "Research/" + researchName + "/Name", DescriptionKey = "Research/" + researchName + "/Description" } } };
+                    building.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { research } } } });
+                    ((MapEntityManifest)manifest).Add(building);
+                }
             },
             ["SongsOfConquest.Tools.MapEntityPlaygroundMenu/_mapEntityManifest"] = manifest =>
             {
@@ -303,6 +309,22 @@ namespace EnginePlayer
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
+            // The campaign select page holds one entry per faction, in the factions' order (the first two here).
+            ["CampaignSelectMenuInstaller"] = installer =>
+            {
+                foreach (string faction in new[] { nameof(FactionTypes.Neutral), nameof(FactionTypes.Arleon) })
+                {
+                    var entry = new GameObject(faction, typeof(RectTransform));
+                    entry.transform.SetParent(((Component)installer).transform);
+                    Get<CampaignSelectMenu.Settings>(installer, "_settings")._campaignEntries.Add(entry.AddComponent<CampaignSelectMenuEntry>());
+                }
+            },
+            // The credits scene's data: its teams in order, its scroll speed and its drag scale.
+            ["CreditsInstaller"] = credits =>
+            {
+                Get<List<string>>(credits, "creditsOrder").AddRange(new[] { "Design", "Programming", "Art" });
+                Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f));
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

@@ -75,21 +75,38 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
             // The encrypted build settings (cipher text, key, initialization vector): empty here, and never decoded.
             Container.Bind<byte[][]>().FromInstance(new[] { new byte[0], new byte[0], new byte[0] }).AsSingle();
-            // A little of the game's data, so the pages that list it (the codex) have entries from the start.
+            // A little of the game's data, so the pages that list it (the codex) have two entries of each kind from the start.
             ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Normal));
+            ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Power));
             ((ArtifactLookup)Container.Resolve<IArtifactLookup>()).Add(new ArtifactDataDefinition(1, "Artifacts/Crown", ArtifactSlot.Helm));
-            var spell = new SpellDefinition(1, "Spells/Spark");
-            spell.Cost.Add(new EssenceCost(SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 40));
-            ((SpellManifest)Container.Resolve<ISpellsLookup>()).Add(spell);
-            // Two factions with a unit each; the neutral one has no wielders, as in the game.
+            ((ArtifactLookup)Container.Resolve<IArtifactLookup>()).Add(new ArtifactDataDefinition(2, "Artifacts/Circlet", ArtifactSlot.Helm));
+            foreach ((int id, string name) in new[] { (1, "Spells/Spark"), (2, "Spells/Frost") })
+            {
+                var spell = new SpellDefinition(id, name);
+                spell.Cost.Add(new EssenceCost(SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 40));
+                ((SpellManifest)Container.Resolve<ISpellsLookup>()).Add(spell);
+            }
+            // Two factions with their units; the neutral one has no wielders, as in the game.
             var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
             foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
             {
                 var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
                 faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition() });
+                if (faction.IsPlayable)
+                {
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition() });
+                }
                 factions.AddFaction(faction);
             }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
+            ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
+            // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
+            var neutral = new CampaignDefinition(nameof(FactionTypes.Neutral), FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral/Title" };
+            neutral.Maps.Add(new CampaignMapDefinition("Neutral1") { DisplayName = "Neutral1", IntroVideo = "intro.mp4" });
+            var arleon = new CampaignDefinition(nameof(FactionTypes.Arleon), FactionTypes.Arleon, CampaignType.Overworld) { Title = "Campaign/Arleon/Title" };
+            arleon.Maps.Add(new CampaignMapDefinition("Arleon1") { DisplayName = "Arleon1", WielderIdentifier = "Ela" });
+            ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(neutral);
+            ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(arleon);
         }
     }
 }

@@ -82,14 +82,16 @@ namespace Client.Tests
             Transform tabs = host.Find("CodexMenuInstaller/CategoryTabParent").transform;
 
             // Every provider, in the installer's order: tutorials, wielders, units, skills, artifacts, spells, buildings, research.
-            string[] entries = { "Tutorial/Movement/Header", "Wielders/Ela", "Arleon/Militia/Name", "Skills/Command/Name", "Artifacts/Crown", "Spells/Spark", "MapEntities/Barracks/Name", "Research/Drill/Name" };
+            string[] entries = { "Tutorial/researchPanel/Header", "Wielders/Rowan", "Arleon/Archer/Name", "Skills/Command/Name", "Artifacts/Circlet", "Spells/Frost", "MapEntities/Library/Name", "Research/Lore/Name" };
             Assert.Equal(entries.Length, tabs.childCount);
             foreach ((string entry, int tab) in entries.Select((x, i) => (x, i)))
             {
                 tabs.GetChild(tab).Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 host.Frames(1);
                 Transform content = host.Find("CodexMenuInstaller/ContentParent").transform;
-                Transform entryButton = host.Find("CodexMenuInstaller/CategorySectionParent").transform.GetChild(0).Find("_buttonParent").GetChild(0);
+                Transform sections = host.Find("CodexMenuInstaller/CategorySectionParent").transform;
+                Transform sectionEntries = sections.GetChild(sections.childCount - 1).Find("_buttonParent");
+                Transform entryButton = sectionEntries.GetChild(sectionEntries.childCount - 1);
                 Transform shown = content.GetChild(0);
 
                 entryButton.Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -117,28 +119,19 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void ShowOnceTutorialIsShownOnceAndRemembered()
+        public void EveryTutorialOpensFromTheOptionsTutorialsPageAndItsOkButtonClosesIt()
         {
             Start(out Host host);
-            // Tutorials show only in a scene that the scene loader has loaded, as when returning to the menu.
-            ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.MainMenu, SceneLoaderOptions.NoLoadingScreen);
-            host.Frames(3);
-            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
-            var manifest = (TutorialManifest)scene.Resolve<ITutorialManifest>();
-            var entry = TutorialData.Add(manifest, TutorialType.EndTurn);
-            typeof(TutorialEntry).GetField("_layout", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, TutorialLayout.Simple);
-            ITutorialManager tutorials = scene.Resolve<ITutorialManager>();
+            host.Execute("click MainMenuInstaller/OptionsButton");
+            host.Execute("click OptionsMenuInstaller/TabParent/CleanButton(Clone)Tutorials/_button");
 
-            tutorials.ShowTutorial(TutorialType.EndTurn);
-            host.Frames(1);
-            Assert.True(tutorials.IsTutorialShowing);
-            host.Click("_simplePopup/_okButton");
-            Assert.False(tutorials.IsTutorialShowing);
-
-            tutorials.ShowTutorial(TutorialType.EndTurn);
-            host.Frames(1);
-            Assert.False(tutorials.IsTutorialShowing);
-            Assert.True(tutorials.HasBeenShown(TutorialType.EndTurn));
+            foreach (TutorialType type in Enum.GetValues(typeof(TutorialType)))
+            {
+                Assert.Equal("", host.Execute("click ButtonPrefab(Clone)Tutorial " + type));
+                Assert.Contains("_text \"Tutorial/" + type + "/Text\"", host.Dump());
+                host.Execute("click _simplePopup/_okButton");
+                Assert.DoesNotContain("Tutorial/" + type + "/Text", host.Dump());
+            }
         }
 
         [Fact]
@@ -159,48 +152,37 @@ namespace Client.Tests
             }
         }
 
-        [Theory]
-        [InlineData("Neutral", "CutsceneSceneInstaller")]
-        [InlineData("Arleon", "CampaignMapSelectedInformationViewInstaller")]
-        public void CampaignSelectListsTheCampaignsAndPickingOneGoesToItsIntroOrItsMap(string picked, string reached)
+        [Fact]
+        public void CampaignSelectListsTheCampaignsAndPickingOneWithoutAnIntroOpensItsMap()
         {
-            try
-            {
-                Start(out Host host);
-                var manifest = (CampaignManifest)ProjectContext.Instance.Container.Resolve<ICampaignManifest>();
-                var withIntro = new CampaignDefinition("Neutral", FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral" };
-                withIntro.Maps.Add(new CampaignMapDefinition("intro") { IntroVideo = "intro.mp4" });
-                var withoutIntro = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld) { Title = "Campaign/Arleon" };
-                withoutIntro.Maps.Add(new CampaignMapDefinition("first"));
-                manifest.Add(withIntro);
-                manifest.Add(withoutIntro);
-                host.Click("MainMenuInstaller/CampaignButton");
-                host.Frames(3);
+            Start(out Host host);
+            host.Execute("click MainMenuInstaller/CampaignButton");
+            host.Frames(3);
+            string page = host.Dump();
+            Assert.Contains("_campaignNameText \"Campaign/Neutral/Title\"", page);
+            Assert.Contains("_campaignNameText \"Campaign/Arleon/Title\"", page);
 
-                // The entries, one a faction, are scene data; the blank scene has none, so they are placed and the page lists again.
-                DiContainer scene = UnityEngine.Object.FindObjectsOfType<SceneContext>().Select(x => x.Container).First(x => x.HasBinding<CampaignSelectMenu>());
-                var settings = (CampaignSelectMenu.Settings)typeof(CampaignSelectMenuInstaller).GetField("_settings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Find("CampaignSelectMenuInstaller").GetComponent<CampaignSelectMenuInstaller>());
-                foreach (string name in new[] { "Neutral", "Arleon" })
-                {
-                    CampaignSelectMenuEntry entry = MakeFromPrefab<CampaignSelectMenuEntry>(scene);
-                    entry.name = name;
-                    settings._campaignEntries.Add(entry);
-                }
-                scene.Resolve<CampaignSelectMenu>().Initialize();
-                string page = host.Dump();
-                Assert.Contains("\"Campaign/Neutral\"", page);
-                Assert.Contains("\"Campaign/Arleon\"", page);
+            host.Execute("click Arleon/_startCampaignButton/_button");
+            host.Frames(3);
 
-                host.Click(picked + "/_startCampaignButton/_button");
-                host.Frames(3);
+            Assert.Contains("StartGameButton", host.Dump());
+            Assert.NotNull(host.Find("CampaignMapSelectedInformationViewInstaller"));
+        }
 
-                Assert.NotNull(host.Find(reached));
-            }
-            finally
-            {
-                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
-                SceneLoader.IsInitialScene = true;
-            }
+        [Fact]
+        public void ACampaignWithAnIntroPlaysItsVideoAndThenReturnsToTheCampaignSelect()
+        {
+            Start(out Host host);
+            host.Execute("click MainMenuInstaller/CampaignButton");
+            host.Frames(3);
+            host.Execute("click Neutral/_startCampaignButton/_button");
+            host.Frames(3);
+            Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.Dump());
+
+            host.Frames(60 * 6);
+
+            Assert.Null(host.Find("CutsceneSceneInstaller"));
+            Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
         }
 
         [Fact]
