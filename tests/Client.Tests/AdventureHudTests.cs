@@ -197,7 +197,7 @@ namespace Client.Tests
         public void ClickingTheCommanderPortraitCentresTheCameraOnTheCommander()
         {
             Host host = Start();
-            Assert.Equal("The camera is located at 0 x 0", host.Execute("adv-move-camera-to"));
+            Assert.Equal("The camera is located at 16 x -4", host.Execute("adv-move-camera-to"));
             host.Execute("click WielderButton_Commander01");
             host.Execute("click _commanderHUDPortrait");
             host.Execute("frames 60");
