@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals.
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications).
 using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
@@ -13,6 +13,7 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
 using UnityEngine;
+using EnginePlayer;
 using Zenject;
 
 namespace SongsOfConquest.Client.Gamestate
@@ -86,6 +87,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<ICartographyManifest>().To<CartographyManifest>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
             Container.BindInterfacesTo<MusicManager>().AsSingle();
+            Container.BindInterfacesTo<Fennelia.AtmosphereNS.MapAtmosphere>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
             Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).To<FogRenderer>().AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
@@ -98,6 +100,7 @@ namespace SongsOfConquest.Client.Gamestate
             // The action layer that hands a local commander's arrival at a map entity to the menus.
             Container.BindInterfacesTo<AdventureInteractionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
+            Container.BindInterfacesTo<CommanderNotificationSignals>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();
             // The scene's player context menu and report popup, bound where they stand.
@@ -173,13 +176,29 @@ namespace SongsOfConquest.Client.Gamestate
             map.Metadata.Name = "Maps/Adventure/Name";
             map.Metadata.Size = new Vector2Int(MapSize, MapSize);
             map.Metadata.Image = new ImageData { Texture = new Texture2D(MapSize, MapSize) };
+            map.Metadata.TypeOfMusic = MusicType.Peaceful;
+            // A clear day with a breeze.
+            map.Metadata.DefaultAtmosphereCondition = new Fennelia.AtmosphereNS.AtmosphereCondition { time = 1f, wind = 0.3f };
             facade.LevelState.Map = map;
             facade.LevelState.StartInfo.Mode = AdventureGameMode.SoloSkirmish;
             facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings();
-            var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town);
-            // A town is claimed by the team it starts with.
+            var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town).WithView(MapEntityPrefabs.Town());
+            // A town is claimed by the team it starts with; it rises to level 3 and can be broken.
             town.AddComponentBlueprint(new ClaimableComponent());
+            town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
+            town.AddComponentBlueprint(new IsBrokenComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
+            // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
+            var mill = new MapEntityBlueprint(2, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
+            mill.AddComponentBlueprint(new ClaimableComponent());
+            var gate = new MapEntityBlueprint(3, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
+            var critters = new MapEntityBlueprint(4, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
+            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
+            foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)9, (byte)5), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
+            {
+                facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+                facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), InMemoryAdventureFacade.FirstNeutralTeamId));
+            }
             for (int teamId = 0; teamId < 2; teamId++)
             {
                 var resources = new TeamResourcesState();
@@ -208,6 +227,8 @@ namespace SongsOfConquest.Client.Gamestate
                     };
                     commander.StatsState.Movement = new StatValue(20);
                     commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
+                    // The essence that the troops bring each day.
+                    commander.EssenceIncome[EssenceType.Order] = 1 + i;
                     facade.Commanders.Add(commander);
                     facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.None), 10 + i, commander.Id, TroopParentType.Commander, 0);
                     facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
