@@ -168,8 +168,8 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Target.LineTargetInstaller",
                     "SongsOfConquest.Client.UI.SpeechbubbleInstaller",
                 }),
-                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command).
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3 },
+                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the victory screen's four faction images.
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["PostAdventureMenu/_victoryImages"] = 4 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {

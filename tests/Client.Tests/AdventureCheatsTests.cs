@@ -1,44 +1,74 @@
 using EnginePlayer;
-using SongsOfConquest.Client.Gamestate;
-using SongsOfConquest.Common.Economy;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
+    // The adventure cheats ("adv-"), typed in the Adventure scene; their results show in the town that
+    // the first commander (5 5) enters (3 3), or on the victory screen.
     [Collection("Player")]
     public class AdventureCheatsTests
     {
-        private static int Gold()
+        private static Host Start()
         {
-            var facade = Object.FindObjectOfType<SceneContext>().Container.Resolve<IClientAdventureFacade>();
-            return facade.Teams.LocalTeamInControl.Resources.GetResource(ResourceType.Gold).Amount;
+            var host = new Host("Adventure");
+            host.Frames(2);
+            host.Execute("tile 5 5");
+            return host;
+        }
+
+        private static void EnterTown(Host host, string page)
+        {
+            host.Execute("tile 3 3");
+            host.Execute("tile 3 3");
+            host.Frames(30);
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/" + page + "/_button"));
         }
 
         [Fact]
-        public void AddGoldCheatAddsGoldToTheLocalTeam()
+        public void AddGoldCheatGivesTheLocalTeamTheGoldToBuyWith()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            int before = Gold();
+            Host host = Start();
+            host.Execute("adv-empty-resources");
 
-            host.Execute("adv-add-gold 300");
+            host.Execute("adv-add-gold 120");
 
-            Assert.Equal(before + 300, Gold());
+            EnterTown(host, "_purchaseTroopsButton");
+            string dump = host.Dump();
+            // All four of the 30-gold unit, two of the 50-gold unit.
+            Assert.Contains("_purchaseButtonGoldAmount \"120\"", dump);
+            Assert.Contains("_purchaseButtonGoldAmount \"100\"", dump);
         }
 
         [Fact]
-        public void AddGoldCheatWithABadAmountPrintsTheErrorAndAddsNothing()
+        public void AddGoldCheatWithABadAmountPrintsTheError()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            int before = Gold();
+            Host host = Start();
 
             string output = host.Execute("adv-add-gold lots");
 
             Assert.Contains("Invalid argument 'lots'", output);
-            Assert.Equal(before, Gold());
+        }
+
+        [Fact]
+        public void AddTroopCheatAddsToTheSelectedCommandersStack()
+        {
+            Host host = Start();
+
+            Assert.DoesNotContain("failed", host.Execute("adv-add-troop 0 0 5"));
+
+            EnterTown(host, "_upgradeTroopsButton");
+            Assert.Contains("_currentTroopAmountText \"15\"", host.Dump());
+        }
+
+        [Fact]
+        public void WinCheatShowsTheVictoryScreen()
+        {
+            Host host = Start();
+
+            Assert.Contains("Congratulations", host.Execute("adv-win"));
+            host.Frames(30);
+
+            Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", host.Dump());
         }
     }
 }

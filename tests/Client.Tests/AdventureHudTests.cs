@@ -292,8 +292,11 @@ namespace Client.Tests
             var facade = Resolve<IClientAdventureFacade>();
             Assert.True(facade.Teams.IsCurrentLocal);
             Assert.True(host.Click("EndTurnHUDInstaller/EndTurnButton"));
-            Assert.False(facade.Teams.IsCurrentLocal);
+            // The computer team ends its turn at once, and the next round is the local team's again.
             Assert.Contains("SetReadyToEndTurn(0, True)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+            Assert.Contains("SetReadyToEndTurn(1, True)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+            Assert.Equal(1, facade.Teams.CurrentRound);
+            Assert.True(facade.Teams.IsCurrentLocal);
         }
 
         [Fact]

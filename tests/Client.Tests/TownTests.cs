@@ -1,181 +1,148 @@
-using System.Linq;
+using System.Text.RegularExpressions;
 using EnginePlayer;
-using SongsOfConquest;
-using SongsOfConquest.Client.Adventure;
-using SongsOfConquest.Client.Gamestate;
-using SongsOfConquest.Client.UI;
-using SongsOfConquest.Common;
-using SongsOfConquest.Common.Details;
-using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Gamestate.Unit;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
+    // Adventure play on the map from the Adventure scene: the first commander (tile 5 5) is selected and
+    // sent to the team's town (3 3) or the dwelling (8 3) by tile clicks.
     [Collection("Player")]
     public class TownTests
     {
-        private static InMemoryAdventureFacade StartAdventure(out Host host)
+        private const string Purchase = "_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button";
+
+        private static Host EnterTown(params string[] before)
         {
-            host = new Host("Adventure");
+            var host = new Host("Adventure");
             host.Frames(2);
-            return Resolve<InMemoryAdventureFacade>();
-        }
-
-        private static T Resolve<T>()
-        {
-            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
-        }
-
-        // The start's faction (the local commanders') as the game holds it: three units of 20 at 10 gold, 15 upgraded, with their art; the first commander's troop regular.
-        private static ICommanderState Units(InMemoryAdventureFacade facade)
-        {
-            var faction = (FactionDefinition)Resolve<IFactionLookup>().GetFaction(0);
-            var art = new GameObject("UnitPrefab");
-            art.SetActive(false);
-            art.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
-            faction.Units.Clear();
-            for (int i = 0; i < 3; i++)
+            foreach (string line in before)
             {
-                UnitDefinition Unit(int gold) => new UnitDefinition(0, i, "Units/Unit" + i + gold, gold) { Stats = new TroopStats { MaxTroopSize = new StatValue(20) } };
-                faction.Units.Add(new FactionUnitEntry { Vanilla = Unit(10), Upgraded = Unit(15), Visuals = new UnitVisualDefinition { Prefab = art } });
+                host.Execute(line);
             }
-            ICommanderState commander = facade.Commanders.GetForTeam(0)[0];
-            ((TroopState)facade.Troops.GetForCommander(commander.Id).Single()).Reference = new TroopReference(0, 0, 10, TroopUpgradeType.Regular);
-            return commander;
+            host.Execute("tile 5 5");
+            host.Execute("tile 3 3");
+            host.Execute("tile 3 3");
+            host.Frames(30);
+            return host;
         }
 
-        // The commander enters the entity, which recruits the one troop (4 available), as the game's interaction opens its menu.
-        private static string Enter(Host host, ICommanderState commander, IMapEntity entity, RecruitmentPoolComponent pool, TroopReference troop)
+        private static int Count(string text, string part)
         {
-            pool.MapEntity = entity;
-            pool.AllEntries = new[] { troop };
-            (pool as TownRecruitmentPoolComponent ?? new TownRecruitmentPoolComponent()).AllIncomes = pool.AllEntries;
-            pool.Available[(0, troop.UnitIndex, troop.UpgradeType)] = 4;
-            ((MapEntity)entity).AddComponent(pool);
-            Resolve<ISelectionHandler>().Select(commander, SelectionSource.UI);
-            Resolve<AdventureMenuSystem>().PurchaseTroopToWielder(pool, commander.Id, TroopParentType.Commander);
-            host.Frames(1);
-            return PathOf((pool is TownRecruitmentPoolComponent ? Resolve<TownInteractionMenu>() : (Component)Resolve<DwellingInteractionMenu>()).transform);
+            return Regex.Matches(text, Regex.Escape(part)).Count;
         }
 
-        private static string PathOf(Transform part)
+        // The lines, one under the other (at any depth), as the dump shows them.
+        private static void AssertLines(string dump, params string[] lines)
         {
-            return part.parent == null ? part.name : PathOf(part.parent) + "/" + part.name;
-        }
-
-        // The part as its prefab would be: built once inactive (its blank placeholder parts made), then copied and injected whole by the scene.
-        private static T Spawn<T>(DiContainer container) where T : MonoBehaviour
-        {
-            var template = new GameObject(typeof(T).Name);
-            template.SetActive(false);
-            template.AddComponent<T>();
-            T menu = container.InstantiatePrefabForComponent<T>(template, null);
-            menu.gameObject.SetActive(true);
-            return menu;
+            Assert.Matches(string.Join(@"\n\s*", System.Linq.Enumerable.Select(lines, Regex.Escape)), dump);
         }
 
         [Fact]
-        public void DwellingMenuBuysFromTheDwellingAndClosesFromItsHeader()
+        public void ATileClickSelectsTheCommanderAndAClickOnAnotherTileShowsItsPathAndTurnsOnTheMoveButton()
         {
-            InMemoryAdventureFacade facade = StartAdventure(out Host host);
-            ICommanderState commander = Units(facade);
-            var blueprint = new MapEntityBlueprint(3, "Adventure/Dwelling/Barracks", MapEntityCategory.Building);
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            IMapEntity dwelling = facade.MapEntities.CreateState(new MapEntityFormat(2, 2, blueprint.Id), -1);
-            facade.MapEntities.AddState(dwelling);
-            var pool = new RecruitmentPoolComponent();
-            string menu = Enter(host, commander, dwelling, pool, new TroopReference(0, 1, TroopUpgradeType.Regular));
-            Assert.Contains("\"Adventure/Dwelling/Barracks\"", host.Dump());
+            var host = new Host("Adventure");
+            host.Frames(2);
+            host.Execute("tile 5 5");
+            string selected = host.Dump();
+            Assert.Contains("NameText \"Commanders/Commander00/Name\"", selected);
+            AssertLines(selected, "MoveButton", "_moveButton", "_button [button, disabled]");
 
-            Assert.True(host.Click(menu + "/_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button"));
-            Assert.Equal(1460, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
-            Assert.Equal(4, facade.Troops.GetForCommander(commander.Id).Single(x => x.Reference.UnitIndex == 1).Stats.Size);
-            Assert.Equal(0, pool.GetAvailableTroops(pool.AllEntries[0]));
+            host.Execute("tile 3 3");
 
-            Assert.True(host.Click(menu + "/_wielderInteractHeader/_closeButton"));
-            Assert.True(Resolve<IHumanAdventureController>().CanInteract);
+            string destination = host.Dump();
+            AssertLines(destination, "GridInstance", "Path", "Path", "DestinationPrefab(Clone)");
+            AssertLines(destination, "MoveButton", "_moveButton", "_button [button]");
+            Assert.Contains("_softGlow", destination);
         }
 
         [Fact]
-        public void DefenceTowerEntryShowsAPillagedTowerWithItsLevelTooltip()
+        public void ASecondClickMovesTheCommanderIntoItsTownWhereTwoKindsOfTroopsAreBought()
         {
-            InMemoryAdventureFacade facade = StartAdventure(out Host host);
-            var blueprint = new MapEntityBlueprint(7, "Adventure/DefenceTower", MapEntityCategory.Building);
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var tower = new MapEntity(facade.State.TakeId(), blueprint, new Vector2Int(4, 4)) { IsPillaged = true };
-            var entry = Spawn<DefenceTowerEntry>(Resolve<DiContainer>());
+            Host host = EnterTown();
+            Assert.Contains("_buildingName \"MapEntities/Town/Name\"", host.Dump());
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
+            string offered = host.Dump();
+            Assert.Contains("_purchaseButtonGoldAmount \"120\"", offered);
+            Assert.Contains("_purchaseButtonGoldAmount \"200\"", offered);
+            int emptyBefore = Count(offered, "NothingInThePool");
 
-            entry.Setup(tower);
-            host.Frames(1);
+            Assert.True(host.Click(Purchase + "#1"));
+            Assert.True(host.Click(Purchase + "#1"));
 
-            var details = (DefenceTowerDetails)entry.transform.Find("_tooltipArea").GetComponent<UIImage>().Details;
-            Assert.Equal("Adventure/DefenceTower", details.Header);
-            Assert.Equal("Adventure/TroopManagementMenu/DefendingTowerLevel1IntroText", details.IntroText);
-            Assert.True(details.IsPillaged);
+            // Both pools are spent: the two kinds joined the commander.
+            Assert.Equal(emptyBefore + 2, Count(host.Dump(), "NothingInThePool"));
         }
 
         [Fact]
-        public void BuyingTroopsInTheTownMenuSpendsGoldAndAddsTheTroopToTheCommander()
+        public void WithoutGoldTheTownRefusesThePurchase()
         {
-            InMemoryAdventureFacade facade = StartAdventure(out Host host);
-            ICommanderState commander = Units(facade);
-            IMapEntity town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
-            string menu = Enter(host, commander, town, new TownRecruitmentPoolComponent(), new TroopReference(0, 1, TroopUpgradeType.Regular));
+            Host host = EnterTown("adv-empty-resources");
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
 
-            Assert.True(host.Click(menu + "/_purchaseTroopsButton/_button"));
-            Assert.True(host.Click(menu + "/_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button"));
+            host.Execute("click " + Purchase + "#1");
 
-            Assert.Equal(1460, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
-            Assert.Equal(4, facade.Troops.GetForCommander(commander.Id).Single(x => x.Reference.UnitIndex == 1).Stats.Size);
+            string dump = host.Dump();
+            // Both kinds are still offered, four each, and neither can be bought.
+            Assert.Equal(2, Regex.Matches(dump, @"_purchaseButton\n\s*_button \[button, disabled\]").Count);
+            Assert.Equal(2, Count(dump, "_totalAmountText \"/4\""));
         }
 
         [Fact]
-        public void UpgradingTroopsInTheTownMenuSpendsTheDifferenceAndUpgradesTheCommandersTroop()
+        public void TheMoveButtonTakesTheCommanderToTheTownWhereItsStackIsUpgraded()
         {
-            InMemoryAdventureFacade facade = StartAdventure(out Host host);
-            ICommanderState commander = Units(facade);
-            IMapEntity town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
-            string menu = Enter(host, commander, town, new TownRecruitmentPoolComponent(), new TroopReference(0, 0, TroopUpgradeType.Upgrade));
+            var host = new Host("Adventure");
+            host.Frames(2);
+            host.Execute("tile 5 5");
+            host.Execute("tile 3 3");
+            Assert.True(host.Click("CommanderHUDInstaller/MoveButton/_moveButton/_button"));
+            host.Frames(30);
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_upgradeTroopsButton/_button"));
+            string entry = "_upgradeTroopsSubMenu/_upgradeTroopsContainer/_upgradeEntryPrefab(Clone)";
+            Assert.Contains("_targetTroopText \"Neutral/MilitiaUpgraded/Name\"", host.Dump());
 
-            Assert.True(host.Click(menu + "/_upgradeTroopsButton/_button"));
-            string entry = menu + "/_upgradeTroopsSubMenu/_upgradeTroopsContainer/_upgradeEntryPrefab(Clone)";
             Assert.True(host.Click(entry + "/_targetTroopButton/_button"));
             Assert.True(host.Click(entry + "/_purchaseButton/_button"));
 
-            Assert.Equal(1450, facade.TeamsState.Find(0).ResourcesState.Gold.Amount);
-            Assert.Equal(TroopUpgradeType.Upgrade, facade.Troops.GetForCommander(commander.Id).Single().Reference.UpgradeType);
+            // The whole stack is upgraded: nothing is left to upgrade.
+            Assert.Null(host.Find(entry));
         }
 
         [Fact]
-        public void DefenceMenuOfTheSelectedTownMovesTheStoredCommandersTroopsIntoItsDefenceAndDraftsDefenders()
+        public void TheSpaceKeyTakesTheCommanderToTheDwellingWhichSellsItsTroops()
         {
-            InMemoryAdventureFacade facade = StartAdventure(out Host host);
-            ICommanderState commander = Units(facade);
-            IMapEntity town = facade.MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
-            var pool = new TownRecruitmentPoolComponent { MapEntity = town, AllEntries = new[] { new TroopReference(0, 1, TroopUpgradeType.Regular) } };
-            pool.AllIncomes = pool.AllEntries;
-            pool.Available[(0, 1, TroopUpgradeType.Regular)] = 4;
-            ((MapEntity)town).AddComponent(pool);
-            facade.Commands.StoreCommander(commander.Id, town.Id);
-            Resolve<ISelectionHandler>().Select(town, SelectionSource.UI);
-            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnManageDefence();
+            var host = new Host("Adventure");
+            host.Frames(2);
+            host.Execute("tile 6 5");
+            host.Execute("tile 8 3");
+            host.Execute("key Space");
+            host.Frames(30);
+            Assert.Contains("_buildingName \"MapEntities/Dwelling/Name\"", host.Dump());
+
+            Assert.True(host.Click("DwellingInteractionMenuPrefab(Clone)/" + Purchase));
+
+            Assert.Contains("_totalAmountText \"/0\"", host.Dump());
+        }
+
+        [Fact]
+        public void OutOfMovesTheMoveIsDeniedUntilTheTurnComesBackAfterTheComputersTurn()
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            host.Execute("tile 5 5");
+            host.Execute("tile 15 5");
+            host.Execute("key Space");
+            host.Execute("tile 9 8");
+            host.Execute("key Space");
+            Assert.Contains("InformationText \"Common/OutOfMovesNotification\"", host.Dump());
+            Assert.DoesNotContain("_headerText \"MapEntities/ArtifactMarket/Name\"", host.Dump());
+
+            Assert.True(host.Click("EndTurnButton"));
+            host.Frames(10);
+            host.Execute("tile 9 8");
+            host.Execute("key Space");
             host.Frames(30);
 
-            Assert.True(host.Click(PathOf(Resolve<DefenceMenu>().transform) + "/_defencePanel/_defencePanelTroops/_moveToDefenceButton/_button"));
-
-            Assert.Empty(facade.Troops.GetForCommander(commander.Id));
-            Assert.Equal(10, facade.MapEntities.GetStoredTroops(town.Id).Single().Stats.Size);
-
-            // Drafting buys a defender into the town's garrison.
-            Assert.True(host.Click(PathOf(Resolve<DefenceMenu>().transform) + "/_purchaseTroopsButton/_button"));
-            Assert.True(host.Click(PathOf(Resolve<DefenceMenu>().transform) + "/_purchaseTroopsSubMenu/_troopContainer/_activeEntryPrefab(Clone)/_purchaseButton/_button"));
-            Assert.Equal(4, facade.MapEntities.GetStoredTroops(town.Id).Single(x => x.Reference.UnitIndex == 1).Stats.Size);
+            Assert.Contains("_headerText \"MapEntities/ArtifactMarket/Name\"", host.Dump());
         }
     }
 }

@@ -295,6 +295,14 @@ namespace SongsOfConquest.Client.Adventure
 
             ICommanderState target = _facade.Commanders.GetAtPoint(commander.TeamId, destination);
             _tradeOnArrival = target != null && target.TeamId == commander.TeamId ? (commander.Id, target.Id) : ((int, int)?)null;
+            if (_tradeOnArrival != null && path.Length == 2)
+            {
+                // Already beside it: the trade opens without a step.
+                _tradeOnArrival = null;
+                InitiateTrade(new TradeInitiatedPayload(commander.Id, target.Id));
+                return;
+            }
+
             // An ally's buildings are not the commander's to enter.
             IMapEntity entity = _facade.MapEntities.GetAt(commander.TeamId, destination);
             int owner = entity != null ? _facade.MapEntities.GetOwningTeamId(entity.Id) : -1;

@@ -69,6 +69,15 @@ namespace SongsOfConquest.Client.Gamestate
                 artifacts.Add(new ArtifactDataDefinition(MarketArtifact, "Artifacts/Ring", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) });
             }
             facade.SkillLookup = Container.Resolve<SongsOfConquest.Common.Skills.ISkillLookup>();
+            // The skills a commander picks from when it gains a level.
+            var skills = (SongsOfConquest.Common.Skills.SkillLookup)facade.SkillLookup;
+            foreach (var skill in new[] { SongsOfConquest.Common.SkillTypes.Newcomer, SongsOfConquest.Common.SkillTypes.TroopSize })
+            {
+                if (!skills.AllSkills.Any(x => x.Id == (int)skill))
+                {
+                    skills.Add(new SongsOfConquest.Common.Skills.SkillDefinition(skill, SongsOfConquest.Common.Skills.SkillVariant.Normal));
+                }
+            }
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
             // The local game's server and client sides work on the scene's adventure state.
             var localGame = Container.Resolve<IGame>();
@@ -80,6 +89,13 @@ namespace SongsOfConquest.Client.Gamestate
                 }
             }
             localGame.client.Players.OnPlayerDisconnected += player => facade.CommandsState.ClientDisconnected(player.ClientID);
+            // The computer teams' AI, kept on the game's server and run each frame of the scene.
+            var ai = new SongsOfConquest.Common.Ai.Adventure.TurnEndingAdventureAi(facade);
+            if (localGame.server != null && !localGame.server.Context.Container.HasBinding<SongsOfConquest.Common.Ai.Adventure.IAdventureAi>())
+            {
+                localGame.server.Context.Container.Bind<SongsOfConquest.Common.Ai.Adventure.IAdventureAi>().FromInstance(ai);
+            }
+            Container.BindInterfacesTo<SongsOfConquest.Common.Ai.Adventure.TurnEndingAdventureAi>().FromInstance(ai).AsSingle();
             if (!Container.HasBinding<Fennelia.Networking.Commands.IClientCommandProcessor>())
             {
                 LavaNetManager.BindClientServices(Container, localGame);
@@ -96,7 +112,12 @@ namespace SongsOfConquest.Client.Gamestate
             caches.SetCache(Fennelia.Pathfinding.PathfinderMapType.Grid, Fennelia.Pathfinding.PathfinderCacheType.Default, new Fennelia.Pathfinding.PathfinderCache(new Unity.Mathematics.int2(MapSize, MapSize)));
             Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().FromInstance(caches).AsSingle();
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
-            Container.BindInterfacesTo<SelectionHandler>().AsSingle();
+            // The selection is the game client's: the scene and the client context (which the cheats read) share it.
+            if (!client.HasBinding<ISelectionHandler>())
+            {
+                client.Bind<ISelectionHandler>().FromInstance(new SelectionHandler());
+            }
+            Container.Bind<ISelectionHandler>().FromInstance(client.Resolve<ISelectionHandler>()).AsSingle();
             // The action layer that hands a local commander's arrival at a map entity to the menus.
             Container.BindInterfacesTo<AdventureInteractionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
@@ -119,7 +140,7 @@ namespace SongsOfConquest.Client.Gamestate
         }
 
         // The artifact that the market sells (its definition is added to the artifact lookup with its price).
-        public const int MarketArtifact = 2;
+        public const int MarketArtifact = 9;
 
         // The two teams' factions sell three units each (for gold, upgraded for more, in stacks of up to 20, drawn by one animated art), as the towns' purchase pages and troop previews need.
         private static void SetUpUnits(FactionLookup factions)
@@ -230,38 +251,34 @@ namespace SongsOfConquest.Client.Gamestate
                     // The essence that the troops bring each day.
                     commander.EssenceIncome[EssenceType.Order] = 1 + i;
                     facade.Commanders.Add(commander);
-                    facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.None), 10 + i, commander.Id, TroopParentType.Commander, 0);
+                    facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.Regular), 10 + i, commander.Id, TroopParentType.Commander, 0);
                     facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
                 facade.MapEntities.AddState(entity);
-                // The town (at its first level of three) recruits its team's faction's unit, plain and upgraded, four of each this week.
-                var level = new EntityLevel { MaxLevel = 3 };
-                level.SetLevel(1);
-                ((MapEntity)entity).AddComponent(level);
-                AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Regular), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade));
+                // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
+                AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));
             }
-            // Beside the first team: a dwelling of the faction's upgraded unit, an artifact market with one artifact for sale, and a small hostile army.
-            var dwelling = new MapEntityBlueprint(3, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
+            // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
+            var dwelling = new MapEntityBlueprint(5, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
             facade.MapEntitiesState.Blueprints[dwelling.Id] = dwelling;
-            IMapEntity dwellingEntity = facade.MapEntities.CreateState(new MapEntityFormat(9, 5, dwelling.Id), -1);
+            IMapEntity dwellingEntity = facade.MapEntities.CreateState(new MapEntityFormat(8, 3, dwelling.Id), -1);
             facade.MapEntities.AddState(dwellingEntity);
-            AddRecruitment(dwellingEntity, new RecruitmentPoolComponent(), new TroopReference(0, 0, TroopUpgradeType.Upgrade));
-            var market = new MapEntityBlueprint(4, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
+            AddRecruitment(dwellingEntity, new RecruitmentPoolComponent(), new TroopReference(0, 2, TroopUpgradeType.Regular));
+            var market = new MapEntityBlueprint(6, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
             facade.MapEntitiesState.Blueprints[market.Id] = market;
             var marketEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 8, market.Id), -1);
             var forSale = new ArtifactState(facade.State.TakeId(), (ArtifactTypes)MarketArtifact, -1);
             facade.Artifacts.Add(forSale);
             marketEntity.AddComponent(new ArtifactMarketComponent { ArtifactsForSale = { forSale.Id } });
             facade.MapEntities.AddState(marketEntity);
-            var hostiles = facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, InMemoryAdventureFacade.FirstNeutralTeamId, 0, "Hostiles", new TeamResourcesState(), 0);
             if (facade.WielderLookup is WielderLookup lookup && !lookup.HasByName("Hostile0"))
             {
                 lookup.Add(new CommanderDefinition("Hostile0", -1, "Commanders/Hostile0/Name"));
             }
             var hostile = new CommanderState(facade.State.TakeId(), new CommanderReference("Hostile0"))
             {
-                TeamId = hostiles.Id,
+                TeamId = InMemoryAdventureFacade.FirstNeutralTeamId,
                 Name = "Commanders/Hostile0/Name",
                 Position = new Vector2Int(12, 5),
             };

@@ -1,7 +1,8 @@
-// Stand-in for the adventure commands whose parts the client reads: trigger sources, fight-or-flight choices, team defeats and magic gate notices.
+// Stand-in for the adventure commands whose parts the client reads: trigger sources, fight-or-flight choices, team defeats (carried out on the server) and magic gate notices.
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate.Facade;
 
 namespace SongsOfConquest.Common.Gamestate.Facade
 {
@@ -58,6 +59,22 @@ namespace SongsOfConquest.Common.Gamestate
             }
 
             public string GetDebugInfo() => $"Kill team {teamId}";
+        }
+
+        // The team is out of the game.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.KillTeam(request.teamId);
+            }
         }
 
         public class Response : IDebuggableCommandResponse

@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position and experience, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience, troops, deaths, destroyed entities, claims and the win condition, troop damage, essence and battle map entities change the in-memory state and raise their events; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -385,6 +385,26 @@ namespace SongsOfConquest.Common.Gamestate
             {
             }
         }
+
+        // The troops join the commander or building.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                var reference = new TroopReference(request.FactionIndex, request.UnitIndex, request.Upgrade);
+                if (request.Count > 0)
+                {
+                    _facade.CommandsState.AddTroop(request.ParentId, request.ParentType, reference, request.Count, request.Slot);
+                }
+            }
+        }
     }
 
     public class RemoveTroopCommand : ICommandContainer
@@ -428,6 +448,22 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
             }
         }
+
+        // The commander falls.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.KillCommander(request.CommanderId);
+            }
+        }
     }
 
     public class DestroyMapEntityCommand : ICommandContainer
@@ -443,6 +479,22 @@ namespace SongsOfConquest.Common.Gamestate
                 Reason = reason;
             }
         }
+
+        // The entity is taken off the map.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.DestroyMapEntity(request.MapEntityId);
+            }
+        }
     }
 
     public class WinConditionCompletedCommand : ICommandContainer
@@ -456,6 +508,22 @@ namespace SongsOfConquest.Common.Gamestate
             {
                 PartnershipId = partnershipId;
                 Condition = condition;
+            }
+        }
+
+        // The partnership has won the game.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = request.PartnershipId });
             }
         }
     }
@@ -531,6 +599,22 @@ namespace SongsOfConquest.Common.Gamestate
             public int CommanderId;
             public TeleportSource Source;
             public Vector2Int Location;
+        }
+
+        // The commander stands on the tile at once.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.Teleport(request.CommanderId, request.Location);
+            }
         }
     }
 

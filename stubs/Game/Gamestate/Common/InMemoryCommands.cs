@@ -830,6 +830,67 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnCommanderMovementDecreased?.Invoke(commander);
         }
 
+        // The team is out of the game; its turns are skipped from now on.
+        public void KillTeam(int teamId)
+        {
+            var team = _facade.TeamsState.Find(teamId);
+            if (team != null && team.IsAlive)
+            {
+                KillTeam(team);
+            }
+        }
+
+        // The commander falls: it stays in the state, dead, and leaves the map.
+        public void KillCommander(int commanderId)
+        {
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander == null || !commander.IsAlive)
+            {
+                return;
+            }
+            commander.IsAlive = false;
+            OnCommanderInternalStateChanged?.Invoke(commander);
+            OnCommanderRemoved?.Invoke(new OnCommanderRemovedPayload { CommanderId = commanderId });
+        }
+
+        public void DestroyMapEntity(int mapEntityId)
+        {
+            if (_facade.MapEntities.Get(mapEntityId) == null)
+            {
+                return;
+            }
+            _facade.MapEntitiesState.DisableState(mapEntityId);
+            OnMapEntityDestroyed?.Invoke(new OnMapEntityDestroyedPayload { MapEntityId = mapEntityId });
+        }
+
+        // The commander is put on the tile at once, without spending moves; the move is announced as a one-step path.
+        public void Teleport(int commanderId, Vector2Int location)
+        {
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander == null || !_facade.LevelState.IsPointWithinMapForTravel(location))
+            {
+                return;
+            }
+            commander.Position = location;
+            _facade.LevelState.ExplorePoint(commander.TeamId, location, commander.StatsState.ViewRadius.GetValue());
+            OnCommanderMoved?.Invoke(new OnCommanderMovedPayload { CommanderId = commanderId, path = new[] { new Fennelia.Pathfinding.PathNode(new Unity.Mathematics.int2(location.x, location.y), 0) } });
+        }
+
+        // A stack of the troop joins the parent in that formation slot, or the stack of its kind already there.
+        public void AddTroop(int parentId, TroopParentType parentType, TroopReference troop, int count, int slot)
+        {
+            var same = _facade.TroopsState.GetChildren(parentId, parentType).FirstOrDefault(t => t.Reference.IsSameKind(troop));
+            if (same != null)
+            {
+                same.Stats.Size += count;
+            }
+            else
+            {
+                _facade.TroopsState.Create(troop, count, parentId, parentType, slot);
+            }
+            RaiseTroopsUpdated(parentId, parentType);
+        }
+
         // A hostile the commander met offers to join it instead of fighting.
         public void RaiseHostileOffersToJoin(OnHostileOffersToJoinPayload payload)
         {
