@@ -348,6 +348,17 @@ namespace EnginePlayer
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
+            // The map entity mini-menu's action buttons: defence, hiring and razing or occupying.
+            ["MiniMenuActions"] = actions =>
+            {
+                foreach (HUDActionType type in new[] { HUDActionType.ManageDefence, HUDActionType.PurchaseWielder, HUDActionType.ToggleRazeOccupy })
+                {
+                    var button = new GameObject(type + "Action", typeof(RectTransform), typeof(UnityEngine.UI.Button), typeof(SongsOfConquest.Client.Menu.Tooltip.StaticTooltipLocation));
+                    button.transform.SetParent(((Component)actions).transform);
+                    var action = Set(button.AddComponent<SongsOfConquest.Client.Adventure.UI.MiniMenuActionButton>(), ("_actionType", type), ("_selectable", button.GetComponent<UnityEngine.UI.Button>()));
+                    Get<List<SongsOfConquest.Client.Adventure.UI.MiniMenuActionButton>>(actions, "_buttons").Add(action);
+                }
+            },
             // The battle quickbar holds four spell slots.
             ["Quickbar"] = quickbar =>
             {

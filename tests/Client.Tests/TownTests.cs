@@ -144,5 +144,36 @@ namespace Client.Tests
 
             Assert.Contains("_headerText \"MapEntities/ArtifactMarket/Name\"", host.Dump());
         }
+
+        [Fact]
+        public void AMoveOntoTheCommandersOwnTileIsDeniedForWantOfAPath()
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            host.Execute("tile 5 5");
+
+            host.Execute("tile 5 5 right");
+
+            Assert.Contains("\"Common/DeniedMoveNotification/NoPath\"", host.Dump());
+        }
+
+        // The town picked in the town list offers its actions in the mini-menu; each opens its menu.
+        [Theory]
+        [InlineData("ManageDefenceAction", "_mainTitle \"MapEntities/Town/Name\"")]
+        [InlineData("PurchaseWielderAction", "_wielderListTitle \"Adventure/PurchaseWielderMenu/WielderListHeader")]
+        [InlineData("ToggleRazeOccupyAction", "HeaderText \"Adventure/ClaimMenu/HeaderSettlement\"")]
+        public void TheTownsMiniMenuActionsOpenTheirMenus(string action, string opened)
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            Assert.True(host.Click("TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button"));
+            host.Frames(30);
+            Assert.DoesNotContain(opened, host.Dump());
+
+            Assert.True(host.Click(action));
+            host.Frames(30);
+
+            Assert.Contains(opened, host.Dump());
+        }
     }
 }

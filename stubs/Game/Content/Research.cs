@@ -70,6 +70,9 @@ namespace SongsOfConquest.Common.GameActions
         EndTurn,
         Cancel,
         Recapture,
+        ManageDefence,
+        PurchaseWielder,
+        ToggleRazeOccupy,
     }
 
     // An action a commander can take from its sheet; running it is recorded and calls what the start set.

@@ -5,6 +5,7 @@ using System.Linq;
 using DG.Tweening;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
@@ -151,10 +152,14 @@ namespace SongsOfConquest.Client.Adventure.UI
         }
     }
 
-    // The actions offered for a map entity: the menu's buttons, shown for the chosen entity.
+    // The actions offered for a map entity: the menu's buttons, those that apply shown for the chosen entity (defence, hiring and
+    // razing or occupying for a town of the local team); a click raises the action's HUD signal.
     public class MiniMenuActions : MonoBehaviour
     {
         [SerializeField] private List<MiniMenuActionButton> _buttons = new List<MiniMenuActionButton>();
+
+        [Zenject.Inject] private IClientAdventureFacade _facade;
+        [Zenject.Inject] private IHUDActionSignals _actionSignals;
 
         private readonly List<MiniMenuActionButton> _activeEntries = new List<MiniMenuActionButton>();
 
@@ -171,17 +176,45 @@ namespace SongsOfConquest.Client.Adventure.UI
             foreach (MiniMenuActionButton button in _buttons.Where(button => button != null))
             {
                 button.OnClicked = HandleClicked;
-                button.gameObject.SetActive(entity != null);
-                if (entity != null)
+                bool offered = entity != null && IsOffered(button.ActionType, entity);
+                button.gameObject.SetActive(offered);
+                if (offered)
                 {
                     _activeEntries.Add(button);
                 }
             }
         }
 
+        private bool IsOffered(HUDActionType actionType, IMapEntity entity)
+        {
+            switch (actionType)
+            {
+                case HUDActionType.ManageDefence:
+                case HUDActionType.PurchaseWielder:
+                case HUDActionType.ToggleRazeOccupy:
+                    return entity.Category == MapEntityCategory.Town && _facade.MapEntities.GetOwningTeamId(entity.Id) == _facade.Teams.LocalTeamInControlId;
+                default:
+                    return true;
+            }
+        }
+
+        // The action's menu opens for the entity while it is still selected; then this menu reports the action and closes.
         private void HandleClicked(MiniMenuActionButton button)
         {
             IsWaitingForConfirm = false;
+            IMapEntity entity = Entity;
+            switch (button.ActionType)
+            {
+                case HUDActionType.ManageDefence:
+                    _actionSignals.OnManageDefence.SafeInvoke();
+                    break;
+                case HUDActionType.PurchaseWielder:
+                    _actionSignals.OnTogglePurchaseWielder.SafeInvoke();
+                    break;
+                case HUDActionType.ToggleRazeOccupy:
+                    _actionSignals.OnToggleRazeOccupy?.Invoke(entity);
+                    break;
+            }
             OnClickedAction?.Invoke(button.ActionType);
         }
     }
