@@ -90,8 +90,14 @@ namespace Client.Tests
             Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click " + Toggle, "click _lobbyMapSettingsMenu/_cancelButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
             Assert.Contains("_toggle [toggle off]", Section(host, "LobbyMapSettings").Split("DisableRandomEvents")[1]);
 
-            Run(host, "click " + Toggle, "click _lobbyMapSettingsMenu/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
-            Assert.Contains("_toggle [toggle on]", Section(host, "LobbyMapSettings").Split("DisableRandomEvents")[1]);
+            // A dropdown's item and a typed seed are kept too.
+            Run(host, "click " + Toggle, "click LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshDropdownPrefab(Clone)WielderCap/_dropdown", "click Item 3: 3",
+                "type LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshInputFieldPrefab(Clone)RandomSeed 1234",
+                "click _lobbyMapSettingsMenu/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
+            string rules = Section(host, "LobbyMapSettings");
+            Assert.Contains("_toggle [toggle on]", rules.Split("DisableRandomEvents")[1]);
+            Assert.Contains("_captionText \"3\"", rules.Split("WielderCap")[1]);
+            Assert.Contains("_inputField [input \"1234\"]", rules);
         }
 
         [Fact]
@@ -103,7 +109,7 @@ namespace Client.Tests
             Assert.Contains("\n    root\n      _nameText \"root\"", Section(host, "LobbyPlayerMenuInstaller"));
 
             Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_factionButton/_button", "click IconDropdown/_itemContainer/Arleon");
-            Run(host, "click ContentParent/PlayerEntryPrefab(Clone)/_aiModeButton/_button", "click IconDropdown/_itemContainer/Hard");
+            Run(host, "click ContentParent/PlayerEntryPrefab(Clone)/_aiModeButton/_button", "click IconDropdown/_itemContainer/Challenging");
 
             string rows = Section(host, "LobbyPlayerMenuInstaller");
             string[] row = rows.Split("PlayerEntryPrefab(Clone)");
@@ -112,7 +118,7 @@ namespace Client.Tests
             Assert.DoesNotContain("_takeTeamButton", row[1]);
             // A player holds one team in a skirmish: the other offers no seat, only its computer player.
             Assert.DoesNotContain("_takeTeamButton", row[2]);
-            Assert.Contains("_text \"Common/AiMode/Hard\"", row[2]);
+            Assert.Contains("_text \"Common/AiMode/Challenging\"", row[2]);
             Assert.DoesNotContain("\n    root\n", rows);
         }
 
@@ -132,6 +138,23 @@ namespace Client.Tests
             Assert.Contains("_loadingText \"Common/LoadingMenu/PressAnyKeyToContinue\"", dump);
             Assert.DoesNotContain("LobbyNavigation", dump);
             Assert.DoesNotContain("Debug/ExceptionDetector", dump);
+        }
+
+        [Fact]
+        public void HotseatSeatsTwoHumansOnThisMachineAndStartsWithBoth()
+        {
+            Host host = OpenLobby("HotseatButton");
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", FirstMap, SelectMap);
+
+            Run(host, TakeTeam, TakeTeam);
+            string[] row = Section(host, "LobbyPlayerMenuInstaller").Split("PlayerEntryPrefab(Clone)");
+            Assert.Contains("_nameText \"root\"", row[1]);
+            Assert.Contains("_nameText \"root\"", row[2]);
+            Assert.DoesNotContain("_aiModeButton", row[2]);
+
+            Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
+            string dump = host.Dump();
+            Assert.Contains("AdventureHUDInstaller", dump);
         }
 
         // The lobby is loaded through the loading screen; the main menu's popups still open after it.
