@@ -1,4 +1,4 @@
-// Stand-in for the Discord SDK: no Discord client is reached; the last activity set is recorded and its callback runs on RunCallbacks.
+// Stand-in for the Discord SDK: no Discord client is reached; the last activity set is recorded and logged, and its callback runs on RunCallbacks.
 using System;
 using System.Collections.Generic;
 
@@ -46,6 +46,7 @@ namespace Discord
         public void UpdateActivity(Activity activity, UpdateActivityHandler callback)
         {
             LastActivity = activity;
+            UnityEngine.Debug.Log("Discord activity: " + activity.Details + " | " + activity.State);
             if (callback != null)
             {
                 _owner.Enqueue(() => callback(Result.Ok));

@@ -148,6 +148,19 @@ namespace SongsOfConquest.Client.Menu.Loading
 
         public void StartAsyncOperation(Action<DiContainer> operationBindings, bool useLoadingScreen = false)
         {
+            // An operation asked for as the program starts (a launch invite) waits for the first scene's menu system to report through.
+            if (_container.Resolve<IMenuSystemManager>().Main == null)
+            {
+                Action<Scene, LoadSceneMode> startOnLoad = null;
+                startOnLoad = (_, _) =>
+                {
+                    SceneManager.sceneLoaded -= startOnLoad;
+                    StartAsyncOperation(operationBindings, useLoadingScreen);
+                };
+                SceneManager.sceneLoaded += startOnLoad;
+                return;
+            }
+
             StopCurrentOperation();
 
             DiContainer operationContainer = _container.CreateSubContainer();
