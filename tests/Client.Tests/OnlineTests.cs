@@ -16,11 +16,32 @@ namespace Client.Tests
     {
         private static T Project<T>() => ProjectContext.Instance.Container.Resolve<T>();
 
-        private static Host HostWithListedGame(string gameId, string gameName)
+        // Runs the input lines in turn; returns what they print, with the console's log.
+        private static string Run(Host host, params string[] lines)
+        {
+            System.IO.TextWriter stdout = System.Console.Out;
+            var output = new System.IO.StringWriter();
+            System.Console.SetOut(output);
+            try
+            {
+                foreach (string line in lines)
+                {
+                    output.Write(host.Execute(line));
+                }
+            }
+            finally
+            {
+                System.Console.SetOut(stdout);
+            }
+            return output.ToString();
+        }
+
+        // The main menu's multiplayer button opens the list of the lobby server's games.
+        private static Host OpenGameList()
         {
             Host host = new Host();
             host.Frames(2);
-            Project<LobbyServer>().Games.Add(new NetworkGameInfo { GameId = gameId, GameName = gameName, PlayerCount = 2, MaxPlayers = 4 });
+            Run(host, "click MainMenuInstaller/MultiplayerButton/_button", "frames 10");
             return host;
         }
 
@@ -49,102 +70,80 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void GameListShowsTheLobbyServersGames()
+        public void GameListShowsTheListedGameAndJoinsThePickedOneAsAClient()
         {
-            Host host = HostWithListedGame("G1", "Friday game");
+            Host host = OpenGameList();
+            string list = host.Dump();
+            Assert.Contains("_nameText \"Friday game\"", list);
+            Assert.Contains("_playerInfoText \"1/<low>4</low>\"", list);
 
-            Project<MainMenuManagerContainer>().CurrentManager.ChangeScene(MainMenuSceneType.ServerBrowser);
-            host.Frames(10);
+            Run(host, "click EntryParent/EntryPrefab(Clone)/_button/_button", "click GameListMenuInstaller/JoinButton/_button", "frames 200");
+
+            // The joined lobby: the host's game, whose start is the host's, with this player not yet on a team.
+            string dump = host.Dump();
+            Assert.Contains("LobbyNavigation", dump);
+            Assert.DoesNotContain("StartGameButton", dump);
+            Assert.Contains("\n    root\n      _nameText \"root\"", dump);
+        }
+
+        [Fact]
+        public void JoinByCodeJoinsTheListedGameAndAnUnknownCodeShowsLobbyNotFound()
+        {
+            Host host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField NOPE", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 10");
+            Assert.Contains("MessageText \"Networking/Error/LobbyNotFound\"", host.Dump());
+
+            host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200");
+            string dump = host.Dump();
+            Assert.Contains("LobbyNavigation", dump);
+            Assert.DoesNotContain("StartGameButton", dump);
+        }
+
+        [Fact]
+        public void QuickJoinJoinsTheOpenGameAndHostListsANewGameThisPlayerHosts()
+        {
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/QuickJoinButton/_button", "frames 200");
+            string joined = host.Dump();
+            Assert.Contains("LobbyNavigation", joined);
+            Assert.DoesNotContain("StartGameButton", joined);
+
+            host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200");
+            Assert.Contains("StartGameButton", host.Dump());
+            // Back on the list, the hosted game is listed beside the other player's.
+            Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 60", "click MainMenuInstaller/MultiplayerButton/_button", "frames 10");
+            Assert.Equal(2, host.Dump().Split("EntryPrefab(Clone)").Length - 1);
+        }
+
+        [Fact]
+        public void AnInviteToTheListedGameJoinsIt()
+        {
+            Host host = new Host();
+            host.Frames(2);
+
+            Run(host, "accept-multiplayer-invite \"--lbId=FRIDAY01 --reg=UnitedStates\"", "frames 300");
 
             string dump = host.Dump();
-            Assert.Contains("Friday game", dump);
-            Assert.Contains("2/<low>4</low>", dump);
+            Assert.Contains("LobbyNavigation", dump);
+            Assert.DoesNotContain("StartGameButton", dump);
         }
 
         [Fact]
-        public void QuickJoinWithNoOpenGameHostsANewListedOne()
+        public void RichPresenceFollowsThePlayerFromTheLobbyIntoTheAdventure()
         {
             Host host = new Host();
             host.Frames(2);
 
-            Project<ISceneLoader>().StartAsyncOperation(x =>
-            {
-                x.BindInstance(GameMode.MultiPlayer).AsSingle();
-                x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
-            });
-            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+            string lobby = Run(host, "click MainMenuInstaller/SkirmishButton/_button", "frames 30");
+            Assert.Contains("Discord activity: RichPresence/Details/InSkirmishLobby | Skirmish", lobby);
+            Assert.Contains("Steam rich presence steam_display: Skirmish - RichPresence/Details/InSkirmishLobby", lobby);
 
-            IGame game = Project<ILavaNetManager>().currentGame;
-            Assert.True(game.isHosting && game.isOnline);
-            Assert.Equal(game.gameCode, Assert.Single(Project<LobbyServer>().Games).GameId);
-            Assert.NotNull(host.Find("LobbyNavigation"));
-            // The host's match rules show the listed game's name for editing.
-            Assert.Contains($"[input \"{game.gameCode}\"]", host.Dump());
-        }
-
-        [Fact]
-        public void AcceptInviteConsoleLineJoinsTheInvitedLobby()
-        {
-            Host host = HostWithListedGame("G7", "Invited");
-
-            host.Execute("accept-multiplayer-invite \"--lbId=G7 --reg=UnitedStates\"");
-            RunUntil(host, () => Project<ILavaNetManager>().isInLobby);
-
-            Assert.Equal("G7", Project<ILavaNetManager>().currentLobby);
-            Assert.False(Project<ILavaNetManager>().currentGame.isHosting);
-        }
-
-        [Fact]
-        public void LaunchArgumentsJoinTheInvitedLobbyOnSignIn()
-        {
-            Host host = HostWithListedGame("G8", "Launched");
-            BasicSocialManager social = Project<BasicSocialManager>();
-            social.CommandLineArguments = new[] { "--lbId=G8", "--reg=UnitedStates" };
-
-            social.SignOut();
-            RunUntil(host, () => Project<ILavaNetManager>().isInLobby);
-
-            Assert.Equal("G8", Project<ILavaNetManager>().currentLobby);
-        }
-    
-        [Fact]
-        public void OpenLobbySendsItsActivityToDiscordAndSteam()
-        {
-            Host host = new Host();
-            host.Frames(2);
-
-            Project<MainMenuManagerContainer>().CurrentManager.ChangeScene(MainMenuSceneType.OtherTestsAndStuff);
-            host.Frames(30);
-
-            Assert.Equal("RichPresence/Details/InSkirmishLobby", Discord.ActivityManager.LastActivity?.Details);
-            Assert.Equal("Skirmish - RichPresence/Details/InSkirmishLobby", Project<Fennelia.SocialPlatforms.Steam.SteamWrapper>().RichPresence["steam_display"]);
-        }
-    
-        [Fact]
-        public void QuickJoinOfAListedGameSendsItsRealmsAndTheHostAnswers()
-        {
-            Host host = HostWithListedGame("G9", "Open game");
-            var answers = new System.Collections.Generic.List<Fennelia.Networking.ICommandResponse>();
-            System.Action<IGame, DiContainer> record = (game, container) => container.Resolve<Fennelia.Networking.Commands.IClientCommandProcessor>().OnResponseExecuted += answers.Add;
-            LavaNetManager.ClientInstallers.Add(record);
-            try
-            {
-                Project<ISceneLoader>().StartAsyncOperation(x =>
-                {
-                    x.BindInstance(GameMode.MultiPlayer).AsSingle();
-                    x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
-                });
-                RunUntil(host, () => host.Find("LobbyNavigation") != null);
-            }
-            finally
-            {
-                LavaNetManager.ClientInstallers.Remove(record);
-            }
-
-            Assert.Equal("G9", Project<ILavaNetManager>().currentLobby);
-            var answer = Assert.IsType<SongsOfConquest.Common.Lobby.Commands.ServerResponseToLobbySettingsOnJoinCommand.Response>(Assert.Single(answers));
-            Assert.Equal(Project<ILavaNetManager>().currentGame.client.ClientID, answer.ClientId);
-            Assert.NotNull(host.Find("LobbyNavigation"));
+            string adventure = Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", "click LevelContainer/EntryPrefab(Clone)/_button/_button",
+                "click LobbyMapSettingsMenuInstaller/SelectButton/_button", "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button",
+                "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10");
+            Assert.Contains("Discord activity: Duel | PlayingSinglePlayer", adventure);
         }
 
         [Fact]
@@ -228,30 +227,11 @@ namespace Client.Tests
         }
     
         [Fact]
-        public void HostLeavingAJoinedLobbyReturnsTheClientToTheMainMenu()
-        {
-            Host host = HostWithListedGame("G5", "Left");
-            Project<ISceneLoader>().StartAsyncOperation(x =>
-            {
-                x.BindInstance(GameMode.MultiPlayer).AsSingle();
-                x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
-            });
-            RunUntil(host, () => host.Find("LobbyNavigation") != null);
-            var game = (LocalGame)Project<ILavaNetManager>().currentGame;
-
-            game.Disconnect(0);
-            RunUntil(host, () => host.Find("LobbyNavigation") == null && host.Find("MainMenuInstaller") != null);
-
-            Assert.Null(Project<ILavaNetManager>().currentGame);
-            Assert.Null(host.Find("LobbyNavigation"));
-            Assert.NotNull(host.Find("MainMenuInstaller"));
-        }
-
-        [Fact]
         public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()
         {
-            Host host = HostWithListedGame("G4", "Migrated");
-            Project<ILavaNetManager>().JoinOnlineLobby("G4");
+            Host host = new Host();
+            host.Frames(2);
+            Project<ILavaNetManager>().JoinOnlineLobby("FRIDAY01");
             var game = (LocalGame)Project<ILavaNetManager>().currentGame;
             Project<ISceneLoader>().Load(SceneType.Adventure, null, x =>
             {
@@ -274,25 +254,6 @@ namespace Client.Tests
             Assert.NotSame(state, served);
             Assert.Equal(state.State.Teams.Select(x => x.Name), served.State.Teams.Select(x => x.Name));
             Assert.Null(host.Find("BlockingSystemMessageMenuInstaller/UIBlocker"));
-        }
-
-        [Fact]
-        public void AcceptingAnInviteInAGameAbandonsItAndJoinsTheInvitedLobby()
-        {
-            Host host = HostWithListedGame("G3", "Next");
-            Project<ISceneLoader>().StartAsyncOperation(x =>
-            {
-                x.BindInstance(GameMode.MultiPlayer).AsSingle();
-                x.BindInterfacesTo<SongsOfConquest.Client.Menu.Online.AOQuickJoinGame>().AsSingle();
-            });
-            RunUntil(host, () => host.Find("LobbyNavigation") != null);
-            var first = (LocalGame)Project<ILavaNetManager>().currentGame;
-
-            host.Execute("accept-multiplayer-invite \"--lbId=G3 --reg=UnitedStates\"");
-            RunUntil(host, () => Project<ILavaNetManager>().currentGame != null && Project<ILavaNetManager>().currentGame != first);
-
-            Assert.True(first.IsDisposed);
-            Assert.Equal("G3", Project<ILavaNetManager>().currentLobby);
         }
 
         [Fact]

@@ -85,14 +85,21 @@ namespace Fennelia.Networking
         public Async<AsyncNetworkResponse<IGame>> JoinOnlineRandomOrCreateGame(int gameType)
         {
             NetworkGameInfo info = _lobbyServer.Games.FirstOrDefault(x => _lobbyServer.CanJoin(x) && !x.IsInviteOnly);
-            bool hosting = info == null;
-            if (hosting)
+            if (info == null)
             {
-                info = new NetworkGameInfo { GameId = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), PlayerCount = 0 };
-                info.GameName = info.GameId;
-                _lobbyServer.Games.Add(info);
+                return CreateOnlineGame(gameType);
             }
-            Join(info, hosting);
+            Join(info, false);
+            return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Succeeded(_game));
+        }
+
+        // Lists a new game that this client hosts.
+        public Async<AsyncNetworkResponse<IGame>> CreateOnlineGame(int gameType)
+        {
+            var info = new NetworkGameInfo { GameId = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), PlayerCount = 0 };
+            info.GameName = info.GameId;
+            _lobbyServer.Games.Add(info);
+            Join(info, true);
             return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Succeeded(_game));
         }
 

@@ -277,6 +277,8 @@ namespace Fennelia.Networking
 
         Async<AsyncNetworkResponse<IGame>> JoinOnlineRandomOrCreateGame(int gameType);
 
+        Async<AsyncNetworkResponse<IGame>> CreateOnlineGame(int gameType);
+
         Async<AsyncNetworkResponse<INetworkGameInfo[]>> GetGameList();
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the online lobby server: the games it lists are kept in memory, set by the start or its callers; nothing reaches the network.
+// Stand-in for the online lobby server: the games it lists are kept in memory (one open game of another player from the start, and those its callers list); nothing reaches the network.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -17,7 +17,8 @@ namespace Fennelia.Networking
 
     public class LobbyServer
     {
-        public List<NetworkGameInfo> Games { get; } = new List<NetworkGameInfo>();
+        // Another player's open game is listed from the start.
+        public List<NetworkGameInfo> Games { get; } = new List<NetworkGameInfo> { new NetworkGameInfo { GameId = "FRIDAY01", GameName = "Friday game", PlayerCount = 1, MaxPlayers = 4 } };
 
         public NetworkGameInfo Find(string gameId)
         {

@@ -70,8 +70,7 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
             Report(onProgress, 0f, "Networking/Progress/CreatingLocalGame");
             _lavaNet.CreateLocalGame().Wait(response =>
             {
-                // The local player joins the new game under its platform name.
-                response.value?.client.Players.Setup(_socialManager.GetNickname(), _addonManager.AllAsInt);
+                SetUpLocalPlayer(response.value);
                 Report(onProgress, 1f, "Networking/Progress/CreatingLocalGame");
                 result.Complete(new LocalAdventureResult { Success = response.success, ErrorMessage = ErrorText(response) });
             });
@@ -84,6 +83,7 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
             Report(onProgress, 0f, "Networking/Progress/JoiningGame");
             _lavaNet.JoinOnlineLobby(uniqueLobbyId).Wait(response =>
             {
+                SetUpLocalPlayer(response.success ? _lavaNet.currentGame : null);
                 Report(onProgress, 1f, "Networking/Progress/JoiningGame");
                 result.Complete(new JoinGameResult { Success = response.success, ErrorMessage = ErrorText(response) });
             });
@@ -94,8 +94,9 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
         {
             Async<HostGameResult> result = new Async<HostGameResult>();
             Report(onProgress, 0f, "Networking/Progress/HostingGame");
-            _lavaNet.JoinOnlineRandomOrCreateGame((int)settings.GameMode).Wait(response =>
+            _lavaNet.CreateOnlineGame((int)settings.GameMode).Wait(response =>
             {
+                SetUpLocalPlayer(response.value);
                 Report(onProgress, 1f, "Networking/Progress/HostingGame");
                 result.Complete(new HostGameResult { Success = response.success, ErrorMessage = ErrorText(response), Game = response.value });
             });
@@ -105,6 +106,12 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
         public Async<ConnectAuthenticationPayload> GetAuthenticationPayloadForPlatform()
         {
             return Async<ConnectAuthenticationPayload>.MakePrecompleted(new ConnectAuthenticationPayload());
+        }
+
+        // The local player joins the game under its platform name.
+        private void SetUpLocalPlayer(IGame game)
+        {
+            game?.client.Players.Setup(_socialManager.GetNickname(), _addonManager.AllAsInt);
         }
 
         private string ErrorText(AsyncNetworkResponse response)

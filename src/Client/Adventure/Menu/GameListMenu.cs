@@ -11,7 +11,8 @@ using Zenject;
 namespace SongsOfConquest.Client.Adventure.Menu
 {
     // The list of online games to join: one entry per game the lobby server lists, fetched again
-    // on refresh; double-clicking an entry joins that game.
+    // on refresh; double-clicking an entry, or picking it and Join, joins that game. Quick join,
+    // hosting a new game and joining by a game's code start from here too.
     public class GameListMenu : IInitializable, IDisposable
     {
         [Serializable]
@@ -20,6 +21,11 @@ namespace SongsOfConquest.Client.Adventure.Menu
             public GameListEntry EntryPrefab;
             public Transform EntryParent;
             public UIButton RefreshButton;
+            public UIButton JoinButton;
+            public UIButton QuickJoinButton;
+            public UIButton HostButton;
+            public UIInputField JoinCodeInputField;
+            public UIButton JoinCodeButton;
         }
 
         private readonly Settings _settings;
@@ -28,6 +34,8 @@ namespace SongsOfConquest.Client.Adventure.Menu
         private readonly ILavaNetManager _lavaNet;
         private readonly ISceneLoader _sceneLoader;
         private readonly List<GameListEntry> _entries = new List<GameListEntry>();
+        [Inject] private Client.Menu.Main.MainMenuManagerContainer _mainMenuManagerContainer;
+        private string _selectedGameId;
 
         public event Action<string> OnJoinRequested;
 
@@ -45,8 +53,36 @@ namespace SongsOfConquest.Client.Adventure.Menu
         public void Initialize()
         {
             _settings.RefreshButton.OnClicked += Refresh;
+            _settings.JoinButton.OnClicked += JoinSelected;
+            _settings.QuickJoinButton.OnClicked += QuickJoin;
+            _settings.HostButton.OnClicked += Host;
+            _settings.JoinCodeButton.OnClicked += JoinByCode;
             OnJoinRequested += Join;
             Refresh();
+        }
+
+        private void JoinSelected()
+        {
+            if (_selectedGameId != null)
+            {
+                Join(_selectedGameId);
+            }
+        }
+
+        private void JoinByCode() => Join(_settings.JoinCodeInputField.InputFieldValue);
+
+        private void QuickJoin()
+        {
+            _sceneLoader.StartAsyncOperation(container =>
+            {
+                container.BindInstance(GameMode.MultiPlayer).AsSingle();
+                container.BindInterfacesTo<AOQuickJoinGame>().AsSingle();
+            });
+        }
+
+        private void Host()
+        {
+            _mainMenuManagerContainer.CurrentManager?.HostOnlineGame(new HostOnlineGameSettings { Type = HostOnlineGameType.New, GameMode = GameMode.MultiPlayer });
         }
 
         private void Refresh()
@@ -56,15 +92,16 @@ namespace SongsOfConquest.Client.Adventure.Menu
 
         private void Join(string gameId)
         {
-            _sceneLoader.StartAsyncOperation(container =>
-            {
-                container.BindInstance(new AOJoinGame.Settings { GameMode = GameMode.MultiPlayer, UniqueLobbyId = gameId }).WhenInjectedInto<AOJoinGame>();
-                container.BindInterfacesTo<AOJoinGame>().AsSingle();
-            });
+            _mainMenuManagerContainer.CurrentManager?.JoinOnlineAdventureGame(gameId);
         }
 
         public void Dispose()
         {
+            _settings.RefreshButton.OnClicked -= Refresh;
+            _settings.JoinButton.OnClicked -= JoinSelected;
+            _settings.QuickJoinButton.OnClicked -= QuickJoin;
+            _settings.HostButton.OnClicked -= Host;
+            _settings.JoinCodeButton.OnClicked -= JoinByCode;
             Clear();
         }
 
@@ -81,6 +118,7 @@ namespace SongsOfConquest.Client.Adventure.Menu
                 GameListEntry entry = _container.InstantiatePrefab(_settings.EntryPrefab.gameObject, _settings.EntryParent).GetComponent<GameListEntry>();
                 entry.Refresh(game, _localization);
                 entry.OnDoubleClicked = gameId => OnJoinRequested?.Invoke(gameId);
+                entry.OnClickedEntry = (_, gameId, _) => _selectedGameId = gameId;
                 _entries.Add(entry);
             }
         }

@@ -29,14 +29,17 @@ namespace SongsOfConquest.Client.Menu.Main
         private readonly MainMenuManagerContainer _container;
         private readonly IMenuSystemManager _menuSystemManager;
         private readonly ISceneLoader _sceneLoader;
+        private readonly Fennelia.Networking.ILavaNetManager _lavaNet;
 
-        public MainMenuManager(Settings settings, IMainMenuSceneLoader mainMenuSceneLoader, MainMenuManagerContainer container, IMenuSystemManager menuSystemManager, ISceneLoader sceneLoader)
+        public MainMenuManager(Settings settings, IMainMenuSceneLoader mainMenuSceneLoader, MainMenuManagerContainer container, IMenuSystemManager menuSystemManager, ISceneLoader sceneLoader,
+            Fennelia.Networking.ILavaNetManager lavaNet)
         {
             _settings = settings;
             _mainMenuSceneLoader = mainMenuSceneLoader;
             _container = container;
             _menuSystemManager = menuSystemManager;
             _sceneLoader = sceneLoader;
+            _lavaNet = lavaNet;
         }
 
         public Action<MainMenuSceneType> OnSceneLoaded { get; set; }
@@ -47,8 +50,11 @@ namespace SongsOfConquest.Client.Menu.Main
             _container.CurrentManager = this;
             _settings.OptionsButton.OnClicked += HandleOptionsClicked;
             _settings.BackButton.OnClicked += HandleBackClicked;
-            ChangeScene(MainMenuSceneUtility.SceneType, MainMenuSceneUtility.ExtraBindings, false);
+            // The page asked for is taken before the next load is set back to the title, as the page may load on at once.
+            MainMenuSceneType sceneType = MainMenuSceneUtility.SceneType;
+            Action<DiContainer> extraBindings = MainMenuSceneUtility.ExtraBindings;
             MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
+            ChangeScene(sceneType, extraBindings, false);
         }
 
         public void Dispose()
@@ -63,6 +69,20 @@ namespace SongsOfConquest.Client.Menu.Main
 
         public void ChangeScene(MainMenuSceneType sceneType, Action<DiContainer> extraBindings = null, bool shouldAbandonGame = true)
         {
+            // The page of an online game just hosted or joined: the game goes on to its lobby, as a quick join's does.
+            if (sceneType == MainMenuSceneType.MultiplayerAdventureMap && _lavaNet.currentGame != null)
+            {
+                if (_lavaNet.currentGame.isHosting)
+                {
+                    AOHostOnlineGame.HostGame(_menuSystemManager.Main, _lavaNet.currentGame, new HostOnlineGameSettings { Type = HostOnlineGameType.New, GameMode = Fennelia.Networking.GameMode.MultiPlayer });
+                }
+                else
+                {
+                    AOJoinGame.JoinGame(_menuSystemManager.Main, _lavaNet.currentGame, Fennelia.Networking.GameMode.MultiPlayer, null, 0);
+                }
+                return;
+            }
+
             if (shouldAbandonGame && _menuSystemManager.Main != null)
             {
                 _menuSystemManager.Main.CloseMenu();
@@ -126,13 +146,21 @@ namespace SongsOfConquest.Client.Menu.Main
 
         public Async<bool> HostOnlineGame(HostOnlineGameSettings hostSettings)
         {
-            ChangeScene(MainMenuSceneType.MultiplayerLobby, container => container.BindInstance(hostSettings));
+            _sceneLoader.StartAsyncOperation(container =>
+            {
+                container.BindInstance(hostSettings);
+                container.BindInterfacesTo<AOHostOnlineGame>().AsSingle();
+            });
             return Async<bool>.MakePrecompleted(true);
         }
 
         public void JoinOnlineAdventureGame(string joinCode)
         {
-            ChangeScene(MainMenuSceneType.ServerBrowser);
+            _sceneLoader.StartAsyncOperation(container =>
+            {
+                container.BindInstance(new AOJoinGame.Settings { GameMode = Fennelia.Networking.GameMode.MultiPlayer, UniqueLobbyId = joinCode }).WhenInjectedInto<AOJoinGame>();
+                container.BindInterfacesTo<AOJoinGame>().AsSingle();
+            });
         }
 
         public void SetTitle(string title, bool useTypeWriter = true)
