@@ -1,4 +1,4 @@
-// Stand-in for the networking library's manager and games: a game keeps its server and its client in memory; online calls go to the in-memory lobby server.
+// Stand-in for the networking library's manager and games: a game keeps its server and its client in memory; online calls go to the in-memory lobby server; the host sends each adventure turn its time when turn timers are on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -323,7 +323,28 @@ namespace Fennelia.Networking
             }
             var lobby = container.Resolve<global::SongsOfConquest.Common.Lobby.LobbyFacade>();
             facade.LevelState.Map = container.TryResolve<global::SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>()?.GetFormat(lobby.CurrentMapProviderData);
+            var network = container.Resolve<INetworkServer>();
+            facade.CommandsState.OnNewTurn += turn => SendTurnTime(facade, turn.NewTurn, network);
             return facade;
+        }
+
+        // With turn timers on and two or more human teams, the host gives each turn its time (the base, more per commander
+        // and town of the teams whose turn it is, at most the maximum) and sends it to every client.
+        private static void SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
+        {
+            var settings = facade.MapSettings;
+            if (settings == null || !settings.TurnTimesEnabled || facade.Teams.HumanControlledTeamsCount < 2)
+            {
+                return;
+            }
+            int commanders = turn.Teams.Sum(t => facade.MapEntities.GetAllOwnedEntitiesWithinCategory(t.TeamId, global::SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Commander).Count());
+            int towns = turn.Teams.Sum(t => facade.MapEntities.GetAllOwnedEntitiesWithinCategory(t.TeamId, global::SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Town).Count());
+            int seconds = settings.TurnTimeBase + settings.TurnTimePerCommander * commanders + settings.TurnTimePerTown * towns;
+            if (settings.TurnTimeMax > 0)
+            {
+                seconds = Math.Min(seconds, settings.TurnTimeMax);
+            }
+            network.SendAll(new NetworkMessage("AdvTurnTimerSync", seconds.ToString(System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         public void Connect(LocalClient client)
