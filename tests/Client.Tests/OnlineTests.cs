@@ -150,30 +150,27 @@ namespace Client.Tests
         public void BattleTurnTimerShowsItsCountdownInTheLastSeconds()
         {
             Host host = new Host("Battle");
-            host.Frames(2);
-            var timer = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Server.Battle.BattleTurnTimerManager>();
-            Assert.Null(host.Find("BattleTurnTimerHUD/_container"));
+            Run(host, "frames 2");
+            Assert.DoesNotMatch("\nBattleTurnTimerHUD\n(  .*\n)*  _container", host.Dump());
 
-            timer.Tick(50f);
-            host.Frames(60);
+            // 51 of the turn's 90 seconds.
+            Run(host, "frames 3060");
 
-            Assert.NotNull(host.Find("BattleTurnTimerHUD/_container"));
-            Assert.InRange(timer.TimeLeftInSeconds(), 38.9f, 39.1f);
+            Assert.Contains("\nBattleTurnTimerHUD\n  _timerText \"00:39\"\n  _glow\n  _container", host.Dump());
         }
 
         [Fact]
         public void PauseMenuQuitAbandonsTheGameAndReturnsToTheMainMenu()
         {
             Host host = new Host("Battle");
-            host.Frames(2);
+            Run(host, "frames 2", "key Escape", "frames 2");
+            Assert.Contains("_text \"Pause/MainMenu\"", host.Dump());
 
-            UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Menu.IMenuSystem>().ShowPause();
-            host.Frames(2);
-            host.Click("QuitToMainMenuButton/_button");
-            RunUntil(host, () => host.Find("MainMenuSceneInstaller") != null);
+            Run(host, "click QuitToMainMenuButton/_button", "frames 120");
 
-            Assert.NotNull(host.Find("MainMenuSceneInstaller"));
-            Assert.Null(host.Find("BattleViewInstaller"));
+            string dump = host.Dump();
+            Assert.Contains("MainMenuSceneInstaller", dump);
+            Assert.DoesNotContain("BattleViewInstaller", dump);
         }
 
         // With the flag off, nothing goes out and nothing comes back.
