@@ -46,10 +46,15 @@ namespace Client.Tests
             Assert.Contains("_text \"Duel\"", list);
             Assert.Contains("_text \"Crossroads\"", list);
             Assert.Contains("_text \"Lobby/MapSelect/RandomMapFormat(Wilds)\"", list);
-            Assert.Contains("SelectButton\n    _button [button, disabled]", list);
 
-            // Sorted by players, most first: the three-player map leads.
-            Run(host, "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", FirstMap, SelectMap);
+            // A new lobby is on the first skirmish map; the picker's Cancel goes back to it.
+            Run(host, "click LobbyMapSettingsMenuInstaller/CancelButton/_button", "frames 5");
+            Assert.Contains("_mapNameHeader \"Duel\"", Section(host, "LobbyNavigation"));
+            Assert.Equal(2, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
+
+            // Back on the map type page, the map list sorted by players, most first: the three-player map leads.
+            Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 5", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
+                "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", FirstMap, SelectMap);
 
             Assert.Contains("_mapNameHeader \"Crossroads\"", Section(host, "LobbyNavigation"));
             Assert.Equal(3, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));

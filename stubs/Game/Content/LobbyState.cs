@@ -542,7 +542,7 @@ namespace SongsOfConquest.Common.Lobby
     using Gamestate.Global;
     using Zenject;
 
-    // The host's lobby setup: the current game's lobby, on every side, starts over as a new lobby or as the lobby of a loaded save.
+    // The host's lobby setup: the current game's lobby, on every side, starts over as a new lobby (on the game's first skirmish map) or as the lobby of a loaded save.
     public static class LobbySetupCallbacks
     {
         public static Async SetupNewGameLobby(this IAOUtils aoUtils, NetworkLocation networkLocation, Action<OnProgressPayload> onProgress)
@@ -558,11 +558,18 @@ namespace SongsOfConquest.Common.Lobby
         private static Async Setup(LobbyStateType stateType, Action<OnProgressPayload> onProgress)
         {
             IGame game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
+            // A new lobby starts on the first of the game's skirmish maps.
+            IAdventureMapProvider maps = ProjectContext.Instance.Container.Resolve<IAdventureMapProvider>();
+            MapProviderData firstMap = stateType == LobbyStateType.New ? maps.GetInternalSkirmishLevelsData().GetAwaiter().GetResult().FirstOrDefault() : null;
             foreach (LobbyFacade lobby in new[] { game?.server?.Context.GetInstance<LobbyFacade>(), game?.client.Context.GetInstance<LobbyFacade>() })
             {
                 if (lobby != null)
                 {
                     lobby.State.StateType = stateType;
+                    if (firstMap != null && lobby.CurrentMapProviderData == null)
+                    {
+                        lobby.Commands.SetNewMap(firstMap, maps.GetLevelMetadata(firstMap).GetAwaiter().GetResult(), null, lobby == game.server?.Context.GetInstance<LobbyFacade>());
+                    }
                 }
             }
             onProgress?.Invoke(new OnProgressPayload { ProgressPercent = 1f });

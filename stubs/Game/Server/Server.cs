@@ -155,6 +155,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         {
             var format = new MapFormat(size, size);
             format.Metadata.Name = name;
+            format.Metadata.PathName = "Maps/" + name + ".map";
             format.Metadata.Description = "Maps/" + name + "/Description";
             format.Metadata.Size = new UnityEngine.Vector2Int(size, size);
             format.Metadata.Image = new ImageData { Texture = new UnityEngine.Texture2D(size, size) };
