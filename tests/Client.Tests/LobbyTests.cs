@@ -143,6 +143,8 @@ namespace Client.Tests
             Assert.Contains("_loadingText \"Common/LoadingMenu/PressAnyKeyToContinue\"", dump);
             Assert.DoesNotContain("LobbyNavigation", dump);
             Assert.DoesNotContain("Debug/ExceptionDetector", dump);
+            // One human team has no turn timer.
+            Assert.DoesNotContain("\nAdventureTurnTimerHUD\n", dump);
         }
 
         [Fact]
@@ -160,6 +162,8 @@ namespace Client.Tests
             Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
             string dump = host.Dump();
             Assert.Contains("AdventureHUDInstaller", dump);
+            // The turn timer stays with two human teams.
+            Assert.Contains("\nAdventureTurnTimerHUD\n", dump);
         }
 
         // The lobby is loaded through the loading screen; the main menu's popups still open after it.
