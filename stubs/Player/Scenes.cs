@@ -255,6 +255,12 @@ namespace EnginePlayer
                 var entry = Set(ScriptableObject.CreateInstance<TutorialEntry>(), ("_id", (ushort)100), ("_layout", TutorialLayout.Simple), ("_headerKey", "Tutorial/Movement/Header"), ("_simpleDescriptionKey", "Tutorial/Movement/Text"));
                 ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
             },
+            // The battle camera looks down on the battlefield from above its near edge.
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings =>
+            {
+                ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(5f, 20f, -5f);
+                ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(60f, 0f, 0f);
+            },
             ["SongsOfConquest.Client.Menu.CodexMenuInstaller/_adventureMapEntityManifest"] = manifest =>
             {
                 // A faction building of Arleon with one research.

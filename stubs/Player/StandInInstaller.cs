@@ -119,6 +119,7 @@ namespace EnginePlayer
             {
                 troop.Stats.Movement = new BattleStat(4);
                 troop.Stats.Damage = new BattleStat(1);
+                troop.Stats.MaxHealth = new BattleStat(3);
             }
             // Two spells that strike one enemy, paid with the essence the commanders gather (and the battle cheat adds).
             var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();

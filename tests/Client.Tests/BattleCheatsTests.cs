@@ -13,24 +13,25 @@ namespace Client.Tests
             host.Execute("frames 160");
 
             string log = BattleTests.Console(() => host.Execute("battle-damage-troop 1 4"));
-            Assert.Contains("[Game log] BattleLog/TroopDamage/Generic(", log);
-            Assert.EndsWith(", 4, 4)", log.Trim());
+            Assert.Matches(@"\[Game log\] BattleLog/TroopDamage/Generic\(.*, 4, 1\)", log);
 
             log = BattleTests.Console(() => Assert.Contains("Invalid argument 'one'", host.Execute("battle-damage-troop one 4")));
             Assert.DoesNotContain("[Game log]", log);
         }
 
-        [Fact]
-        public void KillingTheDefendersTroopsWinsTheBattle()
+        [Theory]
+        [InlineData("battle-kill-defender-troops", "_victoryContainer", "_defeatContainer")]
+        [InlineData("battle-kill-attacker-troops", "_defeatContainer", "_victoryContainer")]
+        public void KillingASidesTroopsEndsTheBattleWithTheLocalSidesVictoryOrDefeat(string cheat, string shown, string hidden)
         {
             Host host = new Host("Battle");
             host.Execute("frames 160");
 
-            host.Execute("battle-kill-defender-troops");
+            host.Execute(cheat);
             host.Execute("frames 130");
 
-            Assert.NotNull(host.Find("BattleResultMenu/_victoryContainer"));
-            Assert.Null(host.Find("BattleResultMenu/_defeatContainer"));
+            Assert.NotNull(host.Find("BattleResultMenu/" + shown));
+            Assert.Null(host.Find("BattleResultMenu/" + hidden));
         }
 
         [Fact]

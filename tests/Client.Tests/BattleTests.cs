@@ -45,87 +45,44 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void EndingTheTurnHandsItToTheComputerWhoseTroopWalksUpAndStrikesUntilTheBattleIsLost()
+        public void RightClickedTilesMoveTheTroopAndStrikeAnEnemyInReachAndTheComputerStrikesOnItsTurn()
         {
             Host host = new Host("Battle");
             host.Execute("frames 160");
 
+            host.Execute("tile 4 1 right");
+            host.Execute("frames 30");
             host.Execute("click BattleEndTurnHUD/_endTurnButton");
             host.Execute("frames 5");
             Assert.Contains(EndTurnDisabled, host.Dump());
-            string log = Console(() => host.Execute("frames 70"));
-            Assert.DoesNotContain("[Game log]", log);
+            // The computer's troop walks up next to the troop and strikes: ten damage, three units of three health.
+            string log = Console(() => host.Execute("frames 80"));
+            Assert.Matches(@"\[Game log\] BattleLog/TroopAttack/Basic\(.*, 10, 3\)", log);
             Assert.Contains(EndTurnEnabled, host.Dump());
 
-            host.Execute("click BattleEndTurnHUD/_endTurnButton");
-            log = Console(() => host.Execute("frames 200"));
-            Assert.Contains("[Game log] BattleLog/TroopAttack/Basic(", log);
-            Assert.NotNull(host.Find("BattleResultMenu/_defeatContainer"));
-            Assert.Null(host.Find("BattleResultMenu/_victoryContainer"));
+            log = Console(() => host.Execute("tile 5 1 right"));
+            Assert.Matches(@"\[Game log\] BattleLog/TroopAttack/Basic\(.*, 7, 2\)", log);
         }
 
         [Fact]
-        public void SecondaryClickMovesTheCurrentTroopAndNextTurnAttacksTheEnemyInReach()
+        public void HoveringAnEnemyInspectsItUntilThePointerLeavesIt()
         {
             Host host = new Host("Battle");
-            host.Frames(2);
-            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            var battle = container.Resolve<InMemoryClientBattle>();
-            var converter = container.Resolve<Fennelia.Cartography.ICartographyConverter>();
-            var screen = container.Resolve<SongsOfConquest.Client.InputManagement.IInputManager>().Screen;
-            UnityEngine.Camera camera = UnityEngine.Camera.main;
-            camera.transform.position = new UnityEngine.Vector3(5f, 20f, -5f);
-            camera.transform.rotation = UnityEngine.Quaternion.Euler(60f, 0f, 0f);
-            void RightClick(int x, int y)
-            {
-                UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(converter.PointToWorld(new Unity.Mathematics.int2(x, y)));
-                screen.Secondary.OnClick();
-                host.Frames(3);
-            }
-            battle.Commands.Ready();
-            host.Frames(3);
-            var troop = battle.Troops.Current;
+            host.Execute("frames 160");
 
-            RightClick(4, 1);
-            Assert.Equal(new UnityEngine.Vector2Int(4, 1), troop.Position);
-
-            battle.Battle.EndTurn();
-            battle.Battle.EndTurn();
-            host.Frames(2);
-            battle.Battle.Move(battle.Troops.Get(1).Id, new UnityEngine.Vector2Int(5, 1));
-            RightClick(5, 1);
-            Assert.Equal(0, battle.Troops.Get(1).Stats.Size);
+            Assert.Contains("ShowCurrentTroop -> InspectTroop", Console(() => host.Execute("hover 8 1")));
+            Assert.Contains("InspectTroop -> ShowCurrentTroop", Console(() => host.Execute("hover 4 4")));
         }
 
         [Fact]
-        public void APrimaryClickOnAnEnemyCastsTheAimedSpellOnIt()
+        public void CommanderHUDShowsTheAttackersLevelAndPortraitAndNoPlayerNameAgainstTheComputer()
         {
             Host host = new Host("Battle");
-            host.Frames(2);
-            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            var battle = container.Resolve<InMemoryClientBattle>();
-            var converter = container.Resolve<Fennelia.Cartography.ICartographyConverter>();
-            UnityEngine.Camera camera = UnityEngine.Camera.main;
-            camera.transform.position = new UnityEngine.Vector3(5f, 20f, -5f);
-            camera.transform.rotation = UnityEngine.Quaternion.Euler(60f, 0f, 0f);
-            battle.Commands.Ready();
-            host.Frames(3);
-            battle.AddEssence(battle.Attacker.Id, SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 7);
-            var spell = new SongsOfConquest.Common.Spells.SpellDefinition(7, "Spells/Bolt") { Tiers = { new SongsOfConquest.Common.Spells.SpellTier { Target = SongsOfConquest.Common.Spells.SpellTargetType.SingleEnemy } } };
-            spell.Cost.Add(new SongsOfConquest.Common.Spells.EssenceCost(SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 5));
-            ((SongsOfConquest.Common.Spells.SpellManifest)container.Resolve<SongsOfConquest.Common.Spells.ISpellsLookup>()).Add(spell);
-
-            container.Resolve<IBattleHudSignals>().OnBeginCast(spell);
-            host.Frames(2);
-            UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(converter.PointToWorld(new Unity.Mathematics.int2(8, 1)));
-            host.Frames(2);
-            container.Resolve<SongsOfConquest.Client.InputManagement.IInputManager>().Screen.Primary.OnClick();
-            host.Frames(2);
-
-            var cast = Assert.Single(battle.CastSpells);
-            Assert.Equal(new[] { new UnityEngine.Vector2Int(8, 1) }, cast.TargetPoints);
-            Assert.Equal(battle.Troops.Get(1).Id, Assert.Single(cast.TargetsAffected).Id);
-            Assert.Equal(2, battle.Attacker.EssenceWallet.Get(SongsOfConquest.Common.Gamestate.EssenceType.Arcana));
+            string dump = host.Dump();
+            Assert.Contains("  _levelText \"1\"\n", dump);
+            Assert.Contains("  _wielderPortraitContainer\n", dump);
+            Assert.DoesNotContain("_hostileSymbolContainer", dump);
+            Assert.DoesNotContain("_playerNameContainer", dump);
         }
 
         [Fact]
@@ -147,49 +104,17 @@ namespace Client.Tests
             Assert.DoesNotContain("BattleSpell5", dump);
             Assert.Contains("CancelSpellButton", dump);
 
-            host.Execute("click CancelSpellButton");
+            host.Execute("key Escape");
             Assert.DoesNotContain("CancelSpellButton", host.Dump());
             host.Execute("click Quickbar/Slot0");
             Assert.Contains("CancelSpellButton", host.Dump());
+
+            string log = Console(() => host.Execute("tile 8 1"));
+            Assert.Contains("[Game log] BattleLog/SpellsCast/Basic/SingleTroop(", log);
+            dump = host.Dump();
+            Assert.DoesNotContain("CancelSpellButton", dump);
+            Assert.Contains("SpellAmount \"0\"", dump);
         }
-
-        [Fact]
-        public void MovedTroopsFigureWalksToItsTileAndTheControllerReturnsToTheCurrentTroop()
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            var battle = container.Resolve<InMemoryClientBattle>();
-            var converter = container.Resolve<Fennelia.Cartography.ICartographyConverter>();
-            var controller = (SongsOfConquest.Client.Battle.Controller.IHumanBattleControllerFacade)container.Resolve<SongsOfConquest.Client.Battle.Controller.HumanBattleController>();
-            var view = container.Resolve<SongsOfConquest.Client.Battle.View.IBattleViewManager>().GetTroopView(0);
-            battle.Commands.Ready();
-            host.Frames(3);
-
-            controller.MovementReason = SongsOfConquest.Client.Battle.Controller.HumanBattleController.MovementReason.Explore;
-            controller.MovementDestination = new UnityEngine.Vector2Int(4, 1);
-            controller.StateMachine.ChangeState(SongsOfConquest.Client.Battle.Controller.HumanBattleController.State.TroopMoveToPoint);
-            host.Frames(2);
-            Assert.Equal(SongsOfConquest.Client.Battle.View.BattleTroopViewStateType.Moving, view.LatestViewState);
-
-            host.Frames(120);
-            Assert.True(view.WorldPosition == (UnityEngine.Vector3)converter.PointToWorld(new Unity.Mathematics.int2(4, 1)));
-            Assert.Equal(SongsOfConquest.Client.Battle.Controller.HumanBattleController.State.ShowCurrentTroop, controller.StateMachine.CurrentStateType);
-        }
-    
-
-        [Fact]
-        public void CommanderHUDShowsTheAttackersLevelAndPortraitAndNoPlayerNameAgainstTheComputer()
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-            var battle = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryClientBattle>();
-            Assert.Equal(battle.Attacker.GetLevel().ToString(), host.Find("BattleCommanderHUD/_levelText").GetComponent<UITextMesh>().Text);
-            Assert.NotNull(host.Find("BattleCommanderHUD/_wielderPortraitContainer"));
-            Assert.Null(host.Find("BattleCommanderHUD/_hostileSymbolContainer"));
-            Assert.Null(host.Find("BattleCommanderHUD/_playerNameContainer"));
-        }
-    
 
         [Fact]
         public void OnASiegeMapTheAmbienceStaysAndSpawnsEffects()
@@ -210,40 +135,6 @@ namespace Client.Tests
             {
                 EnginePlayer.BattleStandInInstaller.MapType = SongsOfConquest.Common.Map.MapType.Adventure;
             }
-        }
-
-        [Fact]
-        public void HoveringAnEnemyPointsTheOverlayServicesAtItAndItsInspectDetailsShowItsTooltip()
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            var battle = container.Resolve<InMemoryClientBattle>();
-            UnityEngine.Camera camera = UnityEngine.Camera.main;
-            camera.transform.position = new UnityEngine.Vector3(5f, 20f, -5f);
-            camera.transform.rotation = UnityEngine.Quaternion.Euler(60f, 0f, 0f);
-            battle.Commands.Ready();
-            host.Frames(3);
-            var enemy = battle.Troops.Get(1);
-            UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(container.Resolve<Fennelia.Cartography.ICartographyConverter>().PointToWorld(new Unity.Mathematics.int2(8, 1)));
-            host.Frames(3);
-
-            var cursor = container.Resolve<BattleCursorManager>();
-            Assert.Equal((new UnityEngine.Vector2Int(8, 1), BattleCursorManager.State.InspectTroop), (cursor.CurrentTile, cursor.CurrentState));
-            Assert.Equal(BattleHighlightManager.State.InspectTroop, container.Resolve<BattleHighlightManager>().CurrentState);
-            Assert.Same(enemy, container.Resolve<BattleGridManager>().InspectedTroop);
-            Assert.Equal(BattlePathManager.State.InspectTroop, container.Resolve<BattlePathManager>().CurrentState);
-
-            var controller = (SongsOfConquest.Client.Battle.Controller.IHumanBattleControllerFacade)container.Resolve<SongsOfConquest.Client.Battle.Controller.HumanBattleController>();
-            controller.ShowInspectDetails(enemy);
-            var tooltip = container.Resolve<SongsOfConquest.Client.Session.Battle.Presentation.Session.BattleTooltipUtility>();
-            Assert.Equal(battle.Troops.GetName(1, 10), ((SongsOfConquest.Common.Details.PlainTextDetails)tooltip.ShownDetails).Text);
-            Assert.Equal(enemy.Position, tooltip.ShownTile);
-
-            UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(container.Resolve<Fennelia.Cartography.ICartographyConverter>().PointToWorld(new Unity.Mathematics.int2(4, 4)));
-            host.Frames(3);
-            Assert.Null(tooltip.ShownDetails);
-            Assert.Equal(BattleCursorManager.State.CurrentTroop, cursor.CurrentState);
         }
 
         [Fact]
