@@ -319,6 +319,26 @@ namespace EnginePlayer
                     Get<List<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>>(quickbar, "_entries").Add(slot.AddComponent<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>());
                 }
             },
+            // The battlegrounds result's buttons and commanders stand in its canvas group, which the menu shows once the result is in.
+            ["BattleResultMenu"] = menu =>
+            {
+                foreach (string part in new[] { "_battleOnlyQuickplayButton", "_battleOnlyMainMenuButton", "_attackerBattleOnlyCommander", "_defenderBattleOnlyCommander" })
+                {
+                    Get<Component>(menu, part).transform.SetParent(Get<Component>(menu, "_battleOnlyCanvasGroup").transform);
+                }
+            },
+            // The save-army popup's dialog stands in its container, hidden until the popup opens; the army editor it saves from opens it with its save button.
+            ["ArmyCreatorSaveArmyPopup"] = popup =>
+            {
+                var container = Get<GameObject>(popup, "_container");
+                foreach (string part in new[] { "_selectedArmy", "_saveAndPlayButton", "_saveButton", "_nameField", "_closeButton", "_topCanvasGroup", "_tweeningTransform", "_uiBlocker" })
+                {
+                    Get<Component>(popup, part).transform.SetParent(container.transform);
+                }
+                container.SetActive(false);
+                var armyContainer = Get<Component>(Get<Component>(popup, "_armyCreatorMenu"), "_armyContainer");
+                SerializedFields.Of(armyContainer.GetType()).First(x => x.Name == "_saveArmyPopup").SetValue(armyContainer, popup);
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

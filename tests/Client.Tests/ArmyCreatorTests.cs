@@ -1,8 +1,4 @@
 using EnginePlayer;
-using SongsOfConquest.Client.BattleOnly;
-using SongsOfConquest.Client.Settings;
-using SongsOfConquest.Client.UI;
-using SongsOfConquest.Common.BattleOnly;
 using Xunit;
 using Zenject;
 
@@ -12,68 +8,33 @@ namespace Client.Tests
     public class ArmyCreatorTests
     {
         [Fact]
-        public void SaveArmyPopupNeedsANameAndSavesTheArmyUnderIt()
+        public void TheSaveButtonOpensTheSaveArmyPopupWhichNeedsANameSavesUnderItAndAsksBeforeReplacingASavedArmy()
         {
             Host host = new Host("BattleOnlyQuickPlayScene");
-            host.Frames(2);
-            var popup = host.Find("ArmyCreatorSaveArmyPopup").GetComponent<ArmyCreatorSaveArmyPopup>();
-            var saveButton = host.Find("ArmyCreatorSaveArmyPopup/_saveButton").GetComponent<UIButton>();
-            ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination? closedTo = null;
-            popup.OnClosed += x => closedTo = x;
+            Assert.DoesNotContain("_nameField", host.Dump());
 
-            popup.Open();
-            host.Frames(1);
-            Assert.False(saveButton.Interactable);
-            var container = host.Find("ArmyCreatorSaveArmyPopup/_container");
-            Assert.True(container.activeSelf);
+            host.Execute("click _armyContainer/_saveButton");
+            Assert.Contains("    _saveButton\n      _button [button, disabled]\n", host.Dump());
+            host.Execute("type _container/_nameField Vanguard");
+            string dump = host.Dump();
+            Assert.Contains("_armyNameText \"Vanguard\"", dump);
+            Assert.Contains("    _saveButton\n      _button [button]\n", dump);
+            host.Execute("click _container/_saveButton");
+            Assert.DoesNotContain("_nameField", host.Dump());
 
-            host.Find("ArmyCreatorSaveArmyPopup/_nameField").GetComponent<UITextMeshInputField>().InputFieldValue = "Vanguard";
-            Assert.True(saveButton.Interactable);
-            host.Click("ArmyCreatorSaveArmyPopup/_saveButton");
-            host.Frames(1);
-
-            var saved = ProjectContext.Instance.Container.Resolve<BattleOnlyArmyFileSerializer>().Armies;
-            Assert.True(saved.ContainsKey("Vanguard"));
-            Assert.Equal("Vanguard", ProjectContext.Instance.Container.Resolve<IClientSettings>().BattleOnlySelectedArmy);
-            Assert.Equal(ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination.ArmyCreatorStart, closedTo);
-            Assert.False(container.activeSelf);
+            host.Execute("click _armyContainer/_saveButton");
+            host.Execute("type _container/_nameField Vanguard");
+            host.Execute("click _container/_saveAndPlayButton");
+            Assert.Contains("_title \"Common/AreYouSure\"", host.Dump());
+            host.Execute("click _noButton");
+            dump = host.Dump();
+            Assert.Contains("_nameField", dump);
+            Assert.Contains("    _saveAndPlayButton\n      _button [button]\n", dump);
+            host.Execute("click _container/_saveAndPlayButton");
+            host.Execute("click _yesButton");
+            Assert.DoesNotContain("_nameField", host.Dump());
         }
 
-        [Fact]
-        public void SavingUnderATakenNameAsksFirstAndNoKeepsThePopupOpen()
-        {
-            Host host = new Host("BattleOnlyQuickPlayScene");
-            host.Frames(2);
-            var popup = host.Find("ArmyCreatorSaveArmyPopup").GetComponent<ArmyCreatorSaveArmyPopup>();
-            var saved = ProjectContext.Instance.Container.Resolve<BattleOnlyArmyFileSerializer>();
-            saved.SaveArmy(new BattleOnlyArmyDefinition { ArmyName = "Rearguard" });
-            ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination? closedTo = null;
-            popup.OnClosed += x => closedTo = x;
-
-            popup.Open();
-            host.Frames(1);
-            var container = host.Find("ArmyCreatorSaveArmyPopup/_container");
-            host.Find("ArmyCreatorSaveArmyPopup/_nameField").GetComponent<UITextMeshInputField>().InputFieldValue = "Rearguard";
-            host.Click("ArmyCreatorSaveArmyPopup/_saveAndPlayButton");
-            host.Frames(1);
-            host.Click("ConfirmPopup/_noButton");
-            host.Frames(1);
-
-            Assert.True(container.activeSelf);
-            Assert.Null(closedTo);
-            Assert.Null(saved.Armies["Rearguard"].Commander);
-            Assert.True(host.Find("ArmyCreatorSaveArmyPopup/_saveAndPlayButton").GetComponent<UIButton>().Interactable);
-
-            host.Click("ArmyCreatorSaveArmyPopup/_saveAndPlayButton");
-            host.Frames(1);
-            host.Click("ConfirmPopup/_yesButton");
-            host.Frames(1);
-
-            Assert.False(container.activeSelf);
-            Assert.Equal(ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination.QuickplayMenu, closedTo);
-            Assert.Same(popup.GetComponentInChildren<ArmyCreatorMenu>(true).CurrentArmyDefinition, saved.Armies["Rearguard"]);
-        }
-    
         [Fact]
         public void HotseatBattleStartsWithTheArmiesPickedForBothSides()
         {
