@@ -96,6 +96,7 @@ namespace EnginePlayer
 
 namespace EnginePlayer
 {
+    using System.Linq;
     using SongsOfConquest.Client.Battle;
     using SongsOfConquest.Common.Ai;
     using SongsOfConquest.Common.Battle;
@@ -109,17 +110,40 @@ namespace EnginePlayer
 
         public override void InstallBindings()
         {
-            var battle = new InMemoryBattle();
-            var attacker = new TeamState(0) { Name = "Attacker" };
-            var defender = new TeamState(1) { Name = "Defender", AiMode = AiMode.Advanced, IsLocal = false };
-            battle.SetTeams(attacker, defender);
-            battle.SetTeamClient(0, 0, true);
-            battle.SetTeamClient(1, -1, false);
-            foreach (var troop in new[] { battle.AddTroop(0, new TroopReference(), new Vector2Int(1, 1), 10), battle.AddTroop(1, new TroopReference(), new Vector2Int(8, 1), 10) })
+            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
+            if (!Container.HasBinding<IGame>())
             {
-                troop.Stats.Movement = new BattleStat(4);
-                troop.Stats.Damage = new BattleStat(1);
-                troop.Stats.MaxHealth = new BattleStat(3);
+                IGame localGame = null;
+                Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => localGame = response.value);
+                Container.Bind<IGame>().FromInstance(localGame).AsSingle();
+            }
+            if (!Container.HasBinding<NetworkLocation>())
+            {
+                Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
+            }
+            IGame game = Container.Resolve<IGame>();
+            // Set up from two armies (the battlegrounds), the battle fields their troops and commanders, and the teams the local client joined are played here;
+            // otherwise the local attacker meets a computer defender, one troop each.
+            var setup = Container.HasBinding<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() ? Container.Resolve<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() : null;
+            bool IsLocal(int teamId) => setup == null ? teamId == 0 : game.server?.Teams.Get(teamId)?.Clients.Contains(game.client.ClientID) == true;
+            var battle = new InMemoryBattle();
+            var attacker = new TeamState(0) { Name = "Attacker", AiMode = IsLocal(0) ? AiMode.None : AiMode.Advanced, IsLocal = IsLocal(0) };
+            var defender = new TeamState(1) { Name = "Defender", AiMode = IsLocal(1) ? AiMode.None : AiMode.Advanced, IsLocal = IsLocal(1) };
+            battle.SetTeams(attacker, defender);
+            battle.SetTeamClient(0, IsLocal(0) ? 0 : -1, IsLocal(0));
+            battle.SetTeamClient(1, IsLocal(1) ? 0 : -1, IsLocal(1));
+            var armies = setup == null
+                ? new[] { new[] { new TroopReference() }, new[] { new TroopReference() } }
+                : new[] { setup.AttackerArmy.Troops.Where(x => x.Size > 0).ToArray(), setup.DefenderArmy.Troops.Where(x => x.Size > 0).ToArray() };
+            for (int team = 0; team < 2; team++)
+            {
+                for (int index = 0; index < armies[team].Length; index++)
+                {
+                    var troop = battle.AddTroop(team, armies[team][index], new Vector2Int(team == 0 ? 1 : 8, 1 + index), setup == null ? 10 : armies[team][index].Size);
+                    troop.Stats.Movement = new BattleStat(4);
+                    troop.Stats.Damage = new BattleStat(1);
+                    troop.Stats.MaxHealth = new BattleStat(3);
+                }
             }
             // Two spells that strike one enemy, paid with the essence the commanders gather (and the battle cheat adds).
             var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();
@@ -139,9 +163,10 @@ namespace EnginePlayer
             }
             var client = new InMemoryClientBattle(battle)
             {
-                Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
-                Defender = new CommanderState(1, new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
+                Attacker = new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
+                Defender = new CommanderState(1, setup?.DefenderArmy.Commander ?? new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
                 MapType = MapType,
+                GameMode = setup == null ? GameMode.Battle : GameMode.BattleOnly,
             };
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
@@ -150,19 +175,14 @@ namespace EnginePlayer
             Container.BindInstance(client.GameMode).AsSingle();
             Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f)).AsSingle();
-            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
-            if (!Container.HasBinding<IGame>())
+            // A battlegrounds game's client knows its battle-only lobby, whose teams are the game's.
+            DiContainer gameClient = game.client?.Context.Container;
+            if (setup != null && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())
             {
-                IGame game = null;
-                Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => game = response.value);
-                Container.Bind<IGame>().FromInstance(game).AsSingle();
-            }
-            if (!Container.HasBinding<NetworkLocation>())
-            {
-                Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
+                gameClient.Bind<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>().FromInstance(new SongsOfConquest.Common.BattleOnly.BattleOnlyLobbyFacade(game));
             }
             // The game's server works on the scene's battle.
-            DiContainer server = Container.Resolve<IGame>().server?.Context.Container;
+            DiContainer server = game.server?.Context.Container;
             if (server != null && !server.HasBinding<InMemoryBattle>())
             {
                 server.BindInterfacesAndSelfTo<InMemoryBattle>().FromInstance(battle).AsSingle();
