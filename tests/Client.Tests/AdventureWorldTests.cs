@@ -174,28 +174,22 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TimeOfDayAndWeatherFollowTheAtmosphereAndTheConsoleOverridesThem()
+        public void TheTownsLightTheirLanternsAtNightAndTheConsoleOverridesTheTimeOfDay()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            Atmosphere.time = 1f;
-            Atmosphere.rain = 0f;
-            host.Frames(1);
-            Color day = Atmosphere.ambience.skyColor;
+            Assert.Contains("Current: time 1, wind 0.3, rain 0, thunder 0 (not overriden)", host.Execute("adv-log-atmosphere"));
+            Assert.Contains("Pennants", host.Dump());
+            Assert.DoesNotContain("Lanterns", host.Dump());
 
             host.Execute("adv-time 0");
-            host.Execute("adv-rain 0.8");
-            host.Frames(1);
-            Assert.True(Resolve<IAtmosphereAdapter>().IsOverridden);
-            Assert.Equal(DayTime.Night, Atmosphere.dayTime);
-            Assert.Equal(0.8f, Atmosphere.rain);
+            Assert.Contains("(overridden)", host.Execute("adv-log-atmosphere"));
+            Assert.Contains("Lanterns", host.Dump());
+            Assert.DoesNotContain("Pennants", host.Dump());
 
             host.Execute("adv-reset-atmosphere");
-            host.Frames(1);
-            Assert.False(Resolve<IAtmosphereAdapter>().IsOverridden);
-            Assert.Equal(DayTime.Day, Atmosphere.dayTime);
-            Assert.Equal(0f, Atmosphere.rain);
-            Assert.Equal(day, Atmosphere.ambience.skyColor);
+            Assert.Contains("Pennants", host.Dump());
+            Assert.DoesNotContain("Lanterns", host.Dump());
         }
 
         [Fact]

@@ -27,7 +27,14 @@ namespace EnginePlayer
         public static GameObject Town()
         {
             GameObject town = Root("Town", typeof(LevelController), typeof(IsBrokenController), typeof(ClaimedController), typeof(AddonController), typeof(GroundThemeController));
-            Art(Node<LevelNode>(town, "Level1", ("_visibleAtLevels", new[] { 1 })), "Keep");
+            // The keep's sprite leans toward the camera; its forge fire flickers.
+            GameObject keep = Art(Node<LevelNode>(town, "Level1", ("_visibleAtLevels", new[] { 1 })), "Keep");
+            keep.AddComponent<SpriteRenderer>();
+            keep.AddComponent<Billboard>();
+            keep.AddComponent<UnityEngine.Rendering.SpriteRendererShadows>();
+            GameObject forge = new GameObject("Forge", false, keep.transform, null);
+            forge.AddComponent<SpriteRenderer>();
+            forge.AddComponent<SpriteFlicker>();
             Art(Node<LevelNode>(town, "Level2", ("_visibleAtLevels", new[] { 2, 3 })), "Towers");
             Art(Node<IsBrokenNode>(town, "Broken"), "Rubble").SetActive(false);
             Flag(town);
@@ -36,7 +43,8 @@ namespace EnginePlayer
             {
                 Node<GroundThemeNode>(town, "Ground" + faction, ("_factions", new[] { faction }));
             }
-            Art(Node<DayNightEnabler>(town, "NightLights", ("EnableOn", DayTime.Night)), "Lanterns");
+            GameObject lanterns = Art(Node<DayNightEnabler>(town, "NightLights", ("EnableOn", DayTime.Night)), "Lanterns");
+            Scenes.Set(lanterns.AddComponent<LightFlicker>(), ("_light", lanterns.AddComponent<Light>()));
             Art(Node<DayNightEnabler>(town, "DayBanners", ("EnableOn", DayTime.Day)), "Pennants");
             ObjectPlacer flowers = Node<ObjectPlacer>(town, "Flowers", ("TintGradient", new Gradient()));
             for (int i = 0; i < 4; i++)
@@ -52,6 +60,10 @@ namespace EnginePlayer
             GameObject mill = Root("Mill", typeof(ClaimedController));
             Flag(mill);
             Scenes.Set(Node<ImageAnimator>(mill, "Smoke"), ("_sprites", Sprites(2)), ("_clips", new[] { Clip("Smoke", 2) }));
+            // Its mill race, the water scrolling by, and smoke puffs rising.
+            GameObject race = Art(mill.transform, "Race");
+            Scenes.Set(race.AddComponent<MaterialScroller>(), ("_material", race.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture"))), ("_offset", new Vector2(0f, 0.5f)));
+            Art(mill.transform, "Puff").AddComponent<SongsOfConquest.Client.Effects.ObjectFloater>();
             // Its shadow, drawn unlit, half faded.
             Scenes.Set(mill.AddComponent<UnlitSpriteFader>(), ("Fade", 0.5f), ("_sprites", new[] { Node<SpriteMesh>(mill, "Shadow") }));
             return mill;
