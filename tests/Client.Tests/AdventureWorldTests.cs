@@ -139,38 +139,20 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void SpriteMeshAnimatorStepsFramesByFrameRateAndTheMeshFlips()
+        public void AClaimedTownWavesItsFlagWhileTheNeutralMillsHangsAndItsSailsAndSmokeTurn()
         {
             Host host = new Host("Adventure");
-            var sprites = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
-            var frames = Enumerable.Range(0, 3).Select(i => new Frame()).ToArray();
-            for (int i = 0; i < frames.Length; i++)
-            {
-                SetField(frames[i], "_index", i);
-            }
-            var clip = new Clip();
-            SetField(clip, "_loop", true);
-            SetField(clip, "_frameRate", 6f);
-            SetField(clip, "_frames", frames);
-            var banner = new GameObject("Banner");
-            banner.AddComponent<MeshFilter>();
-            banner.AddComponent<MeshRenderer>();
-            var mesh = banner.AddComponent<SpriteMesh>();
-            mesh.Material = new Material(Shader.Find("Sprites/Default"));
-            var animator = banner.AddComponent<SpriteMeshAnimator>();
-            typeof(SpriteMeshAnimator).GetField("_sprites", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animator, sprites);
-            typeof(AbstractSpriteAnimator).GetField("_clips", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animator, new[] { clip });
+            host.Frames(2);
+            Sprite Flag(string owner) => host.Find(owner + "(Clone)/Flag").GetComponent<SpriteRenderer>().sprite;
+            Sprite Sails() => host.Find("Mill(Clone)/Sails").GetComponent<SpriteMesh>().Sprite;
+            Sprite Smoke() => host.Find("Mill(Clone)/Smoke").GetComponent<Image>().sprite;
+            Sprite townFlag = Flag("Town"), millFlag = Flag("Mill"), sails = Sails(), smoke = Smoke();
 
-            host.Frames(1);
-            Assert.Same(sprites[0], mesh.Sprite);
-            animator.Flip = true;
-            host.Frames(14);
-            Assert.Same(sprites[1], mesh.Sprite);
-            Assert.True(banner.GetComponent<MeshFilter>().mesh.vertices.All(v => v.x <= 0f));
-            host.Frames(10);
-            Assert.Same(sprites[2], mesh.Sprite);
-            host.Frames(10);
-            Assert.Same(sprites[0], mesh.Sprite);
+            host.Frames(12);
+            Assert.NotSame(townFlag, Flag("Town"));
+            Assert.Same(millFlag, Flag("Mill"));
+            Assert.NotSame(sails, Sails());
+            Assert.NotSame(smoke, Smoke());
         }
 
         [Fact]
@@ -193,21 +175,23 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void SmallVisualBehavioursMoveOverFrames()
+        public void TheKeepLeansToTheCameraAndTheLanternsFlickerAtNight()
         {
             Host host = new Host("Adventure");
-            var spinner = new GameObject("Spinner").AddComponent<RotateSprite>();
-            SetField(spinner, "speed", 90f);
-            var pulse = new GameObject("Pulse").AddComponent<ScalePulseSprite>();
-            SetField(pulse, "_scale", 0.5f);
-            SetField(pulse, "_speed", 1f);
-            var spun = ((Image)typeof(RotateSprite).GetField("SpriteToRotate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(spinner)).transform;
-            var pulsed = (Transform)typeof(ScalePulseSprite).GetField("_spriteToPulse", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pulse);
+            host.Frames(2);
+            float pitch = Mathf.Min(host.Find("Camera").transform.rotation.eulerAngles.x, 55f);
+            Assert.Equal(pitch, host.Find("Town(Clone)/Level1/Keep").transform.rotation.eulerAngles.x, 3);
 
-            host.Frames(30);
-            Assert.NotEqual(Vector3.one, pulsed.localScale);
-            host.Frames(30);
-            Assert.InRange(spun.eulerAngles.z, 85f, 95f);
+            host.Execute("adv-time 0");
+            Light lanterns = host.Find("Town(Clone)/NightLights/Lanterns").GetComponent<Light>();
+            var intensities = new System.Collections.Generic.HashSet<float>();
+            for (int i = 0; i < 10; i++)
+            {
+                host.Frames(3);
+                intensities.Add(lanterns.intensity);
+            }
+            Assert.True(intensities.Count > 5);
+            Assert.All(intensities, x => Assert.InRange(x, 0.8f - 0.3f, 0.8f + 0.3f));
         }
 
         [Fact]

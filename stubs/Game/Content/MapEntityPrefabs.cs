@@ -54,12 +54,17 @@ namespace EnginePlayer
             return town;
         }
 
-        // A claimable building with a flag, a smoke image and a faded shadow.
+        // A claimable building with a flag, a smoke image, turning sails and a faded shadow.
         public static GameObject Mill()
         {
             GameObject mill = Root("Mill", typeof(ClaimedController));
             Flag(mill);
             Scenes.Set(Node<ImageAnimator>(mill, "Smoke"), ("_sprites", Sprites(2)), ("_clips", new[] { Clip("Smoke", 2) }));
+            // Its sails: a sprite mesh turning through three frames.
+            GameObject sails = Art(mill.transform, "Sails");
+            sails.AddComponent<MeshFilter>();
+            sails.AddComponent<MeshRenderer>();
+            Scenes.Set(sails.AddComponent<SpriteMeshAnimator>(), ("_sprites", Sprites(3)), ("_clips", new[] { Clip("Turn", 3) }));
             // Its mill race, the water scrolling by, and smoke puffs rising.
             GameObject race = Art(mill.transform, "Race");
             Scenes.Set(race.AddComponent<MaterialScroller>(), ("_material", race.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture"))), ("_offset", new Vector2(0f, 0.5f)));
@@ -88,13 +93,13 @@ namespace EnginePlayer
             return spot;
         }
 
-        // The flag: a sprite mesh whose animator plays the claimed clip ("On") or the unclaimed one ("Off").
+        // The flag: its sprite animator plays the claimed clip ("On", waving) or the unclaimed one ("Off", hanging).
         private static void Flag(GameObject parent)
         {
-            var flag = Node<ClaimedAnimationNode>(parent, "Flag").gameObject;
-            flag.AddComponent<MeshFilter>();
-            flag.AddComponent<MeshRenderer>();
-            Scenes.Set(flag.AddComponent<SpriteMeshAnimator>(), ("_sprites", Sprites(3)), ("_clips", new[] { Clip("Off", 1), Clip("On", 3) }));
+            var flag = new GameObject("Flag", false, parent.transform, null);
+            var clips = new[] { ("Off", 1), ("On", 3) }.Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites(x.Item2), FrameRate = 6f }).ToList();
+            flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", clips));
+            flag.AddComponent<ClaimedAnimationNode>();
         }
 
         private static Sprite[] Sprites(int count)
