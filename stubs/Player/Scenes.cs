@@ -148,6 +148,7 @@ namespace EnginePlayer
                 {
                     "SongsOfConquest.Client.Adventure.Debugging.SceneDebuggerWindowManagerInstaller",
                     "SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterButtonInstaller",
                     "SongsOfConquest.Client.Adventure.UI.NotificationHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
@@ -233,7 +234,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.HUD.BattleHUDCurrentTroopSpellUI", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",
@@ -255,18 +256,24 @@ namespace EnginePlayer
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 6f),
             ["SongsOfConquest.Client.Menu.TutorialInstaller/_tutorialManifest"] = manifest =>
             {
-                // A codex entry that no tutorial type asks for.
-                var entry = Set(ScriptableObject.CreateInstance<TutorialEntry>(), ("_id", (ushort)100), ("_layout", TutorialLayout.Simple), ("_headerKey", "Tutorial/Movement/Header"), ("_simpleDescriptionKey", "Tutorial/Movement/Text"));
-                ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
+                // One simple tutorial of each type, as the game's manifest holds them.
+                foreach (TutorialType type in Enum.GetValues(typeof(TutorialType)))
+                {
+                    var entry = Set(ScriptableObject.CreateInstance<TutorialEntry>(), ("_id", (ushort)type), ("_layout", TutorialLayout.Simple), ("_headerKey", "Tutorial/" + type + "/Header"), ("_simpleDescriptionKey", "Tutorial/" + type + "/Text"));
+                    ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
+                }
             },
             ["SongsOfConquest.Client.Menu.CodexMenuInstaller/_adventureMapEntityManifest"] = manifest =>
             {
-                // A faction building of Arleon with one research.
-                var building = new MapEntityBlueprint(200, "MapEntities/Barracks/Name", MapEntityCategory.Building) { DescriptionKey = "MapEntities/Barracks/Description" };
-                building.AddComponentBlueprint(new FactionComponent { Faction = (FactionDefinition)ProjectContext.Instance.Container.Resolve<IFactionLookup>().GetFaction((int)FactionTypes.Arleon) });
-                var research = new ResearchCategory { LocalizationKey = "Research/Category/Military", Stacks = { new ResearchStack { NameKey = "Research/Drill/Name", DescriptionKey = "Research/Drill/Description" } } };
-                building.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { research } } } });
-                ((MapEntityManifest)manifest).Add(building);
+                // Two faction buildings of Arleon with one research each.
+                foreach ((ushort id, string name, string researchName) in new[] { ((ushort)200, "Barracks", "Drill"), ((ushort)201, "Library", "Lore") })
+                {
+                    var building = new MapEntityBlueprint(id, "MapEntities/" + name + "/Name", MapEntityCategory.Building) { DescriptionKey = "MapEntities/" + name + "/Description" };
+                    building.AddComponentBlueprint(new FactionComponent { Faction = (FactionDefinition)ProjectContext.Instance.Container.Resolve<IFactionLookup>().GetFaction((int)FactionTypes.Arleon) });
+                    var research = new ResearchCategory { LocalizationKey = "Research/Category/Military", Stacks = { new ResearchStack { NameKey = "Research/" + researchName + "/Name", DescriptionKey = "Research/" + researchName + "/Description" } } };
+                    building.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { research } } } });
+                    ((MapEntityManifest)manifest).Add(building);
+                }
             },
             ["SongsOfConquest.Client.AtmosphereNS.DayNightCycle/_settings"] = AtmosphereSettings,
             ["SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
@@ -341,6 +348,63 @@ namespace EnginePlayer
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
+            // The battle quickbar holds four spell slots.
+            ["Quickbar"] = quickbar =>
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    var slot = new GameObject("Slot" + i, typeof(RectTransform));
+                    slot.transform.SetParent(((Component)quickbar).transform);
+                    Get<List<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>>(quickbar, "_entries").Add(slot.AddComponent<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>());
+                }
+            },
+            // The adventure HUD's parts stand under the containers that the HUD state handler fades.
+            ["AdventureHUDInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
+                settings.WielderList.transform.SetParent(settings.WielderlistContainer.transform);
+                Get<Component>(UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.AdventureSceneInstaller>(true), "_gamepadHUDTooltip").transform.SetParent(settings.GamepadTooltipHUD.transform);
+            },
+            ["CommanderHUDInstaller"] = part => InHudContainer(part, "SelectionHUDContainer"),
+            ["MinimapHUDInstaller"] = part => InHudContainer(part, "MiniMapContainer"),
+            ["EndTurnHUDInstaller"] = part => InHudContainer(part, "EndTurnContainer"),
+            ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),
+            ["ObjectivesHUDInstaller"] = part => InHudContainer(part, "ObjectivesContainer"),
+            ["TownListHUDInstaller"] = part => InHudContainer(part, "TownListContainer"),
+            ["NotificationHUDInstaller"] = part => InHudContainer(part, "NotificationHUDContainer"),
+            ["KingdomInformationHUDInstaller"] = part => InHudContainer(part, "KingdomOverviewContainer"),
+            ["OptionsButtonInstaller"] = part => InHudContainer(part, "OptionsButtonsContainer"),
+            // The kingdom HUD's bug-report button carries the bug reporter button's installer, with the hold-to-submit of its gamepad hotkey.
+            ["BugReporterButtonInstaller"] = installer =>
+            {
+                var button = ((Component)installer).GetComponent<SongsOfConquest.Client.UI.UIButton>();
+                var hud = UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller>(true);
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.KingdomInformationHUD.Settings>(hud, "_hudSettings");
+                UnityEngine.Object.DestroyImmediate(settings.BugReportButton.gameObject);
+                settings.BugReportButton = button;
+                button.name = "BugReportButton";
+                button.transform.SetParent(hud.transform);
+                new GameObject("HoldToSubmit").AddComponent<SongsOfConquest.Client.InputManagement.HoldToSubmit>().transform.SetParent(button.transform);
+            },
+            ["AIDebuggerButtonInstaller"] = part => InHudContainer(part, "UtilityButtons"),
+            ["GameLogHandleUI"] = part => InHudContainer(part, "UtilityButtons"),
+            ["GamepadCrosshair"] = part => InHudContainer(part, "GamepadCrosshair"),
+            // The campaign select page holds one entry per faction, in the factions' order (the first two here).
+            ["CampaignSelectMenuInstaller"] = installer =>
+            {
+                foreach (string faction in new[] { nameof(FactionTypes.Neutral), nameof(FactionTypes.Arleon) })
+                {
+                    var entry = new GameObject(faction, typeof(RectTransform));
+                    entry.transform.SetParent(((Component)installer).transform);
+                    Get<CampaignSelectMenu.Settings>(installer, "_settings")._campaignEntries.Add(entry.AddComponent<CampaignSelectMenuEntry>());
+                }
+            },
+            // The credits scene's data: its teams in order, its scroll speed and its drag scale.
+            ["CreditsInstaller"] = credits =>
+            {
+                Get<List<string>>(credits, "creditsOrder").AddRange(new[] { "Design", "Programming", "Art" });
+                Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f));
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {
@@ -353,6 +417,14 @@ namespace EnginePlayer
         {
             ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(mapCentre, 20f, -4f);
             ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(55f, 0f, 0f);
+        }
+
+        // A part of the adventure HUD, made at the scene's root, stands under its container in the HUD (a field of the HUD installer's settings).
+        private static void InHudContainer(UnityEngine.Object part, string container)
+        {
+            var installer = UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.AdventureHUDInstaller>(true);
+            var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
+            ((Component)part).transform.SetParent(((GameObject)settings.GetType().GetField(container).GetValue(settings)).transform);
         }
 
         // An object's serialized field by name.
