@@ -177,7 +177,7 @@ namespace EnginePlayer
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
-                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager" },
+                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager+Zenject.ZenjectBinding" },
             },
             ["CampaignSelectScene"] = new SceneDefinition
             {
@@ -185,6 +185,14 @@ namespace EnginePlayer
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
+                }),
+            },
+            ["CustomCampaignSelect"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Installers = With(MenuSystem, new[]
+                {
+                    "SongsOfConquest.Client.Menu.CustomCampaignSelectMenu",
                 }),
             },
             ["CampaignMapSelect"] = new SceneDefinition
@@ -325,6 +333,8 @@ namespace EnginePlayer
                 Get<List<string>>(credits, "creditsOrder").AddRange(new[] { "Design", "Programming", "Art" });
                 Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f));
             },
+            // The main menu theme follows this key of the game's remote config.
+            ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

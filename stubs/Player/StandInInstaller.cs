@@ -107,6 +107,10 @@ namespace EnginePlayer
             arleon.Maps.Add(new CampaignMapDefinition("Arleon1") { DisplayName = "Arleon1", WielderIdentifier = "Ela" });
             ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(neutral);
             ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(arleon);
+            // A custom campaign, which the custom campaign page lists.
+            var custom = new CampaignDefinition("Custom1", FactionTypes.Arleon, CampaignType.Custom) { Title = "Campaign/Custom1/Title", Description = "Campaign/Custom1/Description" };
+            custom.Maps.Add(new CampaignMapDefinition("Custom1Map") { DisplayName = "Custom1Map" });
+            ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(custom);
         }
     }
 }

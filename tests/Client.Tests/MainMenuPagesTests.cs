@@ -186,6 +186,30 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TheDebugMapsProfileOffersTheCustomCampaignsWhoseButtonStartsOne()
+        {
+            Start(out Host host);
+            host.Execute("set-content-profile DebugMaps");
+            try
+            {
+                host.Execute("click MainMenuInstaller/CampaignButton");
+                host.Frames(3);
+                host.Execute("click CustomCampaignEntry/_startCampaignButton/_button");
+                host.Frames(3);
+                Assert.Contains("_titleText \"Campaign/Custom1/Title\"", host.Dump());
+
+                host.Execute("click EntryPrefab(Clone)/_button");
+                host.Frames(3);
+
+                Assert.NotNull(host.Find("CampaignMapSelectedInformationViewInstaller"));
+            }
+            finally
+            {
+                host.Execute("set-content-profile Playtest");
+            }
+        }
+
+        [Fact]
         public void CreditsScrollUpOverTheFrames()
         {
             try
@@ -248,15 +272,59 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void MainMenuShowsThePlatformLoginAndFollowsTheThemeConfig()
+        public void MainMenuShowsThePlatformLoginAndTheThemeThatTheConfigNames()
         {
             Start(out Host host);
-            Assert.Contains("_mainSocialPlatformText \"Common/SocialPlatform/LoggedInto({ platformName = Common/SocialPlatform/", host.Dump());
+            string page = host.Dump();
+            Assert.Contains("_mainSocialPlatformText \"Common/SocialPlatform/LoggedInto({ platformName = Common/SocialPlatform/", page);
+            Assert.Contains("_classicThemeAnimation", page);
+            Assert.DoesNotContain("_winter2022ThemeAnimation", page);
 
-            // The theme's config key is scene data; the blank scene leaves it empty.
-            ProjectContext.Instance.Container.Resolve<Fennelia.GameConfig.IGameConfig>().SetValue("", "true");
+            host.Execute("set-gameconfig mainmenu.theme.winter2022 true");
+            try
+            {
+                host.Execute("click MainMenuInstaller/CreditsButton");
+                host.Frames(5);
+                host.Execute("click CreditsInstaller/backButton/_button");
+                host.Frames(5);
 
-            Assert.True(ProjectContext.Instance.Container.Resolve<IClientSettings>().ShowWinter2022ThemeInMainMenu);
+                page = host.Dump();
+                Assert.Contains("_winter2022ThemeAnimation", page);
+                Assert.DoesNotContain("_classicThemeAnimation", page);
+            }
+            finally
+            {
+                host.Execute("set-gameconfig mainmenu.theme.winter2022 false");
+            }
+        }
+
+        [Fact]
+        public void TheMapOfTheWeekThatTheConfigNamesShowsAndAsksToSignInToDownloadIt()
+        {
+            Start(out Host host);
+            int week = System.Globalization.ISOWeek.GetWeekOfYear(DateTime.Now);
+            PlayerLines.Run(host, "set-gameconfig modding.mapOfTheWeek.visible true", "set-gameconfig modding.mapOfTheWeek.minCompletedGames 0", "set-gameconfig modding.mapOfTheWeek." + week + " 1001", "frames 2");
+            Assert.Contains("_name \"Frozen Isles\"", host.Dump());
+            Assert.Contains("_authorName \"Mapmaker\"", host.Dump());
+
+            host.Execute("click MapOfTheWeek/_fakeButton");
+            host.Frames(2);
+
+            Assert.Contains("_title \"Modding/AuthenticationWarning/Header\"", host.Dump());
+        }
+
+        [Fact]
+        public void TheMoreFoldoutOpensTheBattlegrounds()
+        {
+            Start(out Host host);
+            Assert.Null(host.Find("BattlegroundsButton"));
+
+            host.Execute("click MainMenuInstaller/MoreButton");
+            host.Frames(10);
+            host.Execute("click MainMenuFoldoutPrefab(Clone)/BattlegroundsButton");
+            host.Frames(5);
+
+            Assert.Contains("ArmyCreatorSaveArmyPopup", host.Dump());
         }
 
         [Fact]

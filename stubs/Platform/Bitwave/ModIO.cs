@@ -1,4 +1,4 @@
-// Stand-in for the mod browser service: its list of mods is empty, so no mod is ever found.
+// Stand-in for the mod browser service: it lists one published map mod; offline, a download is refused.
 using System.Collections.Generic;
 using System.Threading;
 using Cysharp.Threading.Tasks;
@@ -27,7 +27,7 @@ namespace Bitwave.Platform.ModIO
 
     public class ModManager : IModManager
     {
-        private readonly List<IModReference> _mods = new List<IModReference>();
+        private readonly List<IModReference> _mods = new List<IModReference> { new ModReference("1001", "Frozen Isles", "Mapmaker", "Adventure", "2 players") };
 
         public bool IsSetup => true;
 
@@ -36,6 +36,29 @@ namespace Bitwave.Platform.ModIO
             cancellationToken.ThrowIfCancellationRequested();
             return UniTask.FromResult(_mods.Find(mod => mod.Id == modId));
         }
+    }
+
+    // A published mod as the service describes it; nothing is downloaded, as no one is signed in to the service.
+    public class ModReference : IModReference
+    {
+        public ModReference(string id, string name, string creatorName, params string[] tags)
+        {
+            Id = id;
+            Name = name;
+            CreatorName = creatorName;
+            Tags = tags;
+        }
+
+        public string Id { get; }
+        public string Name { get; }
+        public string CreatorName { get; }
+        public IEnumerable<string> Tags { get; }
+
+        public bool IsInstalled() => false;
+
+        public UniTask<Texture2D> LoadImage() => UniTask.FromResult<Texture2D>(null);
+
+        public UniTask<(bool success, string error)> Install() => UniTask.FromResult((false, "Not signed in to the mod service."));
     }
 }
 

@@ -143,7 +143,7 @@ namespace Bitwave.Platform
         UniTask<bool> RequestPrivilege(UserPrivilege privilege, bool showResolveUI, CancellationToken cancellationToken = default);
     }
 
-    // The offline user holds no platform privileges, so every request is refused and nothing changes.
+    // The standalone platform's user: no account restrictions apply, so a privilege request is granted; nothing changes them.
     public class OfflineUserPrivilegeManager : IUserPrivilegeManager
     {
         public event Action OnPrivilegesChanged
@@ -155,7 +155,7 @@ namespace Bitwave.Platform
         public UniTask<bool> RequestPrivilege(UserPrivilege privilege, bool showResolveUI, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            return UniTask.FromResult(false);
+            return UniTask.FromResult(true);
         }
     }
 

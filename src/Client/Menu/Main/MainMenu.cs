@@ -1,4 +1,5 @@
 using System;
+using SongsOfConquest.Client.Menu.Common;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.UI;
 using Zenject;
@@ -6,7 +7,8 @@ using Zenject;
 namespace SongsOfConquest.Client.Menu.Main
 {
     /// <summary>
-    /// The main menu page: each button opens its page of the main menu or a menu of the menu system.
+    /// The main menu page: each button opens its page of the main menu or a menu of the menu system;
+    /// the more button folds out the pages that the main menu starts besides (the battlegrounds).
     /// </summary>
     public class MainMenu : IInitializable, IDisposable
     {
@@ -21,17 +23,25 @@ namespace SongsOfConquest.Client.Menu.Main
             public UIButton OptionsButton;
             public UIButton CreditsButton;
             public UIButton QuitButton;
+            public UIButton MoreButton;
+            public UIButton BattlegroundsButton;
         }
 
         private readonly Settings _settings;
         private readonly IMenuSystemManager _menuSystemManager;
         private readonly MainMenuManagerContainer _mainMenuManagerContainer;
+        private readonly VerticalFoldout.Factory _foldoutFactory;
+        private readonly MainMenuThemeManager _themeManager;
+        private VerticalFoldout _moreFoldout;
 
-        public MainMenu(Settings settings, IMenuSystemManager menuSystemManager, MainMenuManagerContainer mainMenuManagerContainer)
+        public MainMenu(Settings settings, IMenuSystemManager menuSystemManager, MainMenuManagerContainer mainMenuManagerContainer, VerticalFoldout.Factory foldoutFactory,
+            [InjectOptional] MainMenuThemeManager themeManager)
         {
             _settings = settings;
             _menuSystemManager = menuSystemManager;
             _mainMenuManagerContainer = mainMenuManagerContainer;
+            _foldoutFactory = foldoutFactory;
+            _themeManager = themeManager;
         }
 
         public void Initialize()
@@ -44,6 +54,16 @@ namespace SongsOfConquest.Client.Menu.Main
             _settings.OptionsButton.OnClicked += HandleOptionsClicked;
             _settings.CreditsButton.OnClicked += HandleCreditsClicked;
             _settings.QuitButton.OnClicked += HandleQuitClicked;
+
+            // The foldout stands below the more button and holds its pages' buttons.
+            _moreFoldout = _foldoutFactory.Create();
+            _moreFoldout.Name = "More";
+            _moreFoldout.Transform.Parent = _settings.MoreButton.Parent;
+            _settings.BattlegroundsButton.Parent = _moreFoldout.Transform;
+            _settings.MoreButton.OnClicked += _moreFoldout.Toggle;
+            _settings.BattlegroundsButton.OnClicked += HandleBattlegroundsClicked;
+
+            _themeManager?.SetupCurrentTheme();
         }
 
         public void Dispose()
@@ -56,12 +76,15 @@ namespace SongsOfConquest.Client.Menu.Main
             _settings.OptionsButton.OnClicked -= HandleOptionsClicked;
             _settings.CreditsButton.OnClicked -= HandleCreditsClicked;
             _settings.QuitButton.OnClicked -= HandleQuitClicked;
+            _settings.MoreButton.OnClicked -= _moreFoldout.Toggle;
+            _settings.BattlegroundsButton.OnClicked -= HandleBattlegroundsClicked;
         }
 
         private void HandleCampaignClicked() => _mainMenuManagerContainer.CurrentManager?.ChangeScene(MainMenuSceneType.Campaign);
         private void HandleSkirmishClicked() => _mainMenuManagerContainer.CurrentManager?.StartSkirmish();
         private void HandleHotseatClicked() => _mainMenuManagerContainer.CurrentManager?.StartHotseat();
         private void HandleMultiplayerClicked() => _mainMenuManagerContainer.CurrentManager?.ChangeScene(MainMenuSceneType.ServerBrowser);
+        private void HandleBattlegroundsClicked() => _mainMenuManagerContainer.CurrentManager?.ChangeScene(MainMenuSceneType.BattleOnlyQuickPlay);
         private void HandleCreditsClicked() => _mainMenuManagerContainer.CurrentManager?.ChangeScene(MainMenuSceneType.Credits);
         private void HandleCodexClicked() => _menuSystemManager.Main?.ShowCodex();
         private void HandleOptionsClicked() => _menuSystemManager.Main?.ShowOptions();

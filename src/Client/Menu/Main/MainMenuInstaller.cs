@@ -14,10 +14,12 @@ namespace SongsOfConquest.Client.Menu.Main
 		public override void InstallBindings()
 		{
 			// Each foldout is built from its own context prefab and subcontainer, so the foldout's
-			// bindings stay inside that instance.
+			// bindings stay inside that instance; it is made under this menu's UI object, as a
+			// foldout sizes itself within its parent.
 			Container.BindFactory<VerticalFoldout, VerticalFoldout.Factory>()
 				.FromSubContainerResolve()
 				.ByNewContextPrefab(MainMenuFoldoutPrefab)
+				.UnderTransform(transform)
 				.WhenInjectedInto<MainMenu>();
 
 			Container.Bind<MainMenu.Settings>()
