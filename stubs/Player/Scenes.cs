@@ -51,6 +51,9 @@ namespace EnginePlayer
             "SongsOfConquest.Client.SystemPopupInstaller",
         };
 
+        // The global console commands stand beside the menu system's confirm popup in every scene that has one.
+        private const string GlobalCommands = "SongsOfConquest.Client.Debugging.GlobalDebugConsoleCommands";
+
         private static readonly string[] MenuSystemWithoutTutorial = MenuSystem.Where(x => !x.EndsWith(".TutorialInstaller")).ToArray();
 
         private static string[] With(params string[][] parts) => parts.SelectMany(x => x).ToArray();
@@ -59,7 +62,7 @@ namespace EnginePlayer
         {
             ["MainMenu"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Debugging.GlobalDebugConsoleCommands" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
@@ -69,7 +72,7 @@ namespace EnginePlayer
             {
                 Components = new[]
                 {
-                    "SongsOfConquest.Client.Menu.ConfirmPopup",
+                    "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands,
                     "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
                     "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
                 },
@@ -130,12 +133,12 @@ namespace EnginePlayer
             },
             ["CodexMenuPlayground"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },
                 Installers = MenuSystem,
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
+                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
                 Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -181,7 +184,7 @@ namespace EnginePlayer
             },
             ["CampaignSelectScene"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
@@ -189,7 +192,7 @@ namespace EnginePlayer
             },
             ["CustomCampaignSelect"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CustomCampaignSelectMenu",
@@ -197,7 +200,7 @@ namespace EnginePlayer
             },
             ["CampaignMapSelect"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CampaignMapSelectedInformationViewInstaller",
@@ -214,7 +217,7 @@ namespace EnginePlayer
             },
             ["ArmyCreator"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "UnityEngine.Camera" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "UnityEngine.Camera" },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.BannerInstaller",
@@ -240,7 +243,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",

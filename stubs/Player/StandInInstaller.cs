@@ -75,6 +75,11 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
             // The encrypted build settings (cipher text, key, initialization vector): empty here, and never decoded.
             Container.Bind<byte[][]>().FromInstance(new[] { new byte[0], new byte[0], new byte[0] }).AsSingle();
+            // The game's languages; the last one only for developers' content profiles.
+            foreach (var language in new[] { new Language("en", ContentProfileType.Playtest), new Language("de", ContentProfileType.Playtest), new Language("fr", ContentProfileType.Playtest), new Language("pseudo", ContentProfileType.Developer75) })
+            {
+                ((LanguageManifest)Container.Resolve<ILanguageManifest>()).Add(language);
+            }
             // A little of the game's data, so the pages that list it (the codex) have two entries of each kind from the start.
             ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Normal));
             ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Power));

@@ -25,6 +25,53 @@ namespace Client.Tests
             Assert.Single(lines, line => line.StartsWith("toggle-collect-missing-translations"));
         }
 
+        [Theory]
+        [InlineData("Adventure")]
+        [InlineData("Battle")]
+        public void GlobalCommandsAnswerInEveryGameSceneAndAchievementsAreAnnounced(string scene)
+        {
+            Host host = new Host(scene);
+
+            Assert.Equal("en\nde\nfr\n", host.Execute("list-all-languages"));
+            string console = PlayerLines.Run(host, "complete-achievement FirstVictory", "set-achievement-progress HundredBattlesWon 3");
+            Assert.Contains("Achievement unlocked: FirstVictory", console);
+            Assert.Contains("Achievement progress: HundredBattlesWon 3", console);
+        }
+
+        [Fact]
+        public void ALanguageOfADeveloperProfileIsRefusedUntilThatProfileIsSet()
+        {
+            Host host = new Host();
+
+            Assert.Equal("Successfully changed the language to:de!", host.Execute("change-language de"));
+            Assert.Contains("Failed to change the language to pseudo!", host.Execute("change-language pseudo"));
+            host.Execute("set-content-profile Developer75");
+            try
+            {
+                Assert.Contains("pseudo", host.Execute("list-all-languages"));
+                Assert.Equal("Successfully changed the language to:pseudo!", host.Execute("change-language pseudo"));
+            }
+            finally
+            {
+                host.Execute("set-content-profile Playtest");
+            }
+        }
+
+        [Fact]
+        public void CompletedCampaignsSkipTheirIntroAndGoToTheirMap()
+        {
+            Host host = new Host();
+
+            Assert.Contains("Successfully set campaign:Neutral as completed an unlocked!", PlayerLines.Run(host, "complete-all-campaigns"));
+            host.Execute("click MainMenuInstaller/CampaignButton");
+            host.Frames(3);
+            host.Execute("click Neutral/_startCampaignButton/_button");
+            host.Frames(3);
+
+            Assert.DoesNotContain("_avProMediaPlayerPrefab(Clone)", host.Dump());
+            Assert.NotNull(host.Find("CampaignMapSelectedInformationViewInstaller"));
+        }
+
         [Fact]
         public void SetTimescaleChangesTheTimeScale()
         {

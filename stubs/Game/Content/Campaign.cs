@@ -180,10 +180,16 @@ namespace SongsOfConquest.Common
         Async Save(CampaignState state);
     }
 
-    // Keeps each campaign's progress in memory.
+    // Keeps each campaign's progress in memory; a new one holds a level per map of the campaign, the first one open.
     public class CampaignStateHandler : ICampaignStateHandler
     {
         private readonly Dictionary<string, CampaignState> _states = new Dictionary<string, CampaignState>();
+        private readonly Campaign.ICampaignManifest _manifest;
+
+        public CampaignStateHandler(Campaign.ICampaignManifest manifest)
+        {
+            _manifest = manifest;
+        }
 
         public Async<CampaignState> Get(string campaignIdentifier, bool createIfMissing = false)
         {
@@ -197,6 +203,8 @@ namespace SongsOfConquest.Common
         public CampaignState Create(string campaignIdentifier)
         {
             var state = new CampaignState { Identifier = campaignIdentifier };
+            List<Campaign.ICampaignMapDefinition> maps = _manifest.GetCampaign(campaignIdentifier)?.Maps ?? new List<Campaign.ICampaignMapDefinition>();
+            state.Levels.AddRange(maps.Select((map, index) => new CampaignLevelState { Identifier = map.Identifier, IsLocked = index > 0 }));
             _states[campaignIdentifier] = state;
             return state;
         }

@@ -284,6 +284,9 @@ namespace SongsOfConquest.SocialPlatforms
 
     public enum AchievementName
     {
+        FirstVictory,
+        CampaignCompleted,
+        HundredBattlesWon,
     }
 
     public interface IAchievementManager
@@ -300,9 +303,20 @@ namespace SongsOfConquest.SocialPlatforms
         public IReadOnlyCollection<AchievementName> Completed => _completed;
         public IReadOnlyDictionary<AchievementName, int> Progress => _progress;
 
-        public void Complete(AchievementName achievementName) => _completed.Add(achievementName);
+        // The platform announces an unlock or a step of progress, as its overlay does.
+        public void Complete(AchievementName achievementName)
+        {
+            if (_completed.Add(achievementName))
+            {
+                Debug.Log("Achievement unlocked: " + achievementName);
+            }
+        }
 
-        public void SetProgress(AchievementName achievementName, int progress) => _progress[achievementName] = progress;
+        public void SetProgress(AchievementName achievementName, int progress)
+        {
+            _progress[achievementName] = progress;
+            Debug.Log("Achievement progress: " + achievementName + " " + progress);
+        }
     }
 
     public interface IDisplayManager
