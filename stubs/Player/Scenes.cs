@@ -51,6 +51,9 @@ namespace EnginePlayer
             "SongsOfConquest.Client.SystemPopupInstaller",
         };
 
+        // The global console commands stand beside the menu system's confirm popup in every scene that has one.
+        private const string GlobalCommands = "SongsOfConquest.Client.Debugging.GlobalDebugConsoleCommands";
+
         private static readonly string[] MenuSystemWithoutTutorial = MenuSystem.Where(x => !x.EndsWith(".TutorialInstaller")).ToArray();
 
         private static string[] With(params string[][] parts) => parts.SelectMany(x => x).ToArray();
@@ -59,7 +62,7 @@ namespace EnginePlayer
         {
             ["MainMenu"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Debugging.GlobalDebugConsoleCommands" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
@@ -69,7 +72,7 @@ namespace EnginePlayer
             {
                 Components = new[]
                 {
-                    "SongsOfConquest.Client.Menu.ConfirmPopup",
+                    "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands,
                     "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
                     "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
                 },
@@ -130,12 +133,12 @@ namespace EnginePlayer
             },
             ["CodexMenuPlayground"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },
                 Installers = MenuSystem,
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
+                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
                 Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -179,19 +182,27 @@ namespace EnginePlayer
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
-                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager" },
+                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager+Zenject.ZenjectBinding" },
             },
             ["CampaignSelectScene"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
                 }),
             },
+            ["CustomCampaignSelect"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
+                Installers = With(MenuSystem, new[]
+                {
+                    "SongsOfConquest.Client.Menu.CustomCampaignSelectMenu",
+                }),
+            },
             ["CampaignMapSelect"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CampaignMapSelectedInformationViewInstaller",
@@ -208,7 +219,7 @@ namespace EnginePlayer
             },
             ["ArmyCreator"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "UnityEngine.Camera" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "UnityEngine.Camera" },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.BannerInstaller",
@@ -234,7 +245,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.HUD.BattleHUDCurrentTroopSpellUI", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.HUD.BattleHUDCurrentTroopSpellUI", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",
@@ -431,6 +442,8 @@ namespace EnginePlayer
                 var armyContainer = Get<Component>(Get<Component>(popup, "_armyCreatorMenu"), "_armyContainer");
                 SerializedFields.Of(armyContainer.GetType()).First(x => x.Name == "_saveArmyPopup").SetValue(armyContainer, popup);
             },
+            // The main menu theme follows this key of the game's remote config.
+            ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

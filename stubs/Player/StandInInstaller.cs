@@ -75,6 +75,11 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
             // The encrypted build settings (cipher text, key, initialization vector): empty here, and never decoded.
             Container.Bind<byte[][]>().FromInstance(new[] { new byte[0], new byte[0], new byte[0] }).AsSingle();
+            // The game's languages; the last one only for developers' content profiles.
+            foreach (var language in new[] { new Language("en", ContentProfileType.Playtest), new Language("de", ContentProfileType.Playtest), new Language("fr", ContentProfileType.Playtest), new Language("pseudo", ContentProfileType.Developer75) })
+            {
+                ((LanguageManifest)Container.Resolve<ILanguageManifest>()).Add(language);
+            }
             // A little of the game's data, so the pages that list it (the codex) have two entries of each kind from the start.
             ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Normal));
             ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Power));
@@ -107,6 +112,10 @@ namespace EnginePlayer
             arleon.Maps.Add(new CampaignMapDefinition("Arleon1") { DisplayName = "Arleon1", WielderIdentifier = "Ela" });
             ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(neutral);
             ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(arleon);
+            // A custom campaign, which the custom campaign page lists.
+            var custom = new CampaignDefinition("Custom1", FactionTypes.Arleon, CampaignType.Custom) { Title = "Campaign/Custom1/Title", Description = "Campaign/Custom1/Description" };
+            custom.Maps.Add(new CampaignMapDefinition("Custom1Map") { DisplayName = "Custom1Map" });
+            ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(custom);
         }
     }
 }
