@@ -167,8 +167,8 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Target.LineTargetInstaller",
                     "SongsOfConquest.Client.UI.SpeechbubbleInstaller",
                 }),
-                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command).
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3 },
+                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text.
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {

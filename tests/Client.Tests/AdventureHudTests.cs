@@ -22,18 +22,6 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        // The adventure from its start, after the given input lines.
-        private static Host Start(params string[] lines)
-        {
-            Host host = new Host("Adventure");
-            host.Execute("frames 2");
-            foreach (string line in lines)
-            {
-                host.Execute(line);
-            }
-            return host;
-        }
-
         private static float Alpha(Host host, string path)
         {
             return host.Find(path).GetComponent<CanvasGroup>().alpha;
@@ -163,7 +151,7 @@ namespace Client.Tests
         [Fact]
         public void TheCommanderHudFollowsTheSelectedCommandersExperience()
         {
-            Host host = Start("click WielderButton_Commander00");
+            Host host = Starts.Adventure("click WielderButton_Commander00");
             string dump = host.Execute("dump");
             Assert.Contains("NameText \"Commanders/Commander00/Name\"", dump);
             Assert.Contains("ExperienceText \"0 / 1000\"", dump);
@@ -175,7 +163,7 @@ namespace Client.Tests
         [Fact]
         public void TheBugReportButtonOpensTheBugReporter()
         {
-            Host host = Start();
+            Host host = Starts.Adventure();
             Assert.DoesNotContain("BugReporter/BugOrFeedback/Header", host.Execute("dump"));
             Assert.Equal("", host.Execute("click KingdomInformationHUDInstaller/BugReportButton/_button"));
             Assert.Contains("_headerText \"BugReporter/BugOrFeedback/Header\"", host.Execute("dump"));
@@ -184,7 +172,7 @@ namespace Client.Tests
         [Fact]
         public void ThePactButtonKeepsAndEndsAPactWithTheOtherTeam()
         {
-            Host host = Start("click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
+            Host host = Starts.Adventure("click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
             Assert.Contains("\"Adventure/NonAggressionPact/HostileStatus\"", host.Execute("dump"));
 
             host.Execute("click _nonAggressionPactButton/_button/_button");
@@ -196,7 +184,7 @@ namespace Client.Tests
         [Fact]
         public void ClickingTheCommanderPortraitCentresTheCameraOnTheCommander()
         {
-            Host host = Start();
+            Host host = Starts.Adventure();
             Assert.Equal("The camera is located at 0 x 0", host.Execute("adv-move-camera-to"));
             host.Execute("click WielderButton_Commander01");
             host.Execute("click _commanderHUDPortrait");
@@ -245,19 +233,15 @@ namespace Client.Tests
         }
     
         [Fact]
-        public void TeamQueueListsBothTeamsAndTheRoundAdvancesPastTheHud()
+        public void TheTeamQueueNamesBothTeamsMarksTheTeamOnTurnAndShowsTheRound()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var entries = host.Find("TeamQueueHUDBehaviour/_entryContainer").GetComponentsInChildren<TeamQueueEntryBehaviour>();
-            Assert.Equal(new[] { 0, 1 }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(entries, x => x.TeamState.Id)));
+            Host host = Starts.Adventure();
+            string dump = host.Execute("dump");
+            Assert.Matches("_nameText \"Team 1\"\\s+_currentTurnMarker", dump);
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>1</color>)\"", dump);
 
-            var facade = Resolve<IClientAdventureFacade>();
-            facade.Commands.SetReadyToEndTurn(0, true);
-            facade.Commands.SetReadyToEndTurn(1, true);
-            host.Frames(2);
-            Assert.Equal(1, facade.Teams.CurrentRound);
-            Assert.NotNull(host.Find("WielderButton_Commander00"));
+            host.Execute("click EndTurnHUDInstaller/EndTurnButton");
+            Assert.Matches("_nameText \"Team 2\"\\s+_currentTurnMarker", host.Execute("dump"));
         }
     
         [Fact]

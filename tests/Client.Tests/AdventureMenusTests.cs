@@ -108,19 +108,21 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void ARandomEventOnTheLocalTeamOpensTheRandomEventMenuUntilConfirmed()
+        public void TheRandomEventsOfTheGameOpenTheRandomEventMenuUntilConfirmedAndAnUnknownOneNone()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            ((RandomEventsManager)Resolve<IRandomEventsManager>()).Add(new RandomEventDefinition("Windfall") { NameKey = "Adventure/RandomEvents/Windfall/Name", DescriptionKey = "Adventure/RandomEvents/Windfall/Description" });
+            Host host = Starts.Adventure();
+            host.Execute("adv-run-a-random-event Nothing");
+            Assert.DoesNotContain("TopGameObject", host.Execute("dump"));
 
-            host.Execute("adv-run-all-random-events");
-            host.Frames(30);
-            Assert.Contains("\"Adventure/RandomEvents/Windfall/Name\"", host.Dump());
+            Assert.Equal("All 2 random events have been executed successfully!", host.Execute("adv-run-all-random-events"));
+            host.Execute("frames 30");
+            string dump = host.Execute("dump");
+            Assert.Contains("HeaderText \"Adventure/RandomEvents/Storm/Name\"", dump);
+            Assert.Contains("-5 Resources/Wood", dump);
 
-            host.Click("RandomEventMenuPrefab(Clone)/ConfirmButton");
-            host.Frames(5);
-            Assert.Null(host.Find("RandomEventMenuPrefab(Clone)/TopGameObject"));
+            host.Execute("click RandomEventMenuPrefab(Clone)/ConfirmButton");
+            host.Execute("frames 5");
+            Assert.DoesNotContain("TopGameObject", host.Execute("dump"));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -202,16 +203,48 @@ namespace SongsOfConquest.Client.Adventure.UI
         }
     }
 
-    // One team of the turn queue HUD.
+    // One team of the turn queue HUD: the team's name, and a marker while the team has the turn.
     public class TeamQueueEntryBehaviour : MonoBehaviour, ICancelHandler
     {
+        [SerializeField] private UITextMesh _nameText;
+        [SerializeField] private GameObject _currentTurnMarker;
+
+        [Zenject.Inject] private IClientAdventureFacade _facade;
+        [Zenject.Inject] private IPlatformNameManager _platformNameManager;
+
         public event Action OnSelectionCancel;
 
         public ITeamState TeamState { get; private set; }
 
+        [Zenject.Inject]
+        private void Initialize()
+        {
+            _facade.Commands.OnNewTurn += HandleNewTurn;
+        }
+
+        private void OnDestroy()
+        {
+            if (_facade != null)
+            {
+                _facade.Commands.OnNewTurn -= HandleNewTurn;
+            }
+        }
+
         public void SetTeam(ITeamState teamState)
         {
             TeamState = teamState;
+            _nameText.Text = _platformNameManager.GetName(teamState);
+            RefreshTurn();
+        }
+
+        private void HandleNewTurn(OnNewTurnPayload payload)
+        {
+            RefreshTurn();
+        }
+
+        private void RefreshTurn()
+        {
+            _currentTurnMarker.SetActive(TeamState != null && _facade.Teams.CurrentTeams.Any(team => team.Id == TeamState.Id));
         }
 
         public void OnCancel(BaseEventData eventData)

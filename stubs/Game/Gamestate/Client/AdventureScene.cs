@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications).
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events.
 using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
@@ -63,13 +63,19 @@ namespace SongsOfConquest.Client.Gamestate
             }
             facade.SkillLookup = Container.Resolve<SongsOfConquest.Common.Skills.ISkillLookup>();
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
-            // The local game's server and client sides work on the scene's adventure state.
+            var randomEvents = RandomEvents();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().FromInstance(randomEvents).AsSingle();
+            // The local game's server and client sides work on the scene's adventure state and the game's random events.
             var localGame = Container.Resolve<IGame>();
             foreach (var context in new[] { localGame.server?.Context, localGame.client.Context })
             {
                 if (context != null && !context.Container.HasBinding<InMemoryAdventureFacade>())
                 {
                     context.Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
+                }
+                if (context != null && !context.Container.HasBinding<SongsOfConquest.Common.Adventure.IRandomEventsManager>())
+                {
+                    context.Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().FromInstance(randomEvents).AsSingle();
                 }
             }
             localGame.client.Players.OnPlayerDisconnected += player => facade.CommandsState.ClientDisconnected(player.ClientID);
@@ -78,7 +84,6 @@ namespace SongsOfConquest.Client.Gamestate
                 LavaNetManager.BindClientServices(Container, localGame);
             }
             Container.Bind<ICartographyManifest>().To<CartographyManifest>().AsSingle();
-            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
             Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).To<FogRenderer>().AsSingle();
@@ -106,6 +111,19 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
             Container.BindInterfacesTo<Facade.EndTurnProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().AsSingle();
+        }
+
+        // The game's random events: a windfall of gold that befalls any team, and a storm that costs the Arleon a little wood.
+        private static SongsOfConquest.Common.Adventure.RandomEventsManager RandomEvents()
+        {
+            var events = new SongsOfConquest.Common.Adventure.RandomEventsManager();
+            var windfall = new SongsOfConquest.Common.Adventure.RandomEventDefinition("Windfall") { Type = "Kingdom", NameKey = "Adventure/RandomEvents/Windfall/Name", DescriptionKey = "Adventure/RandomEvents/Windfall/Description" };
+            windfall.Reward.Options.Add(new SongsOfConquest.Common.Rewards.RewardOption { Resources = { new Resource(ResourceType.Gold, 250) } });
+            events.Add(windfall);
+            var storm = new SongsOfConquest.Common.Adventure.RandomEventDefinition("Storm", (int)SongsOfConquest.FactionTypes.Arleon) { Type = "Kingdom", NameKey = "Adventure/RandomEvents/Storm/Name", DescriptionKey = "Adventure/RandomEvents/Storm/Description" };
+            storm.Penalty.Resources.Add(new Resource(ResourceType.Wood, 5));
+            events.Add(storm);
+            return events;
         }
 
         // Two teams, the first local and human, the second an AI (or human, see HumanTeams); each with two commanders and their troops, a town and resources.

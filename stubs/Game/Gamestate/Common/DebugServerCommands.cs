@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position and experience, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position and experience, random events, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -531,18 +531,35 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
-        // The event befalls the team.
+        // The event befalls the team: it gains the resources of the reward option that the seed picks and loses those of the penalty; an event the game does not hold fails.
         public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
         {
             private readonly InMemoryAdventureFacade _facade;
+            private readonly IRandomEventsManager _randomEvents;
 
-            public ResponseBuilder(InMemoryAdventureFacade facade)
+            public ResponseBuilder(InMemoryAdventureFacade facade, IRandomEventsManager randomEvents)
             {
                 _facade = facade;
+                _randomEvents = randomEvents;
             }
 
             protected override void Build(Request request, int clientID)
             {
+                var definition = _randomEvents.GetEvent(request.Event, _facade.LevelState.Map);
+                if (definition == null)
+                {
+                    throw new ArgumentException($"No random event named {request.Event?.UniqueName}");
+                }
+                var resources = _facade.Teams.Get(request.TeamId).Resources;
+                foreach (var reward in SongsOfConquest.Common.Rewards.RuntimeRewardUtilities.GetRewardData(definition.Reward, request.Seed).Where(x => x.Resource != null))
+                {
+                    resources.GetResource(reward.Resource.Type).Amount += reward.Resource.Amount;
+                }
+                foreach (var penalty in definition.Penalty.Resources)
+                {
+                    resources.GetResource(penalty.Type).Amount = Math.Max(0, resources.GetResource(penalty.Type).Amount - penalty.Amount);
+                }
+                _facade.CommandsState.RaiseResourceUpdated(request.TeamId);
                 _facade.CommandsState.RaiseRandomEvent(new RandomEventResult { EventReference = request.Event, TeamId = request.TeamId, RecipientId = request.TeamId, RecipientType = BacteriaOwnerType.Team, EventSeed = request.Seed });
             }
         }
