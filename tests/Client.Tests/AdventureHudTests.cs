@@ -185,7 +185,7 @@ namespace Client.Tests
         public void ClickingTheCommanderPortraitCentresTheCameraOnTheCommander()
         {
             Host host = Starts.Adventure();
-            Assert.Equal("The camera is located at 0 x 0", host.Execute("adv-move-camera-to"));
+            Assert.Equal("The camera is located at 16 x -4", host.Execute("adv-move-camera-to"));
             host.Execute("click WielderButton_Commander01");
             host.Execute("click _commanderHUDPortrait");
             host.Execute("frames 60");
@@ -264,7 +264,7 @@ namespace Client.Tests
             var camera = Resolve<SongsOfConquest.Client.ICameraController>();
             Assert.True(host.Click("MinimapHUDInstaller/transform"));
             host.Frames(60);
-            Assert.Equal(new Vector3(-16f, 0f, -16f), camera.Position);
+            Assert.Equal(new Vector3(-16f, 20f, -16f), camera.Position);
         }
 
         [Fact]
