@@ -22,11 +22,6 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        private static float Alpha(Host host, string path)
-        {
-            return host.Find(path).GetComponent<CanvasGroup>().alpha;
-        }
-
         // The gamepad browses the wielder list onto the first commander's entry and presses the hotkey; the list's portrait (the commander HUD's in the scene) shows the selected commander.
         private static void WielderListHotkey(Host host, ActionReference hotkey)
         {
@@ -37,37 +32,26 @@ namespace Client.Tests
             input.TriggerAction(hotkey);
         }
 
+        // The HUD's toggle key hides and shows its parts; a part hidden on purpose stays hidden when the HUD shows again.
         [Fact]
-        public void HudShowsForTheLocalTurnAndTheToggleHidesAndShowsIt()
+        public void TheHudToggleHidesAndShowsItsPartsButNotOneHiddenOnPurpose()
         {
-            Host host = new Host("Adventure");
-            host.Frames(30);
-            var hud = Resolve<AdventureHUDStateHandler>();
-            Assert.True(hud.IsVisible);
-            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/WielderlistContainer"));
+            Host host = Starts.Adventure();
+            string[] parts = { "CommanderHUDInstaller", "MinimapHUDInstaller", "EndTurnHUDInstaller", "TeamQueueHUDBehaviour", "ObjectivesHUDInstaller", "TownListHUDInstaller", "KingdomInformationHUDInstaller", "OptionsButtonInstaller" };
+            string dump = host.Execute("dump");
+            Assert.All(parts, part => Assert.Matches("\\n *" + part + "\\n", dump));
 
-            hud.ToggleHud();
-            host.Frames(30);
-            Assert.False(hud.IsVisible);
-            Assert.Equal(0f, Alpha(host, "AdventureHUDInstaller/WielderlistContainer"));
+            host.Execute("key Ctrl+H");
+            host.Execute("frames 30");
+            dump = host.Execute("dump");
+            Assert.All(parts, part => Assert.Contains(part + " [hidden]\n", dump));
 
-            hud.ToggleHud();
-            host.Frames(30);
-            Assert.True(hud.IsVisible);
-            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/MiniMapContainer"));
-        }
-
-        [Fact]
-        public void AnElementHiddenOnPurposeStaysHiddenWhenTheHudShows()
-        {
-            Host host = new Host("Adventure");
-            var hud = Resolve<AdventureHUDStateHandler>();
-            hud.HideHUDElement(AdventureHUDElement.TownList);
-            hud.HideHUD();
-            hud.ShowHUD();
-            host.Frames(30);
-            Assert.Equal(0f, Alpha(host, "AdventureHUDInstaller/TownListContainer"));
-            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/ObjectivesContainer"));
+            host.Execute("adv-hide-hud TownList");
+            host.Execute("key Ctrl+H");
+            host.Execute("frames 30");
+            dump = host.Execute("dump");
+            Assert.Matches("\\n *ObjectivesHUDInstaller\\n", dump);
+            Assert.Contains("TownListHUDInstaller [hidden]\n", dump);
         }
 
         [Fact]
