@@ -65,6 +65,20 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void EachTroopHasANameLabelOverItsFigure()
+        {
+            Host host = new Host("Battle");
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(host.Dump(), "    _entryPrefab\\(Clone\\)\n      _text \"10 ").Count);
+        }
+
+        [Fact]
+        public void SavingTheAdventureWritesItToTheGameLog()
+        {
+            Host host = new Host("Adventure");
+            Assert.Contains("[Game log] Common/GameSaved", Console(() => host.Execute("key F5")));
+        }
+
+        [Fact]
         public void HoveringAnEnemyInspectsItUntilThePointerLeavesIt()
         {
             Host host = new Host("Battle");

@@ -68,6 +68,8 @@ namespace SongsOfConquest.Client.Adventure
             Container.BindInterfacesTo<SongsOfConquest.Client.Menu.Tooltip.TooltipManager>().AsSingle();
             Container.Bind<SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip>().FromInstance(_gamepadHUDTooltip).AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Client.Adventure.Map.AdventureTooltipManager>().AsSingle().WithArguments(_tooltipSettings);
+            // The game-wide events of the adventure (joins and leaves, defeated teams, beacons, chapters, saves) go to the game log.
+            Container.BindInterfacesTo<SongsOfConquest.Client.Battle.GlobalLogCollector>().AsSingle();
         }
     }
 }
