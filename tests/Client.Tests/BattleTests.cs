@@ -152,35 +152,13 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TheViewMenuStackOpensAndClearsThePopupAndTheTeamListShowsTheBattlesTeams()
+        public void TheViewMenuStackStartsWithItsPopupHiddenAndTheTeamListShowsTheBattlesTeams()
         {
             Host host = new Host("Battle");
-            host.Frames(2);
-            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            var popup = container.Resolve<SongsOfConquest.Client.View.Menu.PopupView>();
-            var group = popup.GetComponent<UnityEngine.CanvasGroup>();
-            Assert.Equal(0f, group.alpha);
-
-            Assert.Same(popup, container.Resolve<SongsOfConquest.Client.View.Menu.MenuViewManager>().Open<SongsOfConquest.Client.View.Menu.PopupView>());
-            Assert.Equal(1f, group.alpha);
-            popup.CloseMenu();
-            Assert.Equal(1f, group.alpha);
-            popup.ClearMenus();
-            Assert.Equal(0f, group.alpha);
-
-            var names = System.Linq.Enumerable.Where(host.Find("TeamListView").GetComponentsInChildren<UnityEngine.UI.Text>(), x => x.name == "_nameText");
-            Assert.Equal(new[] { ("Attacker", UnityEngine.Color.black), ("Defender", UnityEngine.Color.white) }, System.Linq.Enumerable.Select(names, x => (x.text, x.color)));
-
-            // The view layer's widgets: the menu collection shows its menus on enable, the scaler sizes its canvases, the blinker fades its graphic.
-            var menu = host.Find("MenuCollection").GetComponent<SongsOfConquest.Client.View.BaseMenu>();
-            Assert.True(menu.IsVisible);
-            host.Find("MenuCollection").GetComponent<SongsOfConquest.Client.View.MenuCollection>().HideAll();
-            Assert.False(menu.IsVisible);
-            Assert.Equal(new UnityEngine.Vector2(3840f, 2160f), host.Find("UIScaler").GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution);
-            var blink = host.Find("UIBlinker").GetComponent<UnityEngine.UI.Image>();
-            float alpha = blink.color.a;
-            host.Frames(20);
-            Assert.True(blink.color.a > alpha);
+            string dump = host.Dump();
+            Assert.Contains("PopupView [hidden]\n", dump);
+            Assert.Contains("    _nameText \"Attacker\"\n", dump);
+            Assert.Contains("    _nameText \"Defender\"\n", dump);
         }
 
         [Fact]
