@@ -174,7 +174,7 @@ namespace EnginePlayer
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
             Container.BindInstance(client.GameMode).AsSingle();
             Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
-            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f)).AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f, battle)).AsSingle();
             // A battlegrounds game's client knows its battle-only lobby, whose teams are the game's.
             DiContainer gameClient = game.client?.Context.Container;
             if (setup != null && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())

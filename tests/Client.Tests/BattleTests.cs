@@ -79,6 +79,18 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TheTurnTimerWaitsForTheBattleToBeginAndShowsItsLastSeconds()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 130");
+            Assert.Contains("_timerText \"01:31\"", host.Dump());
+
+            host.Execute("frames 2800");
+            string dump = host.Dump();
+            Assert.Contains("BattleTurnTimerHUD\n  _timerText \"00:44\"\n  _glow\n  _container\n", dump);
+        }
+
+        [Fact]
         public void HoveringAnEnemyInspectsItUntilThePointerLeavesIt()
         {
             Host host = new Host("Battle");

@@ -148,21 +148,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void BattleTurnTimerShowsItsCountdownInTheLastSeconds()
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-            var timer = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Server.Battle.BattleTurnTimerManager>();
-            Assert.Null(host.Find("BattleTurnTimerHUD/_container"));
-
-            timer.Tick(50f);
-            host.Frames(60);
-
-            Assert.NotNull(host.Find("BattleTurnTimerHUD/_container"));
-            Assert.InRange(timer.TimeLeftInSeconds(), 38.9f, 39.1f);
-        }
-
-        [Fact]
         public void PauseMenuQuitAbandonsTheGameAndReturnsToTheMainMenu()
         {
             Host host = new Host("Battle");

@@ -217,11 +217,18 @@ namespace SongsOfConquest.Server.Battle
         public void Tick() => Tick(UnityEngine.Time.unscaledDeltaTime);
 
         private float _timeLeft;
+        private readonly SongsOfConquest.Common.Battle.InMemoryBattle _battle;
 
-        public BattleTurnTimerManager(float secondsPerTurn)
+        // With a battle, each of its turns starts the timer, which runs only while the battle does.
+        public BattleTurnTimerManager(float secondsPerTurn, SongsOfConquest.Common.Battle.InMemoryBattle battle = null)
         {
             SecondsPerTurn = secondsPerTurn;
             _timeLeft = secondsPerTurn;
+            _battle = battle;
+            if (_battle != null)
+            {
+                _battle.OnNewTurn += _ => StartTurn();
+            }
         }
 
         public float SecondsPerTurn { get; }
@@ -233,6 +240,10 @@ namespace SongsOfConquest.Server.Battle
 
         public void Tick(float deltaSeconds)
         {
+            if (_battle != null && !_battle.IsBattleActive)
+            {
+                return;
+            }
             _timeLeft = Math.Max(0f, _timeLeft - deltaSeconds);
         }
 
