@@ -91,6 +91,22 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TheSpellbookKeyOpensAndClosesTheSpellbookAndTheEndTurnKeyEndsTheTurn()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+
+            host.Execute("key B");
+            Assert.Contains("BattleSpell5", host.Dump());
+            host.Execute("key B");
+            Assert.DoesNotContain("BattleSpell5", host.Dump());
+
+            host.Execute("key Shift");
+            host.Execute("frames 5");
+            Assert.Contains(EndTurnDisabled, host.Dump());
+        }
+
+        [Fact]
         public void HoveringAnEnemyInspectsItUntilThePointerLeavesIt()
         {
             Host host = new Host("Battle");

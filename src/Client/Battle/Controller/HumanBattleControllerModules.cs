@@ -9,9 +9,13 @@ using State = SongsOfConquest.Client.Battle.Controller.HumanBattleController.Sta
 namespace SongsOfConquest.Client.Battle.Controller
 {
     // Mouse and keyboard input for the human battle controller: the hovered tile follows the
-    // pointer while the module is active; a secondary click moves the current troop or attacks.
+    // pointer while the module is active; a secondary click moves the current troop or attacks;
+    // the end-turn hotkey ends a local turn and the spellbook hotkey opens or closes the current
+    // side's spellbook.
     public class MouseKeyboardHumanBattleControllerModule : HumanBattleController.AbstractInputModule
     {
+        [Zenject.InjectOptional] private SongsOfConquest.Client.Battle.UI.BattleHUDStateHandler _hudStateHandler;
+
         public override void SetActive(bool active)
         {
             _isActive = active;
@@ -20,11 +24,36 @@ namespace SongsOfConquest.Client.Battle.Controller
         public override void Initialize()
         {
             _inputManager.Screen.Secondary.OnClick += HandleSecondaryClick;
+            _inputManager.AddInputCallback(InputLevel.Global_Normal, InputActions.Common.EndTurn, HandleEndTurnHotkey);
+            _inputManager.AddInputCallback(InputLevel.Global_Normal, InputActions.Common.ToggleSpellBook, HandleSpellbookHotkey);
         }
 
         public override void Dispose()
         {
             _inputManager.Screen.Secondary.OnClick -= HandleSecondaryClick;
+            _inputManager.Unregister(this);
+        }
+
+        private void HandleEndTurnHotkey()
+        {
+            if (!_isActive || Controller == null || Controller.StateMachine.CurrentStateType is State.SpellBookOpen or State.MenuSystemOpen
+                || !_battleFacade.Commands.CanEndTurn())
+            {
+                return;
+            }
+
+            _battleHudSignals.OnControllerCancelCast?.Invoke();
+            _battleFacade.Commands.EndTurn();
+        }
+
+        private void HandleSpellbookHotkey()
+        {
+            if (!_isActive || _hudStateHandler == null || !_battleFacade.IsBattleActive)
+            {
+                return;
+            }
+
+            (_battleFacade.Teams.Current == _battleFacade.Teams.AttackingTeam ? _hudStateHandler.AttackerSpellsHUD : _hudStateHandler.DefenderSpellsHUD)?.ShowSpellbook();
         }
 
         // An enemy in reach is attacked, an enemy further away is walked up to and then attacked,
