@@ -82,14 +82,16 @@ namespace Client.Tests
             Transform tabs = host.Find("CodexMenuInstaller/CategoryTabParent").transform;
 
             // Every provider, in the installer's order: tutorials, wielders, units, skills, artifacts, spells, buildings, research.
-            string[] entries = { "Tutorial/Movement/Header", "Wielders/Ela", "Arleon/Militia/Name", "Skills/Command/Name", "Artifacts/Crown", "Spells/Spark", "MapEntities/Barracks/Name", "Research/Drill/Name" };
+            string[] entries = { "Tutorial/researchPanel/Header", "Wielders/Rowan", "Arleon/Archer/Name", "Skills/Command/Name", "Artifacts/Circlet", "Spells/Frost", "MapEntities/Library/Name", "Research/Lore/Name" };
             Assert.Equal(entries.Length, tabs.childCount);
             foreach ((string entry, int tab) in entries.Select((x, i) => (x, i)))
             {
                 tabs.GetChild(tab).Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 host.Frames(1);
                 Transform content = host.Find("CodexMenuInstaller/ContentParent").transform;
-                Transform entryButton = host.Find("CodexMenuInstaller/CategorySectionParent").transform.GetChild(0).Find("_buttonParent").GetChild(0);
+                Transform sections = host.Find("CodexMenuInstaller/CategorySectionParent").transform;
+                Transform sectionEntries = sections.GetChild(sections.childCount - 1).Find("_buttonParent");
+                Transform entryButton = sectionEntries.GetChild(sectionEntries.childCount - 1);
                 Transform shown = content.GetChild(0);
 
                 entryButton.Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -117,28 +119,19 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void ShowOnceTutorialIsShownOnceAndRemembered()
+        public void EveryTutorialOpensFromTheOptionsTutorialsPageAndItsOkButtonClosesIt()
         {
             Start(out Host host);
-            // Tutorials show only in a scene that the scene loader has loaded, as when returning to the menu.
-            ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.MainMenu, SceneLoaderOptions.NoLoadingScreen);
-            host.Frames(3);
-            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
-            var manifest = (TutorialManifest)scene.Resolve<ITutorialManifest>();
-            var entry = TutorialData.Add(manifest, TutorialType.EndTurn);
-            typeof(TutorialEntry).GetField("_layout", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entry, TutorialLayout.Simple);
-            ITutorialManager tutorials = scene.Resolve<ITutorialManager>();
+            host.Execute("click MainMenuInstaller/OptionsButton");
+            host.Execute("click OptionsMenuInstaller/TabParent/CleanButton(Clone)Tutorials/_button");
 
-            tutorials.ShowTutorial(TutorialType.EndTurn);
-            host.Frames(1);
-            Assert.True(tutorials.IsTutorialShowing);
-            host.Click("_simplePopup/_okButton");
-            Assert.False(tutorials.IsTutorialShowing);
-
-            tutorials.ShowTutorial(TutorialType.EndTurn);
-            host.Frames(1);
-            Assert.False(tutorials.IsTutorialShowing);
-            Assert.True(tutorials.HasBeenShown(TutorialType.EndTurn));
+            foreach (TutorialType type in Enum.GetValues(typeof(TutorialType)))
+            {
+                Assert.Equal("", host.Execute("click ButtonPrefab(Clone)Tutorial " + type));
+                Assert.Contains("_text \"Tutorial/" + type + "/Text\"", host.Dump());
+                host.Execute("click _simplePopup/_okButton");
+                Assert.DoesNotContain("Tutorial/" + type + "/Text", host.Dump());
+            }
         }
 
         [Fact]
@@ -159,47 +152,60 @@ namespace Client.Tests
             }
         }
 
-        [Theory]
-        [InlineData("Neutral", "CutsceneSceneInstaller")]
-        [InlineData("Arleon", "CampaignMapSelectedInformationViewInstaller")]
-        public void CampaignSelectListsTheCampaignsAndPickingOneGoesToItsIntroOrItsMap(string picked, string reached)
+        [Fact]
+        public void CampaignSelectListsTheCampaignsAndPickingOneWithoutAnIntroOpensItsMap()
         {
+            Start(out Host host);
+            host.Execute("click MainMenuInstaller/CampaignButton");
+            host.Frames(3);
+            string page = host.Dump();
+            Assert.Contains("_campaignNameText \"Campaign/Neutral/Title\"", page);
+            Assert.Contains("_campaignNameText \"Campaign/Arleon/Title\"", page);
+
+            host.Execute("click Arleon/_startCampaignButton/_button");
+            host.Frames(3);
+
+            Assert.Contains("StartGameButton", host.Dump());
+            Assert.NotNull(host.Find("CampaignMapSelectedInformationViewInstaller"));
+        }
+
+        [Fact]
+        public void ACampaignWithAnIntroPlaysItsVideoAndThenReturnsToTheCampaignSelect()
+        {
+            Start(out Host host);
+            host.Execute("click MainMenuInstaller/CampaignButton");
+            host.Frames(3);
+            host.Execute("click Neutral/_startCampaignButton/_button");
+            host.Frames(3);
+            Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.Dump());
+
+            host.Frames(60 * 6);
+
+            Assert.Null(host.Find("CutsceneSceneInstaller"));
+            Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
+        }
+
+        [Fact]
+        public void TheDebugMapsProfileOffersTheCustomCampaignsWhoseButtonStartsOne()
+        {
+            Start(out Host host);
+            host.Execute("set-content-profile DebugMaps");
             try
             {
-                Start(out Host host);
-                var manifest = (CampaignManifest)ProjectContext.Instance.Container.Resolve<ICampaignManifest>();
-                var withIntro = new CampaignDefinition("Neutral", FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral" };
-                withIntro.Maps.Add(new CampaignMapDefinition("intro") { IntroVideo = "intro.mp4" });
-                var withoutIntro = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld) { Title = "Campaign/Arleon" };
-                withoutIntro.Maps.Add(new CampaignMapDefinition("first"));
-                manifest.Add(withIntro);
-                manifest.Add(withoutIntro);
-                host.Click("MainMenuInstaller/CampaignButton");
+                host.Execute("click MainMenuInstaller/CampaignButton");
+                host.Frames(3);
+                host.Execute("click CustomCampaignEntry/_startCampaignButton/_button");
+                host.Frames(3);
+                Assert.Contains("_titleText \"Campaign/Custom1/Title\"", host.Dump());
+
+                host.Execute("click EntryPrefab(Clone)/_button");
                 host.Frames(3);
 
-                // The entries, one a faction, are scene data; the blank scene has none, so they are placed and the page lists again.
-                DiContainer scene = UnityEngine.Object.FindObjectsOfType<SceneContext>().Select(x => x.Container).First(x => x.HasBinding<CampaignSelectMenu>());
-                var settings = (CampaignSelectMenu.Settings)typeof(CampaignSelectMenuInstaller).GetField("_settings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Find("CampaignSelectMenuInstaller").GetComponent<CampaignSelectMenuInstaller>());
-                foreach (string name in new[] { "Neutral", "Arleon" })
-                {
-                    CampaignSelectMenuEntry entry = MakeFromPrefab<CampaignSelectMenuEntry>(scene);
-                    entry.name = name;
-                    settings._campaignEntries.Add(entry);
-                }
-                scene.Resolve<CampaignSelectMenu>().Initialize();
-                string page = host.Dump();
-                Assert.Contains("\"Campaign/Neutral\"", page);
-                Assert.Contains("\"Campaign/Arleon\"", page);
-
-                host.Click(picked + "/_startCampaignButton/_button");
-                host.Frames(3);
-
-                Assert.NotNull(host.Find(reached));
+                Assert.NotNull(host.Find("CampaignMapSelectedInformationViewInstaller"));
             }
             finally
             {
-                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
-                SceneLoader.IsInitialScene = true;
+                host.Execute("set-content-profile Playtest");
             }
         }
 
@@ -266,15 +272,59 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void MainMenuShowsThePlatformLoginAndFollowsTheThemeConfig()
+        public void MainMenuShowsThePlatformLoginAndTheThemeThatTheConfigNames()
         {
             Start(out Host host);
-            Assert.Contains("_mainSocialPlatformText \"Common/SocialPlatform/LoggedInto({ platformName = Common/SocialPlatform/", host.Dump());
+            string page = host.Dump();
+            Assert.Contains("_mainSocialPlatformText \"Common/SocialPlatform/LoggedInto({ platformName = Common/SocialPlatform/", page);
+            Assert.Contains("_classicThemeAnimation", page);
+            Assert.DoesNotContain("_winter2022ThemeAnimation", page);
 
-            // The theme's config key is scene data; the blank scene leaves it empty.
-            ProjectContext.Instance.Container.Resolve<Fennelia.GameConfig.IGameConfig>().SetValue("", "true");
+            host.Execute("set-gameconfig mainmenu.theme.winter2022 true");
+            try
+            {
+                host.Execute("click MainMenuInstaller/CreditsButton");
+                host.Frames(5);
+                host.Execute("click CreditsInstaller/backButton/_button");
+                host.Frames(5);
 
-            Assert.True(ProjectContext.Instance.Container.Resolve<IClientSettings>().ShowWinter2022ThemeInMainMenu);
+                page = host.Dump();
+                Assert.Contains("_winter2022ThemeAnimation", page);
+                Assert.DoesNotContain("_classicThemeAnimation", page);
+            }
+            finally
+            {
+                host.Execute("set-gameconfig mainmenu.theme.winter2022 false");
+            }
+        }
+
+        [Fact]
+        public void TheMapOfTheWeekThatTheConfigNamesShowsAndAsksToSignInToDownloadIt()
+        {
+            Start(out Host host);
+            int week = System.Globalization.ISOWeek.GetWeekOfYear(DateTime.Now);
+            PlayerLines.Run(host, "set-gameconfig modding.mapOfTheWeek.visible true", "set-gameconfig modding.mapOfTheWeek.minCompletedGames 0", "set-gameconfig modding.mapOfTheWeek." + week + " 1001", "frames 2");
+            Assert.Contains("_name \"Frozen Isles\"", host.Dump());
+            Assert.Contains("_authorName \"Mapmaker\"", host.Dump());
+
+            host.Execute("click MapOfTheWeek/_fakeButton");
+            host.Frames(2);
+
+            Assert.Contains("_title \"Modding/AuthenticationWarning/Header\"", host.Dump());
+        }
+
+        [Fact]
+        public void TheMoreFoldoutOpensTheBattlegrounds()
+        {
+            Start(out Host host);
+            Assert.Null(host.Find("BattlegroundsButton"));
+
+            host.Execute("click MainMenuInstaller/MoreButton");
+            host.Frames(10);
+            host.Execute("click MainMenuFoldoutPrefab(Clone)/BattlegroundsButton");
+            host.Frames(5);
+
+            Assert.Contains("ArmyCreatorSaveArmyPopup", host.Dump());
         }
 
         [Fact]
