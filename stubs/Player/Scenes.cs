@@ -75,6 +75,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands,
                     "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
                     "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
+                    "SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu",
                 },
                 Installers = MenuSystem,
             },

@@ -1,3 +1,4 @@
+using System.Linq;
 using SongsOfConquest.Client.Menu.Tooltip;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Client.View.VisualDefinitions;
@@ -76,9 +77,9 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
                 button.Interactable = true;
             }
 
-            // Indexed by the faction number, not by the commander; the faction value must stay
-            // below the button count or this throws.
-            _buttons[_armyReferenceBuilder.GetFaction()].Interactable = false;
+            // The chosen commander's button is the one left disabled.
+            int chosen = _wielderLookup.GetByFaction(_lastFaction).ToList().FindIndex(x => new CommanderReference(x).Equals(_armyReferenceBuilder.GetCommander()));
+            if (chosen >= 0) _buttons[chosen].Interactable = false;
         }
 
         private void HandleFactionChanged(int factionIndex)
