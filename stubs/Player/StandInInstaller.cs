@@ -93,13 +93,17 @@ namespace EnginePlayer
             }
             // Two factions with their units; the neutral one has no wielders, as in the game.
             var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
+            // The units' art is blank: one inactive figure kept across scenes.
+            var art = new GameObject("UnitArt");
+            art.SetActive(false);
+            Object.DontDestroyOnLoad(art);
             foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
             {
                 var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
-                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition() });
+                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
                 if (faction.IsPlayable)
                 {
-                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition() });
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
                 }
                 factions.AddFaction(faction);
             }
@@ -200,7 +204,7 @@ namespace EnginePlayer
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
             Container.BindInstance(client.GameMode).AsSingle();
             Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
-            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f)).AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f, battle)).AsSingle();
             // A battlegrounds game's client knows its battle-only lobby, whose teams are the game's.
             DiContainer gameClient = game.client?.Context.Container;
             if (setup != null && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())
