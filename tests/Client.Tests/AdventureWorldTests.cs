@@ -194,18 +194,24 @@ namespace Client.Tests
             Assert.All(intensities, x => Assert.InRange(x, 0.8f - 0.3f, 0.8f + 0.3f));
         }
 
+        // Through the skirmish lobby the scene loader loads the adventure, and the music player plays the map's music for the local team's faction.
         [Fact]
         public void MusicFollowsTheSceneAndTheLocalFaction()
         {
             Host host = new Host();
             host.Frames(2);
-            Resolve<IMenuSystem>().SceneLoader.Load(SceneType.Adventure);
-            host.Frames(60);
-            var facade = Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<InMemoryAdventureFacade>()).Single(x => x != null);
-            var music = (MusicManager)Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<IMusicManager>()).First(x => x != null);
-            Assert.Equal(facade.Level.GetMap().Metadata.TypeOfMusic, music.CurrentType);
-            Assert.Equal((FactionTypes)facade.Teams.Get(0).FactionIndex, music.CurrentFaction);
-            Assert.False(music.IsBattle);
+            foreach (string line in new[]
+            {
+                "click MainMenuInstaller/SkirmishButton/_button", "frames 30", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
+                "click LevelContainer/EntryPrefab(Clone)/_button/_button", "click LobbyMapSettingsMenuInstaller/SelectButton/_button",
+                "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button", "click ContentParent/PlayerEntryPrefab(Clone)/_factionButton/_button",
+                "click IconDropdown/_itemContainer/Arleon", "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200",
+            })
+            {
+                host.Execute(line);
+            }
+
+            Assert.Equal("Music: Dark (Default), faction: Arleon", host.Execute("adv-music"));
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using Fennelia.Utilities;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Map;
 using static SongsOfConquest.Common.Map.MapFormat;
@@ -145,15 +146,16 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
 
         public AdventureMapProvider()
         {
-            Add("Duel", MapProviderType.Internal, 2, 32, MapTag.Duel);
-            Add("Crossroads", MapProviderType.Internal, 3, 48, MapTag.None);
-            Add("Wilds", MapProviderType.Random, 2, 32, MapTag.None);
+            Add("Duel", MapProviderType.Internal, 2, 32, MusicType.Dark, MapTag.Duel);
+            Add("Crossroads", MapProviderType.Internal, 3, 48, MusicType.Epic, MapTag.None);
+            Add("Wilds", MapProviderType.Random, 2, 32, MusicType.Mysterious, MapTag.None);
         }
 
-        // A map of this many team slots, official, won by the last team standing.
-        private void Add(string name, MapProviderType type, int teams, int size, params MapTag[] tags)
+        // A map of this many team slots and its music, official, won by the last team standing.
+        private void Add(string name, MapProviderType type, int teams, int size, MusicType music, params MapTag[] tags)
         {
             var format = new MapFormat(size, size);
+            format.Metadata.TypeOfMusic = music;
             format.Metadata.Name = name;
             format.Metadata.Description = "Maps/" + name + "/Description";
             format.Metadata.Size = new UnityEngine.Vector2Int(size, size);
