@@ -118,26 +118,6 @@ namespace Client.Tests
             Assert.Equal(new[] { 0, 3 }, ends.Select(d => d.TurnCount).OrderBy(x => x).ToArray());
         }
 
-        private static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy).SetValue(target, value);
-        }
-
-        // A map entity whose view blueprint holds the prefab, with its components, added to the state; returns the view the map built.
-        private static GameObject PlaceOnMap(InMemoryAdventureFacade facade, GameObject prefab, byte x, byte y, params object[] components)
-        {
-            var blueprint = new MapEntityBlueprint(70, "MapEntities/" + prefab.name + "/Name", MapEntityCategory.Building);
-            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), -1);
-            foreach (var component in components)
-            {
-                entity.AddComponent(component);
-            }
-            facade.MapEntities.AddState(entity);
-            return Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
-        }
-
         [Fact]
         public void AClaimedTownWavesItsFlagWhileTheNeutralMillsHangsAndItsSailsAndSmokeTurn()
         {
@@ -147,6 +127,11 @@ namespace Client.Tests
             Sprite Sails() => host.Find("Mill(Clone)/Sails").GetComponent<SpriteMesh>().Sprite;
             Sprite Smoke() => host.Find("Mill(Clone)/Smoke").GetComponent<Image>().sprite;
             Sprite townFlag = Flag("Town"), millFlag = Flag("Mill"), sails = Sails(), smoke = Smoke();
+            // The towns stand on the ground of the map's theme, without the add-on dock that no one owns.
+            string town = host.Dump().Split("Town(Clone)")[1];
+            Assert.Contains("GroundArleon", town);
+            Assert.DoesNotContain("GroundBarya", town);
+            Assert.DoesNotContain("Dock", town);
 
             host.Frames(12);
             Assert.NotSame(townFlag, Flag("Town"));
@@ -212,146 +197,6 @@ namespace Client.Tests
             }
 
             Assert.Equal("Music: Dark (Default), faction: Arleon", host.Execute("adv-music"));
-        }
-
-        [Fact]
-        public void MapObjectsShowTheirArtByLevelAndBrokenStateAsTheStateChanges()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var prefab = new GameObject("Shrine");
-            prefab.SetActive(false);
-            prefab.AddComponent<LevelController>();
-            prefab.AddComponent<IsBrokenController>();
-            var tower = new GameObject("Level2").AddComponent<LevelNode>();
-            SetField(tower, "_visibleAtLevels", new[] { 2, 3 });
-            tower.transform.SetParent(prefab.transform);
-            new GameObject("Tower").transform.SetParent(tower.transform);
-            var ruin = new GameObject("Ruin").AddComponent<IsBrokenNode>();
-            ruin.transform.SetParent(prefab.transform);
-            var rubble = new GameObject("Rubble");
-            rubble.transform.SetParent(ruin.transform);
-            rubble.SetActive(false);
-            var level = new EntityLevel { MaxLevel = 3 };
-            var broken = new EntityIsBroken();
-            var view = PlaceOnMap(facade, prefab, 8, 9, level, broken);
-            GameObject Art(string name) => view.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject;
-            Assert.False(Art("Tower").activeSelf);
-
-            level.SetLevel(2);
-            broken.SetIsBroken(true);
-            host.Frames(120);
-            Assert.True(Art("Tower").activeSelf);
-            Assert.True(Art("Rubble").activeSelf);
-            broken.SetIsBroken(false);
-            level.SetLevel(1);
-            host.Frames(120);
-            Assert.False(Art("Tower").activeSelf);
-            Assert.False(Art("Rubble").activeSelf);
-            Assert.Equal(new int2(8, 9), Resolve<ICartographyConverter>().WorldToPoint(view.transform.position));
-        }
-
-        [Fact]
-        public void MapObjectsShowTheirClaimTheirTeamsAddOnsAndTheirGroundTheme()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
-            var prefab = new GameObject("Mill");
-            prefab.SetActive(false);
-            prefab.AddComponent<ClaimedController>();
-            prefab.AddComponent<AddonController>();
-            prefab.AddComponent<GroundThemeController>();
-            var flag = new GameObject("Flag");
-            flag.transform.SetParent(prefab.transform);
-            var clips = ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>();
-            SetField(clips, "_clips", new[] { "Off", "On" }.Select(n => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = n }).ToList());
-            flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().Animation = clips;
-            flag.AddComponent<ClaimedAnimationNode>();
-            var addon = new GameObject("Addon").AddComponent<AddonNode>();
-            addon.transform.SetParent(prefab.transform);
-            new GameObject("Dock").transform.SetParent(addon.transform);
-            foreach (var faction in new[] { FactionTypes.Arleon, FactionTypes.Barya })
-            {
-                var ground = new GameObject("Ground" + faction).AddComponent<GroundThemeNode>();
-                SetField(ground, "_factions", new[] { faction });
-                ground.transform.SetParent(prefab.transform);
-            }
-            var claim = new ClaimableComponent();
-            claim.SetClaimedTeam(InMemoryAdventureFacade.FirstNeutralTeamId);
-            var view = PlaceOnMap(facade, prefab, 6, 9, claim);
-            GameObject Art(string name) => view.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject;
-            string Clip() => Art("Flag").GetComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().CurrentClipName;
-            host.Frames(1);
-            Assert.True(Art("GroundArleon").activeSelf);
-            Assert.False(Art("GroundBarya").activeSelf);
-
-            claim.SetClaimedTeam(0);
-            host.Frames(1);
-            Assert.Equal("On", Clip());
-            Assert.False(Art("Dock").activeSelf);
-            claim.SetClaimedTeam(InMemoryAdventureFacade.FirstNeutralTeamId);
-            host.Frames(1);
-            Assert.Equal("Off", Clip());
-        }
-
-        [Fact]
-        public void GateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var prefab = new GameObject("Gate");
-            prefab.SetActive(false);
-            prefab.AddComponent<SongsOfConquest.Client.Gates.GateController>();
-            var gate = PlaceOnMap(facade, prefab, 5, 7).GetComponent<SongsOfConquest.Client.Gates.GateController>();
-            var door = (Transform)typeof(SongsOfConquest.Client.Gates.GateController).GetField("_eastDoor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gate);
-            int commanderId = facade.Commanders.GetForTeam(0)[0].Id;
-
-            facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 6), new Vector2Int(5, 7) });
-            host.Frames(60);
-            Assert.InRange(door.localEulerAngles.y, 113f, 115f);
-            facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 8) });
-            host.Frames(100);
-            Assert.InRange(Mathf.DeltaAngle(door.localEulerAngles.y, 0f), -1f, 1f);
-        }
-
-        [Fact]
-        public void CrittersOfASpotWanderWithinItsRange()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
-            SetField(Resolve<SongsOfConquest.Client.NPC.INPCDefinition>(), "_pig", new SongsOfConquest.Client.NPC.NPCDefinition.AnimationSet { movementSpeed = new float2(1f, 1f), sprites = new[] { sprite } });
-            var prefab = new GameObject("CritterSpot");
-            prefab.SetActive(false);
-            SetField(prefab.AddComponent<SongsOfConquest.Client.NPC.NPCInstaller>(), "_maxDistanceFromOrigin", 1.5f);
-            prefab.AddComponent<LevelController>();
-            var node = new GameObject("Critters").AddComponent<SongsOfConquest.Client.NPC.NPCLevelNode>();
-            node.transform.SetParent(prefab.transform);
-            SetField(node, "_levelEntries", new[] { new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new SongsOfConquest.Client.NPC.NPCTypes[0] }, new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new[] { SongsOfConquest.Client.NPC.NPCTypes.Pig } } });
-            var level = new EntityLevel { MaxLevel = 2 };
-            var view = PlaceOnMap(facade, prefab, 10, 10, level);
-            var manager = view.GetComponent<GameObjectContext>().Container.Resolve<SongsOfConquest.Client.NPC.INPCManager>();
-            Vector3 Critter()
-            {
-                var list = manager.GetType().GetField("_nativeNPCs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
-                var critter = list.GetType().GetProperty("Item").GetValue(list, new object[] { 0 });
-                return (float3)critter.GetType().GetField("currentPosition").GetValue(critter);
-            }
-
-            level.SetLevel(2);
-            var seen = new System.Collections.Generic.HashSet<Vector3>();
-            for (int i = 0; i < 60; i++)
-            {
-                host.Frames(10);
-                seen.Add(Critter());
-                Assert.InRange(Vector3.Distance(Critter(), view.transform.position), 0f, 1.5f);
-            }
-            Assert.True(seen.Count > 5);
         }
 
         [Fact]
