@@ -138,7 +138,7 @@ namespace EnginePlayer
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
+                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
                 Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -151,12 +151,14 @@ namespace EnginePlayer
                 {
                     "SongsOfConquest.Client.Adventure.Debugging.SceneDebuggerWindowManagerInstaller",
                     "SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller",
+                    "SongsOfConquest.Client.Menu.BugReporting.BugReporterButtonInstaller",
                     "SongsOfConquest.Client.Adventure.UI.NotificationHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.ObjectivesHUDInstaller",
                     "SongsOfConquest.Client.Adventure.UI.TownListHUDInstaller",
                     "SongsOfConquest.Client.Menu.Options.OptionsButtonInstaller",
                     "SongsOfConquest.Client.Debugging.AIDebuggerButtonInstaller+SongsOfConquest.Client.UI.UIButton",
                     "SongsOfConquest.Client.Grid.GridInstaller",
+                    "SongsOfConquest.Client.EmissionManifest",
                     "SongsOfConquest.Client.Path.LinePathInstaller",
                     "SongsOfConquest.Client.Audio.MusicSceneInstaller",
                     "SongsOfConquest.Client.Menu.DialogueMenuInstaller",
@@ -243,7 +245,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.HUD.BattleHUDCurrentTroopSpellUI", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",
@@ -260,6 +262,9 @@ namespace EnginePlayer
         // The game's data assets that scene objects' fields hold, by "Type/field", wherever that type stands: a little of the data, so the codex lists an entry of each kind.
         public static readonly Dictionary<string, Action<object>> Assets = new Dictionary<string, Action<object>>
         {
+            // The map cameras stand above the map's near edge, looking down onto it.
+            ["SongsOfConquest.Client.Adventure.AdventureSceneInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 16f),
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 6f),
             ["SongsOfConquest.Client.Menu.TutorialInstaller/_tutorialManifest"] = manifest =>
             {
                 // One simple tutorial of each type, as the game's manifest holds them.
@@ -281,6 +286,10 @@ namespace EnginePlayer
                     ((MapEntityManifest)manifest).Add(building);
                 }
             },
+            ["SongsOfConquest.Client.AtmosphereNS.DayNightCycle/_settings"] = AtmosphereSettings,
+            ["SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
+            ["SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
+            ["SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
             ["SongsOfConquest.Tools.MapEntityPlaygroundMenu/_mapEntityManifest"] = manifest =>
             {
                 // One camp to preview.
@@ -295,6 +304,36 @@ namespace EnginePlayer
                 }
             },
         };
+
+        // The adventure's atmosphere asset: a dark blue night, an orange dusk and a bright day with the sun turning over them; rain, wind and thunder that emit.
+        private static void AtmosphereSettings(object asset)
+        {
+            var settings = (Fennelia.AtmosphereNS.AtmosphereSettings)asset;
+            foreach ((Fennelia.AtmosphereNS.AtmosphereSettings.Group group, Color sky, Color sun, float angle, float intensity) in new[]
+            {
+                (settings.night, new Color(0.1f, 0.12f, 0.3f), new Color(0.4f, 0.5f, 0.9f), -10f, 0.2f),
+                (settings.dusk, new Color(0.8f, 0.45f, 0.3f), new Color(1f, 0.6f, 0.3f), 15f, 0.6f),
+                (settings.day, new Color(0.75f, 0.85f, 1f), Color.white, 50f, 1f),
+            })
+            {
+                group.ambientColorSky = sky;
+                group.ambientColorEquator = Color.Lerp(sky, Color.white, 0.3f);
+                group.ambientColorGround = sky * 0.5f;
+                group.lightMapBackgroundColor = sky * 0.8f;
+                group.sunColor = sun;
+                group.sunRotation = new Unity.Mathematics.float2(angle, 30f);
+                group.sunIntensity = intensity;
+                group.sunShadowStrength = intensity;
+            }
+            settings.rain.maxEmissionPerTile = 4f;
+            settings.rain.maxEmissionPerTileForSplashes = 1f;
+            settings.rain.windContribution = 2f;
+            settings.rain.minMaxLength = new Vector2(0.5f, 1.5f);
+            settings.rain.minMaxSpeed = new Vector2(8f, 14f);
+            settings.wind.maxEmissionPerTile = 0.5f;
+            settings.thunder.lightThunder = new Fennelia.AtmosphereNS.AtmosphereSettings.ThunderSettings.ThunderEntry { amplitude = 0.2f, frequency = 10f, duration = 0.5f };
+            settings.thunder.heavyThunder = new Fennelia.AtmosphereNS.AtmosphereSettings.ThunderSettings.ThunderEntry { amplitude = 0.6f, frequency = 20f, duration = 1f };
+        }
 
         // The parts of the game's prefabs and assets that the code finds without a field, by class name, wherever the class stands: added to each object of the class as it is made.
         public static readonly Dictionary<string, Action<UnityEngine.Object>> Prefabs = new Dictionary<string, Action<UnityEngine.Object>>
@@ -320,6 +359,47 @@ namespace EnginePlayer
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
+            // The battle quickbar holds four spell slots.
+            ["Quickbar"] = quickbar =>
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    var slot = new GameObject("Slot" + i, typeof(RectTransform));
+                    slot.transform.SetParent(((Component)quickbar).transform);
+                    Get<List<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>>(quickbar, "_entries").Add(slot.AddComponent<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>());
+                }
+            },
+            // The adventure HUD's parts stand under the containers that the HUD state handler fades.
+            ["AdventureHUDInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
+                settings.WielderList.transform.SetParent(settings.WielderlistContainer.transform);
+                Get<Component>(UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.AdventureSceneInstaller>(true), "_gamepadHUDTooltip").transform.SetParent(settings.GamepadTooltipHUD.transform);
+            },
+            ["CommanderHUDInstaller"] = part => InHudContainer(part, "SelectionHUDContainer"),
+            ["MinimapHUDInstaller"] = part => InHudContainer(part, "MiniMapContainer"),
+            ["EndTurnHUDInstaller"] = part => InHudContainer(part, "EndTurnContainer"),
+            ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),
+            ["ObjectivesHUDInstaller"] = part => InHudContainer(part, "ObjectivesContainer"),
+            ["TownListHUDInstaller"] = part => InHudContainer(part, "TownListContainer"),
+            ["NotificationHUDInstaller"] = part => InHudContainer(part, "NotificationHUDContainer"),
+            ["KingdomInformationHUDInstaller"] = part => InHudContainer(part, "KingdomOverviewContainer"),
+            ["OptionsButtonInstaller"] = part => InHudContainer(part, "OptionsButtonsContainer"),
+            // The kingdom HUD's bug-report button carries the bug reporter button's installer, with the hold-to-submit of its gamepad hotkey.
+            ["BugReporterButtonInstaller"] = installer =>
+            {
+                var button = ((Component)installer).GetComponent<SongsOfConquest.Client.UI.UIButton>();
+                var hud = UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.KingdomInformationHUDInstaller>(true);
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.KingdomInformationHUD.Settings>(hud, "_hudSettings");
+                UnityEngine.Object.DestroyImmediate(settings.BugReportButton.gameObject);
+                settings.BugReportButton = button;
+                button.name = "BugReportButton";
+                button.transform.SetParent(hud.transform);
+                new GameObject("HoldToSubmit").AddComponent<SongsOfConquest.Client.InputManagement.HoldToSubmit>().transform.SetParent(button.transform);
+            },
+            ["AIDebuggerButtonInstaller"] = part => InHudContainer(part, "UtilityButtons"),
+            ["GameLogHandleUI"] = part => InHudContainer(part, "UtilityButtons"),
+            ["GamepadCrosshair"] = part => InHudContainer(part, "GamepadCrosshair"),
             // The campaign select page holds one entry per faction, in the factions' order (the first two here).
             ["CampaignSelectMenuInstaller"] = installer =>
             {
@@ -346,11 +426,25 @@ namespace EnginePlayer
             },
         };
 
+        private static void PlaceCamera(object settings, float mapCentre)
+        {
+            ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(mapCentre, 20f, -4f);
+            ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(55f, 0f, 0f);
+        }
+
+        // A part of the adventure HUD, made at the scene's root, stands under its container in the HUD (a field of the HUD installer's settings).
+        private static void InHudContainer(UnityEngine.Object part, string container)
+        {
+            var installer = UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.AdventureHUDInstaller>(true);
+            var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
+            ((Component)part).transform.SetParent(((GameObject)settings.GetType().GetField(container).GetValue(settings)).transform);
+        }
+
         // An object's serialized field by name.
         private static T Get<T>(object target, string field) => (T)SerializedFields.Of(target.GetType()).First(x => x.Name == field).GetValue(target);
 
         // Sets an asset's serialized fields by name, as its data would.
-        private static T Set<T>(T target, params (string Field, object Value)[] values)
+        internal static T Set<T>(T target, params (string Field, object Value)[] values)
         {
             foreach ((string field, object value) in values)
             {
