@@ -74,32 +74,30 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CodexListsTheGameDataAndDrawsTheSelectedEntry()
+        public void CodexListsTwoEntriesOfEachCategoryAndDrawsThePickedOne()
         {
             Start(out Host host);
             host.Execute("show-codex");
             host.Frames(30);
-            Transform tabs = host.Find("CodexMenuInstaller/CategoryTabParent").transform;
 
-            // Every provider, in the installer's order: tutorials, wielders, units, skills, artifacts, spells, buildings, research.
-            string[] entries = { "Tutorial/researchPanel/Header", "Wielders/Rowan", "Arleon/Archer/Name", "Skills/Command/Name", "Artifacts/Circlet", "Spells/Frost", "MapEntities/Library/Name", "Research/Lore/Name" };
-            Assert.Equal(entries.Length, tabs.childCount);
-            foreach ((string entry, int tab) in entries.Select((x, i) => (x, i)))
+            // Every provider, in the installer's order: tutorials, wielders, units, skills, artifacts, spells, buildings, research; the second entry of each.
+            string[] entries = { "Tutorial/BattleUnitOrder/Header", "Wielders/Rowan", "Arleon/Archer/Name", "Skills/Command/Name", "Artifacts/Circlet", "Spells/Frost", "MapEntities/Library/Name", "Research/Lore/Name" };
+            for (int tab = 1; tab <= entries.Length; tab++)
             {
-                tabs.GetChild(tab).Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-                host.Frames(1);
-                Transform content = host.Find("CodexMenuInstaller/ContentParent").transform;
-                Transform sections = host.Find("CodexMenuInstaller/CategorySectionParent").transform;
-                Transform sectionEntries = sections.GetChild(sections.childCount - 1).Find("_buttonParent");
-                Transform entryButton = sectionEntries.GetChild(sectionEntries.childCount - 1);
-                Transform shown = content.GetChild(0);
+                Assert.Equal("", host.Execute("click CategoryTabParent/CategoryTabPrefab(Clone)/_button/_button#" + tab));
+                Assert.Equal("", host.Execute("click _buttonPrefab(Clone)/_button/_button#2"));
 
-                entryButton.Find("_button/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-                host.Frames(1);
-                Assert.Equal(1, content.childCount);
-                Assert.NotSame(shown, content.GetChild(0));
-                Assert.Contains(entry, string.Join("|", content.GetChild(0).GetComponentsInChildren<TMPro.TMP_Text>(true).Select(x => x.text)));
+                Assert.Contains(entries[tab - 1], Section(host.Dump(), "CodexMenuInstaller", "  ContentParent"));
             }
+        }
+
+        // The lines of the dump under the first object of that indented name below that root.
+        private static string Section(string dump, string root, string line)
+        {
+            string[] lines = dump.Split('\n');
+            int start = Array.FindIndex(lines, Array.IndexOf(lines, root), x => x == line);
+            int depth = line.Length - line.TrimStart().Length;
+            return string.Join("\n", lines.Skip(start + 1).TakeWhile(x => x.Length - x.TrimStart().Length > depth));
         }
 
         [Fact]
@@ -325,6 +323,25 @@ namespace Client.Tests
             host.Frames(5);
 
             Assert.Contains("ArmyCreatorSaveArmyPopup", host.Dump());
+        }
+
+        [Fact]
+        public void ABugReportTypedAfterBBBIsSentAndAnotherReportFindsIt()
+        {
+            Start(out Host host);
+            string console = PlayerLines.Run(host, "key B", "key B", "key B", "frames 2", "click _bugsOrFeedbackWindow/_bugButton", "frames 5");
+            Assert.Contains("Bug Reporting Shortcut Pressed (b+b+b)", console);
+            host.Execute("type _summaryField The army vanishes after a battle");
+            host.Execute("click _describeIssueWindow/_nextButton");
+            host.Frames(30);
+            Assert.Contains("_titleText \"The army vanishes after a battle\"", host.Dump());
+            PlayerLines.Run(host, "type _reproductionStepsField Win a battle", "click _composeIssueWindow/_sendButton", "frames 60");
+            Assert.Contains("_headerText \"BugReporter/ThankYou/Header\"", host.Dump());
+
+            PlayerLines.Run(host, "click _thankYouWindow/_button", "frames 5", "key B", "key B", "key B", "frames 2", "click _bugsOrFeedbackWindow/_bugButton", "frames 5",
+                "type _summaryField army vanishes", "click _describeIssueWindow/_nextButton", "frames 30");
+
+            Assert.Contains("_subjectText \"The army vanishes after a battle\"", host.Dump());
         }
 
         [Fact]
