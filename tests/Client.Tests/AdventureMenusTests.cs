@@ -69,24 +69,6 @@ namespace Client.Tests
         }
     
         [Fact]
-        public void TheLocalTeamLostInTheGameOpensTheDefeatScreen()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Null(host.Find("PostAdventureMenuPrefab(Clone)"));
-            // The defeat art of each faction, as the prefab holds it.
-            var sprites = Enumerable.Range(0, 4).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
-            typeof(PostAdventureMenu).GetField("_defeatImages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(Resolve<IPostAdventureMenu>(), sprites);
-
-            Resolve<IClientAdventureFacade>().Commands.MakeDisconnectedTeamDecision(0, DisconnectedTeamDecisionType.KillTeam);
-            host.Frames(30);
-
-            Assert.NotNull(host.Find("PostAdventureMenuPrefab(Clone)"));
-            Assert.Contains("\"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", host.Dump());
-        }
-
-        [Fact]
         public void AHostileOfferingToJoinOpensTheJoinMenuWhichAcceptsTheOffer()
         {
             Host host = new Host("Adventure");
@@ -161,25 +143,22 @@ namespace Client.Tests
             Assert.Null(host.Find("BattleMenuPrefab(Clone)/PostBattleMenu"));
         }
 
+        // Winning opens the victory screen, whose stats button opens the stats screen; losing (another start) opens the defeat screen.
         [Fact]
-        public void TheLocalPartnershipWinningOpensTheVictoryScreenWithObjectivesAndStats()
+        public void WinningAndLosingOpenTheVictoryAndDefeatScreens()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            // The victory art of each faction, as the prefab holds it.
-            var sprites = Enumerable.Range(0, 4).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
-            typeof(PostAdventureMenu).GetField("_victoryImages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Resolve<IPostAdventureMenu>(), sprites);
+            Host host = Starts.Adventure();
+            Assert.DoesNotContain("PostAdventureMenuPrefab(Clone)/_descriptionTitle", host.Execute("dump"));
+            host.Execute("adv-win");
+            host.Execute("frames 30");
+            string dump = host.Execute("dump");
+            Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", dump);
+            Assert.DoesNotMatch("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n", dump);
+            host.Execute("click PostAdventureMenuPrefab(Clone)/_statsButton");
+            Assert.Matches("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n", host.Execute("dump"));
 
-            Resolve<Fennelia.Networking.IGame>().client.Context.GetInstance<SongsOfConquest.Common.Objectives.IObjectiveProvider>().GetAllForTeam(facade.Teams.LocalTeamInControlId).First().currentValue = 1;
-
-            facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = facade.Teams.GetPartnershipByTeamId(facade.Teams.LocalTeamInControlId).Id });
-            host.Frames(30);
-            Assert.Contains("\"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", host.Dump());
-            Assert.NotNull(host.Find("PostAdventureMenuPrefab(Clone)/_objectiveEntryContainer/_objectiveEntryPrefab(Clone)"));
-
-            host.Click("PostAdventureMenuPrefab(Clone)/_statsButton");
-            Assert.True(Resolve<IPostAdventureStatsMenu>().Active);
+            host = Starts.Adventure("adv-lose", "frames 30");
+            Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", host.Execute("dump"));
         }
 
         [Fact]

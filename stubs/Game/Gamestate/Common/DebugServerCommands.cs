@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position and experience, random events, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience and death, random events, destroyed map entities, a won game and a team removed, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,6 +83,12 @@ namespace SongsOfConquest.Common.Gamestate
     public abstract class RecordedRequest : IDebuggableCommandRequest
     {
         public string GetDebugInfo() => GetType().DeclaringType?.Name ?? GetType().Name;
+    }
+
+    // A response builder that carries out its request on the adventure state.
+    public abstract class AdventureResponseBuilder<TRequest> : AbstractCommandResponseBuilder<TRequest>
+    {
+        [Inject] protected InMemoryAdventureFacade _facade;
     }
 
     public class AddResourceCommand : ICommandContainer
@@ -305,15 +311,8 @@ namespace SongsOfConquest.Common.Gamestate
         }
 
         // The commander gains the experience (and the levels it reaches).
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 var commander = _facade.CommandersState.Find(request.CommanderId);
@@ -428,6 +427,14 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
             }
         }
+
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.KillCommander(request.CommanderId);
+            }
+        }
     }
 
     public class DestroyMapEntityCommand : ICommandContainer
@@ -441,6 +448,14 @@ namespace SongsOfConquest.Common.Gamestate
             {
                 MapEntityId = mapEntityId;
                 Reason = reason;
+            }
+        }
+
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.MapEntitiesState.RemoveState(request.MapEntityId);
             }
         }
     }
@@ -458,6 +473,15 @@ namespace SongsOfConquest.Common.Gamestate
                 Condition = condition;
             }
         }
+
+        // The partnership has won the game.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = request.PartnershipId });
+            }
+        }
     }
 
     public class UpdateRoundDataCommand : ICommandContainer
@@ -471,6 +495,18 @@ namespace SongsOfConquest.Common.Gamestate
             {
                 TeamId = teamId;
                 Action = action;
+            }
+        }
+
+        // A team removed from the round data has lost; the other actions are the turn's own (recorded).
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                if (request.Action == UpdateRoundDataAction.RemoveTeam)
+                {
+                    _facade.CommandsState.RemoveTeam(request.TeamId);
+                }
             }
         }
     }

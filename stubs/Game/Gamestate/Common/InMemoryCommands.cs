@@ -265,6 +265,32 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnDisconnectedTeamDecisionMade?.Invoke(new OnDisconnectedTeamDecisionMadePayload { TeamId = teamId, Decision = decision });
         }
 
+        // The team leaves the round: it has lost.
+        public void RemoveTeam(int teamId)
+        {
+            var team = _facade.TeamsState.Find(teamId);
+            if (team != null && team.IsAlive)
+            {
+                KillTeam(team);
+            }
+        }
+
+        // The commander falls (and waits to be revived).
+        public void KillCommander(int commanderId)
+        {
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander != null && commander.IsAlive)
+            {
+                commander.IsAlive = false;
+                OnCommanderInternalStateChanged?.Invoke(commander);
+            }
+        }
+
+        public void RaiseMapEntityDestroyed(int mapEntityId)
+        {
+            OnMapEntityDestroyed?.Invoke(new OnMapEntityDestroyedPayload { MapEntityId = mapEntityId });
+        }
+
         private void KillTeam(TeamState team)
         {
             team.IsAlive = false;

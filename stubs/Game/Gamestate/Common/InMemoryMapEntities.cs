@@ -334,6 +334,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             _facade.CommandsState.RaiseMapEntityCreated(mapEntity.Id);
         }
 
+        // The entity leaves the map.
+        public void RemoveState(int mapEntityId)
+        {
+            if (_entities.RemoveAll(e => e.Id == mapEntityId) > 0)
+            {
+                _owners.Remove(mapEntityId);
+                _facade.CommandsState.RaiseMapEntityDestroyed(mapEntityId);
+            }
+        }
+
         public void DisableState(int mapEntityId)
         {
             if (Get(mapEntityId) is SongsOfConquest.Common.Entities.MapEntity entity && entity.IsEnabled)
