@@ -275,7 +275,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void ACancelledAttackOnTheLocalDefenderShowsANotificationAndANamedEntityGetsItsNameLabel()
+        public void ACancelledAttackOnTheLocalDefenderShowsANotification()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
@@ -286,11 +286,14 @@ namespace Client.Tests
             facade.Commands.CancelAttack(attacker.Id, defender.Id);
             host.Frames(2);
             Assert.Contains("\"Adventure/Notification/BattleRetreat\"", host.Dump());
+        }
 
-            ((MapEntity)facade.MapEntities.All.First()).CustomNameKey = "MapEntities/Names/Aldergate";
-            Resolve<AdventureMenuSystem>().HideAll();
-            host.Frames(1);
-            Assert.Contains("\"MapEntities/Names/Aldergate\"", host.Dump());
+        // The map names the first team's town: its label stands over it from the start.
+        [Fact]
+        public void ANamedEntityHasItsNameLabel()
+        {
+            Host host = Starts.Adventure();
+            Assert.Matches("_parentTransform\\n *_entryPrefab\\(Clone\\)\\n *_text \"MapEntities/Names/Aldergate\"", host.Execute("dump"));
         }
 
         [Fact]

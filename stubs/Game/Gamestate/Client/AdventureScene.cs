@@ -192,6 +192,11 @@ namespace SongsOfConquest.Client.Gamestate
                     facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
+                if (teamId == 0)
+                {
+                    // The map names the first team's town.
+                    ((MapEntity)entity).CustomNameKey = "MapEntities/Names/Aldergate";
+                }
                 facade.MapEntities.AddState(entity);
             }
             // Each team plays in a partnership of its own.
