@@ -75,27 +75,58 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SpellManifest>().FromInstance(ScriptableObject.CreateInstance<SpellManifest>()).AsSingle();
             // The encrypted build settings (cipher text, key, initialization vector): empty here, and never decoded.
             Container.Bind<byte[][]>().FromInstance(new[] { new byte[0], new byte[0], new byte[0] }).AsSingle();
-            // A little of the game's data, so the pages that list it (the codex) have entries from the start.
+            // The game's languages; the last one only for developers' content profiles.
+            foreach (var language in new[] { new Language("en", ContentProfileType.Playtest), new Language("de", ContentProfileType.Playtest), new Language("fr", ContentProfileType.Playtest), new Language("pseudo", ContentProfileType.Developer75) })
+            {
+                ((LanguageManifest)Container.Resolve<ILanguageManifest>()).Add(language);
+            }
+            // A little of the game's data, so the pages that list it (the codex) have two entries of each kind from the start.
             ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Normal));
+            ((SkillLookup)Container.Resolve<ISkillLookup>()).Add(new SkillDefinition(SkillTypes.Command, SkillVariant.Power));
             ((ArtifactLookup)Container.Resolve<IArtifactLookup>()).Add(new ArtifactDataDefinition(1, "Artifacts/Crown", ArtifactSlot.Helm));
-            var spell = new SpellDefinition(1, "Spells/Spark");
-            spell.Cost.Add(new EssenceCost(SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 40));
-            ((SpellManifest)Container.Resolve<ISpellsLookup>()).Add(spell);
-            // Two factions with a unit each; the neutral one has no wielders, as in the game.
+            ((ArtifactLookup)Container.Resolve<IArtifactLookup>()).Add(new ArtifactDataDefinition(2, "Artifacts/Circlet", ArtifactSlot.Helm));
+            foreach ((int id, string name) in new[] { (1, "Spells/Spark"), (2, "Spells/Frost") })
+            {
+                var spell = new SpellDefinition(id, name);
+                spell.Cost.Add(new EssenceCost(SongsOfConquest.Common.Gamestate.EssenceType.Arcana, 40));
+                ((SpellManifest)Container.Resolve<ISpellsLookup>()).Add(spell);
+            }
+            // Two factions with their units; the neutral one has no wielders, as in the game.
             var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
+            // The units' art is blank: one inactive figure kept across scenes.
+            var art = new GameObject("UnitArt");
+            art.SetActive(false);
+            Object.DontDestroyOnLoad(art);
             foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
             {
                 var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
-                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition() });
+                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
+                if (faction.IsPlayable)
+                {
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
+                }
                 factions.AddFaction(faction);
             }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
+            ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
+            // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
+            var neutral = new CampaignDefinition(nameof(FactionTypes.Neutral), FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral/Title" };
+            neutral.Maps.Add(new CampaignMapDefinition("Neutral1") { DisplayName = "Neutral1", IntroVideo = "intro.mp4" });
+            var arleon = new CampaignDefinition(nameof(FactionTypes.Arleon), FactionTypes.Arleon, CampaignType.Overworld) { Title = "Campaign/Arleon/Title" };
+            arleon.Maps.Add(new CampaignMapDefinition("Arleon1") { DisplayName = "Arleon1", WielderIdentifier = "Ela" });
+            ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(neutral);
+            ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(arleon);
+            // A custom campaign, which the custom campaign page lists.
+            var custom = new CampaignDefinition("Custom1", FactionTypes.Arleon, CampaignType.Custom) { Title = "Campaign/Custom1/Title", Description = "Campaign/Custom1/Description" };
+            custom.Maps.Add(new CampaignMapDefinition("Custom1Map") { DisplayName = "Custom1Map" });
+            ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(custom);
         }
     }
 }
 
 namespace EnginePlayer
 {
+    using System.Linq;
     using SongsOfConquest.Client.Battle;
     using SongsOfConquest.Common.Ai;
     using SongsOfConquest.Common.Battle;
@@ -109,22 +140,47 @@ namespace EnginePlayer
 
         public override void InstallBindings()
         {
-            var battle = new InMemoryBattle();
-            var attacker = new TeamState(0) { Name = "Attacker" };
-            var defender = new TeamState(1) { Name = "Defender", AiMode = AiMode.Advanced, IsLocal = false };
-            battle.SetTeams(attacker, defender);
-            battle.SetTeamClient(0, 0, true);
-            battle.SetTeamClient(1, -1, false);
-            foreach (var troop in new[] { battle.AddTroop(0, new TroopReference(), new Vector2Int(1, 1), 10), battle.AddTroop(1, new TroopReference(), new Vector2Int(8, 1), 10) })
+            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
+            if (!Container.HasBinding<IGame>())
             {
-                troop.Stats.Movement = new BattleStat(4);
-                troop.Stats.Damage = new BattleStat(1);
+                IGame localGame = null;
+                Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => localGame = response.value);
+                Container.Bind<IGame>().FromInstance(localGame).AsSingle();
             }
+            if (!Container.HasBinding<NetworkLocation>())
+            {
+                Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
+            }
+            IGame game = Container.Resolve<IGame>();
+            // Set up from two armies (the battlegrounds), the battle fields their troops and commanders, and the teams the local client joined are played here;
+            // otherwise the local attacker meets a computer defender, one troop each.
+            var setup = Container.HasBinding<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() ? Container.Resolve<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() : null;
+            bool IsLocal(int teamId) => setup == null ? teamId == 0 : game.server?.Teams.Get(teamId)?.Clients.Contains(game.client.ClientID) == true;
+            var battle = new InMemoryBattle();
+            var attacker = new TeamState(0) { Name = "Attacker", AiMode = IsLocal(0) ? AiMode.None : AiMode.Advanced, IsLocal = IsLocal(0) };
+            var defender = new TeamState(1) { Name = "Defender", AiMode = IsLocal(1) ? AiMode.None : AiMode.Advanced, IsLocal = IsLocal(1) };
+            battle.SetTeams(attacker, defender);
+            battle.SetTeamClient(0, IsLocal(0) ? 0 : -1, IsLocal(0));
+            battle.SetTeamClient(1, IsLocal(1) ? 0 : -1, IsLocal(1));
+            var armies = setup == null
+                ? new[] { new[] { new TroopReference() }, new[] { new TroopReference() } }
+                : new[] { setup.AttackerArmy.Troops.Where(x => x.Size > 0).ToArray(), setup.DefenderArmy.Troops.Where(x => x.Size > 0).ToArray() };
+            for (int team = 0; team < 2; team++)
+            {
+                for (int index = 0; index < armies[team].Length; index++)
+                {
+                    var troop = battle.AddTroop(team, armies[team][index], new Vector2Int(team == 0 ? 1 : 8, 1 + index), setup == null ? 10 : armies[team][index].Size);
+                    troop.Stats.Movement = new BattleStat(4);
+                    troop.Stats.Damage = new BattleStat(1);
+                    troop.Stats.MaxHealth = new BattleStat(3);
+                }
+            }
+            // Two spells that strike one enemy, paid with the essence the commanders gather (and the battle cheat adds).
             var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();
             foreach (var cost in new[] { 5, 10 })
             {
-                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost);
-                spell.Cost.Add(new EssenceCost(EssenceType.Arcana, cost));
+                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost) { Tiers = { new SpellTier { Target = SpellTargetType.SingleEnemy } } };
+                spell.Cost.Add(new EssenceCost(EssenceType.Regular, cost));
                 spells.Add(spell);
             }
             var wielders = (WielderLookup)Container.Resolve<IWielderLookup>();
@@ -137,29 +193,26 @@ namespace EnginePlayer
             }
             var client = new InMemoryClientBattle(battle)
             {
-                Attacker = new CommanderState(0, new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0 },
-                Defender = new CommanderState(1, new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
+                Attacker = new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
+                Defender = new CommanderState(1, setup?.DefenderArmy.Commander ?? new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
                 MapType = MapType,
+                GameMode = setup == null ? GameMode.Battle : GameMode.BattleOnly,
             };
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
             Container.BindInstance(client.GameMode).AsSingle();
-            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f)).AsSingle();
-            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
-            if (!Container.HasBinding<IGame>())
+            Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f, battle)).AsSingle();
+            // A battlegrounds game's client knows its battle-only lobby, whose teams are the game's.
+            DiContainer gameClient = game.client?.Context.Container;
+            if (setup != null && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())
             {
-                IGame game = null;
-                Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => game = response.value);
-                Container.Bind<IGame>().FromInstance(game).AsSingle();
-            }
-            if (!Container.HasBinding<NetworkLocation>())
-            {
-                Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Local).AsSingle();
+                gameClient.Bind<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>().FromInstance(new SongsOfConquest.Common.BattleOnly.BattleOnlyLobbyFacade(game));
             }
             // The game's server works on the scene's battle.
-            DiContainer server = Container.Resolve<IGame>().server?.Context.Container;
+            DiContainer server = game.server?.Context.Container;
             if (server != null && !server.HasBinding<InMemoryBattle>())
             {
                 server.BindInterfacesAndSelfTo<InMemoryBattle>().FromInstance(battle).AsSingle();

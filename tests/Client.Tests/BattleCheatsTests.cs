@@ -1,41 +1,57 @@
 using EnginePlayer;
-using SongsOfConquest.Common.Battle;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class BattleCheatsTests
     {
-        private static int DefenderSize()
+        [Fact]
+        public void DamageTroopCheatKillsUnitsOfThatTroopAndABadIdDamagesNothing()
         {
-            var battle = Object.FindObjectOfType<SceneContext>().Container.Resolve<InMemoryBattle>();
-            return battle.Get(1).Stats.Size;
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+
+            string log = BattleTests.Console(() => host.Execute("battle-damage-troop 1 4"));
+            Assert.Matches(@"\[Game log\] BattleLog/TroopDamage/Generic\(.*, 4, 1\)", log);
+
+            log = BattleTests.Console(() => Assert.Contains("Invalid argument 'one'", host.Execute("battle-damage-troop one 4")));
+            Assert.DoesNotContain("[Game log]", log);
+        }
+
+        [Theory]
+        [InlineData("battle-kill-defender-troops", "_victoryContainer", "_defeatContainer")]
+        [InlineData("battle-kill-attacker-troops", "_defeatContainer", "_victoryContainer")]
+        public void KillingASidesTroopsEndsTheBattleWithTheLocalSidesVictoryOrDefeat(string cheat, string shown, string hidden)
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+
+            host.Execute(cheat);
+            host.Execute("frames 130");
+
+            Assert.NotNull(host.Find("BattleResultMenu/" + shown));
+            Assert.Null(host.Find("BattleResultMenu/" + hidden));
         }
 
         [Fact]
-        public void DamageTroopCheatKillsUnitsOfThatTroop()
+        public void HideHudCheatHidesTheHudPartsAndShowHudBringsThemBack()
         {
             Host host = new Host("Battle");
-            host.Frames(2);
+            host.Execute("frames 160");
 
-            host.Execute("battle-damage-troop 1 4");
+            host.Execute("battle-hide-hud");
+            string dump = host.Dump();
+            Assert.DoesNotContain("BattleEndTurnHUD", dump);
+            Assert.DoesNotContain("BattleCommanderHUD", dump);
+            Assert.DoesNotContain("SpellbookButton", dump);
 
-            Assert.Equal(6, DefenderSize());
-        }
-
-        [Fact]
-        public void DamageTroopCheatWithABadIdPrintsTheErrorAndDamagesNothing()
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-
-            string output = host.Execute("battle-damage-troop one 4");
-
-            Assert.Contains("Invalid argument 'one'", output);
-            Assert.Equal(10, DefenderSize());
+            host.Execute("battle-show-hud");
+            host.Execute("battle-hide-hud EndTurn");
+            dump = host.Dump();
+            Assert.DoesNotContain("BattleEndTurnHUD", dump);
+            Assert.Contains("BattleCommanderHUD", dump);
+            Assert.Contains("SpellbookButton", dump);
         }
     }
 }

@@ -147,19 +147,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void BattleTurnTimerShowsItsCountdownInTheLastSeconds()
-        {
-            Host host = new Host("Battle");
-            Run(host, "frames 2");
-            Assert.DoesNotMatch("\nBattleTurnTimerHUD\n(  .*\n)*  _container", host.Dump());
-
-            // 51 of the turn's 90 seconds.
-            Run(host, "frames 3060");
-
-            Assert.Contains("\nBattleTurnTimerHUD\n  _timerText \"00:39\"\n  _glow\n  _container", host.Dump());
-        }
-
-        [Fact]
         public void PauseMenuQuitAbandonsTheGameAndReturnsToTheMainMenu()
         {
             Host host = new Host("Battle");

@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience and death, random events, destroyed map entities, a won game and a team removed, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,6 +83,12 @@ namespace SongsOfConquest.Common.Gamestate
     public abstract class RecordedRequest : IDebuggableCommandRequest
     {
         public string GetDebugInfo() => GetType().DeclaringType?.Name ?? GetType().Name;
+    }
+
+    // A response builder that carries out its request on the adventure state.
+    public abstract class AdventureResponseBuilder<TRequest> : AbstractCommandResponseBuilder<TRequest>
+    {
+        [Inject] protected InMemoryAdventureFacade _facade;
     }
 
     public class AddResourceCommand : ICommandContainer
@@ -303,6 +309,19 @@ namespace SongsOfConquest.Common.Gamestate
                 Source = source;
             }
         }
+
+        // The commander gains the experience (and the levels it reaches).
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                var commander = _facade.CommandersState.Find(request.CommanderId);
+                if (commander != null)
+                {
+                    _facade.CommandsState.GainExperience(commander, request.Experience, request.Source);
+                }
+            }
+        }
     }
 
     public class AddSkillCommand : ICommandContainer
@@ -408,6 +427,14 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
             }
         }
+
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.KillCommander(request.CommanderId);
+            }
+        }
     }
 
     public class DestroyMapEntityCommand : ICommandContainer
@@ -421,6 +448,14 @@ namespace SongsOfConquest.Common.Gamestate
             {
                 MapEntityId = mapEntityId;
                 Reason = reason;
+            }
+        }
+
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.MapEntitiesState.RemoveState(request.MapEntityId);
             }
         }
     }
@@ -438,6 +473,15 @@ namespace SongsOfConquest.Common.Gamestate
                 Condition = condition;
             }
         }
+
+        // The partnership has won the game.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = request.PartnershipId });
+            }
+        }
     }
 
     public class UpdateRoundDataCommand : ICommandContainer
@@ -451,6 +495,18 @@ namespace SongsOfConquest.Common.Gamestate
             {
                 TeamId = teamId;
                 Action = action;
+            }
+        }
+
+        // A team removed from the round data has lost; the other actions are the turn's own (recorded).
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                if (request.Action == UpdateRoundDataAction.RemoveTeam)
+                {
+                    _facade.CommandsState.RemoveTeam(request.TeamId);
+                }
             }
         }
     }
@@ -468,6 +524,38 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
                 MapEntityId = mapEntityId;
                 Action = action;
+            }
+        }
+
+        // A claim gives the entity to the commander's team; the other actions lay siege to it.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                var commander = _facade.CommandersState.Find(request.CommanderId);
+                if (commander == null || _facade.MapEntities.Get(request.MapEntityId) == null)
+                {
+                    return;
+                }
+                switch (request.Action)
+                {
+                    case ClaimMapEntityAction.Claim:
+                        _facade.MapEntitiesState.SetOwner(request.MapEntityId, commander.TeamId, commander.Id);
+                        break;
+                    case ClaimMapEntityAction.Occupy:
+                        _facade.CommandsState.SiegeOccupy(commander.Id, request.MapEntityId);
+                        break;
+                    case ClaimMapEntityAction.Raze:
+                        _facade.CommandsState.SiegeRaze(commander.Id, request.MapEntityId);
+                        break;
+                }
             }
         }
     }
@@ -511,18 +599,35 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
-        // The event befalls the team.
+        // The event befalls the team: it gains the resources of the reward option that the seed picks and loses those of the penalty; an event the game does not hold fails.
         public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
         {
             private readonly InMemoryAdventureFacade _facade;
+            private readonly IRandomEventsManager _randomEvents;
 
-            public ResponseBuilder(InMemoryAdventureFacade facade)
+            public ResponseBuilder(InMemoryAdventureFacade facade, IRandomEventsManager randomEvents)
             {
                 _facade = facade;
+                _randomEvents = randomEvents;
             }
 
             protected override void Build(Request request, int clientID)
             {
+                var definition = _randomEvents.GetEvent(request.Event, _facade.LevelState.Map);
+                if (definition == null)
+                {
+                    throw new ArgumentException($"No random event named {request.Event?.UniqueName}");
+                }
+                var resources = _facade.Teams.Get(request.TeamId).Resources;
+                foreach (var reward in SongsOfConquest.Common.Rewards.RuntimeRewardUtilities.GetRewardData(definition.Reward, request.Seed).Where(x => x.Resource != null))
+                {
+                    resources.GetResource(reward.Resource.Type).Amount += reward.Resource.Amount;
+                }
+                foreach (var penalty in definition.Penalty.Resources)
+                {
+                    resources.GetResource(penalty.Type).Amount = Math.Max(0, resources.GetResource(penalty.Type).Amount - penalty.Amount);
+                }
+                _facade.CommandsState.RaiseResourceUpdated(request.TeamId);
                 _facade.CommandsState.RaiseRandomEvent(new RandomEventResult { EventReference = request.Event, TeamId = request.TeamId, RecipientId = request.TeamId, RecipientType = BacteriaOwnerType.Team, EventSeed = request.Seed });
             }
         }

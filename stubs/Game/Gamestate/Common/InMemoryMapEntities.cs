@@ -302,6 +302,15 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 entity.AddComponent(claimable = claimable.Copy());
             }
+            // A blueprint with levels gives its entity a level from the first, one that can be broken a broken state.
+            if (blueprint.TryGetComponentBlueprint(out LevelComponent levels))
+            {
+                entity.AddComponent(new EntityLevel { MaxLevel = levels.LevelUpgrades.Count + 1 });
+            }
+            if (blueprint.TryGetComponentBlueprint(out IsBrokenComponent _))
+            {
+                entity.AddComponent(new EntityIsBroken());
+            }
             if (teamId >= 0)
             {
                 _owners[entity.Id] = teamId;
@@ -323,6 +332,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             _entities.RemoveAll(e => e.Id == mapEntity.Id);
             _entities.Add(mapEntity);
             _facade.CommandsState.RaiseMapEntityCreated(mapEntity.Id);
+        }
+
+        // The entity leaves the map.
+        public void RemoveState(int mapEntityId)
+        {
+            if (_entities.RemoveAll(e => e.Id == mapEntityId) > 0)
+            {
+                _owners.Remove(mapEntityId);
+                _facade.CommandsState.RaiseMapEntityDestroyed(mapEntityId);
+            }
         }
 
         public void DisableState(int mapEntityId)
