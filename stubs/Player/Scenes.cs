@@ -275,6 +275,13 @@ namespace EnginePlayer
                     ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
                 }
             },
+            // The battle's special effects: the far-off fighting of a siege.
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_specialEffectsManifest"] = manifest =>
+            {
+                var prefab = new GameObject("SiegeAmbienceEffect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
+                var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)BattleSpecialEffectType.SiegeAmbience, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
+                Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
+            },
             // The battle camera looks down on the battlefield from above its near edge.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings =>
             {
@@ -445,6 +452,12 @@ namespace EnginePlayer
             },
             // The main menu theme follows this key of the game's remote config.
             ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
+            // A siege's ambience plays its far-off fighting every two to four seconds.
+            ["BattleSiegeAmbienceManager"] = ambience =>
+            {
+                Get<List<BattleSpecialEffectType>>(ambience, "_effects").Add(BattleSpecialEffectType.SiegeAmbience);
+                Set(ambience, ("_minEffectDelay", 2f), ("_maxEffectDelay", 4f));
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

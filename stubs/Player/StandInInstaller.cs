@@ -66,6 +66,9 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Common.PlayerStatsReader>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Lobby.LobbyStateFactory>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.InternalLevelSerializer>().AsSingle();
+            // The battle levels of the game: an open field and a town's walls under siege.
+            Container.Resolve<SongsOfConquest.InternalLevelSerializer>().Add(LevelType.Battle, "Battle/Field");
+            Container.Resolve<SongsOfConquest.InternalLevelSerializer>().Add(LevelType.Battle, "Battle/Siege", SongsOfConquest.Common.Map.MapType.Siege);
             Container.Bind<SongsOfConquest.ILocalLevelSerializer>().To<SongsOfConquest.LocalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Common.BattleOnly.BattleOnlyArmyFileSerializer>().AsSingle();
@@ -135,9 +138,6 @@ namespace EnginePlayer
     // The battle the game's client context would hand the battle scene: the local attacker against a computer defender, one troop each.
     public class BattleStandInInstaller : Installer<BattleStandInInstaller>
     {
-        // The kind of map the next battle is fought on.
-        public static SongsOfConquest.Common.Map.MapType MapType = SongsOfConquest.Common.Map.MapType.Adventure;
-
         public override void InstallBindings()
         {
             // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
@@ -195,7 +195,8 @@ namespace EnginePlayer
             {
                 Attacker = new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
                 Defender = new CommanderState(1, setup?.DefenderArmy.Commander ?? new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
-                MapType = MapType,
+                // The battle's level (picked in the army creator) gives the kind of map it is fought on.
+                MapType = Container.Resolve<SongsOfConquest.InternalLevelSerializer>().GetMapType(setup?.Level),
                 GameMode = setup == null ? GameMode.Battle : GameMode.BattleOnly,
             };
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);

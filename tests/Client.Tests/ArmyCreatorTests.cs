@@ -35,8 +35,9 @@ namespace Client.Tests
             Assert.DoesNotContain("_nameField", host.Dump());
         }
 
-        [Fact]
-        public void AHotseatBattleFromTheBattlegroundsFieldsTheArmiesPickedForBothSidesAndEndsWithBothCommandersCards()
+        // From the main menu through the battlegrounds' army creator to a hotseat battle on the level picked (if one is): each side
+        // picks the faction, a commander (the army selector's fifth and sixth buttons) and one kind of troop twice.
+        internal static Host HotseatBattle(string level = null)
         {
             Host host = new Host();
             host.Execute("click MoreButton");
@@ -45,7 +46,11 @@ namespace Client.Tests
             host.Execute("click BattleOnlyQuickPlayMenu/_hotseatButton");
             host.Execute("frames 3");
             Assert.Contains("ArmyCreatorInstaller", host.Dump());
-            // Each side: the faction, a commander (the army selector's fifth and sixth buttons), one kind of troop picked twice.
+            if (level != null)
+            {
+                host.Execute("click LevelDropdown/_dropdown");
+                host.Execute("click " + level);
+            }
             foreach ((string commander, string troop) in new[] { ("_buttonPrefab(Clone)/_button#5", "_buttonPrefab(Clone)/_button#1"), ("_buttonPrefab(Clone)/_button#6", "_buttonPrefab(Clone)/_button#2") })
             {
                 host.Execute("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button");
@@ -56,6 +61,13 @@ namespace Client.Tests
                 host.Execute("click ArmyCreatorInstaller/NextButton/_button");
                 host.Execute("frames 3");
             }
+            return host;
+        }
+
+        [Fact]
+        public void AHotseatBattleFromTheBattlegroundsFieldsTheArmiesPickedForBothSidesAndEndsWithBothCommandersCards()
+        {
+            Host host = HotseatBattle();
             host.Execute("frames 160");
             string dump = host.Dump();
             Assert.Contains("_text \"1 1:0:Regular x1\"", dump);

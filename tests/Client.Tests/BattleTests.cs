@@ -159,24 +159,15 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void OnASiegeMapTheAmbienceStaysAndSpawnsEffects()
+        public void OnTheSiegeLevelTheAmbienceStaysAndPlaysItsFarOffFightingWhileAFieldBattleHasNone()
         {
-            EnginePlayer.BattleStandInInstaller.MapType = SongsOfConquest.Common.Map.MapType.Siege;
-            try
-            {
-                Host host = new Host("Battle");
-                host.Frames(2);
-                var effects = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.View.Effects.SpecialEffectsManager>();
-                int spawned = 0;
-                effects.OnSpecialEffectComplete += _ => spawned++;
-                host.Frames(310);
-                Assert.NotNull(UnityEngine.Object.FindObjectOfType<BattleSiegeAmbienceManager>());
-                Assert.True(spawned > 0);
-            }
-            finally
-            {
-                EnginePlayer.BattleStandInInstaller.MapType = SongsOfConquest.Common.Map.MapType.Adventure;
-            }
+            Assert.DoesNotContain("BattleSiegeAmbienceManager", new Host("Battle").Dump());
+
+            Host host = ArmyCreatorTests.HotseatBattle("Item 2: Battle/Siege");
+            host.Execute("frames 330");
+            string dump = host.Dump();
+            Assert.Contains("BattleSiegeAmbienceManager", dump);
+            Assert.Contains("SiegeAmbienceEffect(Clone)", dump);
         }
 
         [Fact]

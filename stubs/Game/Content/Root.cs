@@ -117,6 +117,7 @@ namespace SongsOfConquest
     public enum BattleSpecialEffectType
     {
         None,
+        SiegeAmbience,
     }
 
     // Rich-text helpers: wrap a text in the tags the text renderer understands.
@@ -336,14 +337,21 @@ namespace SongsOfConquest
     {
     }
 
-    // The levels that ship with the game, by type and path name; empty until the start or a caller adds some.
+    // The levels that ship with the game, by type and path name, and the kind of map each is; empty until the start or a caller adds some.
     public class InternalLevelSerializer : IInternalLevelSerializer
     {
         private readonly HashSet<(LevelType, string)> _levels = new HashSet<(LevelType, string)>();
+        private readonly Dictionary<string, SongsOfConquest.Common.Map.MapType> _mapTypes = new Dictionary<string, SongsOfConquest.Common.Map.MapType>();
 
-        public void Add(LevelType levelType, string pathName)
+        public void Add(LevelType levelType, string pathName, SongsOfConquest.Common.Map.MapType mapType = SongsOfConquest.Common.Map.MapType.Adventure)
         {
             _levels.Add((levelType, pathName));
+            _mapTypes[pathName] = mapType;
+        }
+
+        public SongsOfConquest.Common.Map.MapType GetMapType(string pathName)
+        {
+            return pathName != null && _mapTypes.TryGetValue(pathName, out var mapType) ? mapType : SongsOfConquest.Common.Map.MapType.Adventure;
         }
 
         public bool Exists(LevelType levelType, string pathName)
