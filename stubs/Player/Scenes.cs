@@ -275,12 +275,15 @@ namespace EnginePlayer
                     ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
                 }
             },
-            // The battle's special effects: the far-off fighting of a siege.
+            // The battle's special effects: the far-off fighting of a siege, a structure hit and one destroyed.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_specialEffectsManifest"] = manifest =>
             {
-                var prefab = new GameObject("SiegeAmbienceEffect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
-                var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)BattleSpecialEffectType.SiegeAmbience, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
-                Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
+                foreach (BattleSpecialEffectType type in new[] { BattleSpecialEffectType.SiegeAmbience, BattleSpecialEffectType.StructureHit, BattleSpecialEffectType.StructureDestroyed })
+                {
+                    var prefab = new GameObject(type + "Effect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
+                    var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)type, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
+                    Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
+                }
             },
             // The battle camera looks down on the battlefield from above its near edge.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings =>
@@ -452,6 +455,8 @@ namespace EnginePlayer
             },
             // The main menu theme follows this key of the game's remote config.
             ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
+            // A battle structure shows its hits and its fall.
+            ["BattleAttackableController"] = structure => Set(structure, ("_hitEffect", BattleSpecialEffectType.StructureHit), ("_destroyEffect", BattleSpecialEffectType.StructureDestroyed)),
             // A siege's ambience plays its far-off fighting every two to four seconds.
             ["BattleSiegeAmbienceManager"] = ambience =>
             {

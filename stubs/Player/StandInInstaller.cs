@@ -199,6 +199,13 @@ namespace EnginePlayer
                 MapType = Container.Resolve<SongsOfConquest.InternalLevelSerializer>().GetMapType(setup?.Level),
                 GameMode = setup == null ? GameMode.Battle : GameMode.BattleOnly,
             };
+            // A siege is fought before a town's gate, which troops can break down.
+            if (client.MapType == SongsOfConquest.Common.Map.MapType.Siege)
+            {
+                var gate = new SongsOfConquest.Common.Entities.MapEntity(client.NextMapEntityId, new SongsOfConquest.Common.Entities.MapEntityBlueprint(1, "MapEntities/Gate/Name", SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Building), new Vector2Int(4, 1));
+                gate.AddComponent(new SongsOfConquest.Common.Entities.BattleDestructibleComponent(30));
+                client.AddMapEntity(gate);
+            }
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();

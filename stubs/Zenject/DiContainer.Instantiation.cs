@@ -44,6 +44,11 @@ namespace Zenject
             return (T)InstantiateComponent(typeof(T), gameObject, null, null);
         }
 
+        public T InstantiateComponent<T>(GameObject gameObject, IEnumerable<object> extraArgs) where T : Component
+        {
+            return (T)InstantiateComponent(typeof(T), gameObject, new List<object>(extraArgs), null);
+        }
+
         public GameObject InstantiatePrefab(Object prefab)
         {
             return InstantiatePrefab(prefab, null, null);

@@ -159,15 +159,25 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void OnTheSiegeLevelTheAmbienceStaysAndPlaysItsFarOffFightingWhileAFieldBattleHasNone()
+        public void OnTheSiegeLevelTheAmbiencePlaysItsFarOffFightingAndATroopNextToTheGateStrikesItWhileAFieldBattleHasNeither()
         {
-            Assert.DoesNotContain("BattleSiegeAmbienceManager", new Host("Battle").Dump());
+            string field = new Host("Battle").Dump();
+            Assert.DoesNotContain("BattleSiegeAmbienceManager", field);
+            Assert.DoesNotContain("MapEntities/Gate/Name", field);
 
             Host host = ArmyCreatorTests.HotseatBattle("Item 2: Battle/Siege");
-            host.Execute("frames 330");
+            host.Execute("frames 170");
+            host.Execute("tile 3 1 right");
+            host.Execute("frames 60");
+            string log = Console(() => host.Execute("tile 4 1 right"));
+            Assert.Contains("[Game log] BattleLog/MapEntityAttack/Basic(", log);
             string dump = host.Dump();
+            Assert.Contains("StructureHitEffect(Clone)", dump);
+            Assert.Contains("\nMapEntities/Gate/Name\n", dump);
+
+            // The far-off fighting plays for a second at a time, every two to four seconds.
             Assert.Contains("BattleSiegeAmbienceManager", dump);
-            Assert.Contains("SiegeAmbienceEffect(Clone)", dump);
+            Assert.Contains(System.Linq.Enumerable.Range(0, 30), _ => host.Execute("frames 10") == "" && host.Dump().Contains("SiegeAmbienceEffect(Clone)"));
         }
 
         [Fact]

@@ -855,6 +855,7 @@ namespace SongsOfConquest.Client.Battle.Facade
 
     public interface IClientBattleMapEntityFacade
     {
+        IReadOnlyList<IMapEntity> All { get; }
         IMapEntity Get(int mapEntityId);
         IMapEntity GetAt(int teamId, Vector2Int point);
         bool ExistsAt(int teamId, Vector2Int point);
@@ -954,11 +955,18 @@ namespace SongsOfConquest.Client.Battle
             _battle.Move(troopId, destination);
         }
 
-        // Strikes the troop on the target tile with the attacker's damage per unit.
+        // Strikes the troop (or else the attackable map entity) on the target tile with the attacker's damage per unit.
         public void Attack(int troopId, Vector2Int target)
         {
             var attacker = _battle.Get(troopId);
             var defender = _battle.GetAtPoint(target);
+            if (attacker != null && defender == null && GetAt(attacker.TeamId, target) is IMapEntity entity)
+            {
+                ((BattleTroopState)attacker).AttacksMade++;
+                OnAttack?.Invoke(new OnAttackPayload { AttackerId = troopId, TargetId = entity.Id });
+                DamageMapEntity(troopId, entity.Id, attacker.Stats.Damage.GetValue() * attacker.Stats.Size);
+                return;
+            }
             if (attacker == null || defender == null)
             {
                 return;
@@ -966,6 +974,17 @@ namespace SongsOfConquest.Client.Battle
             OnAttack?.Invoke(new OnAttackPayload { AttackerId = troopId, TargetId = defender.Id });
             var damage = attacker.Stats.Damage.GetValue() * attacker.Stats.Size;
             _battle.Attack(troopId, defender.Id, damage, AttackTrigger.Normal, attacker.GetIsRanged() ? DamageType.Ranged : DamageType.Melee);
+        }
+
+        // Wears down an attackable map entity (attackerId -1 when no troop dealt the damage).
+        public void DamageMapEntity(int attackerId, int mapEntityId, int damage)
+        {
+            if (_mapEntities.FirstOrDefault(e => e.Id == mapEntityId)?.GetComponent<IHealthComponent>() is BattleDestructibleComponent health)
+            {
+                health.Damage(damage);
+                var result = new DamageResult { StateId = mapEntityId, Damage = damage, SizeAfter = health.HealthLeft, Type = DamageType.Melee };
+                OnDamage?.Invoke(new OnDamagePayload { AttackerId = attackerId, Result = result, TargetIsMapEntity = true });
+            }
         }
 
         // Puts essence in a commander's wallet and tells the client the wallet changed.
@@ -1092,6 +1111,10 @@ namespace SongsOfConquest.Client.Battle
         {
             var attacker = _battle.Get(troopId);
             var defender = _battle.GetAtPoint(target);
+            if (attacker != null && defender == null)
+            {
+                return AllAttackableMapEntitiesFromCurrentPosition(attacker).Any(e => e.Position == target);
+            }
             return attacker != null && defender != null && (CanMeleeFromCurrentPosition(attacker, target) && attacker.GetCanAttackOtherTroopMelee(defender)
                 || attacker.GetCanAttackOtherTroopRanged(defender) && BattleCalculator.GetIsWithinRange(attacker, target, DamageType.Ranged, this));
         }
@@ -1127,6 +1150,7 @@ namespace SongsOfConquest.Client.Battle
             _mapEntities.Add(entity);
         }
 
+        IReadOnlyList<IMapEntity> IClientBattleMapEntityFacade.All => _mapEntities;
         IMapEntity IClientBattleMapEntityFacade.Get(int mapEntityId) => _mapEntities.FirstOrDefault(e => e.Id == mapEntityId);
         public IMapEntity GetAt(int teamId, Vector2Int point) => _mapEntities.FirstOrDefault(e => e.Position == point);
         public bool ExistsAt(int teamId, Vector2Int point) => GetAt(teamId, point) != null;

@@ -297,6 +297,26 @@ namespace SongsOfConquest.Common.Entities
         event Action<HealthChangePayload> OnHealthChanged;
     }
 
+    // A battle map entity that troops wear down, such as a town's gate: its health drops with each hit.
+    public class BattleDestructibleComponent : IHealthComponent, IBattleAttackableComponent
+    {
+        public BattleDestructibleComponent(int maxHealth)
+        {
+            MaxHealth = new Gamestate.StatValue(maxHealth);
+            HealthLeft = maxHealth;
+        }
+
+        public int HealthLeft { get; private set; }
+        public Gamestate.StatValue MaxHealth { get; }
+        public event Action<HealthChangePayload> OnHealthChanged;
+
+        public void Damage(int damage)
+        {
+            HealthLeft = Math.Max(0, HealthLeft - damage);
+            OnHealthChanged?.Invoke(new HealthChangePayload { ResultingHealthPercent = (float)HealthLeft / MaxHealth.GetValue() });
+        }
+    }
+
     public interface IViewComponent
     {
         ViewComponent.ViewType Type { get; }

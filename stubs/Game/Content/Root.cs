@@ -118,6 +118,8 @@ namespace SongsOfConquest
     {
         None,
         SiegeAmbience,
+        StructureHit,
+        StructureDestroyed,
     }
 
     // Rich-text helpers: wrap a text in the tags the text renderer understands.

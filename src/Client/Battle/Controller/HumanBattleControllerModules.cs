@@ -9,7 +9,8 @@ using State = SongsOfConquest.Client.Battle.Controller.HumanBattleController.Sta
 namespace SongsOfConquest.Client.Battle.Controller
 {
     // Mouse and keyboard input for the human battle controller: the hovered tile follows the
-    // pointer while the module is active; a secondary click moves the current troop or attacks;
+    // pointer while the module is active; a secondary click moves the current troop or attacks (a
+    // troop, or a structure next to it);
     // the end-turn hotkey ends a local turn and the spellbook hotkey opens or closes the current
     // side's spellbook.
     public class MouseKeyboardHumanBattleControllerModule : HumanBattleController.AbstractInputModule
@@ -87,6 +88,11 @@ namespace SongsOfConquest.Client.Battle.Controller
                 {
                     return;
                 }
+            }
+            else if (target == null && _battleFacade.Level.AllAttackableMapEntitiesFromCurrentPosition(current).Any(x => x.Position == tile))
+            {
+                Controller.MovementReason = MovementReason.Attack;
+                next = State.TroopAttack;
             }
             else if (target == null && _battleFacade.Level.IsWalkable(current.TeamId, tile)
                 && Mathf.Max(Mathf.Abs(tile.x - current.Position.x), Mathf.Abs(tile.y - current.Position.y)) <= current.MovesLeft)

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.Linq;
 using Fennelia.Cartography;
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Client.Battle.View;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Details;
+using SongsOfConquest.Common.Entities;
 using UnityEngine;
 using Zenject;
 
@@ -11,7 +13,8 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
 {
     /// <summary>
     /// The figures of the battle's troops, by troop id: one troop view from the pool for each
-    /// troop of the battle state.
+    /// troop of the battle state; and a figure on each attackable map entity's tile that shows its
+    /// hits.
     /// </summary>
     public class BattleViewManager : IBattleViewManager, IInitializable
     {
@@ -19,12 +22,14 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
         private readonly IClientBattleFacade _battleFacade;
         private readonly BattleTroopViewMonoContainer.Pool _troopViewPool;
         private readonly ICartographyConverter _converter;
+        private readonly DiContainer _container;
 
-        public BattleViewManager(IClientBattleFacade battleFacade, BattleTroopViewMonoContainer.Pool troopViewPool, ICartographyConverter converter)
+        public BattleViewManager(IClientBattleFacade battleFacade, BattleTroopViewMonoContainer.Pool troopViewPool, ICartographyConverter converter, DiContainer container)
         {
             _battleFacade = battleFacade;
             _troopViewPool = troopViewPool;
             _converter = converter;
+            _container = container;
         }
 
         public void Initialize()
@@ -34,6 +39,12 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
                 BattleTroopView view = _troopViewPool.Spawn().TroopView;
                 view.Setup(troop, _converter);
                 _troopViews[troop.Id] = view;
+            }
+            foreach (IMapEntity entity in _battleFacade.MapEntities.All.Where(x => x.GetComponent<IBattleAttackableComponent>() != null))
+            {
+                var figure = new GameObject(entity.NameKey);
+                figure.transform.position = _converter.PointToWorld(entity.Position.ToInt2()).ToVector3();
+                _container.InstantiateComponent<SongsOfConquest.Client.Battle.MapEntities.BattleAttackableController>(figure, new object[] { entity });
             }
         }
 

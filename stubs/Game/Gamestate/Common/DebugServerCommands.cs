@@ -724,7 +724,7 @@ namespace SongsOfConquest.Common.Battle
 
     public class DamageBattleMapEntityCommand : ICommandContainer
     {
-        public class Request : RecordedRequest
+        public class Request : IDebuggableCommandRequest
         {
             public int MapEntityId;
             public int Damage;
@@ -739,6 +739,23 @@ namespace SongsOfConquest.Common.Battle
                 Origin = origin;
                 Type = type;
                 IsCritical = isCritical;
+            }
+
+            public string GetDebugInfo() => $"Damage map entity {MapEntityId} by {Damage}";
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryClientBattle _battle;
+
+            public ResponseBuilder(InMemoryClientBattle battle)
+            {
+                _battle = battle;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _battle.DamageMapEntity(-1, request.MapEntityId, request.Damage);
             }
         }
     }
