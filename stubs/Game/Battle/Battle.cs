@@ -899,7 +899,13 @@ namespace SongsOfConquest.Client.Battle
             _battle = battle;
             _battle.OnNewTurn += payload => OnNewTurn?.Invoke(payload);
             _battle.OnDamage += payload => OnDamage?.Invoke(payload);
-            _battle.OnBattleResult += result => OnBattleResult?.Invoke(result);
+            _battle.OnBattleResult += result =>
+            {
+                // The result names the sides' commanders.
+                result.Statistics.Attacker.Commander.Id = Attacker?.Id ?? -1;
+                result.Statistics.Defender.Commander.Id = Defender?.Id ?? -1;
+                OnBattleResult?.Invoke(result);
+            };
         }
 
         public InMemoryBattle Battle => _battle;
