@@ -1,4 +1,4 @@
-// Stand-in for the networking library's manager and games: a game keeps its server and its client in memory; online calls go to the in-memory lobby server.
+// Stand-in for the networking library's manager and games: a game keeps its server and its client in memory; online calls go to the in-memory lobby server; the host sends each adventure turn its time when turn timers are on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,14 +85,21 @@ namespace Fennelia.Networking
         public Async<AsyncNetworkResponse<IGame>> JoinOnlineRandomOrCreateGame(int gameType)
         {
             NetworkGameInfo info = _lobbyServer.Games.FirstOrDefault(x => _lobbyServer.CanJoin(x) && !x.IsInviteOnly);
-            bool hosting = info == null;
-            if (hosting)
+            if (info == null)
             {
-                info = new NetworkGameInfo { GameId = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), PlayerCount = 0 };
-                info.GameName = info.GameId;
-                _lobbyServer.Games.Add(info);
+                return CreateOnlineGame(gameType);
             }
-            Join(info, hosting);
+            Join(info, false);
+            return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Succeeded(_game));
+        }
+
+        // Lists a new game that this client hosts.
+        public Async<AsyncNetworkResponse<IGame>> CreateOnlineGame(int gameType)
+        {
+            var info = new NetworkGameInfo { GameId = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), PlayerCount = 0 };
+            info.GameName = info.GameId;
+            _lobbyServer.Games.Add(info);
+            Join(info, true);
             return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Succeeded(_game));
         }
 
@@ -316,7 +323,28 @@ namespace Fennelia.Networking
             }
             var lobby = container.Resolve<global::SongsOfConquest.Common.Lobby.LobbyFacade>();
             facade.LevelState.Map = container.TryResolve<global::SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>()?.GetFormat(lobby.CurrentMapProviderData);
+            var network = container.Resolve<INetworkServer>();
+            facade.CommandsState.OnNewTurn += turn => SendTurnTime(facade, turn.NewTurn, network);
             return facade;
+        }
+
+        // With turn timers on and two or more human teams, the host gives each turn its time (the base, more per commander
+        // and town of the teams whose turn it is, at most the maximum) and sends it to every client.
+        private static void SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
+        {
+            var settings = facade.MapSettings;
+            if (settings == null || !settings.TurnTimesEnabled || facade.Teams.HumanControlledTeamsCount < 2)
+            {
+                return;
+            }
+            int commanders = turn.Teams.Sum(t => facade.MapEntities.GetAllOwnedEntitiesWithinCategory(t.TeamId, global::SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Commander).Count());
+            int towns = turn.Teams.Sum(t => facade.MapEntities.GetAllOwnedEntitiesWithinCategory(t.TeamId, global::SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Town).Count());
+            int seconds = settings.TurnTimeBase + settings.TurnTimePerCommander * commanders + settings.TurnTimePerTown * towns;
+            if (settings.TurnTimeMax > 0)
+            {
+                seconds = Math.Min(seconds, settings.TurnTimeMax);
+            }
+            network.SendAll(new NetworkMessage("AdvTurnTimerSync", seconds.ToString(System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         public void Connect(LocalClient client)
