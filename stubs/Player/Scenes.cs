@@ -51,6 +51,9 @@ namespace EnginePlayer
             "SongsOfConquest.Client.SystemPopupInstaller",
         };
 
+        // The global console commands stand beside the menu system's confirm popup in every scene that has one.
+        private const string GlobalCommands = "SongsOfConquest.Client.Debugging.GlobalDebugConsoleCommands";
+
         private static readonly string[] MenuSystemWithoutTutorial = MenuSystem.Where(x => !x.EndsWith(".TutorialInstaller")).ToArray();
 
         private static string[] With(params string[][] parts) => parts.SelectMany(x => x).ToArray();
@@ -59,7 +62,7 @@ namespace EnginePlayer
         {
             ["MainMenu"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Debugging.GlobalDebugConsoleCommands" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
@@ -69,9 +72,10 @@ namespace EnginePlayer
             {
                 Components = new[]
                 {
-                    "SongsOfConquest.Client.Menu.ConfirmPopup",
+                    "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands,
                     "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
                     "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
+                    "SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu",
                 },
                 Installers = MenuSystem,
             },
@@ -130,12 +134,12 @@ namespace EnginePlayer
             },
             ["CodexMenuPlayground"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.CodexMenuPlaygroundStarter" },
                 Installers = MenuSystem,
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
+                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
                 Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -168,8 +172,8 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Target.LineTargetInstaller",
                     "SongsOfConquest.Client.UI.SpeechbubbleInstaller",
                 }),
-                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the victory screen's four faction images.
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["PostAdventureMenu/_victoryImages"] = 4 },
+                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text; the victory and defeat art of each faction (elf, human, orc, undead).
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {
@@ -179,19 +183,27 @@ namespace EnginePlayer
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
-                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager" },
+                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager+Zenject.ZenjectBinding" },
             },
             ["CampaignSelectScene"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CampaignSelectMenuInstaller",
                 }),
             },
+            ["CustomCampaignSelect"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
+                Installers = With(MenuSystem, new[]
+                {
+                    "SongsOfConquest.Client.Menu.CustomCampaignSelectMenu",
+                }),
+            },
             ["CampaignMapSelect"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CampaignMapSelectedInformationViewInstaller",
@@ -208,7 +220,7 @@ namespace EnginePlayer
             },
             ["ArmyCreator"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", "UnityEngine.Camera" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "UnityEngine.Camera" },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.BannerInstaller",
@@ -234,7 +246,7 @@ namespace EnginePlayer
             },
             ["Battle"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.HUD.BattleHUDCurrentTroopSpellUI", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Battle.HUD.BattleEndTurnHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.Menu.BattleResultMenu", "SongsOfConquest.Client.Battle.HUD.BattleCommanderHUD+Zenject.ZenjectBinding", "SongsOfConquest.Client.Battle.HUD.BattleHUDCurrentTroopSpellUI", "SongsOfConquest.Client.Debugging.BattleDebugConsoleCommands", "BattleTurnTimerHUD", "BattleSiegeAmbienceManager", "SongsOfConquest.Client.View.Menu.PopupView+UnityEngine.CanvasGroup+Zenject.ZenjectBinding", "SongsOfConquest.Client.View.Menu.TeamListView", "SongsOfConquest.Client.View.MenuCollection+SongsOfConquest.Client.View.BaseMenu", "SongsOfConquest.Client.View.UI.UIScaler+UnityEngine.UI.CanvasScaler", "SongsOfConquest.Client.View.UI.UIBlinker+UnityEngine.UI.Image" },
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",
@@ -262,6 +274,22 @@ namespace EnginePlayer
                     var entry = Set(ScriptableObject.CreateInstance<TutorialEntry>(), ("_id", (ushort)type), ("_layout", TutorialLayout.Simple), ("_headerKey", "Tutorial/" + type + "/Header"), ("_simpleDescriptionKey", "Tutorial/" + type + "/Text"));
                     ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
                 }
+            },
+            // The battle's special effects: the far-off fighting of a siege, a structure hit and one destroyed.
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_specialEffectsManifest"] = manifest =>
+            {
+                foreach (BattleSpecialEffectType type in new[] { BattleSpecialEffectType.SiegeAmbience, BattleSpecialEffectType.StructureHit, BattleSpecialEffectType.StructureDestroyed })
+                {
+                    var prefab = new GameObject(type + "Effect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
+                    var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)type, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
+                    Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
+                }
+            },
+            // The battle camera looks down on the battlefield from above its near edge.
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings =>
+            {
+                ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(5f, 20f, -5f);
+                ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(60f, 0f, 0f);
             },
             ["SongsOfConquest.Client.Menu.CodexMenuInstaller/_adventureMapEntityManifest"] = manifest =>
             {
@@ -415,6 +443,36 @@ namespace EnginePlayer
             {
                 Get<List<string>>(credits, "creditsOrder").AddRange(new[] { "Design", "Programming", "Art" });
                 Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f));
+            },
+            // The battlegrounds result's buttons and commanders stand in its canvas group, which the menu shows once the result is in.
+            ["BattleResultMenu"] = menu =>
+            {
+                foreach (string part in new[] { "_battleOnlyQuickplayButton", "_battleOnlyMainMenuButton", "_attackerBattleOnlyCommander", "_defenderBattleOnlyCommander" })
+                {
+                    Get<Component>(menu, part).transform.SetParent(Get<Component>(menu, "_battleOnlyCanvasGroup").transform);
+                }
+            },
+            // The save-army popup's dialog stands in its container, hidden until the popup opens; the army editor it saves from opens it with its save button.
+            ["ArmyCreatorSaveArmyPopup"] = popup =>
+            {
+                var container = Get<GameObject>(popup, "_container");
+                foreach (string part in new[] { "_selectedArmy", "_saveAndPlayButton", "_saveButton", "_nameField", "_closeButton", "_topCanvasGroup", "_tweeningTransform", "_uiBlocker" })
+                {
+                    Get<Component>(popup, part).transform.SetParent(container.transform);
+                }
+                container.SetActive(false);
+                var armyContainer = Get<Component>(Get<Component>(popup, "_armyCreatorMenu"), "_armyContainer");
+                SerializedFields.Of(armyContainer.GetType()).First(x => x.Name == "_saveArmyPopup").SetValue(armyContainer, popup);
+            },
+            // The main menu theme follows this key of the game's remote config.
+            ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
+            // A battle structure shows its hits and its fall.
+            ["BattleAttackableController"] = structure => Set(structure, ("_hitEffect", BattleSpecialEffectType.StructureHit), ("_destroyEffect", BattleSpecialEffectType.StructureDestroyed)),
+            // A siege's ambience plays its far-off fighting every two to four seconds.
+            ["BattleSiegeAmbienceManager"] = ambience =>
+            {
+                Get<List<BattleSpecialEffectType>>(ambience, "_effects").Add(BattleSpecialEffectType.SiegeAmbience);
+                Set(ambience, ("_minEffectDelay", 2f), ("_maxEffectDelay", 4f));
             },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>

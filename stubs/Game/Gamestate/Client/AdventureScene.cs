@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications).
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events.
 using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
@@ -79,13 +79,19 @@ namespace SongsOfConquest.Client.Gamestate
                 }
             }
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
-            // The local game's server and client sides work on the scene's adventure state.
+            var randomEvents = RandomEvents();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().FromInstance(randomEvents).AsSingle();
+            // The local game's server and client sides work on the scene's adventure state and the game's random events.
             var localGame = Container.Resolve<IGame>();
             foreach (var context in new[] { localGame.server?.Context, localGame.client.Context })
             {
                 if (context != null && !context.Container.HasBinding<InMemoryAdventureFacade>())
                 {
                     context.Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
+                }
+                if (context != null && !context.Container.HasBinding<SongsOfConquest.Common.Adventure.IRandomEventsManager>())
+                {
+                    context.Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().FromInstance(randomEvents).AsSingle();
                 }
             }
             localGame.client.Players.OnPlayerDisconnected += player => facade.CommandsState.ClientDisconnected(player.ClientID);
@@ -101,7 +107,6 @@ namespace SongsOfConquest.Client.Gamestate
                 LavaNetManager.BindClientServices(Container, localGame);
             }
             Container.Bind<ICartographyManifest>().To<CartographyManifest>().AsSingle();
-            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.BindInterfacesTo<Fennelia.AtmosphereNS.MapAtmosphere>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
@@ -137,6 +142,19 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
             Container.BindInterfacesTo<Facade.EndTurnProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().AsSingle();
+        }
+
+        // The game's random events: a windfall of gold that befalls any team, and a storm that costs the Arleon a little wood.
+        private static SongsOfConquest.Common.Adventure.RandomEventsManager RandomEvents()
+        {
+            var events = new SongsOfConquest.Common.Adventure.RandomEventsManager();
+            var windfall = new SongsOfConquest.Common.Adventure.RandomEventDefinition("Windfall") { Type = "Kingdom", NameKey = "Adventure/RandomEvents/Windfall/Name", DescriptionKey = "Adventure/RandomEvents/Windfall/Description" };
+            windfall.Reward.Options.Add(new SongsOfConquest.Common.Rewards.RewardOption { Resources = { new Resource(ResourceType.Gold, 250) } });
+            events.Add(windfall);
+            var storm = new SongsOfConquest.Common.Adventure.RandomEventDefinition("Storm", (int)SongsOfConquest.FactionTypes.Arleon) { Type = "Kingdom", NameKey = "Adventure/RandomEvents/Storm/Name", DescriptionKey = "Adventure/RandomEvents/Storm/Description" };
+            storm.Penalty.Resources.Add(new Resource(ResourceType.Wood, 5));
+            events.Add(storm);
+            return events;
         }
 
         // The artifact that the market sells (its definition is added to the artifact lookup with its price).
@@ -210,12 +228,12 @@ namespace SongsOfConquest.Client.Gamestate
             town.AddComponentBlueprint(new IsBrokenComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
             // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
-            var mill = new MapEntityBlueprint(2, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
+            var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
-            var gate = new MapEntityBlueprint(3, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
-            var critters = new MapEntityBlueprint(4, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
+            var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
+            var critters = new MapEntityBlueprint(12, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
             facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
-            foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)9, (byte)5), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
+            foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)12, (byte)9), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
             {
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
                 facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), InMemoryAdventureFacade.FirstNeutralTeamId));
@@ -255,6 +273,11 @@ namespace SongsOfConquest.Client.Gamestate
                     facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
+                if (teamId == 0)
+                {
+                    // The map names the first team's town.
+                    ((MapEntity)entity).CustomNameKey = "MapEntities/Names/Aldergate";
+                }
                 facade.MapEntities.AddState(entity);
                 // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
                 AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));

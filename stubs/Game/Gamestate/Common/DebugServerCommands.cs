@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience, troops, deaths, destroyed entities, claims and the win condition, troop damage, essence and battle map entities change the in-memory state and raise their events; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience and death, random events, destroyed map entities, a won game and a team removed, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,6 +83,12 @@ namespace SongsOfConquest.Common.Gamestate
     public abstract class RecordedRequest : IDebuggableCommandRequest
     {
         public string GetDebugInfo() => GetType().DeclaringType?.Name ?? GetType().Name;
+    }
+
+    // A response builder that carries out its request on the adventure state.
+    public abstract class AdventureResponseBuilder<TRequest> : AbstractCommandResponseBuilder<TRequest>
+    {
+        [Inject] protected InMemoryAdventureFacade _facade;
     }
 
     public class AddResourceCommand : ICommandContainer
@@ -305,15 +311,8 @@ namespace SongsOfConquest.Common.Gamestate
         }
 
         // The commander gains the experience (and the levels it reaches).
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 var commander = _facade.CommandersState.Find(request.CommanderId);
@@ -449,16 +448,8 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
-        // The commander falls.
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 _facade.CommandsState.KillCommander(request.CommanderId);
@@ -480,19 +471,11 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
-        // The entity is taken off the map.
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
-                _facade.CommandsState.DestroyMapEntity(request.MapEntityId);
+                _facade.MapEntitiesState.RemoveState(request.MapEntityId);
             }
         }
     }
@@ -512,15 +495,8 @@ namespace SongsOfConquest.Common.Gamestate
         }
 
         // The partnership has won the game.
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 _facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = request.PartnershipId });
@@ -539,6 +515,18 @@ namespace SongsOfConquest.Common.Gamestate
             {
                 TeamId = teamId;
                 Action = action;
+            }
+        }
+
+        // A team removed from the round data has lost; the other actions are the turn's own (recorded).
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                if (request.Action == UpdateRoundDataAction.RemoveTeam)
+                {
+                    _facade.CommandsState.RemoveTeam(request.TeamId);
+                }
             }
         }
     }
@@ -647,18 +635,35 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
-        // The event befalls the team.
+        // The event befalls the team: it gains the resources of the reward option that the seed picks and loses those of the penalty; an event the game does not hold fails.
         public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
         {
             private readonly InMemoryAdventureFacade _facade;
+            private readonly IRandomEventsManager _randomEvents;
 
-            public ResponseBuilder(InMemoryAdventureFacade facade)
+            public ResponseBuilder(InMemoryAdventureFacade facade, IRandomEventsManager randomEvents)
             {
                 _facade = facade;
+                _randomEvents = randomEvents;
             }
 
             protected override void Build(Request request, int clientID)
             {
+                var definition = _randomEvents.GetEvent(request.Event, _facade.LevelState.Map);
+                if (definition == null)
+                {
+                    throw new ArgumentException($"No random event named {request.Event?.UniqueName}");
+                }
+                var resources = _facade.Teams.Get(request.TeamId).Resources;
+                foreach (var reward in SongsOfConquest.Common.Rewards.RuntimeRewardUtilities.GetRewardData(definition.Reward, request.Seed).Where(x => x.Resource != null))
+                {
+                    resources.GetResource(reward.Resource.Type).Amount += reward.Resource.Amount;
+                }
+                foreach (var penalty in definition.Penalty.Resources)
+                {
+                    resources.GetResource(penalty.Type).Amount = Math.Max(0, resources.GetResource(penalty.Type).Amount - penalty.Amount);
+                }
+                _facade.CommandsState.RaiseResourceUpdated(request.TeamId);
                 _facade.CommandsState.RaiseRandomEvent(new RandomEventResult { EventReference = request.Event, TeamId = request.TeamId, RecipientId = request.TeamId, RecipientType = BacteriaOwnerType.Team, EventSeed = request.Seed });
             }
         }
@@ -791,7 +796,7 @@ namespace SongsOfConquest.Common.Battle
 
     public class DamageBattleMapEntityCommand : ICommandContainer
     {
-        public class Request : RecordedRequest
+        public class Request : IDebuggableCommandRequest
         {
             public int MapEntityId;
             public int Damage;
@@ -806,6 +811,23 @@ namespace SongsOfConquest.Common.Battle
                 Origin = origin;
                 Type = type;
                 IsCritical = isCritical;
+            }
+
+            public string GetDebugInfo() => $"Damage map entity {MapEntityId} by {Damage}";
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryClientBattle _battle;
+
+            public ResponseBuilder(InMemoryClientBattle battle)
+            {
+                _battle = battle;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _battle.DamageMapEntity(-1, request.MapEntityId, request.Damage);
             }
         }
     }

@@ -265,6 +265,32 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnDisconnectedTeamDecisionMade?.Invoke(new OnDisconnectedTeamDecisionMadePayload { TeamId = teamId, Decision = decision });
         }
 
+        // The team leaves the round: it has lost.
+        public void RemoveTeam(int teamId)
+        {
+            var team = _facade.TeamsState.Find(teamId);
+            if (team != null && team.IsAlive)
+            {
+                KillTeam(team);
+            }
+        }
+
+        // The commander falls (and waits to be revived).
+        public void KillCommander(int commanderId)
+        {
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander != null && commander.IsAlive)
+            {
+                commander.IsAlive = false;
+                OnCommanderInternalStateChanged?.Invoke(commander);
+            }
+        }
+
+        public void RaiseMapEntityDestroyed(int mapEntityId)
+        {
+            OnMapEntityDestroyed?.Invoke(new OnMapEntityDestroyedPayload { MapEntityId = mapEntityId });
+        }
+
         private void KillTeam(TeamState team)
         {
             team.IsAlive = false;
@@ -838,29 +864,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 KillTeam(team);
             }
-        }
-
-        // The commander falls: it stays in the state, dead, and leaves the map.
-        public void KillCommander(int commanderId)
-        {
-            var commander = _facade.CommandersState.Find(commanderId);
-            if (commander == null || !commander.IsAlive)
-            {
-                return;
-            }
-            commander.IsAlive = false;
-            OnCommanderInternalStateChanged?.Invoke(commander);
-            OnCommanderRemoved?.Invoke(new OnCommanderRemovedPayload { CommanderId = commanderId });
-        }
-
-        public void DestroyMapEntity(int mapEntityId)
-        {
-            if (_facade.MapEntities.Get(mapEntityId) == null)
-            {
-                return;
-            }
-            _facade.MapEntitiesState.DisableState(mapEntityId);
-            OnMapEntityDestroyed?.Invoke(new OnMapEntityDestroyedPayload { MapEntityId = mapEntityId });
         }
 
         // The commander is put on the tile at once, without spending moves; the move is announced as a one-step path.
