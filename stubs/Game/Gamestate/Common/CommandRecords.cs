@@ -62,15 +62,8 @@ namespace SongsOfConquest.Common.Gamestate
         }
 
         // The team is out of the game.
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 _facade.CommandsState.KillTeam(request.teamId);

@@ -386,15 +386,8 @@ namespace SongsOfConquest.Common.Gamestate
         }
 
         // The troops join the commander or building.
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 var reference = new TroopReference(request.FactionIndex, request.UnitIndex, request.Upgrade);
@@ -548,15 +541,8 @@ namespace SongsOfConquest.Common.Gamestate
         }
 
         // A claim gives the entity to the commander's team; the other actions lay siege to it.
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 var commander = _facade.CommandersState.Find(request.CommanderId);
@@ -590,15 +576,8 @@ namespace SongsOfConquest.Common.Gamestate
         }
 
         // The commander stands on the tile at once.
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 _facade.CommandsState.Teleport(request.CommanderId, request.Location);

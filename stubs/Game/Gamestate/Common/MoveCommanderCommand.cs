@@ -47,15 +47,8 @@ namespace SongsOfConquest.Common.Gamestate
         // The commander walks the path up to a commander standing at its end; having reached the end it
         // meets what is there: a hostile army (which offers to join a much stronger one, else is attacked)
         // or a map entity (the interaction result goes out).
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 var commander = _facade.CommandersState.Find(request.CommanderId);
