@@ -5,7 +5,7 @@ using Xunit;
 namespace Client.Tests
 {
     // Adventure play on the map from the Adventure scene: the first commander (tile 5 5) is selected and
-    // sent to the team's town (3 3) or the dwelling (8 3) by tile clicks.
+    // sent to the team's town (3 3), its build site (3 5) or the dwelling (8 3) by tile clicks.
     [Collection("Player")]
     public class TownTests
     {
@@ -174,6 +174,22 @@ namespace Client.Tests
             host.Frames(30);
 
             Assert.Contains(opened, host.Dump());
+        }
+
+        [Fact]
+        public void AMoveOntoTheTownsBuildSiteOpensTheBuildMenu()
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            const string Open = @"BuildMenuPrefab\(Clone\)\n\s*_container\n";
+            Assert.DoesNotMatch(Open, host.Dump());
+
+            host.Execute("tile 5 5");
+            host.Execute("tile 3 5");
+            host.Execute("tile 3 5");
+            host.Frames(30);
+
+            Assert.Matches(Open, host.Dump());
         }
     }
 }

@@ -335,6 +335,17 @@ namespace SongsOfConquest.Common.Entities.Adventure
         bool IsActive();
     }
 
+    // A plot where the owner of the town around it can raise a building; nothing stands on it yet.
+    public class IsBuildSiteComponent : IIsBuildSiteComponent
+    {
+        public int Size { get; set; } = 1;
+        public bool IsCurrentlyConstructing { get; set; }
+        public bool IsHidden { get; set; }
+        public ushort EntityBeingConstructed { get; set; }
+
+        public bool IsActive() => !IsHidden;
+    }
+
     public class TroopIncome
     {
         public TroopReference Reference;

@@ -282,6 +282,12 @@ namespace SongsOfConquest.Client.Gamestate
                 // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
                 AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));
             }
+            // A build site beside the first team's town, its own.
+            var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[buildSite.Id] = buildSite;
+            var buildSiteEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(3, 5, buildSite.Id), 0);
+            buildSiteEntity.AddComponent(new IsBuildSiteComponent());
+            facade.MapEntities.AddState(buildSiteEntity);
             // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
             var dwelling = new MapEntityBlueprint(5, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
             facade.MapEntitiesState.Blueprints[dwelling.Id] = dwelling;
