@@ -22,23 +22,6 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        // The adventure from its start, after the given input lines.
-        private static Host Start(params string[] lines)
-        {
-            Host host = new Host("Adventure");
-            host.Execute("frames 2");
-            foreach (string line in lines)
-            {
-                host.Execute(line);
-            }
-            return host;
-        }
-
-        private static float Alpha(Host host, string path)
-        {
-            return host.Find(path).GetComponent<CanvasGroup>().alpha;
-        }
-
         // The gamepad browses the wielder list onto the first commander's entry and presses the hotkey; the list's portrait (the commander HUD's in the scene) shows the selected commander.
         private static void WielderListHotkey(Host host, ActionReference hotkey)
         {
@@ -49,37 +32,26 @@ namespace Client.Tests
             input.TriggerAction(hotkey);
         }
 
+        // The HUD's toggle key hides and shows its parts; a part hidden on purpose stays hidden when the HUD shows again.
         [Fact]
-        public void HudShowsForTheLocalTurnAndTheToggleHidesAndShowsIt()
+        public void TheHudToggleHidesAndShowsItsPartsButNotOneHiddenOnPurpose()
         {
-            Host host = new Host("Adventure");
-            host.Frames(30);
-            var hud = Resolve<AdventureHUDStateHandler>();
-            Assert.True(hud.IsVisible);
-            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/WielderlistContainer"));
+            Host host = Starts.Adventure();
+            string[] parts = { "CommanderHUDInstaller", "MinimapHUDInstaller", "EndTurnHUDInstaller", "TeamQueueHUDBehaviour", "ObjectivesHUDInstaller", "TownListHUDInstaller", "KingdomInformationHUDInstaller", "OptionsButtonInstaller" };
+            string dump = host.Execute("dump");
+            Assert.All(parts, part => Assert.Matches("\\n *" + part + "\\n", dump));
 
-            hud.ToggleHud();
-            host.Frames(30);
-            Assert.False(hud.IsVisible);
-            Assert.Equal(0f, Alpha(host, "AdventureHUDInstaller/WielderlistContainer"));
+            host.Execute("key Ctrl+H");
+            host.Execute("frames 30");
+            dump = host.Execute("dump");
+            Assert.All(parts, part => Assert.Contains(part + " [hidden]\n", dump));
 
-            hud.ToggleHud();
-            host.Frames(30);
-            Assert.True(hud.IsVisible);
-            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/MiniMapContainer"));
-        }
-
-        [Fact]
-        public void AnElementHiddenOnPurposeStaysHiddenWhenTheHudShows()
-        {
-            Host host = new Host("Adventure");
-            var hud = Resolve<AdventureHUDStateHandler>();
-            hud.HideHUDElement(AdventureHUDElement.TownList);
-            hud.HideHUD();
-            hud.ShowHUD();
-            host.Frames(30);
-            Assert.Equal(0f, Alpha(host, "AdventureHUDInstaller/TownListContainer"));
-            Assert.Equal(1f, Alpha(host, "AdventureHUDInstaller/ObjectivesContainer"));
+            host.Execute("adv-hide-hud TownList");
+            host.Execute("key Ctrl+H");
+            host.Execute("frames 30");
+            dump = host.Execute("dump");
+            Assert.Matches("\\n *ObjectivesHUDInstaller\\n", dump);
+            Assert.Contains("TownListHUDInstaller [hidden]\n", dump);
         }
 
         [Fact]
@@ -163,7 +135,7 @@ namespace Client.Tests
         [Fact]
         public void TheCommanderHudFollowsTheSelectedCommandersExperience()
         {
-            Host host = Start("click WielderButton_Commander00");
+            Host host = Starts.Adventure("click WielderButton_Commander00");
             string dump = host.Execute("dump");
             Assert.Contains("NameText \"Commanders/Commander00/Name\"", dump);
             Assert.Contains("ExperienceText \"0 / 1000\"", dump);
@@ -175,7 +147,7 @@ namespace Client.Tests
         [Fact]
         public void TheBugReportButtonOpensTheBugReporter()
         {
-            Host host = Start();
+            Host host = Starts.Adventure();
             Assert.DoesNotContain("BugReporter/BugOrFeedback/Header", host.Execute("dump"));
             Assert.Equal("", host.Execute("click KingdomInformationHUDInstaller/BugReportButton/_button"));
             Assert.Contains("_headerText \"BugReporter/BugOrFeedback/Header\"", host.Execute("dump"));
@@ -184,7 +156,7 @@ namespace Client.Tests
         [Fact]
         public void ThePactButtonKeepsAndEndsAPactWithTheOtherTeam()
         {
-            Host host = Start("click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
+            Host host = Starts.Adventure("click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
             Assert.Contains("\"Adventure/NonAggressionPact/HostileStatus\"", host.Execute("dump"));
 
             host.Execute("click _nonAggressionPactButton/_button/_button");
@@ -196,7 +168,7 @@ namespace Client.Tests
         [Fact]
         public void ClickingTheCommanderPortraitCentresTheCameraOnTheCommander()
         {
-            Host host = Start();
+            Host host = Starts.Adventure();
             Assert.Equal("The camera is located at 16 x -4", host.Execute("adv-move-camera-to"));
             host.Execute("click WielderButton_Commander01");
             host.Execute("click _commanderHUDPortrait");
@@ -240,24 +212,21 @@ namespace Client.Tests
             Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
             host.Frames(30);
             string dump = host.Dump();
-            Assert.Contains("_categoryText \"Adventure/KingdomEntityOverview/Category/Claimed\"", dump);
-            Assert.Contains("_text \"MapEntities/Town/Name(1)\"", dump);
+            // The town heads its own category, with its level.
+            Assert.Contains("_categoryText \"MapEntities/Town/Name\"", dump);
+            Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((1, 3))\"", dump);
         }
     
         [Fact]
-        public void TeamQueueListsBothTeamsAndTheRoundAdvancesPastTheHud()
+        public void TheTeamQueueNamesBothTeamsMarksTheTeamOnTurnAndShowsTheRound()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var entries = host.Find("TeamQueueHUDBehaviour/_entryContainer").GetComponentsInChildren<TeamQueueEntryBehaviour>();
-            Assert.Equal(new[] { 0, 1 }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(entries, x => x.TeamState.Id)));
+            Host host = Starts.Adventure();
+            string dump = host.Execute("dump");
+            Assert.Matches("_nameText \"Team 1\"\\s+_currentTurnMarker", dump);
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>1</color>)\"", dump);
 
-            var facade = Resolve<IClientAdventureFacade>();
-            facade.Commands.SetReadyToEndTurn(0, true);
-            facade.Commands.SetReadyToEndTurn(1, true);
-            host.Frames(2);
-            Assert.Equal(1, facade.Teams.CurrentRound);
-            Assert.NotNull(host.Find("WielderButton_Commander00"));
+            host.Execute("click EndTurnHUDInstaller/EndTurnButton");
+            Assert.Matches("_nameText \"Team 2\"\\s+_currentTurnMarker", host.Execute("dump"));
         }
     
         [Fact]
