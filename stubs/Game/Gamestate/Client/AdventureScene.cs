@@ -206,12 +206,11 @@ namespace SongsOfConquest.Client.Gamestate
             town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
             town.AddComponentBlueprint(new IsBrokenComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
-            // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
+            // The neutral (hostile) team's mill to claim, a gate on the first commanders' way and a spot of critters.
             var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
             var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
             var critters = new MapEntityBlueprint(12, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
-            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
             foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)12, (byte)9), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
             {
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
@@ -253,10 +252,7 @@ namespace SongsOfConquest.Client.Gamestate
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
                 facade.MapEntities.AddState(entity);
-                // The town (at its first level of three) recruits its team's faction's unit, plain and upgraded, four of each this week.
-                var level = new EntityLevel { MaxLevel = 3 };
-                level.SetLevel(1);
-                ((MapEntity)entity).AddComponent(level);
+                // The town (at its first level of three, as its blueprint gives it) recruits its team's faction's unit, plain and upgraded, four of each this week.
                 AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Regular), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade));
             }
             // Beside the first team: a dwelling of the faction's upgraded unit, an artifact market with one artifact for sale, and a small hostile army.
