@@ -444,6 +444,14 @@ namespace EnginePlayer
             },
             // The main menu theme follows this key of the game's remote config.
             ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
+            // The grid asset draws a path's tiles as filled sprites with an outline around them.
+            ["GridInstaller"] = installer =>
+            {
+                var path = Get<SongsOfConquest.Client.Grid.GridSettings>(installer, "_settings").path;
+                path.sprite.enabled = true;
+                path.sprite.type = SongsOfConquest.Client.Grid.GridSpriteType.Filled;
+                path.range.enabled = true;
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

@@ -79,47 +79,29 @@ namespace Client.Tests
             Assert.Equal(2, state.State.Round.Turns.Count);
         }
 
+        // The first commander (5 5) is selected by a tile click; a click on another tile draws the path's tiles with an outline, and the path's line with a marker at its end, and one more where this turn's moves run out.
         [Fact]
-        public void GridSetDrawsTheEnabledRenderersAndTheRangedAreaTellsInsideFromOutside()
+        public void TheGridAndPathFollowTheDestinationAndMarkWhereThisTurnsMovesRunOut()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            var context = Object.FindObjectOfType<SceneContext>();
-            var settings = (GridSettings)typeof(GridInstaller).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(context.ScriptableObjectInstallers.OfType<GridInstaller>().Single());
-            settings.movementRange.sprite.enabled = true;
-            settings.movementRange.sprite.type = GridSpriteType.Filled;
-            settings.movementRange.range.enabled = true;
-            var grid = context.Container.Resolve<IGrid>();
-            var area = Enumerable.Range(2, 5).SelectMany(x => Enumerable.Range(2, 5).Select(y => new int2(x, y))).ToArray();
+            int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
 
-            grid.Set(new int2(4, 4), area, GridType.MovementRange);
-            host.Frames(1);
+            host.Execute("tile 5 5");
+            host.Execute("tile 5 9");
+            string dump = host.Dump();
+            Assert.Equal(5, Count(dump, "Grid Sprite\n"));
+            Assert.Contains("Range Outline", dump);
+            Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
 
-            Assert.Equal(25, Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.gameObject.name == "Grid Sprite" && r.gameObject.activeInHierarchy));
-            Assert.Contains(Object.FindObjectsOfType<LineRenderer>(), r => r.gameObject.name == "Range Outline");
-            Assert.True(grid.IsPointInArea(area, new int2(4, 4)));
-            Assert.False(grid.IsPointInArea(area, new int2(9, 4)));
+            host.Execute("tile 5 30");
+            dump = host.Dump();
+            Assert.Equal(26, Count(dump, "Grid Sprite\n"));
+            Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n    DestinationPrefab(Clone)\n", dump);
         }
 
         [Fact]
-        public void PathLineSplitsThisTurnsReachFromTheNextAndCountsTurns()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var paths = Resolve<_6_GameLogicLayer.Battle.Client.PathRenderer.IPathRenderer>();
-            var path = Enumerable.Range(0, 8).Select(i => new PathNode(new int2(i, 3), i * 2)).ToArray();
-
-            paths.Draw(path, 5, 4, path[2], path[7]);
-
-            var lines = Object.FindObjectsOfType<LineRenderer>().Where(l => l.gameObject.name == "Path" && l.transform.parent.name != "LineTarget").ToArray();
-            Assert.Equal(new[] { 3, 6 }, lines.Select(l => l.positionCount).OrderBy(x => x).ToArray());
-            var ends = Object.FindObjectsOfType<_6_GameLogicLayer.Battle.Client.PathRenderer.PathDestination>().Where(d => d.gameObject.activeSelf).ToArray();
-            Assert.Equal(new[] { 0, 3 }, ends.Select(d => d.TurnCount).OrderBy(x => x).ToArray());
-        }
-
-        [Fact]
-        public void AClaimedTownWavesItsFlagWhileTheNeutralMillsHangsAndItsSailsAndSmokeTurn()
+        public void AClaimedTownWavesItsFlagWhileTheNeutralMillsHangsUntilClaimedAndItsSailsAndSmokeTurn()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
@@ -138,6 +120,33 @@ namespace Client.Tests
             Assert.Same(millFlag, Flag("Mill"));
             Assert.NotSame(sails, Sails());
             Assert.NotSame(smoke, Smoke());
+
+            // Claimed by the local team, the mill's flag waves too.
+            host.Execute("adv-claim-everything");
+            millFlag = Flag("Mill");
+            host.Frames(12);
+            Assert.NotSame(millFlag, Flag("Mill"));
+        }
+
+        [Fact]
+        public void TheGateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            float Door() => host.Find("Gate(Clone)/_eastDoor").transform.localEulerAngles.y;
+            Assert.Equal(0f, Door());
+
+            // The first commander (5 5) walks onto the gate (5 7), then on past it.
+            foreach (string line in new[] { "tile 5 5", "tile 5 7", "tile 5 7", "frames 60" })
+            {
+                host.Execute(line);
+            }
+            Assert.InRange(Door(), 113f, 115f);
+            foreach (string line in new[] { "tile 5 9", "tile 5 9", "frames 100" })
+            {
+                host.Execute(line);
+            }
+            Assert.InRange(Mathf.DeltaAngle(Door(), 0f), -1f, 1f);
         }
 
         [Fact]

@@ -504,7 +504,8 @@ namespace SongsOfConquest.Common.Gamestate
             protected override void Build(Request request, int clientID)
             {
                 var commander = _facade.CommandersState.Find(request.CommanderId);
-                if (commander == null || _facade.MapEntities.Get(request.MapEntityId) == null)
+                // An entity without a claim (a gate, a market) cannot be claimed.
+                if (commander == null || _facade.MapEntities.Get(request.MapEntityId)?.GetComponent<IClaimableComponent>() == null)
                 {
                     return;
                 }
