@@ -1,8 +1,10 @@
-// Stand-in for the game's map-object layer: builds each map entity's map-object prefab (its view blueprint's default prefab, else a blank object) at its tile, under its own context holding the entity, as the adventure state gains entities.
+// Stand-in for the game's map-object layer: builds each map entity's map-object prefab (its view blueprint's default prefab, else a blank object) at its tile, under its own context holding the entity, as the adventure state gains entities, and removes it when its entity is destroyed.
 using System;
+using System.Collections.Generic;
 using SongsOfConquest.Client.Entities;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Gamestate.Facade;
 using Unity.Mathematics;
 using UnityEngine;
 using Zenject;
@@ -16,6 +18,7 @@ namespace Fennelia.Cartography
         private readonly IClientAdventureFacade _facade;
         private readonly ICartographyConverter _converter;
         private Transform _root;
+        private readonly Dictionary<int, GameObject> _views = new Dictionary<int, GameObject>();
 
         public MapObjectBuilder(DiContainer container, IClientAdventureFacade facade, ICartographyConverter converter)
         {
@@ -32,11 +35,23 @@ namespace Fennelia.Cartography
                 Build(entity.Id);
             }
             _facade.Commands.OnMapEntityCreated += Build;
+            _facade.Commands.OnMapEntityDestroyed += Remove;
         }
 
         public void Dispose()
         {
             _facade.Commands.OnMapEntityCreated -= Build;
+            _facade.Commands.OnMapEntityDestroyed -= Remove;
+        }
+
+        // A destroyed entity's map object goes with it.
+        private void Remove(OnMapEntityDestroyedPayload payload)
+        {
+            if (_views.TryGetValue(payload.MapEntityId, out GameObject view))
+            {
+                _views.Remove(payload.MapEntityId);
+                Object.Destroy(view);
+            }
         }
 
         private void Build(int mapEntityId)
@@ -62,6 +77,7 @@ namespace Fennelia.Cartography
             {
                 view.AddComponent<MapEntityView>();
             }
+            _views[mapEntityId] = view;
             view.AddComponent<GameObjectContext>().NormalInstallers = new InstallerBase[] { new MapObjectInstaller(entity) };
             // Placed in the scene first, then injected, so its parts find themselves active as they set up.
             view.SetActive(true);
