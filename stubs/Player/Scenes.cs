@@ -463,6 +463,14 @@ namespace EnginePlayer
                 Get<List<BattleSpecialEffectType>>(ambience, "_effects").Add(BattleSpecialEffectType.SiegeAmbience);
                 Set(ambience, ("_minEffectDelay", 2f), ("_maxEffectDelay", 4f));
             },
+            // The grid asset draws a path's tiles as filled sprites with an outline around them.
+            ["GridInstaller"] = installer =>
+            {
+                var path = Get<SongsOfConquest.Client.Grid.GridSettings>(installer, "_settings").path;
+                path.sprite.enabled = true;
+                path.sprite.type = SongsOfConquest.Client.Grid.GridSpriteType.Filled;
+                path.range.enabled = true;
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {
