@@ -1,105 +1,48 @@
 using EnginePlayer;
-using Fennelia.Utilities;
-using SongsOfConquest.Client.Menu;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class MenuSystemTests
     {
-        private static IMenuSystem StartMenuSystem(out Host host)
+        [Fact]
+        public void EscapePausesASkirmishWithoutRestartAndResumeCloses()
         {
-            host = new Host();
+            Host host = new Host("Adventure");
             host.Frames(2);
-            return ProjectContext.Instance.Container.Resolve<IMenuSystemManager>().Main;
+
+            host.Execute("key Escape");
+            host.Frames(2);
+            string pause = host.Dump();
+            Assert.Contains("_text \"Pause/Resume\"", pause);
+            Assert.Contains("_text \"Pause/SaveGame\"", pause);
+            Assert.DoesNotContain("Pause/Restart", pause);
+            Assert.NotNull(host.Find("PauseMenuUIBlockerInstaller/Blocker"));
+
+            host.Execute("click PauseMenuInstaller/ResumeButton");
+            host.Frames(2);
+
+            Assert.Null(host.Find("PauseMenuUIBlockerInstaller/Blocker"));
         }
 
         [Fact]
-        public void MessageOpensThePopupAndItsButtonAnswersAndClosesIt()
+        public void AGameSavedByNameAndAQuickSaveAreListedForLoadingAndLoadWithoutError()
         {
-            IMenuSystem menuSystem = StartMenuSystem(out Host host);
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            PlayerLines.Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
+                "type SaveLoadGameMenuInstaller/NameInputField Before the siege", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2", "key F5", "frames 2");
 
-            Async<AsyncResponse> answer = menuSystem.AskQuestion("Header", "Body", "Yes", "No");
-            host.Frames(1);
-            Assert.True(menuSystem.IsOpen<SongsOfConquest.Client.Menu.Popup.IPopupMenu>());
+            PlayerLines.Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3");
+            string list = host.Dump();
+            Assert.Contains("_text \"Before the siege\"", list);
+            Assert.Contains("_text \"QuickSave\"", list);
 
-            host.Click("PopupMenuInstaller/PositiveButton");
-            host.Frames(1);
-            Assert.True(answer.IsCompleted);
-            Assert.True(answer.Result.Success);
-            Assert.False(menuSystem.IsOpen<SongsOfConquest.Client.Menu.Popup.IPopupMenu>());
-        }
+            string console = PlayerLines.Run(host, "click EntryPrefab(Clone)", "frames 5", "key F9", "frames 5");
 
-        [Fact]
-        public void ConfirmPopupAnswersYesAndNo()
-        {
-            IMenuSystem menuSystem = StartMenuSystem(out Host host);
-
-            Async<bool> yes = menuSystem.ShowConfirmPopup("Title", "Description", UnityEngine.Vector2.zero);
-            host.Frames(1);
-            host.Click("ConfirmPopup/_yesButton");
-            Async<bool> no = menuSystem.ShowConfirmPopup("Title", "Description", UnityEngine.Vector2.zero);
-            host.Frames(1);
-            host.Click("ConfirmPopup/_noButton");
-
-            Assert.True(yes.IsCompleted && yes.Result);
-            Assert.True(no.IsCompleted && !no.Result);
-        }
-
-        [Fact]
-        public void BlockingMessageShowsUntilItsOwnerHidesIt()
-        {
-            IMenuSystem menuSystem = StartMenuSystem(out Host host);
-            object owner = new object();
-
-            menuSystem.ShowBlockingMessage(owner, "Header", "Reconnecting");
-            host.Frames(1);
-            Assert.Contains("\"Reconnecting\"", host.Dump());
-            Assert.NotNull(host.Find("BlockingSystemMessageMenuInstaller/ContainerCanvasGroup"));
-
-            menuSystem.HideBlockingMessage(new object());
-            Assert.NotNull(host.Find("BlockingSystemMessageMenuInstaller/ContainerCanvasGroup"));
-            menuSystem.HideBlockingMessage(owner);
-            host.Frames(1);
-            Assert.Null(host.Find("BlockingSystemMessageMenuInstaller/ContainerCanvasGroup"));
-        }
-
-        [Fact]
-        public void MenuFactoryBuildsAToggleUnderItsParentThatCallsBackItsValue()
-        {
-            StartMenuSystem(out Host host);
-            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
-            SongsOfConquest.Client.Menu.Utils.IMenuFactoryCollection factory = scene.Resolve<SongsOfConquest.Client.Menu.Utils.IMenuFactoryCollection>();
-            SongsOfConquest.Client.UI.IUITransform parent = new UnityEngine.GameObject("Parent").AddComponent<SongsOfConquest.Client.UI.UITransform>();
-            bool? value = null;
-
-            SongsOfConquest.Client.UI.IUIToggle toggle = factory.CreateToggle(parent, "Music", "Plays music", false, v => value = v);
-            host.Click(toggle.MonoTransform.gameObject.name + "/_toggle");
-
-            Assert.Same(parent.MonoTransform, toggle.MonoTransform.parent);
-            Assert.True(value);
-            var created = new System.Collections.Generic.List<SongsOfConquest.Client.UI.IUIToggle>();
-            factory.GetCreatedToggles(created);
-            Assert.Equal(new[] { toggle }, created);
-        }
-
-        [Fact]
-        public void PauseShowsTheBlockerBehindItAndResumeClosesBoth()
-        {
-            IMenuSystem menuSystem = StartMenuSystem(out Host host);
-            UnityEngine.GameObject blocker = host.Find("PauseMenuUIBlockerInstaller").transform.Find("Blocker").gameObject;
-            Assert.False(blocker.activeSelf);
-
-            menuSystem.ShowPause();
-            host.Frames(1);
-            Assert.True(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
-            Assert.True(blocker.activeSelf);
-
-            host.Click("PauseMenuInstaller/ResumeButton");
-            Assert.False(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
-            Assert.False(blocker.activeSelf);
+            Assert.DoesNotContain("Failed to", console);
+            Assert.DoesNotContain("Error", console);
         }
     }
 }

@@ -106,7 +106,8 @@ namespace _8_UILayer.ClientView.Menu.Paus
             bool gamepad = _inputManager.CurrentInputMode == InputMode.GamePad;
             _settings.SaveGameButton.Active = inAdventure;
             _settings.LoadGameButton.Active = inAdventure;
-            _settings.RestartButton.Active = inAdventure && game != null;
+            // Restart replays the campaign mission that the running game plays.
+            _settings.RestartButton.Active = inAdventure && game?.client?.Context?.GetInstance<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>()?.Level.StartInfo.Mode == SongsOfConquest.Common.Gamestate.AdventureGameMode.Campaign;
             _settings.GamepadControlsButton.Active = gamepad;
             _settings.QuitToMainMenuButton.Active = sceneType != SceneType.MainMenu && !startedFromEditor;
             _settings.QuitToMapEditorButton.Active = startedFromEditor;
