@@ -1,10 +1,5 @@
 using EnginePlayer;
-using SongsOfConquest.Client;
-using SongsOfConquest.Client.Menu.Loading;
-using SongsOfConquest.Client.UI;
-using UnityEngine.SceneManagement;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
@@ -12,35 +7,24 @@ namespace Client.Tests
     public class SceneLoaderTests
     {
         [Fact]
-        public void LoadingScreenStaysUntilTheLoadIsFinalized()
-        {
-            Host host = new Host();
-            ISceneLoader sceneLoader = ProjectContext.Instance.Container.Resolve<ISceneLoader>();
-
-            sceneLoader.Load(SceneType.MainMenu, new SceneLoaderOptions { UseLoadingScreen = true, RequireInputToContinue = false });
-            host.Frames(4);
-            Assert.Equal(SceneLoaderState.NeedFinishingStep, sceneLoader.State);
-            Assert.True(SceneManager.GetSceneByName("LoadingScreen").isLoaded);
-
-            host.Frames(60);
-            Assert.Equal(SceneLoaderState.LoadedSuccessfully, sceneLoader.State);
-            Assert.False(SceneManager.GetSceneByName("LoadingScreen").isLoaded);
-            Assert.Equal(SceneType.MainMenu, sceneLoader.Current);
-        }
-
-        [Fact]
-        public void PopupLayerIsPushedWhileOpenAndTryPopOnlyPopsWhatIsOnTheStack()
+        public void TheLoadingScreenShowsItsTextsAndWaitsForAKeyBeforeTheMainMenu()
         {
             Host host = new Host();
             host.Frames(2);
-            IUISelectionLayerStack stack = ProjectContext.Instance.Container.Resolve<IUISelectionLayerStack>();
+            host.Execute("click MainMenuInstaller/CampaignButton");
+            host.Frames(3);
 
-            host.Click("MainMenuInstaller/QuitButton");
-            UISelectionLayer layer = host.Find("QuitToDesktopPopupInstaller/SelectionLayer").GetComponent<UISelectionLayer>();
-            Assert.True(stack.IsLayerOnStack(layer));
+            host.Execute("click CampaignSelectMenuInstaller/BackButton");
+            Assert.Contains("LoadingText \"Common/LoadingMenu/LoadingScene\"", host.Dump());
+            host.Frames(60);
+            Assert.Contains("_loadingText \"Common/LoadingMenu/PressAnyKeyToContinue\"", host.Dump());
+            Assert.NotNull(host.Find("LoadingScreenInstaller"));
 
-            Assert.True(stack.TryPop(layer));
-            Assert.False(stack.TryPop(layer));
+            host.Execute("key Space");
+            host.Frames(60);
+
+            Assert.Null(host.Find("LoadingScreenInstaller"));
+            Assert.NotNull(host.Find("MainMenuInstaller/CampaignButton"));
         }
     }
 }

@@ -37,6 +37,7 @@ namespace SongsOfConquest.Client.InputManagement
         private readonly List<(InputLevel Level, InputCallback Callback)> _callbacks = new List<(InputLevel, InputCallback)>();
         private readonly Dictionary<object, InputLevel> _pollers = new Dictionary<object, InputLevel>(ReferenceEqualityComparer.Instance);
         private readonly Dictionary<ActionReference, (int Frame, Vector2 Value)> _presses = new Dictionary<ActionReference, (int, Vector2)>();
+        private int _lastButtonPressFrame = -2;
         private readonly Dictionary<ActionReference, int> _squelchFrames = new Dictionary<ActionReference, int>();
         private readonly Dictionary<ActionReference, string> _overrides = new Dictionary<ActionReference, string>();
         private int _uiSquelchFrame = -2;
@@ -68,6 +69,7 @@ namespace SongsOfConquest.Client.InputManagement
         // every action whose binding on that device holds it.
         private void HandleButtonPress(UnityEngine.InputSystem.InputControl control)
         {
+            _lastButtonPressFrame = Time.frameCount;
             if (control.device is UnityEngine.InputSystem.Mouse)
             {
                 SetInputMode(InputMode.KeyboardMouse);
@@ -237,9 +239,10 @@ namespace SongsOfConquest.Client.InputManagement
             return false;
         }
 
+        // A button poller sees any key, mouse or gamepad button pressed in this or the last frame.
         public bool IsAnyInputHeld(object owner)
         {
-            return false;
+            return owner != null && _pollers.ContainsKey(owner) && Time.frameCount <= _lastButtonPressFrame + 1;
         }
 
         public bool IsMouseButtonDown(object owner, MouseButton button)

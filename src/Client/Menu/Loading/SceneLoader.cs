@@ -102,6 +102,8 @@ namespace SongsOfConquest.Client.Menu.Loading
             if (!SceneManager.GetSceneByName(LoadingScreenScene).isLoaded)
             {
                 yield return _zenjectSceneLoader.LoadSceneAsync(LoadingScreenScene, LoadSceneMode.Additive);
+                // The loading screen listens from now on: it is told that the load is in progress.
+                State = SceneLoaderState.InProgress;
             }
             foreach (Scene scene in oldScenes)
             {
