@@ -410,11 +410,12 @@ namespace EnginePlayer
                     Get<CampaignSelectMenu.Settings>(installer, "_settings")._campaignEntries.Add(entry.AddComponent<CampaignSelectMenuEntry>());
                 }
             },
-            // The credits scene's data: its teams in order, its scroll speed and its drag scale.
+            // The credits scene's data: its teams in order, its scroll speed and its drag scale; the scrolled list fades with its own canvas group.
             ["CreditsInstaller"] = credits =>
             {
                 Get<List<string>>(credits, "creditsOrder").AddRange(new[] { "Design", "Programming", "Art" });
-                Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f));
+                UnityEngine.Object.DestroyImmediate(Get<CanvasGroup>(credits, "scrollAreaCG").gameObject);
+                Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f), ("scrollAreaCG", Get<Transform>(credits, "ScrollArea").gameObject.AddComponent<CanvasGroup>()));
             },
             // The main menu theme follows this key of the game's remote config.
             ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),

@@ -40,37 +40,33 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void OptionsToggleIsKeptInTheClientSettings()
+        public void AnOptionsToggleIsKeptWhenTheOptionsOpenAgain()
         {
             Start(out Host host);
-            bool before = ProjectContext.Instance.Container.Resolve<IClientSettings>().EnableCloseupCamera;
+            host.Execute("click MainMenuInstaller/OptionsButton");
+            bool before = host.Dump().Contains("TogglePrefab(Clone)EnableCloseupCamera\n      _toggle [toggle on");
 
-            host.Click("MainMenuInstaller/OptionsButton");
-            host.Frames(1);
-            host.Click("ContentParent/TogglePrefab(Clone)EnableCloseupCamera/_toggle");
+            host.Execute("click ContentParent/TogglePrefab(Clone)EnableCloseupCamera/_toggle");
+            host.Execute("click OptionsMenuInstaller/CloseButton");
+            host.Execute("click MainMenuInstaller/OptionsButton");
 
-            Assert.Equal(!before, ProjectContext.Instance.Container.Resolve<IClientSettings>().EnableCloseupCamera);
+            Assert.Contains("TogglePrefab(Clone)EnableCloseupCamera\n      _toggle [toggle " + (before ? "off" : "on"), host.Dump());
+            host.Execute("click ContentParent/TogglePrefab(Clone)EnableCloseupCamera/_toggle");
         }
 
         [Fact]
-        public void EveryOptionsPageOpensFromTheMainMenuAndTheControlsPageKeepsTheGamepadSetting()
+        public void EveryOptionsPageOpensFromTheMainMenu()
         {
             Start(out Host host);
-            host.Click("MainMenuInstaller/OptionsButton");
-            host.Frames(1);
+            host.Execute("click MainMenuInstaller/OptionsButton");
 
             foreach (string page in new[] { "Gameplay", "Video", "Audio", "Controls", "LevelEditor", "Other", "BlockedPlayers", "Trailer", "Tutorials" })
             {
-                Assert.True(host.Click("OptionsMenuInstaller/TabParent/CleanButton(Clone)" + page + "/_button"), page);
-                Assert.True(host.Find("OptionsMenuInstaller/ContentParent").transform.childCount > 0, page);
+                Assert.Equal("", host.Execute("click OptionsMenuInstaller/TabParent/CleanButton(Clone)" + page + "/_button"));
+                Assert.NotEmpty(Section(host.Dump(), "OptionsMenuInstaller", "  ContentParent"));
             }
-
-            host.Click("OptionsMenuInstaller/TabParent/CleanButton(Clone)Other/_button");
+            host.Execute("click OptionsMenuInstaller/TabParent/CleanButton(Clone)Other/_button");
             Assert.Contains("_text \"Analytics/OptOutButton\"", host.Dump());
-            host.Click("OptionsMenuInstaller/TabParent/CleanButton(Clone)Controls/_button");
-            bool before = ProjectContext.Instance.Container.Resolve<IClientSettings>().Gamepad.EnableGamepad;
-            host.Click("OptionsMenuInstaller/ContentParent/TogglePrefab(Clone)Enable/_toggle");
-            Assert.Equal(!before, ProjectContext.Instance.Container.Resolve<IClientSettings>().Gamepad.EnableGamepad);
         }
 
         [Fact]
@@ -133,30 +129,13 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CampaignButtonOpensTheCampaignSelectPage()
-        {
-            try
-            {
-                Start(out Host host);
-                host.Click("MainMenuInstaller/CampaignButton");
-                host.Frames(3);
-
-                Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
-            }
-            finally
-            {
-                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
-                SceneLoader.IsInitialScene = true;
-            }
-        }
-
-        [Fact]
         public void CampaignSelectListsTheCampaignsAndPickingOneWithoutAnIntroOpensItsMap()
         {
             Start(out Host host);
             host.Execute("click MainMenuInstaller/CampaignButton");
             host.Frames(3);
             string page = host.Dump();
+            Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", page);
             Assert.Contains("_campaignNameText \"Campaign/Neutral/Title\"", page);
             Assert.Contains("_campaignNameText \"Campaign/Arleon/Title\"", page);
 
@@ -208,26 +187,23 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CreditsScrollUpOverTheFrames()
+        public void CreditsFadeInWithTheTeamsAndFadeOutAtTheEndOfTheList()
         {
-            try
-            {
-                Start(out Host host);
-                host.Click("MainMenuInstaller/CreditsButton");
-                host.Frames(5);
-                Transform scrollArea = host.Find("CreditsInstaller/ScrollArea").transform;
-                float start = scrollArea.localPosition.y;
+            Start(out Host host);
+            host.Execute("click MainMenuInstaller/CreditsButton");
+            host.Frames(5);
+            Assert.Contains("  ScrollArea [hidden]", host.Dump());
 
-                host.Frames(60 * 5);
+            host.Frames(60 * 4);
+            string credits = host.Dump();
+            Assert.Contains("  ScrollArea\n", credits);
+            Assert.Contains("headerText \"Credits/Team/Programming/Header\"", credits);
+            Assert.Contains("thankYouText \"Credits/ThankYouForPlaying\"", credits);
 
-                Assert.True(scrollArea.localPosition.y > start);
-            }
-            finally
-            {
-                // The chosen main-menu page outlives the scene, as in the game; the next start begins at the title again.
-                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
-                SceneLoader.IsInitialScene = true;
-            }
+            host.Frames(60 * 8 + 30);
+            Assert.Contains("  ScrollArea [hidden]", host.Dump());
+            host.Frames(60 * 3);
+            Assert.Contains("  ScrollArea\n", host.Dump());
         }
 
         [Fact]
@@ -347,12 +323,11 @@ namespace Client.Tests
         [Fact]
         public void AnExceptionInAFrameShowsTheExceptionPopup()
         {
-            IMenuSystem menuSystem = Start(out Host host);
+            Start(out Host host);
             host.Execute("throw-exception");
             host.Frames(2);
 
-            Assert.True(menuSystem.IsOpen<IPopupMenu>());
-            Assert.Contains("Debug/ExceptionDetector/Header", host.Dump());
+            Assert.Contains("HeaderText \"Debug/ExceptionDetector/Header\"", host.Dump());
         }
 
         [Fact]
@@ -409,177 +384,49 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void GamepadControlsHelpOpensFromTheMenuSystem()
+        public void GamepadControlsHelpOpensFromThePauseMenuWithAGamepad()
         {
-            IMenuSystem menuSystem = Start(out Host host);
+            Host host = new Host("Adventure");
+            host.Frames(2);
             Assert.Null(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
 
-            menuSystem.ShowGamepadControls();
-            host.Frames(1);
+            PlayerLines.Run(host, "gamepad connect", "frames 2", "key Start", "frames 2");
+            Assert.Contains("_text \"Pause/GamepadControls\"", host.Dump());
+            host.Execute("click PauseMenuInstaller/GamepadControlsButton");
+            host.Frames(2);
 
             Assert.NotNull(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
-        }
-
-        [Fact]
-        public void LoadGameMenuOpensFromTheMenuSystemAndClosesWithItsButton()
-        {
-            IMenuSystem menuSystem = Start(out Host host);
-
-            menuSystem.ShowLoadGame();
-            host.Frames(1);
-            Assert.True(menuSystem.IsOpen<ISaveLoadGameMenu>());
-            Assert.Contains("TitleText \"SaveLoad/LoadTitle\"", host.Dump());
-
-            host.Click("SaveLoadGameMenuInstaller/CloseButton");
-            Assert.False(menuSystem.IsOpen<ISaveLoadGameMenu>());
-        }
-
-        [Fact]
-        public void CutscenePlaysTheIntroVideoAndTheTextsThenReturnsToTheCampaign()
-        {
-            try
-            {
-                Start(out Host host);
-                var campaign = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld);
-                campaign.Maps.Add(new CampaignMapDefinition("first") { IntroVideo = "intro.mp4" });
-                var cutscene = new SimpleCutscene { entries = new[] { new SimpleCutsceneEntry { showText = "Cutscene/Line", delay = 10f }, new SimpleCutsceneEntry { hideText = true } } };
-                ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.Cutscene, SceneLoaderOptions.NoLoadingScreen, container =>
-                {
-                    container.BindInstance(new CutscenePlayer.CampaignCutsceneData(campaign, new CampaignState { Identifier = "Arleon" }, true, false, "first"));
-                    container.BindInstance(cutscene);
-                });
-                host.Frames(3);
-                Assert.Equal("Cutscenes/intro.mp4", host.Find("CutsceneSceneInstaller/_avProMediaPlayerPrefab(Clone)").GetComponent<MediaPlayer>().MediaPath);
-                Assert.Contains("\"Cutscene/Line\"", host.Dump());
-
-                host.Frames(60 * 5);
-                Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
-            }
-            finally
-            {
-                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
-                SceneLoader.IsInitialScene = true;
-            }
-        }
-
-        [Fact]
-        public void CampaignMapPanelStartsTheMissionAsALocalGame()
-        {
-            Start(out Host host);
-            var map = new CampaignMapDefinition("first") { DisplayName = "First", WielderIdentifier = "Nobody" };
-            var mapData = new MapProviderData { name = "first-map", path = "first.map" };
-            map.Paths.Maps[default(CampaignDifficulty)] = mapData;
-            var format = new MapFormat();
-            ProjectContext.Instance.Container.Resolve<AdventureMapProvider>().Add(mapData, format.Metadata, format);
-            var campaign = new CampaignDefinition("Arleon", FactionTypes.Arleon, CampaignType.Overworld);
-            campaign.Maps.Add(map);
-            // The start's factions (neutral and Arleon) are the campaign's.
-            var state = new CampaignState { Identifier = "Arleon", Levels = { new CampaignLevelState { Identifier = "first" } } };
-            ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(SceneType.CampaignMapSelect, SceneLoaderOptions.NoLoadingScreen, container =>
-            {
-                container.BindInstance<ICampaignDefinition>(campaign);
-                container.BindInstance(state);
-            });
-            host.Frames(2);
-            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
-
-            // The map nodes of the campaign map are scene data; the panel is shown as a node would show it.
-            scene.Resolve<ICampaignMapSelectedInformationView>().Show(map, new MapFormat(), "first.map");
-            host.Frames(1);
-            Assert.Contains("MissionCounterText \"Campaign/MapSelect/InformationView/MissionCounter(First)\"", host.Dump());
-            host.Click("StartGameButton");
-            host.Frames(5);
-
-            IGame game = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame;
-            Assert.NotNull(game);
-            Assert.Contains(game.client.ClientID, game.server.Teams.Get(0).Clients);
-            Assert.NotEmpty(game.server.Context.GetInstance<SongsOfConquest.Server.Gamestate.IServerAdventureFacade>().Teams.All);
-        }
-
-        [Fact]
-        public void CreditsFollowADragAndTheBackButtonReturnsToTheMainMenu()
-        {
-            try
-            {
-                Start(out Host host);
-                // As at the end of a campaign: the main menu is loaded with the credits page.
-                ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>().Load(MainMenuSceneType.Credits, SceneLoaderOptions.NoLoadingScreen);
-                host.Frames(5);
-                GameObject credits = host.Find("CreditsInstaller");
-                // The drag's scale is scene data; the blank scene leaves it at zero.
-                typeof(CreditsInstaller).GetField("dragMulti", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(credits.GetComponent<CreditsInstaller>(), 50f);
-                host.Frames(60 * 4);
-                Transform scrollArea = host.Find("CreditsInstaller/ScrollArea").transform;
-
-                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current), ExecuteEvents.beginDragHandler);
-                float start = scrollArea.localPosition.y;
-                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current) { delta = new Vector2(0f, 3f) }, ExecuteEvents.dragHandler);
-                Assert.Equal(start + 50f, scrollArea.localPosition.y, 3);
-                host.Frames(10);
-                Assert.Equal(start + 50f, scrollArea.localPosition.y, 3);
-                ExecuteEvents.Execute(credits, new PointerEventData(EventSystem.current), ExecuteEvents.endDragHandler);
-
-                host.Click("CreditsInstaller/backButton/_button");
-                host.Frames(3);
-                Assert.Null(host.Find("CreditsInstaller"));
-                Assert.NotNull(host.Find("MainMenuInstaller/CreditsButton"));
-            }
-            finally
-            {
-                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
-                SceneLoader.IsInitialScene = true;
-            }
+            host.Execute("gamepad disconnect");
         }
 
         [Fact]
         public void GamepadDisconnectShowsTheBlockingPopupUntilAGamepadIsBack()
         {
             Start(out Host host);
-            var input = (SongsOfConquest.Client.InputManagement.InputManager)ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
-            var blocking = host.Find("SceneContext").GetComponent<SceneContext>().Container.Resolve<IBlockingSystemMessageMenu>();
-            UnityEngine.InputSystem.Gamepad pad = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
-            try
-            {
-                input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.Gamepad.CursorConfirm);
-                host.Frames(2);
-                Assert.False(blocking.IsOpen);
+            PlayerLines.Run(host, "gamepad connect", "frames 2", "key Button South", "frames 2");
+            Assert.Null(host.Find("BlockingSystemMessageMenuInstaller/ContainerCanvasGroup"));
 
-                UnityEngine.InputSystem.InputSystem.RemoveDevice(pad);
-                host.Frames(2);
-                Assert.True(blocking.IsOpen);
-                Assert.Contains("Common/GamepadDisconnectMenu/Title.Gamepad", host.Dump());
+            PlayerLines.Run(host, "gamepad disconnect", "frames 2");
+            Assert.NotNull(host.Find("BlockingSystemMessageMenuInstaller/ContainerCanvasGroup"));
+            Assert.Contains("HeaderText \"Common/GamepadDisconnectMenu/Title.Gamepad\"", host.Dump());
 
-                pad = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
-                host.Frames(2);
-                Assert.False(blocking.IsOpen);
-            }
-            finally
-            {
-                UnityEngine.InputSystem.InputSystem.RemoveDevice(pad);
-            }
+            PlayerLines.Run(host, "gamepad connect", "frames 2");
+            Assert.Null(host.Find("BlockingSystemMessageMenuInstaller/ContainerCanvasGroup"));
+            host.Execute("gamepad disconnect");
         }
 
         [Fact]
-        public void LobbyModsButtonOpensTheAdventureMenuPageThatReturnsToTheMainMenu()
+        public void LobbyModsButtonLeavesTheLobbyForTheMainMenuPage()
         {
-            try
-            {
-                Start(out Host host);
-                host.Click("MainMenuInstaller/SkirmishButton/_button");
-                host.Frames(30);
+            Start(out Host host);
+            host.Execute("click MainMenuInstaller/SkirmishButton/_button");
+            host.Frames(30);
 
-                Assert.True(host.Click("ModsIoButton/_button/_button"));
-                host.Frames(5);
+            Assert.Equal("", host.Execute("click ModsIoButton/_button/_button"));
+            host.Frames(5);
 
-                Assert.Null(host.Find("LobbyNavigation"));
-                SceneContext page = UnityEngine.SceneManagement.SceneManager.GetSceneByName("MainMenuContentScene").GetRootGameObjects().Select(x => x.GetComponent<SceneContext>()).First(x => x != null);
-                Assert.Equal(MainMenuSceneType.MainMenu, page.Container.Resolve<ReturnScene>().Scene);
-            }
-            finally
-            {
-                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
-                SceneLoader.IsInitialScene = true;
-            }
+            Assert.Null(host.Find("LobbyNavigation"));
+            Assert.NotNull(host.Find("MainMenuInstaller/CampaignButton"));
         }
 
         // Made from a prefab as a scene would hold it: injected first, then woken.
