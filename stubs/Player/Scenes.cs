@@ -119,6 +119,12 @@ namespace EnginePlayer
                     "TMP.HostilesPlaygroundControllerInstaller",
                 },
             },
+            // The dialogue tester: its key opens a sample dialogue.
+            ["DialogueTester"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.DialogueTesterSceneManager" },
+                Installers = new[] { "SongsOfConquest.Client.Menu.DialogueMenuInstaller", "EnginePlayer.DialogueTesterInstaller" },
+            },
             ["FactionUITester"] = new SceneDefinition
             {
                 Components = new[] { "FactionUITester" },

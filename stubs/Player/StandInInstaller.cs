@@ -100,6 +100,7 @@ namespace EnginePlayer
             }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
+            ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Cecilia", (int)FactionTypes.Arleon, "Wielders/Cecilia"));
             // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
             var neutral = new CampaignDefinition(nameof(FactionTypes.Neutral), FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral/Title" };
             neutral.Maps.Add(new CampaignMapDefinition("Neutral1") { DisplayName = "Neutral1", IntroVideo = "intro.mp4" });
@@ -189,6 +190,18 @@ namespace EnginePlayer
             {
                 Container.BindInterfacesTo<UnityTime>().AsSingle();
             }
+        }
+    }
+}
+
+namespace EnginePlayer
+{
+    // The dialogue tester scene's own binding, installed after the dialogue menu's: its dialogues run without a camera that follows the speakers.
+    public class DialogueTesterInstaller : Zenject.MonoInstaller<DialogueTesterInstaller>
+    {
+        public override void InstallBindings()
+        {
+            Container.Rebind<SongsOfConquest.Client.Menu.IDialogueCameraManager>().To<SongsOfConquest.Client.Menu.DebugDialogueCameraManager>().AsSingle();
         }
     }
 }

@@ -97,14 +97,11 @@ namespace Client.Tests
             Assert.DoesNotContain("TopGameObject", host.Execute("dump"));
 
             Assert.Equal("All 2 random events have been executed successfully!", host.Execute("adv-run-all-random-events"));
-            host.Execute("frames 30");
-            string dump = host.Execute("dump");
+            string dump = host.DumpAfter("frames 30");
             Assert.Contains("HeaderText \"Adventure/RandomEvents/Storm/Name\"", dump);
             Assert.Contains("-5 Resources/Wood", dump);
 
-            host.Execute("click RandomEventMenuPrefab(Clone)/ConfirmButton");
-            host.Execute("frames 5");
-            Assert.DoesNotContain("TopGameObject", host.Execute("dump"));
+            Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/ConfirmButton", "frames 5"));
         }
 
         [Fact]
@@ -161,32 +158,18 @@ namespace Client.Tests
             Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", host.Execute("dump"));
         }
 
+        // The dialogue tester's key opens its sample dialogue, which types each line and moves on with the confirm key.
         [Fact]
-        public void ADialogueTriggerOpensTheDialogueWhichTypesItsLines()
+        public void TheDialogueTesterOpensADialogueWhichTypesItsLinesAndClosesAfterTheLast()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var dialogue = new SongsOfConquest.Common.Dialogue.DialogueDefinition();
-            dialogue.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { UniqueIdentifier = "1", Header = "Dialogue/Header", Message = "Dialogue/FirstLine" });
-            dialogue.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { UniqueIdentifier = "2", Header = "Dialogue/Header", Message = "Dialogue/SecondLine" });
+            Host host = new Host();
+            Assert.DoesNotContain("DialogueText \"Hejsan! Vad kul att du är här!\"", host.DumpAfter("load DialogueTester", "key O", "frames 3"));
+            string dump = host.DumpAfter("frames 200");
+            Assert.Contains("NameText \"Dialogue/Persona/Commander\"", dump);
+            Assert.Contains("DialogueText \"Hejsan! Vad kul att du är här!\"", dump);
 
-            facade.CommandsState.RaiseTrigger(new OnTriggerPayload { InteractingCommanderId = commander.Id, InteractingCommanderTeamId = commander.TeamId, TriggerData = new TriggerData { Type = TriggerType.DialogueTrigger, DialogueDefinition = dialogue } });
-            host.Frames(3);
-            Assert.DoesNotContain("DialogueText \"Dialogue/FirstLine\"", host.Dump());
-
-            host.Frames(120);
-            Assert.Contains("DialogueText \"Dialogue/FirstLine\"", host.Dump());
-
-            var input = (SongsOfConquest.Client.InputManagement.InputManager)Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
-            Assert.NotNull(host.Find("DialogueMenuInstaller/Container"));
-            for (int i = 0; i < 3; i++)
-            {
-                input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.UI.Confirm);
-                host.Frames(60);
-            }
-            Assert.Null(host.Find("DialogueMenuInstaller/Container"));
+            Assert.Contains("DialogueText \"Det tycker inte vi...\"", host.DumpAfter("key Enter", "frames 200"));
+            Assert.DoesNotContain("DialogueMenuInstaller\n  Container", host.DumpAfter("key Enter", "frames 200", "key Enter", "frames 200"));
         }
 
         [Fact]

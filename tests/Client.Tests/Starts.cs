@@ -16,5 +16,15 @@ namespace Client.Tests
             }
             return host;
         }
+
+        // The dump after the given input lines.
+        public static string DumpAfter(this Host host, params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                host.Execute(line);
+            }
+            return host.Execute("dump");
+        }
     }
 }

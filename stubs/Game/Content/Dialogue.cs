@@ -12,8 +12,10 @@ namespace SongsOfConquest.Common.Dialogue
         GhostLeader,
     }
 
+    // What a line's header shows: the speaker's name (by default), the line's own header, or nothing.
     public enum DialogueHeaderType
     {
+        Name,
         Outcome,
         NoName,
     }
@@ -21,7 +23,8 @@ namespace SongsOfConquest.Common.Dialogue
     // One line of a dialogue.
     public class DialogueDefinitionEntry
     {
-        public string UniqueIdentifier;
+        // Each new line is told apart from the others of its dialogue.
+        public string UniqueIdentifier = System.Guid.NewGuid().ToString();
         public PersonaTypes Person;
         public string Header;
         public DialogueHeaderType HeaderType;
