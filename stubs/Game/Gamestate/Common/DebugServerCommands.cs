@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience and death, random events, destroyed map entities, a won game and a team removed, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience, troops, deaths, random events, destroyed map entities, claims, the win condition and a team removed, troop damage, essence and battle map entities change the in-memory state and raise their events; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -384,6 +384,26 @@ namespace SongsOfConquest.Common.Gamestate
             {
             }
         }
+
+        // The troops join the commander or building.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                var reference = new TroopReference(request.FactionIndex, request.UnitIndex, request.Upgrade);
+                if (request.Count > 0)
+                {
+                    _facade.CommandsState.AddTroop(request.ParentId, request.ParentType, reference, request.Count, request.Slot);
+                }
+            }
+        }
     }
 
     public class RemoveTroopCommand : ICommandContainer
@@ -428,6 +448,7 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
+        // The commander falls.
         public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
             protected override void Build(Request request, int clientID)
@@ -451,6 +472,7 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
+        // The entity is taken off the map.
         public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
             protected override void Build(Request request, int clientID)
@@ -568,6 +590,22 @@ namespace SongsOfConquest.Common.Gamestate
             public int CommanderId;
             public TeleportSource Source;
             public Vector2Int Location;
+        }
+
+        // The commander stands on the tile at once.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.Teleport(request.CommanderId, request.Location);
+            }
         }
     }
 
