@@ -123,6 +123,12 @@ namespace EnginePlayer
                     "TMP.HostilesPlaygroundControllerInstaller",
                 },
             },
+            // The dialogue tester: its key opens a sample dialogue.
+            ["DialogueTester"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.DialogueTesterSceneManager" },
+                Installers = new[] { "SongsOfConquest.Client.Menu.DialogueMenuInstaller", "EnginePlayer.DialogueTesterInstaller" },
+            },
             ["FactionUITester"] = new SceneDefinition
             {
                 Components = new[] { "FactionUITester" },
@@ -438,11 +444,12 @@ namespace EnginePlayer
                     Get<CampaignSelectMenu.Settings>(installer, "_settings")._campaignEntries.Add(entry.AddComponent<CampaignSelectMenuEntry>());
                 }
             },
-            // The credits scene's data: its teams in order, its scroll speed and its drag scale.
+            // The credits scene's data: its teams in order, its scroll speed and its drag scale; the scrolled list fades with its own canvas group.
             ["CreditsInstaller"] = credits =>
             {
                 Get<List<string>>(credits, "creditsOrder").AddRange(new[] { "Design", "Programming", "Art" });
-                Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f));
+                UnityEngine.Object.DestroyImmediate(Get<CanvasGroup>(credits, "scrollAreaCG").gameObject);
+                Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f), ("scrollAreaCG", Get<Transform>(credits, "ScrollArea").gameObject.AddComponent<CanvasGroup>()));
             },
             // The battlegrounds result's buttons and commanders stand in its canvas group, which the menu shows once the result is in.
             ["BattleResultMenu"] = menu =>
@@ -473,6 +480,14 @@ namespace EnginePlayer
             {
                 Get<List<BattleSpecialEffectType>>(ambience, "_effects").Add(BattleSpecialEffectType.SiegeAmbience);
                 Set(ambience, ("_minEffectDelay", 2f), ("_maxEffectDelay", 4f));
+            },
+            // The grid asset draws a path's tiles as filled sprites with an outline around them.
+            ["GridInstaller"] = installer =>
+            {
+                var path = Get<SongsOfConquest.Client.Grid.GridSettings>(installer, "_settings").path;
+                path.sprite.enabled = true;
+                path.sprite.type = SongsOfConquest.Client.Grid.GridSpriteType.Filled;
+                path.range.enabled = true;
             },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>

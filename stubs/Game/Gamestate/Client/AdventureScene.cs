@@ -227,7 +227,7 @@ namespace SongsOfConquest.Client.Gamestate
             town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
             town.AddComponentBlueprint(new IsBrokenComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
-            // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
+            // The neutral (hostile) team's mill to claim, a gate on the first commanders' way and a spot of critters.
             var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
             var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());

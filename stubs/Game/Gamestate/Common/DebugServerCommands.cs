@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience and death, random events, destroyed map entities, a won game and a team removed, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience, troops, deaths, random events, destroyed map entities, claims, the win condition and a team removed, troop damage, essence and battle map entities change the in-memory state and raise their events; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -441,6 +441,7 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
+        // The commander falls.
         public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
             protected override void Build(Request request, int clientID)
@@ -464,6 +465,7 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
+        // The entity is taken off the map.
         public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
             protected override void Build(Request request, int clientID)
@@ -546,7 +548,8 @@ namespace SongsOfConquest.Common.Gamestate
             protected override void Build(Request request, int clientID)
             {
                 var commander = _facade.CommandersState.Find(request.CommanderId);
-                if (commander == null || _facade.MapEntities.Get(request.MapEntityId) == null)
+                // An entity without a claim (a gate, a market) cannot be claimed.
+                if (commander == null || _facade.MapEntities.Get(request.MapEntityId)?.GetComponent<IClaimableComponent>() == null)
                 {
                     return;
                 }
