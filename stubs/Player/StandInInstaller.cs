@@ -96,17 +96,18 @@ namespace EnginePlayer
             }
             // Two factions with their units; the neutral one has no wielders, as in the game.
             var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
-            // The units' art is blank: one inactive figure kept across scenes.
+            // The units' art is blank: one inactive figure kept across scenes; they cost gold.
+            SongsOfConquest.Common.Economy.Cost Gold(int amount) => new SongsOfConquest.Common.Economy.Cost(new[] { new SongsOfConquest.Common.Economy.Cost.CostEntry(SongsOfConquest.Common.Economy.ResourceType.Gold, amount) });
             var art = new GameObject("UnitArt");
             art.SetActive(false);
             Object.DontDestroyOnLoad(art);
             foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
             {
                 var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
-                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
+                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()) { Cost = Gold(10) }, Visuals = new UnitVisualDefinition { Prefab = art } });
                 if (faction.IsPlayable)
                 {
-                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()) { Cost = Gold(30) }, Visuals = new UnitVisualDefinition { Prefab = art } });
                 }
                 factions.AddFaction(faction);
             }

@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using Xunit;
 using Zenject;
@@ -35,15 +36,16 @@ namespace Client.Tests
             Assert.DoesNotContain("_nameField", host.Dump());
         }
 
-        // From the main menu through the battlegrounds' army creator to a hotseat battle on the level picked (if one is): each side
-        // picks the faction, a commander (the army selector's fifth and sixth buttons) and one kind of troop twice.
-        internal static Host HotseatBattle(string level = null)
+        // From the main menu through the battlegrounds' army creator to a hotseat battle (or one against the computer) on the level
+        // picked (if one is): each side the player sets up picks the faction, a commander (the army selector's fifth and sixth
+        // buttons) and one kind of troop twice.
+        internal static Host HotseatBattle(string level = null, string mode = "_hotseatButton")
         {
             Host host = new Host();
             host.Execute("click MoreButton");
             host.Execute("click BattlegroundsButton");
             host.Execute("frames 3");
-            host.Execute("click BattleOnlyQuickPlayMenu/_hotseatButton");
+            host.Execute("click BattleOnlyQuickPlayMenu/" + mode);
             host.Execute("frames 3");
             Assert.Contains("ArmyCreatorInstaller", host.Dump());
             if (level != null)
@@ -51,7 +53,8 @@ namespace Client.Tests
                 host.Execute("click LevelDropdown/_dropdown");
                 host.Execute("click " + level);
             }
-            foreach ((string commander, string troop) in new[] { ("_buttonPrefab(Clone)/_button#5", "_buttonPrefab(Clone)/_button#1"), ("_buttonPrefab(Clone)/_button#6", "_buttonPrefab(Clone)/_button#2") })
+            var sides = new[] { ("_buttonPrefab(Clone)/_button#5", "_buttonPrefab(Clone)/_button#1"), ("_buttonPrefab(Clone)/_button#6", "_buttonPrefab(Clone)/_button#2") };
+            foreach ((string commander, string troop) in mode == "_hotseatButton" ? sides : sides.Take(1))
             {
                 host.Execute("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button");
                 host.Execute("frames 3");
@@ -79,6 +82,29 @@ namespace Client.Tests
             Assert.Contains("_wielderNameText \"Wielders/Ela\"", dump);
             Assert.Contains("_wielderNameText \"Wielders/Rowan\"", dump);
             Assert.Contains("_battleOnlyQuickplayButton", dump);
+        }
+
+        [Fact]
+        public void AgainstTheComputerItsArmyIsBoughtWithTheSameTreasuryAndItsTroopStrikesOnItsTurn()
+        {
+            Host host = HotseatBattle(mode: "_versusAIButton");
+            host.Execute("frames 160");
+            Assert.Contains("_text \"625 1:0:Regular x625\"", host.Dump());
+
+            // The player's two troops end their turns; the computer's two walk up, and strike in the next round.
+            void EndTurns()
+            {
+                host.Execute("click BattleEndTurnHUD/_endTurnButton");
+                host.Execute("frames 5");
+                host.Execute("click BattleEndTurnHUD/_endTurnButton");
+                host.Execute("frames 5");
+            }
+            EndTurns();
+            Assert.Contains("  _endTurnButton\n    _button [button, disabled]\n", host.Dump());
+            host.Execute("frames 200");
+            Assert.Contains("  _endTurnButton\n    _button [button]\n", host.Dump());
+            EndTurns();
+            Assert.Contains("[Game log] BattleLog/TroopAttack/Basic(", BattleTests.Console(() => host.Execute("frames 200")));
         }
     }
 }
