@@ -46,10 +46,15 @@ namespace Client.Tests
             Assert.Contains("_text \"Duel\"", list);
             Assert.Contains("_text \"Crossroads\"", list);
             Assert.Contains("_text \"Lobby/MapSelect/RandomMapFormat(Wilds)\"", list);
-            Assert.Contains("SelectButton\n    _button [button, disabled]", list);
 
-            // Sorted by players, most first: the three-player map leads.
-            Run(host, "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", FirstMap, SelectMap);
+            // A new lobby is on the first skirmish map; the picker's Cancel goes back to it.
+            Run(host, "click LobbyMapSettingsMenuInstaller/CancelButton/_button", "frames 5");
+            Assert.Contains("_mapNameHeader \"Duel\"", Section(host, "LobbyNavigation"));
+            Assert.Equal(2, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
+
+            // Back on the map type page, the map list sorted by players, most first: the three-player map leads.
+            Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 5", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
+                "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", FirstMap, SelectMap);
 
             Assert.Contains("_mapNameHeader \"Crossroads\"", Section(host, "LobbyNavigation"));
             Assert.Equal(3, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
@@ -138,6 +143,8 @@ namespace Client.Tests
             Assert.Contains("_loadingText \"Common/LoadingMenu/PressAnyKeyToContinue\"", dump);
             Assert.DoesNotContain("LobbyNavigation", dump);
             Assert.DoesNotContain("Debug/ExceptionDetector", dump);
+            // One human team has no turn timer.
+            Assert.DoesNotContain("\nAdventureTurnTimerHUD\n", dump);
         }
 
         [Fact]
@@ -155,6 +162,8 @@ namespace Client.Tests
             Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
             string dump = host.Dump();
             Assert.Contains("AdventureHUDInstaller", dump);
+            // The turn timer stays with two human teams.
+            Assert.Contains("\nAdventureTurnTimerHUD\n", dump);
         }
 
         // The lobby is loaded through the loading screen; the main menu's popups still open after it.
