@@ -137,7 +137,8 @@ namespace EnginePlayer
     using SongsOfConquest.Common.Battle;
     using SongsOfConquest.Common.Gamestate;
 
-    // The battle the game's client context would hand the battle scene: the local attacker against a computer defender, one troop each.
+    // The battle the game's client context would hand the battle scene: the two armies it was set up from (the battlegrounds),
+    // or else the local attacker against a computer defender, one troop each; the computer's side is played by the battle AI stand-in.
     public class BattleStandInInstaller : Installer<BattleStandInInstaller>
     {
         public override void InstallBindings()
