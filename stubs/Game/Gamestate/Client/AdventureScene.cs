@@ -206,11 +206,12 @@ namespace SongsOfConquest.Client.Gamestate
             town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
             town.AddComponentBlueprint(new IsBrokenComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
-            // The neutral (hostile) team's mill to claim, a gate on the first commanders' way and a spot of critters.
+            // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
             var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
             var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
             var critters = new MapEntityBlueprint(12, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
+            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
             foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)12, (byte)9), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
             {
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
@@ -268,14 +269,13 @@ namespace SongsOfConquest.Client.Gamestate
             facade.Artifacts.Add(forSale);
             marketEntity.AddComponent(new ArtifactMarketComponent { ArtifactsForSale = { forSale.Id } });
             facade.MapEntities.AddState(marketEntity);
-            var hostiles = facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, InMemoryAdventureFacade.FirstNeutralTeamId, 0, "Hostiles", new TeamResourcesState(), 0);
             if (facade.WielderLookup is WielderLookup lookup && !lookup.HasByName("Hostile0"))
             {
                 lookup.Add(new CommanderDefinition("Hostile0", -1, "Commanders/Hostile0/Name"));
             }
             var hostile = new CommanderState(facade.State.TakeId(), new CommanderReference("Hostile0"))
             {
-                TeamId = hostiles.Id,
+                TeamId = InMemoryAdventureFacade.FirstNeutralTeamId,
                 Name = "Commanders/Hostile0/Name",
                 Position = new Vector2Int(12, 5),
             };
