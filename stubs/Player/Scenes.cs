@@ -75,6 +75,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands,
                     "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
                     "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
+                    "SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu",
                 },
                 Installers = MenuSystem,
             },
@@ -121,6 +122,12 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.Commander.NeutralArmySettings",
                     "TMP.HostilesPlaygroundControllerInstaller",
                 },
+            },
+            // The dialogue tester: its key opens a sample dialogue.
+            ["DialogueTester"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.DialogueTesterSceneManager" },
+                Installers = new[] { "SongsOfConquest.Client.Menu.DialogueMenuInstaller", "EnginePlayer.DialogueTesterInstaller" },
             },
             ["FactionUITester"] = new SceneDefinition
             {
@@ -171,8 +178,8 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Target.LineTargetInstaller",
                     "SongsOfConquest.Client.UI.SpeechbubbleInstaller",
                 }),
-                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text.
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1 },
+                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text; the victory and defeat art of each faction (elf, human, orc, undead).
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {
@@ -272,6 +279,16 @@ namespace EnginePlayer
                 {
                     var entry = Set(ScriptableObject.CreateInstance<TutorialEntry>(), ("_id", (ushort)type), ("_layout", TutorialLayout.Simple), ("_headerKey", "Tutorial/" + type + "/Header"), ("_simpleDescriptionKey", "Tutorial/" + type + "/Text"));
                     ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
+                }
+            },
+            // The battle's special effects: the far-off fighting of a siege, a structure hit and one destroyed.
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_specialEffectsManifest"] = manifest =>
+            {
+                foreach (BattleSpecialEffectType type in new[] { BattleSpecialEffectType.SiegeAmbience, BattleSpecialEffectType.StructureHit, BattleSpecialEffectType.StructureDestroyed })
+                {
+                    var prefab = new GameObject(type + "Effect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
+                    var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)type, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
+                    Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
                 }
             },
             // The battle camera looks down on the battlefield from above its near edge.
@@ -416,11 +433,12 @@ namespace EnginePlayer
                     Get<CampaignSelectMenu.Settings>(installer, "_settings")._campaignEntries.Add(entry.AddComponent<CampaignSelectMenuEntry>());
                 }
             },
-            // The credits scene's data: its teams in order, its scroll speed and its drag scale.
+            // The credits scene's data: its teams in order, its scroll speed and its drag scale; the scrolled list fades with its own canvas group.
             ["CreditsInstaller"] = credits =>
             {
                 Get<List<string>>(credits, "creditsOrder").AddRange(new[] { "Design", "Programming", "Art" });
-                Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f));
+                UnityEngine.Object.DestroyImmediate(Get<CanvasGroup>(credits, "scrollAreaCG").gameObject);
+                Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f), ("scrollAreaCG", Get<Transform>(credits, "ScrollArea").gameObject.AddComponent<CanvasGroup>()));
             },
             // The battlegrounds result's buttons and commanders stand in its canvas group, which the menu shows once the result is in.
             ["BattleResultMenu"] = menu =>
@@ -444,6 +462,14 @@ namespace EnginePlayer
             },
             // The main menu theme follows this key of the game's remote config.
             ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
+            // A battle structure shows its hits and its fall.
+            ["BattleAttackableController"] = structure => Set(structure, ("_hitEffect", BattleSpecialEffectType.StructureHit), ("_destroyEffect", BattleSpecialEffectType.StructureDestroyed)),
+            // A siege's ambience plays its far-off fighting every two to four seconds.
+            ["BattleSiegeAmbienceManager"] = ambience =>
+            {
+                Get<List<BattleSpecialEffectType>>(ambience, "_effects").Add(BattleSpecialEffectType.SiegeAmbience);
+                Set(ambience, ("_minEffectDelay", 2f), ("_maxEffectDelay", 4f));
+            },
             // The grid asset draws a path's tiles as filled sprites with an outline around them.
             ["GridInstaller"] = installer =>
             {

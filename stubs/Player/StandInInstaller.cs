@@ -66,6 +66,9 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Common.PlayerStatsReader>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Lobby.LobbyStateFactory>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.InternalLevelSerializer>().AsSingle();
+            // The battle levels of the game: an open field and a town's walls under siege.
+            Container.Resolve<SongsOfConquest.InternalLevelSerializer>().Add(LevelType.Battle, "Battle/Field");
+            Container.Resolve<SongsOfConquest.InternalLevelSerializer>().Add(LevelType.Battle, "Battle/Siege", SongsOfConquest.Common.Map.MapType.Siege);
             Container.Bind<SongsOfConquest.ILocalLevelSerializer>().To<SongsOfConquest.LocalLevelSerializer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.DebugLog>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Common.BattleOnly.BattleOnlyArmyFileSerializer>().AsSingle();
@@ -93,18 +96,23 @@ namespace EnginePlayer
             }
             // Two factions with their units; the neutral one has no wielders, as in the game.
             var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
+            // The units' art is blank: one inactive figure kept across scenes.
+            var art = new GameObject("UnitArt");
+            art.SetActive(false);
+            Object.DontDestroyOnLoad(art);
             foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
             {
                 var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
-                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition() });
+                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
                 if (faction.IsPlayable)
                 {
-                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition() });
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
                 }
                 factions.AddFaction(faction);
             }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
+            ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Cecilia", (int)FactionTypes.Arleon, "Wielders/Cecilia"));
             // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
             var neutral = new CampaignDefinition(nameof(FactionTypes.Neutral), FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral/Title" };
             neutral.Maps.Add(new CampaignMapDefinition("Neutral1") { DisplayName = "Neutral1", IntroVideo = "intro.mp4" });
@@ -131,9 +139,6 @@ namespace EnginePlayer
     // The battle the game's client context would hand the battle scene: the local attacker against a computer defender, one troop each.
     public class BattleStandInInstaller : Installer<BattleStandInInstaller>
     {
-        // The kind of map the next battle is fought on.
-        public static SongsOfConquest.Common.Map.MapType MapType = SongsOfConquest.Common.Map.MapType.Adventure;
-
         public override void InstallBindings()
         {
             // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
@@ -191,16 +196,24 @@ namespace EnginePlayer
             {
                 Attacker = new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
                 Defender = new CommanderState(1, setup?.DefenderArmy.Commander ?? new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
-                MapType = MapType,
+                // The battle's level (picked in the army creator) gives the kind of map it is fought on.
+                MapType = Container.Resolve<SongsOfConquest.InternalLevelSerializer>().GetMapType(setup?.Level),
                 GameMode = setup == null ? GameMode.Battle : GameMode.BattleOnly,
             };
+            // A siege is fought before a town's gate, which troops can break down.
+            if (client.MapType == SongsOfConquest.Common.Map.MapType.Siege)
+            {
+                var gate = new SongsOfConquest.Common.Entities.MapEntity(client.NextMapEntityId, new SongsOfConquest.Common.Entities.MapEntityBlueprint(1, "MapEntities/Gate/Name", SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Building), new Vector2Int(4, 1));
+                gate.AddComponent(new SongsOfConquest.Common.Entities.BattleDestructibleComponent(30));
+                client.AddMapEntity(gate);
+            }
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
             Container.BindInstance(client.GameMode).AsSingle();
             Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
-            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f)).AsSingle();
+            Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f, battle)).AsSingle();
             // A battlegrounds game's client knows its battle-only lobby, whose teams are the game's.
             DiContainer gameClient = game.client?.Context.Container;
             if (setup != null && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())
@@ -219,6 +232,18 @@ namespace EnginePlayer
             {
                 Container.BindInterfacesTo<UnityTime>().AsSingle();
             }
+        }
+    }
+}
+
+namespace EnginePlayer
+{
+    // The dialogue tester scene's own binding, installed after the dialogue menu's: its dialogues run without a camera that follows the speakers.
+    public class DialogueTesterInstaller : Zenject.MonoInstaller<DialogueTesterInstaller>
+    {
+        public override void InstallBindings()
+        {
+            Container.Rebind<SongsOfConquest.Client.Menu.IDialogueCameraManager>().To<SongsOfConquest.Client.Menu.DebugDialogueCameraManager>().AsSingle();
         }
     }
 }

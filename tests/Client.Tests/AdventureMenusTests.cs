@@ -69,24 +69,6 @@ namespace Client.Tests
         }
     
         [Fact]
-        public void TheLocalTeamLostInTheGameOpensTheDefeatScreen()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Null(host.Find("PostAdventureMenuPrefab(Clone)"));
-            // The defeat art of each faction, as the prefab holds it.
-            var sprites = Enumerable.Range(0, 4).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
-            typeof(PostAdventureMenu).GetField("_defeatImages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(Resolve<IPostAdventureMenu>(), sprites);
-
-            Resolve<IClientAdventureFacade>().Commands.MakeDisconnectedTeamDecision(0, DisconnectedTeamDecisionType.KillTeam);
-            host.Frames(30);
-
-            Assert.NotNull(host.Find("PostAdventureMenuPrefab(Clone)"));
-            Assert.Contains("\"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", host.Dump());
-        }
-
-        [Fact]
         public void AHostileOfferingToJoinOpensTheJoinMenuWhichAcceptsTheOffer()
         {
             Host host = new Host("Adventure");
@@ -115,14 +97,11 @@ namespace Client.Tests
             Assert.DoesNotContain("TopGameObject", host.Execute("dump"));
 
             Assert.Equal("All 2 random events have been executed successfully!", host.Execute("adv-run-all-random-events"));
-            host.Execute("frames 30");
-            string dump = host.Execute("dump");
+            string dump = host.DumpAfter("frames 30");
             Assert.Contains("HeaderText \"Adventure/RandomEvents/Storm/Name\"", dump);
             Assert.Contains("-5 Resources/Wood", dump);
 
-            host.Execute("click RandomEventMenuPrefab(Clone)/ConfirmButton");
-            host.Execute("frames 5");
-            Assert.DoesNotContain("TopGameObject", host.Execute("dump"));
+            Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/ConfirmButton", "frames 5"));
         }
 
         [Fact]
@@ -161,53 +140,36 @@ namespace Client.Tests
             Assert.Null(host.Find("BattleMenuPrefab(Clone)/PostBattleMenu"));
         }
 
+        // Winning opens the victory screen, whose stats button opens the stats screen; losing (another start) opens the defeat screen.
         [Fact]
-        public void TheLocalPartnershipWinningOpensTheVictoryScreenWithObjectivesAndStats()
+        public void WinningAndLosingOpenTheVictoryAndDefeatScreens()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            // The victory art of each faction, as the prefab holds it.
-            var sprites = Enumerable.Range(0, 4).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
-            typeof(PostAdventureMenu).GetField("_victoryImages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Resolve<IPostAdventureMenu>(), sprites);
+            Host host = Starts.Adventure();
+            Assert.DoesNotContain("PostAdventureMenuPrefab(Clone)/_descriptionTitle", host.Execute("dump"));
+            host.Execute("adv-win");
+            host.Execute("frames 30");
+            string dump = host.Execute("dump");
+            Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", dump);
+            Assert.DoesNotMatch("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n", dump);
+            host.Execute("click PostAdventureMenuPrefab(Clone)/_statsButton");
+            Assert.Matches("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n", host.Execute("dump"));
 
-            Resolve<Fennelia.Networking.IGame>().client.Context.GetInstance<SongsOfConquest.Common.Objectives.IObjectiveProvider>().GetAllForTeam(facade.Teams.LocalTeamInControlId).First().currentValue = 1;
-
-            facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = facade.Teams.GetPartnershipByTeamId(facade.Teams.LocalTeamInControlId).Id });
-            host.Frames(30);
-            Assert.Contains("\"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", host.Dump());
-            Assert.NotNull(host.Find("PostAdventureMenuPrefab(Clone)/_objectiveEntryContainer/_objectiveEntryPrefab(Clone)"));
-
-            host.Click("PostAdventureMenuPrefab(Clone)/_statsButton");
-            Assert.True(Resolve<IPostAdventureStatsMenu>().Active);
+            host = Starts.Adventure("adv-lose", "frames 30");
+            Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", host.Execute("dump"));
         }
 
+        // The dialogue tester's key opens its sample dialogue, which types each line and moves on with the confirm key.
         [Fact]
-        public void ADialogueTriggerOpensTheDialogueWhichTypesItsLines()
+        public void TheDialogueTesterOpensADialogueWhichTypesItsLinesAndClosesAfterTheLast()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var dialogue = new SongsOfConquest.Common.Dialogue.DialogueDefinition();
-            dialogue.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { UniqueIdentifier = "1", Header = "Dialogue/Header", Message = "Dialogue/FirstLine" });
-            dialogue.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { UniqueIdentifier = "2", Header = "Dialogue/Header", Message = "Dialogue/SecondLine" });
+            Host host = new Host();
+            Assert.DoesNotContain("DialogueText \"Hejsan! Vad kul att du är här!\"", host.DumpAfter("load DialogueTester", "key O", "frames 3"));
+            string dump = host.DumpAfter("frames 200");
+            Assert.Contains("NameText \"Dialogue/Persona/Commander\"", dump);
+            Assert.Contains("DialogueText \"Hejsan! Vad kul att du är här!\"", dump);
 
-            facade.CommandsState.RaiseTrigger(new OnTriggerPayload { InteractingCommanderId = commander.Id, InteractingCommanderTeamId = commander.TeamId, TriggerData = new TriggerData { Type = TriggerType.DialogueTrigger, DialogueDefinition = dialogue } });
-            host.Frames(3);
-            Assert.DoesNotContain("DialogueText \"Dialogue/FirstLine\"", host.Dump());
-
-            host.Frames(120);
-            Assert.Contains("DialogueText \"Dialogue/FirstLine\"", host.Dump());
-
-            var input = (SongsOfConquest.Client.InputManagement.InputManager)Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
-            Assert.NotNull(host.Find("DialogueMenuInstaller/Container"));
-            for (int i = 0; i < 3; i++)
-            {
-                input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.UI.Confirm);
-                host.Frames(60);
-            }
-            Assert.Null(host.Find("DialogueMenuInstaller/Container"));
+            Assert.Contains("DialogueText \"Det tycker inte vi...\"", host.DumpAfter("key Enter", "frames 200"));
+            Assert.DoesNotContain("DialogueMenuInstaller\n  Container", host.DumpAfter("key Enter", "frames 200", "key Enter", "frames 200"));
         }
 
         [Fact]
@@ -296,7 +258,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void ACancelledAttackOnTheLocalDefenderShowsANotificationAndANamedEntityGetsItsNameLabel()
+        public void ACancelledAttackOnTheLocalDefenderShowsANotification()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
@@ -307,11 +269,14 @@ namespace Client.Tests
             facade.Commands.CancelAttack(attacker.Id, defender.Id);
             host.Frames(2);
             Assert.Contains("\"Adventure/Notification/BattleRetreat\"", host.Dump());
+        }
 
-            ((MapEntity)facade.MapEntities.All.First()).CustomNameKey = "MapEntities/Names/Aldergate";
-            Resolve<AdventureMenuSystem>().HideAll();
-            host.Frames(1);
-            Assert.Contains("\"MapEntities/Names/Aldergate\"", host.Dump());
+        // The map names the first team's town: its label stands over it from the start.
+        [Fact]
+        public void ANamedEntityHasItsNameLabel()
+        {
+            Host host = Starts.Adventure();
+            Assert.Matches("_parentTransform\\n *_entryPrefab\\(Clone\\)\\n *_text \"MapEntities/Names/Aldergate\"", host.Execute("dump"));
         }
 
         [Fact]

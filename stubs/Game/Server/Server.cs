@@ -157,6 +157,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             var format = new MapFormat(size, size);
             format.Metadata.TypeOfMusic = music;
             format.Metadata.Name = name;
+            format.Metadata.PathName = "Maps/" + name + ".map";
             format.Metadata.Description = "Maps/" + name + "/Description";
             format.Metadata.Size = new UnityEngine.Vector2Int(size, size);
             format.Metadata.Image = new ImageData { Texture = new UnityEngine.Texture2D(size, size) };
@@ -245,11 +246,18 @@ namespace SongsOfConquest.Server.Battle
         public void Tick() => Tick(UnityEngine.Time.unscaledDeltaTime);
 
         private float _timeLeft;
+        private readonly SongsOfConquest.Common.Battle.InMemoryBattle _battle;
 
-        public BattleTurnTimerManager(float secondsPerTurn)
+        // With a battle, each of its turns starts the timer, which runs only while the battle does.
+        public BattleTurnTimerManager(float secondsPerTurn, SongsOfConquest.Common.Battle.InMemoryBattle battle = null)
         {
             SecondsPerTurn = secondsPerTurn;
             _timeLeft = secondsPerTurn;
+            _battle = battle;
+            if (_battle != null)
+            {
+                _battle.OnNewTurn += _ => StartTurn();
+            }
         }
 
         public float SecondsPerTurn { get; }
@@ -261,6 +269,10 @@ namespace SongsOfConquest.Server.Battle
 
         public void Tick(float deltaSeconds)
         {
+            if (_battle != null && !_battle.IsBattleActive)
+            {
+                return;
+            }
             _timeLeft = Math.Max(0f, _timeLeft - deltaSeconds);
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position and experience, random events, troop damage, essence and battle map entities change the in-memory state; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience, troops, deaths, random events, destroyed map entities, claims, the win condition and a team removed, troop damage, essence and battle map entities change the in-memory state and raise their events; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,6 +83,12 @@ namespace SongsOfConquest.Common.Gamestate
     public abstract class RecordedRequest : IDebuggableCommandRequest
     {
         public string GetDebugInfo() => GetType().DeclaringType?.Name ?? GetType().Name;
+    }
+
+    // A response builder that carries out its request on the adventure state.
+    public abstract class AdventureResponseBuilder<TRequest> : AbstractCommandResponseBuilder<TRequest>
+    {
+        [Inject] protected InMemoryAdventureFacade _facade;
     }
 
     public class AddResourceCommand : ICommandContainer
@@ -305,15 +311,8 @@ namespace SongsOfConquest.Common.Gamestate
         }
 
         // The commander gains the experience (and the levels it reaches).
-        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseBuilder(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
             protected override void Build(Request request, int clientID)
             {
                 var commander = _facade.CommandersState.Find(request.CommanderId);
@@ -385,6 +384,26 @@ namespace SongsOfConquest.Common.Gamestate
             {
             }
         }
+
+        // The troops join the commander or building.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                var reference = new TroopReference(request.FactionIndex, request.UnitIndex, request.Upgrade);
+                if (request.Count > 0)
+                {
+                    _facade.CommandsState.AddTroop(request.ParentId, request.ParentType, reference, request.Count, request.Slot);
+                }
+            }
+        }
     }
 
     public class RemoveTroopCommand : ICommandContainer
@@ -428,6 +447,15 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
             }
         }
+
+        // The commander falls.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.KillCommander(request.CommanderId);
+            }
+        }
     }
 
     public class DestroyMapEntityCommand : ICommandContainer
@@ -441,6 +469,15 @@ namespace SongsOfConquest.Common.Gamestate
             {
                 MapEntityId = mapEntityId;
                 Reason = reason;
+            }
+        }
+
+        // The entity is taken off the map.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.MapEntitiesState.RemoveState(request.MapEntityId);
             }
         }
     }
@@ -458,6 +495,15 @@ namespace SongsOfConquest.Common.Gamestate
                 Condition = condition;
             }
         }
+
+        // The partnership has won the game.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.CompleteWinCondition(new AdventureGameResult { WinningPartnershipId = request.PartnershipId });
+            }
+        }
     }
 
     public class UpdateRoundDataCommand : ICommandContainer
@@ -471,6 +517,18 @@ namespace SongsOfConquest.Common.Gamestate
             {
                 TeamId = teamId;
                 Action = action;
+            }
+        }
+
+        // A team removed from the round data has lost; the other actions are the turn's own (recorded).
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                if (request.Action == UpdateRoundDataAction.RemoveTeam)
+                {
+                    _facade.CommandsState.RemoveTeam(request.TeamId);
+                }
             }
         }
     }
@@ -532,6 +590,22 @@ namespace SongsOfConquest.Common.Gamestate
             public int CommanderId;
             public TeleportSource Source;
             public Vector2Int Location;
+        }
+
+        // The commander stands on the tile at once.
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public ResponseBuilder(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.Teleport(request.CommanderId, request.Location);
+            }
         }
     }
 
@@ -725,7 +799,7 @@ namespace SongsOfConquest.Common.Battle
 
     public class DamageBattleMapEntityCommand : ICommandContainer
     {
-        public class Request : RecordedRequest
+        public class Request : IDebuggableCommandRequest
         {
             public int MapEntityId;
             public int Damage;
@@ -740,6 +814,23 @@ namespace SongsOfConquest.Common.Battle
                 Origin = origin;
                 Type = type;
                 IsCritical = isCritical;
+            }
+
+            public string GetDebugInfo() => $"Damage map entity {MapEntityId} by {Damage}";
+        }
+
+        public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+        {
+            private readonly InMemoryClientBattle _battle;
+
+            public ResponseBuilder(InMemoryClientBattle battle)
+            {
+                _battle = battle;
+            }
+
+            protected override void Build(Request request, int clientID)
+            {
+                _battle.DamageMapEntity(-1, request.MapEntityId, request.Damage);
             }
         }
     }
