@@ -149,8 +149,9 @@ namespace Client.Tests
             Assert.InRange(Mathf.DeltaAngle(Door(), 0f), -1f, 1f);
         }
 
+        // Each round turns the day to dusk and then to night, when the towns light their lanterns; the console overrides the time of day until reset.
         [Fact]
-        public void TheTownsLightTheirLanternsAtNightAndTheConsoleOverridesTheTimeOfDay()
+        public void RoundsTurnTheDayToNightWhenTheTownsLightTheirLanternsAndTheConsoleOverridesTheTimeOfDay()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
@@ -158,14 +159,25 @@ namespace Client.Tests
             Assert.Contains("Pennants", host.Dump());
             Assert.DoesNotContain("Lanterns", host.Dump());
 
-            host.Execute("adv-time 0");
-            Assert.Contains("(overridden)", host.Execute("adv-log-atmosphere"));
-            Assert.Contains("Lanterns", host.Dump());
+            // The computer team ends its turn after the local one, and a new round begins.
+            host.Execute("click EndTurnHUDInstaller/EndTurnButton");
+            host.Frames(60);
+            Assert.Contains("Current: time 0.5,", host.Execute("adv-log-atmosphere"));
             Assert.DoesNotContain("Pennants", host.Dump());
+            Assert.DoesNotContain("Lanterns", host.Dump());
+            host.Execute("click EndTurnHUDInstaller/EndTurnButton");
+            host.Frames(60);
+            Assert.Contains("Current: time 0,", host.Execute("adv-log-atmosphere"));
+            Assert.Contains("Lanterns", host.Dump());
 
-            host.Execute("adv-reset-atmosphere");
+            host.Execute("adv-time 1");
+            Assert.Contains("(overridden)", host.Execute("adv-log-atmosphere"));
             Assert.Contains("Pennants", host.Dump());
             Assert.DoesNotContain("Lanterns", host.Dump());
+
+            host.Execute("adv-reset-atmosphere");
+            Assert.Contains("Lanterns", host.Dump());
+            Assert.DoesNotContain("Pennants", host.Dump());
         }
 
         [Fact]
