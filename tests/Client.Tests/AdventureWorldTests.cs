@@ -128,6 +128,21 @@ namespace Client.Tests
             Assert.NotSame(millFlag, Flag("Mill"));
         }
 
+        // Losing destroys the local team's town, and its map object goes with it.
+        [Fact]
+        public void ADestroyedTownLeavesTheMap()
+        {
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            string Objects() => host.Dump().Split("\nMapObjects\n")[1].Split("\nCommander ")[0];
+            Assert.Equal(2, Objects().Split("  Town(Clone)\n").Length - 1);
+
+            host.Execute("adv-lose");
+            host.Frames(5);
+            Assert.Equal(1, Objects().Split("  Town(Clone)\n").Length - 1);
+            Assert.Contains("  Mill(Clone)\n", Objects());
+        }
+
         [Fact]
         public void TheGateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
         {
