@@ -3,9 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest;
+using SongsOfConquest.Client.Adventure.Debugging;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Ai.Debug;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Research;
@@ -251,6 +253,7 @@ namespace EnginePlayer
                     "EnginePlayer.BattleStandInInstaller",
                 }, MenuSystem, new[]
                 {
+                    "SongsOfConquest.Client.Adventure.Debugging.SceneDebuggerWindowManagerInstaller",
                     "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
                     "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
                     "SongsOfConquest.Client.Battle.BattleNameViewerInstaller+UnityEngine.Canvas",
@@ -419,6 +422,34 @@ namespace EnginePlayer
             },
             // The main menu theme follows this key of the game's remote config.
             ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
+            // The scene's debugger windows: each a context prefab with its window's installer; the region debugger's draws on the map and has none.
+            ["SceneDebuggerWindowManagerInstaller"] = installer =>
+            {
+                // Prefab assets, which nothing injects but their copies.
+                var prefabs = new GameObject("DebuggerWindowPrefabs") { blankPrefab = true };
+                prefabs.SetActive(false);
+                prefabs.transform.SetParent(((Component)installer).transform);
+                foreach ((SceneDebuggerWindowType type, Type windowInstaller) in new[]
+                {
+                    (SceneDebuggerWindowType.AdventureAIDebuggerManager, typeof(AdventureAiDebuggerManagerInstaller)),
+                    (SceneDebuggerWindowType.AdventureRegionDebugger, null),
+                    (SceneDebuggerWindowType.AiLog, typeof(AiLogWindowInstaller)),
+                    (SceneDebuggerWindowType.AdventureAiTeamInfoWindow, typeof(AiTeamInfoWindowInstaller)),
+                    (SceneDebuggerWindowType.AdventureAiCommanderInfoWindow, typeof(AiCommanderInfoWindowInstaller)),
+                    (SceneDebuggerWindowType.AdventureAiTownInfoWindow, typeof(AiTownInfoWindowInstaller)),
+                    (SceneDebuggerWindowType.AdventureAiPerformanceInfoWindow, typeof(AiPerformanceInfoWindowInstaller)),
+                    (SceneDebuggerWindowType.BattleAIDebuggerManager, typeof(BattleAiDebuggerManagerInstaller)),
+                })
+                {
+                    var window = new GameObject(type.ToString(), typeof(RectTransform));
+                    window.transform.SetParent(prefabs.transform);
+                    if (windowInstaller != null)
+                    {
+                        window.AddComponent(windowInstaller);
+                    }
+                    Get<SceneDebuggerWindowManager.Settings>(installer, "_settings").Windows.Add(new SceneDebuggerWindowManager.Window { Type = type, Prefab = window.AddComponent<GameObjectContext>() });
+                }
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

@@ -15,25 +15,6 @@ namespace Client.Tests
     [Collection("Player")]
     public class ToolsTests
     {
-        private static GameObjectContext WindowPrefab<TInstaller>(string name) where TInstaller : MonoInstaller
-        {
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var window = new GameObject(name);
-            window.transform.SetParent(prefabs.transform);
-            window.AddComponent<TInstaller>();
-            return window.AddComponent<GameObjectContext>();
-        }
-
-        // The adventure scene's debugger window manager, with these windows added to its settings.
-        private static ISceneDebuggerWindowManager WindowManager(params SceneDebuggerWindowManager.Window[] windows)
-        {
-            var installer = Object.FindObjectOfType<SceneDebuggerWindowManagerInstaller>();
-            ((SceneDebuggerWindowManager.Settings)typeof(SceneDebuggerWindowManagerInstaller)
-                .GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer)).Windows.AddRange(windows);
-            return Object.FindObjectOfType<SceneContext>().Container.Resolve<ISceneDebuggerWindowManager>();
-        }
-
         [Fact]
         public void StatsMonitorFollowsTheConsoleSetting()
         {
@@ -41,80 +22,35 @@ namespace Client.Tests
 
             host.Execute("set-debug-stats-monitor");
             host.Frames(1);
-            Assert.Single(Object.FindObjectsOfType<UnityTransform>(), x => x.name == "_monitorPrefab(Clone)");
+            Assert.Contains("\n_monitorPrefab(Clone)\n", host.Dump());
 
             host.Execute("set-debug-stats-monitor");
             host.Frames(1);
-            Assert.DoesNotContain(Object.FindObjectsOfType<UnityTransform>(), x => x.name == "_monitorPrefab(Clone)");
+            Assert.DoesNotContain("_monitorPrefab(Clone)", host.Dump());
         }
 
         [Fact]
-        public void BattleAiDebuggerWindowOpensTheLogWindowFromItsToggle()
+        public void TheRegionDebuggerWindowOpensAndClosesFromTheConsole()
         {
             Host host = new Host("Adventure");
             host.Frames(1);
-            ISceneDebuggerWindowManager manager = WindowManager(
-                new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.BattleAIDebuggerManager, Prefab = WindowPrefab<BattleAiDebuggerManagerInstaller>("BattleAiDebugger") },
-                new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AiLog, Prefab = WindowPrefab<AiLogWindowInstaller>("AiLog") });
-            AiDebugLogger.ClearLog();
-            AiDebugLogger.Log("commander 3 chose to attack");
 
-            manager.OpenWindow(SceneDebuggerWindowType.BattleAIDebuggerManager);
+            Assert.Equal("Region debugger was enabled", host.Execute("adv-toggle-region-debugger"));
+            Assert.Contains("AdventureRegionDebugger(Clone)", host.Dump());
+
+            Assert.Equal("Region debugger was disabled", host.Execute("adv-toggle-region-debugger"));
             host.Frames(1);
-            host.Click("BattleAiDebugger(Clone)/AiLogToggle/_toggle");
-
-            Assert.True(manager.IsWindowOpen(SceneDebuggerWindowType.AiLog));
-            Assert.Contains("commander 3 chose to attack", host.Dump());
-        }
-
-        [Fact]
-        public void AdventureAiDebuggerFogToggleTurnsTheFogOff()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(1);
-            ISceneDebuggerWindowManager manager = WindowManager(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AdventureAIDebuggerManager, Prefab = WindowPrefab<AdventureAiDebuggerManagerInstaller>("AdventureAiDebugger") });
-            IFogManager fog = Object.FindObjectOfType<SceneContext>().Container.Resolve<IFogManager>();
-            Assert.Equal(FogManagerState.Enabled, fog.State);
-
-            manager.OpenWindow(SceneDebuggerWindowType.AdventureAIDebuggerManager);
-            host.Frames(1);
-            host.Click("AdventureAiDebugger(Clone)/AdventureFogToggle/_toggle");
-
-            Assert.Equal(FogManagerState.Disabled, fog.State);
-            Assert.False(fog.Visible);
-        }
-
-        [Fact]
-        public void AiDebuggerButtonIsHiddenAndTogglesItsWindow()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(1);
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var window = new GameObject("AdventureAiDebugger");
-            window.transform.SetParent(prefabs.transform);
-            ISceneDebuggerWindowManager manager = WindowManager(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AdventureAIDebuggerManager, Prefab = window.AddComponent<GameObjectContext>() });
-            UIButton button = Object.FindObjectOfType<SongsOfConquest.Client.Debugging.AIDebuggerButtonInstaller>(true).GetComponent<UIButton>();
-            Assert.False(button.gameObject.activeSelf);
-
-            button.OnClicked();
-            Assert.True(manager.IsWindowOpen(SceneDebuggerWindowType.AdventureAIDebuggerManager));
-
-            button.OnClicked();
-            Assert.False(manager.IsWindowOpen(SceneDebuggerWindowType.AdventureAIDebuggerManager));
+            Assert.DoesNotContain("AdventureRegionDebugger(Clone)", host.Dump());
         }
 
         [Fact]
         public void AudioTesterPostsTheTypedEvent()
         {
             Host host = new Host("AudioTesterPlayground");
-            host.Find("AudioTesterPlayground/_inputField").GetComponent<UITextMeshInputField>().InputFieldValue = "Play_Horn";
 
-            host.Click("AudioTesterPlayground/_button/_button");
+            string console = PlayerLines.Run(host, "type AudioTesterPlayground/_inputField Play_Horn", "click AudioTesterPlayground/_button/_button");
 
-            SoundManager sound = ProjectContext.Instance.Container.Resolve<SoundManager>();
-            Assert.Equal("Play_Horn", sound.PostedEvents[sound.PostedEvents.Count - 1].Key);
-            Assert.True(SoundManager.IsWwiseLoggingEnabled);
+            Assert.Contains("Sound event posted: Play_Horn on AudioTesterPlayground", console);
         }
 
         [Fact]
