@@ -302,17 +302,23 @@ namespace Fennelia.Networking
         void SimulateClientTimeout(float seconds);
     }
 
-    // Keeps the simulated timeouts that were asked for, measured in the engine's real time.
+    // A simulated timeout drops this client's connection to its game's host, as when the host stops answering:
+    // a joined game loses its host, whose leaving the client's own handlers report.
     public class NetworkProjectUpdater : INetworkProjectUpdater
     {
-        public List<float> SimulatedTimeouts { get; } = new List<float>();
+        private readonly ILavaNetManager _lavaNetManager;
 
-        public float TimeoutEndsAt { get; private set; }
+        public NetworkProjectUpdater(ILavaNetManager lavaNetManager)
+        {
+            _lavaNetManager = lavaNetManager;
+        }
 
         public void SimulateClientTimeout(float seconds)
         {
-            SimulatedTimeouts.Add(seconds);
-            TimeoutEndsAt = UnityEngine.Time.realtimeSinceStartup + seconds;
+            if (_lavaNetManager.currentGame is LocalGame game && !game.isHosting && game.Host != null)
+            {
+                game.Disconnect(game.Host.HostClientId);
+            }
         }
     }
 
