@@ -96,10 +96,11 @@ namespace EnginePlayer
             foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
             {
                 var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
-                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition() });
-                if (faction.IsPlayable)
+                foreach (string unit in faction.IsPlayable ? new[] { "Militia", "Archer" } : new[] { "Militia" })
                 {
-                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition() });
+                    // Each unit's figure on the adventure map is a prefab of its own.
+                    var figure = new UnitVisualDefinition { AdventurePrefab = new GameObject(type + unit, false, null, UnityEngine.SceneManagement.SceneManager.AssetStore) };
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, faction.Units.Count, unit, type.ToString()), Visuals = figure });
                 }
                 factions.AddFaction(faction);
             }

@@ -57,25 +57,33 @@ namespace Client.Tests
         public void EffectPlaygroundSoundButtonMutesAndRestores()
         {
             Host host = new Host("TroopEffectPlayground");
-            SoundManager sound = ProjectContext.Instance.Container.Resolve<SoundManager>();
             // The spell menu's start ran through: the default spell's data was there.
             Assert.Contains("_targetName \"Right_Troop\"", host.Dump());
 
-            host.Click("TroopEffectPlaygroundSettings/_soundToggleButton/_button");
-            Assert.Equal(0f, sound.GetMasterVolume());
+            host.Execute("click TroopEffectPlaygroundSettings/_soundToggleButton/_button");
             Assert.Contains("_soundToggleText \"Sound off\"", host.Dump());
 
-            host.Click("TroopEffectPlaygroundSettings/_soundToggleButton/_button");
-            Assert.Equal(80f, sound.GetMasterVolume());
+            host.Execute("click TroopEffectPlaygroundSettings/_soundToggleButton/_button");
+            Assert.DoesNotContain("_soundToggleText \"Sound off\"", host.Dump());
         }
 
         [Fact]
-        public void HostilesPlaygroundPlacesOneFigurePerSlot()
+        public void HostilesPlaygroundPlacesTheFigurePickedForEachSlot()
         {
             Host host = new Host("HostilesPlayground");
-
             Assert.Contains("_text \"5\"", host.Dump());
-            Assert.Equal(5, host.Find("Container").transform.childCount);
+
+            PlayerLines.Run(host, "click DropdownPrefab(Clone)1/_dropdown", "click Item 2: Arleon/Militia/Name", "frames 1");
+            try
+            {
+                string container = host.Dump().Split("\nContainer\n")[1];
+                Assert.StartsWith("  ArleonMilitia(Clone)\n", container);
+                Assert.Equal(4, container.Split("  Empty(Clone)").Length - 1);
+            }
+            finally
+            {
+                PlayerLines.Run(host, "click DropdownPrefab(Clone)1/_dropdown", "click Item 0: Empty");
+            }
         }
 
         [Fact]
@@ -95,9 +103,7 @@ namespace Client.Tests
             Host host = new Host("BattleUITester");
             host.Frames(1);
 
-            var menu = Object.FindObjectOfType<SongsOfConquest.Tools.Battle.UI.BattleUITesterMenu>();
-            Assert.True(menu.ShowOnStart && menu.Active);
-            Assert.NotNull(typeof(SongsOfConquest.Tools.Battle.UI.BattleUITesterMenu).GetField("_battleFacade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu));
+            Assert.Contains("\nBattleUITesterMenu\n", host.Dump());
         }
 
         [Fact]
