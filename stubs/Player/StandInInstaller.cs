@@ -104,6 +104,13 @@ namespace EnginePlayer
                 }
                 factions.AddFaction(faction);
             }
+            // Arleon's variants of the interface's art, by the name of the sprite each replaces.
+            foreach (string name in new[] { "ButtonFrame", "BannerColorable" })
+            {
+                Sprite sprite = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), Vector2.zero);
+                sprite.name = name;
+                SongsOfConquest.Client.UI.FactionUIMapping.Instance.Register((int)FactionTypes.Arleon, name, sprite);
+            }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
             // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.

@@ -107,12 +107,15 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void FactionUITesterHidesItsInstructionsAtStart()
+        public void FactionUITesterLaysOutArleonsInterfaceArt()
         {
             Host host = new Host("FactionUITester");
+            host.Frames(3);
 
-            Assert.NotNull(host.Find("FactionUITester/_originalLine"));
+            string tester = host.Dump();
             Assert.Null(host.Find("FactionUITester/_instructionText"));
+            Assert.Contains("    ButtonFrame\n      _image", tester);
+            Assert.Contains("    BannerColorable\n      _image", tester);
         }
 
         [Fact]
