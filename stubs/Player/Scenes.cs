@@ -295,8 +295,13 @@ namespace EnginePlayer
             ["SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
             ["SongsOfConquest.Tools.MapEntityPlaygroundMenu/_mapEntityManifest"] = manifest =>
             {
-                // One camp to preview.
-                ((MapEntityManifest)manifest).Add(new MapEntityBlueprint(300, "MapEntities/Camp/Name", MapEntityCategory.Camps));
+                // Two camps to preview, each with its view prefab and its ambience sound.
+                foreach ((ushort id, string name) in new[] { ((ushort)300, "Camp"), ((ushort)301, "Bandit Camp") })
+                {
+                    var camp = new MapEntityBlueprint(id, "MapEntities/" + name + "/Name", MapEntityCategory.Camps);
+                    camp.AddComponentBlueprint(new ViewComponent { _defaultPrefab = new GameObject(name + " View", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore), AmbienceSoundKey = "Ambience_" + name.Replace(" ", "") });
+                    ((MapEntityManifest)manifest).Add(camp);
+                }
             },
             ["SongsOfConquest.Tools.Effects.TroopEffectPlaygroundSpellMenu/_spellManifest"] = manifest =>
             {

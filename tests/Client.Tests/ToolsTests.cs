@@ -87,14 +87,22 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void MapEntityPlaygroundOpensOnTheCampsWithTheirFirstEntity()
+        public void MapEntityPlaygroundShowsEachCampsViewAndStepsToTheNext()
         {
             Host host = new Host("MapEntityPlayground");
             host.Frames(2);
-
             string dump = host.Dump();
             Assert.Contains("_categoryText \"MapEntities/Category/Camps\"", dump);
             Assert.Contains("_entityText \"MapEntities/Camp/Name\"", dump);
+            Assert.Contains("    Camp View(Clone)", dump);
+
+            host.Execute("click _entityRightButton");
+
+            dump = host.Dump();
+            Assert.Contains("_entityText \"MapEntities/Bandit Camp/Name\"", dump);
+            Assert.Contains("    Bandit Camp View(Clone)", dump);
+            Assert.DoesNotContain("    Camp View(Clone)", dump);
+            Assert.Contains("_text \"Start Ambience Sound (Ambience_BanditCamp)\"", dump);
         }
 
         [Fact]
