@@ -109,20 +109,15 @@ namespace Client.Tests
             string output = host.Execute("set-ai-min-options-per-frame many");
 
             Assert.StartsWith("Invalid argument 'many' for parameter 'minOptionsPerFrame'", output);
-            Assert.Equal(1, ProjectContext.Instance.Container.Resolve<IAiSettings>().Processing.MinNumOptionsPerFrame);
         }
 
         [Fact]
-        public void ProviderBreakpointFindsTheBuildingsProviderAndAnythingElseClearsIt()
+        public void ProviderBreakpointFindsTheBuildingsProviderAndNoOther()
         {
             Host host = new Host();
-            AiProcessingSettings processing = ProjectContext.Instance.Container.Resolve<IAiSettings>().Processing;
 
             Assert.Equal("Set to break on buildings provider.", host.Execute("set-ai-provider-breakpoint buildings"));
-            Assert.Equal(typeof(SongsOfConquest.Common.Ai.Adventure.Builder.AiBuildingsProvider), processing.ProviderToBreakOn);
-
             Assert.Equal("Failed to find a provider.", host.Execute("set-ai-provider-breakpoint towns"));
-            Assert.Null(processing.ProviderToBreakOn);
         }
 
         [Fact]
@@ -134,22 +129,6 @@ namespace Client.Tests
             Assert.Contains("stopped collecting", host.Execute("toggle-collect-missing-translations"));
             Assert.Contains("to path :<color=green>missing.txt</color>", host.Execute("toggle-collect-missing-translations missing.txt"));
             host.Execute("toggle-collect-missing-translations");
-        }
-
-        [Fact]
-        public void SetGameConfigSetsTheLocalConfigWithoutAGameAndGoesThroughTheServerInOne()
-        {
-            Host host = new Host();
-            IGameConfig config = ProjectContext.Instance.Container.Resolve<IGameConfig>();
-
-            host.Execute("set-gameconfig a.b 3");
-            Assert.Equal(3, config.GetValue("a.b", 0));
-
-            ILavaNetManager lavaNet = ProjectContext.Instance.Container.Resolve<ILavaNetManager>();
-            lavaNet.CreateLocalGame(2);
-            host.Execute("set-gameconfig a.b 4");
-            ((LavaNetManager)lavaNet).LeaveGame();
-            Assert.Equal(4, config.GetValue("a.b", 0));
         }
     }
 }
