@@ -104,12 +104,20 @@ namespace EnginePlayer
             foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
             {
                 var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
-                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()) { Cost = Gold(10) }, Visuals = new UnitVisualDefinition { Prefab = art } });
-                if (faction.IsPlayable)
+                foreach ((string unit, int gold) in faction.IsPlayable ? new[] { ("Militia", 10), ("Archer", 30) } : new[] { ("Militia", 10) })
                 {
-                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()) { Cost = Gold(30) }, Visuals = new UnitVisualDefinition { Prefab = art } });
+                    // Each unit's figure on the adventure map is a prefab of its own.
+                    var figure = new UnitVisualDefinition { Prefab = art, AdventurePrefab = new GameObject(type + unit, false, null, UnityEngine.SceneManagement.SceneManager.AssetStore) };
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, faction.Units.Count, unit, type.ToString()) { Cost = Gold(gold) }, Visuals = figure });
                 }
                 factions.AddFaction(faction);
+            }
+            // Arleon's variants of the interface's art, by the name of the sprite each replaces.
+            foreach (string name in new[] { "ButtonFrame", "BannerColorable" })
+            {
+                Sprite sprite = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), Vector2.zero);
+                sprite.name = name;
+                SongsOfConquest.Client.UI.FactionUIMapping.Instance.Register((int)FactionTypes.Arleon, name, sprite);
             }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
