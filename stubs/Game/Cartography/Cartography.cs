@@ -240,16 +240,19 @@ namespace Fennelia.Cartography
         byte GetFog(int x, int y);
     }
 
-    // Fog per tile: 0 unexplored, 255 fully visible; everything starts unexplored until SetFog.
+    // Fog per tile: 0 unexplored, 255 fully visible; a tile not set is visible once the local team has explored it (where the scene tells), else unexplored.
     public class FogRenderer : IFogRenderer
     {
         private readonly Dictionary<int2, byte> _fog = new Dictionary<int2, byte>();
 
         public RenderTexture RenderTexture { get; set; }
 
+        // Whether the local team has explored the tile.
+        public Func<int, int, bool> IsExplored { get; set; }
+
         public byte GetFog(int x, int y)
         {
-            return _fog.TryGetValue(new int2(x, y), out var value) ? value : (byte)0;
+            return _fog.TryGetValue(new int2(x, y), out var value) ? value : IsExplored != null && IsExplored(x, y) ? (byte)255 : (byte)0;
         }
 
         public void SetFog(int x, int y, byte value)

@@ -75,13 +75,26 @@ namespace SongsOfConquest.Client.Menu.Tooltip
     }
 
     /// <summary>
-    /// Keeps the tooltips that are shown, with the contents their source gave for their location.
-    /// There is no tooltip view here, so showing only records them.
+    /// Shows tooltips: the one of the scene object under the pointer, drawn anew each time the
+    /// pointer moves, and those forced open for a location until hidden. The details drawer draws
+    /// each into its tooltip panel; a tooltip without contents hides its panel.
     /// </summary>
-    public class TooltipManager : ITooltipManager
+    public class TooltipManager : ITooltipManager, Zenject.ITickable, IDisposable
     {
         private readonly Dictionary<ITooltipManager.Handle, (IDetails Details, TooltipLocation Location)> _shown = new();
+        private readonly IDetailsDrawer _drawer;
+        private readonly SongsOfConquest.Common.Localization.ILocalizationHandler _localization;
         private int _nextId = 1;
+        private Vector2 _pointer;
+        private UI.UITransform _hoverPanel;
+        private UI.UITransform _forcedPanel;
+
+        public TooltipManager(IDetailsDrawer drawer, SongsOfConquest.Common.Localization.ILocalizationHandler localization)
+        {
+            _drawer = drawer;
+            _localization = localization;
+            _pointer = UnityEngine.Input.mousePosition;
+        }
 
         public IReadOnlyDictionary<ITooltipManager.Handle, (IDetails Details, TooltipLocation Location)> Shown => _shown;
 
@@ -89,12 +102,53 @@ namespace SongsOfConquest.Client.Menu.Tooltip
         {
             ITooltipManager.Handle handle = new ITooltipManager.Handle(_nextId++);
             _shown[handle] = (source.GetTooltip(location.ScreenPosition), location);
+            Draw(ref _forcedPanel, "ForcedTooltip", _shown[handle].Details);
             return handle;
         }
 
         public void HideTooltip(ITooltipManager.Handle handle)
         {
-            _shown.Remove(handle);
+            if (_shown.Remove(handle))
+            {
+                Draw(ref _forcedPanel, "ForcedTooltip", null);
+            }
+        }
+
+        public void Tick()
+        {
+            Vector2 pointer = UnityEngine.Input.mousePosition;
+            if (pointer == _pointer)
+            {
+                return;
+            }
+            _pointer = pointer;
+            RuntimeSceneTooltipBehavior hovered = UnityEngine.Object.FindObjectOfType<RuntimeSceneTooltipBehavior>();
+            Draw(ref _hoverPanel, "HoverTooltip", hovered != null ? hovered.GetTooltip(pointer) : null);
+        }
+
+        public void Dispose()
+        {
+            foreach (UI.UITransform panel in new[] { _hoverPanel, _forcedPanel })
+            {
+                if (panel != null)
+                {
+                    UnityEngine.Object.Destroy(panel.gameObject);
+                }
+            }
+        }
+
+        private void Draw(ref UI.UITransform panel, string name, IDetails details)
+        {
+            if (panel == null)
+            {
+                panel = new GameObject(name, typeof(RectTransform)).AddComponent<UI.UITransform>();
+            }
+            panel.gameObject.SetActive(details != null);
+            if (details != null)
+            {
+                _drawer.StartBuild(panel, panel);
+                details.Draw(_drawer, _localization);
+            }
         }
     }
 }

@@ -88,7 +88,8 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.BindInterfacesTo<Fennelia.AtmosphereNS.MapAtmosphere>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
-            Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).To<FogRenderer>().AsSingle();
+            // The fog shows what the local team has explored.
+            Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).FromInstance(new FogRenderer { IsExplored = (x, y) => facade.LevelState.IsExplored(facade.Teams.LocalTeamInControlId, new Vector2Int(x, y)) }).AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
             // The map's walkable grid, as the pathfinder caches it when the map loads.
             var caches = new Fennelia.Pathfinding.PathfinderCacheProvider();
@@ -202,6 +203,8 @@ namespace SongsOfConquest.Client.Gamestate
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));
             facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));
+            // Each team has seen what its commanders see, as the game factory's first exploration does.
+            facade.LevelState.InitialTeamExploration();
         }
     }
 }
