@@ -212,8 +212,9 @@ namespace Client.Tests
             Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
             host.Frames(30);
             string dump = host.Dump();
-            Assert.Contains("_categoryText \"Adventure/KingdomEntityOverview/Category/Claimed\"", dump);
-            Assert.Contains("_text \"MapEntities/Town/Name(1)\"", dump);
+            // The town heads its own category, with its level.
+            Assert.Contains("_categoryText \"MapEntities/Town/Name\"", dump);
+            Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((1, 3))\"", dump);
         }
     
         [Fact]
@@ -224,8 +225,10 @@ namespace Client.Tests
             Assert.Matches("_nameText \"Team 1\"\\s+_currentTurnMarker", dump);
             Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>1</color>)\"", dump);
 
-            host.Execute("click EndTurnHUDInstaller/EndTurnButton");
-            Assert.Matches("_nameText \"Team 2\"\\s+_currentTurnMarker", host.Execute("dump"));
+            // The computer's team plays its turn and ends it: the round advances and the turn is the first team's again.
+            dump = host.DumpAfter("click EndTurnHUDInstaller/EndTurnButton", "frames 60");
+            Assert.Matches("_nameText \"Team 1\"\\s+_currentTurnMarker", dump);
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", dump);
         }
     
         [Fact]
@@ -259,8 +262,11 @@ namespace Client.Tests
             var facade = Resolve<IClientAdventureFacade>();
             Assert.True(facade.Teams.IsCurrentLocal);
             Assert.True(host.Click("EndTurnHUDInstaller/EndTurnButton"));
-            Assert.False(facade.Teams.IsCurrentLocal);
+            // The computer team ends its turn at once, and the next round is the local team's again.
             Assert.Contains("SetReadyToEndTurn(0, True)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+            Assert.Contains("SetReadyToEndTurn(1, True)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+            Assert.Equal(1, facade.Teams.CurrentRound);
+            Assert.True(facade.Teams.IsCurrentLocal);
         }
 
         [Fact]

@@ -79,295 +79,133 @@ namespace Client.Tests
             Assert.Equal(2, state.State.Round.Turns.Count);
         }
 
+        // The first commander (5 5) is selected by a tile click; a click on another tile draws the path's tiles with an outline, and the path's line with a marker at its end, and one more where this turn's moves run out.
         [Fact]
-        public void GridSetDrawsTheEnabledRenderersAndTheRangedAreaTellsInsideFromOutside()
+        public void TheGridAndPathFollowTheDestinationAndMarkWhereThisTurnsMovesRunOut()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            var context = Object.FindObjectOfType<SceneContext>();
-            var settings = (GridSettings)typeof(GridInstaller).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(context.ScriptableObjectInstallers.OfType<GridInstaller>().Single());
-            settings.movementRange.sprite.enabled = true;
-            settings.movementRange.sprite.type = GridSpriteType.Filled;
-            settings.movementRange.range.enabled = true;
-            var grid = context.Container.Resolve<IGrid>();
-            var area = Enumerable.Range(2, 5).SelectMany(x => Enumerable.Range(2, 5).Select(y => new int2(x, y))).ToArray();
+            int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
 
-            grid.Set(new int2(4, 4), area, GridType.MovementRange);
-            host.Frames(1);
+            host.Execute("tile 5 5");
+            host.Execute("tile 5 9");
+            string dump = host.Dump();
+            Assert.Equal(5, Count(dump, "Grid Sprite\n"));
+            Assert.Contains("Range Outline", dump);
+            Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
 
-            Assert.Equal(25, Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.gameObject.name == "Grid Sprite" && r.gameObject.activeInHierarchy));
-            Assert.Contains(Object.FindObjectsOfType<LineRenderer>(), r => r.gameObject.name == "Range Outline");
-            Assert.True(grid.IsPointInArea(area, new int2(4, 4)));
-            Assert.False(grid.IsPointInArea(area, new int2(9, 4)));
+            host.Execute("tile 5 30");
+            dump = host.Dump();
+            Assert.Equal(26, Count(dump, "Grid Sprite\n"));
+            Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n    DestinationPrefab(Clone)\n", dump);
         }
 
         [Fact]
-        public void PathLineSplitsThisTurnsReachFromTheNextAndCountsTurns()
+        public void AClaimedTownWavesItsFlagWhileTheNeutralMillsHangsUntilClaimedAndItsSailsAndSmokeTurn()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            var paths = Resolve<_6_GameLogicLayer.Battle.Client.PathRenderer.IPathRenderer>();
-            var path = Enumerable.Range(0, 8).Select(i => new PathNode(new int2(i, 3), i * 2)).ToArray();
+            Sprite Flag(string owner) => host.Find(owner + "(Clone)/Flag").GetComponent<SpriteRenderer>().sprite;
+            Sprite Sails() => host.Find("Mill(Clone)/Sails").GetComponent<SpriteMesh>().Sprite;
+            Sprite Smoke() => host.Find("Mill(Clone)/Smoke").GetComponent<Image>().sprite;
+            Sprite townFlag = Flag("Town"), millFlag = Flag("Mill"), sails = Sails(), smoke = Smoke();
+            // The towns stand on the ground of the map's theme, without the add-on dock that no one owns.
+            string town = host.Dump().Split("Town(Clone)")[1];
+            Assert.Contains("GroundArleon", town);
+            Assert.DoesNotContain("GroundBarya", town);
+            Assert.DoesNotContain("Dock", town);
 
-            paths.Draw(path, 5, 4, path[2], path[7]);
+            host.Frames(12);
+            Assert.NotSame(townFlag, Flag("Town"));
+            Assert.Same(millFlag, Flag("Mill"));
+            Assert.NotSame(sails, Sails());
+            Assert.NotSame(smoke, Smoke());
 
-            var lines = Object.FindObjectsOfType<LineRenderer>().Where(l => l.gameObject.name == "Path" && l.transform.parent.name != "LineTarget").ToArray();
-            Assert.Equal(new[] { 3, 6 }, lines.Select(l => l.positionCount).OrderBy(x => x).ToArray());
-            var ends = Object.FindObjectsOfType<_6_GameLogicLayer.Battle.Client.PathRenderer.PathDestination>().Where(d => d.gameObject.activeSelf).ToArray();
-            Assert.Equal(new[] { 0, 3 }, ends.Select(d => d.TurnCount).OrderBy(x => x).ToArray());
+            // Claimed by the local team, the mill's flag waves too.
+            host.Execute("adv-claim-everything");
+            millFlag = Flag("Mill");
+            host.Frames(12);
+            Assert.NotSame(millFlag, Flag("Mill"));
         }
 
-        private static void SetField(object target, string name, object value)
+        [Fact]
+        public void TheGateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
         {
-            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy).SetValue(target, value);
-        }
+            Host host = new Host("Adventure");
+            host.Frames(2);
+            float Door() => host.Find("Gate(Clone)/_eastDoor").transform.localEulerAngles.y;
+            Assert.Equal(0f, Door());
 
-        // A map entity whose view blueprint holds the prefab, with its components, added to the state; returns the view the map built.
-        private static GameObject PlaceOnMap(InMemoryAdventureFacade facade, GameObject prefab, byte x, byte y, params object[] components)
-        {
-            var blueprint = new MapEntityBlueprint(70, "MapEntities/" + prefab.name + "/Name", MapEntityCategory.Building);
-            blueprint.AddComponentBlueprint(new ViewComponent { _defaultPrefab = prefab });
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), -1);
-            foreach (var component in components)
+            // The first commander (5 5) walks onto the gate (5 7), then on past it.
+            foreach (string line in new[] { "tile 5 5", "tile 5 7", "tile 5 7", "frames 60" })
             {
-                entity.AddComponent(component);
+                host.Execute(line);
             }
-            facade.MapEntities.AddState(entity);
-            return Resolve<SongsOfConquest.Client.Entities.IMapEntityViewManager>().GetView(entity.Id).gameObject;
-        }
-
-        [Fact]
-        public void SpriteMeshAnimatorStepsFramesByFrameRateAndTheMeshFlips()
-        {
-            Host host = new Host("Adventure");
-            var sprites = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
-            var frames = Enumerable.Range(0, 3).Select(i => new Frame()).ToArray();
-            for (int i = 0; i < frames.Length; i++)
+            Assert.InRange(Door(), 113f, 115f);
+            foreach (string line in new[] { "tile 5 9", "tile 5 9", "frames 100" })
             {
-                SetField(frames[i], "_index", i);
+                host.Execute(line);
             }
-            var clip = new Clip();
-            SetField(clip, "_loop", true);
-            SetField(clip, "_frameRate", 6f);
-            SetField(clip, "_frames", frames);
-            var banner = new GameObject("Banner");
-            banner.AddComponent<MeshFilter>();
-            banner.AddComponent<MeshRenderer>();
-            var mesh = banner.AddComponent<SpriteMesh>();
-            mesh.Material = new Material(Shader.Find("Sprites/Default"));
-            var animator = banner.AddComponent<SpriteMeshAnimator>();
-            typeof(SpriteMeshAnimator).GetField("_sprites", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animator, sprites);
-            typeof(AbstractSpriteAnimator).GetField("_clips", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(animator, new[] { clip });
-
-            host.Frames(1);
-            Assert.Same(sprites[0], mesh.Sprite);
-            animator.Flip = true;
-            host.Frames(14);
-            Assert.Same(sprites[1], mesh.Sprite);
-            Assert.True(banner.GetComponent<MeshFilter>().mesh.vertices.All(v => v.x <= 0f));
-            host.Frames(10);
-            Assert.Same(sprites[2], mesh.Sprite);
-            host.Frames(10);
-            Assert.Same(sprites[0], mesh.Sprite);
+            Assert.InRange(Mathf.DeltaAngle(Door(), 0f), -1f, 1f);
         }
 
         [Fact]
-        public void TimeOfDayAndWeatherFollowTheAtmosphereAndTheConsoleOverridesThem()
+        public void TheTownsLightTheirLanternsAtNightAndTheConsoleOverridesTheTimeOfDay()
         {
             Host host = new Host("Adventure");
             host.Frames(2);
-            Atmosphere.time = 1f;
-            Atmosphere.rain = 0f;
-            host.Frames(1);
-            Color day = Atmosphere.ambience.skyColor;
+            Assert.Contains("Current: time 1, wind 0.3, rain 0, thunder 0 (not overriden)", host.Execute("adv-log-atmosphere"));
+            Assert.Contains("Pennants", host.Dump());
+            Assert.DoesNotContain("Lanterns", host.Dump());
 
             host.Execute("adv-time 0");
-            host.Execute("adv-rain 0.8");
-            host.Frames(1);
-            Assert.True(Resolve<IAtmosphereAdapter>().IsOverridden);
-            Assert.Equal(DayTime.Night, Atmosphere.dayTime);
-            Assert.Equal(0.8f, Atmosphere.rain);
+            Assert.Contains("(overridden)", host.Execute("adv-log-atmosphere"));
+            Assert.Contains("Lanterns", host.Dump());
+            Assert.DoesNotContain("Pennants", host.Dump());
 
             host.Execute("adv-reset-atmosphere");
-            host.Frames(1);
-            Assert.False(Resolve<IAtmosphereAdapter>().IsOverridden);
-            Assert.Equal(DayTime.Day, Atmosphere.dayTime);
-            Assert.Equal(0f, Atmosphere.rain);
-            Assert.Equal(day, Atmosphere.ambience.skyColor);
+            Assert.Contains("Pennants", host.Dump());
+            Assert.DoesNotContain("Lanterns", host.Dump());
         }
 
         [Fact]
-        public void SmallVisualBehavioursMoveOverFrames()
+        public void TheKeepLeansToTheCameraAndTheLanternsFlickerAtNight()
         {
             Host host = new Host("Adventure");
-            var spinner = new GameObject("Spinner").AddComponent<RotateSprite>();
-            SetField(spinner, "speed", 90f);
-            var pulse = new GameObject("Pulse").AddComponent<ScalePulseSprite>();
-            SetField(pulse, "_scale", 0.5f);
-            SetField(pulse, "_speed", 1f);
-            var spun = ((Image)typeof(RotateSprite).GetField("SpriteToRotate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(spinner)).transform;
-            var pulsed = (Transform)typeof(ScalePulseSprite).GetField("_spriteToPulse", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pulse);
+            host.Frames(2);
+            float pitch = Mathf.Min(host.Find("Camera").transform.rotation.eulerAngles.x, 55f);
+            Assert.Equal(pitch, host.Find("Town(Clone)/Level1/Keep").transform.rotation.eulerAngles.x, 3);
 
-            host.Frames(30);
-            Assert.NotEqual(Vector3.one, pulsed.localScale);
-            host.Frames(30);
-            Assert.InRange(spun.eulerAngles.z, 85f, 95f);
+            host.Execute("adv-time 0");
+            Light lanterns = host.Find("Town(Clone)/NightLights/Lanterns").GetComponent<Light>();
+            var intensities = new System.Collections.Generic.HashSet<float>();
+            for (int i = 0; i < 10; i++)
+            {
+                host.Frames(3);
+                intensities.Add(lanterns.intensity);
+            }
+            Assert.True(intensities.Count > 5);
+            Assert.All(intensities, x => Assert.InRange(x, 0.8f - 0.3f, 0.8f + 0.3f));
         }
 
+        // Through the skirmish lobby the scene loader loads the adventure, and the music player plays the map's music for the local team's faction.
         [Fact]
         public void MusicFollowsTheSceneAndTheLocalFaction()
         {
             Host host = new Host();
             host.Frames(2);
-            Resolve<IMenuSystem>().SceneLoader.Load(SceneType.Adventure);
-            host.Frames(60);
-            var facade = Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<InMemoryAdventureFacade>()).Single(x => x != null);
-            var music = (MusicManager)Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<IMusicManager>()).First(x => x != null);
-            Assert.Equal(facade.Level.GetMap().Metadata.TypeOfMusic, music.CurrentType);
-            Assert.Equal((FactionTypes)facade.Teams.Get(0).FactionIndex, music.CurrentFaction);
-            Assert.False(music.IsBattle);
-        }
-
-        [Fact]
-        public void MapObjectsShowTheirArtByLevelAndBrokenStateAsTheStateChanges()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var prefab = new GameObject("Shrine");
-            prefab.SetActive(false);
-            prefab.AddComponent<LevelController>();
-            prefab.AddComponent<IsBrokenController>();
-            var tower = new GameObject("Level2").AddComponent<LevelNode>();
-            SetField(tower, "_visibleAtLevels", new[] { 2, 3 });
-            tower.transform.SetParent(prefab.transform);
-            new GameObject("Tower").transform.SetParent(tower.transform);
-            var ruin = new GameObject("Ruin").AddComponent<IsBrokenNode>();
-            ruin.transform.SetParent(prefab.transform);
-            var rubble = new GameObject("Rubble");
-            rubble.transform.SetParent(ruin.transform);
-            rubble.SetActive(false);
-            var level = new EntityLevel { MaxLevel = 3 };
-            var broken = new EntityIsBroken();
-            var view = PlaceOnMap(facade, prefab, 8, 9, level, broken);
-            GameObject Art(string name) => view.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject;
-            Assert.False(Art("Tower").activeSelf);
-
-            level.SetLevel(2);
-            broken.SetIsBroken(true);
-            host.Frames(120);
-            Assert.True(Art("Tower").activeSelf);
-            Assert.True(Art("Rubble").activeSelf);
-            broken.SetIsBroken(false);
-            level.SetLevel(1);
-            host.Frames(120);
-            Assert.False(Art("Tower").activeSelf);
-            Assert.False(Art("Rubble").activeSelf);
-            Assert.Equal(new int2(8, 9), Resolve<ICartographyConverter>().WorldToPoint(view.transform.position));
-        }
-
-        [Fact]
-        public void MapObjectsShowTheirClaimTheirTeamsAddOnsAndTheirGroundTheme()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
-            var prefab = new GameObject("Mill");
-            prefab.SetActive(false);
-            prefab.AddComponent<ClaimedController>();
-            prefab.AddComponent<AddonController>();
-            prefab.AddComponent<GroundThemeController>();
-            var flag = new GameObject("Flag");
-            flag.transform.SetParent(prefab.transform);
-            var clips = ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>();
-            SetField(clips, "_clips", new[] { "Off", "On" }.Select(n => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = n }).ToList());
-            flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().Animation = clips;
-            flag.AddComponent<ClaimedAnimationNode>();
-            var addon = new GameObject("Addon").AddComponent<AddonNode>();
-            addon.transform.SetParent(prefab.transform);
-            new GameObject("Dock").transform.SetParent(addon.transform);
-            foreach (var faction in new[] { FactionTypes.Arleon, FactionTypes.Barya })
+            foreach (string line in new[]
             {
-                var ground = new GameObject("Ground" + faction).AddComponent<GroundThemeNode>();
-                SetField(ground, "_factions", new[] { faction });
-                ground.transform.SetParent(prefab.transform);
-            }
-            var claim = new ClaimableComponent();
-            claim.SetClaimedTeam(InMemoryAdventureFacade.FirstNeutralTeamId);
-            var view = PlaceOnMap(facade, prefab, 6, 9, claim);
-            GameObject Art(string name) => view.GetComponentsInChildren<Transform>(true).Single(t => t.name == name).gameObject;
-            string Clip() => Art("Flag").GetComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().CurrentClipName;
-            host.Frames(1);
-            Assert.True(Art("GroundArleon").activeSelf);
-            Assert.False(Art("GroundBarya").activeSelf);
-
-            claim.SetClaimedTeam(0);
-            host.Frames(1);
-            Assert.Equal("On", Clip());
-            Assert.False(Art("Dock").activeSelf);
-            claim.SetClaimedTeam(InMemoryAdventureFacade.FirstNeutralTeamId);
-            host.Frames(1);
-            Assert.Equal("Off", Clip());
-        }
-
-        [Fact]
-        public void GateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var prefab = new GameObject("Gate");
-            prefab.SetActive(false);
-            prefab.AddComponent<SongsOfConquest.Client.Gates.GateController>();
-            var gate = PlaceOnMap(facade, prefab, 5, 7).GetComponent<SongsOfConquest.Client.Gates.GateController>();
-            var door = (Transform)typeof(SongsOfConquest.Client.Gates.GateController).GetField("_eastDoor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gate);
-            int commanderId = facade.Commanders.GetForTeam(0)[0].Id;
-
-            facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 6), new Vector2Int(5, 7) });
-            host.Frames(60);
-            Assert.InRange(door.localEulerAngles.y, 113f, 115f);
-            facade.CommandsState.MoveCommander(commanderId, new[] { new Vector2Int(5, 8) });
-            host.Frames(100);
-            Assert.InRange(Mathf.DeltaAngle(door.localEulerAngles.y, 0f), -1f, 1f);
-        }
-
-        [Fact]
-        public void CrittersOfASpotWanderWithinItsRange()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
-            SetField(Resolve<SongsOfConquest.Client.NPC.INPCDefinition>(), "_pig", new SongsOfConquest.Client.NPC.NPCDefinition.AnimationSet { movementSpeed = new float2(1f, 1f), sprites = new[] { sprite } });
-            var prefab = new GameObject("CritterSpot");
-            prefab.SetActive(false);
-            SetField(prefab.AddComponent<SongsOfConquest.Client.NPC.NPCInstaller>(), "_maxDistanceFromOrigin", 1.5f);
-            prefab.AddComponent<LevelController>();
-            var node = new GameObject("Critters").AddComponent<SongsOfConquest.Client.NPC.NPCLevelNode>();
-            node.transform.SetParent(prefab.transform);
-            SetField(node, "_levelEntries", new[] { new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new SongsOfConquest.Client.NPC.NPCTypes[0] }, new SongsOfConquest.Client.NPC.NPCLevelNode.LevelEntry { types = new[] { SongsOfConquest.Client.NPC.NPCTypes.Pig } } });
-            var level = new EntityLevel { MaxLevel = 2 };
-            var view = PlaceOnMap(facade, prefab, 10, 10, level);
-            var manager = view.GetComponent<GameObjectContext>().Container.Resolve<SongsOfConquest.Client.NPC.INPCManager>();
-            Vector3 Critter()
+                "click MainMenuInstaller/SkirmishButton/_button", "frames 30", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
+                "click LevelContainer/EntryPrefab(Clone)/_button/_button", "click LobbyMapSettingsMenuInstaller/SelectButton/_button",
+                "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button", "click ContentParent/PlayerEntryPrefab(Clone)/_factionButton/_button",
+                "click IconDropdown/_itemContainer/Arleon", "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200",
+            })
             {
-                var list = manager.GetType().GetField("_nativeNPCs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
-                var critter = list.GetType().GetProperty("Item").GetValue(list, new object[] { 0 });
-                return (float3)critter.GetType().GetField("currentPosition").GetValue(critter);
+                host.Execute(line);
             }
 
-            level.SetLevel(2);
-            var seen = new System.Collections.Generic.HashSet<Vector3>();
-            for (int i = 0; i < 60; i++)
-            {
-                host.Frames(10);
-                seen.Add(Critter());
-                Assert.InRange(Vector3.Distance(Critter(), view.transform.position), 0f, 1.5f);
-            }
-            Assert.True(seen.Count > 5);
+            Assert.Equal("Music: Dark (Default), faction: Arleon", host.Execute("adv-music"));
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using Fennelia.Utilities;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Map;
 using static SongsOfConquest.Common.Map.MapFormat;
@@ -145,16 +146,18 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
 
         public AdventureMapProvider()
         {
-            Add("Duel", MapProviderType.Internal, 2, 32, MapTag.Duel);
-            Add("Crossroads", MapProviderType.Internal, 3, 48, MapTag.None);
-            Add("Wilds", MapProviderType.Random, 2, 32, MapTag.None);
+            Add("Duel", MapProviderType.Internal, 2, 32, MusicType.Dark, MapTag.Duel);
+            Add("Crossroads", MapProviderType.Internal, 3, 48, MusicType.Epic, MapTag.None);
+            Add("Wilds", MapProviderType.Random, 2, 32, MusicType.Mysterious, MapTag.None);
         }
 
-        // A map of this many team slots, official, won by the last team standing.
-        private void Add(string name, MapProviderType type, int teams, int size, params MapTag[] tags)
+        // A map of this many team slots and its music, official, won by the last team standing.
+        private void Add(string name, MapProviderType type, int teams, int size, MusicType music, params MapTag[] tags)
         {
             var format = new MapFormat(size, size);
+            format.Metadata.TypeOfMusic = music;
             format.Metadata.Name = name;
+            format.Metadata.PathName = "Maps/" + name + ".map";
             format.Metadata.Description = "Maps/" + name + "/Description";
             format.Metadata.Size = new UnityEngine.Vector2Int(size, size);
             format.Metadata.Image = new ImageData { Texture = new UnityEngine.Texture2D(size, size) };
@@ -243,11 +246,18 @@ namespace SongsOfConquest.Server.Battle
         public void Tick() => Tick(UnityEngine.Time.unscaledDeltaTime);
 
         private float _timeLeft;
+        private readonly SongsOfConquest.Common.Battle.InMemoryBattle _battle;
 
-        public BattleTurnTimerManager(float secondsPerTurn)
+        // With a battle, each of its turns starts the timer, which runs only while the battle does.
+        public BattleTurnTimerManager(float secondsPerTurn, SongsOfConquest.Common.Battle.InMemoryBattle battle = null)
         {
             SecondsPerTurn = secondsPerTurn;
             _timeLeft = secondsPerTurn;
+            _battle = battle;
+            if (_battle != null)
+            {
+                _battle.OnNewTurn += _ => StartTurn();
+            }
         }
 
         public float SecondsPerTurn { get; }
@@ -259,6 +269,10 @@ namespace SongsOfConquest.Server.Battle
 
         public void Tick(float deltaSeconds)
         {
+            if (_battle != null && !_battle.IsBattleActive)
+            {
+                return;
+            }
             _timeLeft = Math.Max(0f, _timeLeft - deltaSeconds);
         }
 

@@ -102,6 +102,8 @@ namespace SongsOfConquest.Client.Menu.Loading
             if (!SceneManager.GetSceneByName(LoadingScreenScene).isLoaded)
             {
                 yield return _zenjectSceneLoader.LoadSceneAsync(LoadingScreenScene, LoadSceneMode.Additive);
+                // The loading screen listens from now on: it is told that the load is in progress.
+                State = SceneLoaderState.InProgress;
             }
             foreach (Scene scene in oldScenes)
             {
@@ -148,6 +150,19 @@ namespace SongsOfConquest.Client.Menu.Loading
 
         public void StartAsyncOperation(Action<DiContainer> operationBindings, bool useLoadingScreen = false)
         {
+            // An operation asked for as the program starts (a launch invite) waits for the first scene's menu system to report through.
+            if (_container.Resolve<IMenuSystemManager>().Main == null)
+            {
+                Action<Scene, LoadSceneMode> startOnLoad = null;
+                startOnLoad = (_, _) =>
+                {
+                    SceneManager.sceneLoaded -= startOnLoad;
+                    StartAsyncOperation(operationBindings, useLoadingScreen);
+                };
+                SceneManager.sceneLoaded += startOnLoad;
+                return;
+            }
+
             StopCurrentOperation();
 
             DiContainer operationContainer = _container.CreateSubContainer();

@@ -62,7 +62,22 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 SetUp(facade);
             }
+            SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
+            var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
+            if (artifacts.GetDefinition((ArtifactTypes)MarketArtifact) == null)
+            {
+                artifacts.Add(new ArtifactDataDefinition(MarketArtifact, "Artifacts/Ring", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) });
+            }
             facade.SkillLookup = Container.Resolve<SongsOfConquest.Common.Skills.ISkillLookup>();
+            // The skills a commander picks from when it gains a level.
+            var skills = (SongsOfConquest.Common.Skills.SkillLookup)facade.SkillLookup;
+            foreach (var skill in new[] { SongsOfConquest.Common.SkillTypes.Newcomer, SongsOfConquest.Common.SkillTypes.TroopSize })
+            {
+                if (!skills.AllSkills.Any(x => x.Id == (int)skill))
+                {
+                    skills.Add(new SongsOfConquest.Common.Skills.SkillDefinition(skill, SongsOfConquest.Common.Skills.SkillVariant.Normal));
+                }
+            }
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
             var randomEvents = RandomEvents();
             Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().FromInstance(randomEvents).AsSingle();
@@ -80,6 +95,13 @@ namespace SongsOfConquest.Client.Gamestate
                 }
             }
             localGame.client.Players.OnPlayerDisconnected += player => facade.CommandsState.ClientDisconnected(player.ClientID);
+            // The computer teams' AI, kept on the game's server and run each frame of the scene.
+            var ai = new SongsOfConquest.Common.Ai.Adventure.TurnEndingAdventureAi(facade);
+            if (localGame.server != null && !localGame.server.Context.Container.HasBinding<SongsOfConquest.Common.Ai.Adventure.IAdventureAi>())
+            {
+                localGame.server.Context.Container.Bind<SongsOfConquest.Common.Ai.Adventure.IAdventureAi>().FromInstance(ai);
+            }
+            Container.BindInterfacesTo<SongsOfConquest.Common.Ai.Adventure.TurnEndingAdventureAi>().FromInstance(ai).AsSingle();
             if (!Container.HasBinding<Fennelia.Networking.Commands.IClientCommandProcessor>())
             {
                 LavaNetManager.BindClientServices(Container, localGame);
@@ -96,7 +118,14 @@ namespace SongsOfConquest.Client.Gamestate
             caches.SetCache(Fennelia.Pathfinding.PathfinderMapType.Grid, Fennelia.Pathfinding.PathfinderCacheType.Default, new Fennelia.Pathfinding.PathfinderCache(new Unity.Mathematics.int2(MapSize, MapSize)));
             Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().FromInstance(caches).AsSingle();
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
-            Container.BindInterfacesTo<SelectionHandler>().AsSingle();
+            // The selection is the game client's: the scene and the client context (which the cheats read) share it.
+            if (!client.HasBinding<ISelectionHandler>())
+            {
+                client.Bind<ISelectionHandler>().FromInstance(new SelectionHandler());
+            }
+            Container.Bind<ISelectionHandler>().FromInstance(client.Resolve<ISelectionHandler>()).AsSingle();
+            // The action layer that hands a local commander's arrival at a map entity to the menus.
+            Container.BindInterfacesTo<AdventureInteractionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
             Container.BindInterfacesTo<CommanderNotificationSignals>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
@@ -129,6 +158,57 @@ namespace SongsOfConquest.Client.Gamestate
             return events;
         }
 
+        // The artifact that the market sells (its definition is added to the artifact lookup with its price).
+        public const int MarketArtifact = 9;
+
+        // The two teams' factions sell three units each (for gold, upgraded for more, in stacks of up to 20, drawn by one animated art), as the towns' purchase pages and troop previews need.
+        private static void SetUpUnits(FactionLookup factions)
+        {
+            GameObject art = null;
+            for (int factionIndex = 0; factionIndex < 2; factionIndex++)
+            {
+                var faction = (FactionDefinition)factions.GetFaction(factionIndex);
+                if (faction == null || faction.Units.Count >= 3)
+                {
+                    continue;
+                }
+                if (art == null)
+                {
+                    art = new GameObject("UnitArt");
+                    art.SetActive(false);
+                    art.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+                    Object.DontDestroyOnLoad(art);
+                }
+                string language = faction.LanguageKey ?? ((FactionTypes)factionIndex).ToString();
+                string[] units = { "Militia", "Archer", "Knight" };
+                faction.Units.Clear();
+                for (int unit = 0; unit < units.Length; unit++)
+                {
+                    SongsOfConquest.Common.Gamestate.Unit.UnitDefinition Unit(string name, int gold) => new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(factionIndex, unit, name, language)
+                    {
+                        Cost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, gold) }),
+                        Stats = new TroopStats { MaxTroopSize = new StatValue(20) },
+                    };
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = Unit(units[unit], 10 + unit * 20), Upgraded = Unit(units[unit] + "Upgraded", 15 + unit * 20), Visuals = new UnitVisualDefinition { Prefab = art } });
+                }
+            }
+        }
+
+        private static void AddRecruitment(IMapEntity entity, RecruitmentPoolComponent pool, params TroopReference[] troops)
+        {
+            pool.MapEntity = entity;
+            pool.AllEntries = troops;
+            if (pool is TownRecruitmentPoolComponent town)
+            {
+                town.AllIncomes = troops;
+            }
+            foreach (var troop in troops)
+            {
+                pool.Available[(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType)] = 4;
+            }
+            ((MapEntity)entity).AddComponent(pool);
+        }
+
         // Two teams, the first local and human, the second an AI (or human, see HumanTeams); each with two commanders and their troops, a town and resources.
         public static void SetUp(InMemoryAdventureFacade facade)
         {
@@ -148,16 +228,22 @@ namespace SongsOfConquest.Client.Gamestate
             town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
             town.AddComponentBlueprint(new IsBrokenComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
-            // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
-            var mill = new MapEntityBlueprint(2, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
+            // The neutral (hostile) team's mill to claim, a gate on the first commanders' way and a spot of critters.
+            var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
-            var gate = new MapEntityBlueprint(3, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
-            var critters = new MapEntityBlueprint(4, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
+            var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
+            var critters = new MapEntityBlueprint(12, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
             facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
-            foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)9, (byte)5), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
+            foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)12, (byte)9), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
             {
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-                facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), InMemoryAdventureFacade.FirstNeutralTeamId));
+                IMapEntity neutral = facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), InMemoryAdventureFacade.FirstNeutralTeamId);
+                if (blueprint == mill)
+                {
+                    // The map names the mill.
+                    ((MapEntity)neutral).CustomNameKey = "MapEntities/Names/Millbrook";
+                }
+                facade.MapEntities.AddState(neutral);
             }
             for (int teamId = 0; teamId < 2; teamId++)
             {
@@ -185,21 +271,44 @@ namespace SongsOfConquest.Client.Gamestate
                         Position = new Vector2Int(5 + i, 5 + teamId * 10),
                         MovesLeft = 20,
                     };
+                    commander.StatsState.Movement = new StatValue(20);
                     commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
                     // The essence that the troops bring each day.
                     commander.EssenceIncome[EssenceType.Order] = 1 + i;
                     facade.Commanders.Add(commander);
-                    facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.None), 10 + i, commander.Id, TroopParentType.Commander, 0);
+                    facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.Regular), 10 + i, commander.Id, TroopParentType.Commander, 0);
                     facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
-                if (teamId == 0)
-                {
-                    // The map names the first team's town.
-                    ((MapEntity)entity).CustomNameKey = "MapEntities/Names/Aldergate";
-                }
                 facade.MapEntities.AddState(entity);
+                // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
+                AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));
             }
+            // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
+            var dwelling = new MapEntityBlueprint(5, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[dwelling.Id] = dwelling;
+            IMapEntity dwellingEntity = facade.MapEntities.CreateState(new MapEntityFormat(8, 3, dwelling.Id), -1);
+            facade.MapEntities.AddState(dwellingEntity);
+            AddRecruitment(dwellingEntity, new RecruitmentPoolComponent(), new TroopReference(0, 2, TroopUpgradeType.Regular));
+            var market = new MapEntityBlueprint(6, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[market.Id] = market;
+            var marketEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 8, market.Id), -1);
+            var forSale = new ArtifactState(facade.State.TakeId(), (ArtifactTypes)MarketArtifact, -1);
+            facade.Artifacts.Add(forSale);
+            marketEntity.AddComponent(new ArtifactMarketComponent { ArtifactsForSale = { forSale.Id } });
+            facade.MapEntities.AddState(marketEntity);
+            if (facade.WielderLookup is WielderLookup lookup && !lookup.HasByName("Hostile0"))
+            {
+                lookup.Add(new CommanderDefinition("Hostile0", -1, "Commanders/Hostile0/Name"));
+            }
+            var hostile = new CommanderState(facade.State.TakeId(), new CommanderReference("Hostile0"))
+            {
+                TeamId = InMemoryAdventureFacade.FirstNeutralTeamId,
+                Name = "Commanders/Hostile0/Name",
+                Position = new Vector2Int(12, 5),
+            };
+            facade.Commanders.Add(hostile);
+            facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.Regular), 3, hostile.Id, TroopParentType.Commander, 0);
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));
             facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));
