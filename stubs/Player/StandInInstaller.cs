@@ -121,7 +121,6 @@ namespace EnginePlayer
             }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
-            ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Cecilia", (int)FactionTypes.Arleon, "Wielders/Cecilia"));
             // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
             var neutral = new CampaignDefinition(nameof(FactionTypes.Neutral), FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral/Title" };
             neutral.Maps.Add(new CampaignMapDefinition("Neutral1") { DisplayName = "Neutral1", IntroVideo = "intro.mp4" });
@@ -254,6 +253,12 @@ namespace EnginePlayer
         public override void InstallBindings()
         {
             Container.Rebind<SongsOfConquest.Client.Menu.IDialogueCameraManager>().To<SongsOfConquest.Client.Menu.DebugDialogueCameraManager>().AsSingle();
+            // The wielder that the tester's sample dialogue speaks with.
+            var wielders = (SongsOfConquest.Common.WielderLookup)Container.Resolve<SongsOfConquest.Common.IWielderLookup>();
+            if (!wielders.HasByName("Cecilia"))
+            {
+                wielders.Add(new SongsOfConquest.Common.CommanderDefinition("Cecilia", (int)SongsOfConquest.FactionTypes.Arleon, "Wielders/Cecilia"));
+            }
         }
     }
 }

@@ -225,9 +225,8 @@ namespace Client.Tests
             Assert.Matches("_nameText \"Team 1\"\\s+_currentTurnMarker", dump);
             Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>1</color>)\"", dump);
 
-            // The computer's team ends its turn at once: the next round is the first team's again.
-            host.Execute("click EndTurnHUDInstaller/EndTurnButton");
-            dump = host.Execute("dump");
+            // The computer's team plays its turn and ends it: the round advances and the turn is the first team's again.
+            dump = host.DumpAfter("click EndTurnHUDInstaller/EndTurnButton", "frames 60");
             Assert.Matches("_nameText \"Team 1\"\\s+_currentTurnMarker", dump);
             Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", dump);
         }
