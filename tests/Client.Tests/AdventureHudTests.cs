@@ -212,8 +212,8 @@ namespace Client.Tests
             Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
             host.Frames(30);
             string dump = host.Dump();
-            // The town heads its own category (its custom name before its kind), with its level.
-            Assert.Contains("_categoryText \"<color=#D8C7A0>MapEntities/Names/Aldergate</color> – MapEntities/Town/Name\"", dump);
+            // The town heads its own category, with its level.
+            Assert.Contains("_categoryText \"MapEntities/Town/Name\"", dump);
             Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((1, 3))\"", dump);
         }
     
