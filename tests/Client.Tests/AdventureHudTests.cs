@@ -87,15 +87,13 @@ namespace Client.Tests
         }
     
 
+        // A commander that walks its last move is told so in the notification HUD.
         [Fact]
-        public void CommanderNotificationShowsInTheNotificationHud()
+        public void ACommanderOutOfMovesShowsInTheNotificationHud()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            int commanderId = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0].Id;
-            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().ShowCommanderNotification("Common/OutOfMovesNotification", commanderId);
-            host.Frames(2);
-            Assert.Contains("\"Common/OutOfMovesNotification\"", host.Dump());
+            Host host = Starts.Adventure("click WielderButton_Commander00");
+            Assert.DoesNotContain("\"Common/OutOfMovesNotification\"", host.Execute("dump"));
+            Assert.Contains("InformationText \"Common/OutOfMovesNotification\"", host.DumpAfter("tile 28 5", "tile 28 5", "frames 300"));
         }
 
         [Fact]
@@ -133,7 +131,7 @@ namespace Client.Tests
         }
     
         [Fact]
-        public void TheCommanderHudFollowsTheSelectedCommandersExperience()
+        public void TheCommanderHudFollowsTheSelectedCommandersExperienceAndEssence()
         {
             Host host = Starts.Adventure("click WielderButton_Commander00");
             string dump = host.Execute("dump");
@@ -142,6 +140,11 @@ namespace Client.Tests
 
             host.Execute("adv-get-experience 700");
             Assert.Contains("ExperienceText \"700 / 1000\"", host.Execute("dump"));
+
+            // A new day brings the troops' essence: the text rises and bursts.
+            dump = host.DumpAfter("click EndTurnHUDInstaller/EndTurnButton", "frames 60");
+            Assert.Matches("EssenceParent\\n *EssenceTextPrefab\\(Clone\\) \"1\"", dump);
+            Assert.Contains("EssenceVFXPrefab(Clone)", dump);
         }
 
         [Fact]
