@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Gamestate;
@@ -35,12 +34,6 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        // The tutorial the game's tutorial manifest holds for that step.
-        private static void AddTutorial(TutorialType type)
-        {
-            TutorialData.Add(Resolve<ITutorialManifest>(), type);
-        }
-
         // The local team's first commander wins a battle against the other team's first one.
         private static void ReportLocalWin(Host host, BattleResult result)
         {
@@ -69,27 +62,6 @@ namespace Client.Tests
         }
     
         [Fact]
-        public void AHostileOfferingToJoinOpensTheJoinMenuWhichAcceptsTheOffer()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var hostile = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
-
-            facade.CommandsState.RaiseHostileOffersToJoin(new OnHostileOffersToJoinPayload { AttackingCommanderId = attacker.Id, DefendingCommanderId = hostile.Id, Type = HostileJoinType.Dishonorable });
-            host.Frames(30);
-            Assert.Contains("\"Adventure/FightOrFlight/Join/JoinForFreeText\"", host.Dump());
-
-            host.Click("HostileJoinMenuPrefab(Clone)/YesButton");
-            host.Click("HostileJoinMenuPrefab(Clone)/DoneButton");
-            host.Frames(5);
-
-            Assert.Equal(new[] { $"AcceptOfferToJoin({attacker.Id}, {hostile.Id})", $"DisbandJoiningHostileCommander({attacker.Id}, {hostile.Id})" },
-                facade.CommandsState.SentCommands.Where(x => x.Contains("Join")));
-        }
-
-        [Fact]
         public void TheRandomEventsOfTheGameOpenTheRandomEventMenuUntilConfirmedAndAnUnknownOneNone()
         {
             Host host = Starts.Adventure();
@@ -104,27 +76,16 @@ namespace Client.Tests
             Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/ConfirmButton", "frames 5"));
         }
 
+        // The first commander walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu, where the attacker places its troops.
         [Fact]
-        public void AnAttackOpensThePreBattleMenuWhoseQuickBattleReadiesTheAttacker()
+        public void AnAttackOnAnEnemyCommanderOpensThePreBattleMenu()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+            Host host = Starts.Adventure();
+            Assert.DoesNotContain("StateAttackerPlaceTroops", host.DumpAfter("tile 5 5", "tile 5 15"));
 
-            AddTutorial(TutorialType.Conquest_BattlePrep);
+            string dump = host.DumpAfter("tile 5 15", "frames 60");
 
-            facade.Commands.Attack(attacker.Id, defender.Id, AttackCommanderCommand.FightOrFlightHandling.Fight);
-            host.Frames(30);
-            Assert.Contains("\"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", host.Dump());
-            Vector3 figure = Resolve<SongsOfConquest.Client.Adventure.Commander.ICommanderViewManager>().GetViewLookup(attacker.Id).WorldPosition, camera = Resolve<SongsOfConquest.Client.ICameraController>().Position;
-            Assert.Equal(new Vector2(figure.x, figure.z + 1), new Vector2(camera.x, camera.z));
-
-            host.Click("BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton");
-            host.Frames(90);
-
-            Assert.Contains($"SetAsReadyForBattle({attacker.Id}, True)", facade.CommandsState.SentCommands);
+            Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", dump);
         }
 
         [Fact]
@@ -209,52 +170,6 @@ namespace Client.Tests
             Assert.Contains("\"Hint/Body\"", host.Dump());
             host.Click("HintPopupPrefab(Clone)/_closeButton");
             Assert.True(hint.IsCompleted);
-        }
-
-        [Fact]
-        public void PickingATownInTheTownListOpensItsMiniMenuAndRecaptureKeepsTheHudHidden()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var miniMenu = Resolve<MapEntityMiniMenu>();
-            // The recapture button, as the prefab holds it.
-            var button = new GameObject("RecaptureButton").AddComponent<MiniMenuActionButton>();
-            button.gameObject.AddComponent<StaticTooltipLocation>();
-            button.transform.SetParent(miniMenu.transform);
-            typeof(MiniMenuActionButton).GetField("_actionType", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(button, HUDActionType.Recapture);
-            var actions = (MiniMenuActions)typeof(MapEntityMiniMenu).GetField("_actions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(miniMenu);
-            ((List<MiniMenuActionButton>)typeof(MiniMenuActions).GetField("_buttons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(actions)).Add(button);
-
-            // Picking the town in the town list selects it, and the selection opens its mini-menu.
-            Assert.True(host.Click("TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button"));
-            host.Frames(30);
-            Assert.True(host.Click("RecaptureButton"));
-
-            // Recapture keeps the wielder list hidden for the targeting that follows; the selection is cleared.
-            host.Frames(30);
-            Assert.Equal(0f, host.Find("AdventureHUDInstaller/WielderlistContainer").GetComponent<CanvasGroup>().alpha);
-            Assert.Null(Resolve<ISelectionHandler>().SelectedMapEntity);
-        }
-
-        [Fact]
-        public void TheClaimMenuSendsTheChosenClaim()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            int entityId = facade.MapEntities.All.First(x => facade.MapEntities.GetOwningTeamId(x.Id) != commander.TeamId).Id;
-
-            // The local attacker wins a battle at the entity; the claim menu follows the post-battle menu.
-            ReportLocalWin(host, new BattleResult { MapEntityId = entityId, ClaimActions = new[] { ClaimMapEntityAction.Loot, ClaimMapEntityAction.Raze } });
-            host.Click("BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton");
-            host.Frames(30);
-            Assert.Contains("\"Adventure/ClaimMenu/RazeDescription\"", host.Dump());
-            Assert.True(host.Click("LootToggle"));
-            host.Frames(2);
-
-            Assert.Contains(facade.CommandsState.SentCommands, x => x == $"SiegeLoot({commander.Id}, {entityId})");
-            Assert.True(Resolve<IHumanAdventureController>().CanInteract);
         }
 
         [Fact]

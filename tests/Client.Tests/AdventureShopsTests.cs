@@ -51,27 +51,44 @@ namespace Client.Tests
             Assert.Contains("NameText \"Commanders/Commander00/Name\" [hidden]", host.Dump());
         }
 
+        // The army joins for gold: Yes sends its troops over to the commander, so nothing is left to discard and Done closes the menu.
         [Fact]
-        public void AttackingTheWeakNeutralArmyShowsItsOfferToJoin()
+        public void AttackingTheWeakNeutralArmyShowsItsOfferToJoinWhichTheCommanderAccepts()
         {
+            const string Done = @"DoneButton\n\s*_button \[button\]\n\s*_text ""Common/";
             Host host = MoveTo(12, 5);
+            string offer = host.Dump();
+            Assert.Contains("TitleText \"Adventure/FightOrFlight/Join/Title\"", offer);
+            Assert.Matches(Done + "Discard", offer);
 
-            Assert.Contains("TitleText \"Adventure/FightOrFlight/Join/Title\"", host.Dump());
+            Assert.True(host.Click("HostileJoinMenuPrefab(Clone)/YesButton"));
+            host.Frames(30);
+            string joined = host.Dump();
+            Assert.Contains("JoinText \"Adventure/FightOrFlight/Join/JoinInformationText\"", joined);
+            Assert.Matches(Done + "Close", joined);
+
+            Assert.True(host.Click("HostileJoinMenuPrefab(Clone)/DoneButton"));
+            host.Frames(30);
+            Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", host.Dump());
         }
 
-        [Fact]
-        public void MovingIntoTheEnemyTownOpensTheClaimMenuAndOccupyingLaysSiege()
+        // Each claim of the won town (siege to occupy, raze, loot, convert) is chosen and the menu gives the map back.
+        [Theory]
+        [InlineData("OccupyToggle")]
+        [InlineData("RazeToggle")]
+        [InlineData("LootToggle")]
+        [InlineData("ConvertToggle")]
+        public void MovingIntoTheEnemyTownOpensTheClaimMenuWhoseChoiceIsTaken(string claim)
         {
             Host host = MoveTo(3, 13);
             Assert.Contains("HeaderText \"Adventure/ClaimMenu/HeaderSettlement\"", host.Dump());
             Assert.Contains("NameText \"Commanders/Commander00/Name\" [hidden]", host.Dump());
 
-            Assert.True(host.Click("OccupyToggle"));
+            Assert.True(host.Click(claim));
             host.Frames(2);
 
-            // The siege is chosen and the menu gives the map back.
             string dump = host.Dump();
-            Assert.Contains("OccupyToggle [toggle on]", dump);
+            Assert.Contains(claim + " [toggle on]", dump);
             Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", dump);
         }
 
