@@ -220,7 +220,10 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
-            Container.BindInstance(client.GameMode).AsSingle();
+            if (!Container.HasBinding<GameMode>())
+            {
+                Container.BindInstance(client.GameMode).AsSingle();
+            }
             Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f, battle)).AsSingle();
             // A battlegrounds game's client knows its battle-only lobby, whose teams are the game's.

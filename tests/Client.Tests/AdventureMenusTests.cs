@@ -76,16 +76,21 @@ namespace Client.Tests
             Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/ConfirmButton", "frames 5"));
         }
 
-        // The first commander walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu, where the attacker places its troops.
+        // The first commander walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu, where the attacker places
+        // its troops; its quick battle readies the attacker, and with the computer's side ready the battle scene loads.
         [Fact]
-        public void AnAttackOnAnEnemyCommanderOpensThePreBattleMenu()
+        public void AnAttackOnAnEnemyCommanderOpensThePreBattleMenuWhoseQuickBattleStartsTheBattle()
         {
             Host host = Starts.Adventure();
             Assert.DoesNotContain("StateAttackerPlaceTroops", host.DumpAfter("tile 5 5", "tile 5 15"));
 
             string dump = host.DumpAfter("tile 5 15", "frames 60");
-
             Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", dump);
+            Assert.DoesNotContain("\nBattleHUDInstaller\n", dump);
+
+            dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 400");
+            Assert.Contains("\nBattleHUDInstaller\n", dump);
+            Assert.DoesNotContain("AdventureHUDInstaller", dump);
         }
 
         [Fact]
