@@ -144,8 +144,9 @@ namespace EnginePlayer
     using SongsOfConquest.Common.Battle;
     using SongsOfConquest.Common.Gamestate;
 
-    // The battle the game's client context would hand the battle scene: the two armies it was set up from (the battlegrounds),
-    // or else the local attacker against a computer defender, one troop each; the computer's side is played by the battle AI stand-in.
+    // The battle the game's client context would hand the battle scene: the two armies it was set up from (the battlegrounds), the
+    // two commanders of an attack in the adventure, or else the local attacker against a computer defender, one troop each; the
+    // computer's side is played by the battle AI stand-in.
     public class BattleStandInInstaller : Installer<BattleStandInInstaller>
     {
         public override void InstallBindings()
@@ -165,21 +166,29 @@ namespace EnginePlayer
             // Set up from two armies (the battlegrounds), the battle fields their troops and commanders, and the teams the local client joined are played here;
             // otherwise the local attacker meets a computer defender, one troop each.
             var setup = Container.HasBinding<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() ? Container.Resolve<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() : null;
-            bool IsLocal(int teamId) => setup == null ? teamId == 0 : game.server?.Teams.Get(teamId)?.Clients.Contains(game.client.ClientID) == true;
+            // Started by an attack in the adventure, the battle's sides are the attacking and defending commanders with their troops,
+            // each played here if its team is the adventure's local human team; a quick battle leaves the attacker's side to the computer too.
+            var adventure = game.server?.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
+            var fought = setup == null ? adventure?.CommandsState.InitiatedBattle : null;
+            CommanderState[] sides = fought == null ? null : new[] { adventure.CommandersState.Find(fought.Value.Attacker), adventure.CommandersState.Find(fought.Value.Defender) };
+            bool IsLocal(int teamId) => sides != null ? adventure.Teams.GetIsLocal(sides[teamId].TeamId) && adventure.TeamsState.Find(sides[teamId].TeamId).AiMode == AiMode.Player && !(teamId == 0 && fought.Value.Quick)
+                : setup == null ? teamId == 0 : game.server?.Teams.Get(teamId)?.Clients.Contains(game.client.ClientID) == true;
             var battle = new InMemoryBattle();
             var attacker = new TeamState(0) { Name = "Attacker", AiMode = IsLocal(0) ? AiMode.None : AiMode.Advanced, IsLocal = IsLocal(0) };
             var defender = new TeamState(1) { Name = "Defender", AiMode = IsLocal(1) ? AiMode.None : AiMode.Advanced, IsLocal = IsLocal(1) };
             battle.SetTeams(attacker, defender);
             battle.SetTeamClient(0, IsLocal(0) ? 0 : -1, IsLocal(0));
             battle.SetTeamClient(1, IsLocal(1) ? 0 : -1, IsLocal(1));
-            var armies = setup == null
+            var armies = sides != null
+                ? sides.Select(side => adventure.TroopsState.GetForCommander(side.Id).Select(t => new TroopReference(t.Reference, t.Stats.Size)).ToArray()).ToArray()
+                : setup == null
                 ? new[] { new[] { new TroopReference() }, new[] { new TroopReference() } }
                 : new[] { setup.AttackerArmy.Troops.Where(x => x.Size > 0).ToArray(), setup.DefenderArmy.Troops.Where(x => x.Size > 0).ToArray() };
             for (int team = 0; team < 2; team++)
             {
                 for (int index = 0; index < armies[team].Length; index++)
                 {
-                    var troop = battle.AddTroop(team, armies[team][index], new Vector2Int(team == 0 ? 1 : 8, 1 + index), setup == null ? 10 : armies[team][index].Size);
+                    var troop = battle.AddTroop(team, armies[team][index], new Vector2Int(team == 0 ? 1 : 8, 1 + index), setup == null && sides == null ? 10 : armies[team][index].Size);
                     troop.Stats.Movement = new BattleStat(4);
                     troop.Stats.Damage = new BattleStat(1);
                     troop.Stats.MaxHealth = new BattleStat(3);
@@ -203,8 +212,8 @@ namespace EnginePlayer
             }
             var client = new InMemoryClientBattle(battle)
             {
-                Attacker = new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
-                Defender = new CommanderState(1, setup?.DefenderArmy.Commander ?? new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
+                Attacker = sides?[0] ?? new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
+                Defender = sides?[1] ?? new CommanderState(1, setup?.DefenderArmy.Commander ?? new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
                 // The battle's level (picked in the army creator) gives the kind of map it is fought on.
                 MapType = Container.Resolve<SongsOfConquest.InternalLevelSerializer>().GetMapType(setup?.Level),
                 GameMode = setup == null ? GameMode.Battle : GameMode.BattleOnly,

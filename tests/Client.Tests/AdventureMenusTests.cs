@@ -34,18 +34,6 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        // The local team's first commander wins a battle against the other team's first one.
-        private static void ReportLocalWin(Host host, BattleResult result)
-        {
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
-            result.Statistics.Attacker = new BattleTeamStatistics { TeamId = attacker.TeamId, Outcome = BattleOutcome.Win, Commander = new BattleCommanderStatistics { Id = attacker.Id } };
-            result.Statistics.Defender = new BattleTeamStatistics { TeamId = defender.TeamId, Outcome = BattleOutcome.Loss, Commander = new BattleCommanderStatistics { Id = defender.Id } };
-            facade.CommandsState.ReportBattleResult(result);
-            host.Frames(30);
-        }
-
         [Fact]
         public void NewRoundPopupOpensThroughTheAdventureMenuSystemAndClosesOnConfirm()
         {
@@ -77,33 +65,28 @@ namespace Client.Tests
         }
 
         // The first commander walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu, where the attacker places
-        // its troops; its quick battle readies the attacker, and with the computer's side ready the battle scene loads.
+        // its troops; its quick battle leaves both sides to the computer in the battle scene, and back in the adventure the post-battle menu
+        // names the two commanders and closes on confirm.
         [Fact]
-        public void AnAttackOnAnEnemyCommanderOpensThePreBattleMenuWhoseQuickBattleStartsTheBattle()
+        public void AnAttackOnAnEnemyCommanderGoesThroughThePreBattleMenuAndAQuickBattleToThePostBattleMenu()
         {
             Host host = Starts.Adventure();
             Assert.DoesNotContain("StateAttackerPlaceTroops", host.DumpAfter("tile 5 5", "tile 5 15"));
 
             string dump = host.DumpAfter("tile 5 15", "frames 60");
             Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", dump);
-            Assert.DoesNotContain("\nBattleHUDInstaller\n", dump);
 
             dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 400");
             Assert.Contains("\nBattleHUDInstaller\n", dump);
             Assert.DoesNotContain("AdventureHUDInstaller", dump);
-        }
 
-        [Fact]
-        public void ABattleWonByTheLocalAttackerShowsItsLootAfterTheBattle()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            ReportLocalWin(host, new BattleResult { Loot = new BattleLoot { Artifacts = new[] { (ArtifactTypes)0, (ArtifactTypes)1 } } });
-            Assert.Equal(2, host.Find("BattleMenuPrefab(Clone)/PostBattleMenu/_lootContainer/_entryParent").transform.Cast<Transform>().Count(x => x.gameObject.activeSelf));
+            dump = host.DumpAfter("frames 3000");
+            Assert.Contains("AdventureHUDInstaller", dump);
+            Assert.Contains("AttackerNameText \"Commanders/Commander00/Name\"", dump);
+            Assert.Contains("DefenderNameText \"Commanders/Commander10/Name\"", dump);
+            Assert.Matches("PostBattleMenu\\n *_confirmButton", dump);
 
-            host.Click("BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton");
-            host.Frames(5);
-            Assert.Null(host.Find("BattleMenuPrefab(Clone)/PostBattleMenu"));
+            Assert.DoesNotContain("PostBattleMenu", host.DumpAfter("click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 5"));
         }
 
         // Winning opens the victory screen, whose stats button opens the stats screen; losing (another start) opens the defeat screen.

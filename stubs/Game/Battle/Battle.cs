@@ -901,9 +901,11 @@ namespace SongsOfConquest.Client.Battle
             _battle.OnDamage += payload => OnDamage?.Invoke(payload);
             _battle.OnBattleResult += result =>
             {
-                // The result names the sides' commanders.
+                // The result names the sides' commanders and their teams.
                 result.Statistics.Attacker.Commander.Id = Attacker?.Id ?? -1;
                 result.Statistics.Defender.Commander.Id = Defender?.Id ?? -1;
+                result.Statistics.Attacker.TeamId = Attacker?.TeamId ?? result.Statistics.Attacker.TeamId;
+                result.Statistics.Defender.TeamId = Defender?.TeamId ?? result.Statistics.Defender.TeamId;
                 OnBattleResult?.Invoke(result);
             };
         }

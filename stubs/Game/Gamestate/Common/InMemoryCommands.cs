@@ -990,6 +990,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             StartBattleWhenReady();
         }
 
+        // The battle that the last attack started once both sides were ready: its commanders, and whether the attacker asked for a quick battle.
+        public (int Attacker, int Defender, bool Quick)? InitiatedBattle { get; private set; }
+
+        // The commanders whose side is readied for a quick battle.
+        public HashSet<int> QuickBattles { get; } = new HashSet<int>();
+
         // The attack waiting for its human sides to be made ready for battle.
         private (int Attacker, int Defender)? _attack;
 
@@ -1000,6 +1006,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 return;
             }
+            InitiatedBattle = (_attack.Value.Attacker, _attack.Value.Defender, QuickBattles.Contains(_attack.Value.Attacker));
             _attack = null;
             OnBattleInitiated?.Invoke();
         }
@@ -1052,6 +1059,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             Record(nameof(SetAsReadyForBattle), commanderId, quickBattle);
             BattlePlacements[commanderId] = placements;
+            if (quickBattle)
+            {
+                QuickBattles.Add(commanderId);
+            }
             StartBattleWhenReady();
         }
     }
