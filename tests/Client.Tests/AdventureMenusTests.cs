@@ -121,6 +121,19 @@ namespace Client.Tests
             Assert.DoesNotContain("DialogueMenuInstaller\n  Container", host.DumpAfter("key Enter", "frames 200", "key Enter", "frames 200"));
         }
 
+        // The first commander reaches the locked magic gate (9 5): the gate is discovered and the lore panel tells so until closed.
+        [Fact]
+        public void ReachingTheMagicGateShowsItsUnlockedTipInTheLorePanel()
+        {
+            const string Open = "LoreWorldPanelPrefab\\(Clone\\)\\n *_container\\n *_headerText\\n *_bodyText \"MapEntities/MagicGate/UnlockedTip\"";
+            Host host = Starts.Adventure("tile 5 5", "tile 9 5");
+            Assert.DoesNotMatch(Open, host.Execute("dump"));
+
+            Assert.Matches(Open, host.DumpAfter("tile 9 5", "frames 60"));
+
+            Assert.DoesNotMatch(Open, host.DumpAfter("click LoreWorldPanelPrefab(Clone)/_closeButton", "frames 30"));
+        }
+
         [Fact]
         public void WorldPopupsOpenThroughTheAdventureMenuSystemAndReturnTheAnswer()
         {
@@ -146,12 +159,6 @@ namespace Client.Tests
             host.Frames(2);
             host.Click("CustomMessageMenuPrefab(Clone)/_positiveButton");
             Assert.True(positive && custom.IsCompleted);
-
-            var lore = menus.ShowWorldNotification(facade.MapEntities.All.First().Id, commander.Id, "Lore/Header", "Lore/Body", "");
-            host.Frames(2);
-            Assert.Contains("\"Lore/Body\"", host.Dump());
-            host.Click("LoreWorldPanelPrefab(Clone)/_closeButton");
-            Assert.True(lore.IsCompleted);
 
             var hint = menus.ShowHintPopup("Hint/Header", "Hint/Body", null, default);
             host.Frames(2);

@@ -443,6 +443,14 @@ namespace SongsOfConquest.Common.Entities.Adventure
         MagicGateStatus GetStatus();
     }
 
+    // A magic gate: locked until a commander reaches it and discovers it.
+    public class MagicGateComponent : IMagicGateCommonComponent
+    {
+        public MagicGateStatus Status { get; set; }
+
+        public MagicGateStatus GetStatus() => Status;
+    }
+
     public interface IFactionComponent
     {
         FactionDefinition Faction { get; }

@@ -303,6 +303,12 @@ namespace SongsOfConquest.Client.Gamestate
             facade.Artifacts.Add(forSale);
             marketEntity.AddComponent(new ArtifactMarketComponent { ArtifactsForSale = { forSale.Id } });
             facade.MapEntities.AddState(marketEntity);
+            // A magic gate, still locked, east of the first team.
+            var magicGate = new MapEntityBlueprint(13, "MapEntities/MagicGate/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[magicGate.Id] = magicGate;
+            var magicGateEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 5, magicGate.Id), -1);
+            magicGateEntity.AddComponent(new MagicGateComponent());
+            facade.MapEntities.AddState(magicGateEntity);
             if (facade.WielderLookup is WielderLookup lookup && !lookup.HasByName("Hostile0"))
             {
                 lookup.Add(new CommanderDefinition("Hostile0", -1, "Commanders/Hostile0/Name"));

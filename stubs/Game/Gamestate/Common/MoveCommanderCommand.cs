@@ -4,6 +4,7 @@ using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Adventure.FightOrFlight;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
 using UnityEngine;
 
@@ -46,7 +47,7 @@ namespace SongsOfConquest.Common.Gamestate
 
         // The commander walks the path up to a commander standing at its end; having reached the end it
         // meets what is there: a hostile army (which offers to join a much stronger one, else is attacked)
-        // or a map entity (the interaction result goes out).
+        // or a map entity (the interaction result goes out, or a magic gate is discovered).
         public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
             protected override void Build(Request request, int clientID)
@@ -69,7 +70,13 @@ namespace SongsOfConquest.Common.Gamestate
                     return;
                 }
                 IMapEntity entity = _facade.MapEntities.GetAt(commander.TeamId, end);
-                if (entity != null)
+                // A magic gate reached is discovered, and the commander's team is told.
+                if (entity != null && entity.TryGetComponent(out MagicGateComponent gate))
+                {
+                    gate.Status = MagicGateStatus.Discovered;
+                    _facade.CommandsState.RaiseMagicGateStatusChanged(new MagicGateNotificationCommand.Response { CommanderId = commander.Id, MapEntityId = entity.Id, Status = gate.Status });
+                }
+                else if (entity != null)
                 {
                     _facade.CommandsState.RaiseInteractionResult(commander.Id, entity.Id);
                 }
