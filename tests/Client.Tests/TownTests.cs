@@ -176,6 +176,25 @@ namespace Client.Tests
             Assert.Contains(opened, host.Dump());
         }
 
+        // The hire menu from the town's mini-menu offers the faction's commanders; the one bought joins the commander list.
+        [Fact]
+        public void ACommanderHiredInTheTownJoinsTheCommanderList()
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            host.Execute("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button");
+            host.Frames(30);
+            host.Execute("click PurchaseWielderAction");
+            host.Frames(30);
+            Assert.Equal(2, Count(host.Dump(), "WielderButton_"));
+
+            host.Execute("click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#1");
+            Assert.True(host.Click("PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton"));
+            host.Frames(30);
+
+            Assert.Equal(3, Count(host.Dump(), "WielderButton_"));
+        }
+
         [Fact]
         public void AMoveOntoTheTownsBuildSiteOpensTheBuildMenu()
         {
