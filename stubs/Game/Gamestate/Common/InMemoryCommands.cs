@@ -689,6 +689,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             Record(nameof(SetEntityIsBroken), mapEntityId, isBroken);
             _facade.MapEntitiesState.SetPillaged(mapEntityId, isBroken);
+            // An entity that can be broken (a town) shows it.
+            (_facade.MapEntities.Get(mapEntityId)?.GetComponent<IIsBrokenComponent>() as EntityIsBroken)?.SetIsBroken(isBroken);
             OnBuildingPillaged?.Invoke(new OnBuildingPillagedPayload { EntityId = mapEntityId, CommanderId = -1, NewIsPillagedState = isBroken });
         }
 
