@@ -271,12 +271,12 @@ namespace Client.Tests
             Assert.Contains("\"Adventure/Notification/BattleRetreat\"", host.Dump());
         }
 
-        // The map names the first team's town: its label stands over it from the start.
+        // The map names the mill: its label stands over it from the start.
         [Fact]
         public void ANamedEntityHasItsNameLabel()
         {
             Host host = Starts.Adventure();
-            Assert.Matches("_parentTransform\\n *_entryPrefab\\(Clone\\)\\n *_text \"MapEntities/Names/Aldergate\"", host.Execute("dump"));
+            Assert.Matches("_parentTransform\\n *_entryPrefab\\(Clone\\)\\n *_text \"MapEntities/Names/Millbrook\"", host.Execute("dump"));
         }
 
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 namespace Client.Tests
 {
     // Adventure play on the map from the Adventure scene: the first commander (tile 5 5) is selected and
-    // sent to the team's town (3 3) or the dwelling (8 3) by tile clicks.
+    // sent to the team's town (3 3), its build site (3 5) or the dwelling (8 3) by tile clicks.
     [Collection("Player")]
     public class TownTests
     {
@@ -143,6 +143,53 @@ namespace Client.Tests
             host.Frames(30);
 
             Assert.Contains("_headerText \"MapEntities/ArtifactMarket/Name\"", host.Dump());
+        }
+
+        [Fact]
+        public void AMoveOntoTheCommandersOwnTileIsDeniedForWantOfAPath()
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            host.Execute("tile 5 5");
+
+            host.Execute("tile 5 5 right");
+
+            Assert.Contains("\"Common/DeniedMoveNotification/NoPath\"", host.Dump());
+        }
+
+        // The town picked in the town list offers its actions in the mini-menu; each opens its menu.
+        [Theory]
+        [InlineData("ManageDefenceAction", "_mainTitle \"MapEntities/Town/Name\"")]
+        [InlineData("PurchaseWielderAction", "_wielderListTitle \"Adventure/PurchaseWielderMenu/WielderListHeader")]
+        [InlineData("ToggleRazeOccupyAction", "HeaderText \"Adventure/ClaimMenu/HeaderSettlement\"")]
+        public void TheTownsMiniMenuActionsOpenTheirMenus(string action, string opened)
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            Assert.True(host.Click("TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button"));
+            host.Frames(30);
+            Assert.DoesNotContain(opened, host.Dump());
+
+            Assert.True(host.Click(action));
+            host.Frames(30);
+
+            Assert.Contains(opened, host.Dump());
+        }
+
+        [Fact]
+        public void AMoveOntoTheTownsBuildSiteOpensTheBuildMenu()
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            const string Open = @"BuildMenuPrefab\(Clone\)\n\s*_container\n";
+            Assert.DoesNotMatch(Open, host.Dump());
+
+            host.Execute("tile 5 5");
+            host.Execute("tile 3 5");
+            host.Execute("tile 3 5");
+            host.Frames(30);
+
+            Assert.Matches(Open, host.Dump());
         }
     }
 }

@@ -110,7 +110,8 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.BindInterfacesTo<Fennelia.AtmosphereNS.MapAtmosphere>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
-            Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).To<FogRenderer>().AsSingle();
+            // The fog shows what the local team has explored.
+            Container.Bind(typeof(IFogRenderer), typeof(FogRenderer)).FromInstance(new FogRenderer { IsExplored = (x, y) => facade.LevelState.IsExplored(facade.Teams.LocalTeamInControlId, new Vector2Int(x, y)) }).AsSingle();
             Container.BindInterfacesTo<CartographyFacade>().AsSingle();
             // The map's walkable grid, as the pathfinder caches it when the map loads.
             var caches = new Fennelia.Pathfinding.PathfinderCacheProvider();
@@ -236,7 +237,13 @@ namespace SongsOfConquest.Client.Gamestate
             foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)12, (byte)9), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
             {
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-                facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), InMemoryAdventureFacade.FirstNeutralTeamId));
+                IMapEntity neutral = facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), InMemoryAdventureFacade.FirstNeutralTeamId);
+                if (blueprint == mill)
+                {
+                    // The map names the mill.
+                    ((MapEntity)neutral).CustomNameKey = "MapEntities/Names/Millbrook";
+                }
+                facade.MapEntities.AddState(neutral);
             }
             for (int teamId = 0; teamId < 2; teamId++)
             {
@@ -273,15 +280,16 @@ namespace SongsOfConquest.Client.Gamestate
                     facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
-                if (teamId == 0)
-                {
-                    // The map names the first team's town.
-                    ((MapEntity)entity).CustomNameKey = "MapEntities/Names/Aldergate";
-                }
                 facade.MapEntities.AddState(entity);
                 // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
                 AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));
             }
+            // A build site beside the first team's town, its own.
+            var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[buildSite.Id] = buildSite;
+            var buildSiteEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(3, 5, buildSite.Id), 0);
+            buildSiteEntity.AddComponent(new IsBuildSiteComponent());
+            facade.MapEntities.AddState(buildSiteEntity);
             // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
             var dwelling = new MapEntityBlueprint(5, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
             facade.MapEntitiesState.Blueprints[dwelling.Id] = dwelling;
@@ -310,6 +318,8 @@ namespace SongsOfConquest.Client.Gamestate
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));
             facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));
+            // Each team has seen what its commanders see, as the game factory's first exploration does.
+            facade.LevelState.InitialTeamExploration();
         }
     }
 }
