@@ -77,6 +77,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands,
                     "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
                     "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
+                    "SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu",
                 },
                 Installers = MenuSystem,
             },
@@ -123,6 +124,12 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Adventure.Commander.NeutralArmySettings",
                     "TMP.HostilesPlaygroundControllerInstaller",
                 },
+            },
+            // The dialogue tester: its key opens a sample dialogue.
+            ["DialogueTester"] = new SceneDefinition
+            {
+                Components = new[] { "SongsOfConquest.Client.Menu.DialogueTesterSceneManager" },
+                Installers = new[] { "SongsOfConquest.Client.Menu.DialogueMenuInstaller", "EnginePlayer.DialogueTesterInstaller" },
             },
             ["FactionUITester"] = new SceneDefinition
             {
@@ -173,8 +180,8 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Target.LineTargetInstaller",
                     "SongsOfConquest.Client.UI.SpeechbubbleInstaller",
                 }),
-                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command).
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3 },
+                // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text; the victory and defeat art of each faction (elf, human, orc, undead).
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {
@@ -277,6 +284,22 @@ namespace EnginePlayer
                     ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
                 }
             },
+            // The battle's special effects: the far-off fighting of a siege, a structure hit and one destroyed.
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_specialEffectsManifest"] = manifest =>
+            {
+                foreach (BattleSpecialEffectType type in new[] { BattleSpecialEffectType.SiegeAmbience, BattleSpecialEffectType.StructureHit, BattleSpecialEffectType.StructureDestroyed })
+                {
+                    var prefab = new GameObject(type + "Effect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
+                    var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)type, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
+                    Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
+                }
+            },
+            // The battle camera looks down on the battlefield from above its near edge.
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings =>
+            {
+                ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(5f, 20f, -5f);
+                ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(60f, 0f, 0f);
+            },
             ["SongsOfConquest.Client.Menu.CodexMenuInstaller/_adventureMapEntityManifest"] = manifest =>
             {
                 // Two faction buildings of Arleon with one research each.
@@ -367,6 +390,17 @@ namespace EnginePlayer
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
+            // The map entity mini-menu's action buttons: defence, hiring and razing or occupying.
+            ["MiniMenuActions"] = actions =>
+            {
+                foreach (HUDActionType type in new[] { HUDActionType.ManageDefence, HUDActionType.PurchaseWielder, HUDActionType.ToggleRazeOccupy })
+                {
+                    var button = new GameObject(type + "Action", typeof(RectTransform), typeof(UnityEngine.UI.Button), typeof(SongsOfConquest.Client.Menu.Tooltip.StaticTooltipLocation));
+                    button.transform.SetParent(((Component)actions).transform);
+                    var action = Set(button.AddComponent<SongsOfConquest.Client.Adventure.UI.MiniMenuActionButton>(), ("_actionType", type), ("_selectable", button.GetComponent<UnityEngine.UI.Button>()));
+                    Get<List<SongsOfConquest.Client.Adventure.UI.MiniMenuActionButton>>(actions, "_buttons").Add(action);
+                }
+            },
             // The battle quickbar holds four spell slots.
             ["Quickbar"] = quickbar =>
             {
@@ -425,6 +459,26 @@ namespace EnginePlayer
                 UnityEngine.Object.DestroyImmediate(Get<CanvasGroup>(credits, "scrollAreaCG").gameObject);
                 Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f), ("scrollAreaCG", Get<Transform>(credits, "ScrollArea").gameObject.AddComponent<CanvasGroup>()));
             },
+            // The battlegrounds result's buttons and commanders stand in its canvas group, which the menu shows once the result is in.
+            ["BattleResultMenu"] = menu =>
+            {
+                foreach (string part in new[] { "_battleOnlyQuickplayButton", "_battleOnlyMainMenuButton", "_attackerBattleOnlyCommander", "_defenderBattleOnlyCommander" })
+                {
+                    Get<Component>(menu, part).transform.SetParent(Get<Component>(menu, "_battleOnlyCanvasGroup").transform);
+                }
+            },
+            // The save-army popup's dialog stands in its container, hidden until the popup opens; the army editor it saves from opens it with its save button.
+            ["ArmyCreatorSaveArmyPopup"] = popup =>
+            {
+                var container = Get<GameObject>(popup, "_container");
+                foreach (string part in new[] { "_selectedArmy", "_saveAndPlayButton", "_saveButton", "_nameField", "_closeButton", "_topCanvasGroup", "_tweeningTransform", "_uiBlocker" })
+                {
+                    Get<Component>(popup, part).transform.SetParent(container.transform);
+                }
+                container.SetActive(false);
+                var armyContainer = Get<Component>(Get<Component>(popup, "_armyCreatorMenu"), "_armyContainer");
+                SerializedFields.Of(armyContainer.GetType()).First(x => x.Name == "_saveArmyPopup").SetValue(armyContainer, popup);
+            },
             // The main menu theme follows this key of the game's remote config.
             ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
             // The scene's debugger windows: each a context prefab with its window's installer; the region debugger's draws on the map and has none.
@@ -454,6 +508,22 @@ namespace EnginePlayer
                     }
                     Get<SceneDebuggerWindowManager.Settings>(installer, "_settings").Windows.Add(new SceneDebuggerWindowManager.Window { Type = type, Prefab = window.AddComponent<GameObjectContext>() });
                 }
+            },
+            // A battle structure shows its hits and its fall.
+            ["BattleAttackableController"] = structure => Set(structure, ("_hitEffect", BattleSpecialEffectType.StructureHit), ("_destroyEffect", BattleSpecialEffectType.StructureDestroyed)),
+            // A siege's ambience plays its far-off fighting every two to four seconds.
+            ["BattleSiegeAmbienceManager"] = ambience =>
+            {
+                Get<List<BattleSpecialEffectType>>(ambience, "_effects").Add(BattleSpecialEffectType.SiegeAmbience);
+                Set(ambience, ("_minEffectDelay", 2f), ("_maxEffectDelay", 4f));
+            },
+            // The grid asset draws a path's tiles as filled sprites with an outline around them.
+            ["GridInstaller"] = installer =>
+            {
+                var path = Get<SongsOfConquest.Client.Grid.GridSettings>(installer, "_settings").path;
+                path.sprite.enabled = true;
+                path.sprite.type = SongsOfConquest.Client.Grid.GridSpriteType.Filled;
+                path.range.enabled = true;
             },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>

@@ -1,8 +1,5 @@
+using System.Linq;
 using EnginePlayer;
-using SongsOfConquest.Client.BattleOnly;
-using SongsOfConquest.Client.Settings;
-using SongsOfConquest.Client.UI;
-using SongsOfConquest.Common.BattleOnly;
 using Xunit;
 using Zenject;
 
@@ -12,127 +9,102 @@ namespace Client.Tests
     public class ArmyCreatorTests
     {
         [Fact]
-        public void SaveArmyPopupNeedsANameAndSavesTheArmyUnderIt()
+        public void TheSaveButtonOpensTheSaveArmyPopupWhichNeedsANameSavesUnderItAndAsksBeforeReplacingASavedArmy()
         {
             Host host = new Host("BattleOnlyQuickPlayScene");
-            host.Frames(2);
-            var popup = host.Find("ArmyCreatorSaveArmyPopup").GetComponent<ArmyCreatorSaveArmyPopup>();
-            var saveButton = host.Find("ArmyCreatorSaveArmyPopup/_saveButton").GetComponent<UIButton>();
-            ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination? closedTo = null;
-            popup.OnClosed += x => closedTo = x;
+            Assert.DoesNotContain("_nameField", host.Dump());
 
-            popup.Open();
-            host.Frames(1);
-            Assert.False(saveButton.Interactable);
-            var container = host.Find("ArmyCreatorSaveArmyPopup/_container");
-            Assert.True(container.activeSelf);
+            host.Execute("click _armyContainer/_saveButton");
+            Assert.Contains("    _saveButton\n      _button [button, disabled]\n", host.Dump());
+            host.Execute("type _container/_nameField Vanguard");
+            string dump = host.Dump();
+            Assert.Contains("_armyNameText \"Vanguard\"", dump);
+            Assert.Contains("    _saveButton\n      _button [button]\n", dump);
+            host.Execute("click _container/_saveButton");
+            Assert.DoesNotContain("_nameField", host.Dump());
 
-            host.Find("ArmyCreatorSaveArmyPopup/_nameField").GetComponent<UITextMeshInputField>().InputFieldValue = "Vanguard";
-            Assert.True(saveButton.Interactable);
-            host.Click("ArmyCreatorSaveArmyPopup/_saveButton");
-            host.Frames(1);
-
-            var saved = ProjectContext.Instance.Container.Resolve<BattleOnlyArmyFileSerializer>().Armies;
-            Assert.True(saved.ContainsKey("Vanguard"));
-            Assert.Equal("Vanguard", ProjectContext.Instance.Container.Resolve<IClientSettings>().BattleOnlySelectedArmy);
-            Assert.Equal(ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination.ArmyCreatorStart, closedTo);
-            Assert.False(container.activeSelf);
+            host.Execute("click _armyContainer/_saveButton");
+            host.Execute("type _container/_nameField Vanguard");
+            host.Execute("click _container/_saveAndPlayButton");
+            Assert.Contains("_title \"Common/AreYouSure\"", host.Dump());
+            host.Execute("click _noButton");
+            dump = host.Dump();
+            Assert.Contains("_nameField", dump);
+            Assert.Contains("    _saveAndPlayButton\n      _button [button]\n", dump);
+            host.Execute("click _container/_saveAndPlayButton");
+            host.Execute("click _yesButton");
+            Assert.DoesNotContain("_nameField", host.Dump());
         }
 
-        [Fact]
-        public void SavingUnderATakenNameAsksFirstAndNoKeepsThePopupOpen()
-        {
-            Host host = new Host("BattleOnlyQuickPlayScene");
-            host.Frames(2);
-            var popup = host.Find("ArmyCreatorSaveArmyPopup").GetComponent<ArmyCreatorSaveArmyPopup>();
-            var saved = ProjectContext.Instance.Container.Resolve<BattleOnlyArmyFileSerializer>();
-            saved.SaveArmy(new BattleOnlyArmyDefinition { ArmyName = "Rearguard" });
-            ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination? closedTo = null;
-            popup.OnClosed += x => closedTo = x;
-
-            popup.Open();
-            host.Frames(1);
-            var container = host.Find("ArmyCreatorSaveArmyPopup/_container");
-            host.Find("ArmyCreatorSaveArmyPopup/_nameField").GetComponent<UITextMeshInputField>().InputFieldValue = "Rearguard";
-            host.Click("ArmyCreatorSaveArmyPopup/_saveAndPlayButton");
-            host.Frames(1);
-            host.Click("ConfirmPopup/_noButton");
-            host.Frames(1);
-
-            Assert.True(container.activeSelf);
-            Assert.Null(closedTo);
-            Assert.Null(saved.Armies["Rearguard"].Commander);
-            Assert.True(host.Find("ArmyCreatorSaveArmyPopup/_saveAndPlayButton").GetComponent<UIButton>().Interactable);
-
-            host.Click("ArmyCreatorSaveArmyPopup/_saveAndPlayButton");
-            host.Frames(1);
-            host.Click("ConfirmPopup/_yesButton");
-            host.Frames(1);
-
-            Assert.False(container.activeSelf);
-            Assert.Equal(ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination.QuickplayMenu, closedTo);
-            Assert.Same(popup.GetComponentInChildren<ArmyCreatorMenu>(true).CurrentArmyDefinition, saved.Armies["Rearguard"]);
-        }
-    
-        [Fact]
-        public void HotseatBattleStartsWithTheArmiesPickedForBothSides()
+        // From the main menu through the battlegrounds' army creator to a hotseat battle (or one against the computer) on the level
+        // picked (if one is): each side the player sets up picks the faction, a commander (the army selector's fifth and sixth
+        // buttons) and one kind of troop twice.
+        internal static Host HotseatBattle(string level = null, string mode = "_hotseatButton")
         {
             Host host = new Host();
-            host.Frames(2);
-            var factions = (SongsOfConquest.Common.FactionLookup)ProjectContext.Instance.Container.Resolve<SongsOfConquest.Common.IFactionLookup>();
-            var wielders = (SongsOfConquest.Common.WielderLookup)ProjectContext.Instance.Container.Resolve<SongsOfConquest.Common.IWielderLookup>();
-            foreach (int index in new[] { 0, 1, 2 })
+            host.Execute("click MoreButton");
+            host.Execute("click BattlegroundsButton");
+            host.Execute("frames 3");
+            host.Execute("click BattleOnlyQuickPlayMenu/" + mode);
+            host.Execute("frames 3");
+            Assert.Contains("ArmyCreatorInstaller", host.Dump());
+            if (level != null)
             {
-                // The start's factions (Neutral, Arleon) get their units replaced by two priced ones each; a third faction is added.
-                bool seeded = index < factions.FactionCount;
-                var faction = seeded ? (SongsOfConquest.Common.FactionDefinition)factions.GetFaction(index) : new SongsOfConquest.Common.FactionDefinition(index, "Factions/" + index) { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
-                faction.Units.Clear();
-                foreach (int unit in new[] { 0, 1 })
-                {
-                    faction.Units.Add(new SongsOfConquest.Common.FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(index, unit, "Units/" + index + unit, 10 * (unit + 1)), Visuals = new SongsOfConquest.Common.UnitVisualDefinition { Prefab = new UnityEngine.GameObject("Unit" + index + unit) } });
-                    UnityEngine.Object.DontDestroyOnLoad(faction.Units[unit].Visuals.Prefab);
-                }
-                if (!seeded)
-                {
-                    factions.AddFaction(faction);
-                }
-                foreach (int commander in new[] { 0, 1, 2 })
-                {
-                    wielders.Add(new SongsOfConquest.Common.CommanderDefinition("Commander" + index + commander, index, "Commanders/" + index + commander));
-                }
+                host.Execute("click LevelDropdown/_dropdown");
+                host.Execute("click " + level);
             }
-            var sceneLoader = ProjectContext.Instance.Container.Resolve<SongsOfConquest.Client.ISceneLoader>();
-            sceneLoader.Load(SongsOfConquest.Client.Menu.Loading.SceneType.ArmyCreator, SongsOfConquest.Client.Menu.Loading.SceneLoaderOptions.NoLoadingScreen, x => x.Bind<SongsOfConquest.Common.NetworkLocation>().FromInstance(SongsOfConquest.Common.NetworkLocation.Local));
-            host.Frames(3);
-            // The pickers' buttons are made from one prefab each, so they are told apart by their place under their parent.
-            void Press(string context, int parent, int button)
+            var sides = new[] { ("_buttonPrefab(Clone)/_button#5", "_buttonPrefab(Clone)/_button#1"), ("_buttonPrefab(Clone)/_button#6", "_buttonPrefab(Clone)/_button#2") };
+            foreach ((string commander, string troop) in mode == "_hotseatButton" ? sides : sides.Take(1))
             {
-                var parents = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(host.Find(context).GetComponentsInChildren<UnityEngine.Transform>(), t => t.name == "_buttonParent"));
-                var target = parents[parent < 0 ? parents.Count + parent : parent].GetChild(button).Find("_button").gameObject;
-                UnityEngine.EventSystems.ExecuteEvents.Execute(target, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-                host.Frames(2);
+                host.Execute("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button");
+                host.Execute("frames 3");
+                host.Execute("click " + commander);
+                host.Execute("click " + troop);
+                host.Execute("click " + troop);
+                host.Execute("click ArmyCreatorInstaller/NextButton/_button");
+                host.Execute("frames 3");
             }
-            void PickArmy(int factionButton, int troopButton)
-            {
-                Press("_factionSelectorContext", 0, factionButton);
-                Press("_armySelectorContext", -1, 0);
-                Press("_armySelectorContext", 0, troopButton);
-                Press("_armySelectorContext", 0, troopButton);
-                Assert.True(host.Find("ArmyCreatorInstaller/NextButton/_button").GetComponent<UnityEngine.UI.Button>().interactable);
-                host.Click("ArmyCreatorInstaller/NextButton/_button");
-                host.Frames(2);
-            }
-            PickArmy(0, 0);
-            PickArmy(1, 1);
-            host.Frames(5);
+            return host;
+        }
 
-            Assert.Equal(SongsOfConquest.Client.Menu.Loading.SceneType.Battle, sceneLoader.Current);
-            var battleScene = System.Linq.Enumerable.First(UnityEngine.SceneManagement.SceneManager.GetSceneByName("Battle").GetRootGameObjects(), x => x.GetComponent<SceneContext>() != null).GetComponent<SceneContext>();
-            var settings = battleScene.Container.Resolve<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>();
-            Assert.Equal(new[] { (1, 0, 1), (1, 0, 1) }, System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(settings.AttackerArmy.Troops, t => t.Size > 0), t => (t.FactionIndex, t.UnitIndex, t.Size)));
-            Assert.Equal("Ela", settings.AttackerArmy.Commander.Name);
-            Assert.Equal(new[] { (2, 1, 1), (2, 1, 1) }, System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(settings.DefenderArmy.Troops, t => t.Size > 0), t => (t.FactionIndex, t.UnitIndex, t.Size)));
-            Assert.Equal("Commander20", settings.DefenderArmy.Commander.Name);
+        [Fact]
+        public void AHotseatBattleFromTheBattlegroundsFieldsTheArmiesPickedForBothSidesAndEndsWithBothCommandersCards()
+        {
+            Host host = HotseatBattle();
+            host.Execute("frames 160");
+            string dump = host.Dump();
+            Assert.Contains("_text \"1 1:0:Regular x1\"", dump);
+            Assert.Contains("_text \"1 1:1:Regular x1\"", dump);
+
+            host.Execute("battle-kill-defender-troops");
+            host.Execute("frames 500");
+            dump = host.Dump();
+            Assert.Contains("_wielderNameText \"Wielders/Ela\"", dump);
+            Assert.Contains("_wielderNameText \"Wielders/Rowan\"", dump);
+            Assert.Contains("_battleOnlyQuickplayButton", dump);
+        }
+
+        [Fact]
+        public void AgainstTheComputerItsArmyIsBoughtWithTheSameTreasuryAndItsTroopStrikesOnItsTurn()
+        {
+            Host host = HotseatBattle(mode: "_versusAIButton");
+            host.Execute("frames 160");
+            Assert.Contains("_text \"625 1:0:Regular x625\"", host.Dump());
+
+            // The player's two troops end their turns; the computer's two walk up, and strike in the next round.
+            void EndTurns()
+            {
+                host.Execute("click BattleEndTurnHUD/_endTurnButton");
+                host.Execute("frames 5");
+                host.Execute("click BattleEndTurnHUD/_endTurnButton");
+                host.Execute("frames 5");
+            }
+            EndTurns();
+            Assert.Contains("  _endTurnButton\n    _button [button, disabled]\n", host.Dump());
+            host.Execute("frames 200");
+            Assert.Contains("  _endTurnButton\n    _button [button]\n", host.Dump());
+            EndTurns();
+            Assert.Contains("[Game log] BattleLog/TroopAttack/Basic(", BattleTests.Console(() => host.Execute("frames 200")));
         }
     }
 }

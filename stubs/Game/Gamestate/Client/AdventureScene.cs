@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications).
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events.
 using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
@@ -62,9 +62,26 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 SetUp(facade);
             }
+            SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
+            var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
+            if (artifacts.GetDefinition((ArtifactTypes)MarketArtifact) == null)
+            {
+                artifacts.Add(new ArtifactDataDefinition(MarketArtifact, "Artifacts/Ring", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) });
+            }
             facade.SkillLookup = Container.Resolve<SongsOfConquest.Common.Skills.ISkillLookup>();
+            // The skills a commander picks from when it gains a level.
+            var skills = (SongsOfConquest.Common.Skills.SkillLookup)facade.SkillLookup;
+            foreach (var skill in new[] { SongsOfConquest.Common.SkillTypes.Newcomer, SongsOfConquest.Common.SkillTypes.TroopSize })
+            {
+                if (!skills.AllSkills.Any(x => x.Id == (int)skill))
+                {
+                    skills.Add(new SongsOfConquest.Common.Skills.SkillDefinition(skill, SongsOfConquest.Common.Skills.SkillVariant.Normal));
+                }
+            }
             Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
-            // The local game's server and client sides work on the scene's adventure state.
+            var randomEvents = RandomEvents();
+            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().FromInstance(randomEvents).AsSingle();
+            // The local game's server and client sides work on the scene's adventure state and the game's random events.
             var localGame = Container.Resolve<IGame>();
             foreach (var context in new[] { localGame.server?.Context, localGame.client.Context })
             {
@@ -72,14 +89,24 @@ namespace SongsOfConquest.Client.Gamestate
                 {
                     context.Container.BindInterfacesAndSelfTo<InMemoryAdventureFacade>().FromInstance(facade).AsSingle();
                 }
+                if (context != null && !context.Container.HasBinding<SongsOfConquest.Common.Adventure.IRandomEventsManager>())
+                {
+                    context.Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().FromInstance(randomEvents).AsSingle();
+                }
             }
             localGame.client.Players.OnPlayerDisconnected += player => facade.CommandsState.ClientDisconnected(player.ClientID);
+            // The computer teams' AI, kept on the game's server and run each frame of the scene.
+            var ai = new SongsOfConquest.Common.Ai.Adventure.TurnEndingAdventureAi(facade);
+            if (localGame.server != null && !localGame.server.Context.Container.HasBinding<SongsOfConquest.Common.Ai.Adventure.IAdventureAi>())
+            {
+                localGame.server.Context.Container.Bind<SongsOfConquest.Common.Ai.Adventure.IAdventureAi>().FromInstance(ai);
+            }
+            Container.BindInterfacesTo<SongsOfConquest.Common.Ai.Adventure.TurnEndingAdventureAi>().FromInstance(ai).AsSingle();
             if (!Container.HasBinding<Fennelia.Networking.Commands.IClientCommandProcessor>())
             {
                 LavaNetManager.BindClientServices(Container, localGame);
             }
             Container.Bind<ICartographyManifest>().To<CartographyManifest>().AsSingle();
-            Container.BindInterfacesTo<SongsOfConquest.Common.Adventure.RandomEventsManager>().AsSingle();
             Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.BindInterfacesTo<Fennelia.AtmosphereNS.MapAtmosphere>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
@@ -90,7 +117,14 @@ namespace SongsOfConquest.Client.Gamestate
             caches.SetCache(Fennelia.Pathfinding.PathfinderMapType.Grid, Fennelia.Pathfinding.PathfinderCacheType.Default, new Fennelia.Pathfinding.PathfinderCache(new Unity.Mathematics.int2(MapSize, MapSize)));
             Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().FromInstance(caches).AsSingle();
             Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
-            Container.BindInterfacesTo<SelectionHandler>().AsSingle();
+            // The selection is the game client's: the scene and the client context (which the cheats read) share it.
+            if (!client.HasBinding<ISelectionHandler>())
+            {
+                client.Bind<ISelectionHandler>().FromInstance(new SelectionHandler());
+            }
+            Container.Bind<ISelectionHandler>().FromInstance(client.Resolve<ISelectionHandler>()).AsSingle();
+            // The action layer that hands a local commander's arrival at a map entity to the menus.
+            Container.BindInterfacesTo<AdventureInteractionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
             Container.BindInterfacesTo<CommanderNotificationSignals>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
@@ -108,6 +142,70 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
             Container.BindInterfacesTo<Facade.EndTurnProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().AsSingle();
+        }
+
+        // The game's random events: a windfall of gold that befalls any team, and a storm that costs the Arleon a little wood.
+        private static SongsOfConquest.Common.Adventure.RandomEventsManager RandomEvents()
+        {
+            var events = new SongsOfConquest.Common.Adventure.RandomEventsManager();
+            var windfall = new SongsOfConquest.Common.Adventure.RandomEventDefinition("Windfall") { Type = "Kingdom", NameKey = "Adventure/RandomEvents/Windfall/Name", DescriptionKey = "Adventure/RandomEvents/Windfall/Description" };
+            windfall.Reward.Options.Add(new SongsOfConquest.Common.Rewards.RewardOption { Resources = { new Resource(ResourceType.Gold, 250) } });
+            events.Add(windfall);
+            var storm = new SongsOfConquest.Common.Adventure.RandomEventDefinition("Storm", (int)SongsOfConquest.FactionTypes.Arleon) { Type = "Kingdom", NameKey = "Adventure/RandomEvents/Storm/Name", DescriptionKey = "Adventure/RandomEvents/Storm/Description" };
+            storm.Penalty.Resources.Add(new Resource(ResourceType.Wood, 5));
+            events.Add(storm);
+            return events;
+        }
+
+        // The artifact that the market sells (its definition is added to the artifact lookup with its price).
+        public const int MarketArtifact = 9;
+
+        // The two teams' factions sell three units each (for gold, upgraded for more, in stacks of up to 20, drawn by one animated art), as the towns' purchase pages and troop previews need.
+        private static void SetUpUnits(FactionLookup factions)
+        {
+            GameObject art = null;
+            for (int factionIndex = 0; factionIndex < 2; factionIndex++)
+            {
+                var faction = (FactionDefinition)factions.GetFaction(factionIndex);
+                if (faction == null || faction.Units.Count >= 3)
+                {
+                    continue;
+                }
+                if (art == null)
+                {
+                    art = new GameObject("UnitArt");
+                    art.SetActive(false);
+                    art.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+                    Object.DontDestroyOnLoad(art);
+                }
+                string language = faction.LanguageKey ?? ((FactionTypes)factionIndex).ToString();
+                string[] units = { "Militia", "Archer", "Knight" };
+                faction.Units.Clear();
+                for (int unit = 0; unit < units.Length; unit++)
+                {
+                    SongsOfConquest.Common.Gamestate.Unit.UnitDefinition Unit(string name, int gold) => new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(factionIndex, unit, name, language)
+                    {
+                        Cost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, gold) }),
+                        Stats = new TroopStats { MaxTroopSize = new StatValue(20) },
+                    };
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = Unit(units[unit], 10 + unit * 20), Upgraded = Unit(units[unit] + "Upgraded", 15 + unit * 20), Visuals = new UnitVisualDefinition { Prefab = art } });
+                }
+            }
+        }
+
+        private static void AddRecruitment(IMapEntity entity, RecruitmentPoolComponent pool, params TroopReference[] troops)
+        {
+            pool.MapEntity = entity;
+            pool.AllEntries = troops;
+            if (pool is TownRecruitmentPoolComponent town)
+            {
+                town.AllIncomes = troops;
+            }
+            foreach (var troop in troops)
+            {
+                pool.Available[(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType)] = 4;
+            }
+            ((MapEntity)entity).AddComponent(pool);
         }
 
         // Two teams, the first local and human, the second an AI (or human, see HumanTeams); each with two commanders and their troops, a town and resources.
@@ -130,12 +228,12 @@ namespace SongsOfConquest.Client.Gamestate
             town.AddComponentBlueprint(new IsBrokenComponent());
             facade.MapEntitiesState.Blueprints[town.Id] = town;
             // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
-            var mill = new MapEntityBlueprint(2, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
+            var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
-            var gate = new MapEntityBlueprint(3, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
-            var critters = new MapEntityBlueprint(4, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
+            var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
+            var critters = new MapEntityBlueprint(12, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
             facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
-            foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)9, (byte)5), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
+            foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)12, (byte)9), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
             {
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
                 facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(x, y, blueprint.Id), InMemoryAdventureFacade.FirstNeutralTeamId));
@@ -166,16 +264,55 @@ namespace SongsOfConquest.Client.Gamestate
                         Position = new Vector2Int(5 + i, 5 + teamId * 10),
                         MovesLeft = 20,
                     };
+                    commander.StatsState.Movement = new StatValue(20);
                     commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
                     // The essence that the troops bring each day.
                     commander.EssenceIncome[EssenceType.Order] = 1 + i;
                     facade.Commanders.Add(commander);
-                    facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.None), 10 + i, commander.Id, TroopParentType.Commander, 0);
+                    facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.Regular), 10 + i, commander.Id, TroopParentType.Commander, 0);
                     facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
+                if (teamId == 0)
+                {
+                    // The map names the first team's town.
+                    ((MapEntity)entity).CustomNameKey = "MapEntities/Names/Aldergate";
+                }
                 facade.MapEntities.AddState(entity);
+                // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
+                AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));
             }
+            // A build site beside the first team's town, its own.
+            var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[buildSite.Id] = buildSite;
+            var buildSiteEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(3, 5, buildSite.Id), 0);
+            buildSiteEntity.AddComponent(new IsBuildSiteComponent());
+            facade.MapEntities.AddState(buildSiteEntity);
+            // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
+            var dwelling = new MapEntityBlueprint(5, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[dwelling.Id] = dwelling;
+            IMapEntity dwellingEntity = facade.MapEntities.CreateState(new MapEntityFormat(8, 3, dwelling.Id), -1);
+            facade.MapEntities.AddState(dwellingEntity);
+            AddRecruitment(dwellingEntity, new RecruitmentPoolComponent(), new TroopReference(0, 2, TroopUpgradeType.Regular));
+            var market = new MapEntityBlueprint(6, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
+            facade.MapEntitiesState.Blueprints[market.Id] = market;
+            var marketEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 8, market.Id), -1);
+            var forSale = new ArtifactState(facade.State.TakeId(), (ArtifactTypes)MarketArtifact, -1);
+            facade.Artifacts.Add(forSale);
+            marketEntity.AddComponent(new ArtifactMarketComponent { ArtifactsForSale = { forSale.Id } });
+            facade.MapEntities.AddState(marketEntity);
+            if (facade.WielderLookup is WielderLookup lookup && !lookup.HasByName("Hostile0"))
+            {
+                lookup.Add(new CommanderDefinition("Hostile0", -1, "Commanders/Hostile0/Name"));
+            }
+            var hostile = new CommanderState(facade.State.TakeId(), new CommanderReference("Hostile0"))
+            {
+                TeamId = InMemoryAdventureFacade.FirstNeutralTeamId,
+                Name = "Commanders/Hostile0/Name",
+                Position = new Vector2Int(12, 5),
+            };
+            facade.Commanders.Add(hostile);
+            facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.Regular), 3, hostile.Id, TroopParentType.Commander, 0);
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));
             facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));
