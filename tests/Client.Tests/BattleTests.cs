@@ -1,6 +1,4 @@
 using EnginePlayer;
-using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.UI;
 using Xunit;
 using Zenject;
 
