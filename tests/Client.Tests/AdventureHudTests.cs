@@ -212,8 +212,8 @@ namespace Client.Tests
             Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
             host.Frames(30);
             string dump = host.Dump();
-            // The town heads its own category, with its level.
-            Assert.Contains("_categoryText \"MapEntities/Town/Name\"", dump);
+            // The town heads its own category (its custom name before its kind), with its level.
+            Assert.Contains("_categoryText \"<color=#D8C7A0>MapEntities/Names/Aldergate</color> – MapEntities/Town/Name\"", dump);
             Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((1, 3))\"", dump);
         }
     
@@ -225,8 +225,11 @@ namespace Client.Tests
             Assert.Matches("_nameText \"Team 1\"\\s+_currentTurnMarker", dump);
             Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>1</color>)\"", dump);
 
+            // The computer's team ends its turn at once: the next round is the first team's again.
             host.Execute("click EndTurnHUDInstaller/EndTurnButton");
-            Assert.Matches("_nameText \"Team 2\"\\s+_currentTurnMarker", host.Execute("dump"));
+            dump = host.Execute("dump");
+            Assert.Matches("_nameText \"Team 1\"\\s+_currentTurnMarker", dump);
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", dump);
         }
     
         [Fact]

@@ -866,7 +866,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
         }
 
-        // The commander falls: it stays in the state, dead, and leaves the map.
         // The commander is put on the tile at once, without spending moves; the move is announced as a one-step path.
         public void Teleport(int commanderId, Vector2Int location)
         {
