@@ -73,6 +73,21 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void ASimulatedTimeoutDropsAJoinedLobbysHostAndTheClientLeavesForTheMainMenu()
+        {
+            Host host = new Host();
+            host.Frames(2);
+            PlayerLines.Run(host, "accept-multiplayer-invite \"--lbId=FRIDAY01 --reg=UnitedStates\"", "frames 120");
+            Assert.NotNull(host.Find("LobbyNavigation"));
+
+            host.Execute("simulate-network-timeout 5");
+            host.Frames(10);
+
+            Assert.Null(host.Find("LobbyNavigation"));
+            Assert.NotNull(host.Find("MainMenuInstaller/CampaignButton"));
+        }
+
+        [Fact]
         public void SetTimescaleChangesTheTimeScale()
         {
             Host host = new Host();
