@@ -77,7 +77,7 @@ namespace Client.Tests
             host.Frames(30);
 
             // Every provider, in the installer's order: tutorials, wielders, units, skills, artifacts, spells, buildings, research; the second entry of each.
-            string[] entries = { "Tutorial/BattleUnitOrder/Header", "Wielders/Ela", "Arleon/Archer/Name", "Skills/Command/Name", "Artifacts/Circlet", "Spells/Frost", "MapEntities/Library/Name", "Research/Lore/Name" };
+            string[] entries = { "Tutorial/BattleUnitOrder/Header", "Wielders/Rowan", "Arleon/Archer/Name", "Skills/Command/Name", "Artifacts/Circlet", "Spells/Frost", "MapEntities/Library/Name", "Research/Lore/Name" };
             for (int tab = 1; tab <= entries.Length; tab++)
             {
                 Assert.Equal("", host.Execute("click CategoryTabParent/CategoryTabPrefab(Clone)/_button/_button#" + tab));
