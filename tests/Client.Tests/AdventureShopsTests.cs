@@ -41,6 +41,26 @@ namespace Client.Tests
             Assert.Matches(@"_gridContainer\n\s+_artifactEntryPrefab\(Clone\)\n\s+_button\n\s+_button \[button, disabled\]", host.Dump());
         }
 
+        // The commander's own artifact, picked in its inventory, is sold for its value and stands in the market for buying back.
+        [Fact]
+        public void TheArtifactMarketBuysTheVisitingCommandersArtifact()
+        {
+            Host host = MoveTo(9, 8);
+            const string Owned = "_artifactParent/_inventoryArtifactPrefab(Clone)/_button";
+            // The entry template holds the buyback mark; no entry of the grid does.
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(host.Dump(), "_buybackIcon"));
+
+            Assert.True(host.Click(Owned));
+            string picked = host.Dump();
+            Assert.Contains("_sellItemTitle \"Artifacts/Sword\"", picked);
+            Assert.Matches(@"_sellButton\n(\s+_\w+( \[button\])?\n)*\s+_costText ""20 Gold""", picked);
+            Assert.True(host.Click("ArtifactMarketMenuPrefab(Clone)/_sellButton/_button"));
+            host.Frames(10);
+
+            Assert.Null(host.Find(Owned));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(host.Dump(), "_buybackIcon").Count);
+        }
+
         [Fact]
         public void MovingOntoAnotherOwnCommanderOpensTheTrade()
         {

@@ -68,6 +68,11 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 artifacts.Add(new ArtifactDataDefinition(MarketArtifact, "Artifacts/Ring", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) });
             }
+            // The first commander's artifact, which a market buys for gold.
+            if (artifacts.GetDefinition((ArtifactTypes)0) == null)
+            {
+                artifacts.Add(new ArtifactDataDefinition(0, "Artifacts/Sword", ArtifactSlot.MainHand) { MarketSellValue = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 20) }) });
+            }
             facade.SkillLookup = Container.Resolve<SongsOfConquest.Common.Skills.ISkillLookup>();
             // The skills a commander picks from when it gains a level.
             var skills = (SongsOfConquest.Common.Skills.SkillLookup)facade.SkillLookup;
