@@ -157,6 +157,22 @@ namespace Client.Tests
             Assert.Contains("\"Common/DeniedMoveNotification/NoPath\"", host.Dump());
         }
 
+        // The town picked in the town list shows its mini-menu: its name, its level among its three upgrade slots (the first filled) and its actions.
+        [Fact]
+        public void TheTownsMiniMenuShowsItsLevelSlotsAndActions()
+        {
+            var host = new Host("Adventure");
+            host.Frames(2);
+            Assert.DoesNotContain("_slotPrefab(Clone)", host.Dump());
+
+            host.Execute("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button");
+            host.Frames(30);
+
+            AssertLines(host.Dump(), "_nameText \"MapEntities/Town/Name\"", "_customNameText", "_upgradesParent", "_slotPrefab(Clone)", "_filledSlot", "_image",
+                "_slotPrefab(Clone)", "_slotPrefab(Clone)", "_slotPrefab", "_filledSlot", "_image", "_description", "_actions",
+                "ManageDefenceAction [button]", "_selectable [button]", "PurchaseWielderAction [button]", "_selectable [button]", "ToggleRazeOccupyAction [button]");
+        }
+
         // The town picked in the town list offers its actions in the mini-menu; each opens its menu.
         [Theory]
         [InlineData("ManageDefenceAction", "_mainTitle \"MapEntities/Town/Name\"")]
