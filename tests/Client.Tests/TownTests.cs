@@ -101,6 +101,10 @@ namespace Client.Tests
             Assert.Contains("_targetTroopText \"Neutral/MilitiaUpgraded/Name\"", host.Dump());
 
             Assert.True(host.Click(entry + "/_targetTroopButton/_button"));
+            // Ten militia upgrade for the difference of the two kinds' prices, five gold each.
+            string priced = host.Dump();
+            Assert.Contains("_goldPriceText \"5\"", priced);
+            Assert.Contains("_purchaseButtonGoldAmount \"50\"", priced);
             Assert.True(host.Click(entry + "/_purchaseButton/_button"));
 
             // The whole stack is upgraded: nothing is left to upgrade.
