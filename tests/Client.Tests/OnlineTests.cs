@@ -53,22 +53,6 @@ namespace Client.Tests
             }
         }
 
-        // The adventure started with two human teams (the stand-in's count is set back after).
-        private static void WithTwoHumanTeams(System.Action<Host> test)
-        {
-            SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 2;
-            try
-            {
-                Host host = new Host("Adventure");
-                host.Frames(2);
-                test(host);
-            }
-            finally
-            {
-                SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.HumanTeams = 1;
-            }
-        }
-
         [Fact]
         public void GameListShowsTheListedGameAndJoinsThePickedOneAsAClient()
         {
@@ -160,84 +144,67 @@ namespace Client.Tests
             Assert.DoesNotContain("BattleViewInstaller", dump);
         }
 
-        // With the flag off, nothing goes out and nothing comes back.
+        // The hosted adventure with another player on its second team: the remote player joins through the stand-in's console command.
+        private static Host AdventureWithPartner(params string[] config)
+        {
+            Host host = new Host();
+            host.Frames(2);
+            Run(host, config);
+            Run(host, "load Adventure", "frames 22", "remote-join Partner");
+            return host;
+        }
+
+        private static int Count(string text, string part) => text.Split(part).Length - 1;
+
+        // With co-op pings off, neither this player's right click on the minimap nor the partner's ping shows.
         [Fact]
         public void MinimapPingIsNotSentWhenCoopPingsAreOff()
         {
-            string enabled = "false";
-            Host host = new Host();
-            host.Frames(2);
-            Project<Fennelia.GameConfig.IGameConfig>().SetValue("co-op.enableMiniMapPings", enabled);
-            host.Load("Adventure");
-            host.Frames(2);
-            var pings = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.MinimapPinging.IMinimapPingManager>();
-            var got = new System.Collections.Generic.List<SongsOfConquest.MinimapPinging.MinimapPingUpdate>();
-            pings.OnPingReceived += got.Add;
+            Host host = AdventureWithPartner();
 
-            host.Frames(20);
-            // The local team is held by the local client.
-            var facade = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
-            ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(0)).ClientId = Project<ILavaNetManager>().currentGame.client.ClientID;
-            pings.Ping(3, 4);
-            host.Frames(1);
+            Run(host, "click MinimapHUDInstaller/transform right", "remote-ping 3 4", "frames 1");
 
-            Assert.Empty(got);
+            Assert.DoesNotContain("PartnerPing(Clone)", host.Dump());
         }
 
-        // With the flag on, the ping goes out to the local partnership and comes back to the minimap as a partner ping in the team's colour.
+        // With co-op pings on, a right click on the minimap goes out to the partnership (this player's own team too) and the partner's ping comes in: both show on the minimap.
         [Fact]
         public void MinimapPingComesBackAsPartnerPingWhenCoopPingsAreOn()
         {
-            Host host = new Host();
-            host.Frames(2);
-            Project<Fennelia.GameConfig.IGameConfig>().SetValue("co-op.enableMiniMapPings", "true");
-            host.Load("Adventure");
-            host.Frames(2);
-            var scene = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            var pings = scene.Resolve<SongsOfConquest.MinimapPinging.IMinimapPingManager>();
-            var got = new System.Collections.Generic.List<SongsOfConquest.MinimapPinging.MinimapPingUpdate>();
-            pings.OnPingReceived += got.Add;
-            var facade = scene.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
-            ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(0)).ClientId = Project<ILavaNetManager>().currentGame.client.ClientID;
+            Host host = AdventureWithPartner("set-gameconfig co-op.enableMiniMapPings true");
 
-            host.Frames(20);
-            pings.Ping(3, 4);
-            host.Frames(1);
-
-            var ping = Assert.Single(got);
-            Assert.Equal((3, 4, 0), (ping.x, ping.y, ping.team));
-            var shown = System.Array.Find(UnityEngine.Object.FindObjectsOfType<SongsOfConquest.Client.UI.MiniMapHUDPartnerPing>(), x => x.name.EndsWith("(Clone)"));
-            Assert.Equal(facade.Teams.Get(0).Color, shown.GetComponent<SongsOfConquest.Client.MapEntities.TeamColorController>().Color);
+            Run(host, "click MinimapHUDInstaller/transform right", "frames 1");
+            Assert.Equal(1, Count(host.Dump(), "PartnerPing(Clone)"));
+            Assert.Contains("Sent to clients 0, 1.", Run(host, "remote-ping 3 4", "frames 1"));
+            Assert.Equal(2, Count(host.Dump(), "PartnerPing(Clone)"));
         }
-    
+
+        // A player joining the hosted lobby tells the host its cross-play realms and is answered; the lobby lists it among the unassigned players.
+        [Fact]
+        public void APlayerJoiningTheHostedLobbyIsSyncedAndListed()
+        {
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200");
+
+            string output = Run(host, "remote-join Partner", "frames 5");
+
+            Assert.Contains("Partner joined as client 1; host's answer to its join: lobby settings changed: False", output);
+            Assert.Contains("    Partner\n      _nameText \"Partner\"", host.Dump());
+        }
+
+        // The host of a joined game leaves its started adventure: the host-disconnect message shows and this client takes over as host, so another player can join it.
         [Fact]
         public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()
         {
-            Host host = new Host();
-            host.Frames(2);
-            Project<ILavaNetManager>().JoinOnlineLobby("FRIDAY01");
-            var game = (LocalGame)Project<ILavaNetManager>().currentGame;
-            Project<ISceneLoader>().Load(SceneType.Adventure, null, x =>
-            {
-                x.Bind<IGame>().FromInstance(game).AsSingle();
-                x.Bind<GameMode>().FromInstance(GameMode.MultiPlayer).AsSingle();
-            });
-            RunUntil(host, () => UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Menu.HostDisconnectMenuInstaller>() != null);
-            host.Frames(2);
-            var state = game.client.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
-            state.IsGameStarted = true;
-            var header = host.Find("BlockingSystemMessageMenuInstaller/HeaderText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>();
+            Host host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", "load Adventure", "frames 30");
 
-            game.Disconnect(0);
-            Assert.Equal("Common/HostDisconnectMenu/Title", header.Text);
-            Assert.NotNull(host.Find("BlockingSystemMessageMenuInstaller/UIBlocker"));
-            host.Frames(2);
+            Assert.Contains("Client 0 left the game.", Run(host, "remote-leave"));
 
-            Assert.True(game.isHosting);
-            var served = game.server.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
-            Assert.NotSame(state, served);
-            Assert.Equal(state.State.Teams.Select(x => x.Name), served.State.Teams.Select(x => x.Name));
-            Assert.Null(host.Find("BlockingSystemMessageMenuInstaller/UIBlocker"));
+            Assert.Contains("BlockingSystemMessageMenuInstaller\n  HeaderText \"Common/HostDisconnectMenu/Title\"", host.Dump());
+            string output = Run(host, "frames 2", "remote-join Second");
+            Assert.Contains("Second joined as client 2", output);
+            Assert.DoesNotContain("Mismatch", output);
         }
 
         [Fact]
@@ -262,36 +229,26 @@ namespace Client.Tests
         [Fact]
         public void PartnersCursorShowsWithItsTeamsNameWhenInputSpectatingIsAllowed()
         {
-            Host host = new Host();
-            host.Frames(2);
-            Project<Fennelia.GameConfig.IGameConfig>().SetValue("co-op.allowInputSpectating", "true");
-            host.Load("Adventure");
-            host.Frames(2);
-            var partner = ((LocalGame)Project<ILavaNetManager>().currentGame).Connect(1, "Partner");
+            Host host = AdventureWithPartner("set-gameconfig co-op.allowInputSpectating true");
 
-            var update = new SongsOfConquest.Spectating.InputSpectatingUpdate(1, new UnityEngine.Vector2(5, 6));
-            partner.Messages.Send(new Fennelia.Networking.Messages.Message(0x50, update.Pack()), new[] { 0 }, false);
-            host.Frames(1);
+            Run(host, "remote-cursor 5 6", "frames 1");
 
-            Assert.Single(UnityEngine.Object.FindObjectsOfType<SongsOfConquest.Spectating.InputSpectatingViewEntry>());
-            Assert.Equal("Team 2", host.Find("InputSpectatingView/_entryPrefab(Clone)/_textMesh").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().text);
+            string dump = host.Dump();
+            Assert.Equal(1, Count(dump, "_entryPrefab(Clone)\n    _canvasGroup\n    _textMesh"));
+            Assert.Contains("InputSpectatingView\n  _entryPrefab(Clone)\n    _canvasGroup\n    _textMesh \"Team 2\"", dump);
         }
 
+        // A hosted online game with turn timers on (a minute each turn) and another player joined: its adventure counts the host's synced time down.
         [Fact]
         public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
         {
-            WithTwoHumanTeams(host =>
-            {
-                var facade = UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
-                facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings { TurnTimesEnabled = true };
-                Assert.Null(host.Find("AdventureTurnTimerHUD/_container"));
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", "click TogglePrefab(Clone)TurnTimers/_toggle",
+                "type TimeInputFieldPrefab(Clone)AdvTurnTimeBase/_minutesField 1", "click _mapSettingsMenu/_applyButton/_button", "load Adventure", "frames 60");
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"01:00\"", host.Dump());
 
-                Project<ILavaNetManager>().currentGame.server.Context.GetInstance<INetworkServer>().SendAll(new NetworkMessage("AdvTurnTimerSync", "60"));
-                host.Frames(2);
-
-                Assert.NotNull(host.Find("AdventureTurnTimerHUD/_container"));
-                Assert.Equal("01:00", host.Find("AdventureTurnTimerHUD/_timerText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
-            });
+            Run(host, "frames 120");
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:58\"", host.Dump());
         }
 
         [Fact]
@@ -314,26 +271,20 @@ namespace Client.Tests
             Assert.NotNull(host.Find("LobbyNavigation"));
         }
 
+        // The partner leaves: the client-disconnect menu names its team as disconnected, and setting it to the computer closes the menu and leaves one human team.
         [Fact]
         public void AClientLeavingLetsTheHostTurnItsTeamIntoAnAi()
         {
-            WithTwoHumanTeams(host =>
-            {
-                var game = (LocalGame)Project<ILavaNetManager>().currentGame;
-                var facade = game.client.Context.GetInstance<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
-                ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(0)).ClientId = game.Connect(1, "Partner").ClientID;
-                ((SongsOfConquest.Common.Gamestate.TeamState)facade.Teams.Get(1)).ClientId = game.client.ClientID;
+            Host host = new Host("Adventure");
+            Run(host, "frames 2", "remote-join Partner", "remote-leave", "frames 1");
+            Assert.Contains("_nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 2, Common/ClientDisconnectMenu/Entry/Disconnected)\"", host.Dump());
 
-                game.Disconnect(1);
-                host.Frames(1);
-                var row = "ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/";
-                Assert.Equal("Common/ClientDisconnectMenu/Entry/NameFormat(Team 1, Common/ClientDisconnectMenu/Entry/Disconnected)", host.Find(row + "_nameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
-                host.Click(row + "_setAIButton/_button");
+            Run(host, "click ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/_setAIButton/_button#2", "frames 1", "adv-show-online-client-menu", "frames 2");
 
-                Assert.Equal(SongsOfConquest.Common.Ai.AiMode.ComputerPlayer, facade.Teams.Get(0).AiMode);
-                Assert.Null(host.Find("ClientDisconnectMenuInstaller/ContainerCanvasGroup"));
-                Assert.Null(host.Find(row + "_nameText"));
-            });
+            string dump = host.Dump();
+            Assert.DoesNotContain("ClientDisconnectMenu/Entry/NameFormat", dump);
+            Assert.Contains("_nameText \"Team 1\"", dump);
+            Assert.DoesNotContain("_teamIdText \"2\"", dump);
         }
     }
 }

@@ -22,16 +22,22 @@ namespace SongsOfConquest.Client.Gamestate
     {
         public const int MapSize = 32;
 
-        // How many of the two teams are human (set before the scene loads); the rest are AIs.
-        public static int HumanTeams = 1;
-
         public override void InstallBindings()
         {
-            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, a local game is made.
+            // Loaded through the scene loader, the game and where it runs are bound already; loaded directly, the online game this client is in goes on
+            // (as a multiplayer game, hosted here or joined), else a local game is made.
             if (!Container.HasBinding<IGame>())
             {
-                IGame game = null;
-                Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => game = response.value);
+                IGame game = Container.Resolve<ILavaNetManager>().currentGame;
+                if (game?.isOnline == true)
+                {
+                    Container.Bind<GameMode>().FromInstance(GameMode.MultiPlayer).AsSingle();
+                    Container.Bind<NetworkLocation>().FromInstance(game.isHosting ? NetworkLocation.Host : NetworkLocation.OnlineClient).AsSingle();
+                }
+                else
+                {
+                    Container.Resolve<ILavaNetManager>().CreateLocalGame().Wait(response => game = response.value);
+                }
                 Container.Bind<IGame>().FromInstance(game).AsSingle();
             }
             var chat = Container.Resolve<IGame>().client.Context.GetInstance<IClientChatSystem>();
@@ -61,6 +67,16 @@ namespace SongsOfConquest.Client.Gamestate
             if (facade.State.Teams.Count == 0)
             {
                 SetUp(facade);
+                // Another player in the game takes the second team: the two play together against the computer, with the lobby's match rules.
+                if (RemotePlayer.SeatInAdventure(Container.Resolve<IGame>()) != null)
+                {
+                    facade.LevelState.StartInfo.Mode = AdventureGameMode.PvE_Turnbased_Human;
+                    facade.MapSettings.CopyFrom(Container.Resolve<IGame>().server.Context.GetInstance<SongsOfConquest.Common.Lobby.LobbyFacade>().State.MapSettings);
+                }
+            }
+            if (Container.Resolve<IGame>().isOnline)
+            {
+                Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();
             }
             SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
             var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
@@ -144,6 +160,25 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().AsSingle();
         }
 
+        // Starts an online game that goes on in a directly loaded scene on the scene's first frame, as the game factory starts the games it builds.
+        public class OnlineAdventureStart : ITickable
+        {
+            private readonly InMemoryAdventureFacade _facade;
+
+            public OnlineAdventureStart(InMemoryAdventureFacade facade)
+            {
+                _facade = facade;
+            }
+
+            public void Tick()
+            {
+                if (!_facade.IsGameStarted)
+                {
+                    _facade.Commands.StartGame();
+                }
+            }
+        }
+
         // The game's random events: a windfall of gold that befalls any team, and a storm that costs the Arleon a little wood.
         private static SongsOfConquest.Common.Adventure.RandomEventsManager RandomEvents()
         {
@@ -208,7 +243,7 @@ namespace SongsOfConquest.Client.Gamestate
             ((MapEntity)entity).AddComponent(pool);
         }
 
-        // Two teams, the first local and human, the second an AI (or human, see HumanTeams); each with two commanders and their troops, a town and resources.
+        // Two teams, the first local and human, the second an AI (another player in the game takes it, see RemotePlayer); each with two commanders and their troops, a town and resources.
         public static void SetUp(InMemoryAdventureFacade facade)
         {
             var map = new MapFormat(MapSize, MapSize);
@@ -245,7 +280,7 @@ namespace SongsOfConquest.Client.Gamestate
                 resources.GetResource(ResourceType.Wood).Amount = 20;
                 resources.GetResource(ResourceType.Stone).Amount = 10;
                 var team = (TeamState)facade.Teams.Create(teamId, teamId, teamId, "Team " + (teamId + 1), resources, 4);
-                team.AiMode = teamId < HumanTeams ? SongsOfConquest.Common.Ai.AiMode.Player : SongsOfConquest.Common.Ai.AiMode.Advanced;
+                team.AiMode = teamId == 0 ? SongsOfConquest.Common.Ai.AiMode.Player : SongsOfConquest.Common.Ai.AiMode.Advanced;
                 team.Income[ResourceType.Gold] = 500;
                 facade.TeamsState.InteractionStates[teamId] = teamId == 0 ? TeamInteractionState.Outside : TeamInteractionState.AiControlsUnit;
                 for (int i = 0; i < 2; i++)

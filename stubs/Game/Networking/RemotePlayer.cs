@@ -1,0 +1,138 @@
+// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
+using System.Collections.Generic;
+using System.Linq;
+using Fennelia.Networking.Commands;
+using Fennelia.Networking.Messages;
+using QFSW.QC;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Lobby.Commands;
+using Zenject;
+
+namespace Fennelia.Networking
+{
+    [CommandPrefix("remote-")]
+    public static class RemotePlayer
+    {
+        private static ILavaNetManager Manager => ProjectContext.Instance.Container.Resolve<ILavaNetManager>();
+
+        private static LocalGame Game => Manager.currentGame as LocalGame;
+
+        // The other player's client: the one that joined last, or the host of a game this client joined.
+        private static LocalClient Remote => Game?.Host?.Clients.LastOrDefault(x => x != Game.client);
+
+        [Command("join")]
+        [CommandDescription("Another player joins the game this client is in")]
+        private static string Join(string name)
+        {
+            LocalGame game = Game;
+            if (game?.Host == null)
+            {
+                return "No hosted game to join.";
+            }
+            int clientId = game.Host.ClientIds.Max() + 1;
+            LocalClient client = game.Connect(clientId, name);
+            NetworkGameInfo listed = ProjectContext.Instance.Container.Resolve<LobbyServer>().Find(game.gameCode);
+            if (listed != null)
+            {
+                listed.PlayerCount++;
+            }
+            // The joining client tells the host its cross-play realms, as a joining client's lobby sync does; the host answers it.
+            string answer = "no answer";
+            client.Commands.OnResponseExecuted += response =>
+            {
+                if (response is ServerResponseToLobbySettingsOnJoinCommand.Response settings)
+                {
+                    answer = "lobby settings changed: " + settings.DidChangeSettings;
+                }
+            };
+            client.Commands.SendRequest(new RequestLobbySettingsOnJoinCommand.Request(new global::SongsOfConquest.SocialPlatforms.CrossplayRealm[0]));
+            string seat = SeatInAdventure(game) is int team ? ", takes team " + (team + 1) : string.Empty;
+            return $"{name} joined as client {clientId}{seat}; host's answer to its join: {answer}";
+        }
+
+        [Command("leave")]
+        [CommandDescription("The other player (or the player of the given client id) leaves the game")]
+        private static string Leave()
+        {
+            LocalClient remote = Remote;
+            return remote == null ? "No other player in the game." : Leave(remote.ClientID);
+        }
+
+        [Command("leave")]
+        private static string Leave(int clientId)
+        {
+            LocalGame game = Game;
+            if (game?.Host?.Clients.Any(x => x.ClientID == clientId && x != game.client) != true)
+            {
+                return "No other player with client id " + clientId + ".";
+            }
+            NetworkGameInfo listed = ProjectContext.Instance.Container.Resolve<LobbyServer>().Find(game.gameCode);
+            if (listed != null)
+            {
+                listed.PlayerCount--;
+            }
+            game.Disconnect(clientId);
+            return "Client " + clientId + " left the game.";
+        }
+
+        [Command("ping")]
+        [CommandDescription("The other player pings the minimap at a map tile")]
+        private static string Ping(int x, int y)
+        {
+            return SendToPartners((byte)'U', team => new global::SongsOfConquest.MinimapPinging.MinimapPingUpdate(team, x, y).Pack(), true);
+        }
+
+        [Command("cursor")]
+        [CommandDescription("The other player's cursor moves to a point, seen by partners that spectate its input")]
+        private static string Cursor(int x, int y)
+        {
+            return SendToPartners(0x50, team => new global::SongsOfConquest.Spectating.InputSpectatingUpdate(team, new UnityEngine.Vector2(x, y)).Pack(), false);
+        }
+
+        // Sends the other player's message to the human clients of its team's partnership (with its own team's when asked), as the co-op senders choose them.
+        private static string SendToPartners(byte identifier, System.Func<int, int> pack, bool withOwnTeam)
+        {
+            LocalClient remote = Remote;
+            InMemoryAdventureFacade state = Adventure(Game);
+            TeamState team = state?.State.Teams.FirstOrDefault(x => x.ClientId == remote?.ClientID);
+            if (team == null)
+            {
+                return "No other player holding a team in the adventure.";
+            }
+            int[] clients = state.Teams.GetPartnershipByTeamId(team.Id).TeamsInPartnership
+                .Where(x => (withOwnTeam || x != team.Id) && state.Teams.Get(x).IsHumanPlayer())
+                .Select(x => state.Teams.GetClientForTeam(x)).Where(x => x >= 0).Distinct().ToArray();
+            remote.Messages.Send(new Message(identifier, pack(team.Id)), clients, false);
+            return "Sent to clients " + string.Join(", ", clients) + ".";
+        }
+
+        private static InMemoryAdventureFacade Adventure(LocalGame game)
+        {
+            var state = game?.Host?.Context.Container.HasBinding<InMemoryAdventureFacade>() == true ? game.Host.Context.GetInstance<InMemoryAdventureFacade>() : null;
+            return state != null && state.State.Teams.Count > 0 ? state : null;
+        }
+
+        // In a running adventure the other player takes the first computer team: it turns human, held by that player's client, and plays as a
+        // partner of this client's team, which this client holds. Returns the team taken.
+        public static int? SeatInAdventure(IGame game)
+        {
+            var local = game as LocalGame;
+            InMemoryAdventureFacade state = Adventure(local);
+            LocalClient remote = Remote;
+            TeamState own = state?.State.Teams.FirstOrDefault(x => x.Id == state.TeamsState.LocalTeamInControlId);
+            TeamState taken = state?.State.Teams.FirstOrDefault(x => x != own && !x.IsNeutral && !x.IsHumanPlayer() && x.ClientId < 0);
+            if (remote == null || own == null || taken == null)
+            {
+                return null;
+            }
+            own.ClientId = local.client.ClientID;
+            taken.ClientId = remote.ClientID;
+            taken.AiMode = global::SongsOfConquest.Common.Ai.AiMode.Player;
+            var partners = state.Teams.GetPartnershipByTeamId(own.Id);
+            state.State.Partnerships.RemoveAll(p => p.TeamsInPartnership.Contains(taken.Id));
+            state.Teams.AddPartnershipStates(new Dictionary<int, List<int>> { [partners.Id] = partners.TeamsInPartnership.Append(taken.Id).Distinct().ToList() });
+            return taken.Id;
+        }
+    }
+}
