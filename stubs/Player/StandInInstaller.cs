@@ -96,23 +96,31 @@ namespace EnginePlayer
             }
             // Two factions with their units; the neutral one has no wielders, as in the game.
             var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
-            // The units' art is blank: one inactive figure kept across scenes.
+            // The units' art is blank: one inactive figure kept across scenes; they cost gold.
+            SongsOfConquest.Common.Economy.Cost Gold(int amount) => new SongsOfConquest.Common.Economy.Cost(new[] { new SongsOfConquest.Common.Economy.Cost.CostEntry(SongsOfConquest.Common.Economy.ResourceType.Gold, amount) });
             var art = new GameObject("UnitArt");
             art.SetActive(false);
             Object.DontDestroyOnLoad(art);
             foreach (FactionTypes type in new[] { FactionTypes.Neutral, FactionTypes.Arleon })
             {
                 var faction = new FactionDefinition((int)type, "Factions/" + type) { LanguageKey = type.ToString(), IsPlayable = type != FactionTypes.Neutral, Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() };
-                faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 0, "Militia", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
-                if (faction.IsPlayable)
+                foreach ((string unit, int gold) in faction.IsPlayable ? new[] { ("Militia", 10), ("Archer", 30) } : new[] { ("Militia", 10) })
                 {
-                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, 1, "Archer", type.ToString()), Visuals = new UnitVisualDefinition { Prefab = art } });
+                    // Each unit's figure on the adventure map is a prefab of its own.
+                    var figure = new UnitVisualDefinition { Prefab = art, AdventurePrefab = new GameObject(type + unit, false, null, UnityEngine.SceneManagement.SceneManager.AssetStore) };
+                    faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition((int)type, faction.Units.Count, unit, type.ToString()) { Cost = Gold(gold) }, Visuals = figure });
                 }
                 factions.AddFaction(faction);
             }
+            // Arleon's variants of the interface's art, by the name of the sprite each replaces.
+            foreach (string name in new[] { "ButtonFrame", "BannerColorable" })
+            {
+                Sprite sprite = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), Vector2.zero);
+                sprite.name = name;
+                SongsOfConquest.Client.UI.FactionUIMapping.Instance.Register((int)FactionTypes.Arleon, name, sprite);
+            }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
-            ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Cecilia", (int)FactionTypes.Arleon, "Wielders/Cecilia"));
             // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
             var neutral = new CampaignDefinition(nameof(FactionTypes.Neutral), FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral/Title" };
             neutral.Maps.Add(new CampaignMapDefinition("Neutral1") { DisplayName = "Neutral1", IntroVideo = "intro.mp4" });
@@ -136,7 +144,8 @@ namespace EnginePlayer
     using SongsOfConquest.Common.Battle;
     using SongsOfConquest.Common.Gamestate;
 
-    // The battle the game's client context would hand the battle scene: the local attacker against a computer defender, one troop each.
+    // The battle the game's client context would hand the battle scene: the two armies it was set up from (the battlegrounds),
+    // or else the local attacker against a computer defender, one troop each; the computer's side is played by the battle AI stand-in.
     public class BattleStandInInstaller : Installer<BattleStandInInstaller>
     {
         public override void InstallBindings()
@@ -244,6 +253,12 @@ namespace EnginePlayer
         public override void InstallBindings()
         {
             Container.Rebind<SongsOfConquest.Client.Menu.IDialogueCameraManager>().To<SongsOfConquest.Client.Menu.DebugDialogueCameraManager>().AsSingle();
+            // The wielder that the tester's sample dialogue speaks with.
+            var wielders = (SongsOfConquest.Common.WielderLookup)Container.Resolve<SongsOfConquest.Common.IWielderLookup>();
+            if (!wielders.HasByName("Cecilia"))
+            {
+                wielders.Add(new SongsOfConquest.Common.CommanderDefinition("Cecilia", (int)SongsOfConquest.FactionTypes.Arleon, "Wielders/Cecilia"));
+            }
         }
     }
 }

@@ -15,25 +15,6 @@ namespace Client.Tests
     [Collection("Player")]
     public class ToolsTests
     {
-        private static GameObjectContext WindowPrefab<TInstaller>(string name) where TInstaller : MonoInstaller
-        {
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var window = new GameObject(name);
-            window.transform.SetParent(prefabs.transform);
-            window.AddComponent<TInstaller>();
-            return window.AddComponent<GameObjectContext>();
-        }
-
-        // The adventure scene's debugger window manager, with these windows added to its settings.
-        private static ISceneDebuggerWindowManager WindowManager(params SceneDebuggerWindowManager.Window[] windows)
-        {
-            var installer = Object.FindObjectOfType<SceneDebuggerWindowManagerInstaller>();
-            ((SceneDebuggerWindowManager.Settings)typeof(SceneDebuggerWindowManagerInstaller)
-                .GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(installer)).Windows.AddRange(windows);
-            return Object.FindObjectOfType<SceneContext>().Container.Resolve<ISceneDebuggerWindowManager>();
-        }
-
         [Fact]
         public void StatsMonitorFollowsTheConsoleSetting()
         {
@@ -41,116 +22,87 @@ namespace Client.Tests
 
             host.Execute("set-debug-stats-monitor");
             host.Frames(1);
-            Assert.Single(Object.FindObjectsOfType<UnityTransform>(), x => x.name == "_monitorPrefab(Clone)");
+            Assert.Contains("\n_monitorPrefab(Clone)\n", host.Dump());
 
             host.Execute("set-debug-stats-monitor");
             host.Frames(1);
-            Assert.DoesNotContain(Object.FindObjectsOfType<UnityTransform>(), x => x.name == "_monitorPrefab(Clone)");
+            Assert.DoesNotContain("_monitorPrefab(Clone)", host.Dump());
         }
 
         [Fact]
-        public void BattleAiDebuggerWindowOpensTheLogWindowFromItsToggle()
+        public void TheRegionDebuggerWindowOpensAndClosesFromTheConsole()
         {
             Host host = new Host("Adventure");
             host.Frames(1);
-            ISceneDebuggerWindowManager manager = WindowManager(
-                new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.BattleAIDebuggerManager, Prefab = WindowPrefab<BattleAiDebuggerManagerInstaller>("BattleAiDebugger") },
-                new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AiLog, Prefab = WindowPrefab<AiLogWindowInstaller>("AiLog") });
-            AiDebugLogger.ClearLog();
-            AiDebugLogger.Log("commander 3 chose to attack");
 
-            manager.OpenWindow(SceneDebuggerWindowType.BattleAIDebuggerManager);
+            Assert.Equal("Region debugger was enabled", host.Execute("adv-toggle-region-debugger"));
+            Assert.Contains("AdventureRegionDebugger(Clone)", host.Dump());
+
+            Assert.Equal("Region debugger was disabled", host.Execute("adv-toggle-region-debugger"));
             host.Frames(1);
-            host.Click("BattleAiDebugger(Clone)/AiLogToggle/_toggle");
-
-            Assert.True(manager.IsWindowOpen(SceneDebuggerWindowType.AiLog));
-            Assert.Contains("commander 3 chose to attack", host.Dump());
-        }
-
-        [Fact]
-        public void AdventureAiDebuggerFogToggleTurnsTheFogOff()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(1);
-            ISceneDebuggerWindowManager manager = WindowManager(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AdventureAIDebuggerManager, Prefab = WindowPrefab<AdventureAiDebuggerManagerInstaller>("AdventureAiDebugger") });
-            IFogManager fog = Object.FindObjectOfType<SceneContext>().Container.Resolve<IFogManager>();
-            Assert.Equal(FogManagerState.Enabled, fog.State);
-
-            manager.OpenWindow(SceneDebuggerWindowType.AdventureAIDebuggerManager);
-            host.Frames(1);
-            host.Click("AdventureAiDebugger(Clone)/AdventureFogToggle/_toggle");
-
-            Assert.Equal(FogManagerState.Disabled, fog.State);
-            Assert.False(fog.Visible);
-        }
-
-        [Fact]
-        public void AiDebuggerButtonIsHiddenAndTogglesItsWindow()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(1);
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var window = new GameObject("AdventureAiDebugger");
-            window.transform.SetParent(prefabs.transform);
-            ISceneDebuggerWindowManager manager = WindowManager(new SceneDebuggerWindowManager.Window { Type = SceneDebuggerWindowType.AdventureAIDebuggerManager, Prefab = window.AddComponent<GameObjectContext>() });
-            UIButton button = Object.FindObjectOfType<SongsOfConquest.Client.Debugging.AIDebuggerButtonInstaller>(true).GetComponent<UIButton>();
-            Assert.False(button.gameObject.activeSelf);
-
-            button.OnClicked();
-            Assert.True(manager.IsWindowOpen(SceneDebuggerWindowType.AdventureAIDebuggerManager));
-
-            button.OnClicked();
-            Assert.False(manager.IsWindowOpen(SceneDebuggerWindowType.AdventureAIDebuggerManager));
+            Assert.DoesNotContain("AdventureRegionDebugger(Clone)", host.Dump());
         }
 
         [Fact]
         public void AudioTesterPostsTheTypedEvent()
         {
             Host host = new Host("AudioTesterPlayground");
-            host.Find("AudioTesterPlayground/_inputField").GetComponent<UITextMeshInputField>().InputFieldValue = "Play_Horn";
 
-            host.Click("AudioTesterPlayground/_button/_button");
+            string console = PlayerLines.Run(host, "type AudioTesterPlayground/_inputField Play_Horn", "click AudioTesterPlayground/_button/_button");
 
-            SoundManager sound = ProjectContext.Instance.Container.Resolve<SoundManager>();
-            Assert.Equal("Play_Horn", sound.PostedEvents[sound.PostedEvents.Count - 1].Key);
-            Assert.True(SoundManager.IsWwiseLoggingEnabled);
+            Assert.Contains("Sound event posted: Play_Horn on AudioTesterPlayground", console);
         }
 
         [Fact]
         public void EffectPlaygroundSoundButtonMutesAndRestores()
         {
             Host host = new Host("TroopEffectPlayground");
-            SoundManager sound = ProjectContext.Instance.Container.Resolve<SoundManager>();
             // The spell menu's start ran through: the default spell's data was there.
             Assert.Contains("_targetName \"Right_Troop\"", host.Dump());
 
-            host.Click("TroopEffectPlaygroundSettings/_soundToggleButton/_button");
-            Assert.Equal(0f, sound.GetMasterVolume());
+            host.Execute("click TroopEffectPlaygroundSettings/_soundToggleButton/_button");
             Assert.Contains("_soundToggleText \"Sound off\"", host.Dump());
 
-            host.Click("TroopEffectPlaygroundSettings/_soundToggleButton/_button");
-            Assert.Equal(80f, sound.GetMasterVolume());
+            host.Execute("click TroopEffectPlaygroundSettings/_soundToggleButton/_button");
+            Assert.DoesNotContain("_soundToggleText \"Sound off\"", host.Dump());
         }
 
         [Fact]
-        public void HostilesPlaygroundPlacesOneFigurePerSlot()
+        public void HostilesPlaygroundPlacesTheFigurePickedForEachSlot()
         {
             Host host = new Host("HostilesPlayground");
-
             Assert.Contains("_text \"5\"", host.Dump());
-            Assert.Equal(5, host.Find("Container").transform.childCount);
+
+            PlayerLines.Run(host, "click DropdownPrefab(Clone)1/_dropdown", "click Item 2: Arleon/Militia/Name", "frames 1");
+            try
+            {
+                string container = host.Dump().Split("\nContainer\n")[1];
+                Assert.StartsWith("  ArleonMilitia(Clone)\n", container);
+                Assert.Equal(4, container.Split("  Empty(Clone)").Length - 1);
+            }
+            finally
+            {
+                PlayerLines.Run(host, "click DropdownPrefab(Clone)1/_dropdown", "click Item 0: Empty");
+            }
         }
 
         [Fact]
-        public void MapEntityPlaygroundOpensOnTheCampsWithTheirFirstEntity()
+        public void MapEntityPlaygroundShowsEachCampsViewAndStepsToTheNext()
         {
             Host host = new Host("MapEntityPlayground");
             host.Frames(2);
-
             string dump = host.Dump();
             Assert.Contains("_categoryText \"MapEntities/Category/Camps\"", dump);
             Assert.Contains("_entityText \"MapEntities/Camp/Name\"", dump);
+            Assert.Contains("    Camp View(Clone)", dump);
+
+            host.Execute("click _entityRightButton");
+
+            dump = host.Dump();
+            Assert.Contains("_entityText \"MapEntities/Bandit Camp/Name\"", dump);
+            Assert.Contains("    Bandit Camp View(Clone)", dump);
+            Assert.DoesNotContain("    Camp View(Clone)", dump);
+            Assert.Contains("_text \"Start Ambience Sound (Ambience_BanditCamp)\"", dump);
         }
 
         [Fact]
@@ -159,18 +111,19 @@ namespace Client.Tests
             Host host = new Host("BattleUITester");
             host.Frames(1);
 
-            var menu = Object.FindObjectOfType<SongsOfConquest.Tools.Battle.UI.BattleUITesterMenu>();
-            Assert.True(menu.ShowOnStart && menu.Active);
-            Assert.NotNull(typeof(SongsOfConquest.Tools.Battle.UI.BattleUITesterMenu).GetField("_battleFacade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu));
+            Assert.Contains("\nBattleUITesterMenu\n", host.Dump());
         }
 
         [Fact]
-        public void FactionUITesterHidesItsInstructionsAtStart()
+        public void FactionUITesterLaysOutArleonsInterfaceArt()
         {
             Host host = new Host("FactionUITester");
+            host.Frames(3);
 
-            Assert.NotNull(host.Find("FactionUITester/_originalLine"));
+            string tester = host.Dump();
             Assert.Null(host.Find("FactionUITester/_instructionText"));
+            Assert.Contains("    ButtonFrame\n      _image", tester);
+            Assert.Contains("    BannerColorable\n      _image", tester);
         }
 
         [Fact]

@@ -689,6 +689,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             Record(nameof(SetEntityIsBroken), mapEntityId, isBroken);
             _facade.MapEntitiesState.SetPillaged(mapEntityId, isBroken);
+            // An entity that can be broken (a town) shows it.
+            (_facade.MapEntities.Get(mapEntityId)?.GetComponent<IIsBrokenComponent>() as EntityIsBroken)?.SetIsBroken(isBroken);
             OnBuildingPillaged?.Invoke(new OnBuildingPillagedPayload { EntityId = mapEntityId, CommanderId = -1, NewIsPillagedState = isBroken });
         }
 
@@ -866,7 +868,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
         }
 
-        // The commander falls: it stays in the state, dead, and leaves the map.
         // The commander is put on the tile at once, without spending moves; the move is announced as a one-step path.
         public void Teleport(int commanderId, Vector2Int location)
         {
