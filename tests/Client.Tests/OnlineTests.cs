@@ -179,9 +179,9 @@ namespace Client.Tests
             Assert.Equal(2, Count(host.Dump(), "PartnerPing(Clone)"));
         }
 
-        // A player joining the hosted lobby tells the host its cross-play realms and is answered; the lobby lists it among the unassigned players.
+        // A player joining the hosted lobby tells the host its cross-play realms and is answered; the lobby lists it among the unassigned players until it leaves.
         [Fact]
-        public void APlayerJoiningTheHostedLobbyIsSyncedAndListed()
+        public void APlayerJoiningTheHostedLobbyIsSyncedAndListedUntilItLeaves()
         {
             Host host = OpenGameList();
             Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200");
@@ -190,6 +190,10 @@ namespace Client.Tests
 
             Assert.Contains("Partner joined as client 1; host's answer to its join: lobby settings changed: False", output);
             Assert.Contains("    Partner\n      _nameText \"Partner\"", host.Dump());
+
+            // Its leaving drops it from the lobby.
+            Run(host, "remote-leave", "frames 5");
+            Assert.DoesNotContain("_nameText \"Partner\"", host.Dump());
         }
 
         // The host of a joined game leaves its started adventure: the host-disconnect message shows and this client takes over as host, so another player can join it.
