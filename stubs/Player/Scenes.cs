@@ -401,6 +401,8 @@ namespace EnginePlayer
                     Get<List<SongsOfConquest.Client.Adventure.UI.MiniMenuActionButton>>(actions, "_buttons").Add(action);
                 }
             },
+            // The commander sheet's troop summary makes its entries from an entry prefab, an asset of its own.
+            ["CommanderSheetTroopSummary"] = summary => Set(summary, ("_entryPrefab", new GameObject("SummaryEntryPrefab", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore).AddComponent<SongsOfConquest.Client.Adventure.UI.CommanderSheetSummaryEntry>())),
             // The battle quickbar holds four spell slots.
             ["Quickbar"] = quickbar =>
             {
@@ -418,7 +420,17 @@ namespace EnginePlayer
                 settings.WielderList.transform.SetParent(settings.WielderlistContainer.transform);
                 Get<Component>(UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.AdventureSceneInstaller>(true), "_gamepadHUDTooltip").transform.SetParent(settings.GamepadTooltipHUD.transform);
             },
-            ["CommanderHUDInstaller"] = part => InHudContainer(part, "SelectionHUDContainer"),
+            // The selected commander's portrait is the one that the wielder list holds.
+            ["CommanderHUDInstaller"] = part =>
+            {
+                InHudContainer(part, "SelectionHUDContainer");
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.CommanderHUD.Settings>(part, "_settings");
+                UnityEngine.Object.DestroyImmediate(settings.Portrait.gameObject);
+                settings.Portrait = Get<SongsOfConquest.Client.Adventure.UI.CommanderHUDPortrait>(UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Adventure.UI.WielderListHUD>(true), "_commanderHUDPortrait");
+                // The portrait is its own selectable, so the gamepad's selection lands on it.
+                UnityEngine.Object.DestroyImmediate(Get<Component>(settings.Portrait, "_selectable").gameObject);
+                Set(settings.Portrait, ("_selectable", settings.Portrait.gameObject.AddComponent<UnityEngine.UI.Button>()));
+            },
             ["MinimapHUDInstaller"] = part => InHudContainer(part, "MiniMapContainer"),
             ["EndTurnHUDInstaller"] = part => InHudContainer(part, "EndTurnContainer"),
             ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),

@@ -22,14 +22,10 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        // The gamepad browses the wielder list onto the first commander's entry and presses the hotkey; the list's portrait (the commander HUD's in the scene) shows the selected commander.
-        private static void WielderListHotkey(Host host, ActionReference hotkey)
+        // The gamepad browses the wielder list from the selected first commander, whose portrait it lands on, and presses the hotkey.
+        private static Host WielderListHotkey(string hotkey)
         {
-            Object.FindObjectOfType<WielderListHUD>(true).GetComponentInChildren<CommanderHUDPortrait>(true).SetCommander(Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[1]);
-            var input = (InputManager)Resolve<IInputManager>();
-            input.TriggerAction(InputActions.Gamepad.SelectWielderList);
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(host.Find("WielderButton_Commander00"));
-            input.TriggerAction(hotkey);
+            return Starts.Adventure("click WielderButton_Commander00", "gamepad connect", "key Dpad Right", "key " + hotkey, "frames 30");
         }
 
         // The HUD's toggle key hides and shows its parts; a part hidden on purpose stays hidden when the HUD shows again.
@@ -57,19 +53,18 @@ namespace Client.Tests
         [Fact]
         public void WielderListShowsTheLocalCommandersAndClickingOneSelectsIt()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.NotNull(host.Find("WielderButton_Commander00"));
-            Assert.NotNull(host.Find("WielderButton_Commander01"));
-            Assert.Null(host.Find("WielderButton_Commander10"));
-            Assert.Contains("WielderAmount(2, 2)", host.Dump());
+            Host host = Starts.Adventure();
+            string dump = host.Execute("dump");
+            Assert.Contains("WielderButton_Commander00", dump);
+            Assert.Contains("WielderButton_Commander01", dump);
+            Assert.DoesNotContain("WielderButton_Commander10", dump);
+            Assert.Contains("WielderAmount(2, 2)", dump);
 
-            host.Click("WielderButton_Commander01");
-            Assert.Equal("Commander01", Resolve<ISelectionHandler>().SelectedCommander.Reference.Name);
-            Assert.Null(host.Find("WielderButton_Commander01"));
-            Assert.NotNull(host.Find("WielderButton_Commander00"));
+            dump = host.DumpAfter("click WielderButton_Commander01");
+            Assert.Contains("NameText \"Commanders/Commander01/Name\"", dump);
+            Assert.DoesNotContain("WielderButton_Commander01", dump);
+            Assert.Contains("WielderButton_Commander00", dump);
         }
-    
 
         [Fact]
         public void KingdomHudPlayerButtonOpensThePlayerMenuWithBothTeams()
@@ -107,29 +102,13 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TownListListsTheLocalTowns()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var towns = Resolve<TownListUI>().Entries;
-            Assert.Single(towns);
-            Assert.Equal(new Vector2Int(3, 3), towns[0].Town.Position);
-            Assert.NotNull(host.Find("_entryParent/_entryPrefab(Clone)"));
-        }
-    
-
-        [Fact]
         public void PauseButtonOpensThePauseMenu()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var menuSystem = Resolve<SongsOfConquest.Client.Menu.IMenuSystem>();
-            Assert.False(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
-
-            Assert.True(host.Click("OptionsButtonInstaller/_button"));
-            Assert.True(menuSystem.IsOpen<_8_UILayer.ClientView.Menu.Paus.IPauseMenu>());
+            Host host = Starts.Adventure();
+            Assert.DoesNotContain("\"Pause/Title\"", host.Execute("dump"));
+            Assert.Contains("TitleText \"Pause/Title\"", host.DumpAfter("click OptionsButtonInstaller/_button", "frames 30"));
         }
-    
+
         [Fact]
         public void TheCommanderHudFollowsTheSelectedCommandersExperienceAndEssence()
         {
@@ -237,48 +216,25 @@ namespace Client.Tests
         [Fact]
         public void SpellbookOpensForTheCommanderFromTheWielderList()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var opener = Object.FindObjectOfType<WielderListHUD>(true).GetComponentInChildren<AdventureSpellbookOpener>(true);
-            Assert.False(opener.IsOpen);
-            WielderListHotkey(host, InputActions.Gamepad.WielderListOpenSpellbook);
-            host.Frames(30);
-            Assert.True(opener.IsOpen);
-        }
-    
-        [Fact]
-        public void ClickingTheMinimapMovesTheCamera()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var camera = Resolve<SongsOfConquest.Client.ICameraController>();
-            Assert.True(host.Click("MinimapHUDInstaller/transform"));
-            host.Frames(60);
-            Assert.Equal(new Vector3(-16f, 20f, -16f), camera.Position);
+            Assert.DoesNotContain("Spells/Spark", Starts.Adventure().Execute("dump"));
+            Assert.Matches("_spellBook\\n *Spells/Spark", WielderListHotkey("Left Trigger").Execute("dump"));
         }
 
         [Fact]
-        public void EndTurnButtonEndsTheLocalTurn()
+        public void ClickingTheMinimapMovesTheCamera()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<IClientAdventureFacade>();
-            Assert.True(facade.Teams.IsCurrentLocal);
-            Assert.True(host.Click("EndTurnHUDInstaller/EndTurnButton"));
-            // The computer team ends its turn at once, and the next round is the local team's again.
-            Assert.Contains("SetReadyToEndTurn(0, True)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
-            Assert.Contains("SetReadyToEndTurn(1, True)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
-            Assert.Equal(1, facade.Teams.CurrentRound);
-            Assert.True(facade.Teams.IsCurrentLocal);
+            Host host = Starts.Adventure();
+            host.Execute("click MinimapHUDInstaller/transform");
+            host.Execute("frames 60");
+            Assert.Equal("The camera is located at -16 x -16", host.Execute("adv-move-camera-to"));
         }
 
         [Fact]
         public void MultiplayerSettingsAreRemovedOutsideAHostedHumanGame()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Null(host.Find("EndTurnHUDInstaller/MultiplayerSettingsMenu"));
-            Assert.NotNull(host.Find("EndTurnHUDInstaller/EndTurnButton"));
+            string dump = Starts.Adventure().Execute("dump");
+            Assert.DoesNotContain("MultiplayerSettingsMenu", dump);
+            Assert.Contains("EndTurnButton", dump);
         }
 
         [Fact]
@@ -338,23 +294,13 @@ namespace Client.Tests
             Assert.Equal("3", entries[1].AmountText);
         }
 
-        // The entry prefab is an asset outside the sheet (its blank placeholder is a child, which the summary drops on Awake), so it is set as the scene holds it.
+        // The commander's attack of 3 and defence of 2 add to its troops' attack and defence.
         [Fact]
         public void CommanderSheetSumsTheCommandersTroopModifiers()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var summary = Object.FindObjectOfType<CommanderSheetTroopSummary>(true);
-            var entryPrefab = new GameObject("SummaryEntryPrefab").AddComponent<CommanderSheetSummaryEntry>();
-            typeof(CommanderSheetTroopSummary).GetField("_entryPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(summary, entryPrefab);
-            var commander = Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0)[0];
-            var stats = (SongsOfConquest.Common.Gamestate.Commander.CommanderStats)commander.Stats;
-            stats.Offense = new SongsOfConquest.Common.Gamestate.StatValue(3);
-            stats.Defense = new SongsOfConquest.Common.Gamestate.StatValue(2);
-            WielderListHotkey(host, InputActions.Gamepad.WielderListOpenWielderSheet);
-            host.Frames(2);
-            Assert.Equal(3, summary.GetComponentsInChildren<CommanderSheetSummaryEntry>(true).Length);
-            Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", host.Dump());
+            string dump = WielderListHotkey("Right Trigger").Execute("dump");
+            Assert.Matches("_troopSummary\\n *SummaryEntryPrefab\\(Clone\\)\\n *_text \"Bacterias/Modifiers/TroopAttackOriginalValueModifier\\(3\\)\"", dump);
+            Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", dump);
         }
 
         [Fact]

@@ -272,6 +272,8 @@ namespace SongsOfConquest.Client.Gamestate
                         MovesLeft = 20,
                     };
                     commander.StatsState.Movement = new StatValue(20);
+                    commander.StatsState.Offense = new StatValue(3);
+                    commander.StatsState.Defense = new StatValue(2);
                     commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
                     // The essence that the troops bring each day.
                     commander.EssenceIncome[EssenceType.Order] = 1 + i;
