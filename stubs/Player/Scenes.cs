@@ -401,6 +401,16 @@ namespace EnginePlayer
                     Get<List<SongsOfConquest.Client.Adventure.UI.MiniMenuActionButton>>(actions, "_buttons").Add(action);
                 }
             },
+            // A troop panel holds its nine slots.
+            ["TroopHUD"] = panel =>
+            {
+                for (int i = 0; i < 9; i++)
+                {
+                    var slot = new GameObject("Slot" + i, typeof(RectTransform));
+                    slot.transform.SetParent(((Component)panel).transform);
+                    Get<List<SongsOfConquest.Client.Adventure.UI.TroopHUDEntry>>(panel, "_troops").Add(slot.AddComponent<SongsOfConquest.Client.Adventure.UI.TroopHUDEntry>());
+                }
+            },
             // The commander sheet's troop summary makes its entries from an entry prefab, an asset of its own.
             ["CommanderSheetTroopSummary"] = summary => Set(summary, ("_entryPrefab", new GameObject("SummaryEntryPrefab", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore).AddComponent<SongsOfConquest.Client.Adventure.UI.CommanderSheetSummaryEntry>())),
             // The battle quickbar holds four spell slots.

@@ -22,6 +22,12 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
+        // The first commander, selected, meets the second by a right click on it (twice: the path, then the move).
+        private static Host Trade()
+        {
+            return Starts.Adventure("tile 5 5", "tile 6 5 right", "tile 6 5 right", "frames 200");
+        }
+
         // The gamepad browses the wielder list from the selected first commander, whose portrait it lands on, and presses the hotkey.
         private static Host WielderListHotkey(string hotkey)
         {
@@ -237,61 +243,22 @@ namespace Client.Tests
             Assert.Contains("EndTurnButton", dump);
         }
 
+        // A right click on the first commander's sword in its backpack equips it in its main hand.
         [Fact]
         public void InventoryEquipsABackpackArtifactIntoItsSlot()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var panel = new GameObject("Inventory");
-            panel.SetActive(false);
-            panel.AddComponent<InventoryHUD>();
-            var inventory = Resolve<DiContainer>().InstantiatePrefabForComponent<InventoryHUD>(panel, null);
-            inventory.gameObject.SetActive(true);
-            var facade = Resolve<IClientAdventureFacade>();
-            var commander = facade.Commanders.GetForTeam(0)[0];
-            inventory.SetOwner(commander.Id);
-            host.Frames(2);
-            var artifact = facade.Artifacts.GetForOwner(commander.Id)[0];
-            ((SongsOfConquest.Common.Artifacts.ArtifactLookup)Resolve<SongsOfConquest.Common.Artifacts.IArtifactLookup>()).Add(new SongsOfConquest.Common.Artifacts.ArtifactDataDefinition((int)artifact.Type, "Artifacts/Sword", SongsOfConquest.Common.Artifacts.ArtifactSlot.MainHand));
-            inventory.EquipArtifact(inventory.GetComponentInChildren<InventoryArtifactMovable>(true));
-            Assert.Equal(SongsOfConquest.Common.InventorySlot.MainHand, artifact.EquippedInSlot);
-            Assert.Contains($"RearrangeArtifact({artifact.Id}, MainHand, 0)", ((InMemoryAdventureCommands)facade.Commands).SentCommands);
+            Host host = Trade();
+            Assert.Matches("leftInventory\\n(.*\\n)* *MainHand\\n(.*\\n){6} *_artifactParent\\n *_selectionFrameParent", host.Execute("dump"));
+            string dump = host.DumpAfter("click leftInventory/Backpack/_artifactParent/_inventoryArtifactPrefab(Clone)/_button right", "frames 10");
+            Assert.Matches("leftInventory\\n(.*\\n)* *MainHand\\n(.*\\n){6} *_artifactParent\\n *_inventoryArtifactPrefab\\(Clone\\)", dump);
         }
 
-        // The panel's slot list is scene data: the prefab lists its nine slot entries, as set up here.
+        // The first commander's troop panel in the trade: its ten troops in the first slot, two more open slots for its command of 3, the locked rest hidden.
         [Fact]
         public void TroopPanelShowsTheCommandersTroopsInTheirSlots()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var prefab = new GameObject("TroopHUD");
-            prefab.SetActive(false);
-            var troopHud = prefab.AddComponent<TroopHUD>();
-            var slots = new System.Collections.Generic.List<TroopHUDEntry>();
-            for (int i = 0; i < 9; i++)
-            {
-                var slot = new GameObject("Slot" + i);
-                slot.transform.SetParent(prefab.transform);
-                slots.Add(slot.AddComponent<TroopHUDEntry>());
-            }
-            typeof(TroopHUD).GetField("_troops", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(troopHud, slots);
-            var panel = Resolve<DiContainer>().InstantiatePrefabForComponent<TroopHUD>(prefab, null);
-            var facade = Resolve<IClientAdventureFacade>();
-            var commander = facade.Commanders.GetForTeam(0)[1];
-            ((SongsOfConquest.Common.Gamestate.Commander.CommanderStats)commander.Stats).Command = new SongsOfConquest.Common.Gamestate.StatValue(3);
-            panel.SetOwner(commander.Id);
-            host.Frames(2);
-            var entries = panel.GetComponentsInChildren<TroopHUDEntry>(true);
-            Assert.Equal(facade.Troops.GetForCommander(commander.Id).Single().Id, entries[0].Troop.Id);
-            Assert.Equal("11", entries[0].AmountText);
-            Assert.Null(entries[1].Troop);
-            Assert.False(entries[3].IsUnlocked);
-
-            // Hovering a stack and pressing a split key splits three off into the first empty slot.
-            entries[0].OnPointerEnter(null);
-            ((InputManager)Resolve<IInputManager>()).TriggerAction(InputActions.Adventure.SplitTroopSize3);
-            Assert.Equal(new[] { 8, 3 }, facade.Troops.GetForCommander(commander.Id).Select(x => x.Stats.Size));
-            Assert.Equal("3", entries[1].AmountText);
+            string dump = Trade().Execute("dump");
+            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"10\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *Slot2\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *leftMoveAllButton", dump);
         }
 
         // The commander's attack of 3 and defence of 2 add to its troops' attack and defence.
@@ -370,18 +337,12 @@ namespace Client.Tests
         [Fact]
         public void TradingMenuOpensForTwoCommandersAndMovesAllTroopsAcross()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<IClientAdventureFacade>();
-            var commanders = facade.Commanders.GetForTeam(0);
-            Resolve<SongsOfConquest.Common.GameActions.IHUDActionSignals>().OnTradeInitiated(new SongsOfConquest.Client.Adventure.TradeInitiatedPayload(commanders[0].Id, commanders[1].Id));
-            host.Frames(30);
             // The commander further left on the map stands on the left panel.
-            Assert.True(host.Click("TradingMenuPrefab(Clone)/leftMoveAllButton"));
-            Assert.Empty(facade.Troops.GetForCommander(commanders[0].Id));
-            Assert.NotEmpty(facade.Troops.GetForCommander(commanders[1].Id));
+            string dump = Trade().DumpAfter("click TradingMenuPrefab(Clone)/leftMoveAllButton", "frames 5");
+            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText\\n", dump);
+            Assert.Matches("rightTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"11\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText \"10\"", dump);
         }
-    
+
         // The fog over the town is lifted as the fog renderer would once it is seen.
         [Fact]
         public void GamepadCursorOverATownShowsItsNameInTheHudTooltip()

@@ -68,6 +68,11 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 artifacts.Add(new ArtifactDataDefinition(MarketArtifact, "Artifacts/Ring", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) });
             }
+            // The first commanders' sword (the second's crown is the codex's).
+            if (artifacts.GetDefinition((ArtifactTypes)0) == null)
+            {
+                artifacts.Add(new ArtifactDataDefinition(0, "Artifacts/Sword", ArtifactSlot.MainHand));
+            }
             facade.SkillLookup = Container.Resolve<SongsOfConquest.Common.Skills.ISkillLookup>();
             // The skills a commander picks from when it gains a level.
             var skills = (SongsOfConquest.Common.Skills.SkillLookup)facade.SkillLookup;
@@ -274,6 +279,7 @@ namespace SongsOfConquest.Client.Gamestate
                     commander.StatsState.Movement = new StatValue(20);
                     commander.StatsState.Offense = new StatValue(3);
                     commander.StatsState.Defense = new StatValue(2);
+                    commander.StatsState.Command = new StatValue(3);
                     commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
                     // The essence that the troops bring each day.
                     commander.EssenceIncome[EssenceType.Order] = 1 + i;
