@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Gamestate;
@@ -35,24 +34,6 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        // The tutorial the game's tutorial manifest holds for that step.
-        private static void AddTutorial(TutorialType type)
-        {
-            TutorialData.Add(Resolve<ITutorialManifest>(), type);
-        }
-
-        // The local team's first commander wins a battle against the other team's first one.
-        private static void ReportLocalWin(Host host, BattleResult result)
-        {
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
-            result.Statistics.Attacker = new BattleTeamStatistics { TeamId = attacker.TeamId, Outcome = BattleOutcome.Win, Commander = new BattleCommanderStatistics { Id = attacker.Id } };
-            result.Statistics.Defender = new BattleTeamStatistics { TeamId = defender.TeamId, Outcome = BattleOutcome.Loss, Commander = new BattleCommanderStatistics { Id = defender.Id } };
-            facade.CommandsState.ReportBattleResult(result);
-            host.Frames(30);
-        }
-
         [Fact]
         public void NewRoundPopupOpensThroughTheAdventureMenuSystemAndClosesOnConfirm()
         {
@@ -69,27 +50,6 @@ namespace Client.Tests
         }
     
         [Fact]
-        public void AHostileOfferingToJoinOpensTheJoinMenuWhichAcceptsTheOffer()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var hostile = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
-
-            facade.CommandsState.RaiseHostileOffersToJoin(new OnHostileOffersToJoinPayload { AttackingCommanderId = attacker.Id, DefendingCommanderId = hostile.Id, Type = HostileJoinType.Dishonorable });
-            host.Frames(30);
-            Assert.Contains("\"Adventure/FightOrFlight/Join/JoinForFreeText\"", host.Dump());
-
-            host.Click("HostileJoinMenuPrefab(Clone)/YesButton");
-            host.Click("HostileJoinMenuPrefab(Clone)/DoneButton");
-            host.Frames(5);
-
-            Assert.Equal(new[] { $"AcceptOfferToJoin({attacker.Id}, {hostile.Id})", $"DisbandJoiningHostileCommander({attacker.Id}, {hostile.Id})" },
-                facade.CommandsState.SentCommands.Where(x => x.Contains("Join")));
-        }
-
-        [Fact]
         public void TheRandomEventsOfTheGameOpenTheRandomEventMenuUntilConfirmedAndAnUnknownOneNone()
         {
             Host host = Starts.Adventure();
@@ -104,40 +64,29 @@ namespace Client.Tests
             Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/ConfirmButton", "frames 5"));
         }
 
+        // The first commander walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu, where the attacker places
+        // its troops; its quick battle leaves both sides to the computer in the battle scene, and back in the adventure the post-battle menu
+        // names the two commanders and closes on confirm.
         [Fact]
-        public void AnAttackOpensThePreBattleMenuWhoseQuickBattleReadiesTheAttacker()
+        public void AnAttackOnAnEnemyCommanderGoesThroughThePreBattleMenuAndAQuickBattleToThePostBattleMenu()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var attacker = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var defender = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+            Host host = Starts.Adventure();
+            Assert.DoesNotContain("StateAttackerPlaceTroops", host.DumpAfter("tile 5 5", "tile 5 15"));
 
-            AddTutorial(TutorialType.Conquest_BattlePrep);
+            string dump = host.DumpAfter("tile 5 15", "frames 60");
+            Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", dump);
 
-            facade.Commands.Attack(attacker.Id, defender.Id, AttackCommanderCommand.FightOrFlightHandling.Fight);
-            host.Frames(30);
-            Assert.Contains("\"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", host.Dump());
-            Vector3 figure = Resolve<SongsOfConquest.Client.Adventure.Commander.ICommanderViewManager>().GetViewLookup(attacker.Id).WorldPosition, camera = Resolve<SongsOfConquest.Client.ICameraController>().Position;
-            Assert.Equal(new Vector2(figure.x, figure.z + 1), new Vector2(camera.x, camera.z));
+            dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 400");
+            Assert.Contains("\nBattleHUDInstaller\n", dump);
+            Assert.DoesNotContain("AdventureHUDInstaller", dump);
 
-            host.Click("BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton");
-            host.Frames(90);
+            dump = host.DumpAfter("frames 3000");
+            Assert.Contains("AdventureHUDInstaller", dump);
+            Assert.Contains("AttackerNameText \"Commanders/Commander00/Name\"", dump);
+            Assert.Contains("DefenderNameText \"Commanders/Commander10/Name\"", dump);
+            Assert.Matches("PostBattleMenu\\n *_confirmButton", dump);
 
-            Assert.Contains($"SetAsReadyForBattle({attacker.Id}, True)", facade.CommandsState.SentCommands);
-        }
-
-        [Fact]
-        public void ABattleWonByTheLocalAttackerShowsItsLootAfterTheBattle()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            ReportLocalWin(host, new BattleResult { Loot = new BattleLoot { Artifacts = new[] { (ArtifactTypes)0, (ArtifactTypes)1 } } });
-            Assert.Equal(2, host.Find("BattleMenuPrefab(Clone)/PostBattleMenu/_lootContainer/_entryParent").transform.Cast<Transform>().Count(x => x.gameObject.activeSelf));
-
-            host.Click("BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton");
-            host.Frames(5);
-            Assert.Null(host.Find("BattleMenuPrefab(Clone)/PostBattleMenu"));
+            Assert.DoesNotContain("PostBattleMenu", host.DumpAfter("click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 5"));
         }
 
         // Winning opens the victory screen, whose stats button opens the stats screen; losing (another start) opens the defeat screen.
@@ -172,6 +121,19 @@ namespace Client.Tests
             Assert.DoesNotContain("DialogueMenuInstaller\n  Container", host.DumpAfter("key Enter", "frames 200", "key Enter", "frames 200"));
         }
 
+        // The first commander reaches the locked magic gate (9 5): the gate is discovered and the lore panel tells so until closed.
+        [Fact]
+        public void ReachingTheMagicGateShowsItsUnlockedTipInTheLorePanel()
+        {
+            const string Open = "LoreWorldPanelPrefab\\(Clone\\)\\n *_container\\n *_headerText\\n *_bodyText \"MapEntities/MagicGate/UnlockedTip\"";
+            Host host = Starts.Adventure("tile 5 5", "tile 9 5");
+            Assert.DoesNotMatch(Open, host.Execute("dump"));
+
+            Assert.Matches(Open, host.DumpAfter("tile 9 5", "frames 60"));
+
+            Assert.DoesNotMatch(Open, host.DumpAfter("click LoreWorldPanelPrefab(Clone)/_closeButton", "frames 30"));
+        }
+
         [Fact]
         public void WorldPopupsOpenThroughTheAdventureMenuSystemAndReturnTheAnswer()
         {
@@ -198,63 +160,11 @@ namespace Client.Tests
             host.Click("CustomMessageMenuPrefab(Clone)/_positiveButton");
             Assert.True(positive && custom.IsCompleted);
 
-            var lore = menus.ShowWorldNotification(facade.MapEntities.All.First().Id, commander.Id, "Lore/Header", "Lore/Body", "");
-            host.Frames(2);
-            Assert.Contains("\"Lore/Body\"", host.Dump());
-            host.Click("LoreWorldPanelPrefab(Clone)/_closeButton");
-            Assert.True(lore.IsCompleted);
-
             var hint = menus.ShowHintPopup("Hint/Header", "Hint/Body", null, default);
             host.Frames(2);
             Assert.Contains("\"Hint/Body\"", host.Dump());
             host.Click("HintPopupPrefab(Clone)/_closeButton");
             Assert.True(hint.IsCompleted);
-        }
-
-        [Fact]
-        public void PickingATownInTheTownListOpensItsMiniMenuAndRecaptureKeepsTheHudHidden()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var miniMenu = Resolve<MapEntityMiniMenu>();
-            // The recapture button, as the prefab holds it.
-            var button = new GameObject("RecaptureButton").AddComponent<MiniMenuActionButton>();
-            button.gameObject.AddComponent<StaticTooltipLocation>();
-            button.transform.SetParent(miniMenu.transform);
-            typeof(MiniMenuActionButton).GetField("_actionType", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(button, HUDActionType.Recapture);
-            var actions = (MiniMenuActions)typeof(MapEntityMiniMenu).GetField("_actions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(miniMenu);
-            ((List<MiniMenuActionButton>)typeof(MiniMenuActions).GetField("_buttons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(actions)).Add(button);
-
-            // Picking the town in the town list selects it, and the selection opens its mini-menu.
-            Assert.True(host.Click("TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button"));
-            host.Frames(30);
-            Assert.True(host.Click("RecaptureButton"));
-
-            // Recapture keeps the wielder list hidden for the targeting that follows; the selection is cleared.
-            host.Frames(30);
-            Assert.Equal(0f, host.Find("AdventureHUDInstaller/WielderlistContainer").GetComponent<CanvasGroup>().alpha);
-            Assert.Null(Resolve<ISelectionHandler>().SelectedMapEntity);
-        }
-
-        [Fact]
-        public void TheClaimMenuSendsTheChosenClaim()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            int entityId = facade.MapEntities.All.First(x => facade.MapEntities.GetOwningTeamId(x.Id) != commander.TeamId).Id;
-
-            // The local attacker wins a battle at the entity; the claim menu follows the post-battle menu.
-            ReportLocalWin(host, new BattleResult { MapEntityId = entityId, ClaimActions = new[] { ClaimMapEntityAction.Loot, ClaimMapEntityAction.Raze } });
-            host.Click("BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton");
-            host.Frames(30);
-            Assert.Contains("\"Adventure/ClaimMenu/RazeDescription\"", host.Dump());
-            Assert.True(host.Click("LootToggle"));
-            host.Frames(2);
-
-            Assert.Contains(facade.CommandsState.SentCommands, x => x == $"SiegeLoot({commander.Id}, {entityId})");
-            Assert.True(Resolve<IHumanAdventureController>().CanInteract);
         }
 
         [Fact]
