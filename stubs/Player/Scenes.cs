@@ -147,7 +147,7 @@ namespace EnginePlayer
             },
             ["Adventure"] = new SceneDefinition
             {
-                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement" },
+                Components = new[] { "UnityEngine.Camera+Cinemachine.CinemachineBrain", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "SongsOfConquest.Client.Menu.PlatformUserMenu", "SongsOfConquest.Client.Menu.Popup.ReportPlayerPopup", "SongsOfConquest.Client.Debugging.AdventureDebugConsoleCommands", "SongsOfConquest.Client.Adventure.UI.TeamQueueHUDBehaviour", "SongsOfConquest.Client.AtmosphereNS.DayNightCycle", "SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect", "SongsOfConquest.Client.AtmosphereNS.ThunderWeatherEffect", "AdventureTurnTimerHUD", "SongsOfConquest.Client.UI.SceneTransitionHandler", "SongsOfConquest.Client.UI.UIRoundPingEffect", "GameLogHandleUI", "SongsOfConquest.Client.Adventure.GamepadCrosshair", "SongsOfConquest.Client.UI.ScrollWithGamepad+SongsOfConquest.Client.UI.UIScrollSpeedHandler", "SongsOfConquest.Client.UI.TitleTextLayoutElement", "SongsOfConquest.Client.View.ObjectRaycasterBehavior" },
                 Installers = With(new[]
                 {
                     "SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller",
@@ -410,6 +410,15 @@ namespace EnginePlayer
                     slot.transform.SetParent(((Component)panel).transform);
                     Get<List<SongsOfConquest.Client.Adventure.UI.TroopHUDEntry>>(panel, "_troops").Add(slot.AddComponent<SongsOfConquest.Client.Adventure.UI.TroopHUDEntry>());
                 }
+            },
+            // The adventure map's ground is the surface that rays from the camera hit: one flat box under all its tiles.
+            ["ObjectRaycasterBehavior"] = surface =>
+            {
+                var ground = new GameObject("Ground").transform;
+                ground.SetParent(((Component)surface).transform);
+                float size = SongsOfConquest.Client.Gamestate.AdventureSceneStandInInstaller.MapSize;
+                ground.position = new Vector3(size / 2f - 0.5f, -0.05f, size / 2f - 0.5f);
+                ground.localScale = new Vector3(size, 0.1f, size);
             },
             // The commander sheet's troop summary makes its entries from an entry prefab, an asset of its own.
             ["CommanderSheetTroopSummary"] = summary => Set(summary, ("_entryPrefab", new GameObject("SummaryEntryPrefab", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore).AddComponent<SongsOfConquest.Client.Adventure.UI.CommanderSheetSummaryEntry>())),

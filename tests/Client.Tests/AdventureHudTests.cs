@@ -343,20 +343,15 @@ namespace Client.Tests
             Assert.Matches("rightTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"11\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText \"10\"", dump);
         }
 
-        // The fog over the town is lifted as the fog renderer would once it is seen.
+        // The pointer over the map shows what stands on the tile under it, and follows it to the next tile.
         [Fact]
-        public void GamepadCursorOverATownShowsItsNameInTheHudTooltip()
+        public void MapTooltipsFollowThePointer()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var town = Resolve<IClientAdventureFacade>().MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
-            Resolve<Fennelia.Cartography.FogRenderer>().SetFog(town.Position.x, town.Position.y, 255);
-            Resolve<SongsOfConquest.Client.Adventure.Map.IAdventureTooltipManager>().ShowStaticTooltipForTile(town.Position);
-            var tooltip = Resolve<SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip>();
-            Assert.Equal("MapEntities/Town/Name", ((SongsOfConquest.Common.Details.PlainTextDetails)tooltip.Details).Text);
-            Assert.True(tooltip.gameObject.activeSelf);
+            Host host = Starts.Adventure("click WielderButton_Commander00");
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander00/Name\"", host.DumpAfter("hover 5 5", "frames 2"));
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("hover 6 5", "frames 2"));
         }
-    
+
         // The layout element's line limit and offset are prefab data, set here as the prefab would.
         [Fact]
         public void GamepadWidgetsFollowTheHoverStateTheStickAndTheirText()

@@ -144,6 +144,11 @@ namespace SongsOfConquest.Client.Menu.Tooltip
                 panel = new GameObject(name, typeof(RectTransform)).AddComponent<UI.UITransform>();
             }
             panel.gameObject.SetActive(details != null);
+            // The contents of the last draw give way to the new ones.
+            foreach (Transform child in panel.transform)
+            {
+                UnityEngine.Object.Destroy(child.gameObject);
+            }
             if (details != null)
             {
                 _drawer.StartBuild(panel, panel);
