@@ -64,7 +64,7 @@ namespace Client.Tests
             Assert.Contains("WielderButton_Commander00", dump);
             Assert.Contains("WielderButton_Commander01", dump);
             Assert.DoesNotContain("WielderButton_Commander10", dump);
-            Assert.Contains("WielderAmount(2, 2)", dump);
+            Assert.Contains("WielderAmount(2, 4)", dump);
 
             dump = host.DumpAfter("click WielderButton_Commander01");
             Assert.Contains("NameText \"Commanders/Commander01/Name\"", dump);
@@ -164,34 +164,17 @@ namespace Client.Tests
             Assert.Equal("The camera is located at 6 x 5", host.Execute("adv-move-camera-to"));
         }
     
+        // The first team plays Arleon, whose research building is its library.
         [Fact]
         public void ResearchButtonOpensTheResearchMenuWithTheFactionsResearchBuilding()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            facade.Teams.Get(0).FactionIndex = (int)SongsOfConquest.FactionTypes.Arleon;
-            var library = new MapEntityBlueprint(50, "MapEntities/Library/Name", MapEntityCategory.Building);
-            var research = new BuyResearchActionProvider();
-            research.Categories.Add(new SongsOfConquest.Common.GameActions.ResearchCategory { LocalizationKey = "Research/Category/Magic" });
-            research.Categories[0].Stacks.Add(new SongsOfConquest.Common.GameActions.ResearchStack { NameKey = "Research/Stack/Spells" });
-            research.Categories[0].Stacks[0].Definitions.Add(new SongsOfConquest.Common.Research.ResearchDefinition());
-            var providers = new ActionProviderComponent();
-            providers.ActionProviders.Add(research);
-            library.AddComponentBlueprint(providers);
-            facade.MapEntitiesState.Blueprints[library.Id] = library;
-            ((ConvertTownTable)Resolve<IConvertTownTable>()).LargeResearchBuildings[(int)SongsOfConquest.FactionTypes.Arleon] =
-                new System.Collections.Generic.List<MapEntityType> { (MapEntityType)library.Id };
-
-            // The team builds its library; the HUD's research button turns on and opens the menu.
-            facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(5, 5, library.Id), 0));
-            Assert.True(host.Click("KingdomInformationHUDInstaller/ResearchButton/_button"));
-            host.Frames(30);
-            string dump = host.Dump();
-            Assert.Contains("MapEntities/Library/Name", dump);
-            Assert.Contains("Research/Category/Magic", dump);
+            Host host = Starts.Adventure();
+            Assert.Matches("ResearchButton\\n *_button \\[button\\]\\n", host.Execute("dump"));
+            string dump = host.DumpAfter("click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30");
+            Assert.Contains("_name \"<color=#C1AC82>MapEntities/Library/Name</color>\"", dump);
+            Assert.Contains("_name \"Research/Category/Magic\"", dump);
         }
-    
+
         [Fact]
         public void OwnedEntitiesButtonListsTheLocalTeamsBuildings()
         {
@@ -270,35 +253,13 @@ namespace Client.Tests
             Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", dump);
         }
 
+        // The first team's stronghold, at level 2 of 3, has four archers to hire and one more each week.
         [Fact]
         public void TroopIncomeButtonListsAStrongholdsWeeklyTroops()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            // A stronghold of the local team with weekly troops; placing it makes the HUD's troop-income button active.
-            var blueprint = new MapEntityBlueprint(60, "MapEntities/Stronghold/Name", MapEntityCategory.Residential);
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var stronghold = (SongsOfConquest.Common.Entities.MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(8, 8, blueprint.Id), 0);
-            var pool = new TownRecruitmentPoolComponent { MapEntity = stronghold, AllIncomes = new[] { new TroopReference(7, 1, 12, TroopUpgradeType.Regular) } };
-            pool.Available[(7, 1, TroopUpgradeType.Regular)] = 4;
-            stronghold.AddComponent(pool);
-            var level = new SongsOfConquest.Common.Entities.EntityLevel { MaxLevel = 3 };
-            level.SetLevel(2);
-            stronghold.AddComponent(level);
-            var faction = new FactionDefinition(7, "Factions/Barya");
-            faction.Units.Add(new FactionUnitEntry());
-            faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(7, 1, "Units/Barya/Pikeman", 0) });
-            ((FactionLookup)Resolve<IFactionLookup>()).AddFaction(faction);
-            facade.MapEntities.AddState(stronghold);
-            Assert.True(host.Click("KingdomInformationHUDInstaller/TroopIncomeButton/_button"));
-            host.Frames(30);
-            string dump = host.Dump();
-            Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((2, 3))\"", dump);
-            Assert.Contains("Units/Barya/Pikeman", dump);
-            Assert.Contains("4</color> (+12)", dump);
+            string dump = Starts.Adventure().DumpAfter("click KingdomInformationHUDInstaller/TroopIncomeButton/_button", "frames 30");
+            Assert.Matches("_text \"Neutral/Archer/Name\"\\n *_amount \"<color=#FFFFFF>4</color> \\(\\+1\\)\"\\n(.*\\n){5} *_townNameText \"MapEntities/Stronghold/Name\"\\n *_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades\\(\\(2, 3\\)\\)\"", dump);
         }
-    
 
         // The widgets' sizes and scales are prefab data, set here as the prefab would.
         [Fact]

@@ -122,7 +122,10 @@ namespace SongsOfConquest.Client.Gamestate
             var caches = new Fennelia.Pathfinding.PathfinderCacheProvider();
             caches.SetCache(Fennelia.Pathfinding.PathfinderMapType.Grid, Fennelia.Pathfinding.PathfinderCacheType.Default, new Fennelia.Pathfinding.PathfinderCache(new Unity.Mathematics.int2(MapSize, MapSize)));
             Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().FromInstance(caches).AsSingle();
-            Container.BindInterfacesTo<ConvertTownTable>().AsSingle();
+            // The first team's faction researches at its library.
+            var towns = new ConvertTownTable();
+            towns.LargeResearchBuildings[(int)FactionTypes.Arleon] = new System.Collections.Generic.List<MapEntityType> { (MapEntityType)Library };
+            Container.BindInterfacesTo<ConvertTownTable>().FromInstance(towns).AsSingle();
             // The selection is the game client's: the scene and the client context (which the cheats read) share it.
             if (!client.HasBinding<ISelectionHandler>())
             {
@@ -165,6 +168,7 @@ namespace SongsOfConquest.Client.Gamestate
 
         // The artifact that the market sells (its definition is added to the artifact lookup with its price).
         public const int MarketArtifact = 9;
+        private const int Library = 50;
 
         // The two teams' factions sell three units each (for gold, upgraded for more, in stacks of up to 20, drawn by one animated art), as the towns' purchase pages and troop previews need.
         private static void SetUpUnits(FactionLookup factions)
@@ -256,7 +260,8 @@ namespace SongsOfConquest.Client.Gamestate
                 resources.GetResource(ResourceType.Gold).Amount = 1500 - teamId * 500;
                 resources.GetResource(ResourceType.Wood).Amount = 20;
                 resources.GetResource(ResourceType.Stone).Amount = 10;
-                var team = (TeamState)facade.Teams.Create(teamId, teamId, teamId, "Team " + (teamId + 1), resources, 4);
+                // The first team plays Arleon, as does the second.
+                var team = (TeamState)facade.Teams.Create(teamId, teamId, teamId == 0 ? (int)FactionTypes.Arleon : teamId, "Team " + (teamId + 1), resources, 4);
                 team.AiMode = teamId < HumanTeams ? SongsOfConquest.Common.Ai.AiMode.Player : SongsOfConquest.Common.Ai.AiMode.Advanced;
                 team.Income[ResourceType.Gold] = 500;
                 facade.TeamsState.InteractionStates[teamId] = teamId == 0 ? TeamInteractionState.Outside : TeamInteractionState.AiControlsUnit;
@@ -298,6 +303,19 @@ namespace SongsOfConquest.Client.Gamestate
             var buildSiteEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(3, 5, buildSite.Id), 0);
             buildSiteEntity.AddComponent(new IsBuildSiteComponent());
             facade.MapEntities.AddState(buildSiteEntity);
+            // The first team's library with its research, and its stronghold, which gives troops each week.
+            var library = new MapEntityBlueprint(Library, "MapEntities/Library/Name", MapEntityCategory.Building);
+            library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition() } } } } } } } });
+            facade.MapEntitiesState.Blueprints[library.Id] = library;
+            facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(1, 1, library.Id), 0));
+            var stronghold = new MapEntityBlueprint(60, "MapEntities/Stronghold/Name", MapEntityCategory.Residential);
+            facade.MapEntitiesState.Blueprints[stronghold.Id] = stronghold;
+            var strongholdEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(1, 8, stronghold.Id), 0);
+            var strongholdLevel = new EntityLevel { MaxLevel = 3 };
+            strongholdLevel.SetLevel(2);
+            strongholdEntity.AddComponent(strongholdLevel);
+            facade.MapEntities.AddState(strongholdEntity);
+            AddRecruitment(strongholdEntity, new TownRecruitmentPoolComponent(), new TroopReference(0, 1, TroopUpgradeType.Regular));
             // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
             var dwelling = new MapEntityBlueprint(5, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
             facade.MapEntitiesState.Blueprints[dwelling.Id] = dwelling;
