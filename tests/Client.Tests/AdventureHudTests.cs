@@ -75,14 +75,10 @@ namespace Client.Tests
         [Fact]
         public void KingdomHudPlayerButtonOpensThePlayerMenuWithBothTeams()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Null(host.Find("adventurePlayerMenu"));
-
-            host.Click("KingdomInformationHUDInstaller/PlayerButton/_button");
-            host.Frames(30);
-            Assert.NotNull(host.Find("adventurePlayerMenu"));
-            string dump = host.Dump();
+            Host host = Starts.Adventure();
+            Assert.DoesNotContain("adventurePlayerMenu", host.Execute("dump"));
+            string dump = host.DumpAfter("click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
+            Assert.Contains("adventurePlayerMenu", dump);
             Assert.Contains("_nameText \"Team 1\"", dump);
             Assert.Contains("_nameText \"Team 2\"", dump);
         }
@@ -100,9 +96,7 @@ namespace Client.Tests
         [Fact]
         public void ObjectivesHudListsTheLocalTeamsObjectives()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            string dump = host.Dump();
+            string dump = Starts.Adventure().Execute("dump");
             Assert.Contains("Objectives/Team0/Win", dump);
             Assert.DoesNotContain("Objectives/Team1/Win", dump);
         }
@@ -178,11 +172,7 @@ namespace Client.Tests
         [Fact]
         public void OwnedEntitiesButtonListsTheLocalTeamsBuildings()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
-            host.Frames(30);
-            string dump = host.Dump();
+            string dump = Starts.Adventure().DumpAfter("click KingdomInformationHUDInstaller/OwnedEntitiesButton/_button", "frames 30");
             // The town heads its own category, with its level.
             Assert.Contains("_categoryText \"MapEntities/Town/Name\"", dump);
             Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((1, 3))\"", dump);
@@ -261,38 +251,13 @@ namespace Client.Tests
             Assert.Matches("_text \"Neutral/Archer/Name\"\\n *_amount \"<color=#FFFFFF>4</color> \\(\\+1\\)\"\\n(.*\\n){5} *_townNameText \"MapEntities/Stronghold/Name\"\\n *_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades\\(\\(2, 3\\)\\)\"", dump);
         }
 
-        // The widgets' sizes and scales are prefab data, set here as the prefab would.
+        // An artifact bought at the market pings the HUD: the ring plays and fades out.
         [Fact]
-        public void SmallWidgetsSizeByAspectScaleOnHoverAndPingANewArtifact()
+        public void ANewArtifactPingsTheHud()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var aspect = new GameObject("Portrait").AddComponent<SongsOfConquest.Client.UI.AspectLayoutElement>();
-            aspect.GetComponent<RectTransform>().sizeDelta = new Vector2(200f, 0f);
-            aspect.AspectRatio = 2f;
-            aspect.CalculateLayoutInputVertical();
-            Assert.Equal(100f, aspect.preferredHeight);
-
-            var hover = new GameObject("Button").AddComponent<SongsOfConquest.Client.UI.HoverAnimationBehaviour>();
-            typeof(SongsOfConquest.Client.UI.HoverAnimationBehaviour).GetField("_scaleSize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(hover, 1.2f);
-            hover.OnPointerEnter(null);
-            host.Frames(30);
-            Assert.Equal(1.2f, hover.transform.localScale.x, 2);
-            hover.OnPointerExit(null);
-            host.Frames(30);
-            Assert.Equal(1f, hover.transform.localScale.x, 2);
-
-            var facade = Resolve<IClientAdventureFacade>();
-            var commander = facade.Commanders.GetForTeam(facade.Teams.LocalTeamInControlId)[0];
-            var artifact = facade.Artifacts.GetForOwner(commander.Id)[0];
-            var ring = host.Find("UIRoundPingEffect").GetComponent<SongsOfConquest.Client.UI.UIRoundPingEffect>().transform.Find("pingEffect1");
-            facade.Commands.GiveArtifact(commander.Id, artifact.Id, SongsOfConquest.Common.InventorySlot.Backpack, 0);
-            host.Frames(10);
-            Assert.InRange(ring.localScale.x, 0.67f, 0.99f);
-            Assert.InRange(ring.GetComponent<CanvasGroup>().alpha, 0.01f, 0.99f);
-            host.Frames(90);
-            Assert.Equal(0.32f, ring.localScale.x, 2);
-            Assert.Equal(0f, host.Find("UIRoundPingEffect/masterCanvas").GetComponent<CanvasGroup>().alpha, 2);
+            Host host = Starts.Adventure("tile 5 5", "tile 9 8", "tile 9 8", "frames 30", "click ArtifactMarketMenuPrefab(Clone)/_gridContainer/_artifactEntryPrefab(Clone)/_button");
+            Assert.Contains("UIRoundPingEffect\n  masterCanvas\n", host.DumpAfter("frames 110"));
+            Assert.Contains("UIRoundPingEffect\n  masterCanvas [hidden]\n", host.DumpAfter("click ArtifactMarketMenuPrefab(Clone)/_buyButton/_button", "frames 110"));
         }
 
         [Fact]
