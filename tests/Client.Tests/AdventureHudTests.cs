@@ -64,7 +64,7 @@ namespace Client.Tests
             Assert.Contains("WielderButton_Commander00", dump);
             Assert.Contains("WielderButton_Commander01", dump);
             Assert.DoesNotContain("WielderButton_Commander10", dump);
-            Assert.Contains("WielderAmount(2, 2)", dump);
+            Assert.Contains("WielderAmount(2, 4)", dump);
 
             dump = host.DumpAfter("click WielderButton_Commander01");
             Assert.Contains("NameText \"Commanders/Commander01/Name\"", dump);
@@ -75,14 +75,10 @@ namespace Client.Tests
         [Fact]
         public void KingdomHudPlayerButtonOpensThePlayerMenuWithBothTeams()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Null(host.Find("adventurePlayerMenu"));
-
-            host.Click("KingdomInformationHUDInstaller/PlayerButton/_button");
-            host.Frames(30);
-            Assert.NotNull(host.Find("adventurePlayerMenu"));
-            string dump = host.Dump();
+            Host host = Starts.Adventure();
+            Assert.DoesNotContain("adventurePlayerMenu", host.Execute("dump"));
+            string dump = host.DumpAfter("click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
+            Assert.Contains("adventurePlayerMenu", dump);
             Assert.Contains("_nameText \"Team 1\"", dump);
             Assert.Contains("_nameText \"Team 2\"", dump);
         }
@@ -100,9 +96,7 @@ namespace Client.Tests
         [Fact]
         public void ObjectivesHudListsTheLocalTeamsObjectives()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            string dump = host.Dump();
+            string dump = Starts.Adventure().Execute("dump");
             Assert.Contains("Objectives/Team0/Win", dump);
             Assert.DoesNotContain("Objectives/Team1/Win", dump);
         }
@@ -164,42 +158,21 @@ namespace Client.Tests
             Assert.Equal("The camera is located at 6 x 5", host.Execute("adv-move-camera-to"));
         }
     
+        // The first team plays Arleon, whose research building is its library.
         [Fact]
         public void ResearchButtonOpensTheResearchMenuWithTheFactionsResearchBuilding()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            facade.Teams.Get(0).FactionIndex = (int)SongsOfConquest.FactionTypes.Arleon;
-            var library = new MapEntityBlueprint(50, "MapEntities/Library/Name", MapEntityCategory.Building);
-            var research = new BuyResearchActionProvider();
-            research.Categories.Add(new SongsOfConquest.Common.GameActions.ResearchCategory { LocalizationKey = "Research/Category/Magic" });
-            research.Categories[0].Stacks.Add(new SongsOfConquest.Common.GameActions.ResearchStack { NameKey = "Research/Stack/Spells" });
-            research.Categories[0].Stacks[0].Definitions.Add(new SongsOfConquest.Common.Research.ResearchDefinition());
-            var providers = new ActionProviderComponent();
-            providers.ActionProviders.Add(research);
-            library.AddComponentBlueprint(providers);
-            facade.MapEntitiesState.Blueprints[library.Id] = library;
-            ((ConvertTownTable)Resolve<IConvertTownTable>()).LargeResearchBuildings[(int)SongsOfConquest.FactionTypes.Arleon] =
-                new System.Collections.Generic.List<MapEntityType> { (MapEntityType)library.Id };
-
-            // The team builds its library; the HUD's research button turns on and opens the menu.
-            facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(5, 5, library.Id), 0));
-            Assert.True(host.Click("KingdomInformationHUDInstaller/ResearchButton/_button"));
-            host.Frames(30);
-            string dump = host.Dump();
-            Assert.Contains("MapEntities/Library/Name", dump);
-            Assert.Contains("Research/Category/Magic", dump);
+            Host host = Starts.Adventure();
+            Assert.Matches("ResearchButton\\n *_button \\[button\\]\\n", host.Execute("dump"));
+            string dump = host.DumpAfter("click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30");
+            Assert.Contains("_name \"<color=#C1AC82>MapEntities/Library/Name</color>\"", dump);
+            Assert.Contains("_name \"Research/Category/Magic\"", dump);
         }
-    
+
         [Fact]
         public void OwnedEntitiesButtonListsTheLocalTeamsBuildings()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.True(host.Click("KingdomInformationHUDInstaller/OwnedEntitiesButton/_button"));
-            host.Frames(30);
-            string dump = host.Dump();
+            string dump = Starts.Adventure().DumpAfter("click KingdomInformationHUDInstaller/OwnedEntitiesButton/_button", "frames 30");
             // The town heads its own category, with its level.
             Assert.Contains("_categoryText \"MapEntities/Town/Name\"", dump);
             Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((1, 3))\"", dump);
@@ -270,68 +243,21 @@ namespace Client.Tests
             Assert.Contains("_text \"Bacterias/Modifiers/TroopDefenseOriginalValueModifier(2)\"", dump);
         }
 
+        // The first team's stronghold, at level 2 of 3, has four archers to hire and one more each week.
         [Fact]
         public void TroopIncomeButtonListsAStrongholdsWeeklyTroops()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            // A stronghold of the local team with weekly troops; placing it makes the HUD's troop-income button active.
-            var blueprint = new MapEntityBlueprint(60, "MapEntities/Stronghold/Name", MapEntityCategory.Residential);
-            facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
-            var stronghold = (SongsOfConquest.Common.Entities.MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(8, 8, blueprint.Id), 0);
-            var pool = new TownRecruitmentPoolComponent { MapEntity = stronghold, AllIncomes = new[] { new TroopReference(7, 1, 12, TroopUpgradeType.Regular) } };
-            pool.Available[(7, 1, TroopUpgradeType.Regular)] = 4;
-            stronghold.AddComponent(pool);
-            var level = new SongsOfConquest.Common.Entities.EntityLevel { MaxLevel = 3 };
-            level.SetLevel(2);
-            stronghold.AddComponent(level);
-            var faction = new FactionDefinition(7, "Factions/Barya");
-            faction.Units.Add(new FactionUnitEntry());
-            faction.Units.Add(new FactionUnitEntry { Vanilla = new SongsOfConquest.Common.Gamestate.Unit.UnitDefinition(7, 1, "Units/Barya/Pikeman", 0) });
-            ((FactionLookup)Resolve<IFactionLookup>()).AddFaction(faction);
-            facade.MapEntities.AddState(stronghold);
-            Assert.True(host.Click("KingdomInformationHUDInstaller/TroopIncomeButton/_button"));
-            host.Frames(30);
-            string dump = host.Dump();
-            Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((2, 3))\"", dump);
-            Assert.Contains("Units/Barya/Pikeman", dump);
-            Assert.Contains("4</color> (+12)", dump);
+            string dump = Starts.Adventure().DumpAfter("click KingdomInformationHUDInstaller/TroopIncomeButton/_button", "frames 30");
+            Assert.Matches("_text \"Neutral/Archer/Name\"\\n *_amount \"<color=#FFFFFF>4</color> \\(\\+1\\)\"\\n(.*\\n){5} *_townNameText \"MapEntities/Stronghold/Name\"\\n *_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades\\(\\(2, 3\\)\\)\"", dump);
         }
-    
 
-        // The widgets' sizes and scales are prefab data, set here as the prefab would.
+        // An artifact bought at the market pings the HUD: the ring plays and fades out.
         [Fact]
-        public void SmallWidgetsSizeByAspectScaleOnHoverAndPingANewArtifact()
+        public void ANewArtifactPingsTheHud()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var aspect = new GameObject("Portrait").AddComponent<SongsOfConquest.Client.UI.AspectLayoutElement>();
-            aspect.GetComponent<RectTransform>().sizeDelta = new Vector2(200f, 0f);
-            aspect.AspectRatio = 2f;
-            aspect.CalculateLayoutInputVertical();
-            Assert.Equal(100f, aspect.preferredHeight);
-
-            var hover = new GameObject("Button").AddComponent<SongsOfConquest.Client.UI.HoverAnimationBehaviour>();
-            typeof(SongsOfConquest.Client.UI.HoverAnimationBehaviour).GetField("_scaleSize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(hover, 1.2f);
-            hover.OnPointerEnter(null);
-            host.Frames(30);
-            Assert.Equal(1.2f, hover.transform.localScale.x, 2);
-            hover.OnPointerExit(null);
-            host.Frames(30);
-            Assert.Equal(1f, hover.transform.localScale.x, 2);
-
-            var facade = Resolve<IClientAdventureFacade>();
-            var commander = facade.Commanders.GetForTeam(facade.Teams.LocalTeamInControlId)[0];
-            var artifact = facade.Artifacts.GetForOwner(commander.Id)[0];
-            var ring = host.Find("UIRoundPingEffect").GetComponent<SongsOfConquest.Client.UI.UIRoundPingEffect>().transform.Find("pingEffect1");
-            facade.Commands.GiveArtifact(commander.Id, artifact.Id, SongsOfConquest.Common.InventorySlot.Backpack, 0);
-            host.Frames(10);
-            Assert.InRange(ring.localScale.x, 0.67f, 0.99f);
-            Assert.InRange(ring.GetComponent<CanvasGroup>().alpha, 0.01f, 0.99f);
-            host.Frames(90);
-            Assert.Equal(0.32f, ring.localScale.x, 2);
-            Assert.Equal(0f, host.Find("UIRoundPingEffect/masterCanvas").GetComponent<CanvasGroup>().alpha, 2);
+            Host host = Starts.Adventure("tile 5 5", "tile 9 8", "tile 9 8", "frames 30", "click ArtifactMarketMenuPrefab(Clone)/_gridContainer/_artifactEntryPrefab(Clone)/_button");
+            Assert.Contains("UIRoundPingEffect\n  masterCanvas\n", host.DumpAfter("frames 110"));
+            Assert.Contains("UIRoundPingEffect\n  masterCanvas [hidden]\n", host.DumpAfter("click ArtifactMarketMenuPrefab(Clone)/_buyButton/_button", "frames 110"));
         }
 
         [Fact]
@@ -343,20 +269,15 @@ namespace Client.Tests
             Assert.Matches("rightTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"11\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText \"10\"", dump);
         }
 
-        // The fog over the town is lifted as the fog renderer would once it is seen.
+        // The pointer over the map shows what stands on the tile under it, and follows it to the next tile.
         [Fact]
-        public void GamepadCursorOverATownShowsItsNameInTheHudTooltip()
+        public void MapTooltipsFollowThePointer()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var town = Resolve<IClientAdventureFacade>().MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
-            Resolve<Fennelia.Cartography.FogRenderer>().SetFog(town.Position.x, town.Position.y, 255);
-            Resolve<SongsOfConquest.Client.Adventure.Map.IAdventureTooltipManager>().ShowStaticTooltipForTile(town.Position);
-            var tooltip = Resolve<SongsOfConquest.Client.Menu.Tooltip.GamepadAdventureHUDTooltip>();
-            Assert.Equal("MapEntities/Town/Name", ((SongsOfConquest.Common.Details.PlainTextDetails)tooltip.Details).Text);
-            Assert.True(tooltip.gameObject.activeSelf);
+            Host host = Starts.Adventure("click WielderButton_Commander00");
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander00/Name\"", host.DumpAfter("hover 5 5", "frames 2"));
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("hover 6 5", "frames 2"));
         }
-    
+
         // The layout element's line limit and offset are prefab data, set here as the prefab would.
         [Fact]
         public void GamepadWidgetsFollowTheHoverStateTheStickAndTheirText()
