@@ -104,7 +104,7 @@ namespace Client.Tests
             host.Execute("frames 200");
             Assert.Contains("  _endTurnButton\n    _button [button]\n", host.Dump());
             EndTurns();
-            Assert.Contains("[Game log] BattleLog/TroopAttack/Basic(", BattleTests.Console(() => host.Execute("frames 200")));
+            Assert.Contains("[Game log] BattleLog/TroopAttack/Basic(", PlayerLines.Run(host, "frames 200"));
         }
     }
 }

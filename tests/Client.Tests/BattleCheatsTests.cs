@@ -12,10 +12,11 @@ namespace Client.Tests
             Host host = new Host("Battle");
             host.Execute("frames 160");
 
-            string log = BattleTests.Console(() => host.Execute("battle-damage-troop 1 4"));
+            string log = PlayerLines.Run(host, "battle-damage-troop 1 4");
             Assert.Matches(@"\[Game log\] BattleLog/TroopDamage/Generic\(.*, 4, 1\)", log);
 
-            log = BattleTests.Console(() => Assert.Contains("Invalid argument 'one'", host.Execute("battle-damage-troop one 4")));
+            log = PlayerLines.Run(host, "battle-damage-troop one 4");
+            Assert.Contains("Invalid argument 'one'", log);
             Assert.DoesNotContain("[Game log]", log);
         }
 

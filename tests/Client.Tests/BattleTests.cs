@@ -10,23 +10,6 @@ namespace Client.Tests
         private const string EndTurnEnabled = "  _endTurnButton\n    _button [button]\n";
         private const string EndTurnDisabled = "  _endTurnButton\n    _button [button, disabled]\n";
 
-        // What the lines print to the console while they run.
-        internal static string Console(System.Action run)
-        {
-            var output = new System.IO.StringWriter();
-            System.IO.TextWriter previous = System.Console.Out;
-            System.Console.SetOut(output);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                System.Console.SetOut(previous);
-            }
-            return output.ToString();
-        }
-
         [Fact]
         public void TheStartPopupAnnouncesTheBattleAndThenReadiesIt()
         {
@@ -54,11 +37,11 @@ namespace Client.Tests
             host.Execute("frames 5");
             Assert.Contains(EndTurnDisabled, host.Dump());
             // The computer's troop walks up next to the troop and strikes: ten damage, three units of three health.
-            string log = Console(() => host.Execute("frames 80"));
+            string log = PlayerLines.Run(host, "frames 80");
             Assert.Matches(@"\[Game log\] BattleLog/TroopAttack/Basic\(.*, 10, 3\)", log);
             Assert.Contains(EndTurnEnabled, host.Dump());
 
-            log = Console(() => host.Execute("tile 5 1 right"));
+            log = PlayerLines.Run(host, "tile 5 1 right");
             Assert.Matches(@"\[Game log\] BattleLog/TroopAttack/Basic\(.*, 7, 2\)", log);
         }
 
@@ -73,7 +56,7 @@ namespace Client.Tests
         public void SavingTheAdventureWritesItToTheGameLog()
         {
             Host host = new Host("Adventure");
-            Assert.Contains("[Game log] Common/GameSaved", Console(() => host.Execute("key F5")));
+            Assert.Contains("[Game log] Common/GameSaved", PlayerLines.Run(host, "key F5"));
         }
 
         [Fact]
@@ -110,8 +93,8 @@ namespace Client.Tests
             Host host = new Host("Battle");
             host.Execute("frames 160");
 
-            Assert.Contains("ShowCurrentTroop -> InspectTroop", Console(() => host.Execute("hover 8 1")));
-            Assert.Contains("InspectTroop -> ShowCurrentTroop", Console(() => host.Execute("hover 4 4")));
+            Assert.Contains("ShowCurrentTroop -> InspectTroop", PlayerLines.Run(host, "hover 8 1"));
+            Assert.Contains("InspectTroop -> ShowCurrentTroop", PlayerLines.Run(host, "hover 4 4"));
         }
 
         [Fact]
@@ -149,7 +132,7 @@ namespace Client.Tests
             host.Execute("click Quickbar/Slot0");
             Assert.Contains("CancelSpellButton", host.Dump());
 
-            string log = Console(() => host.Execute("tile 8 1"));
+            string log = PlayerLines.Run(host, "tile 8 1");
             Assert.Contains("[Game log] BattleLog/SpellsCast/Basic/SingleTroop(", log);
             dump = host.Dump();
             Assert.DoesNotContain("CancelSpellButton", dump);
@@ -167,7 +150,7 @@ namespace Client.Tests
             host.Execute("frames 170");
             host.Execute("tile 3 1 right");
             host.Execute("frames 60");
-            string log = Console(() => host.Execute("tile 4 1 right"));
+            string log = PlayerLines.Run(host, "tile 4 1 right");
             Assert.Contains("[Game log] BattleLog/MapEntityAttack/Basic(", log);
             string dump = host.Dump();
             Assert.Contains("StructureHitEffect(Clone)", dump);

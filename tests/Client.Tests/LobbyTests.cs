@@ -10,16 +10,6 @@ namespace Client.Tests
         // Runs the input lines in turn; returns what they print.
         private static string Run(Host host, params string[] lines) => string.Concat(lines.Select(host.Execute));
 
-        // The lines of the dump below one root object.
-        private static string Section(Host host, string root)
-        {
-            string dump = host.Dump();
-            int start = dump.IndexOf("\n" + root + "\n");
-            Assert.True(start >= 0, root + " is not in the dump");
-            int end = System.Text.RegularExpressions.Regex.Match(dump.Substring(start + root.Length + 2), "^[A-Za-z]", System.Text.RegularExpressions.RegexOptions.Multiline).Index;
-            return dump.Substring(start + 1, root.Length + 1 + end);
-        }
-
         private static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
 
         // The main menu's skirmish (or hotseat) button opens the lobby of a new local game.
@@ -42,22 +32,22 @@ namespace Client.Tests
             Assert.Contains("TitleText \"Lobby/MapTypeMenu/Title\"", host.Dump());
 
             Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5");
-            string list = Section(host, "LobbyMapSettingsMenuInstaller");
+            string list = host.Section("LobbyMapSettingsMenuInstaller");
             Assert.Contains("_text \"Duel\"", list);
             Assert.Contains("_text \"Crossroads\"", list);
             Assert.Contains("_text \"Lobby/MapSelect/RandomMapFormat(Wilds)\"", list);
 
             // A new lobby is on the first skirmish map; the picker's Cancel goes back to it.
             Run(host, "click LobbyMapSettingsMenuInstaller/CancelButton/_button", "frames 5");
-            Assert.Contains("_mapNameHeader \"Duel\"", Section(host, "LobbyNavigation"));
-            Assert.Equal(2, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
+            Assert.Contains("_mapNameHeader \"Duel\"", host.Section("LobbyNavigation"));
+            Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
 
             // Back on the map type page, the map list sorted by players, most first: the three-player map leads.
             Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 5", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
                 "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", FirstMap, SelectMap);
 
-            Assert.Contains("_mapNameHeader \"Crossroads\"", Section(host, "LobbyNavigation"));
-            Assert.Equal(3, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
+            Assert.Contains("_mapNameHeader \"Crossroads\"", host.Section("LobbyNavigation"));
+            Assert.Equal(3, Count(host.Section("LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
         }
 
         [Fact]
@@ -66,11 +56,11 @@ namespace Client.Tests
             Host host = OpenLobby();
 
             Run(host, "click LobbyNavigation/_mapTypeMenu/_challengeMapsButton/_button", "frames 5");
-            Assert.Contains("_nameText \"Duel\"", Section(host, "LobbyNavigation"));
+            Assert.Contains("_nameText \"Duel\"", host.Section("LobbyNavigation"));
             Run(host, "click _challengeMapsMenu/_entryParent/_prefab(Clone)/_button/_button", "click _challengeMapsMenu/_confirmButton/_button", "frames 5");
 
-            Assert.Contains("_mapNameHeader \"Duel\"", Section(host, "LobbyNavigation"));
-            Assert.Equal(2, Count(Section(host, "LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
+            Assert.Contains("_mapNameHeader \"Duel\"", host.Section("LobbyNavigation"));
+            Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
         }
 
         [Fact]
@@ -79,10 +69,10 @@ namespace Client.Tests
             Host host = OpenLobby();
 
             Run(host, "click LobbyNavigation/_mapTypeMenu/_randomMapsButton/_button", "frames 10");
-            Assert.Contains("_nameText \"Wilds\"", Section(host, "LobbyNavigation"));
+            Assert.Contains("_nameText \"Wilds\"", host.Section("LobbyNavigation"));
             Run(host, "click _randomMapMenu/_entryContainer/_entryPrefab(Clone)", "click LobbyNavigation/_randomMapMenu/_confirmButton/_button", "frames 5");
 
-            Assert.Contains("_mapNameHeader \"Wilds\"", Section(host, "LobbyNavigation"));
+            Assert.Contains("_mapNameHeader \"Wilds\"", host.Section("LobbyNavigation"));
         }
 
         [Fact]
@@ -93,13 +83,13 @@ namespace Client.Tests
 
             // Reopened, the rules page shows the lobby's rules.
             Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click " + Toggle, "click _lobbyMapSettingsMenu/_cancelButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
-            Assert.Contains("_toggle [toggle off]", Section(host, "LobbyMapSettings").Split("DisableRandomEvents")[1]);
+            Assert.Contains("_toggle [toggle off]", host.Section("LobbyMapSettings").Split("DisableRandomEvents")[1]);
 
             // A dropdown's item and a typed seed are kept too.
             Run(host, "click " + Toggle, "click LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshDropdownPrefab(Clone)WielderCap/_dropdown", "click Item 3: 3",
                 "type LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshInputFieldPrefab(Clone)RandomSeed 1234",
                 "click _lobbyMapSettingsMenu/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
-            string rules = Section(host, "LobbyMapSettings");
+            string rules = host.Section("LobbyMapSettings");
             Assert.Contains("_toggle [toggle on]", rules.Split("DisableRandomEvents")[1]);
             Assert.Contains("_captionText \"3\"", rules.Split("WielderCap")[1]);
             Assert.Contains("_inputField [input \"1234\"]", rules);
@@ -111,12 +101,12 @@ namespace Client.Tests
             Host host = OpenLobby();
             Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", FirstMap, SelectMap);
             // Not yet on a team, the local player is listed apart.
-            Assert.Contains("\n    root\n      _nameText \"root\"", Section(host, "LobbyPlayerMenuInstaller"));
+            Assert.Contains("\n    root\n      _nameText \"root\"", host.Section("LobbyPlayerMenuInstaller"));
 
             Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_factionButton/_button", "click IconDropdown/_itemContainer/Arleon");
             Run(host, "click ContentParent/PlayerEntryPrefab(Clone)/_aiModeButton/_button", "click IconDropdown/_itemContainer/Challenging");
 
-            string rows = Section(host, "LobbyPlayerMenuInstaller");
+            string rows = host.Section("LobbyPlayerMenuInstaller");
             string[] row = rows.Split("PlayerEntryPrefab(Clone)");
             Assert.Contains("_factionButton\n        _button [button]\n        _text \"Factions/Arleon\"", row[1]);
             Assert.Contains("_nameText \"root\"", row[1]);
@@ -154,7 +144,7 @@ namespace Client.Tests
             Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", FirstMap, SelectMap);
 
             Run(host, TakeTeam, TakeTeam);
-            string[] row = Section(host, "LobbyPlayerMenuInstaller").Split("PlayerEntryPrefab(Clone)");
+            string[] row = host.Section("LobbyPlayerMenuInstaller").Split("PlayerEntryPrefab(Clone)");
             Assert.Contains("_nameText \"root\"", row[1]);
             Assert.Contains("_nameText \"root\"", row[2]);
             Assert.DoesNotContain("_aiModeButton", row[2]);
@@ -174,7 +164,7 @@ namespace Client.Tests
 
             Run(host, "accept-multiplayer-invite \"--lbId=NOPE --reg=UnitedStates\"", "frames 120");
 
-            string popup = Section(host, "PopupMenuInstaller");
+            string popup = host.Section("PopupMenuInstaller");
             Assert.Contains("MessageText \"Networking/Error/LobbyNotFound\"", popup);
             Assert.DoesNotContain("Debug/ExceptionDetector", host.Dump());
         }

@@ -17,24 +17,7 @@ namespace Client.Tests
         private static T Project<T>() => ProjectContext.Instance.Container.Resolve<T>();
 
         // Runs the input lines in turn; returns what they print, with the console's log.
-        private static string Run(Host host, params string[] lines)
-        {
-            System.IO.TextWriter stdout = System.Console.Out;
-            var output = new System.IO.StringWriter();
-            System.Console.SetOut(output);
-            try
-            {
-                foreach (string line in lines)
-                {
-                    output.Write(host.Execute(line));
-                }
-            }
-            finally
-            {
-                System.Console.SetOut(stdout);
-            }
-            return output.ToString();
-        }
+        private static string Run(Host host, params string[] lines) => PlayerLines.Run(host, lines);
 
         // The main menu's multiplayer button opens the list of the lobby server's games.
         private static Host OpenGameList()

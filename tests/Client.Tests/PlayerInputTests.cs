@@ -31,17 +31,6 @@ namespace Client.Tests
             return output.ToString();
         }
 
-        // The lines of one root object of the dump.
-        private static string Section(string dump, string root)
-        {
-            int start = dump.IndexOf("\n" + root + "\n") + 1;
-            int end = start;
-            while ((end = dump.IndexOf('\n', end) + 1) > 0 && end < dump.Length && dump[end] == ' ')
-            {
-            }
-            return dump.Substring(start, (end > 0 ? end : dump.Length) - start);
-        }
-
         [Fact]
         public void AnAcceptedEulaIsNotAskedAgainAtTheNextStartAndARejectedOneIs()
         {
@@ -85,11 +74,11 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
             host.Frames(1);
             Assert.Contains("\"Common/GamepadDisconnectMenu/Title.Gamepad\"", host.Dump());
-            Assert.Contains("UIBlocker", Section(host.Dump(), "BlockingSystemMessageMenuInstaller"));
+            Assert.Contains("UIBlocker", host.Section("BlockingSystemMessageMenuInstaller"));
 
             host.Execute("key Escape");
             host.Frames(1);
-            Assert.DoesNotContain("UIBlocker", Section(host.Dump(), "BlockingSystemMessageMenuInstaller"));
+            Assert.DoesNotContain("UIBlocker", host.Section("BlockingSystemMessageMenuInstaller"));
         }
 
         [Fact]
