@@ -227,11 +227,15 @@ namespace Client.Tests
         }
 
         // The first commander's troop panel in the trade: its ten troops in the first slot, two more open slots for its command of 3, the locked rest hidden.
+        // The split key over the hovered stack splits three off into the first empty slot; the other panel's stacks stay.
         [Fact]
-        public void TroopPanelShowsTheCommandersTroopsInTheirSlots()
+        public void TroopPanelShowsTheCommandersTroopsAndSplitsTheHoveredStackByItsKey()
         {
-            string dump = Trade().Execute("dump");
-            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"10\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *Slot2\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *leftMoveAllButton", dump);
+            Host host = Trade();
+            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"10\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *Slot2\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *leftMoveAllButton", host.Execute("dump"));
+            string dump = host.DumpAfter("hover leftTroopHud/Slot0", "key Shift+3", "frames 5");
+            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"7\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText \"3\"\\n(.*\\n){3} *Slot2\\n(.*\\n){2} *_amountText\\n", dump);
+            Assert.Matches("rightTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"11\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText\\n", dump);
         }
 
         // The commander's attack of 3 and defence of 2 add to its troops' attack and defence.

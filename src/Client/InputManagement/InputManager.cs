@@ -136,28 +136,13 @@ namespace SongsOfConquest.Client.InputManagement
             _presses[action] = (frame, value);
 
             int top = TopLevelFor(action);
-            InputCallback winner = null;
             var unblocked = new List<InputCallback>();
             foreach ((InputLevel level, InputCallback callback) in _callbacks)
             {
-                if (!callback.Handles(action))
-                {
-                    continue;
-                }
-
-                if ((int)level >= NeverBlockedLevel)
+                if (callback.Handles(action) && ((int)level >= NeverBlockedLevel || (int)level == top))
                 {
                     unblocked.Add(callback);
                 }
-                else if ((int)level == top)
-                {
-                    winner = callback;
-                }
-            }
-
-            if (winner != null)
-            {
-                Invoke(winner, value);
             }
 
             foreach (InputCallback callback in unblocked)
