@@ -286,14 +286,10 @@ namespace EnginePlayer
             },
             // The battle's special effects: the far-off fighting of a siege, a structure hit and one destroyed.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_specialEffectsManifest"] = manifest =>
-            {
-                foreach (BattleSpecialEffectType type in new[] { BattleSpecialEffectType.SiegeAmbience, BattleSpecialEffectType.StructureHit, BattleSpecialEffectType.StructureDestroyed })
-                {
-                    var prefab = new GameObject(type + "Effect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
-                    var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)type, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
-                    Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
-                }
-            },
+                SpecialEffects(manifest, new[] { BattleSpecialEffectType.SiegeAmbience, BattleSpecialEffectType.StructureHit, BattleSpecialEffectType.StructureDestroyed }.Select(type => ((int)type, type.ToString()))),
+            // The effect playground's effects: one for each spell, under the id its tier names.
+            ["SongsOfConquest.Tools.Effects.TroopEffectPlaygroundSpellMenu/_manifest"] = manifest =>
+                SpecialEffects(manifest, Enum.GetValues(typeof(SpellTypes)).Cast<SpellTypes>().Select(type => ((int)type, type.ToString()))),
             // The battle camera looks down on the battlefield from above its near edge.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings =>
             {
@@ -328,13 +324,24 @@ namespace EnginePlayer
             },
             ["SongsOfConquest.Tools.Effects.TroopEffectPlaygroundSpellMenu/_spellManifest"] = manifest =>
             {
-                // Every spell type the playground cycles through, each with one tier.
+                // Every spell type the playground cycles through, each with one tier that plays the spell's effect.
                 foreach (SpellTypes type in Enum.GetValues(typeof(SpellTypes)))
                 {
-                    ((SpellManifest)manifest).Add(new SpellDefinition((int)type, "Spells/" + type + "/Name") { Tiers = { new SpellTier { Target = SpellTargetType.EnemySingle } } });
+                    ((SpellManifest)manifest).Add(new SpellDefinition((int)type, "Spells/" + type + "/Name") { Tiers = { new SpellTier { Target = SpellTargetType.EnemySingle, BattleSpecialEffect = (int)type } } });
                 }
             },
         };
+
+        // A special effects manifest's effects: a prefab of a centred effect for each id, named after its effect.
+        private static void SpecialEffects(object manifest, IEnumerable<(int Id, string Name)> effects)
+        {
+            foreach ((int id, string name) in effects)
+            {
+                var prefab = new GameObject(name + "Effect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
+                var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)id, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
+                Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
+            }
+        }
 
         // The adventure's atmosphere asset: a dark blue night, an orange dusk and a bright day with the sun turning over them; rain, wind and thunder that emit.
         private static void AtmosphereSettings(object asset)
@@ -399,6 +406,18 @@ namespace EnginePlayer
                     button.transform.SetParent(((Component)actions).transform);
                     var action = Set(button.AddComponent<SongsOfConquest.Client.Adventure.UI.MiniMenuActionButton>(), ("_actionType", type), ("_selectable", button.GetComponent<UnityEngine.UI.Button>()));
                     Get<List<SongsOfConquest.Client.Adventure.UI.MiniMenuActionButton>>(actions, "_buttons").Add(action);
+                }
+            },
+            // The effect playground's two troops, two units left and right of the middle, stand in their troop parents under their troops' menus; each is a target of effects.
+            ["TroopEffectPlaygroundSpellMenu"] = menu =>
+            {
+                foreach ((string side, float x) in new[] { ("_left", -2f), ("_right", 2f) })
+                {
+                    Transform parent = Get<GameObject>(menu, side + "TroopParent").transform;
+                    parent.SetParent(Get<Component>(menu, side + "Menu").transform);
+                    var troop = new GameObject("Troop", typeof(SongsOfConquest.Tools.Effects.TroopEffectPlaygroundTarget)).transform;
+                    troop.SetParent(parent);
+                    troop.position = new Vector3(x, 0f, 0f);
                 }
             },
             // A troop panel holds its nine slots.

@@ -1,14 +1,5 @@
-using System.Collections.Generic;
 using EnginePlayer;
-using Fennelia.Sound;
-using SongsOfConquest.Client.Adventure;
-using SongsOfConquest.Client.Adventure.Debugging;
-using SongsOfConquest.Client.UI;
-using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.Ai.Debug;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
@@ -65,6 +56,20 @@ namespace Client.Tests
 
             host.Execute("click TroopEffectPlaygroundSettings/_soundToggleButton/_button");
             Assert.DoesNotContain("_soundToggleText \"Sound off\"", host.Dump());
+        }
+
+        // The cast plays the picked spell's effect on the right troop until it ends; a troop spell aimed at the tile casts nothing and says why.
+        [Fact]
+        public void EffectPlaygroundCastsThePickedSpellsEffectAndTellsOfAWrongTarget()
+        {
+            Host host = new Host("TroopEffectPlayground");
+            Assert.Contains("\nChainLightningEffect(Clone)\n", host.DumpAfter("click _spellRightButton", "click _castButton", "frames 5"));
+            Assert.DoesNotContain("Effect(Clone)", host.DumpAfter("frames 70"));
+
+            string dump = host.DumpAfter("click _targetRightButton", "click _castButton", "frames 2");
+            Assert.Contains("_targetName \"Tile\"", dump);
+            Assert.Contains("_errorText \"Incorrect selection. Spell wants troops but selected target in UI is Tile\"", dump);
+            Assert.DoesNotContain("Effect(Clone)", dump);
         }
 
         [Fact]
@@ -126,13 +131,12 @@ namespace Client.Tests
             Assert.Contains("    BannerColorable\n      _image", tester);
         }
 
+        // The installer binds no viewer, so its next button names no troop.
         [Fact]
         public void TroopViewPlaygroundLoadsItsInstallersControlsAndBindsNoViewer()
         {
-            Host host = new Host("TroopView");
-
-            Assert.NotNull(host.Find("TroopViewInstaller/NextButton"));
-            Assert.False(Object.FindObjectOfType<SceneContext>().Container.HasBinding<SongsOfConquest.Tools.Troops.ITroopView>());
+            string dump = new Host("TroopView").DumpAfter("click TroopViewInstaller/NextButton", "frames 1");
+            Assert.Matches("\n  NameText\n    _text\n  NextButton\n", dump);
         }
 
         [Fact]
@@ -151,7 +155,8 @@ namespace Client.Tests
 
             Assert.Equal("Options, Considerations, Timings", host.Execute("list-track-debug-values"));
             host.Execute("track-debug-value Timings");
-            Assert.Equal(DebugTrackValues.DebugStats.Timings, ProjectContext.Instance.Container.Resolve<DebugTrackValues>().Stats);
+            Assert.Equal("Timings: tracked, 0 values recorded", host.Execute("help-track-debug-values Timings"));
+            Assert.Equal("Options: not tracked, 0 values recorded", host.Execute("help-track-debug-values Options"));
         }
     }
 }
