@@ -189,6 +189,16 @@ namespace EnginePlayer
                     return "";
                 case "gamepad":
                     return Gamepad(argument);
+                case "stick":
+                    string[] push = argument.Split(' ');
+                    if (push.Length < 3 || !float.TryParse(push[^2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float pushX)
+                        || !float.TryParse(push[^1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float pushY)
+                        || !InputSystem.PushStick(string.Join(" ", push.Take(push.Length - 2)), new Vector2(pushX, pushY)))
+                    {
+                        return "Usage: stick <Left Stick|Right Stick> <x> <y> (with a gamepad connected)";
+                    }
+                    Frames(1);
+                    return "";
                 case "tile":
                 case "hover":
                     string[] words = argument.Split(' ');

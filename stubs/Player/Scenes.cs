@@ -490,7 +490,13 @@ namespace EnginePlayer
                 new GameObject("HoldToSubmit").AddComponent<SongsOfConquest.Client.InputManagement.HoldToSubmit>().transform.SetParent(button.transform);
             },
             ["AIDebuggerButtonInstaller"] = part => InHudContainer(part, "UtilityButtons"),
-            ["GameLogHandleUI"] = part => InHudContainer(part, "UtilityButtons"),
+            // The game log's window stays faded out until its handle is pointed at or the log is scrolled.
+            ["GameLogHandleUI"] = part =>
+            {
+                InHudContainer(part, "UtilityButtons");
+                Set(part, ("_highlightAlpha", 1f), ("_normalAlpha", 0f));
+                Get<CanvasGroup>(part, "_logWindow").alpha = 0f;
+            },
             ["GamepadCrosshair"] = part => InHudContainer(part, "GamepadCrosshair"),
             // The campaign select page holds one entry per faction, in the factions' order (the first two here).
             ["CampaignSelectMenuInstaller"] = installer =>

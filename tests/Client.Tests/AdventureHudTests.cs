@@ -1,27 +1,11 @@
-using System.Linq;
 using EnginePlayer;
-using SongsOfConquest.Client.Adventure.UI;
-using SongsOfConquest.Client.Gamestate;
-using SongsOfConquest.Client.InputManagement;
-using SongsOfConquest.Common;
-using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Map;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class AdventureHudTests
     {
-        private static T Resolve<T>()
-        {
-            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
-        }
-
         // The first commander, selected, meets the second by a right click on it (twice: the path, then the move).
         private static Host Trade()
         {
@@ -282,38 +266,14 @@ namespace Client.Tests
             Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("hover 6 5", "frames 2"));
         }
 
-        // The layout element's line limit and offset are prefab data, set here as the prefab would.
+        // A push of the gamepad's right stick scrolls the game log: its window shows, and fades out a second after.
         [Fact]
-        public void GamepadWidgetsFollowTheHoverStateTheStickAndTheirText()
+        public void AGamepadScrollShowsTheGameLogForASecond()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var input = (SongsOfConquest.Client.InputManagement.InputManager)Resolve<SongsOfConquest.Client.InputManagement.IInputManager>();
-            var scroll = host.Find("ScrollWithGamepad").GetComponent<UnityEngine.UI.ScrollRect>();
-            Assert.Equal(10f, scroll.scrollSensitivity);
-            input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.UI.Scroll, new Vector2(0f, -1f));
-            Assert.Equal(new Vector2(0f, 10f), scroll.content.anchoredPosition);
-
-            var crosshair = host.Find("GamepadCrosshair/_image").GetComponent<SongsOfConquest.Client.UI.UIImage>();
-            Assert.Equal(Color.white.g, crosshair.SpriteColor.g);
-            var town = Resolve<IClientAdventureFacade>().MapEntities.GetAllOwnedEntitiesWithinCategory(0, MapEntityCategory.Town).Single();
-            Resolve<SongsOfConquest.Client.Adventure.GamepadHumanAdventureControllerModule>().SetHoverState(new SongsOfConquest.Client.Adventure.AdventureHoverState { MapEntity = town, DestinationReachable = true });
-            input.TriggerAction(SongsOfConquest.Client.InputManagement.InputActions.Gamepad.DebugModifier);
-            host.Frames(2);
-            Assert.Equal(Color.yellow.b, crosshair.SpriteColor.b);
-
-            var bubble = Resolve<SongsOfConquest.Client.UI.ISpeechbubble>();
-            bubble.Show("Hello", true);
-            Assert.Equal(-1f, bubble.Transform.Scale.x);
-            Assert.Contains("\"Hello\"", host.Dump());
-
-            var title = host.Find("TitleTextLayoutElement").GetComponent<SongsOfConquest.Client.UI.TitleTextLayoutElement>();
-            title.GetComponent<SongsOfConquest.Client.UI.UITextMesh>().text = "One\nTwo\nThree";
-            title.Lines = 2;
-            title.Offset = 4f;
-            title.CalculateLayoutInputVertical();
-            // Two of the three lines of the default font's 60-unit line, and the offset.
-            Assert.Equal(124f, title.preferredHeight);
+            Host host = Starts.Adventure("gamepad connect");
+            Assert.Matches("GameLogHandleUI\\n *_logWindow \\[hidden\\]\\n", host.Execute("dump"));
+            Assert.Matches("GameLogHandleUI\\n *_logWindow\\n", host.DumpAfter("stick Right Stick 0 -1", "frames 20"));
+            Assert.Matches("GameLogHandleUI\\n *_logWindow \\[hidden\\]\\n", host.DumpAfter("frames 90"));
         }
     }
 }

@@ -9,8 +9,9 @@ namespace SongsOfConquest.Client.InputManagement
 {
     // Keeps action callbacks and button pollers per input level and routes each pressed action
     // to the highest level that listens for it. A key or button pressed on a device triggers the
-    // actions bound to it (or the action it names); a mouse button clicks the screen. A press is
-    // seen by pollers during the frame after it.
+    // actions bound to it (or the action it names), a gamepad stick pushed those bound to it with
+    // the push; a mouse button clicks the screen. A press is seen by pollers during the frame
+    // after it.
     public class InputManager : IInputManager, IDisposable
     {
         private const string OverridesKey = "Input/BindingOverrides";
@@ -49,6 +50,7 @@ namespace SongsOfConquest.Client.InputManagement
             InputManagerStaticAccessUnsafe.SetCurrent(this);
             UnityEngine.InputSystem.InputSystem.onDeviceChange += HandleDeviceChange;
             UnityEngine.InputSystem.InputSystem.onAnyButtonPress += HandleButtonPress;
+            UnityEngine.InputSystem.InputSystem.onStickPush += HandleStickPush;
         }
 
         // A gamepad added or removed: it counts as connected while the input system holds one. A
@@ -84,6 +86,17 @@ namespace SongsOfConquest.Client.InputManagement
                 return;
             }
 
+            TriggerBound(control, default);
+        }
+
+        // A gamepad stick pushed triggers every action whose gamepad binding holds it, with the push.
+        private void HandleStickPush(UnityEngine.InputSystem.InputControl control, Vector2 value)
+        {
+            TriggerBound(control, value);
+        }
+
+        private void TriggerBound(UnityEngine.InputSystem.InputControl control, Vector2 value)
+        {
             bool gamepad = control.device is UnityEngine.InputSystem.Gamepad;
             SetInputMode(gamepad ? InputMode.Gamepad : InputMode.KeyboardMouse);
             foreach (KeyValuePair<ActionReference, DefaultBinding> entry in Defaults)
@@ -92,7 +105,7 @@ namespace SongsOfConquest.Client.InputManagement
                     : _overrides.TryGetValue(entry.Key, out string custom) ? custom : entry.Value.Keyboard;
                 if (binding != null && binding.Split(" | ").Contains(control.name))
                 {
-                    TriggerAction(entry.Key);
+                    TriggerAction(entry.Key, value);
                 }
             }
         }
@@ -367,6 +380,7 @@ namespace SongsOfConquest.Client.InputManagement
         {
             UnityEngine.InputSystem.InputSystem.onDeviceChange -= HandleDeviceChange;
             UnityEngine.InputSystem.InputSystem.onAnyButtonPress -= HandleButtonPress;
+            UnityEngine.InputSystem.InputSystem.onStickPush -= HandleStickPush;
             if (ReferenceEquals(InputManagerStaticAccessUnsafe.Current, this))
             {
                 InputManagerStaticAccessUnsafe.SetCurrent(null);

@@ -1,4 +1,4 @@
-// Stand-in for the input system's devices and controls: a keyboard and a mouse are attached, gamepads are added and removed by callers; a button the player presses is reported to onAnyButtonPress and reads pressed during the next frame; axes rest.
+// Stand-in for the input system's devices and controls: a keyboard and a mouse are attached, gamepads are added and removed by callers; a button the player presses is reported to onAnyButtonPress and reads pressed during the next frame; a gamepad stick pushed is reported to onStickPush; axes read rest.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +22,9 @@ namespace UnityEngine.InputSystem
 
         // Each press of a button or key, with the control that was pressed.
         public static event Action<InputControl> onAnyButtonPress;
+
+        // Each push of a gamepad stick, with the stick and how far it is pushed.
+        public static event Action<InputControl, Vector2> onStickPush;
 
         public static TDevice AddDevice<TDevice>() where TDevice : InputDevice, new()
         {
@@ -50,6 +53,18 @@ namespace UnityEngine.InputSystem
             }
             Input.Press(device is Mouse ? "Mouse" + Array.IndexOf(Mouse.ButtonNames, name) : name);
             onAnyButtonPress?.Invoke(new Controls.ButtonControl(name, device));
+            return true;
+        }
+
+        // Pushes a stick of the last connected gamepad ("Left Stick", "Right Stick") that far; false when no gamepad has it.
+        public static bool PushStick(string name, Vector2 value)
+        {
+            Gamepad gamepad = Gamepad.all.LastOrDefault();
+            if (gamepad == null || !Gamepad.StickNames.Contains(name))
+            {
+                return false;
+            }
+            onStickPush?.Invoke(new Controls.Vector2Control(name, gamepad), value);
             return true;
         }
     }
@@ -92,6 +107,15 @@ namespace UnityEngine.InputSystem
 
         public class Vector2Control : InputControl<Vector2>
         {
+            public Vector2Control()
+            {
+            }
+
+            public Vector2Control(string name, InputDevice device)
+            {
+                this.name = name;
+                this.device = device;
+            }
         }
     }
 
@@ -127,6 +151,8 @@ namespace UnityEngine.InputSystem
             "Button South", "Button East", "Button North", "Button West", "Dpad Up", "Dpad Down", "Dpad Left", "Dpad Right",
             "Left Shoulder", "Right Shoulder", "Left Trigger", "Right Trigger", "Left Stick Press", "Right Stick Press", "Select", "Start"
         };
+
+        internal static readonly string[] StickNames = { "Left Stick", "Right Stick" };
 
         public static IReadOnlyList<Gamepad> all => InputSystem.devices.OfType<Gamepad>().ToList();
     }
