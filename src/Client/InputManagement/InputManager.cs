@@ -148,17 +148,18 @@ namespace SongsOfConquest.Client.InputManagement
             UpdateInputMode(action);
             _presses[action] = (frame, value);
 
+            // Every callback of the top level gets the press, and so does each one never blocked.
             int top = TopLevelFor(action);
-            var unblocked = new List<InputCallback>();
+            var listeners = new List<InputCallback>();
             foreach ((InputLevel level, InputCallback callback) in _callbacks)
             {
                 if (callback.Handles(action) && ((int)level >= NeverBlockedLevel || (int)level == top))
                 {
-                    unblocked.Add(callback);
+                    listeners.Add(callback);
                 }
             }
 
-            foreach (InputCallback callback in unblocked)
+            foreach (InputCallback callback in listeners)
             {
                 Invoke(callback, value);
             }
