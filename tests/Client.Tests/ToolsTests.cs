@@ -72,6 +72,15 @@ namespace Client.Tests
             Assert.DoesNotContain("Effect(Clone)", dump);
         }
 
+        // With the loop on, an effect that ends is cast again; turned off, the chain ends with the effect that plays.
+        [Fact]
+        public void EffectPlaygroundLoopCastsAgainUntilTurnedOff()
+        {
+            Host host = new Host("TroopEffectPlayground");
+            Assert.Contains("\nBurningFuryEffect(Clone)\n", host.DumpAfter("click _loopToggle", "click _castButton", "frames 70"));
+            Assert.DoesNotContain("Effect(Clone)", host.DumpAfter("click _loopToggle", "frames 70"));
+        }
+
         [Fact]
         public void HostilesPlaygroundPlacesTheFigurePickedForEachSlot()
         {
