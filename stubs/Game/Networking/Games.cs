@@ -166,7 +166,7 @@ namespace Fennelia.Networking.Games
             _onChanged();
         }
 
-        public void Setup(int clientId, string name, int addons)
+        public void Setup(int clientId, string name, int addons, string userId)
         {
             var player = _players.FirstOrDefault(x => x.ClientID == clientId);
             if (player == null)
@@ -176,6 +176,7 @@ namespace Fennelia.Networking.Games
             }
             player.Name = name;
             player.Addons = addons;
+            player.UserID = userId;
             _onChanged();
         }
 
@@ -247,9 +248,12 @@ namespace Fennelia.Networking.Games
 
         public Player[] All => _players;
 
+        // The platform user this client signed in as, sent with its player.
+        public string UserID { get; set; }
+
         public void Setup(string name, int addons)
         {
-            _server()?.Setup(_clientId, name, addons);
+            _server()?.Setup(_clientId, name, addons, UserID);
         }
 
         // Raises a connection for each player new to this client and a disconnection for each one gone.
@@ -315,9 +319,11 @@ namespace Fennelia.Networking.Games.Players
 
         public int Addons { get; set; }
 
+        public string UserID { get; set; }
+
         public Player Copy()
         {
-            return new Player { ClientID = ClientID, Name = Name, Addons = Addons };
+            return new Player { ClientID = ClientID, Name = Name, Addons = Addons, UserID = UserID };
         }
     }
 }

@@ -165,12 +165,13 @@ namespace Fennelia.Networking
             _client.Install();
         }
 
-        // Another player's client joins this game's server under its own id, with its player set up.
+        // Another player's client joins this game's server under its own id, with its player set up (signed in as the platform user of its name).
         public LocalClient Connect(int clientId, string name)
         {
             var other = new LocalClient(this, clientId);
             _server.Connect(other);
             other.Install();
+            other.ClientPlayers.UserID = name;
             other.Players.Setup(name, 0);
             return other;
         }
@@ -213,7 +214,7 @@ namespace Fennelia.Networking
         public INetworkPlayer GetNetworkPlayer(int clientId)
         {
             var player = _client.Players.All.FirstOrDefault(x => x.ClientID == clientId);
-            return player == null ? null : new NetworkPlayer(player.ClientID, string.Empty);
+            return player == null ? null : new NetworkPlayer(player.ClientID, player.UserID);
         }
 
         public void CreateServer()

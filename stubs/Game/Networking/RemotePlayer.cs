@@ -1,4 +1,4 @@
-// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
+// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking.Commands;
@@ -6,6 +6,7 @@ using Fennelia.Networking.Messages;
 using QFSW.QC;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Lobby.Commands;
 using Zenject;
 
@@ -49,6 +50,22 @@ namespace Fennelia.Networking
             client.Commands.SendRequest(new RequestLobbySettingsOnJoinCommand.Request(new global::SongsOfConquest.SocialPlatforms.CrossplayRealm[0]));
             string seat = SeatInAdventure(game) is int team ? ", takes team " + (team + 1) : string.Empty;
             return $"{name} joined as client {clientId}{seat}; host's answer to its join: {answer}";
+        }
+
+        [Command("take-team")]
+        [CommandDescription("The other player takes the lobby's first open team, as a row's take-team button does")]
+        private static string TakeTeam()
+        {
+            LocalClient remote = Remote;
+            LobbyFacade lobby = Game?.Host?.Context.GetInstance<LobbyFacade>();
+            ILobbyTeamState open = lobby?.AllTeams.Take(lobby.CurrentMap.GetTotalPlayerCount())
+                .FirstOrDefault(x => !lobby.HasClient(x.Id) && x.AiMode == global::SongsOfConquest.Common.Ai.AiMode.None);
+            if (remote == null || open == null || lobby.GetForClient(remote.ClientID).Length > 0)
+            {
+                return "No open team for another player without one.";
+            }
+            remote.Teams.Join(open.Id, null);
+            return "Client " + remote.ClientID + " takes team " + (open.Id + 1) + ".";
         }
 
         [Command("leave")]
@@ -128,6 +145,7 @@ namespace Fennelia.Networking
             }
             own.ClientId = local.client.ClientID;
             taken.ClientId = remote.ClientID;
+            taken.IsLocal = false;
             taken.AiMode = global::SongsOfConquest.Common.Ai.AiMode.Player;
             var partners = state.Teams.GetPartnershipByTeamId(own.Id);
             state.State.Partnerships.RemoveAll(p => p.TeamsInPartnership.Contains(taken.Id));

@@ -74,6 +74,10 @@ namespace SongsOfConquest.Client.Gamestate
                     facade.MapSettings.CopyFrom(Container.Resolve<IGame>().server.Context.GetInstance<SongsOfConquest.Common.Lobby.LobbyFacade>().State.MapSettings);
                 }
             }
+            else
+            {
+                HoldTeams(facade, Container.Resolve<IGame>());
+            }
             if (Container.Resolve<IGame>().isOnline)
             {
                 Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();
@@ -167,6 +171,30 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
             Container.BindInterfacesTo<Facade.EndTurnProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().AsSingle();
+        }
+
+        // The teams that the game factory built from the lobby are played by the clients that took their network teams: this client controls
+        // the first it holds and the others' are remote; humans on two or more teams play together against the computer.
+        private static void HoldTeams(InMemoryAdventureFacade facade, IGame game)
+        {
+            foreach (TeamState team in facade.State.Teams)
+            {
+                Fennelia.Networking.Games.Teams.Team network = game.client.Teams.All.FirstOrDefault(x => x.TeamID == team.Id && x.HasClient);
+                if (network != null)
+                {
+                    team.ClientId = network.Client;
+                    team.IsLocal = network.Clients.Contains(game.client.ClientID);
+                }
+            }
+            TeamState own = facade.State.Teams.FirstOrDefault(x => x.ClientId == game.client.ClientID);
+            if (own != null)
+            {
+                facade.TeamsState.LocalTeamInControlId = own.Id;
+            }
+            if (facade.Teams.HumanControlledTeamsCount >= 2)
+            {
+                facade.LevelState.StartInfo.Mode = AdventureGameMode.PvE_Turnbased_Human;
+            }
         }
 
         // Starts an online game that goes on in a directly loaded scene on the scene's first frame, as the game factory starts the games it builds.

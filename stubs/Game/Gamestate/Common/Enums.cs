@@ -9,7 +9,6 @@ namespace SongsOfConquest.Common.Gamestate
         LocalMultiplayer,
         HotSeat,
         Hotseat,
-        Multiplayer,
         NetworkHost,
         NetworkClient,
         Online,
@@ -26,6 +25,8 @@ namespace SongsOfConquest.Common.Gamestate
         TeamsAdvanced,
         PvE_Simultaneous_Human,
         PvE_Turnbased_Human,
+        // Humans playing together by turns is the multiplayer game that the end-turn HUD offers its host the match rules of.
+        Multiplayer = PvE_Turnbased_Human,
         DisconnectHostMigration
     }
 

@@ -129,7 +129,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             var turnData = State.Round.CurrentTurn.Teams.FirstOrDefault(t => t.TeamId == teamId);
             if (turnData == null)
             {
-                return TeamInteractionState.Watching;
+                // This client's team waits outside its turn while another team plays; another's team watches.
+                return team.IsLocal && team.IsHumanPlayer() ? TeamInteractionState.Outside : TeamInteractionState.Watching;
             }
             if (turnData.IsCurrentlyInBattle)
             {
