@@ -156,6 +156,24 @@ namespace Client.Tests
             Assert.Contains("\nAdventureTurnTimerHUD\n", dump);
         }
 
+        // Two human teams on this machine: the host's end-turn HUD offers the multiplayer match rules, whose menu opens with its rules and closes.
+        [Fact]
+        public void TheEndTurnHudOfAHotseatGameOpensTheMultiplayerMatchRules()
+        {
+            Host host = OpenLobby("HotseatButton");
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", FirstMap, SelectMap, TakeTeam, TakeTeam,
+                "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
+            Assert.DoesNotContain("_quickbattleDropdown", host.Dump());
+
+            Run(host, "click EndTurnHUDInstaller/MultiplayerOptionsButtons0/_button", "frames 30");
+            string menu = host.Section("AdventureHUDInstaller").Split("      MultiplayerSettingsMenu\n")[1];
+            Assert.Contains("_captionText \"Lobby/MapSettings/ForceQuickBattleSetting/None\"", menu);
+            Assert.Contains("_turnTimesToggle\n          _toggle [toggle off]", menu);
+
+            Run(host, "click MultiplayerSettingsMenu/_closeButton/_button", "frames 5");
+            Assert.DoesNotContain("_quickbattleDropdown", host.Dump());
+        }
+
         // The lobby is loaded through the loading screen; the main menu's popups still open after it.
         [Fact]
         public void AnInviteToAnUnknownGameFromTheLobbyShowsLobbyNotFound()

@@ -127,13 +127,16 @@ namespace Client.Tests
             Assert.DoesNotContain("BattleViewInstaller", dump);
         }
 
-        // The hosted adventure with another player on its second team: the remote player joins through the stand-in's console command.
-        private static Host AdventureWithPartner(params string[] config)
+        private const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
+
+        // A hosted online game: another player joins its lobby (through the network stand-in's console command) and takes the second team, this
+        // player the first; after the given lobby lines, Start builds the adventure of the two human teams.
+        private static Host AdventureWithPartner(params string[] lobby)
         {
-            Host host = new Host();
-            host.Frames(2);
-            Run(host, config);
-            Run(host, "load Adventure", "frames 22", "remote-join Partner");
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "remote-take-team");
+            Run(host, lobby);
+            Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10");
             return host;
         }
 
@@ -194,23 +197,18 @@ namespace Client.Tests
             Assert.DoesNotContain("Mismatch", output);
         }
 
+        // The lobby's Start builds an adventure of two human teams, each held by its player's client: the online players panel lists both as connected.
         [Fact]
-        public void OnlinePlayersPanelListsTheHumanTeams()
+        public void OnlinePlayersPanelListsTheTwoHumanTeamsThatTheLobbysStartBuilt()
         {
-            Host host = new Host();
-            host.Frames(2);
-            host.Load("Adventure");
-            host.Frames(2);
+            Host host = AdventureWithPartner();
 
-            host.Execute("adv-show-online-client-menu");
-            host.Frames(2);
+            string panel = host.DumpAfter("adv-show-online-client-menu", "frames 2").Split("OnlineClientStatusMenu(Clone)")[1].Split("    EntryParent\n")[1];
+            Assert.Equal(2, Count(panel, "_statusText \"Common/ClientDisconnectMenu/Entry/Connected\""));
+            Assert.Contains("_nameText \"Team 1\"", panel);
+            Assert.Contains("_nameText \"Team 2\"", panel);
 
-            var entries = host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>().ToList();
-            Assert.Equal("Team 1", Assert.Single(entries).Find("_nameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
-            host.Click("OnlineClientStatusMenu(Clone)/CloseButton/_button");
-            host.Frames(1);
-            Assert.Null(host.Find("OnlineClientStatusMenu(Clone)/Root"));
-            Assert.Empty(host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>());
+            Assert.DoesNotContain("_teamIdText \"", host.DumpAfter("click OnlineClientStatusMenu(Clone)/CloseButton/_button", "frames 1"));
         }
 
         [Fact]
@@ -225,17 +223,17 @@ namespace Client.Tests
             Assert.Contains("InputSpectatingView\n  _entryPrefab(Clone)\n    _canvasGroup\n    _textMesh \"Team 2\"", dump);
         }
 
-        // A hosted online game with turn timers on (a minute each turn) and another player joined: its adventure counts the host's synced time down.
+        // A hosted online game with turn timers on (a minute each turn) and another player on the second team: its adventure counts the host's synced time down.
         [Fact]
         public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
         {
-            Host host = OpenGameList();
-            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", "click TogglePrefab(Clone)TurnTimers/_toggle",
-                "type TimeInputFieldPrefab(Clone)AdvTurnTimeBase/_minutesField 1", "click _mapSettingsMenu/_applyButton/_button", "load Adventure", "frames 60");
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"01:00\"", host.Dump());
+            Host host = AdventureWithPartner("click TogglePrefab(Clone)TurnTimers/_toggle", "type TimeInputFieldPrefab(Clone)AdvTurnTimeBase/_minutesField 1",
+                "click _mapSettingsMenu/_applyButton/_button");
+            // The minute began when the adventure came up, a little before the loading screen's key.
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:57\"", host.Dump());
 
             Run(host, "frames 120");
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:58\"", host.Dump());
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:55\"", host.Dump());
         }
 
         [Fact]
@@ -258,12 +256,37 @@ namespace Client.Tests
             Assert.NotNull(host.Find("LobbyNavigation"));
         }
 
+        // The partner's name in the player menu opens the player context menu; its Report opens the report popup, whose confirmed report is
+        // refused before anything is sent, because the build settings that hold the tracker's address stay encrypted.
+        [Fact]
+        public void ThePartnersNameOpensItsContextMenuAndAReportIsRefusedWhileTheBuildSettingsStayEncrypted()
+        {
+            Host host = AdventureWithPartner();
+            Run(host, "click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
+            // This player's own name offers nothing.
+            Assert.Contains("_nameButton\n            _button [button, disabled]", host.Dump());
+
+            Run(host, "click playerMenuEntryPrefab(Clone)/_nameButton/_button#2", "frames 5");
+            string menu = host.Section("PlatformUserMenu");
+            Assert.Contains("_buttonLabel \"Common/PlatformUserMenu/MuteLocally\"", menu);
+            Assert.Contains("_buttonLabel \"Common/PlatformUserMenu/BlockLocally\"", menu);
+
+            Run(host, "click userButtonEntry(Clone)/_button/_button#3", "frames 30");
+            Assert.Contains("_playerName \"Common/ReportPlayerPopup/PlayerPrefix(<color=#FFFFFF>Partner</color>)\"", host.Section("ReportPlayerPopup"));
+            string output = Run(host, "click ReportPlayerPopup/_reasonDropdown/_dropdown", "click Item 2: Common/ReportPlayerPopup/Reason/Spam",
+                "type ReportPlayerPopup/_reasonInputText Sends the same line each turn", "click ReportPlayerPopup/_confirmButton/_button", "frames 5");
+
+            Assert.Contains("NotSupportedException: Encrypted build settings are not decoded in this build.", output);
+            Assert.DoesNotContain("Sending player report", output);
+            Assert.DoesNotContain("\nReportPlayerPopup\n", host.Dump());
+        }
+
         // The partner leaves: the client-disconnect menu names its team as disconnected, and setting it to the computer closes the menu and leaves one human team.
         [Fact]
         public void AClientLeavingLetsTheHostTurnItsTeamIntoAnAi()
         {
-            Host host = new Host("Adventure");
-            Run(host, "frames 2", "remote-join Partner", "remote-leave", "frames 1");
+            Host host = AdventureWithPartner();
+            Run(host, "remote-leave", "frames 1");
             Assert.Contains("_nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 2, Common/ClientDisconnectMenu/Entry/Disconnected)\"", host.Dump());
 
             Run(host, "click ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/_setAIButton/_button#2", "frames 1", "adv-show-online-client-menu", "frames 2");

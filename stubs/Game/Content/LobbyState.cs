@@ -97,7 +97,10 @@ namespace SongsOfConquest.Common.Lobby
         public const int MaxTeams = 8;
         public List<LobbyTeamState> Teams = Slots(MaxTeams);
 
-        public static List<LobbyTeamState> Slots(int count) => Enumerable.Range(0, Math.Max(MaxTeams, count)).Select(i => new LobbyTeamState { Id = i, Color = i }).ToList();
+        public static List<LobbyTeamState> Slots(int count) => Enumerable.Range(0, Math.Max(MaxTeams, count)).Select(Slot).ToList();
+
+        // A team slot as a new lobby holds it: open, in the colour of its number and named after it.
+        public static LobbyTeamState Slot(int id) => new LobbyTeamState { Id = id, Color = id, StoredName = "Team " + (id + 1) };
     }
 
     public interface ILobbyState
@@ -229,7 +232,8 @@ namespace SongsOfConquest.Common.Lobby
                 return;
             }
             // Reset in place: callers may be walking the teams.
-            LobbyTeamState fresh = new LobbyTeamState { Id = team.Id, Color = team.Color };
+            LobbyTeamState fresh = LobbyState.Slot(team.Id);
+            fresh.Color = team.Color;
             foreach (var property in typeof(LobbyTeamState).GetProperties())
             {
                 property.SetValue(team, property.GetValue(fresh));

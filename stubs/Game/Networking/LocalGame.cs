@@ -331,7 +331,7 @@ namespace Fennelia.Networking
 
         // With turn timers on and two or more human teams, the host gives each turn its time (the base, more per commander
         // and town of the teams whose turn it is, at most the maximum) and sends it to every client.
-        private static void SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
+        internal static void SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
         {
             var settings = facade.MapSettings;
             if (settings == null || !settings.TurnTimesEnabled || facade.Teams.HumanControlledTeamsCount < 2)

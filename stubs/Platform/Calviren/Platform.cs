@@ -50,10 +50,24 @@ namespace Calviren.Platform
         NetworkConnectivityStatus Status { get; }
     }
 
-    // Nothing reaches the network, so the connection starts out unavailable.
+    // Nothing reaches the network: the connection counts as available only while the network stand-in is connected online or in an online game.
     public class ConnectivityManager : IConnectivityManager
     {
-        public NetworkConnectivityStatus Status { get; set; } = NetworkConnectivityStatus.Unavailable;
+        private readonly Fennelia.Networking.ILavaNetManager _network;
+
+        public ConnectivityManager([Zenject.InjectOptional] Fennelia.Networking.ILavaNetManager network)
+        {
+            _network = network;
+        }
+
+        private NetworkConnectivityStatus? _reported;
+
+        // A status the platform reports stands; until then the status follows the network stand-in.
+        public NetworkConnectivityStatus Status
+        {
+            get => _reported ?? (_network != null && (_network.isConnected || _network.currentGame?.isOnline == true) ? NetworkConnectivityStatus.Available : NetworkConnectivityStatus.Unavailable);
+            set => _reported = value;
+        }
     }
 }
 

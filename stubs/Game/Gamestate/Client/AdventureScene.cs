@@ -197,14 +197,18 @@ namespace SongsOfConquest.Client.Gamestate
             }
         }
 
-        // Starts an online game that goes on in a directly loaded scene on the scene's first frame, as the game factory starts the games it builds.
+        // Starts an online game that goes on in a directly loaded scene on the scene's first frame, as the game factory starts the games it builds;
+        // a game that the factory started before its teams and this scene were there has its host give the first turn its time then.
         public class OnlineAdventureStart : ITickable
         {
             private readonly InMemoryAdventureFacade _facade;
+            private readonly IGame _game;
+            private bool _begun;
 
-            public OnlineAdventureStart(InMemoryAdventureFacade facade)
+            public OnlineAdventureStart(InMemoryAdventureFacade facade, IGame game)
             {
                 _facade = facade;
+                _game = game;
             }
 
             public void Tick()
@@ -213,6 +217,11 @@ namespace SongsOfConquest.Client.Gamestate
                 {
                     _facade.Commands.StartGame();
                 }
+                else if (!_begun && _game.isHosting && _facade.State.Round.RoundNumber <= 1)
+                {
+                    LocalServer.SendTurnTime(_facade, _facade.State.Round.CurrentTurn, _game.server.Context.GetInstance<INetworkServer>());
+                }
+                _begun = true;
             }
         }
 
