@@ -35,21 +35,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void NewRoundPopupOpensThroughTheAdventureMenuSystemAndClosesOnConfirm()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Null(host.Find("NewRoundPopupPrefab(Clone)"));
-
-            Resolve<IAdventureMenuSystem>().ShowNewRoundPopup(true);
-            host.Frames(30);
-            Assert.NotNull(host.Find("NewRoundPopupPrefab(Clone)"));
-
-            host.Click("NewRoundPopupPrefab(Clone)/_strictConfirmButton");
-            Assert.Null(host.Find("NewRoundPopupPrefab(Clone)"));
-        }
-    
-        [Fact]
         public void TheRandomEventsOfTheGameOpenTheRandomEventMenuUntilConfirmedAndAnUnknownOneNone()
         {
             Host host = Starts.Adventure();

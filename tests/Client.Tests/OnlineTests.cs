@@ -281,6 +281,27 @@ namespace Client.Tests
             Assert.DoesNotContain("\nReportPlayerPopup\n", host.Dump());
         }
 
+        // In an online game (hosted, going on in the adventure with the partner on the second team) each turn of this player's team begins with the
+        // new-round popup, which waits for its confirm: at the start, and again once the partner has ended its turn and the next round begins.
+        [Fact]
+        public void NewRoundPopupOpensAtEachTurnOfThisPlayersTeamInAnOnlineGame()
+        {
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "load Adventure", "frames 30", "remote-join Partner");
+            Assert.Contains("NewRoundPopupPrefab(Clone)\n    _canvasGroup\n    _strictConfirmButton", host.Dump());
+            Run(host, "click NewRoundPopupPrefab(Clone)/_strictConfirmButton", "frames 5");
+            Assert.DoesNotContain("NewRoundPopupPrefab(Clone)", host.Dump());
+
+            // The partner's turn brings none.
+            Run(host, "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
+            Assert.DoesNotContain("NewRoundPopupPrefab(Clone)", host.Dump());
+
+            Assert.Contains("Team 2 ends its turn.", Run(host, "remote-end-turn", "frames 30"));
+            string dump = host.Dump();
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", dump);
+            Assert.Contains("NewRoundPopupPrefab(Clone)", dump);
+        }
+
         // The partner leaves: the client-disconnect menu names its team as disconnected, and setting it to the computer closes the menu and leaves one human team.
         [Fact]
         public void AClientLeavingLetsTheHostTurnItsTeamIntoAnAi()

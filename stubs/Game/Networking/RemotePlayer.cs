@@ -1,4 +1,4 @@
-// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
+// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it, end its adventure turns, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking.Commands;
@@ -91,6 +91,21 @@ namespace Fennelia.Networking
             }
             game.Disconnect(clientId);
             return "Client " + clientId + " left the game.";
+        }
+
+        [Command("end-turn")]
+        [CommandDescription("The other player ends its team's turn in the adventure, as its end-turn button does")]
+        private static string EndTurn()
+        {
+            LocalClient remote = Remote;
+            InMemoryAdventureFacade state = Adventure(Game);
+            TeamState team = state?.State.Teams.FirstOrDefault(x => x.ClientId == remote?.ClientID);
+            if (team == null || !state.Commands.CanSetReadyToEndTurn(team.Id, true))
+            {
+                return "The other player has no turn to end.";
+            }
+            state.Commands.SetReadyToEndTurn(team.Id, true);
+            return "Team " + (team.Id + 1) + " ends its turn.";
         }
 
         [Command("ping")]
