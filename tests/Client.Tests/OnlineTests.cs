@@ -1,21 +1,11 @@
-using System.Linq;
 using EnginePlayer;
-using Fennelia.Networking;
-using SongsOfConquest.Client;
-using SongsOfConquest.Client.Menu.Loading;
-using SongsOfConquest.Client.Menu.Main;
-using SongsOfConquest.Common.Lobby;
-using SongsOfConquest.SocialPlatforms;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class OnlineTests
     {
-        private static T Project<T>() => ProjectContext.Instance.Container.Resolve<T>();
-
         // Runs the input lines in turn; returns what they print, with the console's log.
         private static string Run(Host host, params string[] lines) => PlayerLines.Run(host, lines);
 
@@ -26,14 +16,6 @@ namespace Client.Tests
             host.Frames(2);
             Run(host, "click MainMenuInstaller/MultiplayerButton/_button", "frames 10");
             return host;
-        }
-
-        private static void RunUntil(Host host, System.Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++)
-            {
-                host.Frames(1);
-            }
         }
 
         [Fact]
@@ -165,9 +147,10 @@ namespace Client.Tests
             Assert.Equal(2, Count(host.Dump(), "PartnerPing(Clone)"));
         }
 
-        // A player joining the hosted lobby tells the host its cross-play realms and is answered; the lobby lists it among the unassigned players until it leaves.
+        // A player joining the hosted lobby tells the host its cross-play realms and is answered; the lobby lists it among the unassigned players until it
+        // takes a team, and drops it when it leaves.
         [Fact]
-        public void APlayerJoiningTheHostedLobbyIsSyncedAndListedUntilItLeaves()
+        public void APlayerJoiningTheHostedLobbyIsSyncedListedApartUntilItTakesATeamAndDroppedWhenItLeaves()
         {
             Host host = OpenGameList();
             Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200");
@@ -177,7 +160,13 @@ namespace Client.Tests
             Assert.Contains("Partner joined as client 1; host's answer to its join: lobby settings changed: False", output);
             Assert.Contains("    Partner\n      _nameText \"Partner\"", host.Dump());
 
-            // Its leaving drops it from the lobby.
+            // It takes the first open team: its row names it, and it is no longer listed apart.
+            Assert.Contains("Client 1 takes team 1.", Run(host, "remote-take-team", "frames 5"));
+            string rows = host.Section("LobbyPlayerMenuInstaller");
+            Assert.Contains("PlayerEntryPrefab(Clone)\n      _colorController\n      _factionController\n      _nameText \"Partner\"", rows);
+            Assert.DoesNotContain("    Partner\n", rows);
+
+            // Its leaving drops it from the lobby and frees its team.
             Run(host, "remote-leave", "frames 5");
             Assert.DoesNotContain("_nameText \"Partner\"", host.Dump());
         }
@@ -236,28 +225,26 @@ namespace Client.Tests
             Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:55\"", host.Dump());
         }
 
+        // A save loaded from the pause menu while this player hosts an online game is hosted anew: the adventure gives way to the loaded game's
+        // lobby, where this player and the partner are listed apart until they take their teams again.
         [Fact]
-        public void HostingALoadedSaveOpensTheLobbyOfTheLoadedGame()
+        public void LoadingASaveWhileHostingAnOnlineGameOpensTheLobbyOfTheLoadedGame()
         {
-            Host host = new Host();
-            host.Frames(2);
-            IGame game = null;
-            Project<ILavaNetManager>().JoinOnlineRandomOrCreateGame((int)GameMode.MultiPlayer).Wait(x => game = x.value);
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "load Adventure", "frames 30", "remote-join Partner",
+                "click NewRoundPopupPrefab(Clone)/_strictConfirmButton", "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
+                "type SaveLoadGameMenuInstaller/NameInputField Together", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2");
 
-            SongsOfConquest.Client.Menu.Online.AOHostOnlineGame.HostGame(UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Menu.IMenuSystem>(), game, new SongsOfConquest.Client.Menu.Online.HostOnlineGameSettings
-            {
-                Type = SongsOfConquest.Client.Menu.Online.HostOnlineGameType.LoadedGame,
-                LoadedState = new SongsOfConquest.Common.Gamestate.Global.AdventureState(),
-                LoadedMetadata = new SongsOfConquest.Common.SaveGameMetadata(),
-            });
-            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+            Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3", "click EntryPrefab(Clone)", "frames 200");
 
-            Assert.Equal(LobbyStateType.Loaded, game.client.Context.GetInstance<LobbyFacade>().State.StateType);
-            Assert.NotNull(host.Find("LobbyNavigation"));
+            string dump = host.Dump();
+            Assert.DoesNotContain("AdventureHUDInstaller", dump);
+            Assert.Contains("StartGameButton", dump);
+            string players = host.Section("LobbyPlayerMenuInstaller");
+            Assert.Contains("\n    root\n      _nameText \"root\"", players);
+            Assert.Contains("\n    Partner\n      _nameText \"Partner\"", players);
         }
 
-        // The partner's name in the player menu opens the player context menu; its Report opens the report popup, whose confirmed report is
-        // refused before anything is sent, because the build settings that hold the tracker's address stay encrypted.
         [Fact]
         public void ThePartnersNameOpensItsContextMenuAndAReportIsRefusedWhileTheBuildSettingsStayEncrypted()
         {

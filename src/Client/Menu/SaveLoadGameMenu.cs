@@ -48,6 +48,8 @@ namespace SongsOfConquest.Client.Menu
         private Mode _mode;
         private AdventureGameMode _gameMode;
         private Async _async;
+        [Inject] private Fennelia.Networking.ILavaNetManager _lavaNet;
+        [Inject] private IMenuSystemManager _menuSystemManager;
 
         public SaveLoadGameMenu(Settings settings, ILocalizationHandler localizationHandler, IInputManager inputManager, IGameSaver gameSaver, IGameLoader gameLoader)
         {
@@ -151,10 +153,18 @@ namespace SongsOfConquest.Client.Menu
             _gameSaver.SaveAs(_gameMode, name.Trim()).Wait(Complete);
         }
 
+        // A save loaded while this client hosts an online game is hosted anew: the loaded game's lobby opens, where its players take their teams again.
         private async UniTask Load(LoadGameDefinition save)
         {
             try
             {
+                Fennelia.Networking.IGame game = _lavaNet.currentGame;
+                if (game != null && game.isOnline && game.isHosting)
+                {
+                    var (metadata, state) = await _gameLoader.LoadSaveData(save);
+                    Online.AOHostOnlineGame.HostGame(_menuSystemManager.Main, game, new Online.HostOnlineGameSettings { Type = Online.HostOnlineGameType.LoadedGame, LoadedState = state, LoadedMetadata = metadata });
+                    return;
+                }
                 await _gameLoader.Load(save);
             }
             catch (Exception e)
