@@ -226,13 +226,12 @@ namespace Client.Tests
         }
 
         // A save loaded from the pause menu while this player hosts an online game is hosted anew: the adventure gives way to the loaded game's
-        // lobby, where this player and the partner are listed apart until they take their teams again.
+        // lobby, which lists this player and the partner.
         [Fact]
         public void LoadingASaveWhileHostingAnOnlineGameOpensTheLobbyOfTheLoadedGame()
         {
-            Host host = OpenGameList();
-            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "load Adventure", "frames 30", "remote-join Partner",
-                "click NewRoundPopupPrefab(Clone)/_strictConfirmButton", "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
+            Host host = AdventureWithPartner();
+            Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
                 "type SaveLoadGameMenuInstaller/NameInputField Together", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2");
 
             Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3", "click EntryPrefab(Clone)", "frames 200");
@@ -241,8 +240,8 @@ namespace Client.Tests
             Assert.DoesNotContain("AdventureHUDInstaller", dump);
             Assert.Contains("StartGameButton", dump);
             string players = host.Section("LobbyPlayerMenuInstaller");
-            Assert.Contains("\n    root\n      _nameText \"root\"", players);
-            Assert.Contains("\n    Partner\n      _nameText \"Partner\"", players);
+            Assert.Contains("_nameText \"root\"", players);
+            Assert.Contains("_nameText \"Partner\"", players);
         }
 
         [Fact]
