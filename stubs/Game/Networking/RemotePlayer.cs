@@ -97,9 +97,8 @@ namespace Fennelia.Networking
         [CommandDescription("The other player ends its team's turn in the adventure, as its end-turn button does")]
         private static string EndTurn()
         {
-            LocalClient remote = Remote;
             InMemoryAdventureFacade state = Adventure(Game);
-            TeamState team = state?.State.Teams.FirstOrDefault(x => x.ClientId == remote?.ClientID);
+            TeamState team = RemoteTeam(state);
             if (team == null || !state.Commands.CanSetReadyToEndTurn(team.Id, true))
             {
                 return "The other player has no turn to end.";
@@ -127,7 +126,7 @@ namespace Fennelia.Networking
         {
             LocalClient remote = Remote;
             InMemoryAdventureFacade state = Adventure(Game);
-            TeamState team = state?.State.Teams.FirstOrDefault(x => x.ClientId == remote?.ClientID);
+            TeamState team = RemoteTeam(state);
             if (team == null)
             {
                 return "No other player holding a team in the adventure.";
@@ -137,6 +136,13 @@ namespace Fennelia.Networking
                 .Select(x => state.Teams.GetClientForTeam(x)).Where(x => x >= 0).Distinct().ToArray();
             remote.Messages.Send(new Message(identifier, pack(team.Id)), clients, false);
             return "Sent to clients " + string.Join(", ", clients) + ".";
+        }
+
+        // The adventure team that the other player holds.
+        private static TeamState RemoteTeam(InMemoryAdventureFacade state)
+        {
+            LocalClient remote = Remote;
+            return remote == null ? null : state?.State.Teams.FirstOrDefault(x => x.ClientId == remote.ClientID);
         }
 
         private static InMemoryAdventureFacade Adventure(LocalGame game)
