@@ -313,7 +313,7 @@ namespace Fennelia.Networking
             }
         }
 
-        private static global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade NewAdventureState(DiContainer container)
+        private global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade NewAdventureState(DiContainer container)
         {
             var facade = new global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade(null,
                 container.TryResolve<global::SongsOfConquest.Common.IFactionLookup>(), container.TryResolve<global::SongsOfConquest.Common.IWielderLookup>(),
@@ -325,13 +325,31 @@ namespace Fennelia.Networking
             var lobby = container.Resolve<global::SongsOfConquest.Common.Lobby.LobbyFacade>();
             facade.LevelState.Map = container.TryResolve<global::SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>()?.GetFormat(lobby.CurrentMapProviderData);
             var network = container.Resolve<INetworkServer>();
-            facade.CommandsState.OnNewTurn += turn => SendTurnTime(facade, turn.NewTurn, network);
+            facade.CommandsState.OnNewTurn += turn => BeginTurn(facade, turn.NewTurn);
             return facade;
         }
 
         // With turn timers on and two or more human teams, the host gives each turn its time (the base, more per commander
         // and town of the teams whose turn it is, at most the maximum) and sends it to every client.
-        internal static void SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
+        // Whether a turn of the adventure's teams has begun: a game that the factory started before its teams were there has not.
+        private bool _turnBegun;
+
+        // The first turn of a game whose start came before its teams begins once the host's adventure is up.
+        public void BeginFirstTurn(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade)
+        {
+            if (!_turnBegun)
+            {
+                BeginTurn(facade, facade.State.Round.CurrentTurn);
+            }
+        }
+
+        private void BeginTurn(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn)
+        {
+            _turnBegun |= turn.Teams.Count > 0;
+            SendTurnTime(facade, turn, Network);
+        }
+
+        private static void SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
         {
             var settings = facade.MapSettings;
             if (settings == null || !settings.TurnTimesEnabled || facade.Teams.HumanControlledTeamsCount < 2)

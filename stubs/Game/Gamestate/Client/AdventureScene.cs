@@ -198,12 +198,11 @@ namespace SongsOfConquest.Client.Gamestate
         }
 
         // Starts an online game that goes on in a directly loaded scene on the scene's first frame, as the game factory starts the games it builds;
-        // a game that the factory started before its teams and this scene were there has its host give the first turn its time then.
+        // a game that the factory started before its teams were there has its host begin the first turn then.
         public class OnlineAdventureStart : ITickable
         {
             private readonly InMemoryAdventureFacade _facade;
             private readonly IGame _game;
-            private bool _begun;
 
             public OnlineAdventureStart(InMemoryAdventureFacade facade, IGame game)
             {
@@ -217,11 +216,10 @@ namespace SongsOfConquest.Client.Gamestate
                 {
                     _facade.Commands.StartGame();
                 }
-                else if (!_begun && _game.isHosting && _facade.State.Round.RoundNumber <= 1)
+                else if (_game.isHosting && _game.server is LocalServer host)
                 {
-                    LocalServer.SendTurnTime(_facade, _facade.State.Round.CurrentTurn, _game.server.Context.GetInstance<INetworkServer>());
+                    host.BeginFirstTurn(_facade);
                 }
-                _begun = true;
             }
         }
 
