@@ -1,21 +1,11 @@
-using System.Linq;
 using EnginePlayer;
-using Fennelia.Networking;
-using SongsOfConquest.Client;
-using SongsOfConquest.Client.Menu.Loading;
-using SongsOfConquest.Client.Menu.Main;
-using SongsOfConquest.Common.Lobby;
-using SongsOfConquest.SocialPlatforms;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class OnlineTests
     {
-        private static T Project<T>() => ProjectContext.Instance.Container.Resolve<T>();
-
         // Runs the input lines in turn; returns what they print, with the console's log.
         private static string Run(Host host, params string[] lines) => PlayerLines.Run(host, lines);
 
@@ -26,14 +16,6 @@ namespace Client.Tests
             host.Frames(2);
             Run(host, "click MainMenuInstaller/MultiplayerButton/_button", "frames 10");
             return host;
-        }
-
-        private static void RunUntil(Host host, System.Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++)
-            {
-                host.Frames(1);
-            }
         }
 
         [Fact]
@@ -127,13 +109,16 @@ namespace Client.Tests
             Assert.DoesNotContain("BattleViewInstaller", dump);
         }
 
-        // The hosted adventure with another player on its second team: the remote player joins through the stand-in's console command.
-        private static Host AdventureWithPartner(params string[] config)
+        private const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
+
+        // A hosted online game: another player joins its lobby (through the network stand-in's console command) and takes the second team, this
+        // player the first; after the given lobby lines, Start builds the adventure of the two human teams.
+        private static Host AdventureWithPartner(params string[] lobby)
         {
-            Host host = new Host();
-            host.Frames(2);
-            Run(host, config);
-            Run(host, "load Adventure", "frames 22", "remote-join Partner");
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "remote-take-team");
+            Run(host, lobby);
+            Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10");
             return host;
         }
 
@@ -162,9 +147,10 @@ namespace Client.Tests
             Assert.Equal(2, Count(host.Dump(), "PartnerPing(Clone)"));
         }
 
-        // A player joining the hosted lobby tells the host its cross-play realms and is answered; the lobby lists it among the unassigned players until it leaves.
+        // A player joining the hosted lobby tells the host its cross-play realms and is answered; the lobby lists it among the unassigned players until it
+        // takes a team, and drops it when it leaves.
         [Fact]
-        public void APlayerJoiningTheHostedLobbyIsSyncedAndListedUntilItLeaves()
+        public void APlayerJoiningTheHostedLobbyIsSyncedListedApartUntilItTakesATeamAndDroppedWhenItLeaves()
         {
             Host host = OpenGameList();
             Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200");
@@ -174,7 +160,13 @@ namespace Client.Tests
             Assert.Contains("Partner joined as client 1; host's answer to its join: lobby settings changed: False", output);
             Assert.Contains("    Partner\n      _nameText \"Partner\"", host.Dump());
 
-            // Its leaving drops it from the lobby.
+            // It takes the first open team: its row names it, and it is no longer listed apart.
+            Assert.Contains("Client 1 takes team 1.", Run(host, "remote-take-team", "frames 5"));
+            string rows = host.Section("LobbyPlayerMenuInstaller");
+            Assert.Contains("PlayerEntryPrefab(Clone)\n      _colorController\n      _factionController\n      _nameText \"Partner\"", rows);
+            Assert.DoesNotContain("    Partner\n", rows);
+
+            // Its leaving drops it from the lobby and frees its team.
             Run(host, "remote-leave", "frames 5");
             Assert.DoesNotContain("_nameText \"Partner\"", host.Dump());
         }
@@ -194,23 +186,18 @@ namespace Client.Tests
             Assert.DoesNotContain("Mismatch", output);
         }
 
+        // The lobby's Start builds an adventure of two human teams, each held by its player's client: the online players panel lists both as connected.
         [Fact]
-        public void OnlinePlayersPanelListsTheHumanTeams()
+        public void OnlinePlayersPanelListsTheTwoHumanTeamsThatTheLobbysStartBuilt()
         {
-            Host host = new Host();
-            host.Frames(2);
-            host.Load("Adventure");
-            host.Frames(2);
+            Host host = AdventureWithPartner();
 
-            host.Execute("adv-show-online-client-menu");
-            host.Frames(2);
+            string panel = host.DumpAfter("adv-show-online-client-menu", "frames 2").Split("OnlineClientStatusMenu(Clone)")[1].Split("    EntryParent\n")[1];
+            Assert.Equal(2, Count(panel, "_statusText \"Common/ClientDisconnectMenu/Entry/Connected\""));
+            Assert.Contains("_nameText \"Team 1\"", panel);
+            Assert.Contains("_nameText \"Team 2\"", panel);
 
-            var entries = host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>().ToList();
-            Assert.Equal("Team 1", Assert.Single(entries).Find("_nameText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
-            host.Click("OnlineClientStatusMenu(Clone)/CloseButton/_button");
-            host.Frames(1);
-            Assert.Null(host.Find("OnlineClientStatusMenu(Clone)/Root"));
-            Assert.Empty(host.Find("OnlineClientStatusMenu(Clone)/EntryParent").transform.Cast<UnityEngine.Transform>());
+            Assert.DoesNotContain("_teamIdText \"", host.DumpAfter("click OnlineClientStatusMenu(Clone)/CloseButton/_button", "frames 1"));
         }
 
         [Fact]
@@ -225,45 +212,88 @@ namespace Client.Tests
             Assert.Contains("InputSpectatingView\n  _entryPrefab(Clone)\n    _canvasGroup\n    _textMesh \"Team 2\"", dump);
         }
 
-        // A hosted online game with turn timers on (a minute each turn) and another player joined: its adventure counts the host's synced time down.
+        // A hosted online game with turn timers on (a minute each turn) and another player on the second team: its adventure counts the host's synced time down.
         [Fact]
         public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
         {
-            Host host = OpenGameList();
-            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", "click TogglePrefab(Clone)TurnTimers/_toggle",
-                "type TimeInputFieldPrefab(Clone)AdvTurnTimeBase/_minutesField 1", "click _mapSettingsMenu/_applyButton/_button", "load Adventure", "frames 60");
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"01:00\"", host.Dump());
+            Host host = AdventureWithPartner("click TogglePrefab(Clone)TurnTimers/_toggle", "type TimeInputFieldPrefab(Clone)AdvTurnTimeBase/_minutesField 1",
+                "click _mapSettingsMenu/_applyButton/_button");
+            // The minute began when the adventure came up, a little before the loading screen's key.
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:57\"", host.Dump());
 
             Run(host, "frames 120");
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:58\"", host.Dump());
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:55\"", host.Dump());
+        }
+
+        // A save loaded from the pause menu while this player hosts an online game is hosted anew: the adventure gives way to the loaded game's
+        // lobby, which lists this player and the partner.
+        [Fact]
+        public void LoadingASaveWhileHostingAnOnlineGameOpensTheLobbyOfTheLoadedGame()
+        {
+            Host host = AdventureWithPartner();
+            Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
+                "type SaveLoadGameMenuInstaller/NameInputField Together", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2");
+
+            Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3", "click EntryPrefab(Clone)", "frames 200");
+
+            string dump = host.Dump();
+            Assert.DoesNotContain("AdventureHUDInstaller", dump);
+            Assert.Contains("StartGameButton", dump);
+            string players = host.Section("LobbyPlayerMenuInstaller");
+            Assert.Contains("_nameText \"root\"", players);
+            Assert.Contains("_nameText \"Partner\"", players);
         }
 
         [Fact]
-        public void HostingALoadedSaveOpensTheLobbyOfTheLoadedGame()
+        public void ThePartnersNameOpensItsContextMenuAndAReportIsRefusedWhileTheBuildSettingsStayEncrypted()
         {
-            Host host = new Host();
-            host.Frames(2);
-            IGame game = null;
-            Project<ILavaNetManager>().JoinOnlineRandomOrCreateGame((int)GameMode.MultiPlayer).Wait(x => game = x.value);
+            Host host = AdventureWithPartner();
+            Run(host, "click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
+            // This player's own name offers nothing.
+            Assert.Contains("_nameButton\n            _button [button, disabled]", host.Dump());
 
-            SongsOfConquest.Client.Menu.Online.AOHostOnlineGame.HostGame(UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<SongsOfConquest.Client.Menu.IMenuSystem>(), game, new SongsOfConquest.Client.Menu.Online.HostOnlineGameSettings
-            {
-                Type = SongsOfConquest.Client.Menu.Online.HostOnlineGameType.LoadedGame,
-                LoadedState = new SongsOfConquest.Common.Gamestate.Global.AdventureState(),
-                LoadedMetadata = new SongsOfConquest.Common.SaveGameMetadata(),
-            });
-            RunUntil(host, () => host.Find("LobbyNavigation") != null);
+            Run(host, "click playerMenuEntryPrefab(Clone)/_nameButton/_button#2", "frames 5");
+            string menu = host.Section("PlatformUserMenu");
+            Assert.Contains("_buttonLabel \"Common/PlatformUserMenu/MuteLocally\"", menu);
+            Assert.Contains("_buttonLabel \"Common/PlatformUserMenu/BlockLocally\"", menu);
 
-            Assert.Equal(LobbyStateType.Loaded, game.client.Context.GetInstance<LobbyFacade>().State.StateType);
-            Assert.NotNull(host.Find("LobbyNavigation"));
+            Run(host, "click userButtonEntry(Clone)/_button/_button#3", "frames 30");
+            Assert.Contains("_playerName \"Common/ReportPlayerPopup/PlayerPrefix(<color=#FFFFFF>Partner</color>)\"", host.Section("ReportPlayerPopup"));
+            string output = Run(host, "click ReportPlayerPopup/_reasonDropdown/_dropdown", "click Item 2: Common/ReportPlayerPopup/Reason/Spam",
+                "type ReportPlayerPopup/_reasonInputText Sends the same line each turn", "click ReportPlayerPopup/_confirmButton/_button", "frames 5");
+
+            Assert.Contains("NotSupportedException: Encrypted build settings are not decoded in this build.", output);
+            Assert.DoesNotContain("Sending player report", output);
+            Assert.DoesNotContain("\nReportPlayerPopup\n", host.Dump());
+        }
+
+        // In an online game (hosted, going on in the adventure with the partner on the second team) each turn of this player's team begins with the
+        // new-round popup, which waits for its confirm: at the start, and again once the partner has ended its turn and the next round begins.
+        [Fact]
+        public void NewRoundPopupOpensAtEachTurnOfThisPlayersTeamInAnOnlineGame()
+        {
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "load Adventure", "frames 30", "remote-join Partner");
+            Assert.Contains("NewRoundPopupPrefab(Clone)\n    _canvasGroup\n    _strictConfirmButton", host.Dump());
+            Run(host, "click NewRoundPopupPrefab(Clone)/_strictConfirmButton", "frames 5");
+            Assert.DoesNotContain("NewRoundPopupPrefab(Clone)", host.Dump());
+
+            // The partner's turn brings none.
+            Run(host, "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
+            Assert.DoesNotContain("NewRoundPopupPrefab(Clone)", host.Dump());
+
+            Assert.Contains("Team 2 ends its turn.", Run(host, "remote-end-turn", "frames 30"));
+            string dump = host.Dump();
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", dump);
+            Assert.Contains("NewRoundPopupPrefab(Clone)", dump);
         }
 
         // The partner leaves: the client-disconnect menu names its team as disconnected, and setting it to the computer closes the menu and leaves one human team.
         [Fact]
         public void AClientLeavingLetsTheHostTurnItsTeamIntoAnAi()
         {
-            Host host = new Host("Adventure");
-            Run(host, "frames 2", "remote-join Partner", "remote-leave", "frames 1");
+            Host host = AdventureWithPartner();
+            Run(host, "remote-leave", "frames 1");
             Assert.Contains("_nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 2, Common/ClientDisconnectMenu/Entry/Disconnected)\"", host.Dump());
 
             Run(host, "click ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/_setAIButton/_button#2", "frames 1", "adv-show-online-client-menu", "frames 2");

@@ -165,12 +165,13 @@ namespace Fennelia.Networking
             _client.Install();
         }
 
-        // Another player's client joins this game's server under its own id, with its player set up.
+        // Another player's client joins this game's server under its own id, with its player set up (signed in as the platform user of its name).
         public LocalClient Connect(int clientId, string name)
         {
             var other = new LocalClient(this, clientId);
             _server.Connect(other);
             other.Install();
+            other.ClientPlayers.UserID = name;
             other.Players.Setup(name, 0);
             return other;
         }
@@ -213,7 +214,7 @@ namespace Fennelia.Networking
         public INetworkPlayer GetNetworkPlayer(int clientId)
         {
             var player = _client.Players.All.FirstOrDefault(x => x.ClientID == clientId);
-            return player == null ? null : new NetworkPlayer(player.ClientID, string.Empty);
+            return player == null ? null : new NetworkPlayer(player.ClientID, player.UserID);
         }
 
         public void CreateServer()
@@ -312,7 +313,7 @@ namespace Fennelia.Networking
             }
         }
 
-        private static global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade NewAdventureState(DiContainer container)
+        private global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade NewAdventureState(DiContainer container)
         {
             var facade = new global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade(null,
                 container.TryResolve<global::SongsOfConquest.Common.IFactionLookup>(), container.TryResolve<global::SongsOfConquest.Common.IWielderLookup>(),
@@ -324,12 +325,30 @@ namespace Fennelia.Networking
             var lobby = container.Resolve<global::SongsOfConquest.Common.Lobby.LobbyFacade>();
             facade.LevelState.Map = container.TryResolve<global::SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>()?.GetFormat(lobby.CurrentMapProviderData);
             var network = container.Resolve<INetworkServer>();
-            facade.CommandsState.OnNewTurn += turn => SendTurnTime(facade, turn.NewTurn, network);
+            facade.CommandsState.OnNewTurn += turn => BeginTurn(facade, turn.NewTurn);
             return facade;
         }
 
         // With turn timers on and two or more human teams, the host gives each turn its time (the base, more per commander
         // and town of the teams whose turn it is, at most the maximum) and sends it to every client.
+        // Whether a turn of the adventure's teams has begun: a game that the factory started before its teams were there has not.
+        private bool _turnBegun;
+
+        // The first turn of a game whose start came before its teams begins once the host's adventure is up.
+        public void BeginFirstTurn(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade)
+        {
+            if (!_turnBegun)
+            {
+                BeginTurn(facade, facade.State.Round.CurrentTurn);
+            }
+        }
+
+        private void BeginTurn(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn)
+        {
+            _turnBegun |= turn.Teams.Count > 0;
+            SendTurnTime(facade, turn, Network);
+        }
+
         private static void SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
         {
             var settings = facade.MapSettings;

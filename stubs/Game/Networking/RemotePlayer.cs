@@ -1,4 +1,4 @@
-// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
+// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it, end its adventure turns, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking.Commands;
@@ -6,6 +6,7 @@ using Fennelia.Networking.Messages;
 using QFSW.QC;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Lobby.Commands;
 using Zenject;
 
@@ -51,6 +52,22 @@ namespace Fennelia.Networking
             return $"{name} joined as client {clientId}{seat}; host's answer to its join: {answer}";
         }
 
+        [Command("take-team")]
+        [CommandDescription("The other player takes the lobby's first open team, as a row's take-team button does")]
+        private static string TakeTeam()
+        {
+            LocalClient remote = Remote;
+            LobbyFacade lobby = Game?.Host?.Context.GetInstance<LobbyFacade>();
+            ILobbyTeamState open = lobby?.AllTeams.Take(lobby.CurrentMap.GetTotalPlayerCount())
+                .FirstOrDefault(x => !lobby.HasClient(x.Id) && x.AiMode == global::SongsOfConquest.Common.Ai.AiMode.None);
+            if (remote == null || open == null || lobby.GetForClient(remote.ClientID).Length > 0)
+            {
+                return "No open team for another player without one.";
+            }
+            remote.Teams.Join(open.Id, null);
+            return "Client " + remote.ClientID + " takes team " + (open.Id + 1) + ".";
+        }
+
         [Command("leave")]
         [CommandDescription("The other player (or the player of the given client id) leaves the game")]
         private static string Leave()
@@ -76,6 +93,20 @@ namespace Fennelia.Networking
             return "Client " + clientId + " left the game.";
         }
 
+        [Command("end-turn")]
+        [CommandDescription("The other player ends its team's turn in the adventure, as its end-turn button does")]
+        private static string EndTurn()
+        {
+            InMemoryAdventureFacade state = Adventure(Game);
+            TeamState team = RemoteTeam(state);
+            if (team == null || !state.Commands.CanSetReadyToEndTurn(team.Id, true))
+            {
+                return "The other player has no turn to end.";
+            }
+            state.Commands.SetReadyToEndTurn(team.Id, true);
+            return "Team " + (team.Id + 1) + " ends its turn.";
+        }
+
         [Command("ping")]
         [CommandDescription("The other player pings the minimap at a map tile")]
         private static string Ping(int x, int y)
@@ -95,7 +126,7 @@ namespace Fennelia.Networking
         {
             LocalClient remote = Remote;
             InMemoryAdventureFacade state = Adventure(Game);
-            TeamState team = state?.State.Teams.FirstOrDefault(x => x.ClientId == remote?.ClientID);
+            TeamState team = RemoteTeam(state);
             if (team == null)
             {
                 return "No other player holding a team in the adventure.";
@@ -105,6 +136,13 @@ namespace Fennelia.Networking
                 .Select(x => state.Teams.GetClientForTeam(x)).Where(x => x >= 0).Distinct().ToArray();
             remote.Messages.Send(new Message(identifier, pack(team.Id)), clients, false);
             return "Sent to clients " + string.Join(", ", clients) + ".";
+        }
+
+        // The adventure team that the other player holds.
+        private static TeamState RemoteTeam(InMemoryAdventureFacade state)
+        {
+            LocalClient remote = Remote;
+            return remote == null ? null : state?.State.Teams.FirstOrDefault(x => x.ClientId == remote.ClientID);
         }
 
         private static InMemoryAdventureFacade Adventure(LocalGame game)
@@ -128,6 +166,7 @@ namespace Fennelia.Networking
             }
             own.ClientId = local.client.ClientID;
             taken.ClientId = remote.ClientID;
+            taken.IsLocal = false;
             taken.AiMode = global::SongsOfConquest.Common.Ai.AiMode.Player;
             var partners = state.Teams.GetPartnershipByTeamId(own.Id);
             state.State.Partnerships.RemoveAll(p => p.TeamsInPartnership.Contains(taken.Id));
