@@ -211,7 +211,7 @@ namespace EnginePlayer
             },
             ["CampaignMapSelect"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "EnginePlayer.CampaignMapNodes" },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.CampaignMapSelectedInformationViewInstaller",
@@ -482,6 +482,12 @@ namespace EnginePlayer
                     entry.transform.SetParent(((Component)installer).transform);
                     Get<CampaignSelectMenu.Settings>(installer, "_settings")._campaignEntries.Add(entry.AddComponent<CampaignSelectMenuEntry>());
                 }
+            },
+            // A campaign map's path: a dot of the team's colour every 50 units.
+            ["CampaignMapDottedLine"] = line =>
+            {
+                new GameObject("Gem", typeof(RectTransform)).AddComponent<SongsOfConquest.Client.MapEntities.TeamColorUINode>().transform.SetParent(Get<GameObject>(line, "_dotPrefab").transform);
+                Set(line, ("_dotDensity", 50f));
             },
             // The credits scene's data: its teams in order, its scroll speed and its drag scale; the scrolled list fades with its own canvas group.
             ["CreditsInstaller"] = credits =>

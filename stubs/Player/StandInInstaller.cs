@@ -1,4 +1,5 @@
 // Stand-in for the game's own project installers: binds the stand-ins of the platforms and of the game's other layers.
+using System.Linq;
 using Fennelia.GameConfig;
 using Fennelia.Networking;
 using Fennelia.Sound;
@@ -122,15 +123,23 @@ namespace EnginePlayer
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
             // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
+            // Arleon's has two missions, the first one on two difficulties and with an outro video; each difficulty's level of a mission is one of the game's maps.
+            var maps = Container.Resolve<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>();
             var neutral = new CampaignDefinition(nameof(FactionTypes.Neutral), FactionTypes.Neutral, CampaignType.Overworld) { Title = "Campaign/Neutral/Title" };
-            neutral.Maps.Add(new CampaignMapDefinition("Neutral1") { DisplayName = "Neutral1", IntroVideo = "intro.mp4" });
+            neutral.Maps.Add(new CampaignMapDefinition("Neutral1") { DisplayName = "Neutral1", WielderIdentifier = "Rowan", IntroVideo = "intro.mp4" });
             var arleon = new CampaignDefinition(nameof(FactionTypes.Arleon), FactionTypes.Arleon, CampaignType.Overworld) { Title = "Campaign/Arleon/Title" };
-            arleon.Maps.Add(new CampaignMapDefinition("Arleon1") { DisplayName = "Arleon1", WielderIdentifier = "Ela" });
+            arleon.Maps.Add(new CampaignMapDefinition("Arleon1") { DisplayName = "Arleon1", WielderIdentifier = "Ela", OutroVideo = "outro.mp4" });
+            arleon.Maps.Add(new CampaignMapDefinition("Arleon2") { DisplayName = "Arleon2", WielderIdentifier = "Rowan" });
+            arleon.Maps[0].Paths.Maps[CampaignDifficulty.Hard] = maps.AddCampaignLevel("Arleon1Hard");
             ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(neutral);
             ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(arleon);
             // A custom campaign, which the custom campaign page lists.
             var custom = new CampaignDefinition("Custom1", FactionTypes.Arleon, CampaignType.Custom) { Title = "Campaign/Custom1/Title", Description = "Campaign/Custom1/Description" };
-            custom.Maps.Add(new CampaignMapDefinition("Custom1Map") { DisplayName = "Custom1Map" });
+            custom.Maps.Add(new CampaignMapDefinition("Custom1Map") { DisplayName = "Custom1Map", WielderIdentifier = "Ela" });
+            foreach (ICampaignMapDefinition map in neutral.Maps.Concat(arleon.Maps).Concat(custom.Maps))
+            {
+                map.Paths.Maps[CampaignDifficulty.Normal] = maps.AddCampaignLevel(map.Identifier);
+            }
             ((CampaignManifest)Container.Resolve<ICampaignManifest>()).Add(custom);
         }
     }

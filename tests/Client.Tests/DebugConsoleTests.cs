@@ -69,7 +69,7 @@ namespace Client.Tests
             host.Frames(3);
 
             Assert.DoesNotContain("_avProMediaPlayerPrefab(Clone)", host.Dump());
-            Assert.NotNull(host.Find("CampaignMapSelectedInformationViewInstaller"));
+            Assert.Contains("MapNameText \"Neutral1\"", host.DumpAfter("click CampaignMapNodes/Neutral1", "frames 30"));
         }
 
         [Fact]

@@ -128,22 +128,66 @@ namespace Client.Tests
             }
         }
 
-        [Fact]
-        public void CampaignSelectListsTheCampaignsAndPickingOneWithoutAnIntroOpensItsMap()
+        // The main menu's campaign select, Arleon's campaign: its map.
+        internal static Host ArleonCampaignMap(params string[] before)
         {
             Start(out Host host);
-            host.Execute("click MainMenuInstaller/CampaignButton");
-            host.Frames(3);
-            string page = host.Dump();
-            Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", page);
+            PlayerLines.Run(host, before);
+            PlayerLines.Run(host, "click MainMenuInstaller/CampaignButton", "frames 3", "click Arleon/_startCampaignButton/_button", "frames 3");
+            return host;
+        }
+
+        // The first mission of Arleon's campaign, started from its node on the campaign map; returns the console's log.
+        internal static string StartArleonMission(Host host)
+        {
+            return PlayerLines.Run(host, "click CampaignMapNodes/Arleon1", "frames 30", "click StartGameButton", "frames 300", "key Enter", "frames 60");
+        }
+
+        [Fact]
+        public void ACampaignsMapShowsItsOpenMissionOnItsNodeAndStartsItAsACampaignGame()
+        {
+            Start(out Host host);
+            string page = host.DumpAfter("click MainMenuInstaller/CampaignButton", "frames 3");
             Assert.Contains("_campaignNameText \"Campaign/Neutral/Title\"", page);
             Assert.Contains("_campaignNameText \"Campaign/Arleon/Title\"", page);
 
-            host.Execute("click Arleon/_startCampaignButton/_button");
-            host.Frames(3);
+            // The first mission is open, the second one locked until the first is won.
+            string map = host.DumpAfter("click Arleon/_startCampaignButton/_button", "frames 3");
+            Assert.Contains("  Arleon1\n    _button [button]\n", map);
+            Assert.Contains("  Arleon2\n    _button [button, disabled]\n", map);
+            Assert.DoesNotContain("_linePrefab(Clone)", map);
 
-            Assert.Contains("StartGameButton", host.Dump());
-            Assert.NotNull(host.Find("CampaignMapSelectedInformationViewInstaller"));
+            string panel = host.DumpAfter("click CampaignMapNodes/Arleon1", "frames 30");
+            Assert.Contains("MapNameText \"Arleon1\"", panel);
+            Assert.Contains("_captionText \"Campaign/Difficulty/Label(Campaign/Difficulty/Prefix, Campaign/Difficulty/Normal)\"", panel);
+            Assert.DoesNotContain("ReplayOutroButton", panel);
+
+            Assert.Contains("Setting AI mode of team 1 in campaign to ForceActiveConstant", StartArleonMission(host));
+            // A campaign game offers its mission's restart in the pause menu.
+            Assert.Contains("_text \"Pause/Restart\"", host.DumpAfter("key Escape", "frames 5"));
+        }
+
+        [Fact]
+        public void AHardDifficultyPickedInTheMissionPanelShowsTheMissionsHardMap()
+        {
+            Host host = ArleonCampaignMap();
+
+            string panel = host.DumpAfter("click CampaignMapNodes/Arleon1", "frames 30", "click DifficultyDropdown/_dropdown",
+                "click Item 1: Campaign/Difficulty/Label(Campaign/Difficulty/Prefix, Campaign/Difficulty/Hard)", "frames 2");
+
+            Assert.Contains("MapNameText \"Arleon1Hard\"", panel);
+        }
+
+        [Fact]
+        public void AWonMissionOpensThePathToTheNextAndReplaysItsOutro()
+        {
+            Host host = ArleonCampaignMap("complete-campaign Arleon");
+
+            string map = host.DumpAfter("click CampaignMapNodes/Arleon1", "frames 30");
+            Assert.Contains("  Arleon2\n    _button [button]\n", map);
+            Assert.Contains("_dotContainer\n      _dotPrefab(Clone)", map);
+
+            Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.DumpAfter("click ReplayOutroButton", "frames 3"));
         }
 
         [Fact]
@@ -178,7 +222,7 @@ namespace Client.Tests
                 host.Execute("click EntryPrefab(Clone)/_button");
                 host.Frames(3);
 
-                Assert.NotNull(host.Find("CampaignMapSelectedInformationViewInstaller"));
+                Assert.Contains("MapNameText \"Custom1Map\"", host.DumpAfter("click CampaignMapNodes/Custom1Map", "frames 30"));
             }
             finally
             {

@@ -27,6 +27,19 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void RestartInACampaignMissionStartsTheMissionAgain()
+        {
+            Host host = MainMenuPagesTests.ArleonCampaignMap();
+            MainMenuPagesTests.StartArleonMission(host);
+
+            string console = PlayerLines.Run(host, "key Escape", "frames 5", "click PauseMenuInstaller/RestartButton", "frames 5", "click ConfirmPopup/_yesButton", "frames 300");
+
+            Assert.Contains("[Game log] Adventure/Log/PlayerDisconnected(root)", console);
+            Assert.Contains("Setting AI mode of team 1 in campaign to ForceActiveConstant", console);
+            Assert.NotNull(host.Find("AdventureSceneInstaller"));
+        }
+
+        [Fact]
         public void AGameSavedByNameAndAQuickSaveAreListedForLoadingAndLoadWithoutError()
         {
             Host host = new Host("Adventure");

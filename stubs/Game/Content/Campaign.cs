@@ -11,6 +11,8 @@ namespace SongsOfConquest.Common.Campaign
 {
     public enum CampaignDifficulty
     {
+        Normal,
+        Hard,
     }
 
     public enum CampaignType

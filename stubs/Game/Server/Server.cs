@@ -140,6 +140,8 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             public AdventureMapMetadata Metadata;
             public MapFormat Format;
             public MapTag[] Tags;
+            // A campaign's level: the campaign map starts it, and the lists of maps to play leave it out.
+            public bool Campaign;
         }
 
         private readonly List<Entry> _entries = new List<Entry>();
@@ -151,8 +153,17 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             Add("Wilds", MapProviderType.Random, 2, 32, MusicType.Mysterious, MapTag.None);
         }
 
+        // A campaign's level of two teams, its player's and a computer's, which plays the campaign's side.
+        public MapProviderData AddCampaignLevel(string name)
+        {
+            MapProviderData data = Add(name, MapProviderType.Internal, 2, 32, MusicType.Epic, MapTag.None);
+            _entries[_entries.Count - 1].Campaign = true;
+            GetFormat(data).Metadata.ForcedAis = new[] { new AdventureMapMetadata.ForcedAi { Team = 0, IsForced = true }, new AdventureMapMetadata.ForcedAi { Team = 1, IsForced = true, Difficulty = SongsOfConquest.Common.Ai.AiDifficulty.Fair } };
+            return data;
+        }
+
         // A map of this many team slots and its music, official, won by the last team standing.
-        private void Add(string name, MapProviderType type, int teams, int size, MusicType music, params MapTag[] tags)
+        private MapProviderData Add(string name, MapProviderType type, int teams, int size, MusicType music, params MapTag[] tags)
         {
             var format = new MapFormat(size, size);
             format.Metadata.TypeOfMusic = music;
@@ -169,7 +180,9 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             {
                 format.Metadata.Teams.Add(new AdventureMapMetadata.TeamSlot());
             }
-            Add(new MapProviderData { name = name, path = "Maps/" + name + ".map", type = type }, format.Metadata, format, tags);
+            var data = new MapProviderData { name = name, path = "Maps/" + name + ".map", type = type };
+            Add(data, format.Metadata, format, tags);
+            return data;
         }
 
         public void Add(MapProviderData data, AdventureMapMetadata metadata, MapFormat format = null, params MapTag[] tags)
@@ -214,7 +227,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         public UniTask<List<MapFormat>> GetLevelsByTag(MapProviderType type, MapTag[] tags)
         {
             var formats = _entries
-                .Where(e => e.Data.type == type && e.Format != null && (tags == null || tags.All(t => e.Tags.Contains(t))))
+                .Where(e => e.Data.type == type && !e.Campaign && e.Format != null && (tags == null || tags.All(t => e.Tags.Contains(t))))
                 .Select(e => e.Format)
                 .ToList();
             return UniTask.FromResult(formats);
@@ -222,7 +235,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
 
         private List<MapProviderData> Of(params MapProviderType[] types)
         {
-            return _entries.Where(e => types.Contains(e.Data.type)).Select(e => e.Data).ToList();
+            return _entries.Where(e => types.Contains(e.Data.type) && !e.Campaign).Select(e => e.Data).ToList();
         }
     }
 }

@@ -74,6 +74,11 @@ namespace SongsOfConquest.Client.Gamestate
                     facade.MapSettings.CopyFrom(Container.Resolve<IGame>().server.Context.GetInstance<SongsOfConquest.Common.Lobby.LobbyFacade>().State.MapSettings);
                 }
             }
+            // A level started with its start info (a campaign's mission) plays by it.
+            if (Container.HasBinding<LevelStartInfo>())
+            {
+                facade.LevelState.StartInfo = Container.Resolve<LevelStartInfo>();
+            }
             if (Container.Resolve<IGame>().isOnline)
             {
                 Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();
