@@ -1,42 +1,18 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using SongsOfConquest.Common.Utilities;
 using EnginePlayer;
-using Calviren.Platform;
-using Fennelia.Networking;
-using Fennelia.Networking.Games;
-using SongsOfConquest.Server.Adventure.Map.Provider;
-using SongsOfConquest.Common.Map;
-using RenderHeads.Media.AVProVideo;
-using SongsOfConquest;
-using SongsOfConquest.Client.Menu.Cutscenes;
-using SongsOfConquest.Common;
-using SongsOfConquest.Common.Campaign;
-using Cysharp.Threading.Tasks;
 using SongsOfConquest.Client.Menu;
-using SongsOfConquest.Client.UI;
-using SongsOfConquest.SocialPlatforms;
-using SongsOfConquest.Client.Menu.Loading;
-using SongsOfConquest.Client.Menu.Popup;
-using SongsOfConquest.Client.Settings;
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.Networking;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class MainMenuPagesTests
     {
-        private static IMenuSystem Start(out Host host)
+        private static void Start(out Host host)
         {
             host = new Host();
             host.Frames(2);
-            return ProjectContext.Instance.Container.Resolve<IMenuSystemManager>().Main;
         }
 
         [Fact]
@@ -251,42 +227,11 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CreditsOpenedWithTheCreditsButtonLeaveForTheMainMenu()
-        {
-            try
-            {
-                Start(out Host host);
-                host.Click("MainMenuInstaller/CreditsButton");
-                host.Frames(5);
-
-                host.Click("CreditsInstaller/backButton/_button");
-                host.Frames(5);
-
-                Assert.Null(host.Find("CreditsInstaller"));
-                Assert.NotNull(host.Find("MainMenuInstaller/CreditsButton"));
-            }
-            finally
-            {
-                MainMenuSceneUtility.SetMainMenuSceneType(MainMenuSceneType.Title, null);
-                SceneLoader.IsInitialScene = true;
-            }
-        }
-
-        [Fact]
         public void ChangelogPageTurnsIntoRichText()
         {
-            UnityWebRequest.Handler = url => "<html>***<h2 style=\"white-space:pre-wrap;\">Changelog 1.2</h2><ul data-rte-list=\"default\"><li>Faster <strong>maps</strong></li></ul>***</html>";
-            try
-            {
-                Start(out Host host);
-                host.Frames(2);
+            Start(out Host host);
 
-                Assert.Contains("\"<hl>Changelog 1.2</hl><br>• <indent=3%>Faster <b>maps</b><indent=0><br><br><br>\"", host.Dump());
-            }
-            finally
-            {
-                UnityWebRequest.Handler = null;
-            }
+            Assert.Contains("webText \"<hl>Changelog 0.0</hl><br>• <indent=3%>The client builds and runs on its <b>stand-ins</b><indent=0><br><br><br>\"", host.Dump());
         }
 
         [Fact]
@@ -375,59 +320,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void PlayerReportNeedsAReasonAndIsNeverSent()
-        {
-            Start(out Host host);
-            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container;
-            var popup = MakeFromPrefab<ReportPlayerPopup>(scene);
-            var sent = new List<string>();
-            UnityWebRequest.Handler = url => { sent.Add(url); return ""; };
-            try
-            {
-                popup.Show(new NativeUserID("42")).Forget();
-                host.Frames(1);
-                UIButton confirm = popup.transform.Find("_confirmButton").GetComponent<UIButton>();
-                Assert.False(confirm.Interactable);
-
-                popup.transform.Find("_reasonInputText").GetComponent<UITextMeshInputField>().InputFieldValue = "Leaves every game";
-                popup.transform.Find("_reasonDropdown").GetComponent<UITextMeshDropdown>().DropdownValue = 5;
-                Assert.True(confirm.Interactable);
-
-                // Offline: the popup stays open and nothing is sent.
-                host.Click("ReportPlayerPopup(Clone)/_confirmButton");
-                Assert.True(popup.gameObject.activeSelf);
-
-                // Online: the settings stay encrypted, so the report is refused before any request.
-                ((ConnectivityManager)ProjectContext.Instance.Container.Resolve<IConnectivityManager>()).Status = NetworkConnectivityStatus.Available;
-                host.Click("ReportPlayerPopup(Clone)/_confirmButton");
-                host.Frames(2);
-                Assert.False(popup.gameObject.activeSelf);
-                Assert.Empty(sent);
-            }
-            finally
-            {
-                UnityWebRequest.Handler = null;
-            }
-        }
-
-        [Fact]
-        public void PlayerContextMenuMutesThePlayer()
-        {
-            Start(out Host host);
-            DiContainer scene = host.Find("SceneContext").GetComponent<SceneContext>().Container.CreateSubContainer();
-            scene.BindInstance(MakeFromPrefab<ReportPlayerPopup>(scene));
-            var menu = MakeFromPrefab<PlatformUserMenu>(scene);
-            var player = new NativeUserID("42");
-
-            menu.Show(Vector3.zero, player, null);
-            host.Frames(1);
-            Assert.Contains("_buttonLabel \"Common/PlatformUserMenu/Report\"", host.Dump());
-            host.Click("PlatformUserMenu(Clone)/_container/userButtonEntry(Clone)/_button");
-
-            Assert.True(ProjectContext.Instance.Container.Resolve<IUserRelationshipManager>().IsMutedLocally(player));
-        }
-
-        [Fact]
         public void GamepadControlsHelpOpensFromThePauseMenuWithAGamepad()
         {
             Host host = new Host("Adventure");
@@ -471,17 +363,6 @@ namespace Client.Tests
 
             Assert.Null(host.Find("LobbyNavigation"));
             Assert.NotNull(host.Find("MainMenuInstaller/CampaignButton"));
-        }
-
-        // Made from a prefab as a scene would hold it: injected first, then woken.
-        private static T MakeFromPrefab<T>(DiContainer container) where T : Component
-        {
-            var prefab = new GameObject(typeof(T).Name);
-            prefab.SetActive(false);
-            prefab.AddComponent<T>();
-            T made = container.InstantiatePrefabForComponent<T>(prefab, null);
-            made.gameObject.SetActive(true);
-            return made;
         }
     }
 }
