@@ -64,7 +64,7 @@ namespace EnginePlayer
         {
             ["MainMenu"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
+                Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
@@ -275,6 +275,18 @@ namespace EnginePlayer
             // The map cameras stand above the map's near edge, looking down onto it.
             ["SongsOfConquest.Client.Adventure.AdventureSceneInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 16f),
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 6f),
+            // The camera's spots over the map behind the main menu, the title's first (where the camera starts), and the menu map of each faction.
+            ["SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller/_mainMenuSettings"] = asset =>
+            {
+                var settings = (SongsOfConquest.Client.Menu.Main.MainMenuManager.Settings)asset;
+                foreach ((string name, float x) in new[] { ("Title", 8f), ("Campaign", 2f), ("Multiplayer", 14f), ("Credits", 8f) })
+                {
+                    settings.ViewNodes.Add(new SongsOfConquest.Client.Menu.Main.MainMenuManager.ViewNode { Name = name, Position = new Vector3(x, name == "Credits" ? 30f : 20f, -4f), EulerAngles = new Vector3(55f, 0f, 0f) });
+                }
+                settings.Maps.Add(new SongsOfConquest.Client.Menu.Main.MainMenuManager.FactionMap { FactionIndex = (int)FactionTypes.Neutral, MapName = "Wilds" });
+                settings.Maps.Add(new SongsOfConquest.Client.Menu.Main.MainMenuManager.FactionMap { FactionIndex = (int)FactionTypes.Arleon, MapName = "Crossroads" });
+            },
+            ["SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 8f),
             ["SongsOfConquest.Client.Menu.TutorialInstaller/_tutorialManifest"] = manifest =>
             {
                 // One simple tutorial of each type, as the game's manifest holds them.

@@ -57,6 +57,20 @@ namespace Client.Tests
             }
         }
 
+        // The main menu's camera goes to a view node that the menu map has; another name is refused.
+        [Fact]
+        public void SwitchMenuNodeGoesToAKnownViewNodeAndRefusesAnUnknownOne()
+        {
+            Host host = new Host();
+
+            string known = PlayerLines.Run(host, "switch-menu-node Campaign", "frames 30");
+            Assert.Contains("Switched node to Campaign", known);
+            Assert.DoesNotContain("Error", known);
+            Assert.Contains("  ViewOverlay [hidden]\n", host.Dump());
+
+            Assert.Contains("Error: The main menu has no view node named Nowhere", PlayerLines.Run(host, "switch-menu-node Nowhere"));
+        }
+
         [Fact]
         public void CompletedCampaignsSkipTheirIntroAndGoToTheirMap()
         {

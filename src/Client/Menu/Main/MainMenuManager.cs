@@ -4,6 +4,7 @@ using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Menu.Online;
 using SongsOfConquest.Client.UI;
 using UnityEngine;
+using DG.Tweening;
 using Zenject;
 
 namespace SongsOfConquest.Client.Menu.Main
@@ -22,7 +23,31 @@ namespace SongsOfConquest.Client.Menu.Main
             public UIImage BackgroundImage;
             public UIButton BackButton;
             public UIButton OptionsButton;
+            // The overlay that covers the screen as the camera jumps to another view node, faded out after.
+            public CanvasGroup ViewOverlay;
+            // The camera's named spots over the map behind the menu.
+            public System.Collections.Generic.List<ViewNode> ViewNodes = new System.Collections.Generic.List<ViewNode>();
+            // The maps the menu can show behind it, each of a faction.
+            public System.Collections.Generic.List<FactionMap> Maps = new System.Collections.Generic.List<FactionMap>();
         }
+
+        [Serializable]
+        public class ViewNode
+        {
+            public string Name;
+            public Vector3 Position;
+            public Vector3 EulerAngles;
+        }
+
+        [Serializable]
+        public class FactionMap
+        {
+            public int FactionIndex;
+            public string MapName;
+        }
+
+        // The seconds the overlay takes to fade out once the camera stands at a new view node.
+        private const float ViewOverlayFadeDuration = 0.5f;
 
         private readonly Settings _settings;
         private readonly IMainMenuSceneLoader _mainMenuSceneLoader;
@@ -31,9 +56,12 @@ namespace SongsOfConquest.Client.Menu.Main
         private readonly ISceneLoader _sceneLoader;
         private readonly Fennelia.Networking.ILavaNetManager _lavaNet;
 
+        private readonly MainMenuCameraController _camera;
+
         public MainMenuManager(Settings settings, IMainMenuSceneLoader mainMenuSceneLoader, MainMenuManagerContainer container, IMenuSystemManager menuSystemManager, ISceneLoader sceneLoader,
-            Fennelia.Networking.ILavaNetManager lavaNet)
+            Fennelia.Networking.ILavaNetManager lavaNet, MainMenuCameraController camera)
         {
+            _camera = camera;
             _settings = settings;
             _mainMenuSceneLoader = mainMenuSceneLoader;
             _container = container;
@@ -50,6 +78,7 @@ namespace SongsOfConquest.Client.Menu.Main
             _container.CurrentManager = this;
             _settings.OptionsButton.OnClicked += HandleOptionsClicked;
             _settings.BackButton.OnClicked += HandleBackClicked;
+            _settings.ViewOverlay.alpha = 0f;
             // The page asked for is taken before the next load is set back to the title, as the page may load on at once.
             MainMenuSceneType sceneType = MainMenuSceneUtility.SceneType;
             Action<DiContainer> extraBindings = MainMenuSceneUtility.ExtraBindings;
@@ -107,10 +136,27 @@ namespace SongsOfConquest.Client.Menu.Main
             });
         }
 
+        // The camera jumps to the named view node under the overlay, which starts at the given alpha and fades out; done when it is clear.
         public Async SwitchViewNode(string nodeName, float startOverlayAlpha = 0f)
         {
+            ViewNode node = _settings.ViewNodes.Find(x => x.Name == nodeName);
+            if (node == null)
+            {
+                Debug.LogError("The main menu has no view node named " + nodeName);
+                return Async.MakePrecompleted();
+            }
             CurrentViewNode = nodeName;
-            return Async.MakePrecompleted();
+            _camera.Position = node.Position;
+            if (Camera.main != null)
+            {
+                Camera.main.transform.eulerAngles = node.EulerAngles;
+            }
+
+            var switched = new Async();
+            _settings.ViewOverlay.DOKill();
+            _settings.ViewOverlay.alpha = startOverlayAlpha;
+            _settings.ViewOverlay.DOFade(0f, ViewOverlayFadeDuration).OnComplete(switched.Complete);
+            return switched;
         }
 
         public void LoadMap(string mapName)
@@ -118,14 +164,15 @@ namespace SongsOfConquest.Client.Menu.Main
             _sceneLoader.Load(SceneType.Adventure);
         }
 
+        // The menu map of that faction; null if the faction has none.
         public string GetMapName(int factionIndex)
         {
-            return null;
+            return _settings.Maps.Find(x => x.FactionIndex == factionIndex)?.MapName;
         }
 
         public string GetRandomMapName()
         {
-            return null;
+            return _settings.Maps.Count == 0 ? null : _settings.Maps[UnityEngine.Random.Range(0, _settings.Maps.Count)].MapName;
         }
 
         // A local game reaches its lobby through the legacy local adventure operation, which binds the game to the lobby scene;
