@@ -1,12 +1,5 @@
-using System.Threading;
 using EnginePlayer;
-using Fennelia.GameConfig;
-using Fennelia.Networking;
-using SongsOfConquest.Common.Ai;
-using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
@@ -101,33 +94,33 @@ namespace Client.Tests
             Assert.NotNull(host.Find("MainMenuInstaller/CampaignButton"));
         }
 
+        // At half speed the battle's start popup (about 160 frames) takes twice as many frames before the battle begins.
         [Fact]
         public void SetTimescaleChangesTheTimeScale()
         {
-            Host host = new Host();
-
-            Assert.Equal("", host.Execute("set-timescale 0.5"));
-
-            Assert.Equal(0.5f, Time.timeScale);
-            host.Execute("set-timescale 1");
+            Host host = new Host("Battle");
+            try
+            {
+                Assert.Contains("  _endTurnButton\n    _button [button, disabled]\n", host.DumpAfter("set-timescale 0.5", "frames 170"));
+                Assert.Contains("  _endTurnButton\n    _button [button]\n", host.DumpAfter("frames 170"));
+            }
+            finally
+            {
+                host.Execute("set-timescale 1");
+            }
         }
 
         [Fact]
         public void LoadSceneReloadsTheActiveScene()
         {
             Host host = new Host();
-            GameObject context = host.Find("SceneContext");
+            Assert.Contains("TogglePrefab(Clone)EnableCloseupCamera", host.DumpAfter("click MainMenuInstaller/OptionsButton", "frames 2"));
 
-            host.Execute("load-scene");
-            for (int i = 0; i < 50 && context != null; i++)
-            {
-                host.Frames(1);
-                Thread.Sleep(5);
-            }
+            string dump = host.DumpAfter("load-scene", "frames 50");
 
-            Assert.True(context == null);
-            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-            Assert.NotNull(host.Find("GlobalDebugConsoleCommands"));
+            Assert.DoesNotContain("TogglePrefab(Clone)EnableCloseupCamera", dump);
+            Assert.Contains("MainMenuSceneInstaller", dump);
+            Assert.NotNull(host.Find("MainMenuInstaller/CampaignButton"));
         }
 
         [Fact]
