@@ -105,10 +105,9 @@ namespace Client.Tests
         }
 
         // The main menu's campaign select, Arleon's campaign: its map.
-        internal static Host ArleonCampaignMap(params string[] before)
+        internal static Host ArleonCampaignMap()
         {
             Start(out Host host);
-            PlayerLines.Run(host, before);
             PlayerLines.Run(host, "click MainMenuInstaller/CampaignButton", "frames 3", "click Arleon/_startCampaignButton/_button", "frames 3");
             return host;
         }
@@ -154,14 +153,18 @@ namespace Client.Tests
             Assert.Contains("MapNameText \"Arleon1Hard\"", panel);
         }
 
+        // The won mission's continue plays its outro and leads back to the campaigns; the campaign's map shows the mission's record and the path to the next, now open.
         [Fact]
-        public void AWonMissionOpensThePathToTheNextAndReplaysItsOutro()
+        public void AWonMissionIsRecordedOpensThePathToTheNextAndReplaysItsOutro()
         {
-            Host host = ArleonCampaignMap("complete-campaign Arleon");
+            Host host = ArleonCampaignMap();
+            StartArleonMission(host);
+            Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.DumpAfter("adv-win", "frames 120", "click _continueCampaignButton", "frames 5"));
 
-            string map = host.DumpAfter("click CampaignMapNodes/Arleon1", "frames 30");
+            string map = host.DumpAfter("frames 400", "click Arleon/_startCampaignButton/_button", "frames 3", "click CampaignMapNodes/Arleon1", "frames 30");
             Assert.Contains("  Arleon2\n    _button [button]\n", map);
             Assert.Contains("_dotContainer\n      _dotPrefab(Clone)", map);
+            Assert.Contains("CompletedText \"Campaign/MapSelect/CompletedStatus(<color=#F2D16B>Campaign/Difficulty/Normal</color>, 1)\"", map);
 
             Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.DumpAfter("click ReplayOutroButton", "frames 3"));
         }

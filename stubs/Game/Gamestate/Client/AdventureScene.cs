@@ -79,6 +79,10 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 facade.LevelState.StartInfo = Container.Resolve<LevelStartInfo>();
             }
+            if (facade.LevelState.StartInfo.Mode == AdventureGameMode.Campaign)
+            {
+                KeepCampaignProgress(facade, Container.Resolve<ICampaignStateHandler>(), Container.Resolve<SongsOfConquest.Common.Campaign.ICampaignManifest>(), Container.Resolve<IPlayerStatsReader>());
+            }
             if (Container.Resolve<IGame>().isOnline)
             {
                 Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();
@@ -256,6 +260,31 @@ namespace SongsOfConquest.Client.Gamestate
                 pool.Available[(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType)] = 4;
             }
             ((MapEntity)entity).AddComponent(pool);
+        }
+
+        // The game keeps a campaign's progress: a mission that the local team wins is completed, with its record (difficulty and rounds), and opens the next one.
+        private static void KeepCampaignProgress(InMemoryAdventureFacade facade, ICampaignStateHandler states, SongsOfConquest.Common.Campaign.ICampaignManifest campaigns, IPlayerStatsReader stats)
+        {
+            CampaignStartInfo mission = facade.LevelState.StartInfo.Campaign;
+            facade.CommandsState.OnWinConditionComplete += result =>
+            {
+                if (result.WinningPartnershipId != facade.Teams.GetPartnershipByTeamId(facade.Teams.LocalTeamInControlId).Id)
+                {
+                    return;
+                }
+                var maps = campaigns.GetCampaign(mission.CampaignIdentifier).Maps;
+                int index = maps.FindIndex(x => x.Identifier == mission.CampaignLevelIdentifier);
+                states.Get(mission.CampaignIdentifier, true).Wait(state =>
+                {
+                    state.GetLevel(maps[index]).IsCompleted = true;
+                    if (index + 1 < maps.Count)
+                    {
+                        state.GetLevel(maps[index + 1]).IsLocked = false;
+                    }
+                    states.Save(state);
+                });
+                stats.ReadonlyStats.Campaigns.MapStats.Add(new CampaignMapStats { Id = mission.CampaignIdentifier + "/" + mission.CampaignLevelIdentifier, Difficulty = mission.CampaignDifficulty, Rounds = facade.Teams.CurrentRound, GamesWon = 1 });
+            };
         }
 
         // Two teams, the first local and human, the second an AI (another player in the game takes it, see RemotePlayer); each with two commanders and their troops, a town and resources.
