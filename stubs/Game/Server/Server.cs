@@ -1,4 +1,4 @@
-// Stand-in for the game's server side: the adventure map catalogue (the game's stand-in maps and maps registered by the caller, with their metadata) and the battle's server view and turn timer.
+// Stand-in for the game's server side: the adventure map catalogue (the game's stand-in maps, the campaigns' levels and maps registered by the caller, with their metadata) and the battle's server view and turn timer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -153,7 +153,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             Add("Wilds", MapProviderType.Random, 2, 32, MusicType.Mysterious, MapTag.None);
         }
 
-        // A campaign's level of two teams, its player's and a computer's, which plays the campaign's side.
+        // A campaign's level of two teams: the player's, and a computer's that the level sets against it.
         public MapProviderData AddCampaignLevel(string name)
         {
             MapProviderData data = Add(name, MapProviderType.Internal, 2, 32, MusicType.Epic, MapTag.None);

@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events.
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events; a campaign mission's win is kept as the campaign's progress.
 using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
