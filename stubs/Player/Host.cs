@@ -114,6 +114,15 @@ namespace EnginePlayer
             {
                 Dump(root.transform, 0, false, text);
             }
+            // Meshes drawn straight to the screen (no object holds them): each by its material, where it stood in the last frame.
+            if (Graphics.Drawn.Count > 0)
+            {
+                text.Append("Drawn meshes\n");
+                foreach ((Mesh _, Matrix4x4 matrix, Material material) in Graphics.Drawn)
+                {
+                    text.Append("  ").Append(material != null ? material.name : "Mesh").Append(" at ").Append(new Vector3(matrix.m03, matrix.m13, matrix.m23).ToString("F2")).Append('\n');
+                }
+            }
             return text.ToString();
         }
 
@@ -150,6 +159,13 @@ namespace EnginePlayer
                     case UnityEngine.UI.Selectable selectable:
                         text.Append(selectable.interactable ? " [button]" : " [button, disabled]");
                         break;
+                    // The clip an animator plays, and the frame drawn when its sprite has a name.
+                    case SongsOfConquest.Client.Animation.IAnimator animator when animator.CurrentClip != null:
+                        text.Append(" [clip ").Append(animator.CurrentClip.Name).Append(Frame(components)).Append(']');
+                        break;
+                    case SongsOfConquest.Client.View.Animation.AbstractFrameSpriteAnimator animator when animator.CurrentClipName != null:
+                        text.Append(" [clip ").Append(animator.CurrentClipName).Append(Frame(components)).Append(']');
+                        break;
                 }
             }
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == transform.gameObject)
@@ -161,6 +177,14 @@ namespace EnginePlayer
             {
                 Dump(child, depth + 1, hidden, text);
             }
+        }
+
+        // The name of the sprite that an animated object's renderer, image or sprite mesh draws.
+        private static string Frame(Component[] components)
+        {
+            Sprite sprite = components.OfType<SpriteRenderer>().Select(x => x.sprite).Concat(components.OfType<UnityEngine.UI.Image>().Select(x => x.sprite))
+                .Concat(components.OfType<SongsOfConquest.Client.Animation.Internal.SpriteMesh>().Select(x => x.Sprite)).FirstOrDefault(x => x != null);
+            return string.IsNullOrEmpty(sprite?.name) ? "" : ", frame " + sprite.name;
         }
 
         // Runs one input line; returns what it prints.

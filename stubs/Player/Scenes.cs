@@ -312,6 +312,7 @@ namespace EnginePlayer
                     ((MapEntityManifest)manifest).Add(building);
                 }
             },
+            ["SongsOfConquest.Client.Adventure.AdventureSceneInstaller/_npcDefinition"] = MapEntityPrefabs.Critters,
             ["SongsOfConquest.Client.AtmosphereNS.DayNightCycle/_settings"] = AtmosphereSettings,
             ["SongsOfConquest.Client.AtmosphereNS.RainWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,
             ["SongsOfConquest.Client.AtmosphereNS.WindWeatherEffect/_atmosphereSettings"] = AtmosphereSettings,

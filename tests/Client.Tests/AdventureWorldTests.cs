@@ -100,32 +100,53 @@ namespace Client.Tests
             Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n    DestinationPrefab(Clone)\n", dump);
         }
 
+        // The lines of the n-th map object of that name in the dump.
+        private static string MapObject(Host host, string name, int n = 1)
+        {
+            return host.Section("MapObjects").Split("\n  " + name + "\n")[n].Split("\n  _menuNode")[0];
+        }
+
         [Fact]
         public void AClaimedTownWavesItsFlagWhileTheNeutralMillsHangsUntilClaimedAndItsSailsAndSmokeTurn()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Sprite Flag(string owner) => host.Find(owner + "(Clone)/Flag").GetComponent<SpriteRenderer>().sprite;
-            Sprite Sails() => host.Find("Mill(Clone)/Sails").GetComponent<SpriteMesh>().Sprite;
-            Sprite Smoke() => host.Find("Mill(Clone)/Smoke").GetComponent<Image>().sprite;
-            Sprite townFlag = Flag("Town"), millFlag = Flag("Mill"), sails = Sails(), smoke = Smoke();
+            Host host = Starts.Adventure();
             // The towns stand on the ground of the map's theme, without the add-on dock that no one owns.
-            string town = host.Dump().Split("Town(Clone)")[1];
+            string town = MapObject(host, "Town(Clone)");
             Assert.Contains("GroundArleon", town);
             Assert.DoesNotContain("GroundBarya", town);
             Assert.DoesNotContain("Dock", town);
+            Assert.Contains("Flag [clip On, frame Flag On 1]", town);
+            string mill = MapObject(host, "Mill(Clone)");
+            Assert.Contains("Flag [clip Off, frame Flag Off 1]", mill);
+            Assert.Contains("Sails [clip Turn, frame Sails 1]", mill);
+            Assert.Contains("Smoke [clip Smoke, frame Smoke 1]", mill);
 
-            host.Frames(12);
-            Assert.NotSame(townFlag, Flag("Town"));
-            Assert.Same(millFlag, Flag("Mill"));
-            Assert.NotSame(sails, Sails());
-            Assert.NotSame(smoke, Smoke());
+            host.Execute("frames 12");
+            Assert.Contains("Flag [clip On, frame Flag On 2]", MapObject(host, "Town(Clone)"));
+            mill = MapObject(host, "Mill(Clone)");
+            Assert.Contains("Flag [clip Off, frame Flag Off 1]", mill);
+            Assert.DoesNotContain("frame Sails 1", mill);
+            Assert.DoesNotContain("frame Smoke 1", mill);
 
             // Claimed by the local team, the mill's flag waves too.
             host.Execute("adv-claim-everything");
-            millFlag = Flag("Mill");
-            host.Frames(12);
-            Assert.NotSame(millFlag, Flag("Mill"));
+            Assert.Contains("Flag [clip On, frame Flag On 1]", MapObject(host, "Mill(Clone)"));
+            host.Execute("frames 12");
+            Assert.Contains("Flag [clip On, frame Flag On 2]", MapObject(host, "Mill(Clone)"));
+        }
+
+        // The critter spot's two pigs are drawn straight to the screen near the spot (10 10), and wander about it over the frames.
+        [Fact]
+        public void CrittersWanderAboutTheirSpotOverTheFrames()
+        {
+            Host host = Starts.Adventure();
+            string critters = host.Dump().Split("\nDrawn meshes\n")[1];
+            var pigs = System.Text.RegularExpressions.Regex.Matches(critters, @"  Pig at \(([\d.]+), [\d.]+, ([\d.]+)\)");
+            Assert.Equal(2, pigs.Count);
+            Assert.All(pigs, pig => Assert.InRange(float.Parse(pig.Groups[1].Value), 8.5f, 11.5f));
+
+            host.Execute("frames 120");
+            Assert.NotEqual(critters, host.Dump().Split("\nDrawn meshes\n")[1]);
         }
 
         // Losing destroys the local team's town, and its map object goes with it.

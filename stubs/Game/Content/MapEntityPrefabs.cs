@@ -9,6 +9,7 @@ using SongsOfConquest.Client.NPC;
 using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
+using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -59,12 +60,12 @@ namespace EnginePlayer
         {
             GameObject mill = Root("Mill", typeof(ClaimedController));
             Flag(mill);
-            Scenes.Set(Node<ImageAnimator>(mill, "Smoke"), ("_sprites", Sprites(2)), ("_clips", new[] { Clip("Smoke", 2) }));
+            Scenes.Set(Node<ImageAnimator>(mill, "Smoke"), ("_sprites", Sprites("Smoke", 2)), ("_clips", new[] { Clip("Smoke", 2) }));
             // Its sails: a sprite mesh turning through three frames.
             GameObject sails = Art(mill.transform, "Sails");
             sails.AddComponent<MeshFilter>();
             sails.AddComponent<MeshRenderer>();
-            Scenes.Set(sails.AddComponent<SpriteMeshAnimator>(), ("_sprites", Sprites(3)), ("_clips", new[] { Clip("Turn", 3) }));
+            Scenes.Set(sails.AddComponent<SpriteMeshAnimator>(), ("_sprites", Sprites("Sails", 3)), ("_clips", new[] { Clip("Turn", 3) }));
             // Its mill race, the water scrolling by, and smoke puffs rising.
             GameObject race = Art(mill.transform, "Race");
             Scenes.Set(race.AddComponent<MaterialScroller>(), ("_material", race.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture"))), ("_offset", new Vector2(0f, 0.5f)));
@@ -80,12 +81,15 @@ namespace EnginePlayer
             return Root("Gate", typeof(GateController));
         }
 
-        // A spot where critters wander within a tile and a half: two pigs at level 1, one more at level 2.
+        // A spot where critters wander within a tile and a half: two pigs at level 1, one more at level 2. Its level controller stands below its context's root, so the
+        // critters' node, further down, has its manager before the first level comes.
         public static GameObject CritterSpot()
         {
-            GameObject spot = Root("CritterSpot", typeof(NPCInstaller), typeof(LevelController));
+            GameObject spot = Root("CritterSpot", typeof(NPCInstaller));
             Scenes.Set(spot.GetComponent<NPCInstaller>(), ("_maxDistanceFromOrigin", 1.5f));
-            Node<NPCLevelNode>(spot, "Critters", ("_levelEntries", new[]
+            GameObject critters = Art(spot.transform, "Critters");
+            critters.AddComponent<LevelController>();
+            Node<NPCLevelNode>(critters, "Pigs", ("_levelEntries", new[]
             {
                 new NPCLevelNode.LevelEntry { types = new[] { NPCTypes.Pig, NPCTypes.Pig } },
                 new NPCLevelNode.LevelEntry { types = new[] { NPCTypes.Pig } },
@@ -93,18 +97,38 @@ namespace EnginePlayer
             return spot;
         }
 
+        // The critters' looks: a pig that idles, sets off, trots at half a tile to a tile a second and stops, over five frames of its sheet.
+        public static void Critters(object definition)
+        {
+            NPCAnimationDefinition Frames(int start, int length, bool looping) => new NPCAnimationDefinition { start = start, length = length, timer = new float2(0.5f, 1f), framerate = 6f, looping = looping };
+            NPCAnimationDefinition idle = Frames(1, 2, true);
+            Scenes.Set(definition, ("_pig", new NPCDefinition.AnimationSet
+            {
+                material = new Material(Shader.Find("Unlit/Texture")) { name = "Pig" },
+                movementSpeed = new float2(0.5f, 1f),
+                set = new NPCAnimationSetDefinition { idle1 = idle, idle2 = idle, special1 = idle, special2 = idle, special3 = idle, start = Frames(3, 1, false), move = Frames(4, 2, true), stop = Frames(3, 1, false) },
+                sprites = Sprites("Pig", 5),
+            }));
+        }
+
         // The flag: its sprite animator plays the claimed clip ("On", waving) or the unclaimed one ("Off", hanging).
         private static void Flag(GameObject parent)
         {
             var flag = new GameObject("Flag", false, parent.transform, null);
-            var clips = new[] { ("Off", 1), ("On", 3) }.Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites(x.Item2), FrameRate = 6f }).ToList();
+            var clips = new[] { ("Off", 1), ("On", 3) }.Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites("Flag " + x.Item1, x.Item2), FrameRate = 6f }).ToList();
             flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", clips));
             flag.AddComponent<ClaimedAnimationNode>();
         }
 
-        private static Sprite[] Sprites(int count)
+        // The frames of a sheet, named by it and their number from 1.
+        private static Sprite[] Sprites(string sheet, int count)
         {
-            return Enumerable.Range(0, count).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
+            return Enumerable.Range(1, count).Select(i =>
+            {
+                Sprite sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
+                sprite.name = sheet + " " + i;
+                return sprite;
+            }).ToArray();
         }
 
         // A looping clip of the first frames, six a second.

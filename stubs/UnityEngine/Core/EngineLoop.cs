@@ -13,6 +13,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.Advance();
+            Graphics.Drawn.Clear();
             SceneManager.ProcessPendingOperations();
             Lifecycle.RunStarts();
             Lifecycle.RunMessage("FixedUpdate");
@@ -31,6 +32,7 @@ namespace UnityEngine
             CoroutineScheduler.Clear();
             InvokeScheduler.Clear();
             Time.Reset();
+            Graphics.Drawn.Clear();
             Screen.Reset();
             PlayerPrefs.Load();
             Application.QuitRequested = false;

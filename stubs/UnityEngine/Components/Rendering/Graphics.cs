@@ -1,4 +1,6 @@
-// Stand-in for the engine's Graphics: copies pixels between Texture2Ds; blits and mesh draws produce nothing visible.
+// Stand-in for the engine's Graphics: copies pixels between Texture2Ds; blits produce nothing visible; mesh draws are kept for the frame, so the player can show what was drawn.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public static class Graphics
@@ -8,8 +10,12 @@ namespace UnityEngine
         {
         }
 
+        // The meshes drawn in the last frame that ran (each with its material and placement); the engine loop empties it as a frame begins.
+        public static readonly List<(Mesh Mesh, Matrix4x4 Matrix, Material Material)> Drawn = new List<(Mesh, Matrix4x4, Material)>();
+
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer)
         {
+            Drawn.Add((mesh, matrix, material));
         }
 
         // Copies a region of mip 0; only Texture2D holds pixels here.
