@@ -166,7 +166,22 @@ namespace EnginePlayer
                     case SongsOfConquest.Client.View.Animation.AbstractFrameSpriteAnimator animator when animator.CurrentClipName != null:
                         text.Append(" [clip ").Append(animator.CurrentClipName).Append(Frame(components)).Append(']');
                         break;
+                    case Light light:
+                        text.Append(" [light ").Append(light.intensity.ToString("F2")).Append(']');
+                        break;
                 }
+            }
+            // A commander's figure on the map: where it stands.
+            if (components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any())
+            {
+                text.Append(" [at ").Append(transform.position.ToString("F2")).Append(']');
+            }
+            // An object turned on its own: its local rotation, in whole degrees.
+            Vector3 angles = transform.localEulerAngles;
+            int[] degrees = new[] { angles.x, angles.y, angles.z }.Select(angle => Mathf.RoundToInt(angle) % 360).ToArray();
+            if (degrees.Any(angle => angle != 0))
+            {
+                text.Append(" [turned ").Append(string.Join(", ", degrees)).Append(']');
             }
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == transform.gameObject)
             {

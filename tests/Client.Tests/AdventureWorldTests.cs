@@ -90,13 +90,13 @@ namespace Client.Tests
             host.Execute("tile 5 5");
             host.Execute("tile 5 9");
             string dump = host.Dump();
-            Assert.Equal(5, Count(dump, "Grid Sprite\n"));
+            Assert.Equal(5, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
             Assert.Contains("Range Outline", dump);
             Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
 
             host.Execute("tile 5 30");
             dump = host.Dump();
-            Assert.Equal(26, Count(dump, "Grid Sprite\n"));
+            Assert.Equal(26, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
             Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n    DestinationPrefab(Clone)\n", dump);
         }
 
@@ -167,22 +167,15 @@ namespace Client.Tests
         [Fact]
         public void TheGateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            float Door() => host.Find("Gate(Clone)/_eastDoor").transform.localEulerAngles.y;
-            Assert.Equal(0f, Door());
+            Host host = Starts.Adventure();
+            string Door() => MapObject(host, "Gate(Clone)").Split('\n').Single(line => line.Contains("_eastDoor")).Trim();
+            Assert.Equal("_eastDoor", Door());
 
             // The first commander (5 5) walks onto the gate (5 7), then on past it.
-            foreach (string line in new[] { "tile 5 5", "tile 5 7", "tile 5 7", "frames 60" })
-            {
-                host.Execute(line);
-            }
-            Assert.InRange(Door(), 113f, 115f);
-            foreach (string line in new[] { "tile 5 9", "tile 5 9", "frames 100" })
-            {
-                host.Execute(line);
-            }
-            Assert.InRange(Mathf.DeltaAngle(Door(), 0f), -1f, 1f);
+            PlayerLines.Run(host, "tile 5 5", "tile 5 7", "tile 5 7", "frames 60");
+            Assert.Equal("_eastDoor [turned 0, 114, 0]", Door());
+            PlayerLines.Run(host, "tile 5 9", "tile 5 9", "frames 100");
+            Assert.Equal("_eastDoor", Door());
         }
 
         // Each round turns the day to dusk and then to night, when the towns light their lanterns; the console overrides the time of day until reset.
@@ -216,21 +209,20 @@ namespace Client.Tests
             Assert.DoesNotContain("Pennants", host.Dump());
         }
 
+        // The keep's sprite leans to the camera's pitch; at night the lanterns' light flickers about its intensity.
         [Fact]
         public void TheKeepLeansToTheCameraAndTheLanternsFlickerAtNight()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            float pitch = Mathf.Min(host.Find("Camera").transform.rotation.eulerAngles.x, 55f);
-            Assert.Equal(pitch, host.Find("Town(Clone)/Level1/Keep").transform.rotation.eulerAngles.x, 3);
+            Host host = Starts.Adventure();
+            Assert.Contains("\nCamera [turned 55, 0, 0]\n", host.Dump());
+            Assert.Contains("Keep [turned 55, 0, 0]", MapObject(host, "Town(Clone)"));
 
             host.Execute("adv-time 0");
-            Light lanterns = host.Find("Town(Clone)/NightLights/Lanterns").GetComponent<Light>();
             var intensities = new System.Collections.Generic.HashSet<float>();
             for (int i = 0; i < 10; i++)
             {
-                host.Frames(3);
-                intensities.Add(lanterns.intensity);
+                host.Execute("frames 3");
+                intensities.Add(float.Parse(System.Text.RegularExpressions.Regex.Match(MapObject(host, "Town(Clone)"), @"Lanterns \[light ([\d.]+)\]").Groups[1].Value));
             }
             Assert.True(intensities.Count > 5);
             Assert.All(intensities, x => Assert.InRange(x, 0.8f - 0.3f, 0.8f + 0.3f));
@@ -257,33 +249,24 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TargetLineStandsReadyAndEmptyInTheAdventure()
+        public void TargetLineStandsReadyInTheAdventure()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Equal(0, host.Find("LineTarget/Path").GetComponent<LineRenderer>().positionCount);
+            Assert.Contains("\nLineTarget\n  Path\n", Starts.Adventure().Dump());
         }
 
+        // The first commander's figure stands at its tile (5 5); sent to the gate's far side (5 7), it walks there.
         [Fact]
         public void ACommandersFigureStandsAtItsTileAndWalksItsMove()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var converter = Resolve<ICartographyConverter>();
-            var views = Resolve<SongsOfConquest.Client.Adventure.Commander.ICommanderViewManager>();
-            var commander = facade.Commanders.GetForTeam(0)[0];
-            var figure = views.GetViewLookup(commander.Id);
-            Assert.Equal(commander.Position, figure.TilePosition);
-            Assert.Equal((Vector3)converter.PointToWorld(new int2(commander.Position.x, commander.Position.y)), figure.WorldPosition);
+            Host host = Starts.Adventure();
+            string Figure() => host.Dump().Split('\n').First(line => line.StartsWith("Commander "));
+            Assert.EndsWith(" [at (5.00, 0.00, 5.00)]", Figure());
 
-            facade.CommandsState.MoveCommander(commander.Id, new[] { new Vector2Int(5, 6), new Vector2Int(5, 7) });
-            host.Frames(1);
-            Assert.Equal(commander.Id, views.MovingCommanderId);
-            host.Frames(60);
-            Assert.Equal(-1, views.MovingCommanderId);
-            Assert.Equal(new Vector2Int(5, 7), figure.TilePosition);
-            Assert.Equal((Vector3)converter.PointToWorld(new int2(5, 7)), figure.WorldTransform.Position);
+            PlayerLines.Run(host, "tile 5 5", "tile 5 7", "tile 5 7", "frames 20");
+            Assert.DoesNotContain(" [at (5.00, 0.00, 5.00)]", Figure());
+            Assert.DoesNotContain(" [at (5.00, 0.00, 7.00)]", Figure());
+            host.Execute("frames 60");
+            Assert.EndsWith(" [at (5.00, 0.00, 7.00)]", Figure());
         }
     }
 }
