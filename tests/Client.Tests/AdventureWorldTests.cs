@@ -268,5 +268,16 @@ namespace Client.Tests
             host.Execute("frames 60");
             Assert.EndsWith(" [at (5.00, 0.00, 7.00)]", Figure());
         }
+
+        // Back from a battle (the first commander attacks the enemy's at 5 15 and fights it out by a quick battle), the map's tooltips set up
+        // with the adventure's camera: pointing at the second commander (6 5) names it.
+        [Fact]
+        public void AfterABattleTheMapTooltipsNameWhatThePointerIsOn()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 60", "click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 3400",
+                "click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 5");
+
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("hover 6 5", "frames 2"));
+        }
     }
 }
