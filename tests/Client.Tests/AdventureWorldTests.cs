@@ -279,5 +279,21 @@ namespace Client.Tests
 
             Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("hover 6 5", "frames 2"));
         }
+
+        // The first commander walks onto its town's build site (3 5), whose build menu offers the town's next level; picked and built, the
+        // town (3 3) trades its keep for towers, while the enemy's town keeps its keep.
+        [Fact]
+        public void ATownRaisedALevelAtItsBuildSiteSwitchesItsLevelNodes()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 3 5", "tile 3 5", "frames 60");
+            const string Keep = @"    Level1\n      Keep.*\n        Forge\n    Level2\n    Broken";
+            Assert.Matches(Keep, MapObject(host, "Town(Clone)"));
+            Assert.Contains("_name \"<color=#FFFFFF>MapEntities/Town/Name</color>\"", host.Dump().Split("  BuildMenuPrefab(Clone)\n")[1]);
+
+            PlayerLines.Run(host, "click BuildMenuPrefab(Clone)/_container/_buildingButtonPrefab(Clone)/_button", "click BuildMenuPrefab(Clone)/_buildButton", "frames 5");
+            Assert.Contains("    Level1\n    Level2\n      Towers\n    Broken", MapObject(host, "Town(Clone)"));
+            Assert.Matches(Keep, MapObject(host, "Town(Clone)", 2));
+            Assert.DoesNotContain("_buildingButtonPrefab(Clone)", host.Dump());
+        }
     }
 }

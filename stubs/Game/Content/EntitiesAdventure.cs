@@ -522,6 +522,12 @@ namespace SongsOfConquest.Common.Entities.Adventure
         public List<ResearchCategory> Categories = new List<ResearchCategory>();
     }
 
+    // The buildings that a build site offers to raise on it (by blueprint id).
+    public class BuildOnBuildSiteActionProvider : ActionProvider
+    {
+        public List<int> Buildings = new List<int>();
+    }
+
     [Serializable]
     public class ActionProviderComponent
     {

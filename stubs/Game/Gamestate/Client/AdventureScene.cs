@@ -289,6 +289,7 @@ namespace SongsOfConquest.Client.Gamestate
                 }
                 facade.MapEntities.AddState(neutral);
             }
+            IMapEntity firstTown = null;
             for (int teamId = 0; teamId < 2; teamId++)
             {
                 var resources = new TeamResourcesState();
@@ -329,15 +330,18 @@ namespace SongsOfConquest.Client.Gamestate
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
                 facade.MapEntities.AddState(entity);
+                firstTown = firstTown ?? entity;
                 // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
                 AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));
             }
-            // A build site beside the first team's town, its own.
+            // A build site of the first team's town, beside it, where the town rises to its next level.
             var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building);
+            buildSite.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuildOnBuildSiteActionProvider { Buildings = { town.Id } } } });
             facade.MapEntitiesState.Blueprints[buildSite.Id] = buildSite;
             var buildSiteEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(3, 5, buildSite.Id), 0);
             buildSiteEntity.AddComponent(new IsBuildSiteComponent());
             facade.MapEntities.AddState(buildSiteEntity);
+            facade.MapEntitiesState.SetParent(buildSiteEntity.Id, firstTown.Id);
             // The first team's library with its research, and its stronghold, which gives troops each week.
             var library = new MapEntityBlueprint(Library, "MapEntities/Library/Name", MapEntityCategory.Building);
             library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition() } } } } } } } });
