@@ -114,6 +114,15 @@ namespace EnginePlayer
             {
                 Dump(root.transform, 0, false, text);
             }
+            // Meshes drawn straight to the screen (no object holds them): each by its material, where it stood in the last frame.
+            if (Graphics.Drawn.Count > 0)
+            {
+                text.Append("Drawn meshes\n");
+                foreach ((Mesh _, Matrix4x4 matrix, Material material) in Graphics.Drawn)
+                {
+                    text.Append("  ").Append(material != null ? material.name : "Mesh").Append(" at ").Append(new Vector3(matrix.m03, matrix.m13, matrix.m23).ToString("F2")).Append('\n');
+                }
+            }
             return text.ToString();
         }
 
@@ -150,7 +159,29 @@ namespace EnginePlayer
                     case UnityEngine.UI.Selectable selectable:
                         text.Append(selectable.interactable ? " [button]" : " [button, disabled]");
                         break;
+                    // The clip an animator plays, and the frame drawn when its sprite has a name.
+                    case SongsOfConquest.Client.Animation.IAnimator animator when animator.CurrentClip != null:
+                        text.Append(" [clip ").Append(animator.CurrentClip.Name).Append(Frame(components)).Append(']');
+                        break;
+                    case SongsOfConquest.Client.View.Animation.AbstractFrameSpriteAnimator animator when animator.CurrentClipName != null:
+                        text.Append(" [clip ").Append(animator.CurrentClipName).Append(Frame(components)).Append(']');
+                        break;
+                    case Light light:
+                        text.Append(" [light ").Append(light.intensity.ToString("F2")).Append(']');
+                        break;
                 }
+            }
+            // A commander's figure on the map: where it stands.
+            if (components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any())
+            {
+                text.Append(" [at ").Append(transform.position.ToString("F2")).Append(']');
+            }
+            // An object turned on its own: its local rotation, in whole degrees.
+            Vector3 angles = transform.localEulerAngles;
+            int[] degrees = new[] { angles.x, angles.y, angles.z }.Select(angle => Mathf.RoundToInt(angle) % 360).ToArray();
+            if (degrees.Any(angle => angle != 0))
+            {
+                text.Append(" [turned ").Append(string.Join(", ", degrees)).Append(']');
             }
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == transform.gameObject)
             {
@@ -161,6 +192,14 @@ namespace EnginePlayer
             {
                 Dump(child, depth + 1, hidden, text);
             }
+        }
+
+        // The name of the sprite that an animated object's renderer, image or sprite mesh draws.
+        private static string Frame(Component[] components)
+        {
+            Sprite sprite = components.OfType<SpriteRenderer>().Select(x => x.sprite).Concat(components.OfType<UnityEngine.UI.Image>().Select(x => x.sprite))
+                .Concat(components.OfType<SongsOfConquest.Client.Animation.Internal.SpriteMesh>().Select(x => x.Sprite)).FirstOrDefault(x => x != null);
+            return string.IsNullOrEmpty(sprite?.name) ? "" : ", frame " + sprite.name;
         }
 
         // Runs one input line; returns what it prints.

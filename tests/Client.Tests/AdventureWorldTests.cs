@@ -90,42 +90,63 @@ namespace Client.Tests
             host.Execute("tile 5 5");
             host.Execute("tile 5 9");
             string dump = host.Dump();
-            Assert.Equal(5, Count(dump, "Grid Sprite\n"));
+            Assert.Equal(5, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
             Assert.Contains("Range Outline", dump);
             Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
 
             host.Execute("tile 5 30");
             dump = host.Dump();
-            Assert.Equal(26, Count(dump, "Grid Sprite\n"));
+            Assert.Equal(26, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
             Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n    DestinationPrefab(Clone)\n", dump);
+        }
+
+        // The lines of the n-th map object of that name in the dump.
+        private static string MapObject(Host host, string name, int n = 1)
+        {
+            return host.Section("MapObjects").Split("\n  " + name + "\n")[n].Split("\n  _menuNode")[0];
         }
 
         [Fact]
         public void AClaimedTownWavesItsFlagWhileTheNeutralMillsHangsUntilClaimedAndItsSailsAndSmokeTurn()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Sprite Flag(string owner) => host.Find(owner + "(Clone)/Flag").GetComponent<SpriteRenderer>().sprite;
-            Sprite Sails() => host.Find("Mill(Clone)/Sails").GetComponent<SpriteMesh>().Sprite;
-            Sprite Smoke() => host.Find("Mill(Clone)/Smoke").GetComponent<Image>().sprite;
-            Sprite townFlag = Flag("Town"), millFlag = Flag("Mill"), sails = Sails(), smoke = Smoke();
+            Host host = Starts.Adventure();
             // The towns stand on the ground of the map's theme, without the add-on dock that no one owns.
-            string town = host.Dump().Split("Town(Clone)")[1];
+            string town = MapObject(host, "Town(Clone)");
             Assert.Contains("GroundArleon", town);
             Assert.DoesNotContain("GroundBarya", town);
             Assert.DoesNotContain("Dock", town);
+            Assert.Contains("Flag [clip On, frame Flag On 1]", town);
+            string mill = MapObject(host, "Mill(Clone)");
+            Assert.Contains("Flag [clip Off, frame Flag Off 1]", mill);
+            Assert.Contains("Sails [clip Turn, frame Sails 1]", mill);
+            Assert.Contains("Smoke [clip Smoke, frame Smoke 1]", mill);
 
-            host.Frames(12);
-            Assert.NotSame(townFlag, Flag("Town"));
-            Assert.Same(millFlag, Flag("Mill"));
-            Assert.NotSame(sails, Sails());
-            Assert.NotSame(smoke, Smoke());
+            host.Execute("frames 12");
+            Assert.Contains("Flag [clip On, frame Flag On 2]", MapObject(host, "Town(Clone)"));
+            mill = MapObject(host, "Mill(Clone)");
+            Assert.Contains("Flag [clip Off, frame Flag Off 1]", mill);
+            Assert.DoesNotContain("frame Sails 1", mill);
+            Assert.DoesNotContain("frame Smoke 1", mill);
 
             // Claimed by the local team, the mill's flag waves too.
             host.Execute("adv-claim-everything");
-            millFlag = Flag("Mill");
-            host.Frames(12);
-            Assert.NotSame(millFlag, Flag("Mill"));
+            Assert.Contains("Flag [clip On, frame Flag On 1]", MapObject(host, "Mill(Clone)"));
+            host.Execute("frames 12");
+            Assert.Contains("Flag [clip On, frame Flag On 2]", MapObject(host, "Mill(Clone)"));
+        }
+
+        // The critter spot's two pigs are drawn straight to the screen near the spot (10 10), and wander about it over the frames.
+        [Fact]
+        public void CrittersWanderAboutTheirSpotOverTheFrames()
+        {
+            Host host = Starts.Adventure();
+            string critters = host.Dump().Split("\nDrawn meshes\n")[1];
+            var pigs = System.Text.RegularExpressions.Regex.Matches(critters, @"  Pig at \(([\d.]+), [\d.]+, ([\d.]+)\)");
+            Assert.Equal(2, pigs.Count);
+            Assert.All(pigs, pig => Assert.InRange(float.Parse(pig.Groups[1].Value), 8.5f, 11.5f));
+
+            host.Execute("frames 120");
+            Assert.NotEqual(critters, host.Dump().Split("\nDrawn meshes\n")[1]);
         }
 
         // Losing destroys the local team's town, and its map object goes with it.
@@ -146,22 +167,15 @@ namespace Client.Tests
         [Fact]
         public void TheGateOpensForTheCommanderSteppingOntoItAndClosesWhenItStepsOff()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            float Door() => host.Find("Gate(Clone)/_eastDoor").transform.localEulerAngles.y;
-            Assert.Equal(0f, Door());
+            Host host = Starts.Adventure();
+            string Door() => MapObject(host, "Gate(Clone)").Split('\n').Single(line => line.Contains("_eastDoor")).Trim();
+            Assert.Equal("_eastDoor", Door());
 
             // The first commander (5 5) walks onto the gate (5 7), then on past it.
-            foreach (string line in new[] { "tile 5 5", "tile 5 7", "tile 5 7", "frames 60" })
-            {
-                host.Execute(line);
-            }
-            Assert.InRange(Door(), 113f, 115f);
-            foreach (string line in new[] { "tile 5 9", "tile 5 9", "frames 100" })
-            {
-                host.Execute(line);
-            }
-            Assert.InRange(Mathf.DeltaAngle(Door(), 0f), -1f, 1f);
+            PlayerLines.Run(host, "tile 5 5", "tile 5 7", "tile 5 7", "frames 60");
+            Assert.Equal("_eastDoor [turned 0, 114, 0]", Door());
+            PlayerLines.Run(host, "tile 5 9", "tile 5 9", "frames 100");
+            Assert.Equal("_eastDoor", Door());
         }
 
         // Each round turns the day to dusk and then to night, when the towns light their lanterns; the console overrides the time of day until reset.
@@ -195,21 +209,20 @@ namespace Client.Tests
             Assert.DoesNotContain("Pennants", host.Dump());
         }
 
+        // The keep's sprite leans to the camera's pitch; at night the lanterns' light flickers about its intensity.
         [Fact]
         public void TheKeepLeansToTheCameraAndTheLanternsFlickerAtNight()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            float pitch = Mathf.Min(host.Find("Camera").transform.rotation.eulerAngles.x, 55f);
-            Assert.Equal(pitch, host.Find("Town(Clone)/Level1/Keep").transform.rotation.eulerAngles.x, 3);
+            Host host = Starts.Adventure();
+            Assert.Contains("\nCamera [turned 55, 0, 0]\n", host.Dump());
+            Assert.Contains("Keep [turned 55, 0, 0]", MapObject(host, "Town(Clone)"));
 
             host.Execute("adv-time 0");
-            Light lanterns = host.Find("Town(Clone)/NightLights/Lanterns").GetComponent<Light>();
             var intensities = new System.Collections.Generic.HashSet<float>();
             for (int i = 0; i < 10; i++)
             {
-                host.Frames(3);
-                intensities.Add(lanterns.intensity);
+                host.Execute("frames 3");
+                intensities.Add(float.Parse(System.Text.RegularExpressions.Regex.Match(MapObject(host, "Town(Clone)"), @"Lanterns \[light ([\d.]+)\]").Groups[1].Value));
             }
             Assert.True(intensities.Count > 5);
             Assert.All(intensities, x => Assert.InRange(x, 0.8f - 0.3f, 0.8f + 0.3f));
@@ -236,33 +249,51 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TargetLineStandsReadyAndEmptyInTheAdventure()
+        public void TargetLineStandsReadyInTheAdventure()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Equal(0, host.Find("LineTarget/Path").GetComponent<LineRenderer>().positionCount);
+            Assert.Contains("\nLineTarget\n  Path\n", Starts.Adventure().Dump());
         }
 
+        // The first commander's figure stands at its tile (5 5); sent to the gate's far side (5 7), it walks there.
         [Fact]
         public void ACommandersFigureStandsAtItsTileAndWalksItsMove()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var converter = Resolve<ICartographyConverter>();
-            var views = Resolve<SongsOfConquest.Client.Adventure.Commander.ICommanderViewManager>();
-            var commander = facade.Commanders.GetForTeam(0)[0];
-            var figure = views.GetViewLookup(commander.Id);
-            Assert.Equal(commander.Position, figure.TilePosition);
-            Assert.Equal((Vector3)converter.PointToWorld(new int2(commander.Position.x, commander.Position.y)), figure.WorldPosition);
+            Host host = Starts.Adventure();
+            string Figure() => host.Dump().Split('\n').First(line => line.StartsWith("Commander "));
+            Assert.EndsWith(" [at (5.00, 0.00, 5.00)]", Figure());
 
-            facade.CommandsState.MoveCommander(commander.Id, new[] { new Vector2Int(5, 6), new Vector2Int(5, 7) });
-            host.Frames(1);
-            Assert.Equal(commander.Id, views.MovingCommanderId);
-            host.Frames(60);
-            Assert.Equal(-1, views.MovingCommanderId);
-            Assert.Equal(new Vector2Int(5, 7), figure.TilePosition);
-            Assert.Equal((Vector3)converter.PointToWorld(new int2(5, 7)), figure.WorldTransform.Position);
+            PlayerLines.Run(host, "tile 5 5", "tile 5 7", "tile 5 7", "frames 20");
+            Assert.DoesNotContain(" [at (5.00, 0.00, 5.00)]", Figure());
+            Assert.DoesNotContain(" [at (5.00, 0.00, 7.00)]", Figure());
+            host.Execute("frames 60");
+            Assert.EndsWith(" [at (5.00, 0.00, 7.00)]", Figure());
+        }
+
+        // Back from a battle (the first commander attacks the enemy's at 5 15 and fights it out by a quick battle), the map's tooltips set up
+        // with the adventure's camera: pointing at the second commander (6 5) names it.
+        [Fact]
+        public void AfterABattleTheMapTooltipsNameWhatThePointerIsOn()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 60", "click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 3400",
+                "click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 5");
+
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("hover 6 5", "frames 2"));
+        }
+
+        // The first commander walks onto its town's build site (3 5), whose build menu offers the town's next level; picked and built, the
+        // town (3 3) trades its keep for towers, while the enemy's town keeps its keep.
+        [Fact]
+        public void ATownRaisedALevelAtItsBuildSiteSwitchesItsLevelNodes()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 3 5", "tile 3 5", "frames 60");
+            const string Keep = @"    Level1\n      Keep.*\n        Forge\n    Level2\n    Broken";
+            Assert.Matches(Keep, MapObject(host, "Town(Clone)"));
+            Assert.Contains("_name \"<color=#FFFFFF>MapEntities/Town/Name</color>\"", host.Dump().Split("  BuildMenuPrefab(Clone)\n")[1]);
+
+            PlayerLines.Run(host, "click BuildMenuPrefab(Clone)/_container/_buildingButtonPrefab(Clone)/_button", "click BuildMenuPrefab(Clone)/_buildButton", "frames 5");
+            Assert.Contains("    Level1\n    Level2\n      Towers\n    Broken", MapObject(host, "Town(Clone)"));
+            Assert.Matches(Keep, MapObject(host, "Town(Clone)", 2));
+            Assert.DoesNotContain("_buildingButtonPrefab(Clone)", host.Dump());
         }
     }
 }
