@@ -64,6 +64,11 @@ namespace SongsOfConquest.Client.Gamestate
             // The game's server holds the adventure state (built there by the game factory); a state with no teams yet gets the two teams below.
             var facade = Container.Resolve<IGame>().server?.Context.GetInstance<InMemoryAdventureFacade>() ?? new InMemoryAdventureFacade(null, Container.Resolve<IFactionLookup>(), Container.Resolve<IWielderLookup>(),
                 new ArtifactFacade(Container.Resolve<IArtifactLookup>()));
+            // A level started with its start info (a campaign's mission) plays by it.
+            if (Container.HasBinding<LevelStartInfo>())
+            {
+                facade.LevelState.StartInfo = Container.Resolve<LevelStartInfo>();
+            }
             if (facade.State.Teams.Count == 0)
             {
                 SetUp(facade);
@@ -77,11 +82,6 @@ namespace SongsOfConquest.Client.Gamestate
             else
             {
                 HoldTeams(facade, Container.Resolve<IGame>());
-            }
-            // A level started with its start info (a campaign's mission) plays by it.
-            if (Container.HasBinding<LevelStartInfo>())
-            {
-                facade.LevelState.StartInfo = Container.Resolve<LevelStartInfo>();
             }
             if (facade.LevelState.StartInfo.Mode == AdventureGameMode.Campaign)
             {
