@@ -60,6 +60,10 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.MapEntityManifestRetriever>().AsSingle();
             // The map-object blueprints of the game, which the server's adventure state builds map entities from.
             Container.Bind<SongsOfConquest.Common.Entities.MapEntityManifest>().FromInstance(ScriptableObject.CreateInstance<SongsOfConquest.Common.Entities.MapEntityManifest>()).AsSingle();
+            foreach (var blueprint in AdventureContent.Blueprints())
+            {
+                Container.Resolve<SongsOfConquest.Common.Entities.MapEntityManifest>().Add(blueprint);
+            }
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.ObjectSerializer>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.ModAdventureMapSubprovider>().AsSingle();

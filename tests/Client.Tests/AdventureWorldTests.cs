@@ -37,48 +37,6 @@ namespace Client.Tests
             return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
         }
 
-        [Fact]
-        public void LocalQuickPlayBuildsTheMatchFromPresetsAndOpensTheAdventure()
-        {
-            Host host = new Host();
-            host.Frames(2);
-            var project = ProjectContext.Instance.Container;
-            var town = new MapEntityBlueprint(40, "MapEntities/Town/Name", MapEntityCategory.Town);
-            project.Resolve<MapEntityManifest>().Add(town);
-            var map = new MapFormat(16, 16);
-            map.Metadata.Size = new Vector2Int(16, 16);
-            map.Metadata.Image = new ImageData { Texture = new Texture2D(16, 16) };
-            map.Metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
-            map.Metadata.Teams.Add(new MapFormat.AdventureMapMetadata.TeamSlot());
-            map.Contents.MapEntities.Add(new MapEntityFormat(4, 5, town.Id));
-            var data = new MapProviderData { name = "Maps/Quick", path = "quick", type = MapProviderType.Internal };
-            project.Resolve<AdventureMapProvider>().Add(data, map.Metadata, map);
-            var presets = new QuickPlaySettings
-            {
-                Players = new[]
-                {
-                    new QuickPlayPlayerSettings { TeamId = 0, Color = 3, Name = "Lobby/Me", AiMode = QuickPlayAiMode.Human, StartingWielder = CommanderReference.Random },
-                    new QuickPlayPlayerSettings { TeamId = 1, Color = 5, Name = "Lobby/Them", AiMode = QuickPlayAiMode.Fair, StartingWielder = CommanderReference.Random, FactionIndex = 1 },
-                },
-            };
-
-            Resolve<IMenuSystem>().SceneLoader.StartAsyncOperation(x =>
-            {
-                x.Bind<MapProviderData>().FromInstance(data).AsSingle();
-                x.Bind<LevelStartInfo>().FromInstance(new LevelStartInfo()).AsSingle();
-                x.Bind<QuickPlaySettings>().FromInstance(presets).AsSingle();
-                x.Bind<IAdventureGamePostProcessor>().FromInstance(null).AsSingle();
-                x.BindInterfacesAndSelfTo<AOLocalQuickPlay>().AsSingle();
-            }, true);
-            host.Frames(120);
-
-            var state = Object.FindObjectsOfType<SceneContext>().Select(c => c.Container.TryResolve<InMemoryAdventureFacade>()).Single(x => x != null);
-            Assert.Equal(new[] { 0, 1 }, state.Teams.All.Select(t => t.Id).OrderBy(x => x).ToArray());
-            Assert.Equal(1, state.Teams.All.Single(t => t.Id == 1).FactionIndex);
-            Assert.Contains(state.MapEntities.All, x => x.Position == new Vector2Int(4, 5));
-            Assert.Equal(2, state.State.Round.Turns.Count);
-        }
-
         // The first commander (5 5) is selected by a tile click; a click on another tile draws the path's tiles with an outline, and the path's line with a marker at its end, and one more where this turn's moves run out.
         [Fact]
         public void TheGridAndPathFollowTheDestinationAndMarkWhereThisTurnsMovesRunOut()

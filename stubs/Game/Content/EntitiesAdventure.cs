@@ -123,19 +123,21 @@ namespace SongsOfConquest.Common.Entities.Adventure
         public ICommonTroopState[] Troops = new ICommonTroopState[0];
     }
 
-    // An entity's place in a saved map: its position and blueprint.
+    // An entity's place in a saved map: its position and blueprint, and the team that holds it from the start (none when null).
     [Serializable]
     public struct MapEntityFormat
     {
         public byte X;
         public byte Y;
         public int BlueprintId;
+        public StartingTeamInfo StartingTeam;
 
         public MapEntityFormat(byte x, byte y, int blueprintId)
         {
             X = x;
             Y = y;
             BlueprintId = blueprintId;
+            StartingTeam = null;
         }
 
         public void PopulateOverridableData(IObjectSerializer serializer, object data)

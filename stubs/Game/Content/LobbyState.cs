@@ -192,6 +192,8 @@ namespace SongsOfConquest.Common.Lobby
                 x.AiMode = aiMode;
                 x.AiDifficulty = difficulty;
             });
+            // The game's server hands a team with a computer player to the computer.
+            _facade.Game.server?.Teams.SetComputerControlled(teamId, aiMode != AiMode.None);
         }
 
         public void SetMapSettings(MapSettings settings)
@@ -306,6 +308,8 @@ namespace SongsOfConquest.Common.Lobby
     {
         private readonly IGame _game;
         private readonly IJsonSerializer _serializer;
+
+        public IGame Game => _game;
 
         public LobbyFacade(IGame game, IJsonSerializer serializer)
         {

@@ -135,6 +135,8 @@ namespace SongsOfConquest.Common.Map
             public byte[] ElevationsArray;
             public byte[] DecorationsArray;
             public List<MapEntityFormat> MapEntities = new List<MapEntityFormat>();
+            // Where the map places each team's commanders.
+            public List<SongsOfConquest.Server.Gamestate.Facade.CommanderSpawnPoint> CommanderSpawnPoints = new List<SongsOfConquest.Server.Gamestate.Facade.CommanderSpawnPoint>();
 
             public MapContents(int cellCount)
             {

@@ -323,6 +323,12 @@ namespace Fennelia.Networking
             }
             var lobby = container.Resolve<global::SongsOfConquest.Common.Lobby.LobbyFacade>();
             facade.LevelState.Map = container.TryResolve<global::SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>()?.GetFormat(lobby.CurrentMapProviderData);
+            if (facade.LevelState.Map != null && facade.WielderLookup is global::SongsOfConquest.Common.WielderLookup wielders)
+            {
+                EnginePlayer.AdventureContent.AddCommanders(wielders, facade.LevelState.Map.Metadata.GetTotalPlayerCount());
+            }
+            // The game's neutral team, which holds what no player holds, joins the server's teams.
+            container.Resolve<IServer>().Teams.SetName(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade.FirstNeutralTeamId, "Neutral");
             var network = container.Resolve<INetworkServer>();
             facade.CommandsState.OnNewTurn += turn => SendTurnTime(facade, turn.NewTurn, network);
             return facade;

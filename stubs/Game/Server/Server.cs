@@ -151,7 +151,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             Add("Wilds", MapProviderType.Random, 2, 32, MusicType.Mysterious, MapTag.None);
         }
 
-        // A map of this many team slots and its music, official, won by the last team standing.
+        // A map of this many team slots and its music, official, won by the last team standing; each team starts with a town and two commanders.
         private void Add(string name, MapProviderType type, int teams, int size, MusicType music, params MapTag[] tags)
         {
             var format = new MapFormat(size, size);
@@ -169,6 +169,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             {
                 format.Metadata.Teams.Add(new AdventureMapMetadata.TeamSlot());
             }
+            EnginePlayer.AdventureContent.Place(format, teams);
             Add(new MapProviderData { name = name, path = "Maps/" + name + ".map", type = type }, format.Metadata, format, tags);
         }
 

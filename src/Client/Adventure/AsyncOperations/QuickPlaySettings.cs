@@ -1,4 +1,5 @@
 using System;
+using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 
@@ -47,5 +48,24 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
     public class QuickPlaySettings
     {
         public QuickPlayPlayerSettings[] Players = Array.Empty<QuickPlayPlayerSettings>();
+
+        // A map's seats: this player holds the first, the computer plays the others fairly; each team in its own colour, with Arleon and a random first commander.
+        public static QuickPlaySettings ForSeats(int seats)
+        {
+            var players = new QuickPlayPlayerSettings[seats];
+            for (int i = 0; i < seats; i++)
+            {
+                players[i] = new QuickPlayPlayerSettings
+                {
+                    TeamId = i,
+                    Color = i,
+                    Name = "Team " + (i + 1),
+                    AiMode = i == 0 ? QuickPlayAiMode.Human : QuickPlayAiMode.Fair,
+                    StartingWielder = CommanderReference.Random,
+                    FactionIndex = (int)FactionTypes.Arleon,
+                };
+            }
+            return new QuickPlaySettings { Players = players };
+        }
     }
 }

@@ -1,8 +1,12 @@
 using System;
 using Fennelia.Utilities;
+using SongsOfConquest.Client.Adventure.AsyncOperations;
+using SongsOfConquest.Client.Adventure.AsyncOperations.Utils;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Menu.Online;
 using SongsOfConquest.Client.UI;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Server.Adventure.Map.Provider;
 using UnityEngine;
 using Zenject;
 
@@ -30,10 +34,12 @@ namespace SongsOfConquest.Client.Menu.Main
         private readonly IMenuSystemManager _menuSystemManager;
         private readonly ISceneLoader _sceneLoader;
         private readonly Fennelia.Networking.ILavaNetManager _lavaNet;
+        private readonly IAdventureMapProvider _mapProvider;
 
         public MainMenuManager(Settings settings, IMainMenuSceneLoader mainMenuSceneLoader, MainMenuManagerContainer container, IMenuSystemManager menuSystemManager, ISceneLoader sceneLoader,
-            Fennelia.Networking.ILavaNetManager lavaNet)
+            Fennelia.Networking.ILavaNetManager lavaNet, IAdventureMapProvider mapProvider)
         {
+            _mapProvider = mapProvider;
             _settings = settings;
             _mainMenuSceneLoader = mainMenuSceneLoader;
             _container = container;
@@ -48,6 +54,7 @@ namespace SongsOfConquest.Client.Menu.Main
         public void Initialize()
         {
             _container.CurrentManager = this;
+            QFSW.QC.QuantumConsoleProcessor.Register(this);
             _settings.OptionsButton.OnClicked += HandleOptionsClicked;
             _settings.BackButton.OnClicked += HandleBackClicked;
             // The page asked for is taken before the next load is set back to the title, as the page may load on at once.
@@ -61,6 +68,7 @@ namespace SongsOfConquest.Client.Menu.Main
         {
             _settings.OptionsButton.OnClicked -= HandleOptionsClicked;
             _settings.BackButton.OnClicked -= HandleBackClicked;
+            QFSW.QC.QuantumConsoleProcessor.Unregister(this);
             if (_container.CurrentManager == this)
             {
                 _container.CurrentManager = null;
@@ -113,9 +121,29 @@ namespace SongsOfConquest.Client.Menu.Main
             return Async.MakePrecompleted();
         }
 
+        // Plays the game's map of that name at once: a quick play of its seats (this player on the first, the computer on the others),
+        // which builds the match and opens the adventure. The console's load-map asks for it.
+        [QFSW.QC.Command("load-map")]
         public void LoadMap(string mapName)
         {
-            _sceneLoader.Load(SceneType.Adventure);
+            _mapProvider.GetInternalSkirmishLevelsData().FromUniTask().Wait(maps => _mapProvider.GetRandomLevelsData().FromUniTask().Wait(randomMaps =>
+            {
+                MapProviderData map = maps.Find(x => x.name == mapName) ?? randomMaps.Find(x => x.name == mapName);
+                if (map == null)
+                {
+                    Debug.LogWarning("No map is called " + mapName);
+                    return;
+                }
+                _mapProvider.GetLevelMetadata(map).FromUniTask().Wait(metadata => _sceneLoader.StartAsyncOperation(container =>
+                {
+                    container.Bind<MapProviderData>().FromInstance(map).AsSingle();
+                    container.Bind<LevelStartInfo>().FromInstance(new LevelStartInfo { Mode = AdventureGameMode.Quickplay, MapProviderData = map }).AsSingle();
+                    container.Bind<QuickPlaySettings>().FromInstance(QuickPlaySettings.ForSeats(metadata.GetTotalPlayerCount())).AsSingle();
+                    // The map is played as it is, with nothing to change after the game is built.
+                    container.Bind<IAdventureGamePostProcessor>().FromInstance(null).AsSingle();
+                    container.BindInterfacesAndSelfTo<AOLocalQuickPlay>().AsSingle();
+                }, true));
+            }));
         }
 
         public string GetMapName(int factionIndex)

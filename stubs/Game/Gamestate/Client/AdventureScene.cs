@@ -140,7 +140,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.BindInterfacesAndSelfTo<Fennelia.Pathfinding.PathfinderCacheProvider>().FromInstance(caches).AsSingle();
             // The first team's faction researches at its library.
             var towns = new ConvertTownTable();
-            towns.LargeResearchBuildings[(int)FactionTypes.Arleon] = new System.Collections.Generic.List<MapEntityType> { (MapEntityType)Library };
+            towns.LargeResearchBuildings[(int)FactionTypes.Arleon] = new System.Collections.Generic.List<MapEntityType> { (MapEntityType)AdventureContent.LibraryId };
             Container.BindInterfacesTo<ConvertTownTable>().FromInstance(towns).AsSingle();
             // The selection is the game client's: the scene and the client context (which the cheats read) share it.
             if (!client.HasBinding<ISelectionHandler>())
@@ -203,7 +203,6 @@ namespace SongsOfConquest.Client.Gamestate
 
         // The artifact that the market sells (its definition is added to the artifact lookup with its price).
         public const int MarketArtifact = 9;
-        private const int Library = 50;
 
         // The two teams' factions sell three units each (for gold, upgraded for more, in stacks of up to 20, drawn by one animated art), as the towns' purchase pages and troop previews need.
         private static void SetUpUnits(FactionLookup factions)
@@ -238,21 +237,6 @@ namespace SongsOfConquest.Client.Gamestate
             }
         }
 
-        private static void AddRecruitment(IMapEntity entity, RecruitmentPoolComponent pool, params TroopReference[] troops)
-        {
-            pool.MapEntity = entity;
-            pool.AllEntries = troops;
-            if (pool is TownRecruitmentPoolComponent town)
-            {
-                town.AllIncomes = troops;
-            }
-            foreach (var troop in troops)
-            {
-                pool.Available[(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType)] = 4;
-            }
-            ((MapEntity)entity).AddComponent(pool);
-        }
-
         // Two teams, the first local and human, the second an AI (another player in the game takes it, see RemotePlayer); each with two commanders and their troops, a town and resources.
         public static void SetUp(InMemoryAdventureFacade facade)
         {
@@ -266,12 +250,11 @@ namespace SongsOfConquest.Client.Gamestate
             facade.LevelState.Map = map;
             facade.LevelState.StartInfo.Mode = AdventureGameMode.SoloSkirmish;
             facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings();
-            var town = new MapEntityBlueprint(1, "MapEntities/Town/Name", MapEntityCategory.Town).WithView(MapEntityPrefabs.Town());
-            // A town is claimed by the team it starts with; it rises to level 3 and can be broken.
-            town.AddComponentBlueprint(new ClaimableComponent());
-            town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
-            town.AddComponentBlueprint(new IsBrokenComponent());
-            facade.MapEntitiesState.Blueprints[town.Id] = town;
+            // The two factions' towns, the dwelling and the library, as the game's maps have them.
+            foreach (var blueprint in AdventureContent.Blueprints())
+            {
+                facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+            }
             // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
             var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
@@ -289,6 +272,10 @@ namespace SongsOfConquest.Client.Gamestate
                 }
                 facade.MapEntities.AddState(neutral);
             }
+            if (facade.WielderLookup is WielderLookup wielders)
+            {
+                AdventureContent.AddCommanders(wielders, 2);
+            }
             for (int teamId = 0; teamId < 2; teamId++)
             {
                 var resources = new TeamResourcesState();
@@ -302,35 +289,13 @@ namespace SongsOfConquest.Client.Gamestate
                 facade.TeamsState.InteractionStates[teamId] = teamId == 0 ? TeamInteractionState.Outside : TeamInteractionState.AiControlsUnit;
                 for (int i = 0; i < 2; i++)
                 {
-                    string identifier = "Commander" + teamId + i;
-                    if (facade.WielderLookup is WielderLookup wielders && !wielders.HasByName(identifier))
-                    {
-                        wielders.Add(new CommanderDefinition(identifier, teamId, "Commanders/" + identifier + "/Name"));
-                    }
-                    var commander = new CommanderState(facade.State.TakeId(), new CommanderReference(identifier))
-                    {
-                        TeamId = teamId,
-                        TeamFactionIndex = teamId,
-                        Faction = teamId,
-                        Name = "Commanders/" + identifier + "/Name",
-                        Position = new Vector2Int(5 + i, 5 + teamId * 10),
-                        MovesLeft = 20,
-                    };
-                    commander.StatsState.Movement = new StatValue(20);
-                    commander.StatsState.Offense = new StatValue(3);
-                    commander.StatsState.Defense = new StatValue(2);
-                    commander.StatsState.Command = new StatValue(3);
-                    commander.Actions.Add(new GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
-                    // The essence that the troops bring each day.
-                    commander.EssenceIncome[EssenceType.Order] = 1 + i;
-                    facade.Commanders.Add(commander);
-                    facade.TroopsState.Create(new TroopReference(teamId, i, TroopUpgradeType.Regular), 10 + i, commander.Id, TroopParentType.Commander, 0);
-                    facade.Artifacts.Add(new ArtifactState(facade.State.TakeId(), (ArtifactTypes)i, commander.Id));
+                    var commander = facade.Commanders.CreateStartingCommanderInFull(new CommanderReference(AdventureContent.Commander(teamId, i)),
+                        new SongsOfConquest.Server.Gamestate.Facade.CommanderSpawnPoint { TeamId = teamId, Position = AdventureContent.CommanderPlace(teamId, i) }, null, false);
+                    facade.Commanders.Add(commander.commander);
+                    commander.troops.ForEach(facade.Troops.Add);
+                    commander.artifacts.ForEach(facade.Artifacts.Add);
                 }
-                IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
-                facade.MapEntities.AddState(entity);
-                // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
-                AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));
+                facade.MapEntities.AddState(facade.MapEntities.CreateState(AdventureContent.TownPlace(teamId), teamId));
             }
             // A build site beside the first team's town, its own.
             var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building);
@@ -339,10 +304,7 @@ namespace SongsOfConquest.Client.Gamestate
             buildSiteEntity.AddComponent(new IsBuildSiteComponent());
             facade.MapEntities.AddState(buildSiteEntity);
             // The first team's library with its research, and its stronghold, which gives troops each week.
-            var library = new MapEntityBlueprint(Library, "MapEntities/Library/Name", MapEntityCategory.Building);
-            library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition() } } } } } } } });
-            facade.MapEntitiesState.Blueprints[library.Id] = library;
-            facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(1, 1, library.Id), 0));
+            facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(1, 1, AdventureContent.LibraryId), 0));
             var stronghold = new MapEntityBlueprint(60, "MapEntities/Stronghold/Name", MapEntityCategory.Residential);
             facade.MapEntitiesState.Blueprints[stronghold.Id] = stronghold;
             var strongholdEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(1, 8, stronghold.Id), 0);
@@ -350,13 +312,9 @@ namespace SongsOfConquest.Client.Gamestate
             strongholdLevel.SetLevel(2);
             strongholdEntity.AddComponent(strongholdLevel);
             facade.MapEntities.AddState(strongholdEntity);
-            AddRecruitment(strongholdEntity, new TownRecruitmentPoolComponent(), new TroopReference(0, 1, TroopUpgradeType.Regular));
+            InMemoryMapEntities.AddRecruitment(strongholdEntity, new TownRecruitmentPoolComponent(), new TroopReference(0, 1, TroopUpgradeType.Regular));
             // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
-            var dwelling = new MapEntityBlueprint(5, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
-            facade.MapEntitiesState.Blueprints[dwelling.Id] = dwelling;
-            IMapEntity dwellingEntity = facade.MapEntities.CreateState(new MapEntityFormat(8, 3, dwelling.Id), -1);
-            facade.MapEntities.AddState(dwellingEntity);
-            AddRecruitment(dwellingEntity, new RecruitmentPoolComponent(), new TroopReference(0, 2, TroopUpgradeType.Regular));
+            facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(8, 3, AdventureContent.DwellingId), -1));
             var market = new MapEntityBlueprint(6, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
             facade.MapEntitiesState.Blueprints[market.Id] = market;
             var marketEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 8, market.Id), -1);

@@ -158,7 +158,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public IEnumerable<CommanderSpawnPoint> GetSpawnPoints(CommanderSpawnPointType type)
         {
-            return SpawnPoints.Where(p => p.Type == type);
+            return SpawnPoints.Concat(Map?.Contents.CommanderSpawnPoints ?? Enumerable.Empty<CommanderSpawnPoint>()).Where(p => p.Type == type);
         }
 
         public void SetRoad(Vector2Int point, int road)

@@ -301,6 +301,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             if (blueprint.TryGetComponentBlueprint(out ClaimableComponent claimable))
             {
                 entity.AddComponent(claimable = claimable.Copy());
+                // The map's placing names the team that holds it from the start.
+                if (format.StartingTeam != null)
+                {
+                    claimable.StartingTeamInfo = format.StartingTeam;
+                    claimable.IsClaimedFromStart = true;
+                }
+            }
+            // A blueprint that recruits gives its entity a pool of those troops, stocked for this week.
+            if (blueprint.TryGetComponentBlueprint(out RecruitmentPoolComponent pool))
+            {
+                AddRecruitment(entity, pool is TownRecruitmentPoolComponent ? new TownRecruitmentPoolComponent() : new RecruitmentPoolComponent(), pool.AllEntries);
             }
             // A blueprint with levels gives its entity a level from the first, one that can be broken a broken state.
             if (blueprint.TryGetComponentBlueprint(out LevelComponent levels))
@@ -319,6 +330,22 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 claimable?.SetClaimedTeam(teamId);
             }
             return entity;
+        }
+
+        // Gives the entity the pool, which recruits (a town's also earns) four of each troop this week.
+        public static void AddRecruitment(IMapEntity entity, RecruitmentPoolComponent pool, params TroopReference[] troops)
+        {
+            pool.MapEntity = entity;
+            pool.AllEntries = troops;
+            if (pool is TownRecruitmentPoolComponent town)
+            {
+                town.AllIncomes = troops;
+            }
+            foreach (var troop in troops)
+            {
+                pool.Available[(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType)] = 4;
+            }
+            ((SongsOfConquest.Common.Entities.MapEntity)entity).AddComponent(pool);
         }
 
         // The states a map entity format places on the map: the entity itself.

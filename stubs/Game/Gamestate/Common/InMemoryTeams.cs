@@ -127,9 +127,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return TeamInteractionState.Outside;
             }
             var turnData = State.Round.CurrentTurn.Teams.FirstOrDefault(t => t.TeamId == teamId);
+            // A local team waits out the others' turns on the map; another team watches.
             if (turnData == null)
             {
-                return TeamInteractionState.Watching;
+                return team.IsLocal ? TeamInteractionState.Outside : TeamInteractionState.Watching;
             }
             if (turnData.IsCurrentlyInBattle)
             {

@@ -155,18 +155,31 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             _facade.CommandsState.RaiseCommanderAdded(state);
         }
 
+        // A commander as the game fields it at the start: of its definition's faction, with twenty moves, its fighting stats and a command of three, the wait action,
+        // essence that its troops bring each day, and (as the team's n-th commander) a stack of its faction's n-th unit and the n-th artifact.
         public CommanderPayload CreateStartingCommanderInFull(CommanderReference reference, CommanderSpawnPoint spawnPoint, IAiAdventureDifficultySettings difficultySettings, bool isRandomReference)
         {
-            var team = _facade.TeamsState.Find(spawnPoint.TeamId);
+            int faction = _facade.WielderLookup?.Get(reference)?.FactionIndex ?? _facade.TeamsState.Find(spawnPoint.TeamId)?.FactionIndex ?? 0;
+            int index = State.Commanders.Count(c => c.TeamId == spawnPoint.TeamId);
             var commander = new CommanderState(State.TakeId(), reference)
             {
                 TeamId = spawnPoint.TeamId,
-                TeamFactionIndex = team?.FactionIndex ?? 0,
-                Faction = team?.FactionIndex ?? 0,
-                Position = spawnPoint.Position
+                TeamFactionIndex = faction,
+                Faction = faction,
+                Name = _facade.WielderLookup?.Get(reference)?.NameKey,
+                Position = spawnPoint.Position,
+                MovesLeft = 20,
             };
-            commander.MovesLeft = commander.StatsState.Movement.GetValue();
-            return new CommanderPayload { commander = commander };
+            commander.StatsState.Movement = new StatValue(20);
+            commander.StatsState.Offense = new StatValue(3);
+            commander.StatsState.Defense = new StatValue(2);
+            commander.StatsState.Command = new StatValue(3);
+            commander.Actions.Add(new SongsOfConquest.Common.GameActions.GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
+            commander.EssenceIncome[EssenceType.Order] = 1 + index;
+            var payload = new CommanderPayload { commander = commander };
+            payload.troops.Add(_facade.TroopsState.New(new TroopReference(faction, index, TroopUpgradeType.Regular), 10 + index, commander.Id, TroopParentType.Commander, commander.TeamId, 0));
+            payload.artifacts.Add(new ArtifactState(State.TakeId(), (ArtifactTypes)index, commander.Id));
+            return payload;
         }
 
         private readonly Dictionary<int, BacteriaHolder> _mapEntityBacterias = new Dictionary<int, BacteriaHolder>();
@@ -325,16 +338,24 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         // Creates a stack under a parent in its first free formation slot (or the given one).
         public TroopState Create(TroopReference reference, int size, int parentId, TroopParentType parentType, int formationIndex = -1)
         {
+            var troop = New(reference, size, parentId, parentType, _facade.GetOwningTeam(parentId, parentType),
+                formationIndex >= 0 ? formationIndex : _facade.GetFirstEmptyFormationIndex(parentId, parentType));
+            State.Troops.Add(troop);
+            return troop;
+        }
+
+        // A stack of the team's under a parent at a formation slot, not yet in the state.
+        public TroopState New(TroopReference reference, int size, int parentId, TroopParentType parentType, int teamId, int formationIndex)
+        {
             var troop = new TroopState(State.TakeId(), new TroopReference(reference, size))
             {
                 ParentId = parentId,
                 ParentType = parentType,
-                TeamId = _facade.GetOwningTeam(parentId, parentType),
-                FormationIndex = formationIndex >= 0 ? formationIndex : _facade.GetFirstEmptyFormationIndex(parentId, parentType)
+                TeamId = teamId,
+                FormationIndex = formationIndex
             };
             troop.Stats.Size = size;
             troop.Stats.MaxTroopSize.Value = GetMaxTroopSize(reference);
-            State.Troops.Add(troop);
             return troop;
         }
     }

@@ -1,0 +1,97 @@
+// Stand-in for the game's adventure content: the two factions' towns, the dwelling and the library that the Adventure scene and the game's stand-in maps place, the teams' first commanders, and where a map places them.
+using System.Collections.Generic;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.GameActions;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server.Gamestate.Facade;
+using UnityEngine;
+
+namespace EnginePlayer
+{
+    public static class AdventureContent
+    {
+        // A faction's town (blueprint 1 + the faction's index): claimed by the team it starts with, it rises to level 3 and can be broken;
+        // it recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units.
+        public static MapEntityBlueprint Town(int factionIndex)
+        {
+            var town = new MapEntityBlueprint((ushort)(1 + factionIndex), "MapEntities/Town/Name", MapEntityCategory.Town).WithView(MapEntityPrefabs.Town());
+            town.AddComponentBlueprint(new ClaimableComponent());
+            town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
+            town.AddComponentBlueprint(new IsBrokenComponent());
+            town.AddComponentBlueprint(new TownRecruitmentPoolComponent
+            {
+                AllEntries = new[] { new TroopReference(factionIndex, 0, TroopUpgradeType.Upgrade), new TroopReference(factionIndex, 1, TroopUpgradeType.Regular), new TroopReference(factionIndex, 2, TroopUpgradeType.Regular) },
+            });
+            return town;
+        }
+
+        public const ushort DwellingId = 5;
+
+        // A dwelling of the first faction's third unit.
+        public static MapEntityBlueprint Dwelling()
+        {
+            var dwelling = new MapEntityBlueprint(DwellingId, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
+            dwelling.AddComponentBlueprint(new RecruitmentPoolComponent { AllEntries = new[] { new TroopReference(0, 2, TroopUpgradeType.Regular) } });
+            return dwelling;
+        }
+
+        public const ushort LibraryId = 50;
+
+        // Arleon's library, where a team researches its spells.
+        public static MapEntityBlueprint Library()
+        {
+            var library = new MapEntityBlueprint(LibraryId, "MapEntities/Library/Name", MapEntityCategory.Building);
+            library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition() } } } } } } } });
+            return library;
+        }
+
+        public static IEnumerable<MapEntityBlueprint> Blueprints()
+        {
+            return new[] { Town(0), Town(1), Dwelling(), Library() };
+        }
+
+        // The team's n-th commander; the two factions' commanders take turns by team. A game adds the definitions of its teams' commanders when it starts.
+        public static string Commander(int teamId, int index)
+        {
+            return "Commander" + teamId + index;
+        }
+
+        public static void AddCommanders(WielderLookup wielders, int teams)
+        {
+            for (int teamId = 0; teamId < teams; teamId++)
+            {
+                for (int i = 0; i < 2 && !wielders.HasByName(Commander(teamId, i)); i++)
+                {
+                    wielders.Add(new CommanderDefinition(Commander(teamId, i), teamId % 2, "Commanders/" + Commander(teamId, i) + "/Name"));
+                }
+            }
+        }
+
+        // Each team's two commanders at (5, 5 + 10 t) and (6, 5 + 10 t), and its faction's town at (3, 3 + 10 t), as the Adventure scene has them.
+        public static Vector2Int CommanderPlace(int teamId, int index)
+        {
+            return new Vector2Int(5 + index, 5 + teamId * 10);
+        }
+
+        public static MapEntityFormat TownPlace(int teamId)
+        {
+            return new MapEntityFormat(3, (byte)(3 + teamId * 10), 1 + teamId % 2) { StartingTeam = new StartingTeamInfo { Team = (StartingTeamType)teamId } };
+        }
+
+        // A map's places for its teams, and the dwelling at (8, 3).
+        public static void Place(MapFormat map, int teams)
+        {
+            for (int teamId = 0; teamId < teams; teamId++)
+            {
+                map.Contents.MapEntities.Add(TownPlace(teamId));
+                for (int i = 0; i < 2; i++)
+                {
+                    map.Contents.CommanderSpawnPoints.Add(new CommanderSpawnPoint { Type = CommanderSpawnPointType.MapPlacedCommander, TeamId = teamId, Position = CommanderPlace(teamId, i), CommanderReference = new CommanderReference(Commander(teamId, i)) });
+                }
+            }
+            map.Contents.MapEntities.Add(new MapEntityFormat(8, 3, DwellingId));
+        }
+    }
+}
