@@ -53,6 +53,11 @@ namespace EnginePlayer
             Container.BindInterfacesTo<CampaignManifest>().AsSingle();
             Container.BindInterfacesTo<CampaignStateHandler>().AsSingle();
             Container.BindInterfacesTo<GameConfig>().AsSingle();
+            // What each team of a new game starts with.
+            foreach ((string resource, int amount) in new[] { ("Gold", 1500), ("Wood", 20), ("Stone", 10) })
+            {
+                ((GameConfig)Container.Resolve<IGameConfig>()).SetPermanentValue("resources.startingResources." + resource, amount.ToString());
+            }
             Container.BindInterfacesTo<SongsOfConquest.Common.Ai.AiSettings>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Ai.AiDifficultySettings>().AsSingle();
             Container.Bind<SongsOfConquest.Common.Ai.DebugTrackValues>().AsSingle();

@@ -18,7 +18,7 @@ namespace Client.Tests
         }
 
         // Skirmish, the first map, the first team taken and a computer player for the second, Start: the game factory builds the map's towns and commanders.
-        // The first commander, picked by a tile click, walks into its town, whose recruitment opens; after End Turn the computer ends its turn and round 2 is the player's.
+        // The first commander, picked by a tile click, walks into its town, whose recruitment opens with troops the team can pay for; after End Turn the computer ends its turn and round 2 is the player's.
         [Fact]
         public void ASkirmishFromTheLobbyIsPlayedOnItsMapsTownsAndCommanders()
         {
@@ -32,6 +32,8 @@ namespace Client.Tests
             string town = host.DumpAfter("tile 3 3", "tile 3 3", "frames 30");
             Assert.Contains("TownInteractionMenuPrefab(Clone)", town);
             Assert.Contains("_amountText \"10\"", town);
+            // The team started with the game's resources: the town's troops are for sale to it.
+            Assert.Matches("_purchaseButton\n *_button \\[button\\]\n(.*\n){3} *_purchaseButtonGoldIcon\n.*\n *_purchaseButtonGoldAmount \"120\"", host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
 
             string dump = host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_wielderInteractHeader/_closeButton/_button", "frames 30", "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
             Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", dump);

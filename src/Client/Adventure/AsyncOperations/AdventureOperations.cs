@@ -59,12 +59,14 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
         private readonly MapSettings _mapSettings;
         private readonly IAdventureGameFactory _gameFactory;
         private readonly IAdventureGamePostProcessor _postProcessor;
+        private readonly Fennelia.GameConfig.IGameConfig _config;
 
         public AOSetupAdventure(IMenuSystem menuSystem, ILocalizationHandler localization, IGame game, NetworkLocation networkLocation,
             [InjectOptional] MapProviderData mapData, [InjectOptional] LevelStartInfo startInfo, [InjectOptional] MapSettings mapSettings,
-            [InjectOptional] IAdventureGameFactory gameFactory, [InjectOptional] IAdventureGamePostProcessor postProcessor)
+            [InjectOptional] IAdventureGameFactory gameFactory, [InjectOptional] IAdventureGamePostProcessor postProcessor, [InjectOptional] Fennelia.GameConfig.IGameConfig config)
             : base(menuSystem, localization)
         {
+            _config = config;
             _game = game;
             _networkLocation = networkLocation;
             _mapData = mapData;
@@ -77,8 +79,14 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
         public override void Start()
         {
             Report(0f, "Common/Loading");
+            // Each team starts with the resources that the game's config names (the factory scales them by the match rules).
+            var resources = new TeamResourcesState();
+            foreach (Common.Economy.ResourceType type in Enum.GetValues(typeof(Common.Economy.ResourceType)))
+            {
+                resources.GetResource(type).Amount = _config?.GetValue("resources.startingResources." + type, 0) ?? 0;
+            }
             Async created = _gameFactory != null
-                ? _gameFactory.Create(_game, new TeamResourcesState(), _mapSettings, (progress, text) => OnProgress.SafeInvoke(new OnProgressPayload { ProgressPercent = progress * 0.9f, LoadingText = text }))
+                ? _gameFactory.Create(_game, resources, _mapSettings, (progress, text) => OnProgress.SafeInvoke(new OnProgressPayload { ProgressPercent = progress * 0.9f, LoadingText = text }))
                 : Async.MakePrecompleted();
             created.Wait(() =>
             {
