@@ -40,7 +40,7 @@ namespace Client.Tests
         }
 
         // The console's load-map plays a map at once (a map of another name is not found): quick play seats this player on the first team and the computer on the second, builds the match
-        // and opens the adventure on the map's commanders; its pause menu leads back to the map editor, not the main menu.
+        // and opens the adventure on the map's commanders; its pause menu and victory screen lead back to the map editor, not the main menu.
         [Fact]
         public void LoadMapQuickPlaysTheMapAgainstTheComputer()
         {
@@ -54,6 +54,8 @@ namespace Client.Tests
             Assert.Contains("_entryPrefab(Clone)\n          _nameText \"Team 1\"\n          _currentTurnMarker\n        _entryPrefab(Clone)\n          _nameText \"Team 2\"", dump);
             Assert.Contains("QuitToMapEditorButton\n    _button [button]", dump);
             Assert.DoesNotContain("QuitToMainMenuButton", dump);
+            // Won, the quick play's victory screen offers a load and the way back to the map editor.
+            Assert.Matches("_loadButton\n *_button \\[button\\]\n(.*\n){3} *_quitToMainButton\n *_button \\[button\\]\n *_text \"Pause/MapEditor\"", host.DumpAfter("click ResumeButton/_button", "adv-win", "frames 120"));
         }
 
         [Fact]

@@ -74,6 +74,11 @@ namespace SongsOfConquest.Client.Gamestate
                     facade.MapSettings.CopyFrom(Container.Resolve<IGame>().server.Context.GetInstance<SongsOfConquest.Common.Lobby.LobbyFacade>().State.MapSettings);
                 }
             }
+            // A game that the lobby or quick play set up is played in the mode they started it in.
+            else if (Container.HasBinding<LevelStartInfo>())
+            {
+                facade.LevelState.StartInfo = Container.Resolve<LevelStartInfo>();
+            }
             if (Container.Resolve<IGame>().isOnline)
             {
                 Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();

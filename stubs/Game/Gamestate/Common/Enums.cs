@@ -17,7 +17,6 @@ namespace SongsOfConquest.Common.Gamestate
         Campaign,
         MultiplayerCampaign,
         Quickplay,
-        SoloSkirmish,
         ForgedBattle,
         Competitive,
         Coop,
@@ -26,7 +25,9 @@ namespace SongsOfConquest.Common.Gamestate
         TeamsAdvanced,
         PvE_Simultaneous_Human,
         PvE_Turnbased_Human,
-        DisconnectHostMigration
+        DisconnectHostMigration,
+        // A single player's skirmish is named both ways.
+        SoloSkirmish = SinglePlayer
     }
 
     public enum TurnStyle
