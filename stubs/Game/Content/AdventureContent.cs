@@ -62,9 +62,12 @@ namespace EnginePlayer
         {
             for (int teamId = 0; teamId < teams; teamId++)
             {
-                for (int i = 0; i < 2 && !wielders.HasByName(Commander(teamId, i)); i++)
+                for (int i = 0; i < 2; i++)
                 {
-                    wielders.Add(new CommanderDefinition(Commander(teamId, i), teamId % 2, "Commanders/" + Commander(teamId, i) + "/Name"));
+                    if (!wielders.HasByName(Commander(teamId, i)))
+                    {
+                        wielders.Add(new CommanderDefinition(Commander(teamId, i), teamId % 2, "Commanders/" + Commander(teamId, i) + "/Name"));
+                    }
                 }
             }
         }
