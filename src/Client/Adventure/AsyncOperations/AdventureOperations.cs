@@ -66,7 +66,6 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
             [InjectOptional] IAdventureGameFactory gameFactory, [InjectOptional] IAdventureGamePostProcessor postProcessor, [InjectOptional] Fennelia.GameConfig.IGameConfig config)
             : base(menuSystem, localization)
         {
-            _config = config;
             _game = game;
             _networkLocation = networkLocation;
             _mapData = mapData;
@@ -74,6 +73,7 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
             _mapSettings = mapSettings ?? new MapSettings();
             _gameFactory = gameFactory;
             _postProcessor = postProcessor;
+            _config = config;
         }
 
         public override void Start()

@@ -39,13 +39,13 @@ namespace SongsOfConquest.Client.Menu.Main
         public MainMenuManager(Settings settings, IMainMenuSceneLoader mainMenuSceneLoader, MainMenuManagerContainer container, IMenuSystemManager menuSystemManager, ISceneLoader sceneLoader,
             Fennelia.Networking.ILavaNetManager lavaNet, IAdventureMapProvider mapProvider)
         {
-            _mapProvider = mapProvider;
             _settings = settings;
             _mainMenuSceneLoader = mainMenuSceneLoader;
             _container = container;
             _menuSystemManager = menuSystemManager;
             _sceneLoader = sceneLoader;
             _lavaNet = lavaNet;
+            _mapProvider = mapProvider;
         }
 
         public Action<MainMenuSceneType> OnSceneLoaded { get; set; }
