@@ -1,5 +1,6 @@
-// Stand-in for the game's adventure content: the two factions' towns, the dwelling and the library that the Adventure scene and the game's stand-in maps place, the teams' first commanders, and where a map places them.
+// Stand-in for the game's adventure content: the two factions' towns, the dwelling, the market and the library that the Adventure scene and the game's stand-in maps place, the teams' first commanders, and where a map places them.
 using System.Collections.Generic;
+using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -37,6 +38,19 @@ namespace EnginePlayer
             return dwelling;
         }
 
+        public const ushort MarketId = 6;
+
+        // The artifact that the market sells (its definition is added to the artifact lookup with its price).
+        public const int MarketArtifact = 9;
+
+        // An artifact market with one artifact for sale.
+        public static MapEntityBlueprint Market()
+        {
+            var market = new MapEntityBlueprint(MarketId, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
+            market.AddComponentBlueprint(new ArtifactMarketComponent { Stock = { (ArtifactTypes)MarketArtifact } });
+            return market;
+        }
+
         public const ushort LibraryId = 50;
 
         // Arleon's library, where a team researches its spells.
@@ -49,7 +63,7 @@ namespace EnginePlayer
 
         public static IEnumerable<MapEntityBlueprint> Blueprints()
         {
-            return new[] { Town(0), Town(1), Dwelling(), Library() };
+            return new[] { Town(0), Town(1), Dwelling(), Market(), Library() };
         }
 
         // The team's n-th commander; the two factions' commanders take turns by team. A game adds the definitions of its teams' commanders when it starts.
@@ -83,7 +97,7 @@ namespace EnginePlayer
             return new MapEntityFormat(3, (byte)(3 + teamId * 10), 1 + teamId % 2) { StartingTeam = new StartingTeamInfo { Team = (StartingTeamType)teamId } };
         }
 
-        // A map's places for its teams, and the dwelling at (8, 3).
+        // A map's places for its teams, the dwelling at (8, 3) and the market at (9, 8).
         public static void Place(MapFormat map, int teams)
         {
             for (int teamId = 0; teamId < teams; teamId++)
@@ -95,6 +109,7 @@ namespace EnginePlayer
                 }
             }
             map.Contents.MapEntities.Add(new MapEntityFormat(8, 3, DwellingId));
+            map.Contents.MapEntities.Add(new MapEntityFormat(9, 8, MarketId));
         }
     }
 }

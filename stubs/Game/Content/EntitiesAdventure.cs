@@ -379,10 +379,11 @@ namespace SongsOfConquest.Common.Entities.Adventure
         IEnumerable<int> ArtifactsForSale { get; }
     }
 
-    // A market's stock: the ids of the artifacts it has for sale.
+    // A market's stock: the ids of the artifacts it has for sale, and (on a blueprint) the kinds it puts up for sale when it is placed on the map.
     public class ArtifactMarketComponent : IArtifactMarketComponent
     {
         public List<int> ArtifactsForSale { get; set; } = new List<int>();
+        public List<ArtifactTypes> Stock { get; set; } = new List<ArtifactTypes>();
         IEnumerable<int> IArtifactMarketComponent.ArtifactsForSale => ArtifactsForSale;
     }
 

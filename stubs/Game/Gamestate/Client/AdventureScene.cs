@@ -85,9 +85,9 @@ namespace SongsOfConquest.Client.Gamestate
             }
             SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
             var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
-            if (artifacts.GetDefinition((ArtifactTypes)MarketArtifact) == null)
+            if (artifacts.GetDefinition((ArtifactTypes)AdventureContent.MarketArtifact) == null)
             {
-                artifacts.Add(new ArtifactDataDefinition(MarketArtifact, "Artifacts/Ring", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) });
+                artifacts.Add(new ArtifactDataDefinition(AdventureContent.MarketArtifact, "Artifacts/Ring", ArtifactSlot.Helm) { MarketCost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30) }) });
             }
             // The first commanders' sword (the second's crown is the codex's), which a market buys for gold.
             if (artifacts.GetDefinition((ArtifactTypes)0) == null)
@@ -206,8 +206,6 @@ namespace SongsOfConquest.Client.Gamestate
             return events;
         }
 
-        // The artifact that the market sells (its definition is added to the artifact lookup with its price).
-        public const int MarketArtifact = 9;
 
         // The two teams' factions sell three units each (for gold, upgraded for more, in stacks of up to 20, drawn by one animated art), as the towns' purchase pages and troop previews need.
         private static void SetUpUnits(FactionLookup factions)
@@ -255,7 +253,7 @@ namespace SongsOfConquest.Client.Gamestate
             facade.LevelState.Map = map;
             facade.LevelState.StartInfo.Mode = AdventureGameMode.SoloSkirmish;
             facade.MapSettings = new SongsOfConquest.Common.Lobby.MapSettings();
-            // The two factions' towns, the dwelling and the library, as the game's maps have them.
+            // The two factions' towns, the dwelling, the market and the library, as the game's maps have them.
             foreach (var blueprint in AdventureContent.Blueprints())
             {
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
@@ -320,13 +318,7 @@ namespace SongsOfConquest.Client.Gamestate
             InMemoryMapEntities.AddRecruitment(strongholdEntity, new TownRecruitmentPoolComponent(), new TroopReference(0, 1, TroopUpgradeType.Regular));
             // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
             facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(8, 3, AdventureContent.DwellingId), -1));
-            var market = new MapEntityBlueprint(6, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
-            facade.MapEntitiesState.Blueprints[market.Id] = market;
-            var marketEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 8, market.Id), -1);
-            var forSale = new ArtifactState(facade.State.TakeId(), (ArtifactTypes)MarketArtifact, -1);
-            facade.Artifacts.Add(forSale);
-            marketEntity.AddComponent(new ArtifactMarketComponent { ArtifactsForSale = { forSale.Id } });
-            facade.MapEntities.AddState(marketEntity);
+            facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(9, 8, AdventureContent.MarketId), -1));
             // A magic gate, still locked, east of the first team.
             var magicGate = new MapEntityBlueprint(13, "MapEntities/MagicGate/Name", MapEntityCategory.Building);
             facade.MapEntitiesState.Blueprints[magicGate.Id] = magicGate;

@@ -313,6 +313,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 AddRecruitment(entity, pool is TownRecruitmentPoolComponent ? new TownRecruitmentPoolComponent() : new RecruitmentPoolComponent(), pool.AllEntries);
             }
+            if (blueprint.TryGetComponentBlueprint(out ArtifactMarketComponent market))
+            {
+                entity.AddComponent(new ArtifactMarketComponent { Stock = market.Stock });
+            }
             // A blueprint with levels gives its entity a level from the first, one that can be broken a broken state.
             if (blueprint.TryGetComponentBlueprint(out LevelComponent levels))
             {
@@ -356,7 +360,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public void AddState(IMapEntity mapEntity)
         {
-            _entities.RemoveAll(e => e.Id == mapEntity.Id);
+            // A market newly placed puts its stock up for sale.
+            if (_entities.RemoveAll(e => e.Id == mapEntity.Id) == 0 && mapEntity.TryGetComponent(out ArtifactMarketComponent market))
+            {
+                foreach (var type in market.Stock)
+                {
+                    var artifact = new ArtifactState(_facade.State.TakeId(), type, -1);
+                    _facade.Artifacts.Add(artifact);
+                    market.ArtifactsForSale.Add(artifact.Id);
+                }
+            }
             _entities.Add(mapEntity);
             _facade.CommandsState.RaiseMapEntityCreated(mapEntity.Id);
         }
