@@ -37,6 +37,8 @@ namespace Client.Tests
 
             string dump = host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_wielderInteractHeader/_closeButton/_button", "frames 30", "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
             Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", dump);
+            // Both teams are in the queue, the player's on turn again.
+            Assert.Matches("_entryContainer\n *_entryPrefab\\(Clone\\)\n *_nameText\n *_currentTurnMarker\n *_entryPrefab\\(Clone\\)\n *_nameText\n *_roundTexts0", dump);
         }
 
         // The console's load-map plays a map at once (a map of another name is not found): quick play seats this player on the first team and the computer on the second, builds the match
