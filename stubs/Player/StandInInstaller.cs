@@ -54,6 +54,11 @@ namespace EnginePlayer
             Container.BindInterfacesTo<CampaignManifest>().AsSingle();
             Container.BindInterfacesTo<CampaignStateHandler>().AsSingle();
             Container.BindInterfacesTo<GameConfig>().AsSingle();
+            // What each team of a new game starts with.
+            foreach ((string resource, int amount) in new[] { ("Gold", 1500), ("Wood", 20), ("Stone", 10) })
+            {
+                ((GameConfig)Container.Resolve<IGameConfig>()).SetPermanentValue("resources.startingResources." + resource, amount.ToString());
+            }
             Container.BindInterfacesTo<SongsOfConquest.Common.Ai.AiSettings>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Ai.AiDifficultySettings>().AsSingle();
             Container.Bind<SongsOfConquest.Common.Ai.DebugTrackValues>().AsSingle();
@@ -61,6 +66,10 @@ namespace EnginePlayer
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.MapEntityManifestRetriever>().AsSingle();
             // The map-object blueprints of the game, which the server's adventure state builds map entities from.
             Container.Bind<SongsOfConquest.Common.Entities.MapEntityManifest>().FromInstance(ScriptableObject.CreateInstance<SongsOfConquest.Common.Entities.MapEntityManifest>()).AsSingle();
+            foreach (var blueprint in AdventureContent.Blueprints())
+            {
+                Container.Resolve<SongsOfConquest.Common.Entities.MapEntityManifest>().Add(blueprint);
+            }
             Container.BindInterfacesTo<SongsOfConquest.Common.Map.ObjectSerializer>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Adventure.Map.Provider.ModAdventureMapSubprovider>().AsSingle();

@@ -162,7 +162,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             return data;
         }
 
-        // A map of this many team slots and its music, official, won by the last team standing.
+        // A map of this many team slots and its music, official, won by the last team standing; each team starts with a town and two commanders.
         private MapProviderData Add(string name, MapProviderType type, int teams, int size, MusicType music, params MapTag[] tags)
         {
             var format = new MapFormat(size, size);
@@ -180,6 +180,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
             {
                 format.Metadata.Teams.Add(new AdventureMapMetadata.TeamSlot());
             }
+            EnginePlayer.AdventureContent.Place(format, teams);
             var data = new MapProviderData { name = name, path = "Maps/" + name + ".map", type = type };
             Add(data, format.Metadata, format, tags);
             return data;

@@ -59,10 +59,11 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
         private readonly MapSettings _mapSettings;
         private readonly IAdventureGameFactory _gameFactory;
         private readonly IAdventureGamePostProcessor _postProcessor;
+        private readonly Fennelia.GameConfig.IGameConfig _config;
 
         public AOSetupAdventure(IMenuSystem menuSystem, ILocalizationHandler localization, IGame game, NetworkLocation networkLocation,
             [InjectOptional] MapProviderData mapData, [InjectOptional] LevelStartInfo startInfo, [InjectOptional] MapSettings mapSettings,
-            [InjectOptional] IAdventureGameFactory gameFactory, [InjectOptional] IAdventureGamePostProcessor postProcessor)
+            [InjectOptional] IAdventureGameFactory gameFactory, [InjectOptional] IAdventureGamePostProcessor postProcessor, [InjectOptional] Fennelia.GameConfig.IGameConfig config)
             : base(menuSystem, localization)
         {
             _game = game;
@@ -72,13 +73,20 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
             _mapSettings = mapSettings ?? new MapSettings();
             _gameFactory = gameFactory;
             _postProcessor = postProcessor;
+            _config = config;
         }
 
         public override void Start()
         {
             Report(0f, "Common/Loading");
+            // Each team starts with the resources that the game's config names (the factory scales them by the match rules).
+            var resources = new TeamResourcesState();
+            foreach (Common.Economy.ResourceType type in Enum.GetValues(typeof(Common.Economy.ResourceType)))
+            {
+                resources.GetResource(type).Amount = _config?.GetValue("resources.startingResources." + type, 0) ?? 0;
+            }
             Async created = _gameFactory != null
-                ? _gameFactory.Create(_game, new TeamResourcesState(), _mapSettings, (progress, text) => OnProgress.SafeInvoke(new OnProgressPayload { ProgressPercent = progress * 0.9f, LoadingText = text }))
+                ? _gameFactory.Create(_game, resources, _mapSettings, (progress, text) => OnProgress.SafeInvoke(new OnProgressPayload { ProgressPercent = progress * 0.9f, LoadingText = text }))
                 : Async.MakePrecompleted();
             created.Wait(() =>
             {

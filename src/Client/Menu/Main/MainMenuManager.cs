@@ -1,8 +1,12 @@
 using System;
 using Fennelia.Utilities;
+using SongsOfConquest.Client.Adventure.AsyncOperations;
+using SongsOfConquest.Client.Adventure.AsyncOperations.Utils;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Menu.Online;
 using SongsOfConquest.Client.UI;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Server.Adventure.Map.Provider;
 using UnityEngine;
 using DG.Tweening;
 using Zenject;
@@ -55,11 +59,12 @@ namespace SongsOfConquest.Client.Menu.Main
         private readonly IMenuSystemManager _menuSystemManager;
         private readonly ISceneLoader _sceneLoader;
         private readonly Fennelia.Networking.ILavaNetManager _lavaNet;
+        private readonly IAdventureMapProvider _mapProvider;
 
         private readonly MainMenuCameraController _camera;
 
         public MainMenuManager(Settings settings, IMainMenuSceneLoader mainMenuSceneLoader, MainMenuManagerContainer container, IMenuSystemManager menuSystemManager, ISceneLoader sceneLoader,
-            Fennelia.Networking.ILavaNetManager lavaNet, MainMenuCameraController camera)
+            Fennelia.Networking.ILavaNetManager lavaNet, IAdventureMapProvider mapProvider, MainMenuCameraController camera)
         {
             _camera = camera;
             _settings = settings;
@@ -68,6 +73,7 @@ namespace SongsOfConquest.Client.Menu.Main
             _menuSystemManager = menuSystemManager;
             _sceneLoader = sceneLoader;
             _lavaNet = lavaNet;
+            _mapProvider = mapProvider;
         }
 
         public Action<MainMenuSceneType> OnSceneLoaded { get; set; }
@@ -76,6 +82,7 @@ namespace SongsOfConquest.Client.Menu.Main
         public void Initialize()
         {
             _container.CurrentManager = this;
+            QFSW.QC.QuantumConsoleProcessor.Register(this);
             _settings.OptionsButton.OnClicked += HandleOptionsClicked;
             _settings.BackButton.OnClicked += HandleBackClicked;
             _settings.ViewOverlay.alpha = 0f;
@@ -90,6 +97,7 @@ namespace SongsOfConquest.Client.Menu.Main
         {
             _settings.OptionsButton.OnClicked -= HandleOptionsClicked;
             _settings.BackButton.OnClicked -= HandleBackClicked;
+            QFSW.QC.QuantumConsoleProcessor.Unregister(this);
             if (_container.CurrentManager == this)
             {
                 _container.CurrentManager = null;
@@ -159,9 +167,29 @@ namespace SongsOfConquest.Client.Menu.Main
             return switched;
         }
 
+        // Plays the game's map of that name at once: a quick play of its seats (this player on the first, the computer on the others),
+        // which builds the match and opens the adventure. The console's load-map asks for it.
+        [QFSW.QC.Command("load-map")]
         public void LoadMap(string mapName)
         {
-            _sceneLoader.Load(SceneType.Adventure);
+            _mapProvider.GetInternalSkirmishLevelsData().FromUniTask().Wait(maps => _mapProvider.GetRandomLevelsData().FromUniTask().Wait(randomMaps =>
+            {
+                MapProviderData map = maps.Find(x => x.name == mapName) ?? randomMaps.Find(x => x.name == mapName);
+                if (map == null)
+                {
+                    Debug.LogWarning("No map is called " + mapName);
+                    return;
+                }
+                _mapProvider.GetLevelMetadata(map).FromUniTask().Wait(metadata => _sceneLoader.StartAsyncOperation(container =>
+                {
+                    container.Bind<MapProviderData>().FromInstance(map).AsSingle();
+                    container.Bind<LevelStartInfo>().FromInstance(new LevelStartInfo { Mode = AdventureGameMode.Quickplay, MapProviderData = map }).AsSingle();
+                    container.Bind<QuickPlaySettings>().FromInstance(QuickPlaySettings.ForSeats(metadata.GetTotalPlayerCount())).AsSingle();
+                    // The map is played as it is, with nothing to change after the game is built.
+                    container.Bind<IAdventureGamePostProcessor>().FromInstance(null).AsSingle();
+                    container.BindInterfacesAndSelfTo<AOLocalQuickPlay>().AsSingle();
+                }, true));
+            }));
         }
 
         // The menu map of that faction; null if the faction has none.

@@ -16,7 +16,6 @@ namespace SongsOfConquest.Common.Gamestate
         Campaign,
         MultiplayerCampaign,
         Quickplay,
-        SoloSkirmish,
         ForgedBattle,
         Competitive,
         Coop,
@@ -27,7 +26,9 @@ namespace SongsOfConquest.Common.Gamestate
         PvE_Turnbased_Human,
         // Humans playing together by turns is the multiplayer game that the end-turn HUD offers its host the match rules of.
         Multiplayer = PvE_Turnbased_Human,
-        DisconnectHostMigration
+        DisconnectHostMigration,
+        // A single player's skirmish is named both ways.
+        SoloSkirmish = SinglePlayer
     }
 
     public enum TurnStyle

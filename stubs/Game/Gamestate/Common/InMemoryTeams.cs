@@ -127,9 +127,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return TeamInteractionState.Outside;
             }
             var turnData = State.Round.CurrentTurn.Teams.FirstOrDefault(t => t.TeamId == teamId);
+            // A local team waits out the others' turns on the map; another team watches.
             if (turnData == null)
             {
-                // This client's team waits outside its turn while another team plays; another's team watches.
                 return team.IsLocal && team.IsHumanPlayer() ? TeamInteractionState.Outside : TeamInteractionState.Watching;
             }
             if (turnData.IsCurrentlyInBattle)
