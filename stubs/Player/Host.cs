@@ -197,6 +197,8 @@ namespace EnginePlayer
                         return PointAtTile(x, y, command == "hover" ? null : words.Length > 2 && words[2] == "right" ? "Right Button" : "Left Button");
                     }
                     return command == "hover" ? Hover(argument) : "Usage: tile <x> <y> [right]";
+                case "drag":
+                    return Drag(argument);
                 case "frames":
                     Frames(int.TryParse(argument, out int count) ? count : 1);
                     return "";
@@ -266,6 +268,26 @@ namespace EnginePlayer
             {
                 return "Usage: gamepad connect|disconnect (with a gamepad connected)";
             }
+            Frames(1);
+            return "";
+        }
+
+        // Presses the pointer on the first object, carries it to the second and lets go there: begin drag, drag and end drag
+        // on the object that takes drags, drop on the one let go over.
+        private string Drag(string argument)
+        {
+            string[] words = argument.Split(' ');
+            GameObject from = words.Length == 2 ? ExecuteEvents.GetEventHandler<IDragHandler>(Find(words[0])) : null;
+            GameObject to = words.Length == 2 ? Find(words[1]) : null;
+            if (from == null || to == null)
+            {
+                return "Usage: drag <object that takes drags> <object>";
+            }
+            var pointer = new PointerEventData(EventSystem.current) { pointerDrag = from, dragging = true, position = to.transform.position };
+            ExecuteEvents.Execute(from, pointer, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.Execute(from, pointer, ExecuteEvents.dragHandler);
+            ExecuteEvents.ExecuteHierarchy(to, pointer, ExecuteEvents.dropHandler);
+            ExecuteEvents.Execute(from, pointer, ExecuteEvents.endDragHandler);
             Frames(1);
             return "";
         }

@@ -188,7 +188,9 @@ namespace EnginePlayer
             {
                 for (int index = 0; index < armies[team].Length; index++)
                 {
-                    var troop = battle.AddTroop(team, armies[team][index], new Vector2Int(team == 0 ? 1 : 8, 1 + index), setup == null && sides == null ? 10 : armies[team][index].Size);
+                    // A side of an adventure's battle stands where the pre-battle deployment placed it.
+                    Vector2Int? placed = sides != null && adventure.CommandsState.BattlePlacements.TryGetValue(sides[team].Id, out var placements) ? placements.FirstOrDefault(x => x.TroopIndex == index)?.Position : null;
+                    var troop = battle.AddTroop(team, armies[team][index], placed ?? new Vector2Int(team == 0 ? 1 : 8, 1 + index), setup == null && sides == null ? 10 : armies[team][index].Size);
                     troop.Stats.Movement = new BattleStat(4);
                     troop.Stats.Damage = new BattleStat(1);
                     troop.Stats.MaxHealth = new BattleStat(3);

@@ -172,29 +172,20 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void ATroopDroppedInThePreBattleDeploymentMovesOnlyWithinItsSidesFormation()
+        public void ATroopDraggedInTheDeploymentBeforeAnAdventuresBattleMovesOnlyWithinItsSidesFormationAndBeginsTheBattleThere()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            var facade = container.Resolve<SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade>();
-            var attacker = System.Linq.Enumerable.First(facade.Commanders.All, x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var defender = System.Linq.Enumerable.First(facade.Commanders.All, x => x.TeamId != facade.Teams.LocalTeamInControlId);
-            // The battle-preparation tutorial the game's tutorial manifest holds.
-            TutorialData.Add(container.Resolve<SongsOfConquest.Client.Menu.ITutorialManifest>(), SongsOfConquest.Client.Menu.TutorialType.Conquest_BattlePrep);
-            facade.Commands.Attack(attacker.Id, defender.Id, SongsOfConquest.Common.Gamestate.Facade.AttackCommanderCommand.FightOrFlightHandling.Fight);
-            host.Frames(30);
-            var view = container.Resolve<SongsOfConquest.Client.Deployment.InMemoryDeploymentUIControllerFactory>().Last;
-            var menu = host.Find("BattleMenuPrefab(Clone)/PreBattleMenu").GetComponent<SongsOfConquest.Client.Menu.PreBattleMenu>();
-            Assert.Equal(new UnityEngine.Vector2Int(0, 0), menu.AttackerPlacements[0].Position);
+            // The commander at 5 5 attacks the enemy's at 5 15: the pre-battle menu shows both sides' formations.
+            Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 30");
+            const string AtFirst = "Spawnpoint(0,0)\n          Troop0\n";
+            Assert.Contains(AtFirst, host.Dump());
 
-            view.Drop(0, 104);
-            host.Frames(2);
-            Assert.Equal(new UnityEngine.Vector2Int(0, 0), menu.AttackerPlacements[0].Position);
+            Assert.Contains(AtFirst, host.DumpAfter("drag Troop0 Spawnpoint(11,4)"));
+            Assert.Contains("Spawnpoint(0,8)\n          Troop0\n", host.DumpAfter("drag Troop0 Spawnpoint(0,8)"));
 
-            view.Drop(0, 4);
-            host.Frames(2);
-            Assert.Equal(new UnityEngine.Vector2Int(0, 8), menu.AttackerPlacements[0].Position);
+            host.Execute("click PreBattleMenu/_battleButton");
+            host.Execute("frames 200");
+            Assert.Contains("ShowCurrentTroop -> InspectTroop", PlayerLines.Run(host, "hover 0 8"));
+            Assert.Contains("InspectTroop -> ShowCurrentTroop", PlayerLines.Run(host, "hover 1 1"));
         }
 
         [Fact]

@@ -33,6 +33,8 @@ namespace SongsOfConquest.Client.Deployment
 
         public void Show(RawImage image, DeploymentTeam attacker, DeploymentTeam defender, MapFormat mapFormat, Func<BattleSide, bool> teamValidator)
         {
+            // A new battle's troops start in formation order.
+            Clear();
             _image = image;
             _teams[0] = attacker;
             _teams[1] = defender;
@@ -52,9 +54,9 @@ namespace SongsOfConquest.Client.Deployment
             }
         }
 
+        // The last placements stay, for a battle started after the menu hides (a quick battle).
         public void Hide()
         {
-            Clear();
             _image?.gameObject.SetActive(false);
             _controller?.Dispose();
             _controller = null;
@@ -66,29 +68,31 @@ namespace SongsOfConquest.Client.Deployment
             _controller?.Update(canBeInteractedWith);
         }
 
+        // Takes the troops off the view; their placements stay.
         public void ClearTroops()
         {
-            AttackerPlacements = new BattleTroopPlacementDefinition[0];
-            DefenderPlacements = new BattleTroopPlacementDefinition[0];
             _controller?.ClearTroops();
         }
 
         public void Clear()
         {
             ClearTroops();
+            AttackerPlacements = new BattleTroopPlacementDefinition[0];
+            DefenderPlacements = new BattleTroopPlacementDefinition[0];
             _teams[0] = null;
             _teams[1] = null;
         }
 
+        // A side's troops stand where they were placed before (in formation order the first time).
         public void CreateTroopsFor(BattleSide side, bool showDetails)
         {
             DeploymentTeam team = side == BattleSide.Attacker ? _teams[0] : _teams[1];
-            BattleTroopPlacementDefinition[] placements = team.Troops
+            BattleTroopPlacementDefinition[] placements = PlacementsOf(side).Length == team.Troops.Length ? PlacementsOf(side) : team.Troops
                 .Select((troop, index) => new BattleTroopPlacementDefinition { TroopIndex = index, Position = SlotPosition(side, index) })
                 .ToArray();
-            for (int index = 0; index < team.Troops.Length; index++)
+            foreach (BattleTroopPlacementDefinition placement in placements)
             {
-                _controller?.AddTroop(SideIndex(side) * SideIds + index, side, SideIndex(side) * SideIds + index, team.Color, team.Troops[index].Reference, team.ColorIndex, string.Empty, !showDetails, !_teamValidator(side));
+                _controller?.AddTroop(SideIndex(side) * SideIds + placement.TroopIndex, side, SideIndex(side) * SideIds + placement.Position.y / 2, team.Color, team.Troops[placement.TroopIndex].Reference, team.ColorIndex, string.Empty, !showDetails, !_teamValidator(side));
             }
             if (side == BattleSide.Attacker)
             {

@@ -1,4 +1,4 @@
-// Stand-in for the deployment view drawn into the pre-battle image: keeps the spawn points and troops it is given, and a dropped troop moves when the validators allow it.
+// Stand-in for the deployment view drawn into the pre-battle image: shows its spawn points ("Spawnpoint(x,y)") and troops ("Troop<id>") as objects on the image, and a troop dragged onto a spawn point moves there when the validators allow it.
 using System;
 using System.Collections.Generic;
 using SongsOfConquest.Common;
@@ -6,27 +6,31 @@ using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Map;
 using Unity.Mathematics;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace SongsOfConquest.Client.Deployment
 {
     public class InMemoryDeploymentUIControllerFactory : IDeploymentUIControllerFactory
     {
-        public InMemoryDeploymentUIController Last { get; private set; }
-
         public IDeploymentUIController Create(RawImage image, DeploymentTeam leftTeam, DeploymentTeam rightTeam, Func<int, bool> troopValidator, Func<int, int, bool> spawnPointValidator)
         {
-            return Last = new InMemoryDeploymentUIController(troopValidator, spawnPointValidator);
+            return new InMemoryDeploymentUIController(image, troopValidator, spawnPointValidator);
         }
     }
 
     public class InMemoryDeploymentUIController : IDeploymentUIController
     {
+        private readonly RawImage _image;
         private readonly Func<int, bool> _troopValidator;
         private readonly Func<int, int, bool> _spawnPointValidator;
+        private readonly Dictionary<int, GameObject> _spawnpoints = new Dictionary<int, GameObject>();
+        private readonly Dictionary<int, GameObject> _troops = new Dictionary<int, GameObject>();
+        private bool _interactable;
 
-        public InMemoryDeploymentUIController(Func<int, bool> troopValidator, Func<int, int, bool> spawnPointValidator)
+        public InMemoryDeploymentUIController(RawImage image, Func<int, bool> troopValidator, Func<int, int, bool> spawnPointValidator)
         {
+            _image = image;
             _troopValidator = troopValidator;
             _spawnPointValidator = spawnPointValidator;
         }
@@ -34,19 +38,13 @@ namespace SongsOfConquest.Client.Deployment
         public Action<int, bool> OnTroopHoverStart { get; set; }
         public Action OnTroopHoverEnd { get; set; }
         public Action<int, int> OnTroopSpawnpointChanged { get; set; }
-        public MapFormat Map { get; private set; }
-        public Dictionary<int, int2> Spawnpoints { get; } = new Dictionary<int, int2>();
-        public Dictionary<int, int> Troops { get; } = new Dictionary<int, int>();
-        public bool Interactable { get; private set; }
-        public BattleSide ActiveTeam { get; private set; }
-        public bool Disposed { get; private set; }
 
         // A troop dragged onto a spawn point.
-        public void Drop(int troopId, int spawnpointId)
+        private void Drop(int troopId, int spawnpointId)
         {
-            if (Interactable && Troops.ContainsKey(troopId) && Spawnpoints.ContainsKey(spawnpointId) && _troopValidator(troopId) && _spawnPointValidator(troopId, spawnpointId))
+            if (_interactable && _troops.ContainsKey(troopId) && _troopValidator(troopId) && _spawnPointValidator(troopId, spawnpointId))
             {
-                Troops[troopId] = spawnpointId;
+                _troops[troopId].transform.SetParent(_spawnpoints[spawnpointId].transform);
                 OnTroopSpawnpointChanged?.Invoke(troopId, spawnpointId);
             }
         }
@@ -59,16 +57,90 @@ namespace SongsOfConquest.Client.Deployment
 
         public void Clear()
         {
-            Spawnpoints.Clear();
-            Troops.Clear();
+            ClearTroops();
+            foreach (GameObject spawnpoint in _spawnpoints.Values)
+            {
+                UnityEngine.Object.Destroy(spawnpoint);
+            }
+            _spawnpoints.Clear();
         }
 
-        public void SetMap(MapFormat map) => Map = map;
-        public void AddSpawnpoint(int id, BattleSide teamType, int2 point, TroopSpawnPointType type = TroopSpawnPointType.Normal) => Spawnpoints[id] = point;
-        public void AddTroop(int id, BattleSide teamType, int spawnpointId, Color backgroundColor, TroopReference reference, int colorIndex, string text, bool hideDetails, bool isLocked) => Troops[id] = spawnpointId;
-        public void ClearTroops() => Troops.Clear();
-        public void Update(bool canBeInteractedWith) => Interactable = canBeInteractedWith;
-        public void SetupNavigation(BattleSide activeTeam) => ActiveTeam = activeTeam;
-        public void Dispose() => Disposed = true;
+        public void SetMap(MapFormat map)
+        {
+        }
+
+        public void AddSpawnpoint(int id, BattleSide teamType, int2 point, TroopSpawnPointType type = TroopSpawnPointType.Normal)
+        {
+            var spawnpoint = new GameObject("Spawnpoint(" + point.x + "," + point.y + ")", typeof(RectTransform));
+            spawnpoint.transform.SetParent(_image.transform);
+            spawnpoint.AddComponent<DeploymentSpawnpointView>().Dropped = troopId => Drop(troopId, id);
+            _spawnpoints[id] = spawnpoint;
+        }
+
+        public void AddTroop(int id, BattleSide teamType, int spawnpointId, Color backgroundColor, TroopReference reference, int colorIndex, string text, bool hideDetails, bool isLocked)
+        {
+            var troop = new GameObject("Troop" + id, typeof(RectTransform));
+            troop.transform.SetParent(_spawnpoints[spawnpointId].transform);
+            troop.AddComponent<DeploymentTroopView>().Id = id;
+            _troops[id] = troop;
+        }
+
+        public void ClearTroops()
+        {
+            foreach (GameObject troop in _troops.Values)
+            {
+                UnityEngine.Object.Destroy(troop);
+            }
+            _troops.Clear();
+        }
+
+        public void Update(bool canBeInteractedWith) => _interactable = canBeInteractedWith;
+
+        public void SetupNavigation(BattleSide activeTeam)
+        {
+        }
+
+        public void Dispose() => Clear();
+    }
+
+    // A troop's puck on the deployment image: the pointer lifts it off its spawn point and carries it; let go anywhere but on a
+    // spawn point that takes it, it goes back.
+    public class DeploymentTroopView : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    {
+        public int Id;
+        private Transform _spawnpoint;
+
+        public void OnBeginDrag(PointerEventData eventData)
+        {
+            _spawnpoint = transform.parent;
+            transform.SetParent(_spawnpoint.parent);
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            transform.position = eventData.position;
+        }
+
+        public void OnEndDrag(PointerEventData eventData)
+        {
+            if (transform.parent == _spawnpoint.parent)
+            {
+                transform.SetParent(_spawnpoint);
+            }
+        }
+    }
+
+    // A spawn point on the deployment image, where a dragged troop is let go.
+    public class DeploymentSpawnpointView : MonoBehaviour, IDropHandler
+    {
+        public Action<int> Dropped;
+
+        public void OnDrop(PointerEventData eventData)
+        {
+            if (eventData.pointerDrag != null && eventData.pointerDrag.TryGetComponent(out DeploymentTroopView troop))
+            {
+                Dropped?.Invoke(troop.Id);
+            }
+        }
     }
 }

@@ -988,6 +988,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnCommanderAttackInitiated?.Invoke(attacker, defender, _facade.LevelState.Map,
                 _facade.GetAllBattlingTroopsForCommander(attackingCommanderId).Select(t => t.Id).ToArray(),
                 _facade.GetAllBattlingTroopsForCommander(defendingCommanderId).Select(t => t.Id).ToArray());
+            // Each attack waits for its own placements.
+            foreach (int id in new[] { attackingCommanderId, defendingCommanderId })
+            {
+                BattlePlacements.Remove(id);
+                QuickBattles.Remove(id);
+            }
             _attack = (attackingCommanderId, defendingCommanderId);
             StartBattleWhenReady();
         }
