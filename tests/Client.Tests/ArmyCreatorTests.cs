@@ -36,10 +36,8 @@ namespace Client.Tests
             Assert.DoesNotContain("_nameField", host.Dump());
         }
 
-        // From the main menu through the battlegrounds' army creator to a hotseat battle (or one against the computer) on the level
-        // picked (if one is): each side the player sets up picks the faction, a commander (the army selector's fifth and sixth
-        // buttons) and one kind of troop twice.
-        internal static Host HotseatBattle(string level = null, string mode = "_hotseatButton")
+        // From the main menu to the battlegrounds' army creator, opened by the given button of its menu.
+        internal static Host ArmyCreator(string mode)
         {
             Host host = new Host();
             host.Execute("click MoreButton");
@@ -48,6 +46,15 @@ namespace Client.Tests
             host.Execute("click BattleOnlyQuickPlayMenu/" + mode);
             host.Execute("frames 3");
             Assert.Contains("ArmyCreatorInstaller", host.Dump());
+            return host;
+        }
+
+        // From the main menu through the battlegrounds' army creator to a hotseat battle (or one against the computer) on the level
+        // picked (if one is): each side the player sets up picks the faction, a commander (the army selector's fifth and sixth
+        // buttons) and one kind of troop twice.
+        internal static Host HotseatBattle(string level = null, string mode = "_hotseatButton")
+        {
+            Host host = ArmyCreator(mode);
             if (level != null)
             {
                 host.Execute("click LevelDropdown/_dropdown");
@@ -65,6 +72,28 @@ namespace Client.Tests
                 host.Execute("frames 3");
             }
             return host;
+        }
+
+        [Fact]
+        public void AnArmySavedInTheArmyCreatorIsLoadedWhenItsFactionIsPickedAgain()
+        {
+            Host host = ArmyCreator("_hotseatButton");
+            const string Faction = "click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button";
+            host.Execute(Faction);
+            host.Execute("frames 3");
+            host.Execute("click _buttonPrefab(Clone)/_button#5");
+            host.Execute("click _buttonPrefab(Clone)/_button#1");
+            host.Execute("click _buttonPrefab(Clone)/_button#1");
+            host.Execute("type _sizeInputField 5");
+            host.Execute("click ArmyCreatorInstaller/SaveButton/_button");
+            string dump = host.DumpAfter("click ArmyCreatorInstaller/ResetButton/_button");
+            Assert.Contains("_treasuryText \"<color=#ffffff>25,000</color>\"", dump);
+            Assert.DoesNotContain("_inputField [input \"5\"]", dump);
+
+            dump = host.DumpAfter("click ArmyCreatorInstaller/BackButton/_button", "frames 3", Faction, "frames 3");
+            Assert.Contains("_treasuryText \"<color=#ffffff>24,940</color>\"", dump);
+            Assert.Contains("_textComponent \"5\"\n        _text\n      _costText \"50\"\n", dump);
+            Assert.Contains("_textComponent \"1\"\n        _text\n      _costText \"10\"\n", dump);
         }
 
         [Fact]
