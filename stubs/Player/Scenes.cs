@@ -76,7 +76,6 @@ namespace EnginePlayer
                 {
                     "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands,
                     "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
-                    "SongsOfConquest.Client.BattleOnly.HostFriendPopup",
                     "SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu",
                 },
                 Installers = MenuSystem,
@@ -284,6 +283,13 @@ namespace EnginePlayer
                     ((List<TutorialEntry>)SerializedFields.Of(manifest.GetType()).First(x => x.Name == "_objects").GetValue(manifest)).Add(entry);
                 }
             },
+            // The developers' armies that the battlegrounds menu offers: a vanguard of Arleon led by Ela.
+            ["SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu/_developerArmies"] = armies => ((UnityEngine.UI.Extensions.DeveloperArmies)armies).Entries = new List<SongsOfConquest.Common.BattleOnly.BattleOnlyArmyDefinition>
+            {
+                new SongsOfConquest.Common.BattleOnly.BattleOnlyArmyDefinition { ArmyName = "Vanguard", Commander = new CommanderReference { Name = "Ela" }, Troops = { new TroopReference((int)FactionTypes.Arleon, 0, 10, default) } },
+            },
+            // The host-friend popup stands hidden in the battlegrounds menu until a hosted battle waits for its friend.
+            ["SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu/_hostFriendPopup"] = popup => ((Component)popup).gameObject.SetActive(false),
             // The battle's special effects: the far-off fighting of a siege, a structure hit and one destroyed.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_specialEffectsManifest"] = manifest =>
             {

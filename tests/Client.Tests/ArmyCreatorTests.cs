@@ -97,6 +97,26 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TheBattlegroundsHostADevelopersArmyForAFriendShowingTheGamesCodeUntilTheFriendJoinsOrTheHostCancels()
+        {
+            Host host = new Host();
+            string menu = host.DumpAfter("click MoreButton", "click BattlegroundsButton", "frames 3");
+            Assert.Contains("  _selectedArmy\n    _armyNameText \"Vanguard\"\n    _commanderNameText \"Wielders/Ela\"\n", menu);
+            Assert.DoesNotContain("_hostFriendPopup", menu);
+
+            string popup = host.DumpAfter("click BattleOnlyQuickPlayMenu/_hostFriendButton", "frames 20");
+            var code = System.Text.RegularExpressions.Regex.Match(popup, "_gameCodeInputField\n      _inputField \\[input \"(\\w+)\"\\]").Groups[1].Value;
+            Assert.NotEmpty(code);
+            Assert.Contains("joined", host.Execute("remote-join Bob"));
+            Assert.DoesNotContain("_hostFriendPopup", host.Dump());
+
+            // Hosted again and cancelled: the game is given up, and no one can join it.
+            Assert.Contains("_hostFriendPopup", host.DumpAfter("click BattleOnlyQuickPlayMenu/_hostFriendButton", "frames 20"));
+            Assert.DoesNotContain("_hostFriendPopup", host.DumpAfter("click _hostFriendPopup/_cancelButton/_button"));
+            Assert.Equal("No hosted game to join.", host.Execute("remote-join Bob"));
+        }
+
+        [Fact]
         public void AHotseatBattleFromTheBattlegroundsFieldsTheArmiesPickedForBothSidesAndEndsWithBothCommandersCards()
         {
             Host host = HotseatBattle();

@@ -1,4 +1,4 @@
-// Stand-in for the game's battle-only layer: army definitions, saved army files, battle-only commanders, the army rules, the lobby's network teams and the host/join utility, all in memory.
+// Stand-in for the game's battle-only layer: army definitions, saved army files, battle-only commanders, the army rules, the lobby's network teams and the host/join utility (an online battle is hosted as a listed game of the in-memory lobby server, and waits there for its second player), all in memory.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -111,10 +111,19 @@ namespace SongsOfConquest.Common.BattleOnly
         }
     }
 
-    // Keeps the invite code and the battle hosted or joined; nothing reaches a server.
+    // Keeps the invite code and the battle hosted or joined. An online battle is hosted as a new listed game, which waits for a
+    // second player; when one joins, both sides meet (the versus step). What follows (deployment, the battle) is not carried out here.
     public class BattleOnlyUtility : IBattleOnlyUtility
     {
+        private readonly ILavaNetManager _lavaNet;
+        private readonly SongsOfConquest.SocialPlatforms.ISocialManager _socialManager;
         private string _inviteCode;
+
+        public BattleOnlyUtility(ILavaNetManager lavaNet, SongsOfConquest.SocialPlatforms.ISocialManager socialManager)
+        {
+            _lavaNet = lavaNet;
+            _socialManager = socialManager;
+        }
 
         public BattleMode? HostedMode { get; private set; }
         public BattleOnlyArmyDefinition[] Armies { get; private set; }
@@ -144,6 +153,40 @@ namespace SongsOfConquest.Common.BattleOnly
         {
             HostedMode = mode;
             Armies = armies;
+            if (mode != BattleMode.Online)
+            {
+                return;
+            }
+            onLoad(new LoadPayload { battleMode = mode }).Wait(() => _lavaNet.ConnectOnline(_socialManager.userId, NetworkRegion.Default).Wait(connected =>
+            {
+                if (!connected.success)
+                {
+                    onError(BattleOnlyError.FailedToConnectOnline);
+                    return;
+                }
+                _lavaNet.CreateOnlineGame(0).Wait(created =>
+                {
+                    if (!created.success)
+                    {
+                        onError(BattleOnlyError.FailedToCreateGame);
+                        return;
+                    }
+                    IGame game = created.value;
+                    game.client.Players.Setup(_socialManager.GetNickname(), 0);
+                    game.client.Players.OnPlayerConnected += player =>
+                    {
+                        if (player.ClientID != game.client.ClientID && _lavaNet.currentGame == game)
+                        {
+                            onVersus(new VersusInfo
+                            {
+                                attacker = new VersusTeam { name = _socialManager.GetNickname(), commander = armies[0].Commander, isLocal = true },
+                                defender = new VersusTeam { name = player.Name },
+                            });
+                        }
+                    };
+                    onWaitingForPlayers(game);
+                });
+            }));
         }
 
         public void JoinBattle(IMenuSystem menuSystem, string gameCode, BattleOnlyArmyDefinition army, Action<BattleOnlyError> onError, Func<LoadPayload, Async> onLoad, Func<IGame, Async> onWaitingForPlayers, Func<VersusInfo, Async> onVersus, Func<IGame, BattleMode, Async<BattleTroopPlacementDefinition[]>> onDeployment, Func<Async> onOutro)
@@ -154,6 +197,10 @@ namespace SongsOfConquest.Common.BattleOnly
 
         public void DisbandCurrentGame()
         {
+            if (HostedMode == BattleMode.Online)
+            {
+                _lavaNet.LeaveOnlineLobby();
+            }
             HostedMode = null;
             JoinedGameCode = null;
             Armies = null;
