@@ -117,7 +117,7 @@ namespace EnginePlayer
             return text.ToString();
         }
 
-        // Marks the object with gamepad focus, and each object under a hidden or non-interactable canvas group.
+        // Marks the object with gamepad focus, each object under a hidden or non-interactable canvas group, and a renderer that is turned off.
         private static void Dump(Transform transform, int depth, bool hidden, StringBuilder text)
         {
             if (!transform.gameObject.activeSelf)
@@ -149,6 +149,9 @@ namespace EnginePlayer
                         break;
                     case UnityEngine.UI.Selectable selectable:
                         text.Append(selectable.interactable ? " [button]" : " [button, disabled]");
+                        break;
+                    case Renderer renderer when !renderer.enabled:
+                        text.Append(" [not drawn]");
                         break;
                 }
             }

@@ -145,7 +145,7 @@ namespace EnginePlayer
     using SongsOfConquest.Common.Gamestate;
 
     // The battle the game's client context would hand the battle scene: the two armies it was set up from (the battlegrounds), the
-    // two commanders of an attack in the adventure, or else the local attacker against a computer defender, one troop each; the
+    // two commanders of an attack in the adventure, or else the local attacker against a computer defender (a rider), one troop each; the
     // computer's side is played by the battle AI stand-in.
     public class BattleStandInInstaller : Installer<BattleStandInInstaller>
     {
@@ -164,7 +164,7 @@ namespace EnginePlayer
             }
             IGame game = Container.Resolve<IGame>();
             // Set up from two armies (the battlegrounds), the battle fields their troops and commanders, and the teams the local client joined are played here;
-            // otherwise the local attacker meets a computer defender, one troop each.
+            // otherwise the local attacker meets a computer defender (a rider), one troop each.
             var setup = Container.HasBinding<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() ? Container.Resolve<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() : null;
             // Started by an attack in the adventure, the battle's sides are the attacking and defending commanders with their troops,
             // each played here if its team is the adventure's local human team; a quick battle leaves the attacker's side to the computer too.
@@ -179,10 +179,16 @@ namespace EnginePlayer
             battle.SetTeams(attacker, defender);
             battle.SetTeamClient(0, IsLocal(0) ? 0 : -1, IsLocal(0));
             battle.SetTeamClient(1, IsLocal(1) ? 0 : -1, IsLocal(1));
+            var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
+            if (factions.GetFaction(0) == null)
+            {
+                factions.AddFaction(new FactionDefinition(0, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
+            }
+            // With no armies handed on, the computer's defender is a rider of the content (a mounted unit).
             var armies = sides != null
                 ? sides.Select(side => adventure.TroopsState.GetForCommander(side.Id).Select(t => new TroopReference(t.Reference, t.Stats.Size)).ToArray()).ToArray()
                 : setup == null
-                ? new[] { new[] { new TroopReference() }, new[] { new TroopReference() } }
+                ? new[] { new[] { new TroopReference() }, new[] { EnginePlayer.UnitFigures.Rider(factions, 0) } }
                 : new[] { setup.AttackerArmy.Troops.Where(x => x.Size > 0).ToArray(), setup.DefenderArmy.Troops.Where(x => x.Size > 0).ToArray() };
             for (int team = 0; team < 2; team++)
             {
@@ -207,11 +213,6 @@ namespace EnginePlayer
             var wielders = (WielderLookup)Container.Resolve<IWielderLookup>();
             wielders.Add(new CommanderDefinition("BattleAttacker", 0, "BattleAttacker"));
             wielders.Add(new CommanderDefinition("BattleDefender", 1, "BattleDefender"));
-            var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
-            if (factions.GetFaction(0) == null)
-            {
-                factions.AddFaction(new FactionDefinition(0, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
-            }
             var client = new InMemoryClientBattle(battle)
             {
                 Attacker = sides?[0] ?? new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },

@@ -162,6 +162,14 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void WhenTheDefendersRiderFallsItsRiderlessMountShows()
+        {
+            Host host = new Host("Battle");
+            Assert.Contains("RiderFigure(Clone)\n          Mount [not drawn]\n", host.DumpAfter("frames 160"));
+            Assert.Contains("RiderFigure(Clone)\n          Mount\n", host.DumpAfter("battle-kill-defender-troops", "frames 10"));
+        }
+
+        [Fact]
         public void TheViewMenuStackStartsWithItsPopupHiddenAndTheTeamListShowsTheBattlesTeams()
         {
             Host host = new Host("Battle");

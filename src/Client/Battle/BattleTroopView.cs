@@ -8,13 +8,16 @@ using Zenject;
 
 namespace SongsOfConquest.Client.Battle
 {
-    // A troop's figure on the battlefield: where it stands and which way it faces. It walks to
-    // its troop's tile and is Moving until it stands there.
+    // A troop's figure on the battlefield: where it stands and which way it faces, and its unit's
+    // figure art. It walks to its troop's tile and is Moving until it stands there; when the troop
+    // dies, the art plays its death clip.
     public class BattleTroopView : MonoBehaviour, IBattleTroopView
     {
         private const float MoveSpeed = 8f;
 
         private ICartographyConverter _converter;
+        private GameObject _figure;
+        private bool _dead;
 
         public Vector3 Facing { get; private set; } = Vector3.right;
         public IBattleTroopState TroopState { get; private set; }
@@ -32,12 +35,18 @@ namespace SongsOfConquest.Client.Battle
             Facing = facing;
         }
 
-        public void Setup(IBattleTroopState troopState, ICartographyConverter converter)
+        public void Setup(IBattleTroopState troopState, ICartographyConverter converter, GameObject figurePrefab = null)
         {
             TroopState = troopState;
             _converter = converter;
+            _dead = false;
             LatestViewState = BattleTroopViewStateType.Idle;
             transform.position = _converter.PointToWorld(troopState.Position.ToInt2()).ToVector3();
+            if (_figure != null)
+            {
+                Destroy(_figure);
+            }
+            _figure = figurePrefab != null ? Instantiate(figurePrefab, transform) : null;
         }
 
         private void Update()
@@ -45,6 +54,12 @@ namespace SongsOfConquest.Client.Battle
             if (TroopState == null)
             {
                 return;
+            }
+
+            if (!_dead && !TroopState.GetIsAlive())
+            {
+                _dead = true;
+                _figure?.GetComponentInChildren<SongsOfConquest.Client.View.Animation.ISpriteAnimator>()?.Play("Death");
             }
 
             Vector3 delta = _converter.PointToWorld(TroopState.Position.ToInt2()).ToVector3() - transform.position;

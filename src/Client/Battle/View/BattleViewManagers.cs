@@ -13,7 +13,7 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
 {
     /// <summary>
     /// The figures of the battle's troops, by troop id: one troop view from the pool for each
-    /// troop of the battle state; and a figure on each attackable map entity's tile that shows its
+    /// troop of the battle state, carrying its unit's figure art; and a figure on each attackable map entity's tile that shows its
     /// hits.
     /// </summary>
     public class BattleViewManager : IBattleViewManager, IInitializable
@@ -23,13 +23,15 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
         private readonly BattleTroopViewMonoContainer.Pool _troopViewPool;
         private readonly ICartographyConverter _converter;
         private readonly DiContainer _container;
+        private readonly SongsOfConquest.Common.IFactionLookup _factionLookup;
 
-        public BattleViewManager(IClientBattleFacade battleFacade, BattleTroopViewMonoContainer.Pool troopViewPool, ICartographyConverter converter, DiContainer container)
+        public BattleViewManager(IClientBattleFacade battleFacade, BattleTroopViewMonoContainer.Pool troopViewPool, ICartographyConverter converter, DiContainer container, SongsOfConquest.Common.IFactionLookup factionLookup)
         {
             _battleFacade = battleFacade;
             _troopViewPool = troopViewPool;
             _converter = converter;
             _container = container;
+            _factionLookup = factionLookup;
         }
 
         public void Initialize()
@@ -37,7 +39,7 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
             foreach (IBattleTroopState troop in _battleFacade.Troops.All)
             {
                 BattleTroopView view = _troopViewPool.Spawn().TroopView;
-                view.Setup(troop, _converter);
+                view.Setup(troop, _converter, _factionLookup.GetUnitVisualDefinition(troop.Reference)?.Prefab);
                 _troopViews[troop.Id] = view;
             }
             foreach (IMapEntity entity in _battleFacade.MapEntities.All.Where(x => x.GetComponent<IBattleAttackableComponent>() != null))
