@@ -20,7 +20,7 @@ namespace SongsOfConquest.Client.Deployment
         private BattleSide _activeTeam;
         // Spawn points and troops are numbered by side: the side's index times SideIds plus the formation slot or troop index.
         private const int SideIds = 100;
-        private static readonly int Slots = SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.y / 2;
+        private static readonly int Slots = SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.y;
         [Inject]
         private IDeploymentUIControllerFactory _controllerFactory;
         private IDeploymentUIController _controller;
@@ -92,7 +92,7 @@ namespace SongsOfConquest.Client.Deployment
                 .ToArray();
             foreach (BattleTroopPlacementDefinition placement in placements)
             {
-                _controller?.AddTroop(SideIndex(side) * SideIds + placement.TroopIndex, side, SideIndex(side) * SideIds + placement.Position.y / 2, team.Color, team.Troops[placement.TroopIndex].Reference, team.ColorIndex, string.Empty, !showDetails, !_teamValidator(side));
+                _controller?.AddTroop(SideIndex(side) * SideIds + placement.TroopIndex, side, SideIndex(side) * SideIds + placement.Position.y, team.Color, team.Troops[placement.TroopIndex].Reference, team.ColorIndex, string.Empty, !showDetails, !_teamValidator(side));
             }
             if (side == BattleSide.Attacker)
             {
@@ -121,7 +121,7 @@ namespace SongsOfConquest.Client.Deployment
 
         private static Vector2Int SlotPosition(BattleSide side, int slot)
         {
-            return new Vector2Int(side == BattleSide.Attacker ? 0 : SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.x - 1, slot * 2);
+            return new Vector2Int(side == BattleSide.Attacker ? 0 : SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.x - 1, slot);
         }
 
         private BattleTroopPlacementDefinition[] PlacementsOf(BattleSide side) => side == BattleSide.Attacker ? AttackerPlacements : DefenderPlacements;

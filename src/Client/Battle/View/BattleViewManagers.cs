@@ -13,8 +13,8 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
 {
     /// <summary>
     /// The figures of the battle's troops, by troop id: one troop view from the pool for each
-    /// troop of the battle state, carrying its unit's figure art; and a figure on each attackable map entity's tile that shows its
-    /// hits.
+    /// troop of the battle state, carrying its unit's figure art; and a figure on each attackable
+    /// map entity's tile that shows its hits.
     /// </summary>
     public class BattleViewManager : IBattleViewManager, IInitializable
     {
