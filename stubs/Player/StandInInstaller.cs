@@ -179,16 +179,10 @@ namespace EnginePlayer
             battle.SetTeams(attacker, defender);
             battle.SetTeamClient(0, IsLocal(0) ? 0 : -1, IsLocal(0));
             battle.SetTeamClient(1, IsLocal(1) ? 0 : -1, IsLocal(1));
-            var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
-            if (factions.GetFaction(0) == null)
-            {
-                factions.AddFaction(new FactionDefinition(0, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
-            }
-            // With no armies handed on, the computer's defender is a rider of the content (a mounted unit).
             var armies = sides != null
                 ? sides.Select(side => adventure.TroopsState.GetForCommander(side.Id).Select(t => new TroopReference(t.Reference, t.Stats.Size)).ToArray()).ToArray()
                 : setup == null
-                ? new[] { new[] { new TroopReference() }, new[] { EnginePlayer.UnitFigures.Rider(factions, 0) } }
+                ? new[] { new[] { new TroopReference() }, new[] { EnginePlayer.UnitFigures.Rider((FactionLookup)Container.Resolve<IFactionLookup>(), 0) } }
                 : new[] { setup.AttackerArmy.Troops.Where(x => x.Size > 0).ToArray(), setup.DefenderArmy.Troops.Where(x => x.Size > 0).ToArray() };
             for (int team = 0; team < 2; team++)
             {
@@ -213,6 +207,11 @@ namespace EnginePlayer
             var wielders = (WielderLookup)Container.Resolve<IWielderLookup>();
             wielders.Add(new CommanderDefinition("BattleAttacker", 0, "BattleAttacker"));
             wielders.Add(new CommanderDefinition("BattleDefender", 1, "BattleDefender"));
+            var factions = (FactionLookup)Container.Resolve<IFactionLookup>();
+            if (factions.GetFaction(0) == null)
+            {
+                factions.AddFaction(new FactionDefinition(0, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
+            }
             var client = new InMemoryClientBattle(battle)
             {
                 Attacker = sides?[0] ?? new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },
