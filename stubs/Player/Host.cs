@@ -144,14 +144,14 @@ namespace EnginePlayer
                     case UnityEngine.UI.Toggle toggle:
                         text.Append(toggle.isOn ? " [toggle on" : " [toggle off").Append(toggle.interactable ? "]" : ", disabled]");
                         break;
+                    case Renderer renderer when !renderer.enabled:
+                        text.Append(" [not drawn]");
+                        break;
                     case UnityEngine.UI.Slider slider:
                         text.Append(" [slider ").Append(slider.value).Append(slider.interactable ? "]" : ", disabled]");
                         break;
                     case UnityEngine.UI.Selectable selectable:
                         text.Append(selectable.interactable ? " [button]" : " [button, disabled]");
-                        break;
-                    case Renderer renderer when !renderer.enabled:
-                        text.Append(" [not drawn]");
                         break;
                 }
             }

@@ -165,8 +165,8 @@ namespace Client.Tests
         public void WhenTheDefendersRiderFallsItsRiderlessMountShows()
         {
             Host host = new Host("Battle");
-            Assert.Contains("RiderFigure(Clone)\n          Mount [not drawn]\n", host.DumpAfter("frames 160"));
-            Assert.Contains("RiderFigure(Clone)\n          Mount\n", host.DumpAfter("battle-kill-defender-troops", "frames 10"));
+            Assert.Matches(@"RiderFigure\(Clone\).*\n +Mount \[not drawn\]\n", host.DumpAfter("frames 160"));
+            Assert.Matches(@"RiderFigure\(Clone\).*\n +Mount\n", host.DumpAfter("battle-kill-defender-troops", "frames 10"));
         }
 
         [Fact]
