@@ -43,6 +43,8 @@ namespace SongsOfConquest.Client.Deployment
             _controller?.Dispose();
             _controller = _controllerFactory.Create(image, attacker, defender, TroopValidator, SpawnpointValidator);
             _controller.OnTroopSpawnpointChanged += HandleTroopSpawnpointChanged;
+            _controller.OnTroopHoverStart += HandleTroopHoverStart;
+            _controller.OnTroopHoverEnd += HandleTroopHoverEnd;
             _controller.SetMap(mapFormat);
             foreach (BattleSide side in new[] { BattleSide.Attacker, BattleSide.Defender })
             {
@@ -134,6 +136,18 @@ namespace SongsOfConquest.Client.Deployment
             BattleSide side = SideOf(troopId);
             Vector2Int position = SlotPosition(side, spawnpointId % SideIds);
             return SideOf(spawnpointId) == side && PlacementsOf(side).All(placement => placement.Position != position);
+        }
+
+        // A hovered troop is told with whether its details may be shown; the end of the hover with no troop.
+        private void HandleTroopHoverStart(int troopId, bool detailsAreHidden)
+        {
+            DeploymentTeam team = _teams[SideIndex(SideOf(troopId))];
+            OnTroopHovered?.Invoke(new OnTroopHoveredPayload { Troop = team?.Troops[troopId % SideIds], DetailsAreHidden = detailsAreHidden });
+        }
+
+        private void HandleTroopHoverEnd()
+        {
+            OnTroopHovered?.Invoke(new OnTroopHoveredPayload());
         }
 
         private void HandleTroopSpawnpointChanged(int troopId, int spawnpointId)

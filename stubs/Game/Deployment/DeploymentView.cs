@@ -49,6 +49,7 @@ namespace SongsOfConquest.Client.Deployment
             }
         }
 
+        // The pointer reaches the spawn points and troops through their objects on the image, not through a picture of the map.
         public bool Raycast(out int2 point, bool includePucks)
         {
             point = default;
@@ -65,6 +66,7 @@ namespace SongsOfConquest.Client.Deployment
             _spawnpoints.Clear();
         }
 
+        // The map's ground is not drawn: only its spawn points and troops stand on the image.
         public void SetMap(MapFormat map)
         {
         }
@@ -81,7 +83,19 @@ namespace SongsOfConquest.Client.Deployment
         {
             var troop = new GameObject("Troop" + id, typeof(RectTransform));
             troop.transform.SetParent(_spawnpoints[spawnpointId].transform);
-            troop.AddComponent<DeploymentTroopView>().Id = id;
+            var view = troop.AddComponent<DeploymentTroopView>();
+            view.Id = id;
+            view.Hovered = entered =>
+            {
+                if (entered)
+                {
+                    OnTroopHoverStart?.Invoke(id, hideDetails);
+                }
+                else
+                {
+                    OnTroopHoverEnd?.Invoke();
+                }
+            };
             _troops[id] = troop;
         }
 
@@ -96,6 +110,7 @@ namespace SongsOfConquest.Client.Deployment
 
         public void Update(bool canBeInteractedWith) => _interactable = canBeInteractedWith;
 
+        // Troops are moved with the pointer only: there is no gamepad navigation between them here.
         public void SetupNavigation(BattleSide activeTeam)
         {
         }
@@ -104,11 +119,16 @@ namespace SongsOfConquest.Client.Deployment
     }
 
     // A troop's puck on the deployment image: the pointer lifts it off its spawn point and carries it; let go anywhere but on a
-    // spawn point that takes it, it goes back.
-    public class DeploymentTroopView : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    // spawn point that takes it, it goes back. Pointing at it and away is told with true and false.
+    public class DeploymentTroopView : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerEnterHandler, IPointerExitHandler
     {
         public int Id;
+        public Action<bool> Hovered;
         private Transform _spawnpoint;
+
+        public void OnPointerEnter(PointerEventData eventData) => Hovered?.Invoke(true);
+
+        public void OnPointerExit(PointerEventData eventData) => Hovered?.Invoke(false);
 
         public void OnBeginDrag(PointerEventData eventData)
         {
