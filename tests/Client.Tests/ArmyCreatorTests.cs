@@ -97,23 +97,26 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TheBattlegroundsHostADevelopersArmyForAFriendShowingTheGamesCodeUntilTheFriendJoinsOrTheHostCancels()
+        public void TheBattlegroundsHostADevelopersArmyForAFriendShowingTheGamesCodeUntilTheFriendJoinsAndTheBattleOfBothArmiesBegins()
         {
             Host host = new Host();
             string menu = host.DumpAfter("click MoreButton", "click BattlegroundsButton", "frames 3");
             Assert.Contains("  _selectedArmy\n    _armyNameText \"Vanguard\"\n    _commanderNameText \"Wielders/Ela\"\n", menu);
             Assert.DoesNotContain("_hostFriendPopup", menu);
 
-            string popup = host.DumpAfter("click BattleOnlyQuickPlayMenu/_hostFriendButton", "frames 20");
-            var code = System.Text.RegularExpressions.Regex.Match(popup, "_gameCodeInputField\n      _inputField \\[input \"(\\w+)\"\\]").Groups[1].Value;
-            Assert.NotEmpty(code);
-            Assert.Contains("joined", host.Execute("remote-join Bob"));
-            Assert.DoesNotContain("_hostFriendPopup", host.Dump());
-
-            // Hosted again and cancelled: the game is given up, and no one can join it.
-            Assert.Contains("_hostFriendPopup", host.DumpAfter("click BattleOnlyQuickPlayMenu/_hostFriendButton", "frames 20"));
+            // Hosted and cancelled: the game is given up, and no one can join it.
+            Assert.Matches(@"_gameCodeInputField\n +_inputField \[input ""\w+""\]", host.DumpAfter("click BattleOnlyQuickPlayMenu/_hostFriendButton", "frames 20"));
             Assert.DoesNotContain("_hostFriendPopup", host.DumpAfter("click _hostFriendPopup/_cancelButton/_button"));
             Assert.Equal("No hosted game to join.", host.Execute("remote-join Bob"));
+
+            // Hosted again: the friend joins, brings its army, and the battle of the vanguard against it begins.
+            host.Execute("click BattleOnlyQuickPlayMenu/_hostFriendButton");
+            host.Execute("frames 20");
+            Assert.Contains("joined", host.Execute("remote-join Bob"));
+            Assert.DoesNotContain("_hostFriendPopup", host.Dump());
+            string battle = host.DumpAfter("remote-army Ela 1 1 7", "frames 200");
+            Assert.Contains("_text \"10 1:0:Regular x10\"", battle);
+            Assert.Contains("_text \"7 1:1:Regular x7\"", battle);
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the game's battle-only layer: army definitions, saved army files, battle-only commanders, the army rules, the lobby's network teams and the host/join utility (an online battle is hosted as a listed game of the in-memory lobby server, and waits there for its second player), all in memory.
+// Stand-in for the game's battle-only layer: army definitions, saved army files, battle-only commanders, the army rules, the lobby's network teams and the host/join utility (an online battle is hosted as a listed game of the in-memory lobby server, waits there for its second player and its army, which the console line remote-army brings, and opens the battle of the two armies), all in memory.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -112,7 +112,8 @@ namespace SongsOfConquest.Common.BattleOnly
     }
 
     // Keeps the invite code and the battle hosted or joined. An online battle is hosted as a new listed game, which waits for a
-    // second player; when one joins, both sides meet (the versus step). What follows (deployment, the battle) is not carried out here.
+    // second player; when one joins, both sides meet (the versus step), and once it has declared its army the battle of the host's
+    // army (the attacker) against it opens. Joining another's battle is only recorded.
     public class BattleOnlyUtility : IBattleOnlyUtility
     {
         private readonly ILavaNetManager _lavaNet;
@@ -173,6 +174,14 @@ namespace SongsOfConquest.Common.BattleOnly
                     }
                     IGame game = created.value;
                     game.client.Players.Setup(_socialManager.GetNickname(), 0);
+                    game.client.Teams.Join(0, "");
+                    game.server.Commands.OnResponseExecuted += response =>
+                    {
+                        if (response is SongsOfConquest.Client.View.Menu.ArmyCreator.Commands.ArmyCreatorDeclareArmyCommand.Response declared && _lavaNet.currentGame == game)
+                        {
+                            onDeployment(game, mode).Wait(placements => onOutro().Wait(() => OpenBattle(menuSystem, game, armies[0], declared.ArmyReference)));
+                        }
+                    };
                     game.client.Players.OnPlayerConnected += player =>
                     {
                         if (player.ClientID != game.client.ClientID && _lavaNet.currentGame == game)
@@ -187,6 +196,25 @@ namespace SongsOfConquest.Common.BattleOnly
                     onWaitingForPlayers(game);
                 });
             }));
+        }
+
+        // The battle scene opens with the host's army against the other player's, each side played by the client on its team.
+        private static void OpenBattle(IMenuSystem menuSystem, IGame game, BattleOnlyArmyDefinition army, ArmyReference otherArmy)
+        {
+            var settings = new SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings
+            {
+                AttackerArmy = new ArmyReference { Commander = army.Commander, Faction = army.Troops.FirstOrDefault().FactionIndex, Troops = army.Troops.ToArray() },
+                DefenderArmy = otherArmy,
+                AttackerAIMode = SongsOfConquest.Common.Ai.AiMode.Player,
+                DefenderAIMode = SongsOfConquest.Common.Ai.AiMode.Player,
+            };
+            menuSystem.SceneLoader.StartAsyncOperation(x =>
+            {
+                x.Bind<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>().FromInstance(settings).AsSingle();
+                x.Bind<IGame>().FromInstance(game).AsSingle();
+                x.Bind<SongsOfConquest.Common.NetworkLocation>().FromInstance(SongsOfConquest.Common.NetworkLocation.Online).AsSingle();
+                x.BindInterfacesAndSelfTo<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle>().AsSingle();
+            });
         }
 
         public void JoinBattle(IMenuSystem menuSystem, string gameCode, BattleOnlyArmyDefinition army, Action<BattleOnlyError> onError, Func<LoadPayload, Async> onLoad, Func<IGame, Async> onWaitingForPlayers, Func<VersusInfo, Async> onVersus, Func<IGame, BattleMode, Async<BattleTroopPlacementDefinition[]>> onDeployment, Func<Async> onOutro)
@@ -204,6 +232,30 @@ namespace SongsOfConquest.Common.BattleOnly
             HostedMode = null;
             JoinedGameCode = null;
             Armies = null;
+        }
+    }
+}
+
+namespace Fennelia.Networking
+{
+    // The other player of a hosted online battle brings its army (its choice, typed on the console for it).
+    [QFSW.QC.CommandPrefix("remote-")]
+    public static class RemoteBattleOnlyPlayer
+    {
+        [QFSW.QC.Command("army")]
+        [QFSW.QC.CommandDescription("The other player of a hosted online battle takes the second side and declares its army: a commander and one stack of a faction's unit")]
+        private static string Army(string commander, int faction, int unit, int size)
+        {
+            var game = Zenject.ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame as LocalGame;
+            LocalClient remote = game?.Host?.Clients.LastOrDefault(x => x != game.client);
+            if (remote == null)
+            {
+                return "No other player in the game.";
+            }
+            remote.Teams.Join(1, "");
+            var army = new global::SongsOfConquest.Common.ArmyReference { Commander = new global::SongsOfConquest.Common.CommanderReference { Name = commander }, Faction = faction, Troops = new[] { new global::SongsOfConquest.Common.TroopReference(faction, unit, size, default) } };
+            remote.Commands.SendRequest(new global::SongsOfConquest.Client.View.Menu.ArmyCreator.Commands.ArmyCreatorDeclareArmyCommand.Request(army));
+            return "Client " + remote.ClientID + " declared its army.";
         }
     }
 }
