@@ -126,7 +126,7 @@ namespace EnginePlayer
             return text.ToString();
         }
 
-        // Marks the object with gamepad focus, and each object under a hidden or non-interactable canvas group.
+        // Marks the object with gamepad focus, each object under a hidden or non-interactable canvas group, and a renderer that is turned off.
         private static void Dump(Transform transform, int depth, bool hidden, StringBuilder text)
         {
             if (!transform.gameObject.activeSelf)
@@ -152,6 +152,9 @@ namespace EnginePlayer
                         break;
                     case UnityEngine.UI.Toggle toggle:
                         text.Append(toggle.isOn ? " [toggle on" : " [toggle off").Append(toggle.interactable ? "]" : ", disabled]");
+                        break;
+                    case Renderer renderer when !renderer.enabled:
+                        text.Append(" [not drawn]");
                         break;
                     case UnityEngine.UI.Slider slider:
                         text.Append(" [slider ").Append(slider.value).Append(slider.interactable ? "]" : ", disabled]");
@@ -246,6 +249,8 @@ namespace EnginePlayer
                         return PointAtTile(x, y, command == "hover" ? null : words.Length > 2 && words[2] == "right" ? "Right Button" : "Left Button");
                     }
                     return command == "hover" ? Hover(argument) : "Usage: tile <x> <y> [right]";
+                case "drag":
+                    return Drag(argument);
                 case "frames":
                     Frames(int.TryParse(argument, out int count) ? count : 1);
                     return "";
@@ -315,6 +320,26 @@ namespace EnginePlayer
             {
                 return "Usage: gamepad connect|disconnect (with a gamepad connected)";
             }
+            Frames(1);
+            return "";
+        }
+
+        // Presses the pointer on the first object, carries it to the second and lets go there: begin drag, drag and end drag
+        // on the object that takes drags, drop on the one let go over.
+        private string Drag(string argument)
+        {
+            string[] words = argument.Split(' ');
+            GameObject from = words.Length == 2 ? ExecuteEvents.GetEventHandler<IDragHandler>(Find(words[0])) : null;
+            GameObject to = words.Length == 2 ? Find(words[1]) : null;
+            if (from == null || to == null)
+            {
+                return "Usage: drag <object that takes drags> <object>";
+            }
+            var pointer = new PointerEventData(EventSystem.current) { pointerDrag = from, dragging = true, position = to.transform.position };
+            ExecuteEvents.Execute(from, pointer, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.Execute(from, pointer, ExecuteEvents.dragHandler);
+            ExecuteEvents.ExecuteHierarchy(to, pointer, ExecuteEvents.dropHandler);
+            ExecuteEvents.Execute(from, pointer, ExecuteEvents.endDragHandler);
             Frames(1);
             return "";
         }

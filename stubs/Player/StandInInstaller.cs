@@ -163,7 +163,7 @@ namespace EnginePlayer
     using SongsOfConquest.Common.Gamestate;
 
     // The battle the game's client context would hand the battle scene: the two armies it was set up from (the battlegrounds), the
-    // two commanders of an attack in the adventure, or else the local attacker against a computer defender, one troop each; the
+    // two commanders of an attack in the adventure, or else the local attacker against a computer defender (a rider), one troop each; the
     // computer's side is played by the battle AI stand-in.
     public class BattleStandInInstaller : Installer<BattleStandInInstaller>
     {
@@ -182,7 +182,7 @@ namespace EnginePlayer
             }
             IGame game = Container.Resolve<IGame>();
             // Set up from two armies (the battlegrounds), the battle fields their troops and commanders, and the teams the local client joined are played here;
-            // otherwise the local attacker meets a computer defender, one troop each.
+            // otherwise the local attacker meets a computer defender (a rider), one troop each.
             var setup = Container.HasBinding<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() ? Container.Resolve<SongsOfConquest.Client.Battle.AsyncOperations.AOSetupBattle.Settings>() : null;
             // Started by an attack in the adventure, the battle's sides are the attacking and defending commanders with their troops,
             // each played here if its team is the adventure's local human team; a quick battle leaves the attacker's side to the computer too.
@@ -200,13 +200,15 @@ namespace EnginePlayer
             var armies = sides != null
                 ? sides.Select(side => adventure.TroopsState.GetForCommander(side.Id).Select(t => new TroopReference(t.Reference, t.Stats.Size)).ToArray()).ToArray()
                 : setup == null
-                ? new[] { new[] { new TroopReference() }, new[] { new TroopReference() } }
+                ? new[] { new[] { new TroopReference() }, new[] { EnginePlayer.UnitFigures.Rider((FactionLookup)Container.Resolve<IFactionLookup>(), 0) } }
                 : new[] { setup.AttackerArmy.Troops.Where(x => x.Size > 0).ToArray(), setup.DefenderArmy.Troops.Where(x => x.Size > 0).ToArray() };
             for (int team = 0; team < 2; team++)
             {
                 for (int index = 0; index < armies[team].Length; index++)
                 {
-                    var troop = battle.AddTroop(team, armies[team][index], new Vector2Int(team == 0 ? 1 : 8, 1 + index), setup == null && sides == null ? 10 : armies[team][index].Size);
+                    // A side of an adventure's battle stands where the pre-battle deployment placed it.
+                    Vector2Int? placed = sides != null && adventure.CommandsState.BattlePlacements.TryGetValue(sides[team].Id, out var placements) ? placements.FirstOrDefault(x => x.TroopIndex == index)?.Position : null;
+                    var troop = battle.AddTroop(team, armies[team][index], placed ?? new Vector2Int(team == 0 ? 1 : 8, 1 + index), setup == null && sides == null ? 10 : armies[team][index].Size);
                     troop.Stats.Movement = new BattleStat(4);
                     troop.Stats.Damage = new BattleStat(1);
                     troop.Stats.MaxHealth = new BattleStat(3);

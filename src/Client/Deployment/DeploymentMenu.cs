@@ -20,7 +20,7 @@ namespace SongsOfConquest.Client.Deployment
         private BattleSide _activeTeam;
         // Spawn points and troops are numbered by side: the side's index times SideIds plus the formation slot or troop index.
         private const int SideIds = 100;
-        private static readonly int Slots = SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.y / 2;
+        private static readonly int Slots = SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.y;
         [Inject]
         private IDeploymentUIControllerFactory _controllerFactory;
         private IDeploymentUIController _controller;
@@ -33,6 +33,8 @@ namespace SongsOfConquest.Client.Deployment
 
         public void Show(RawImage image, DeploymentTeam attacker, DeploymentTeam defender, MapFormat mapFormat, Func<BattleSide, bool> teamValidator)
         {
+            // A new battle's troops start in formation order.
+            Clear();
             _image = image;
             _teams[0] = attacker;
             _teams[1] = defender;
@@ -41,6 +43,8 @@ namespace SongsOfConquest.Client.Deployment
             _controller?.Dispose();
             _controller = _controllerFactory.Create(image, attacker, defender, TroopValidator, SpawnpointValidator);
             _controller.OnTroopSpawnpointChanged += HandleTroopSpawnpointChanged;
+            _controller.OnTroopHoverStart += HandleTroopHoverStart;
+            _controller.OnTroopHoverEnd += HandleTroopHoverEnd;
             _controller.SetMap(mapFormat);
             foreach (BattleSide side in new[] { BattleSide.Attacker, BattleSide.Defender })
             {
@@ -52,9 +56,9 @@ namespace SongsOfConquest.Client.Deployment
             }
         }
 
+        // The last placements stay, for a battle started after the menu hides (a quick battle).
         public void Hide()
         {
-            Clear();
             _image?.gameObject.SetActive(false);
             _controller?.Dispose();
             _controller = null;
@@ -66,29 +70,31 @@ namespace SongsOfConquest.Client.Deployment
             _controller?.Update(canBeInteractedWith);
         }
 
+        // Takes the troops off the view; their placements stay.
         public void ClearTroops()
         {
-            AttackerPlacements = new BattleTroopPlacementDefinition[0];
-            DefenderPlacements = new BattleTroopPlacementDefinition[0];
             _controller?.ClearTroops();
         }
 
         public void Clear()
         {
             ClearTroops();
+            AttackerPlacements = new BattleTroopPlacementDefinition[0];
+            DefenderPlacements = new BattleTroopPlacementDefinition[0];
             _teams[0] = null;
             _teams[1] = null;
         }
 
+        // A side's troops stand where they were placed before (in formation order the first time).
         public void CreateTroopsFor(BattleSide side, bool showDetails)
         {
             DeploymentTeam team = side == BattleSide.Attacker ? _teams[0] : _teams[1];
-            BattleTroopPlacementDefinition[] placements = team.Troops
+            BattleTroopPlacementDefinition[] placements = PlacementsOf(side).Length == team.Troops.Length ? PlacementsOf(side) : team.Troops
                 .Select((troop, index) => new BattleTroopPlacementDefinition { TroopIndex = index, Position = SlotPosition(side, index) })
                 .ToArray();
-            for (int index = 0; index < team.Troops.Length; index++)
+            foreach (BattleTroopPlacementDefinition placement in placements)
             {
-                _controller?.AddTroop(SideIndex(side) * SideIds + index, side, SideIndex(side) * SideIds + index, team.Color, team.Troops[index].Reference, team.ColorIndex, string.Empty, !showDetails, !_teamValidator(side));
+                _controller?.AddTroop(SideIndex(side) * SideIds + placement.TroopIndex, side, SideIndex(side) * SideIds + placement.Position.y, team.Color, team.Troops[placement.TroopIndex].Reference, team.ColorIndex, string.Empty, !showDetails, !_teamValidator(side));
             }
             if (side == BattleSide.Attacker)
             {
@@ -117,7 +123,7 @@ namespace SongsOfConquest.Client.Deployment
 
         private static Vector2Int SlotPosition(BattleSide side, int slot)
         {
-            return new Vector2Int(side == BattleSide.Attacker ? 0 : SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.x - 1, slot * 2);
+            return new Vector2Int(side == BattleSide.Attacker ? 0 : SongsOfConquest.Common.Constants.Battle.DEFAULT_MAP_SIZE.x - 1, slot);
         }
 
         private BattleTroopPlacementDefinition[] PlacementsOf(BattleSide side) => side == BattleSide.Attacker ? AttackerPlacements : DefenderPlacements;
@@ -130,6 +136,18 @@ namespace SongsOfConquest.Client.Deployment
             BattleSide side = SideOf(troopId);
             Vector2Int position = SlotPosition(side, spawnpointId % SideIds);
             return SideOf(spawnpointId) == side && PlacementsOf(side).All(placement => placement.Position != position);
+        }
+
+        // A hovered troop is told with whether its details may be shown; the end of the hover with no troop.
+        private void HandleTroopHoverStart(int troopId, bool detailsAreHidden)
+        {
+            DeploymentTeam team = _teams[SideIndex(SideOf(troopId))];
+            OnTroopHovered?.Invoke(new OnTroopHoveredPayload { Troop = team?.Troops[troopId % SideIds], DetailsAreHidden = detailsAreHidden });
+        }
+
+        private void HandleTroopHoverEnd()
+        {
+            OnTroopHovered?.Invoke(new OnTroopHoveredPayload());
         }
 
         private void HandleTroopSpawnpointChanged(int troopId, int spawnpointId)
