@@ -6,9 +6,10 @@ namespace SongsOfConquest.Client
 {
     /// <summary>
     /// Base of a scene's camera controller: it keeps the camera's position and places the
-    /// scene's main camera there, starting from the position and angles in its settings.
+    /// scene's main camera there, starting from the position and angles in its settings. A close-up
+    /// (a live virtual camera, which the camera's brain follows) takes the camera while it lasts.
     /// </summary>
-    public abstract class AbstractCameraController : IInitializable
+    public abstract class AbstractCameraController : IInitializable, ILateTickable
     {
         [Serializable]
         public class Settings
@@ -19,6 +20,7 @@ namespace SongsOfConquest.Client
 
         protected readonly Settings _settings;
         private Vector3 _position;
+        private bool _isCloseUp;
 
         protected AbstractCameraController(Settings settings)
         {
@@ -53,6 +55,19 @@ namespace SongsOfConquest.Client
             {
                 camera.transform.eulerAngles = _settings.StartEulerAngles;
             }
+        }
+
+        // When the last close-up ends, the camera comes back to where this controller keeps it, at its start angles.
+        public void LateTick()
+        {
+            Camera camera = Camera.main;
+            bool isCloseUp = camera != null && camera.TryGetComponent(out Cinemachine.CinemachineBrain brain) && brain.ActiveVirtualCamera != null;
+            if (_isCloseUp && !isCloseUp)
+            {
+                PlaceCamera();
+                camera.transform.eulerAngles = _settings.StartEulerAngles;
+            }
+            _isCloseUp = isCloseUp;
         }
 
         private void PlaceCamera()

@@ -510,6 +510,8 @@ namespace EnginePlayer
                 var armyContainer = Get<Component>(Get<Component>(popup, "_armyCreatorMenu"), "_armyContainer");
                 SerializedFields.Of(armyContainer.GetType()).First(x => x.Name == "_saveArmyPopup").SetValue(armyContainer, popup);
             },
+            // The scene transition's overlay stands hidden until a transition shows it.
+            ["SceneTransitionHandler"] = handler => Get<GameObject>(handler, "_container").SetActive(false),
             // The main menu theme follows this key of the game's remote config.
             ["MainMenuThemeManager"] = manager => Set(manager, ("_winter2022ThemeConfigKey", "mainmenu.theme.winter2022")),
             // A battle structure shows its hits and its fall.

@@ -179,8 +179,11 @@ namespace EnginePlayer
             battle.SetTeams(attacker, defender);
             battle.SetTeamClient(0, IsLocal(0) ? 0 : -1, IsLocal(0));
             battle.SetTeamClient(1, IsLocal(1) ? 0 : -1, IsLocal(1));
-            var armies = sides != null
-                ? sides.Select(side => adventure.TroopsState.GetForCommander(side.Id).Select(t => new TroopReference(t.Reference, t.Stats.Size)).ToArray()).ToArray()
+            // The adventure's stacks that the battle's troops stand for, and each fielded troop's stack.
+            var stacks = sides?.Select(side => adventure.TroopsState.GetForCommander(side.Id).ToArray()).ToArray();
+            var fielded = new System.Collections.Generic.Dictionary<BattleTroopState, int>();
+            var armies = stacks != null
+                ? stacks.Select(stack => stack.Select(t => new TroopReference(t.Reference, t.Stats.Size)).ToArray()).ToArray()
                 : setup == null
                 ? new[] { new[] { new TroopReference() }, new[] { new TroopReference() } }
                 : new[] { setup.AttackerArmy.Troops.Where(x => x.Size > 0).ToArray(), setup.DefenderArmy.Troops.Where(x => x.Size > 0).ToArray() };
@@ -192,6 +195,10 @@ namespace EnginePlayer
                     troop.Stats.Movement = new BattleStat(4);
                     troop.Stats.Damage = new BattleStat(1);
                     troop.Stats.MaxHealth = new BattleStat(3);
+                    if (stacks != null)
+                    {
+                        fielded[troop] = stacks[team][index].Id;
+                    }
                 }
             }
             // Two spells that strike one enemy, paid with the essence the commanders gather (and the battle cheat adds).
@@ -218,6 +225,12 @@ namespace EnginePlayer
                 MapType = Container.Resolve<SongsOfConquest.InternalLevelSerializer>().GetMapType(setup?.Level),
                 GameMode = setup == null ? GameMode.Battle : GameMode.BattleOnly,
             };
+            // The end of a battle of the adventure's commanders goes to the adventure with the units left of each stack (after the client's
+            // facade has named the sides' commanders in the result).
+            if (stacks != null)
+            {
+                battle.OnBattleResult += result => adventure.CommandsState.EndBattle(result, fielded.ToDictionary(x => x.Value, x => x.Key.Stats.Size));
+            }
             // A siege is fought before a town's gate, which troops can break down.
             if (client.MapType == SongsOfConquest.Common.Map.MapType.Siege)
             {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Gamestate;
@@ -64,14 +65,17 @@ namespace Client.Tests
             Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/ConfirmButton", "frames 5"));
         }
 
-        // The first commander walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu, where the attacker places
-        // its troops; its quick battle leaves both sides to the computer in the battle scene, and back in the adventure the post-battle menu
-        // names the two commanders and closes on confirm.
+        // The first commander, its stack raised to twenty, walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu,
+        // whose quick battle leaves both sides to the computer in the battle scene; back in the adventure the post-battle menu names the two
+        // commanders. Once it is confirmed the result holds in the adventure: the beaten commander's figure is gone from the map, and the winner
+        // gains the experience of the ten troops it slew, a new level whose menu offers three skills, and keeps the sixteen of its own that lived.
         [Fact]
-        public void AnAttackOnAnEnemyCommanderGoesThroughThePreBattleMenuAndAQuickBattleToThePostBattleMenu()
+        public void AnAttackOnAnEnemyCommanderGoesThroughAQuickBattleWhoseResultTheAdventureKeeps()
         {
-            Host host = Starts.Adventure();
-            Assert.DoesNotContain("StateAttackerPlaceTroops", host.DumpAfter("tile 5 5", "tile 5 15"));
+            const string Figure = "(?m)^Commander \\d+$";
+            Host host = Starts.Adventure("tile 5 5", "adv-add-troop 0 0 10");
+            Assert.DoesNotContain("StateAttackerPlaceTroops", host.DumpAfter("tile 5 15"));
+            Assert.Equal(5, Regex.Matches(host.Dump(), Figure).Count);
 
             string dump = host.DumpAfter("tile 5 15", "frames 60");
             Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", dump);
@@ -81,12 +85,49 @@ namespace Client.Tests
             Assert.DoesNotContain("AdventureHUDInstaller", dump);
 
             dump = host.DumpAfter("frames 3000");
-            Assert.Contains("AdventureHUDInstaller", dump);
             Assert.Contains("AttackerNameText \"Commanders/Commander00/Name\"", dump);
             Assert.Contains("DefenderNameText \"Commanders/Commander10/Name\"", dump);
             Assert.Matches("PostBattleMenu\\n *_confirmButton", dump);
+            Assert.Equal(5, Regex.Matches(dump, Figure).Count);
 
-            Assert.DoesNotContain("PostBattleMenu", host.DumpAfter("click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 5"));
+            dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 30");
+            Assert.DoesNotContain("PostBattleMenu", dump);
+            Assert.Equal(4, Regex.Matches(dump, Figure).Count);
+            Assert.Contains("ExperienceText \"1000 / 3000\"", dump);
+            Assert.Matches("HeaderText \"Adventure/CommanderLevelUp/Header\\(Commanders/Commander00/Name\\)\"\\n.*\\n *LevelText \"2\"", dump);
+            Assert.Equal(3, Regex.Matches(dump, "SkillChoiceHeaders\\d \"Adventure/CommanderLevelUp/\\w+Header\"").Count);
+
+            // Next round the winner walks to the second commander, and the trade shows its troops.
+            dump = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60", "click EndTurnButton", "frames 10", "tile 6 5 right", "tile 6 5 right", "frames 200");
+            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"16\"", dump);
+        }
+
+        // The level-up menu asks for a close-up: the camera stands at the commander while the menu is open and goes back over the map once
+        // a skill is picked. An attack's quick battle asks for the scene transition: its overlay darkens the adventure before the battle scene.
+        [Fact]
+        public void TheLevelUpMenuFocusesTheCameraOnTheCommanderAndABattleDarkensTheAdventureBeforeItsScene()
+        {
+            Host host = Starts.Adventure("tile 5 5");
+            Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
+
+            host.Execute("adv-level-up");
+            host.Execute("frames 30");
+            Assert.Equal(new Vector3(5, 0, 5), host.Find("Camera").transform.position);
+
+            host.Execute("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button");
+            host.Execute("frames 60");
+            Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
+
+            host.Execute("tile 5 15");
+            host.Execute("tile 5 15");
+            host.Execute("frames 60");
+            host.Execute("click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton");
+            host.Execute("frames 30");
+            Assert.DoesNotContain("_container", host.Section("SceneTransitionHandler"));
+            host.Execute("frames 40");
+            Assert.Contains("_container", host.Section("SceneTransitionHandler"));
+            Assert.Contains("AdventureHUDInstaller", host.Dump());
+            Assert.Contains("\nBattleHUDInstaller\n", host.DumpAfter("frames 60"));
         }
 
         // Winning opens the victory screen, whose stats button opens the stats screen; losing (another start) opens the defeat screen.

@@ -112,25 +112,24 @@ namespace Client.Tests
             Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", dump);
         }
 
+        // The experience of a new level opens the level-up menu with three skills; the one picked is the commander's: the next level offers to improve it.
         [Fact]
-        public void ALevelUpOffersTheSkillsAndThePickedOneClosesTheMenu()
+        public void ALevelUpOffersTheSkillsAndThePickedOneIsOfferedAtTheNextLevelAsAnImprovement()
         {
-            var host = new Host("Adventure");
-            host.Frames(2);
-            host.Execute("tile 5 5");
-            host.Execute("adv-level-up");
-            host.Frames(30);
-            string offer = host.Dump();
+            Host host = Starts.Adventure("tile 5 5");
+            string offer = host.DumpAfter("adv-level-up", "frames 30");
             Assert.Contains("HeaderText \"Adventure/CommanderLevelUp/Header(Commanders/Commander00/Name)\"", offer);
-            Assert.Contains("_headerText \"Skills/Newcomer/Name\"", offer);
+            Assert.Matches("LeftSkill\\n *_headerText \"Skills/Newcomer/Name\"\\n((?! *_headerText).*\\n)*? *_skillLevelText \"1\"", offer);
             Assert.Contains("_headerText \"Skills/TroopSize/Name\"", offer);
+            Assert.Contains("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/NewSkillHeader\"", offer);
 
-            Assert.True(host.Click("CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button"));
-            host.Frames(30);
-
-            string after = host.Dump();
-            Assert.DoesNotContain("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/NewSkillHeader\"", after);
+            string after = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60");
+            Assert.DoesNotContain("SkillChoiceHeaders0 \"", after);
             Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", after);
+
+            string next = host.DumpAfter("adv-level-up", "frames 30");
+            Assert.Contains("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/ImproveSkillHeader\"", next);
+            Assert.Matches("LeftSkill\\n *_headerText \"Skills/Newcomer/Name\"\\n((?! *_headerText).*\\n)*? *_skillLevelText \"2\"", next);
         }
 
         private static T Resolve<T>()

@@ -99,6 +99,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
     {
         Unknown,
         Tutoring,
+        Battle,
     }
 
     public enum MagicGateStatus

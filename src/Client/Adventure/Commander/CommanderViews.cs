@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Fennelia.Cartography;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Gamestate;
@@ -10,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace SongsOfConquest.Client.Adventure.Commander
 {
-    // One figure per commander of the game, standing at its tile and walking its moves.
+    // One figure per living commander of the game, standing at its tile and walking its moves; a fallen commander's figure is gone.
     public class CommanderViews : ICommanderViewManager, IInitializable, IDisposable
     {
         private readonly Dictionary<int, CommanderViewMonoContainer> _views = new Dictionary<int, CommanderViewMonoContainer>();
@@ -28,13 +29,14 @@ namespace SongsOfConquest.Client.Adventure.Commander
 
         public void Initialize()
         {
-            foreach (ICommanderState commander in _facade.Commanders.All)
+            foreach (ICommanderState commander in _facade.Commanders.All.Where(commander => commander.IsAlive))
             {
                 HandleCommanderAdded(commander);
             }
             _facade.Commands.OnCommanderAdded += HandleCommanderAdded;
             _facade.Commands.OnCommanderMoved += HandleCommanderMoved;
             _facade.Commands.OnCommanderRemoved += HandleCommanderRemoved;
+            _facade.Commands.OnCommanderInternalStateChanged += HandleCommanderStateChanged;
         }
 
         public void Dispose()
@@ -42,6 +44,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
             _facade.Commands.OnCommanderAdded -= HandleCommanderAdded;
             _facade.Commands.OnCommanderMoved -= HandleCommanderMoved;
             _facade.Commands.OnCommanderRemoved -= HandleCommanderRemoved;
+            _facade.Commands.OnCommanderInternalStateChanged -= HandleCommanderStateChanged;
         }
 
         public bool HasView(int commanderId)
@@ -72,9 +75,22 @@ namespace SongsOfConquest.Client.Adventure.Commander
 
         private void HandleCommanderRemoved(OnCommanderRemovedPayload payload)
         {
-            if (_views.TryGetValue(payload.CommanderId, out CommanderViewMonoContainer figure))
+            RemoveView(payload.CommanderId);
+        }
+
+        private void HandleCommanderStateChanged(ICommanderState commander)
+        {
+            if (!commander.IsAlive)
             {
-                _views.Remove(payload.CommanderId);
+                RemoveView(commander.Id);
+            }
+        }
+
+        private void RemoveView(int commanderId)
+        {
+            if (_views.TryGetValue(commanderId, out CommanderViewMonoContainer figure))
+            {
+                _views.Remove(commanderId);
                 Object.Destroy(figure.gameObject);
             }
         }

@@ -78,6 +78,7 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();
             }
+            Container.BindInterfacesTo<BattleAftermath>().AsSingle();
             SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
             var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
             if (artifacts.GetDefinition((ArtifactTypes)MarketArtifact) == null)
@@ -184,6 +185,30 @@ namespace SongsOfConquest.Client.Gamestate
                 if (!_facade.IsGameStarted)
                 {
                     _facade.Commands.StartGame();
+                }
+            }
+        }
+
+        // The game's server goes on with the adventure once its scene runs again: a battle fought meanwhile in the battle scene is carried
+        // out as soon as the client has loaded the scene and holds no incoming commands back (as it does while the post-battle menu is open).
+        public class BattleAftermath : ITickable
+        {
+            private readonly InMemoryAdventureFacade _facade;
+            private readonly SongsOfConquest.Client.ICommandWaiter _commandWaiter;
+            private bool _isLoaded;
+
+            public BattleAftermath(InMemoryAdventureFacade facade, SongsOfConquest.Client.ICommandWaiter commandWaiter, SongsOfConquest.Client.ISceneLoadingWaiter sceneLoadingWaiter)
+            {
+                _facade = facade;
+                _commandWaiter = commandWaiter;
+                sceneLoadingWaiter.Wait(() => _isLoaded = true);
+            }
+
+            public void Tick()
+            {
+                if (_isLoaded && !_commandWaiter.IsWaiting)
+                {
+                    _facade.CommandsState.CarryOutFoughtBattle();
                 }
             }
         }

@@ -955,6 +955,59 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnBattleResult?.Invoke(result);
         }
 
+        // The experience a battle's winner gains for each enemy unit slain.
+        public const int ExperiencePerUnitSlain = 100;
+
+        // The battle fought in the battle scene, kept until the adventure runs again: its result and the units left of each of its sides' stacks.
+        private (IBattleResult Result, Dictionary<int, int> Survivors)? _foughtBattle;
+
+        // The battle's server reports the end of a battle of the adventure's commanders, with the units left of each stack (by troop id).
+        public void EndBattle(IBattleResult result, Dictionary<int, int> survivors)
+        {
+            Record(nameof(EndBattle));
+            _foughtBattle = (result, survivors);
+        }
+
+        // Back in the adventure, the battle's outcome is carried out: each stack keeps the units that lived (a stack left with none is gone),
+        // the teams leave the battle, a side that did not win falls, and the winner gains experience for the enemy units slain.
+        public void CarryOutFoughtBattle()
+        {
+            if (_foughtBattle == null)
+            {
+                return;
+            }
+            var (result, survivors) = _foughtBattle.Value;
+            _foughtBattle = null;
+            var lost = new Dictionary<int, int>();
+            foreach (var (troopId, size) in survivors)
+            {
+                var troop = _facade.TroopsState.Find(troopId);
+                lost[troop.ParentId] = lost.GetValueOrDefault(troop.ParentId) + troop.Stats.Size - size;
+                troop.Stats.Size = size;
+                if (size <= 0)
+                {
+                    State.Troops.Remove(troop);
+                }
+            }
+            var sides = new[] { result.Statistics.Attacker, result.Statistics.Defender };
+            foreach (var side in sides)
+            {
+                RaiseTroopsUpdated(side.Commander.Id, TroopParentType.Commander);
+                SetInBattle(side.TeamId, false);
+            }
+            for (int index = 0; index < sides.Length; index++)
+            {
+                if (sides[index].Outcome != BattleOutcome.Win)
+                {
+                    KillCommander(sides[index].Commander.Id);
+                }
+                else if (_facade.CommandersState.Find(sides[index].Commander.Id) is CommanderState winner)
+                {
+                    GainExperience(winner, lost.GetValueOrDefault(sides[1 - index].Commander.Id) * ExperiencePerUnitSlain, XpSource.Battle);
+                }
+            }
+        }
+
         // The game has been decided.
         public void CompleteWinCondition(AdventureGameResult result)
         {
