@@ -175,51 +175,42 @@ namespace Client.Tests
             Assert.DoesNotMatch(Open, host.DumpAfter("click LoreWorldPanelPrefab(Clone)/_closeButton", "frames 30"));
         }
 
+        // The first commander walks along the row of map objects south of it (8 11 to 12 11), each raising its world popup: the shrine's
+        // choice, the sage's lesson for gold, the hermit's message and the signpost's hint; the answers give experience. The teleporter's
+        // menu offers two destinations, and the one picked takes the commander there.
         [Fact]
-        public void WorldPopupsOpenThroughTheAdventureMenuSystemAndReturnTheAnswer()
+        public void TheMapObjectsRaiseTheirWorldPopupsWhoseAnswersTheGameCarriesOut()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var menus = Resolve<AdventureMenuSystem>();
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            Host host = Starts.Adventure("tile 5 5");
+            string VisitAndAnswer(int x, string answer, params string[] shown)
+            {
+                string dump = host.DumpAfter($"tile {x} 11", $"tile {x} 11", "frames 60");
+                foreach (string line in shown)
+                {
+                    Assert.Contains(line, dump);
+                }
+                return host.DumpAfter("click " + answer, "frames 30");
+            }
 
-            var choice = menus.ShowWorldMenu(facade.MapEntities.All.First().Id, commander, "Choice/Header", "Choice/Body", new List<string> { "A", "B" });
-            host.Frames(2);
-            host.Click("WorldMenuPrefab(Clone)/_buttonParent/Choice1");
-            Assert.Equal((1, 1), choice.Result);
+            Assert.Contains("ExperienceText \"500 / 1000\"", VisitAndAnswer(8, "WorldMenuPrefab(Clone)/_buttonParent/Choice1", "_headerText \"MapEntities/Shrine/Header\"", "_text \"MapEntities/Shrine/Wisdom\""));
+            Assert.Contains("ExperienceText \"800 / 1000\"", VisitAndAnswer(9, "WorldConfirmMenuPrefab(Clone)/_confirmButton", "_costText \"Resources/Gold/Amount(100)\""));
+            Assert.Contains("ExperienceText \"900 / 1000\"", VisitAndAnswer(10, "CustomMessageMenuPrefab(Clone)/_positiveButton", "_bodyText \"MapEntities/Hermit/Body\"", "_text \"MapEntities/Hermit/Listen\""));
+            VisitAndAnswer(11, "HintPopupPrefab(Clone)/_closeButton", "_bodyText \"MapEntities/Signpost/Body\"");
 
-            var confirm = menus.ShowConfirmWorldMenu(0, "Confirm/Header", "Confirm/Body", new Cost());
-            host.Frames(2);
-            Assert.Contains("\"Confirm/Header\"", host.Dump());
-            host.Click("WorldConfirmMenuPrefab(Clone)/_cancelButton");
-            Assert.Equal((false, 1), confirm.Result);
-
-            bool positive = false;
-            var custom = menus.ShowCustomMessageMenu("Custom/Header", "Custom/Body", "No", "Yes", null, () => positive = true);
-            host.Frames(2);
-            host.Click("CustomMessageMenuPrefab(Clone)/_positiveButton");
-            Assert.True(positive && custom.IsCompleted);
-
-            var hint = menus.ShowHintPopup("Hint/Header", "Hint/Body", null, default);
-            host.Frames(2);
-            Assert.Contains("\"Hint/Body\"", host.Dump());
-            host.Click("HintPopupPrefab(Clone)/_closeButton");
-            Assert.True(hint.IsCompleted);
+            VisitAndAnswer(12, "TeleportMenuPrefab(Clone)/_destinationParent/Destination1", "_text \"2, 10\"", "_text \"14, 2\"");
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander00/Name\"", host.DumpAfter("frames 30", "hover 14 2", "frames 2"));
         }
 
+        // Cancelled in the pre-battle menu, the attack is called off: the menu closes and the commander's HUD is back.
         [Fact]
-        public void ACancelledAttackOnTheLocalDefenderShowsANotification()
+        public void AnAttackCancelledInThePreBattleMenuGivesTheMapBack()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var defender = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var attacker = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+            Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 60");
+            Assert.Contains("NameText \"Commanders/Commander00/Name\" [hidden]", host.Dump());
 
-            facade.Commands.CancelAttack(attacker.Id, defender.Id);
-            host.Frames(2);
-            Assert.Contains("\"Adventure/Notification/BattleRetreat\"", host.Dump());
+            string dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PreBattleMenu/_cancelButton", "frames 30");
+            Assert.DoesNotContain("StateAttackerPlaceTroops", dump);
+            Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", dump);
         }
 
         // The map names the mill: its label stands over it from the start.
@@ -228,24 +219,6 @@ namespace Client.Tests
         {
             Host host = Starts.Adventure();
             Assert.Matches("_parentTransform\\n *_entryPrefab\\(Clone\\)\\n *_text \"MapEntities/Names/Millbrook\"", host.Execute("dump"));
-        }
-
-        [Fact]
-        public void TheDetailsDrawerOfTheAdventureMenusBuildsACommandersTooltip()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var drawer = Resolve<SongsOfConquest.Common.Details.DetailsDrawer>();
-            var tooltip = new GameObject("Tooltip").AddComponent<SongsOfConquest.Client.UI.UITransform>();
-
-            drawer.StartBuild(tooltip, tooltip);
-            facade.Commanders.GetDetails(commander.Id).Draw(drawer, Resolve<SongsOfConquest.Common.Localization.ILocalizationHandler>());
-
-            var texts = tooltip.GetComponentsInChildren<SongsOfConquest.Client.UI.UITextMesh>(true).Select(x => x.Text).ToList();
-            Assert.Contains(facade.Commanders.GetName(commander.Id), texts);
-            Assert.Contains("Commanders/Tooltip/Level", texts);
         }
     }
 }

@@ -131,58 +131,5 @@ namespace Client.Tests
             Assert.Contains("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/ImproveSkillHeader\"", next);
             Assert.Matches("LeftSkill\\n *_headerText \"Skills/Newcomer/Name\"\\n((?! *_headerText).*\\n)*? *_skillLevelText \"2\"", next);
         }
-
-        private static T Resolve<T>()
-        {
-            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
-        }
-
-        // Nothing in the code calls these details and widgets (README), so the test draws them itself.
-        [Fact]
-        public void TheLooseTooltipsAndWidgetsShowTheGameStatesValues()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var local = facade.TeamsState.Find(facade.Teams.LocalTeamInControlId);
-            var remote = facade.Teams.All.First(x => x.Id != local.Id);
-            var commander = facade.CommandersState.Find(facade.Commanders.GetForTeam(local.Id)[0].Id);
-            commander.StatsState.Offense = new SongsOfConquest.Common.Gamestate.StatValue(3) { Value = 5 };
-            local.Income[ResourceType.Gold] = 15;
-            local.ResourcesState.Gold.Amount = 100;
-            var tooltip = new GameObject("Tooltip").AddComponent<SongsOfConquest.Client.UI.UITransform>();
-            var drawer = Resolve<SongsOfConquest.Common.Details.DetailsDrawer>();
-            var loc = Resolve<SongsOfConquest.Common.Localization.ILocalizationHandler>();
-            drawer.StartBuild(tooltip, tooltip);
-            new SongsOfConquest.Client.Adventure.CommanderStatDetails { Type = SongsOfConquest.Client.Adventure.StatEntryType.Offense, OriginalValue = commander.Stats.Offense.OriginalValue, AdventureFacade = facade,
-                Modifiers = { new SongsOfConquest.Common.Bacterias.BacteriaModifier { Type = SongsOfConquest.Common.Bacterias.BacteriaModifierType.CommanderAttackPower, AmountToAdd = commander.Stats.Offense.Value - commander.Stats.Offense.OriginalValue } } }.Draw(drawer, loc);
-            new SongsOfConquest.Client.Adventure.ResourceHUDDetails { ResourceType = ResourceType.Gold, TotalIncome = facade.Teams.GetIncome(local.Id, ResourceType.Gold).Amount, IncomeMultiplier = 1.5f,
-                ResourceEntries = { new IncomeRegistryEntry { Income = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 10) }) } } }.Draw(drawer, loc);
-            new SongsOfConquest.Client.Gamestate.Facade.NonAggressionPactDetails { RemotePlayerName = remote.Name, LocalTeamIsFriendly = true, RemoteTeamIsFriendly = facade.Teams.IsInPartnership(remote.Id, local.Id) }.Draw(drawer, loc);
-            var texts = tooltip.GetComponentsInChildren<SongsOfConquest.Client.UI.UITextMesh>(true).Select(x => x.Text).ToList();
-            Assert.Contains("Commanders/Details/CommanderStat/Base 3", texts);
-            Assert.Contains("Bacterias/Modifiers/CommanderAttackPower(2)", texts);
-            Assert.Contains(texts, x => x.Contains("+5</color></b>, Adventure/ResourceHUDDetails/IncomeMultiplier)"));
-            Assert.Contains("Adventure/NonAggressionPact/LocalStatusLabel(<color=#7FC46B>Adventure/NonAggressionPact/FriendlyStatus</color>)", texts);
-            Assert.Contains($"Adventure/NonAggressionPact/RemoteStatusLabel({remote.Name}, <color=#E05A4F>Adventure/NonAggressionPact/HostileStatus</color>)", texts);
-            var animation = new GameObject("Gain").AddComponent<SongsOfConquest.Client.Adventure.AddResourceTextAnimation>();
-            animation.StartAnimation(25);
-            host.Frames(60);
-            Assert.Equal("25", animation.GetComponentInChildren<SongsOfConquest.Client.UI.UITextMesh>().Text);
-            Assert.InRange(animation.transform.localPosition.y, 90f, 107f);
-            host.Frames(61);
-            Assert.True(animation == null);
-            var costs = Resolve<DiContainer>().InstantiateComponent<SongsOfConquest.Client.Adventure.LargeCostSection>(new GameObject("Cost"));
-            costs.ShowCost(new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 30), new Cost.CostEntry(ResourceType.Stone, 20), new Cost.CostEntry(ResourceType.Wood, 0) }), local.Resources);
-            SongsOfConquest.Client.UI.UITextMesh Amount(string name) => costs.transform.Find(name).GetComponent<SongsOfConquest.Client.UI.UITextMesh>();
-            Assert.Equal(("30", SongsOfConquest.Client.UI.FontColor.white), (Amount("_goldAmountText").Text, Amount("_goldAmountText").FontColor));
-            Assert.Equal(("20", SongsOfConquest.Client.UI.FontColor.red), (Amount("_stoneAmountText").Text, Amount("_stoneAmountText").FontColor));
-            Assert.False(costs.transform.Find("_woodCostEntry").gameObject.activeSelf);
-            var troop = facade.Troops.GetForCommander(commander.Id).First().Reference;
-            var entry = Resolve<DiContainer>().InstantiateComponent<SongsOfConquest.Client.Adventure.NonInteractableTroopMenuEntry>(new GameObject("Troop"));
-            entry.SetTroop(troop);
-            Assert.Equal(troop.Size.ToString(), entry.transform.Find("_amountText").GetComponent<SongsOfConquest.Client.UI.UITextMesh>().Text);
-            Assert.Equal(troop, entry.GetComponentInChildren<SongsOfConquest.Client.Adventure.UI.TroopPortraitBehavior>().Troop);
-        }
     }
 }

@@ -444,6 +444,28 @@ namespace SongsOfConquest.Common.Entities.Adventure
         MagicGateStatus GetStatus();
     }
 
+    public enum WorldPopupKind
+    {
+        Choice,
+        Confirm,
+        CustomMessage,
+        Hint,
+        Teleport,
+    }
+
+    // A map object that raises a world popup when a commander reaches it (the game's world actions, as content): its texts, the answers it
+    // offers with the experience each gives, its price, and a teleporter's destinations.
+    public class WorldPopupComponent
+    {
+        public WorldPopupKind Kind;
+        public string Header;
+        public string Body;
+        public List<string> Answers = new List<string>();
+        public List<int> Experience = new List<int>();
+        public Cost Cost = new Cost();
+        public List<Vector2Int> Destinations = new List<Vector2Int>();
+    }
+
     // A magic gate: locked until a commander reaches it and discovers it.
     public class MagicGateComponent : IMagicGateCommonComponent
     {

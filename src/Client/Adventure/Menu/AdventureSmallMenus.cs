@@ -8,10 +8,12 @@ using UnityEngine;
 
 namespace SongsOfConquest.Client.Adventure.Menu
 {
-    // Lets the player pick one of the teleport destinations, or cancel.
+    // Lets the player pick one of the teleport destinations (a button each, named by its tile), or cancel.
     public class TeleportMenu : MonoBehaviour
     {
         [SerializeField] private UIButton _cancelButton;
+        [SerializeField] private UITransform _destinationParent;
+        [SerializeField] private UIButton _destinationPrefab;
 
         private Async<(bool wasCanceled, int teleportChoiceIndex)> _async;
 
@@ -33,6 +35,16 @@ namespace SongsOfConquest.Client.Adventure.Menu
             MapEntityId = mapEntityId;
             _async = new Async<(bool wasCanceled, int teleportChoiceIndex)>();
             gameObject.SetActive(true);
+            _destinationPrefab.gameObject.SetActive(false);
+            for (int i = 0; i < Positions.Length; i++)
+            {
+                int index = i;
+                UIButton button = Instantiate(_destinationPrefab, _destinationParent.transform);
+                button.name = "Destination" + index;
+                button.Text = $"{Positions[index].x}, {Positions[index].y}";
+                button.gameObject.SetActive(true);
+                button.OnClicked += () => Choose(index);
+            }
             return _async;
         }
 
@@ -54,6 +66,10 @@ namespace SongsOfConquest.Client.Adventure.Menu
 
         private void Finish(bool canceled, int index)
         {
+            foreach (UIButton button in _destinationParent.GetComponentsInChildren<UIButton>(true))
+            {
+                Destroy(button.gameObject);
+            }
             gameObject.SetActive(false);
             _async.Complete((canceled, index));
         }

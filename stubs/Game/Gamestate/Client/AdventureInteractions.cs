@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure action layer on the client: when a local commander's move ends at a map entity, it hands the interaction to the client's openers (recruitment, artifact market, build and claim menus) or claims the entity, as the game does.
+// Stand-in for the game's adventure action layer on the client: when a local commander's move ends at a map entity, it hands the interaction to the client's openers (recruitment, artifact market, build and claim menus, world popups, whose answer goes to the game) or claims the entity, as the game does.
 using System;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Client.Adventure;
@@ -43,6 +43,11 @@ namespace SongsOfConquest.Client.Gamestate
                 return;
             }
 
+            if (entity.TryGetComponent(out WorldPopupComponent popup))
+            {
+                ShowWorldPopup(popup, entity.Id, commander);
+                return;
+            }
             int owner = _facade.MapEntities.GetOwningTeamId(entity.Id);
             bool claimable = entity.TryGetComponent(out IClaimableComponent _);
             if (entity.TryGetComponent(out IArtifactMarketComponent _))
@@ -67,6 +72,31 @@ namespace SongsOfConquest.Client.Gamestate
             else if (entity.TryGetComponent(out IRecruitmentPoolComponent pool))
             {
                 _menuSystem.PurchaseTroopToWielder(pool, commander.Id, TroopParentType.Commander);
+            }
+        }
+
+        // The map object's popup; the answer picked (none when cancelled) goes to the game. A message or a hint leaves the map input and the
+        // HUD to its caller, which gives them back once it is closed.
+        private void ShowWorldPopup(WorldPopupComponent popup, int entityId, ICommanderState commander)
+        {
+            void Answer(int answer) => _facade.Commands.AnswerWorldPopup(commander.Id, entityId, answer);
+            switch (popup.Kind)
+            {
+                case WorldPopupKind.Choice:
+                    _menuSystem.ShowWorldMenu(entityId, commander, popup.Header, popup.Body, popup.Answers).Wait(result => Answer(result.Item1));
+                    break;
+                case WorldPopupKind.Confirm:
+                    _menuSystem.ShowConfirmWorldMenu(entityId, popup.Header, popup.Body, popup.Cost).Wait(result => Answer(result.Item1 ? 0 : -1));
+                    break;
+                case WorldPopupKind.CustomMessage:
+                    _menuSystem.ShowCustomMessageMenu(popup.Header, popup.Body, popup.Answers[0], popup.Answers[1], null, () => Answer(0)).Wait(_menuSystem.ResetCameraFocus);
+                    break;
+                case WorldPopupKind.Hint:
+                    _menuSystem.ShowHintPopup(popup.Header, popup.Body, null, default).Wait(_menuSystem.ResetCameraFocus);
+                    break;
+                case WorldPopupKind.Teleport:
+                    _menuSystem.ShowTeleportMenu(popup.Destinations.ToArray(), entityId).Wait(result => Answer(result.wasCanceled ? -1 : result.teleportChoiceIndex));
+                    break;
             }
         }
     }

@@ -395,6 +395,26 @@ namespace SongsOfConquest.Client.Gamestate
             var magicGateEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 5, magicGate.Id), -1);
             magicGateEntity.AddComponent(new MagicGateComponent());
             facade.MapEntities.AddState(magicGateEntity);
+            // South of the first team, a row of map objects that raise world popups: a shrine offering a choice of blessings, a sage who
+            // teaches for gold, a hermit's message, a signpost's hint and a teleporter to two far places.
+            var popups = new[]
+            {
+                (14, "Shrine", new WorldPopupComponent { Kind = WorldPopupKind.Choice, Answers = { "MapEntities/Shrine/Valour", "MapEntities/Shrine/Wisdom" }, Experience = { 100, 500 } }),
+                (15, "Sage", new WorldPopupComponent { Kind = WorldPopupKind.Confirm, Experience = { 300 }, Cost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 100) }) }),
+                (16, "Hermit", new WorldPopupComponent { Kind = WorldPopupKind.CustomMessage, Answers = { "MapEntities/Hermit/Leave", "MapEntities/Hermit/Listen" }, Experience = { 100 } }),
+                (17, "Signpost", new WorldPopupComponent { Kind = WorldPopupKind.Hint }),
+                (18, "Teleporter", new WorldPopupComponent { Kind = WorldPopupKind.Teleport, Destinations = { new Vector2Int(2, 10), new Vector2Int(14, 2) } }),
+            };
+            foreach ((int id, string name, WorldPopupComponent popup) in popups)
+            {
+                popup.Header = "MapEntities/" + name + "/Header";
+                popup.Body = "MapEntities/" + name + "/Body";
+                var blueprint = new MapEntityBlueprint((ushort)(20 + id), "MapEntities/" + name + "/Name", MapEntityCategory.Building);
+                facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+                var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat((byte)(id - 6), 11, blueprint.Id), -1);
+                entity.AddComponent(popup);
+                facade.MapEntities.AddState(entity);
+            }
             if (facade.WielderLookup is WielderLookup lookup && !lookup.HasByName("Hostile0"))
             {
                 lookup.Add(new CommanderDefinition("Hostile0", -1, "Commanders/Hostile0/Name"));

@@ -134,5 +134,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         void AcceptOfferToJoin(int attackingCommanderId, int joiningCommanderId);
         void DisbandJoiningHostileCommander(int attackingCommanderId, int joiningCommanderId);
         void SetAsReadyForBattle(int commanderId, BattleTroopPlacementDefinition[] placements, bool quickBattle = false);
+        void AnswerWorldPopup(int commanderId, int mapEntityId, int answer);
     }
 }

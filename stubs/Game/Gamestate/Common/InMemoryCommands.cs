@@ -1008,6 +1008,33 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
         }
 
+        // A commander's answer to the world popup of the map object it reached: at a teleporter it is put on the chosen destination, else the
+        // team pays the popup's price and the commander gains the answer's experience.
+        public void AnswerWorldPopup(int commanderId, int mapEntityId, int answer)
+        {
+            Record(nameof(AnswerWorldPopup), commanderId, mapEntityId, answer);
+            var commander = _facade.CommandersState.Find(commanderId);
+            var entity = _facade.MapEntities.Get(mapEntityId);
+            if (commander == null || entity == null || !entity.TryGetComponent(out WorldPopupComponent popup) || answer < 0)
+            {
+                return;
+            }
+            if (popup.Kind == WorldPopupKind.Teleport)
+            {
+                if (answer < popup.Destinations.Count)
+                {
+                    Teleport(commanderId, popup.Destinations[answer]);
+                }
+                return;
+            }
+            var team = _facade.TeamsState.Find(commander.TeamId);
+            if (answer < popup.Experience.Count && team.ResourcesState.Spend(popup.Cost))
+            {
+                RaiseResourceUpdated(team.Id);
+                GainExperience(commander, popup.Experience[answer], XpSource.Unknown);
+            }
+        }
+
         // The game has been decided.
         public void CompleteWinCondition(AdventureGameResult result)
         {
