@@ -196,6 +196,23 @@ namespace Client.Tests
             Assert.Contains(opened, host.Dump());
         }
 
+        // Razing or converting the town, chosen in the claim menu from its mini-menu, shows in the mini-menu as the town's status with a mark
+        // for each round it takes.
+        [Theory]
+        [InlineData("RazeToggle", "Raze", 3)]
+        [InlineData("ConvertToggle", "Convert", 5)]
+        public void TheTownsRazingOrConversionShowsAsItsStatusInTheMiniMenu(string claim, string status, int rounds)
+        {
+            const string Entry = "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button";
+            Host host = Starts.Adventure(Entry, "frames 30");
+            Assert.Matches("_siegeStateDescription\n", host.Dump());
+
+            string dump = host.DumpAfter("click ToggleRazeOccupyAction", "frames 30", "click " + claim, "frames 30", Entry, "frames 30");
+
+            Assert.Contains("_siegeStateDescription \"Adventure/MapEntityHUD/" + status + "\"", dump);
+            Assert.Equal(rounds, Count(dump, "_roundEntryPrefab(Clone)"));
+        }
+
         // The hire menu from the town's mini-menu offers the faction's commanders; the one bought joins the commander list.
         [Fact]
         public void ACommanderHiredInTheTownJoinsTheCommanderList()

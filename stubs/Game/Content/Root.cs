@@ -74,6 +74,7 @@ namespace SongsOfConquest
         }
     }
 
+    // A town won in a siege is occupied, converted or razed: one state each, whichever of its names the client's files use.
     public enum MapEntityClaimState
     {
         Unclaimed,
@@ -82,15 +83,15 @@ namespace SongsOfConquest
         ClaimTarget,
         Dormant,
         Occupy,
-        Occupying,
-        Occupied,
+        Occupying = Occupy,
+        Occupied = Occupy,
         Convert,
-        Conversion,
-        Converting,
-        Converted,
+        Conversion = Convert,
+        Converting = Convert,
+        Converted = Convert,
         Raze,
-        Razing,
-        Razed,
+        Razing = Raze,
+        Razed = Raze,
         Dead,
     }
 

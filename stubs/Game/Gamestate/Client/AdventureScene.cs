@@ -354,6 +354,9 @@ namespace SongsOfConquest.Client.Gamestate
                 }
                 IMapEntity entity = facade.MapEntities.CreateState(new MapEntityFormat(3, (byte)(3 + teamId * 10), town.Id), teamId);
                 facade.MapEntities.AddState(entity);
+                // Razing the town takes three rounds, converting it five.
+                facade.MapEntitiesState.RoundsToRaze[entity.Id] = 3;
+                facade.MapEntitiesState.RoundsToConvert[entity.Id] = 5;
                 // The town recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, four of each this week.
                 AddRecruitment(entity, new TownRecruitmentPoolComponent(), new TroopReference(teamId, 0, TroopUpgradeType.Upgrade), new TroopReference(teamId, 1, TroopUpgradeType.Regular), new TroopReference(teamId, 2, TroopUpgradeType.Regular));
             }
