@@ -1,29 +1,9 @@
-using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
-using SongsOfConquest.Client.Gamestate;
-using SongsOfConquest.Client.Menu;
-using SongsOfConquest.Common;
-using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Adventure.FightOrFlight;
-using SongsOfConquest;
-using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Commander;
-using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Skills;
-using SongsOfConquest.Common.Utilities;
 using UnityEngine;
 using Xunit;
 using Zenject;
-using SongsOfConquest.Client.Menu.Tooltip;
-using SongsOfConquest.Client.Adventure.UI;
-using SongsOfConquest.Common.GameActions;
-using SongsOfConquest.Common.Economy;
 
 namespace Client.Tests
 {

@@ -1,10 +1,5 @@
-using System.Linq;
 using EnginePlayer;
-using SongsOfConquest.Common.Economy;
-using SongsOfConquest.Common.Gamestate.Facade;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
