@@ -82,20 +82,19 @@ namespace Client.Tests
             Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"16\"", dump);
         }
 
-        // The level-up menu asks for a close-up: the camera stands at the commander while the menu is open and goes back over the map once
-        // a skill is picked. An attack's quick battle asks for the scene transition: its overlay darkens the adventure before the battle scene.
+        // The level-up menu asks for a close-up: its focus camera is live and the camera stands at the commander while the menu is open, and
+        // goes back over the map once a skill is picked. An attack's quick battle asks for the scene transition: its overlay darkens the adventure before the battle scene.
         [Fact]
         public void TheLevelUpMenuFocusesTheCameraOnTheCommanderAndABattleDarkensTheAdventureBeforeItsScene()
         {
             Host host = Starts.Adventure("tile 5 5");
             Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
+            Assert.DoesNotMatch("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.Dump());
 
-            host.Execute("adv-level-up");
-            host.Execute("frames 30");
+            Assert.Matches("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("adv-level-up", "frames 30"));
             Assert.Equal(new Vector3(5, 0, 5), host.Find("Camera").transform.position);
 
-            host.Execute("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button");
-            host.Execute("frames 60");
+            Assert.DoesNotMatch("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60"));
             Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
 
             host.Execute("tile 5 15");
