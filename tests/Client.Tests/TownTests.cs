@@ -197,7 +197,7 @@ namespace Client.Tests
         }
 
         // Razing or converting the town, chosen in the claim menu from its mini-menu, shows in the mini-menu as the town's status with a mark
-        // for each round it takes.
+        // for each round it takes, filled as the rounds pass.
         [Theory]
         [InlineData("RazeToggle", "Raze", 3)]
         [InlineData("ConvertToggle", "Convert", 5)]
@@ -211,6 +211,12 @@ namespace Client.Tests
 
             Assert.Contains("_siegeStateDescription \"Adventure/MapEntityHUD/" + status + "\"", dump);
             Assert.Equal(rounds, Count(dump, "_roundEntryPrefab(Clone)"));
+            Assert.DoesNotMatch(@"_roundEntryPrefab\(Clone\)\n\s*_filledSlot", dump);
+
+            // A round later the first mark is filled.
+            dump = host.DumpAfter("click EndTurnButton", "frames 10", Entry, "frames 30");
+            Assert.Equal(rounds, Count(dump, "_roundEntryPrefab(Clone)"));
+            Assert.Single(Regex.Matches(dump, @"_roundEntryPrefab\(Clone\)\n\s*_filledSlot"));
         }
 
         // The hire menu from the town's mini-menu offers the faction's commanders; the one bought joins the commander list.

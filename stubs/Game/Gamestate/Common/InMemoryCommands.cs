@@ -167,6 +167,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                     teamData.IsAlive = _facade.TeamsState.Find(teamData.TeamId)?.IsAlive ?? false;
                 }
                 RefillMoves();
+                SpendSiegeRound();
             }
             OnTurnQueueUpdated?.Invoke(new OnTurnQueueUpdatedPayload { OldRound = oldRound, NewRound = round });
             if (newRound)
@@ -174,6 +175,31 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 OnNewRound?.Invoke(new OnNewRoundPayload { RoundNumber = round.RoundNumber });
             }
             OnNewTurn?.Invoke(new OnNewTurnPayload { NewTurn = round.CurrentTurn, RoundNumber = round.RoundNumber });
+        }
+
+        // A round passes for each town being razed or converted: once its rounds are spent, a razed town is gone and a converted one is its
+        // claimer's in full.
+        private void SpendSiegeRound()
+        {
+            var entities = _facade.MapEntitiesState;
+            foreach (var (id, state) in entities.SiegeStates.Where(x => x.Value == MapEntityClaimState.Raze || x.Value == MapEntityClaimState.Convert).ToList())
+            {
+                entities.RoundsSpent[id] = entities.RoundsSpent.GetValueOrDefault(id) + 1;
+                if (entities.RoundsSpent[id] < (state == MapEntityClaimState.Raze ? entities.GetTotalRoundsToRaze(id) : entities.GetTotalRoundsToConvert(id)))
+                {
+                    continue;
+                }
+                if (state == MapEntityClaimState.Raze)
+                {
+                    entities.SiegeStates.Remove(id);
+                    entities.RemoveState(id);
+                }
+                else
+                {
+                    entities.SetSiegeState(id, MapEntityClaimState.Claimed);
+                    OnMapEntitySiegeStateChanged?.Invoke(id, MapEntityClaimState.Claimed);
+                }
+            }
         }
 
         // A new day refills the commanders' moves and adds their essence income to their wallets.
