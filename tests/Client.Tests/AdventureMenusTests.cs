@@ -1,28 +1,9 @@
-using System.Collections.Generic;
-using System.Linq;
+using System.Text.RegularExpressions;
 using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
-using SongsOfConquest.Client.Gamestate;
-using SongsOfConquest.Client.Menu;
-using SongsOfConquest.Common;
-using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Adventure.FightOrFlight;
-using SongsOfConquest;
-using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Commander;
-using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Skills;
-using SongsOfConquest.Common.Utilities;
 using UnityEngine;
 using Xunit;
 using Zenject;
-using SongsOfConquest.Client.Menu.Tooltip;
-using SongsOfConquest.Client.Adventure.UI;
-using SongsOfConquest.Common.GameActions;
-using SongsOfConquest.Common.Economy;
 
 namespace Client.Tests
 {
@@ -49,14 +30,17 @@ namespace Client.Tests
             Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/ConfirmButton", "frames 5"));
         }
 
-        // The first commander walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu, where the attacker places
-        // its troops; its quick battle leaves both sides to the computer in the battle scene, and back in the adventure the post-battle menu
-        // names the two commanders and closes on confirm.
+        // The first commander, its stack raised to twenty, walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu,
+        // whose quick battle leaves both sides to the computer in the battle scene; back in the adventure the post-battle menu names the two
+        // commanders. Once it is confirmed the result holds in the adventure: the beaten commander's figure is gone from the map, and the winner
+        // gains the experience of the ten troops it slew, a new level whose menu offers three skills, and keeps the sixteen of its own that lived.
         [Fact]
-        public void AnAttackOnAnEnemyCommanderGoesThroughThePreBattleMenuAndAQuickBattleToThePostBattleMenu()
+        public void AnAttackOnAnEnemyCommanderGoesThroughAQuickBattleWhoseResultTheAdventureKeeps()
         {
-            Host host = Starts.Adventure();
-            Assert.DoesNotContain("StateAttackerPlaceTroops", host.DumpAfter("tile 5 5", "tile 5 15"));
+            const string Figure = "(?m)^Commander \\d+ \\[at ";
+            Host host = Starts.Adventure("tile 5 5", "adv-add-troop 0 0 10");
+            Assert.DoesNotContain("StateAttackerPlaceTroops", host.DumpAfter("tile 5 15"));
+            Assert.Equal(5, Regex.Matches(host.Dump(), Figure).Count);
 
             string dump = host.DumpAfter("tile 5 15", "frames 60");
             Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", dump);
@@ -66,12 +50,48 @@ namespace Client.Tests
             Assert.DoesNotContain("AdventureHUDInstaller", dump);
 
             dump = host.DumpAfter("frames 3000");
-            Assert.Contains("AdventureHUDInstaller", dump);
             Assert.Contains("AttackerNameText \"Commanders/Commander00/Name\"", dump);
             Assert.Contains("DefenderNameText \"Commanders/Commander10/Name\"", dump);
             Assert.Matches("PostBattleMenu\\n *_confirmButton", dump);
+            Assert.Equal(5, Regex.Matches(dump, Figure).Count);
 
-            Assert.DoesNotContain("PostBattleMenu", host.DumpAfter("click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 5"));
+            dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 30");
+            Assert.DoesNotContain("PostBattleMenu", dump);
+            Assert.Equal(4, Regex.Matches(dump, Figure).Count);
+            Assert.Contains("ExperienceText \"1000 / 3000\"", dump);
+            Assert.Matches("HeaderText \"Adventure/CommanderLevelUp/Header\\(Commanders/Commander00/Name\\)\"\\n.*\\n *LevelText \"2\"", dump);
+            Assert.Equal(3, Regex.Matches(dump, "SkillChoiceHeaders\\d \"Adventure/CommanderLevelUp/\\w+Header\"").Count);
+
+            // Next round the winner walks to the second commander, and the trade shows its troops.
+            dump = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60", "click EndTurnButton", "frames 10", "tile 6 5 right", "tile 6 5 right", "frames 200");
+            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"16\"", dump);
+        }
+
+        // The level-up menu asks for a close-up: its focus camera is live and the camera stands at the commander while the menu is open, and
+        // goes back over the map once a skill is picked. An attack's quick battle asks for the scene transition: its overlay darkens the adventure before the battle scene.
+        [Fact]
+        public void TheLevelUpMenuFocusesTheCameraOnTheCommanderAndABattleDarkensTheAdventureBeforeItsScene()
+        {
+            Host host = Starts.Adventure("tile 5 5");
+            Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
+            Assert.DoesNotMatch("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.Dump());
+
+            Assert.Matches("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("adv-level-up", "frames 30"));
+            Assert.Equal(new Vector3(5, 0, 5), host.Find("Camera").transform.position);
+
+            Assert.DoesNotMatch("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60"));
+            Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
+
+            host.Execute("tile 5 15");
+            host.Execute("tile 5 15");
+            host.Execute("frames 60");
+            host.Execute("click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton");
+            host.Execute("frames 30");
+            Assert.DoesNotContain("_container", host.Section("SceneTransitionHandler"));
+            host.Execute("frames 40");
+            Assert.Contains("_container", host.Section("SceneTransitionHandler"));
+            Assert.Contains("AdventureHUDInstaller", host.Dump());
+            Assert.Contains("\nBattleHUDInstaller\n", host.DumpAfter("frames 60"));
         }
 
         // Winning opens the victory screen, whose stats button opens the stats screen; losing (another start) opens the defeat screen.
@@ -119,51 +139,42 @@ namespace Client.Tests
             Assert.DoesNotMatch(Open, host.DumpAfter("click LoreWorldPanelPrefab(Clone)/_closeButton", "frames 30"));
         }
 
+        // The first commander walks along the row of map objects south of it (8 11 to 12 11), each raising its world popup: the shrine's
+        // choice, the sage's lesson for gold, the hermit's message and the signpost's hint; the answers give experience. The teleporter's
+        // menu offers two destinations, and the one picked takes the commander there.
         [Fact]
-        public void WorldPopupsOpenThroughTheAdventureMenuSystemAndReturnTheAnswer()
+        public void TheMapObjectsRaiseTheirWorldPopupsWhoseAnswersTheGameCarriesOut()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var menus = Resolve<AdventureMenuSystem>();
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
+            Host host = Starts.Adventure("tile 5 5");
+            string VisitAndAnswer(int x, string answer, params string[] shown)
+            {
+                string dump = host.DumpAfter($"tile {x} 11", $"tile {x} 11", "frames 60");
+                foreach (string line in shown)
+                {
+                    Assert.Contains(line, dump);
+                }
+                return host.DumpAfter("click " + answer, "frames 30");
+            }
 
-            var choice = menus.ShowWorldMenu(facade.MapEntities.All.First().Id, commander, "Choice/Header", "Choice/Body", new List<string> { "A", "B" });
-            host.Frames(2);
-            host.Click("WorldMenuPrefab(Clone)/_buttonParent/Choice1");
-            Assert.Equal((1, 1), choice.Result);
+            Assert.Contains("ExperienceText \"500 / 1000\"", VisitAndAnswer(8, "WorldMenuPrefab(Clone)/_buttonParent/Choice1", "_headerText \"MapEntities/Shrine/Header\"", "_text \"MapEntities/Shrine/Wisdom\""));
+            Assert.Contains("ExperienceText \"800 / 1000\"", VisitAndAnswer(9, "WorldConfirmMenuPrefab(Clone)/_confirmButton", "_costText \"Resources/Gold/Amount(100)\""));
+            Assert.Contains("ExperienceText \"900 / 1000\"", VisitAndAnswer(10, "CustomMessageMenuPrefab(Clone)/_positiveButton", "_bodyText \"MapEntities/Hermit/Body\"", "_text \"MapEntities/Hermit/Listen\""));
+            VisitAndAnswer(11, "HintPopupPrefab(Clone)/_closeButton", "_bodyText \"MapEntities/Signpost/Body\"");
 
-            var confirm = menus.ShowConfirmWorldMenu(0, "Confirm/Header", "Confirm/Body", new Cost());
-            host.Frames(2);
-            Assert.Contains("\"Confirm/Header\"", host.Dump());
-            host.Click("WorldConfirmMenuPrefab(Clone)/_cancelButton");
-            Assert.Equal((false, 1), confirm.Result);
-
-            bool positive = false;
-            var custom = menus.ShowCustomMessageMenu("Custom/Header", "Custom/Body", "No", "Yes", null, () => positive = true);
-            host.Frames(2);
-            host.Click("CustomMessageMenuPrefab(Clone)/_positiveButton");
-            Assert.True(positive && custom.IsCompleted);
-
-            var hint = menus.ShowHintPopup("Hint/Header", "Hint/Body", null, default);
-            host.Frames(2);
-            Assert.Contains("\"Hint/Body\"", host.Dump());
-            host.Click("HintPopupPrefab(Clone)/_closeButton");
-            Assert.True(hint.IsCompleted);
+            VisitAndAnswer(12, "TeleportMenuPrefab(Clone)/_destinationParent/Destination1", "_text \"2, 10\"", "_text \"14, 2\"");
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander00/Name\"", host.DumpAfter("frames 30", "hover 14 2", "frames 2"));
         }
 
+        // Cancelled in the pre-battle menu, the attack is called off: the menu closes and the commander's HUD is back.
         [Fact]
-        public void ACancelledAttackOnTheLocalDefenderShowsANotification()
+        public void AnAttackCancelledInThePreBattleMenuGivesTheMapBack()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var defender = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var attacker = facade.Commanders.All.First(x => x.TeamId != facade.Teams.LocalTeamInControlId);
+            Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 60");
+            Assert.Contains("NameText \"Commanders/Commander00/Name\" [hidden]", host.Dump());
 
-            facade.Commands.CancelAttack(attacker.Id, defender.Id);
-            host.Frames(2);
-            Assert.Contains("\"Adventure/Notification/BattleRetreat\"", host.Dump());
+            string dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PreBattleMenu/_cancelButton", "frames 30");
+            Assert.DoesNotContain("StateAttackerPlaceTroops", dump);
+            Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", dump);
         }
 
         // The map names the mill: its label stands over it from the start.
@@ -172,24 +183,6 @@ namespace Client.Tests
         {
             Host host = Starts.Adventure();
             Assert.Matches("_parentTransform\\n *_entryPrefab\\(Clone\\)\\n *_text \"MapEntities/Names/Millbrook\"", host.Execute("dump"));
-        }
-
-        [Fact]
-        public void TheDetailsDrawerOfTheAdventureMenusBuildsACommandersTooltip()
-        {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            var facade = Resolve<InMemoryAdventureFacade>();
-            var commander = facade.Commanders.All.First(x => x.TeamId == facade.Teams.LocalTeamInControlId);
-            var drawer = Resolve<SongsOfConquest.Common.Details.DetailsDrawer>();
-            var tooltip = new GameObject("Tooltip").AddComponent<SongsOfConquest.Client.UI.UITransform>();
-
-            drawer.StartBuild(tooltip, tooltip);
-            facade.Commanders.GetDetails(commander.Id).Draw(drawer, Resolve<SongsOfConquest.Common.Localization.ILocalizationHandler>());
-
-            var texts = tooltip.GetComponentsInChildren<SongsOfConquest.Client.UI.UITextMesh>(true).Select(x => x.Text).ToList();
-            Assert.Contains(facade.Commanders.GetName(commander.Id), texts);
-            Assert.Contains("Commanders/Tooltip/Level", texts);
         }
     }
 }

@@ -235,7 +235,8 @@ namespace Client.Tests
             Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 60", "click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 3400",
                 "click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 5");
 
-            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("hover 6 5", "frames 2"));
+            // The attacker fell; the player's commander that is left is selected, and hovering it names it.
+            Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("tile 6 5", "hover 6 5", "frames 2"));
         }
 
         // The first commander walks onto its town's build site (3 5), whose build menu offers the town's next level; picked and built, the

@@ -91,6 +91,7 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();
             }
+            Container.BindInterfacesTo<BattleAftermath>().AsSingle();
             SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
             var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
             if (artifacts.GetDefinition((ArtifactTypes)AdventureContent.MarketArtifact) == null)
@@ -235,6 +236,30 @@ namespace SongsOfConquest.Client.Gamestate
             }
         }
 
+        // The game's server goes on with the adventure once its scene runs again: a battle fought meanwhile in the battle scene is carried
+        // out as soon as the client has loaded the scene and holds no incoming commands back (as it does while the post-battle menu is open).
+        public class BattleAftermath : ITickable
+        {
+            private readonly InMemoryAdventureFacade _facade;
+            private readonly SongsOfConquest.Client.ICommandWaiter _commandWaiter;
+            private bool _isLoaded;
+
+            public BattleAftermath(InMemoryAdventureFacade facade, SongsOfConquest.Client.ICommandWaiter commandWaiter, SongsOfConquest.Client.ISceneLoadingWaiter sceneLoadingWaiter)
+            {
+                _facade = facade;
+                _commandWaiter = commandWaiter;
+                sceneLoadingWaiter.Wait(() => _isLoaded = true);
+            }
+
+            public void Tick()
+            {
+                if (_isLoaded && !_commandWaiter.IsWaiting)
+                {
+                    _facade.CommandsState.CarryOutFoughtBattle();
+                }
+            }
+        }
+
         // The game's random events: a windfall of gold that befalls any team, and a storm that costs the Arleon a little wood.
         private static SongsOfConquest.Common.Adventure.RandomEventsManager RandomEvents()
         {
@@ -369,6 +394,9 @@ namespace SongsOfConquest.Client.Gamestate
                 IMapEntity entity = facade.MapEntities.CreateState(AdventureContent.TownPlace(teamId), teamId);
                 facade.MapEntities.AddState(entity);
                 firstTown = firstTown ?? entity;
+                // Razing the town takes three rounds, converting it five.
+                facade.MapEntitiesState.RoundsToRaze[entity.Id] = 3;
+                facade.MapEntitiesState.RoundsToConvert[entity.Id] = 5;
             }
             // A build site of the first team's town, beside it, where the town rises to its next level.
             var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building);
@@ -397,6 +425,26 @@ namespace SongsOfConquest.Client.Gamestate
             var magicGateEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(9, 5, magicGate.Id), -1);
             magicGateEntity.AddComponent(new MagicGateComponent());
             facade.MapEntities.AddState(magicGateEntity);
+            // South of the first team, a row of map objects that raise world popups: a shrine offering a choice of blessings, a sage who
+            // teaches for gold, a hermit's message, a signpost's hint and a teleporter to two far places.
+            var popups = new[]
+            {
+                (14, "Shrine", new WorldPopupComponent { Kind = WorldPopupKind.Choice, Answers = { "MapEntities/Shrine/Valour", "MapEntities/Shrine/Wisdom" }, Experience = { 100, 500 } }),
+                (15, "Sage", new WorldPopupComponent { Kind = WorldPopupKind.Confirm, Experience = { 300 }, Cost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 100) }) }),
+                (16, "Hermit", new WorldPopupComponent { Kind = WorldPopupKind.CustomMessage, Answers = { "MapEntities/Hermit/Leave", "MapEntities/Hermit/Listen" }, Experience = { 100 } }),
+                (17, "Signpost", new WorldPopupComponent { Kind = WorldPopupKind.Hint }),
+                (18, "Teleporter", new WorldPopupComponent { Kind = WorldPopupKind.Teleport, Destinations = { new Vector2Int(2, 10), new Vector2Int(14, 2) } }),
+            };
+            foreach ((int id, string name, WorldPopupComponent popup) in popups)
+            {
+                popup.Header = "MapEntities/" + name + "/Header";
+                popup.Body = "MapEntities/" + name + "/Body";
+                var blueprint = new MapEntityBlueprint((ushort)(20 + id), "MapEntities/" + name + "/Name", MapEntityCategory.Building);
+                facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
+                var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat((byte)(id - 6), 11, blueprint.Id), -1);
+                entity.AddComponent(popup);
+                facade.MapEntities.AddState(entity);
+            }
             if (facade.WielderLookup is WielderLookup lookup && !lookup.HasByName("Hostile0"))
             {
                 lookup.Add(new CommanderDefinition("Hostile0", -1, "Commanders/Hostile0/Name"));

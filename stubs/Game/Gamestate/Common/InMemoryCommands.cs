@@ -167,6 +167,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                     teamData.IsAlive = _facade.TeamsState.Find(teamData.TeamId)?.IsAlive ?? false;
                 }
                 RefillMoves();
+                SpendSiegeRound();
             }
             OnTurnQueueUpdated?.Invoke(new OnTurnQueueUpdatedPayload { OldRound = oldRound, NewRound = round });
             if (newRound)
@@ -174,6 +175,31 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 OnNewRound?.Invoke(new OnNewRoundPayload { RoundNumber = round.RoundNumber });
             }
             OnNewTurn?.Invoke(new OnNewTurnPayload { NewTurn = round.CurrentTurn, RoundNumber = round.RoundNumber });
+        }
+
+        // A round passes for each town being razed or converted: once its rounds are spent, a razed town is gone and a converted one is its
+        // claimer's in full.
+        private void SpendSiegeRound()
+        {
+            var entities = _facade.MapEntitiesState;
+            foreach (var (id, state) in entities.SiegeStates.Where(x => x.Value == MapEntityClaimState.Raze || x.Value == MapEntityClaimState.Convert).ToList())
+            {
+                entities.RoundsSpent[id] = entities.RoundsSpent.GetValueOrDefault(id) + 1;
+                if (entities.RoundsSpent[id] < (state == MapEntityClaimState.Raze ? entities.GetTotalRoundsToRaze(id) : entities.GetTotalRoundsToConvert(id)))
+                {
+                    continue;
+                }
+                if (state == MapEntityClaimState.Raze)
+                {
+                    entities.SiegeStates.Remove(id);
+                    entities.RemoveState(id);
+                }
+                else
+                {
+                    entities.SetSiegeState(id, MapEntityClaimState.Claimed);
+                    OnMapEntitySiegeStateChanged?.Invoke(id, MapEntityClaimState.Claimed);
+                }
+            }
         }
 
         // A new day refills the commanders' moves and adds their essence income to their wallets.
@@ -953,6 +979,86 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 teamData.IsCurrentlyInBattle = false;
             }
             OnBattleResult?.Invoke(result);
+        }
+
+        // The experience a battle's winner gains for each enemy unit slain.
+        public const int ExperiencePerUnitSlain = 100;
+
+        // The battle fought in the battle scene, kept until the adventure runs again: its result and the units left of each of its sides' stacks.
+        private (IBattleResult Result, Dictionary<int, int> Survivors)? _foughtBattle;
+
+        // The battle's server reports the end of a battle of the adventure's commanders, with the units left of each stack (by troop id).
+        public void EndBattle(IBattleResult result, Dictionary<int, int> survivors)
+        {
+            Record(nameof(EndBattle));
+            _foughtBattle = (result, survivors);
+        }
+
+        // Back in the adventure, the battle's outcome is carried out: each stack keeps the units that lived (a stack left with none is gone),
+        // the teams leave the battle, a side that did not win falls, and the winner gains experience for the enemy units slain.
+        public void CarryOutFoughtBattle()
+        {
+            if (_foughtBattle == null)
+            {
+                return;
+            }
+            var (result, survivors) = _foughtBattle.Value;
+            _foughtBattle = null;
+            var lost = new Dictionary<int, int>();
+            foreach (var (troopId, size) in survivors)
+            {
+                var troop = _facade.TroopsState.Find(troopId);
+                lost[troop.ParentId] = lost.GetValueOrDefault(troop.ParentId) + troop.Stats.Size - size;
+                troop.Stats.Size = size;
+                if (size <= 0)
+                {
+                    State.Troops.Remove(troop);
+                }
+            }
+            var sides = new[] { result.Statistics.Attacker, result.Statistics.Defender };
+            foreach (var side in sides)
+            {
+                RaiseTroopsUpdated(side.Commander.Id, TroopParentType.Commander);
+                SetInBattle(side.TeamId, false);
+            }
+            for (int index = 0; index < sides.Length; index++)
+            {
+                if (sides[index].Outcome != BattleOutcome.Win)
+                {
+                    KillCommander(sides[index].Commander.Id);
+                }
+                else if (_facade.CommandersState.Find(sides[index].Commander.Id) is CommanderState winner)
+                {
+                    GainExperience(winner, lost.GetValueOrDefault(sides[1 - index].Commander.Id) * ExperiencePerUnitSlain, XpSource.Battle);
+                }
+            }
+        }
+
+        // A commander's answer to the world popup of the map object it reached: at a teleporter it is put on the chosen destination, else the
+        // team pays the popup's price and the commander gains the answer's experience.
+        public void AnswerWorldPopup(int commanderId, int mapEntityId, int answer)
+        {
+            Record(nameof(AnswerWorldPopup), commanderId, mapEntityId, answer);
+            var commander = _facade.CommandersState.Find(commanderId);
+            var entity = _facade.MapEntities.Get(mapEntityId);
+            if (commander == null || entity == null || !entity.TryGetComponent(out WorldPopupComponent popup) || answer < 0)
+            {
+                return;
+            }
+            if (popup.Kind == WorldPopupKind.Teleport)
+            {
+                if (answer < popup.Destinations.Count)
+                {
+                    Teleport(commanderId, popup.Destinations[answer]);
+                }
+                return;
+            }
+            var team = _facade.TeamsState.Find(commander.TeamId);
+            if (answer < popup.Experience.Count && team.ResourcesState.Spend(popup.Cost))
+            {
+                RaiseResourceUpdated(team.Id);
+                GainExperience(commander, popup.Experience[answer], XpSource.Unknown);
+            }
         }
 
         // The game has been decided.
