@@ -3,18 +3,12 @@ using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class AdventureMenusTests
     {
-        private static T Resolve<T>()
-        {
-            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
-        }
-
         [Fact]
         public void TheRandomEventsOfTheGameOpenTheRandomEventMenuUntilConfirmedAndAnUnknownOneNone()
         {

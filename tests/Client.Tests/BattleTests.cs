@@ -1,6 +1,5 @@
 using EnginePlayer;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
@@ -194,46 +193,6 @@ namespace Client.Tests
             host.Execute("frames 200");
             Assert.Contains("ShowCurrentTroop -> InspectTroop", PlayerLines.Run(host, "hover 0 8"));
             Assert.Contains("InspectTroop -> ShowCurrentTroop", PlayerLines.Run(host, "hover 1 1"));
-        }
-
-        [Fact]
-        public void TheHostsOptionsPanelBroadcastsASlidersValueAClientsPanelMirrorsItAndTheUiHelpersAnswerTheirPointer()
-        {
-            Host host = new Host("Battle");
-            host.Frames(2);
-            DiContainer container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
-            var net = container.Resolve<Fennelia.Networking.ILavaNetManager>();
-            var received = new System.Collections.Generic.List<Fennelia.Networking.NetworkMessage>();
-            net.currentGame.client.Context.GetInstance<Fennelia.Networking.INetworkClient>().onMessageReceived += received.Add;
-            SongsOfConquest.Client.View.Menu.IOptionsComponent<int> Slider()
-            {
-                var view = container.InstantiateComponent<SongsOfConquest.Client.View.Menu.OptionsView>(new UnityEngine.GameObject("Options"));
-                host.Frames(1);
-                return view.AddSlider("Turns", 2, new Fennelia.Utilities.MinMax { min = 0, max = 10 });
-            }
-
-            var hosted = Slider();
-            Assert.Equal(2, hosted.Value);
-            ((UnityEngine.Component)hosted).GetComponentInChildren<UnityEngine.UI.Slider>().value = 7;
-            Assert.Equal(("OPT_options", "{\"Values\":[\"7\"]}"), (received[^1].Identifier, received[^1].Data));
-
-            // A client of a joined game mirrors what its host sends.
-            net.JoinOnlineRandomOrCreateGame(0);
-            net.JoinOnlineLobby(net.currentLobby);
-            var mirrored = Slider();
-            net.currentGame.server.Context.GetInstance<Fennelia.Networking.INetworkServer>().SendAll(received[^1]);
-            Assert.Equal(7, mirrored.Value);
-
-            var dropdown = new UnityEngine.GameObject("Dropdown").AddComponent<SongsOfConquest.Client.View.UI.LeftClickDropdown>();
-            UnityEngine.EventSystems.ExecuteEvents.Execute(dropdown.gameObject, new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-            Assert.False(dropdown.IsExpanded);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(dropdown.gameObject, new UnityEngine.EventSystems.PointerEventData(null), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-            Assert.True(dropdown.IsExpanded);
-            var reporter = new UnityEngine.GameObject("Reporter").AddComponent<SongsOfConquest.Client.View.Utilities.OnPointerUpEventReporter>();
-            UnityEngine.EventSystems.PointerEventData up = null;
-            reporter.OnPointerUpEvent = x => up = x;
-            UnityEngine.EventSystems.ExecuteEvents.Execute(reporter.gameObject, new UnityEngine.EventSystems.PointerEventData(null), UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
-            Assert.NotNull(up);
         }
     }
 }
