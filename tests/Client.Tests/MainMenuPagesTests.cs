@@ -153,7 +153,7 @@ namespace Client.Tests
             Assert.Contains("MapNameText \"Arleon1Hard\"", panel);
         }
 
-        // The won mission's continue plays its outro and leads back to the campaigns; the campaign's map shows the mission's record and the path to the next, now open.
+        // The won mission's continue plays its outro and leads back to the campaign's map, which shows the mission's record and the path to the next, now open.
         [Fact]
         public void AWonMissionIsRecordedOpensThePathToTheNextAndReplaysItsOutro()
         {
@@ -161,7 +161,7 @@ namespace Client.Tests
             StartArleonMission(host);
             Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.DumpAfter("adv-win", "frames 120", "click _continueCampaignButton", "frames 5"));
 
-            string map = host.DumpAfter("frames 400", "click Arleon/_startCampaignButton/_button", "frames 3", "click CampaignMapNodes/Arleon1", "frames 30");
+            string map = host.DumpAfter("frames 400", "click CampaignMapNodes/Arleon1", "frames 30");
             Assert.Contains("  Arleon2\n    _button [button]\n", map);
             Assert.Contains("_dotContainer\n      _dotPrefab(Clone)", map);
             Assert.Contains("CompletedText \"Campaign/MapSelect/CompletedStatus(<color=#F2D16B>Campaign/Difficulty/Normal</color>, 1)\"", map);
@@ -170,19 +170,17 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void ACampaignWithAnIntroPlaysItsVideoAndThenReturnsToTheCampaignSelect()
+        public void ACampaignWithAnIntroPlaysItsVideoAndThenOpensItsMap()
         {
             Start(out Host host);
             host.Execute("click MainMenuInstaller/CampaignButton");
             host.Frames(3);
-            host.Execute("click Neutral/_startCampaignButton/_button");
-            host.Frames(3);
-            Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.Dump());
+            Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.DumpAfter("click Neutral/_startCampaignButton/_button", "frames 3"));
 
             host.Frames(60 * 6);
 
             Assert.Null(host.Find("CutsceneSceneInstaller"));
-            Assert.Contains("TitleText \"Campaign/CampaignSelect/Header\"", host.Dump());
+            Assert.Contains("MapNameText \"Neutral1\"", host.DumpAfter("click CampaignMapNodes/Neutral1", "frames 30"));
         }
 
         [Fact]

@@ -120,6 +120,13 @@ namespace SongsOfConquest.Client.Menu.Main
                 return;
             }
 
+            // The campaign page handed a campaign and its progress (the end of its intro or outro) goes on to that campaign's map.
+            if (sceneType == MainMenuSceneType.Campaign && extraBindings != null)
+            {
+                _sceneLoader.Load(SceneType.CampaignMapSelect, SceneLoaderOptions.NoLoadingScreen, extraBindings);
+                return;
+            }
+
             if (shouldAbandonGame && _menuSystemManager.Main != null)
             {
                 _menuSystemManager.Main.CloseMenu();
