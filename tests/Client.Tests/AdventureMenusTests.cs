@@ -3,18 +3,12 @@ using EnginePlayer;
 using SongsOfConquest.Client.Adventure;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class AdventureMenusTests
     {
-        private static T Resolve<T>()
-        {
-            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
-        }
-
         [Fact]
         public void TheRandomEventsOfTheGameOpenTheRandomEventMenuUntilConfirmedAndAnUnknownOneNone()
         {
@@ -65,6 +59,30 @@ namespace Client.Tests
             // Next round the winner walks to the second commander, and the trade shows its troops.
             dump = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60", "click EndTurnButton", "frames 10", "tile 6 5 right", "tile 6 5 right", "frames 200");
             Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"16\"", dump);
+        }
+
+        // The first commander declines the neutral army's offer to join (12 5): the pre-battle menu offers the battle, fought by the player
+        // (the human controller) in the battle scene; once the army's troops are slain the adventure shows the post-battle menu, and after it
+        // the army is gone from the map and the winner has gained the experience of its three troops.
+        [Fact]
+        public void TheNeutralArmyDeclinedIsFoughtByThePlayerInTheBattleSceneAndTheResultComesBackToTheAdventure()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 12 5", "tile 12 5", "frames 30", "click HostileJoinMenuPrefab(Clone)/NoButton", "frames 60");
+            string dump = host.Dump();
+            Assert.Contains("DefenderNameText \"Commanders/Hostile0/Name\"", dump);
+            Assert.Contains("_battleButton\n        _button [button]\n", dump);
+            Assert.DoesNotContain("_readyButton", dump);
+
+            Assert.Contains("[HumanBattleController: Main]", PlayerLines.Run(host, "click PreBattleMenu/_battleButton", "frames 400"));
+            Assert.Contains("\nBattleHUDInstaller\n", host.Dump());
+
+            dump = host.DumpAfter("battle-kill-defender-troops", "frames 600");
+            Assert.Contains("AdventureHUDInstaller", dump);
+            Assert.Matches("DefenderNameText \"Commanders/Hostile0/Name\"\n(.*\n){2} *PostBattleMenu\n *_confirmButton", dump);
+
+            dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 30");
+            Assert.DoesNotContain("[at (12.00, 0.00, 5.00)]", dump);
+            Assert.Contains("ExperienceText \"300 / 1000\"", dump);
         }
 
         // The level-up menu asks for a close-up: its focus camera is live and the camera stands at the commander while the menu is open, and

@@ -355,7 +355,8 @@ namespace SongsOfConquest.Client.Gamestate
             mill.AddComponentBlueprint(new ClaimableComponent());
             var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
             var critters = new MapEntityBlueprint(12, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
-            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0);
+            // The neutral team is the computer's.
+            facade.Teams.Create(InMemoryAdventureFacade.FirstNeutralTeamId, 0, 0, "Neutral", null, 0).AiMode = SongsOfConquest.Common.Ai.AiMode.Advanced;
             foreach ((MapEntityBlueprint blueprint, byte x, byte y) in new[] { (mill, (byte)12, (byte)9), (gate, (byte)5, (byte)7), (critters, (byte)10, (byte)10) })
             {
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
@@ -454,6 +455,8 @@ namespace SongsOfConquest.Client.Gamestate
                 TeamId = InMemoryAdventureFacade.FirstNeutralTeamId,
                 Name = "Commanders/Hostile0/Name",
                 Position = new Vector2Int(12, 5),
+                // A hostile army: troops with no wielder leading them.
+                IsEmpty = true,
             };
             facade.Commanders.Add(hostile);
             facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.Regular), 3, hostile.Id, TroopParentType.Commander, 0);
