@@ -254,5 +254,20 @@ namespace Client.Tests
             Assert.Matches(Keep, MapObject(host, "Town(Clone)", 2));
             Assert.DoesNotContain("_buildingButtonPrefab(Clone)", host.Dump());
         }
+
+        // The first commander walks into the enemy town (3 13); its claim menu offers the town's claims, and the town looted is broken:
+        // its rubble shows, while the player's town stands whole.
+        [Fact]
+        public void ATownLootedThroughItsClaimMenuShowsItsRubble()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 3 13", "tile 3 13", "frames 30");
+            Assert.Contains("    LootContainer\n    LootToggle [toggle off]", host.Dump());
+            Assert.Contains("    Broken\n    Flag", MapObject(host, "Town(Clone)", 2));
+
+            PlayerLines.Run(host, "click LootToggle", "frames 30");
+            Assert.Contains("    Broken\n      Rubble\n    Flag", MapObject(host, "Town(Clone)", 2));
+            Assert.Contains("    Broken\n    Flag", MapObject(host, "Town(Clone)"));
+            Assert.Contains("_text \"Adventure/Notification/Pillaged(", host.Dump());
+        }
     }
 }

@@ -1,8 +1,10 @@
 // Stand-in for the game's adventure action layer on the client: when a local commander's move ends at a map entity, it hands the interaction to the client's openers (recruitment, artifact market, build and claim menus, world popups, whose answer goes to the game) or claims the entity, as the game does.
 using System;
+using System.Collections.Generic;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
@@ -57,7 +59,10 @@ namespace SongsOfConquest.Client.Gamestate
             }
             if (claimable && owner >= 0 && owner != commander.TeamId)
             {
-                _menuSystem.ShowClaimMenu(entity.Id, commander.Id, new[] { ClaimMapEntityAction.Occupy, ClaimMapEntityAction.Raze });
+                // The claims the game offers for the entity's kind, as the town's siege toggle asks for them.
+                var actions = new List<ClaimMapEntityAction>();
+                FinalizeBattleUtility.GetActionsForCategory(entity.Category, actions, false, false);
+                _menuSystem.ShowClaimMenu(entity.Id, commander.Id, actions.ToArray());
                 return;
             }
             // An unowned entity is claimed on arrival, and then serves its new owner.

@@ -707,17 +707,21 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void SiegeLoot(int commanderId, int mapEntityId)
         {
             Record(nameof(SiegeLoot), commanderId, mapEntityId);
-            _facade.MapEntitiesState.SetPillaged(mapEntityId, true);
-            OnBuildingPillaged?.Invoke(new OnBuildingPillagedPayload { EntityId = mapEntityId, CommanderId = commanderId, NewIsPillagedState = true });
+            Pillage(mapEntityId, commanderId, true);
         }
 
         public void SetEntityIsBroken(int mapEntityId, bool isBroken)
         {
             Record(nameof(SetEntityIsBroken), mapEntityId, isBroken);
-            _facade.MapEntitiesState.SetPillaged(mapEntityId, isBroken);
-            // An entity that can be broken (a town) shows it.
-            (_facade.MapEntities.Get(mapEntityId)?.GetComponent<IIsBrokenComponent>() as EntityIsBroken)?.SetIsBroken(isBroken);
-            OnBuildingPillaged?.Invoke(new OnBuildingPillagedPayload { EntityId = mapEntityId, CommanderId = -1, NewIsPillagedState = isBroken });
+            Pillage(mapEntityId, -1, isBroken);
+        }
+
+        // A looted or broken entity is pillaged; one that can be broken (a town) shows it broken, its rubble in place of its buildings.
+        private void Pillage(int mapEntityId, int commanderId, bool isPillaged)
+        {
+            _facade.MapEntitiesState.SetPillaged(mapEntityId, isPillaged);
+            (_facade.MapEntities.Get(mapEntityId)?.GetComponent<IIsBrokenComponent>() as EntityIsBroken)?.SetIsBroken(isPillaged);
+            OnBuildingPillaged?.Invoke(new OnBuildingPillagedPayload { EntityId = mapEntityId, CommanderId = commanderId, NewIsPillagedState = isPillaged });
         }
 
         public void SetRallyPointTownSelection(int rallyPointId, int townId)
