@@ -243,7 +243,7 @@ namespace EnginePlayer
                 Defender = sides?[1] ?? new CommanderState(1, setup?.DefenderArmy.Commander ?? new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
                 // The battle's level (picked in the army creator) gives the kind of map it is fought on.
                 MapType = Container.Resolve<SongsOfConquest.InternalLevelSerializer>().GetMapType(setup?.Level),
-                GameMode = setup == null ? GameMode.Battle : GameMode.BattleOnly,
+                GameMode = sides != null ? GameMode.Battle : GameMode.BattleOnly,
             };
             // The end of a battle of the adventure's commanders goes to the adventure with the units left of each stack (after the client's
             // facade has named the sides' commanders in the result).
@@ -268,9 +268,17 @@ namespace EnginePlayer
             }
             Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f, battle)).AsSingle();
-            // A battlegrounds game's client knows its battle-only lobby, whose teams are the game's.
+            // A battle of no adventure (loaded directly) is the game's own: this player takes the attacking team, the computer the other.
+            if (setup == null && sides == null && game.server != null && game.server.Teams.Get(0) == null)
+            {
+                game.server.Teams.SetName(0, attacker.Name);
+                game.server.Teams.ForceJoin(game.client.ClientID, 0);
+                game.server.Teams.SetName(1, defender.Name);
+                game.server.Teams.SetComputerControlled(1, true);
+            }
+            // A battle-only game's client knows its battle-only lobby, whose teams are the game's.
             DiContainer gameClient = game.client?.Context.Container;
-            if (setup != null && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())
+            if (client.GameMode == GameMode.BattleOnly && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())
             {
                 gameClient.Bind<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>().FromInstance(new SongsOfConquest.Common.BattleOnly.BattleOnlyLobbyFacade(game));
             }

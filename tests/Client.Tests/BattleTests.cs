@@ -235,5 +235,20 @@ namespace Client.Tests
             UnityEngine.EventSystems.ExecuteEvents.Execute(reporter.gameObject, new UnityEngine.EventSystems.PointerEventData(null), UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
             Assert.NotNull(up);
         }
+
+        // A battle of no adventure, loaded directly, ends with the battle-only result: the attacker's commander won, the defender's lost.
+        [Fact]
+        public void TheBattleLoadedDirectlyEndsWithTheBattleOnlyResultOfBothCommanders()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 170");
+
+            string log = PlayerLines.Run(host, "battle-kill-defender-troops", "frames 600");
+            Assert.DoesNotContain("Exception", log);
+            string dump = host.Dump();
+            Assert.Contains("    _attackerBattleOnlyCommander\n      _commaderPortraitImage\n      _frame\n      _victoryDetails\n", dump);
+            Assert.Contains("      _playerNameText \"Attacker\"\n      _wielderNameText \"BattleAttacker\"", dump);
+            Assert.Contains("      _defeatDetails\n      _teamColorController\n      _playerNameText \"Defender\"\n      _wielderNameText \"BattleDefender\"", dump);
+        }
     }
 }
