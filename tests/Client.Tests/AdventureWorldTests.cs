@@ -25,18 +25,12 @@ using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Zenject;
 
 namespace Client.Tests
 {
     [Collection("Player")]
     public class AdventureWorldTests
     {
-        private static T Resolve<T>()
-        {
-            return Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
-        }
-
         // The first commander (5 5) is selected by a tile click; a click on another tile draws the path's tiles with an outline, and the path's line with a marker at its end, and one more where this turn's moves run out.
         [Fact]
         public void TheGridAndPathFollowTheDestinationAndMarkWhereThisTurnsMovesRunOut()
