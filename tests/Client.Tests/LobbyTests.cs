@@ -156,6 +156,21 @@ namespace Client.Tests
             Assert.Contains("\nAdventureTurnTimerHUD\n", dump);
         }
 
+        // In hotseat both human teams play on this machine: End Turn hands control to the second team, whose commander is picked on the map, and back.
+        [Fact]
+        public void HotseatEndTurnHandsControlToTheOtherHumanTeamAndBack()
+        {
+            Host host = OpenLobby("HotseatButton");
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", FirstMap, SelectMap, TakeTeam, TakeTeam,
+                "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
+
+            Run(host, "click EndTurnHUDInstaller/EndTurnButton", "frames 60", "tile 5 15", "frames 5");
+            Assert.Contains("NameText \"Commanders/Commander10/Name\"", host.Section("AdventureHUDInstaller"));
+
+            Run(host, "click EndTurnHUDInstaller/EndTurnButton", "frames 60", "tile 5 5", "frames 5");
+            Assert.Contains("NameText \"Commanders/Commander00/Name\"", host.Section("AdventureHUDInstaller"));
+        }
+
         // Two human teams on this machine: the host's end-turn HUD offers the multiplayer match rules, whose menu opens with its rules and closes.
         [Fact]
         public void TheEndTurnHudOfAHotseatGameOpensTheMultiplayerMatchRules()

@@ -111,6 +111,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
             RefillMoves();
             OnNewRound?.Invoke(new OnNewRoundPayload { RoundNumber = State.Round.RoundNumber });
+            _facade.TeamsState.FollowTurn();
             OnNewTurn?.Invoke(new OnNewTurnPayload { NewTurn = State.Round.CurrentTurn, RoundNumber = State.Round.RoundNumber });
         }
 
@@ -174,6 +175,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 OnNewRound?.Invoke(new OnNewRoundPayload { RoundNumber = round.RoundNumber });
             }
+            _facade.TeamsState.FollowTurn();
             OnNewTurn?.Invoke(new OnNewTurnPayload { NewTurn = round.CurrentTurn, RoundNumber = round.RoundNumber });
         }
 

@@ -143,6 +143,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return team.IsLocal ? TeamInteractionState.Outside : TeamInteractionState.Watching;
         }
 
+        // A turn that a living human team of this machine plays hands control to it: in hotseat play the turn passes this machine from team to team.
+        public void FollowTurn()
+        {
+            TeamState team = State.Round.CurrentTurn.Teams.Where(t => t.IsAlive).Select(t => Find(t.TeamId)).FirstOrDefault(t => t != null && t.IsLocal && t.IsHumanPlayer());
+            if (team != null)
+            {
+                LocalTeamInControlId = team.Id;
+            }
+        }
+
         public ITurnData GetTurnData(int teamId)
         {
             return State.Round.CurrentTurn.Teams.FirstOrDefault(t => t.TeamId == teamId)
