@@ -406,6 +406,12 @@ namespace EnginePlayer
                     slotObject.AddComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>().Slot = slot;
                 }
             },
+            // The lobby's map picker is the installer's object, which the picker shows while it is open and hides once a map is picked or it is cancelled.
+            ["LobbyMapSettingsMenuInstaller"] = installer =>
+            {
+                Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenu.Settings>(installer, "_selectSettings").Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
+                ((Component)installer).gameObject.SetActive(false);
+            },
             // A menu's inventory panel stands in the menu's content, which the menu hides until it opens.
             ["ArtifactMarketMenu"] = menu => Get<Component>(menu, "_inventoryHUD").transform.SetParent(Get<Component>(menu, "_topCanvasGroup").transform),
             ["TradingMenuInstaller"] = installer =>

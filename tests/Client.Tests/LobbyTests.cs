@@ -50,6 +50,21 @@ namespace Client.Tests
             Assert.Equal(3, Count(host.Section("LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
         }
 
+        // Picking the map that is already chosen confirms it (gamepad play is on): the picker closes at once, so its Select button is gone.
+        [Fact]
+        public void PickingTheChosenMapAgainClosesThePickerOnce()
+        {
+            Host host = OpenLobby();
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5");
+
+            string log = PlayerLines.Run(host, FirstMap, SelectMap, "frames 5");
+
+            Assert.Contains("Nothing to click at 'LobbyMapSettingsMenuInstaller/SelectButton/_button'", log);
+            Assert.DoesNotContain("is not on stack", log);
+            Assert.DoesNotContain("Debug/ExceptionDetector", host.Dump());
+            Assert.Contains("_mapNameHeader \"Duel\"", host.Section("LobbyNavigation"));
+        }
+
         [Fact]
         public void ChallengePageListsTheDuelMapAndConfirmSetsIt()
         {
