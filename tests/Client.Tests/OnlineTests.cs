@@ -226,13 +226,16 @@ namespace Client.Tests
         }
 
         // A save loaded from the pause menu while this player hosts an online game is hosted anew: the adventure gives way to the loaded game's
-        // lobby, which lists this player and the partner.
+        // lobby, which lists this player and the partner, and whose Start goes on with the saved adventure.
         [Fact]
-        public void LoadingASaveWhileHostingAnOnlineGameOpensTheLobbyOfTheLoadedGame()
+        public void LoadingASaveWhileHostingAnOnlineGameOpensTheLobbyOfTheLoadedGameWhoseStartGoesOnWithIt()
         {
             Host host = AdventureWithPartner();
             Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
                 "type SaveLoadGameMenuInstaller/NameInputField Together", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2");
+            // After the save the first commander moves away.
+            Run(host, "adv-teleport 10 8 8", "frames 30");
+            Assert.Contains("Commander 10 [at (8.00, 0.00, 8.00)]", host.Dump());
 
             Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3", "click EntryPrefab(Clone)", "frames 200");
 
@@ -242,6 +245,12 @@ namespace Client.Tests
             string players = host.Section("LobbyPlayerMenuInstaller");
             Assert.Contains("_nameText \"root\"", players);
             Assert.Contains("_nameText \"Partner\"", players);
+
+            Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10");
+            dump = host.Dump();
+            Assert.Contains("AdventureHUDInstaller", dump);
+            Assert.Contains("Commander 10 [at (5.00, 0.00, 5.00)]", dump);
+            Assert.DoesNotContain("Debug/ExceptionDetector", dump);
         }
 
         [Fact]

@@ -560,6 +560,12 @@ namespace SongsOfConquest.Common.Lobby
 
         public static Async SetupLoadedGameLobby(this IAOUtils aoUtils, AdventureState loadedState, SaveGameMetadata metadata)
         {
+            // The host's server keeps the loaded state for the lobby's start.
+            var cache = ProjectContext.Instance.Container.Resolve<ILavaNetManager>().currentGame?.server?.Context.GetInstance<Client.Adventure.Menu.Lobby.IServerLobbyCache>();
+            if (cache != null)
+            {
+                cache.LoadedState = loadedState;
+            }
             return Setup(LobbyStateType.Loaded, null);
         }
 

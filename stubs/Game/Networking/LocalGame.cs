@@ -302,6 +302,8 @@ namespace Fennelia.Networking
             container.Bind<ICommandLookup>().FromInstance(_lookup);
             container.Bind<INetworkServer>().FromInstance(Network);
             container.BindInterfacesAndSelfTo<global::SongsOfConquest.Common.Lobby.LobbyFacade>().AsSingle();
+            // What the server keeps for its lobby: the save that a loaded game's lobby goes on with.
+            container.BindInterfacesAndSelfTo<global::SongsOfConquest.Client.Adventure.Menu.Lobby.ServerLobbyCache>().AsSingle();
             // The server's adventure state, made when first asked for: in memory, on the level of the lobby's chosen map.
             container.Bind(typeof(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade), typeof(global::SongsOfConquest.Server.Gamestate.IServerAdventureFacade))
                 .FromMethod(_ => NewAdventureState(container)).AsSingle();

@@ -1,4 +1,4 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events; a campaign mission's win is kept as the campaign's progress.
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (the saved one that a loaded game's lobby starts, else two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events; a campaign mission's win is kept as the campaign's progress.
 using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
@@ -68,6 +68,11 @@ namespace SongsOfConquest.Client.Gamestate
             if (Container.HasBinding<LevelStartInfo>())
             {
                 facade.LevelState.StartInfo = Container.Resolve<LevelStartInfo>();
+            }
+            // A loaded game's lobby started the adventure with the saved state.
+            if (Container.HasBinding<SongsOfConquest.Common.Gamestate.Global.IAdventureState>())
+            {
+                facade.Deserialize(new SerializedAdventureState((SongsOfConquest.Common.Gamestate.Global.AdventureState)Container.Resolve<SongsOfConquest.Common.Gamestate.Global.IAdventureState>(), null));
             }
             if (facade.State.Teams.Count == 0)
             {
