@@ -202,5 +202,32 @@ namespace Client.Tests
             Host host = Starts.Adventure();
             Assert.Matches("_parentTransform\\n *_entryPrefab\\(Clone\\)\\n *_text \"MapEntities/Names/Millbrook\"", host.Execute("dump"));
         }
+
+        // Exploring the critters' spot raises the map's two message triggers in turn: its story text, then, once that is closed, its letterbox text.
+        [Fact]
+        public void ExploringAMapObjectShowsTheStoryTextThenTheLetterboxTextOfItsTriggers()
+        {
+            const string Story = "\n  StoryTextPrefab\\(Clone\\)\\n *_container\\n *_loreText \"Maps/Adventure/Triggers/Critters/Body\\(Commanders/Commander00/Name\\)\"\\n *_textContainer\\n *_titleText \"MAPS/ADVENTURE/TRIGGERS/CRITTERS/HEADER";
+            const string Letterbox = "LetterboxStoryTextPrefab\\(Clone\\)\\n *_container\\n(.*\\n){5} *_loreText \"Maps/Adventure/Triggers/CrittersLetterbox/Body\\(Commanders/Commander00/Name\\)\"\\n *_textContainer\\n *_titleText \"MAPS/ADVENTURE/TRIGGERS/CRITTERSLETTERBOX/HEADER";
+            Host host = Starts.Adventure("tile 5 5", "tile 10 10", "tile 10 10", "frames 200");
+            string dump = host.Dump();
+            Assert.Matches(Story, dump);
+            Assert.DoesNotMatch("LetterboxStoryTextPrefab\\(Clone\\)\\n *_container", dump);
+
+            dump = host.DumpAfter("key Enter", "frames 60");
+            Assert.DoesNotMatch("\n  StoryTextPrefab\\(Clone\\)\\n *_container", dump);
+            Assert.Matches(Letterbox, dump);
+
+            dump = host.DumpAfter("key Enter", "frames 300", "key Enter", "frames 60");
+            Assert.DoesNotMatch("LetterboxStoryTextPrefab\\(Clone\\)\\n *_container", dump);
+        }
+
+        // At the stronghold the map's dialogue trigger opens the dialogue with its keeper's greeting.
+        [Fact]
+        public void ExploringTheStrongholdOpensTheDialogueOfItsTrigger()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 1 8", "tile 1 8", "frames 200");
+            Assert.Matches("DialogueMenuInstaller\\n *Container\\n *NameText \"Dialogue/Persona/DirieStronghold\"\\n *DialogueText \"Maps/Adventure/Triggers/Stronghold/Greeting\"", host.Dump());
+        }
     }
 }

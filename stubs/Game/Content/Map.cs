@@ -137,12 +137,23 @@ namespace SongsOfConquest.Common.Map
             public List<MapEntityFormat> MapEntities = new List<MapEntityFormat>();
             // Where the map places each team's commanders.
             public List<SongsOfConquest.Server.Gamestate.Facade.CommanderSpawnPoint> CommanderSpawnPoints = new List<SongsOfConquest.Server.Gamestate.Facade.CommanderSpawnPoint>();
+            // The map's triggers, in the order they fire.
+            public List<MapTriggerFormat> Triggers = new List<MapTriggerFormat>();
 
             public MapContents(int cellCount)
             {
                 ElevationsArray = new byte[cellCount];
                 DecorationsArray = new byte[cellCount];
             }
+        }
+
+        // A trigger of the map: what it does when its source happens at its place.
+        [Serializable]
+        public class MapTriggerFormat
+        {
+            public TriggerExecutedCommand.TriggerSource Source;
+            public Vector2Int Position;
+            public SongsOfConquest.Common.Adventure.TriggerData Data;
         }
 
         public MapFormat()

@@ -1,8 +1,9 @@
-// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events; a campaign mission's win is kept as the campaign's progress.
+// Stand-in for the game's adventure scene setup: binds the game, the adventure facade over an in-memory state (two teams with commanders, towns, resources, troops, artifacts and an objective each, and the map's triggers) and the selection and HUD signals (with the action layer's commander notifications), and the game's random events; a campaign mission's win is kept as the campaign's progress.
 using System.Linq;
 using Fennelia.Cartography;
 using Fennelia.Networking;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Artifacts;
 using SongsOfConquest.Common.Chat;
 using SongsOfConquest.Common.Economy;
@@ -237,7 +238,8 @@ namespace SongsOfConquest.Client.Gamestate
         }
 
         // The game's server goes on with the adventure once its scene runs again: a battle fought meanwhile in the battle scene is carried
-        // out as soon as the client has loaded the scene and holds no incoming commands back (as it does while the post-battle menu is open).
+        // out, and the map's triggers go on, as soon as the client has loaded the scene and holds no incoming commands back (as it does
+        // while the post-battle menu or a trigger's message is open).
         public class BattleAftermath : ITickable
         {
             private readonly InMemoryAdventureFacade _facade;
@@ -256,6 +258,7 @@ namespace SongsOfConquest.Client.Gamestate
                 if (_isLoaded && !_commandWaiter.IsWaiting)
                 {
                     _facade.CommandsState.CarryOutFoughtBattle();
+                    _facade.CommandsState.GoOnWithTriggers();
                 }
             }
         }
@@ -329,6 +332,17 @@ namespace SongsOfConquest.Client.Gamestate
                     states.Save(state);
                 });
                 stats.ReadonlyStats.Campaigns.MapStats.Add(new CampaignMapStats { Id = mission.CampaignIdentifier + "/" + mission.CampaignLevelIdentifier, Difficulty = mission.CampaignDifficulty, Rounds = facade.Teams.CurrentRound, GamesWon = 1 });
+            };
+        }
+
+        // A map trigger that shows a message, with its keys named after it, when a commander explores the place.
+        private static MapFormat.MapTriggerFormat MessageTrigger(Vector2Int place, MessageTriggerType type, string name)
+        {
+            return new MapFormat.MapTriggerFormat
+            {
+                Source = TriggerExecutedCommand.TriggerSource.ExploreMapEntity,
+                Position = place,
+                Data = new TriggerData { Type = TriggerType.MessageTrigger, MessageData = new MessageTriggerData { Type = type, HeaderKey = "Maps/Adventure/Triggers/" + name + "/Header", BodyKey = "Maps/Adventure/Triggers/" + name + "/Body" } },
             };
         }
 
@@ -407,6 +421,13 @@ namespace SongsOfConquest.Client.Gamestate
             buildSiteEntity.AddComponent(new IsBuildSiteComponent());
             facade.MapEntities.AddState(buildSiteEntity);
             facade.MapEntitiesState.SetParent(buildSiteEntity.Id, firstTown.Id);
+            // Exploring the critters' spot tells its story, then shows it letterboxed; at the stronghold its keeper speaks.
+            map.Contents.Triggers.Add(MessageTrigger(new Vector2Int(10, 10), MessageTriggerType.StoryText, "Critters"));
+            map.Contents.Triggers.Add(MessageTrigger(new Vector2Int(10, 10), MessageTriggerType.LetterboxStoryText, "CrittersLetterbox"));
+            var keeper = new SongsOfConquest.Common.Dialogue.DialogueDefinition();
+            keeper.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { Person = SongsOfConquest.Common.Dialogue.PersonaTypes.DirieStronghold, Message = "Maps/Adventure/Triggers/Stronghold/Greeting" });
+            keeper.Entries.Add(new SongsOfConquest.Common.Dialogue.DialogueDefinitionEntry { Person = SongsOfConquest.Common.Dialogue.PersonaTypes.Commander, Message = "Maps/Adventure/Triggers/Stronghold/Answer" });
+            map.Contents.Triggers.Add(new MapFormat.MapTriggerFormat { Source = TriggerExecutedCommand.TriggerSource.ExploreMapEntity, Position = new Vector2Int(1, 8), Data = new TriggerData { Type = TriggerType.DialogueTrigger, DialogueDefinition = keeper } });
             // The first team's library with its research, and its stronghold, which gives troops each week.
             facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(1, 1, AdventureContent.LibraryId), 0));
             var stronghold = new MapEntityBlueprint(60, "MapEntities/Stronghold/Name", MapEntityCategory.Residential);

@@ -944,6 +944,43 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnTrigger?.Invoke(payload);
         }
 
+        private readonly Queue<OnTriggerPayload> _pendingTriggers = new Queue<OnTriggerPayload>();
+        private bool _isTriggerSeriesOpen;
+
+        // What the commander did at the place sets off the map's triggers of that source there, as one series.
+        public void RaiseMapTriggers(TriggerExecutedCommand.TriggerSource source, ICommanderState commander, Vector2Int place, int entityId)
+        {
+            foreach (MapFormat.MapTriggerFormat trigger in _facade.LevelState.Map.Contents.Triggers.Where(x => x.Source == source && x.Position == place))
+            {
+                _pendingTriggers.Enqueue(new OnTriggerPayload
+                {
+                    InteractingCommanderId = commander.Id,
+                    InteractingCommanderTeamId = commander.TeamId,
+                    TriggerCommanderId = commander.Id,
+                    TriggerCommanderTeamId = commander.TeamId,
+                    TriggerCommanderPosition = commander.Position,
+                    TriggerEntityId = entityId,
+                    Source = source,
+                    TriggerData = trigger.Data,
+                });
+            }
+        }
+
+        // Once the client is done with a trigger, the next of its series fires; after the last the series is completed.
+        public void GoOnWithTriggers()
+        {
+            if (_pendingTriggers.Count > 0)
+            {
+                _isTriggerSeriesOpen = true;
+                RaiseTrigger(_pendingTriggers.Dequeue());
+            }
+            else if (_isTriggerSeriesOpen)
+            {
+                _isTriggerSeriesOpen = false;
+                OnTriggerSeriesCompleted?.Invoke();
+            }
+        }
+
         public void RaiseRandomEvent(RandomEventResult result)
         {
             OnRandomEvent?.Invoke(result);

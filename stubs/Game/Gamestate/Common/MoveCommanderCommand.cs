@@ -79,6 +79,7 @@ namespace SongsOfConquest.Common.Gamestate
                 else if (entity != null)
                 {
                     _facade.CommandsState.RaiseInteractionResult(commander.Id, entity.Id);
+                    _facade.CommandsState.RaiseMapTriggers(TriggerExecutedCommand.TriggerSource.ExploreMapEntity, commander, end, entity.Id);
                 }
             }
 
