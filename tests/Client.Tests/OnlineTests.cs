@@ -200,6 +200,19 @@ namespace Client.Tests
             Assert.DoesNotContain("_teamIdText \"", host.DumpAfter("click OnlineClientStatusMenu(Clone)/CloseButton/_button", "frames 1"));
         }
 
+        // Both clients have the game's state when the lobby's Start built it: no desync holds the map back, this player ends its turn and the partner's comes.
+        [Fact]
+        public void InTheGameTheLobbysStartBuiltThisPlayerEndsItsTurnAndThePartnersTurnEndsTheRound()
+        {
+            Host host = AdventureWithPartner();
+            Assert.Contains("EndTurnButton\n        _button [button]\n", host.Dump());
+
+            Run(host, "click EndTurnHUDInstaller/EndTurnButton", "frames 30");
+            Assert.Contains("_nameText \"Team 2\"\n          _currentTurnMarker", host.Dump());
+            Assert.Contains("Team 2 ends its turn.", Run(host, "remote-end-turn", "frames 30"));
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", host.Dump());
+        }
+
         [Fact]
         public void PartnersCursorShowsWithItsTeamsNameWhenInputSpectatingIsAllowed()
         {

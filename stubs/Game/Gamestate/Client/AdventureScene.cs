@@ -181,7 +181,13 @@ namespace SongsOfConquest.Client.Gamestate
             var inventory = new ArtifactInventory(facade.Artifacts, Container.Resolve<IArtifactLookup>(), null);
             Container.Bind<IArtifactInventory>().FromInstance(inventory).AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
-            Container.BindInterfacesAndSelfTo<Facade.ClientSyncStateLookup>().AsSingle();
+            // The clients that hold the teams share this process's adventure state: each is in sync with it from the start.
+            var syncStates = new Facade.ClientSyncStateLookup();
+            foreach (TeamState team in facade.State.Teams.Where(x => x.ClientId >= 0))
+            {
+                syncStates.SetState(team.ClientId, ClientSyncStateType.InSync);
+            }
+            Container.BindInterfacesAndSelfTo<Facade.ClientSyncStateLookup>().FromInstance(syncStates).AsSingle();
             // The map objects of the state's entities, and the serializer their views read overridable data with.
             Container.BindInterfacesTo<MapObjectBuilder>().AsSingle();
             Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
