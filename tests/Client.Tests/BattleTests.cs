@@ -209,5 +209,22 @@ namespace Client.Tests
             Assert.Contains("      _playerNameText \"Attacker\"\n      _wielderNameText \"BattleAttacker\"", dump);
             Assert.Contains("      _defeatDetails\n      _teamColorController\n      _playerNameText \"Defender\"\n      _wielderNameText \"BattleDefender\"", dump);
         }
+
+        [Fact]
+        public void TheArmyCreatorsOnlineBattleHostsABattleGameOfItsOwnLobbyInsteadOfJoiningTheAdventuresListedGame()
+        {
+            Host host = ArmyCreatorTests.ArmyCreator("_onlineButton");
+            host.Execute("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button");
+            host.Execute("frames 3");
+            host.Execute("click _buttonPrefab(Clone)/_button#5");
+            host.Execute("click _buttonPrefab(Clone)/_button#1");
+            host.Execute("click ArmyCreatorInstaller/NextButton/_button");
+            host.Execute("frames 20");
+
+            // The listed adventure game has no host here to join; the battle game this player hosts has.
+            Assert.Contains("joined", host.Execute("remote-join Bob"));
+            string battle = host.DumpAfter("remote-army Ela 1 1 7", "frames 200");
+            Assert.Contains("_text \"7 1:1:Regular x7\"", battle);
+        }
     }
 }

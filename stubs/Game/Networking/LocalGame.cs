@@ -20,6 +20,7 @@ namespace Fennelia.Networking
         private readonly LobbyServer _lobbyServer;
         private LocalGame _game;
         private bool _connected;
+        private string _namedLobby;
 
         public LavaNetManager(LobbyServer lobbyServer)
         {
@@ -52,11 +53,18 @@ namespace Fennelia.Networking
         public void DisconnectOnline()
         {
             _connected = false;
+            _namedLobby = null;
         }
 
-        // Joins a listed open game that has room: this client gets its own view of that game.
+        // Enters a named lobby, or joins a listed open game that has room: this client gets its own view of that game.
         public Async<AsyncNetworkResponse> JoinOnlineLobby(string lobbyName)
         {
+            if (_lobbyServer.Lobbies.Contains(lobbyName))
+            {
+                LeaveGame();
+                _namedLobby = currentLobby = lobbyName;
+                return Async<AsyncNetworkResponse>.MakePrecompleted(new AsyncNetworkResponse { success = true });
+            }
             NetworkGameInfo info = _lobbyServer.Find(lobbyName);
             if (!_lobbyServer.CanJoin(info))
             {
@@ -77,14 +85,15 @@ namespace Fennelia.Networking
             {
                 _lobbyServer.Games.Remove(info);
             }
+            _namedLobby = null;
             LeaveGame();
             return Async<AsyncNetworkResponse>.MakePrecompleted(new AsyncNetworkResponse { success = true });
         }
 
-        // Joins the first joinable listed game, or lists a new one that this client hosts.
+        // Joins the first joinable game listed in the lobby this client is in, or lists a new one there that this client hosts.
         public Async<AsyncNetworkResponse<IGame>> JoinOnlineRandomOrCreateGame(int gameType)
         {
-            NetworkGameInfo info = _lobbyServer.Games.FirstOrDefault(x => _lobbyServer.CanJoin(x) && !x.IsInviteOnly);
+            NetworkGameInfo info = _lobbyServer.Games.FirstOrDefault(x => _lobbyServer.CanJoin(x) && !x.IsInviteOnly && x.Lobby == _namedLobby);
             if (info == null)
             {
                 return CreateOnlineGame(gameType);
@@ -93,10 +102,10 @@ namespace Fennelia.Networking
             return Async<AsyncNetworkResponse<IGame>>.MakePrecompleted(AsyncNetworkResponse<IGame>.Succeeded(_game));
         }
 
-        // Lists a new game that this client hosts.
+        // Lists a new game that this client hosts, in the lobby this client is in.
         public Async<AsyncNetworkResponse<IGame>> CreateOnlineGame(int gameType)
         {
-            var info = new NetworkGameInfo { GameId = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), PlayerCount = 0 };
+            var info = new NetworkGameInfo { GameId = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant(), PlayerCount = 0, Lobby = _namedLobby };
             info.GameName = info.GameId;
             _lobbyServer.Games.Add(info);
             Join(info, true);

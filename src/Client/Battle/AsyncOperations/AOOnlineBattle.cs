@@ -132,8 +132,7 @@ namespace SongsOfConquest.Client.Battle.AsyncOperations
         private void JoinLobby()
         {
             var progress = 0.5f;
-            if (!string.IsNullOrEmpty(_lavaNet.currentLobby) &&
-                _lavaNet.currentLobby != GameMode.OnlineBattle.ToString())
+            if (_lavaNet.currentLobby != GameMode.OnlineBattle.ToString())
             {
                 var lobbyName = GameMode.OnlineBattle.ToString();
                 OnProgress?.SafeInvoke(
