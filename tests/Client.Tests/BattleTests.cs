@@ -226,5 +226,22 @@ namespace Client.Tests
             string battle = host.DumpAfter("remote-army Ela 1 1 7", "frames 200");
             Assert.Contains("_text \"7 1:1:Regular x7\"", battle);
         }
+
+        [Fact]
+        public void TheBattlegroundsJoinAFriendsBattleByItsCodeAndTheBattleOfBothArmiesBeginsWhileAnUnknownCodeFailsToJoin()
+        {
+            Host host = new Host();
+            host.Execute("click MoreButton");
+            host.Execute("click BattlegroundsButton");
+            host.Execute("frames 3");
+            host.Execute("type BattleOnlyQuickPlayMenu/_joinCodeInputField NOGAME00");
+            Assert.Contains("The online battle failed: FailedToJoinGame", PlayerLines.Run(host, "click BattleOnlyQuickPlayMenu/_joinFriendButton", "frames 5"));
+
+            string code = System.Text.RegularExpressions.Regex.Match(host.Execute("remote-host-battle Ela 1 1 7"), @"code (\w+)").Groups[1].Value;
+            host.Execute("type BattleOnlyQuickPlayMenu/_joinCodeInputField " + code);
+            string battle = host.DumpAfter("click BattleOnlyQuickPlayMenu/_joinFriendButton", "frames 200");
+            Assert.Contains("_text \"7 1:1:Regular x7\"", battle);
+            Assert.Contains("_text \"10 1:0:Regular x10\"", battle);
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace SongsOfConquest.Client.BattleOnly
     /// The battlegrounds menu: the army creator opens from it for a hotseat battle, a battle
     /// against the computer or an online battle; and the selected army (the first of the
     /// developers' armies) hosts an online battle for a friend, whose join code the host-friend
-    /// popup shows while it waits.
+    /// popup shows while it waits; or it joins the battle a friend hosts by the code typed.
     /// </summary>
     public class BattleOnlyQuickPlayMenu : MonoBehaviour
     {
@@ -23,6 +23,8 @@ namespace SongsOfConquest.Client.BattleOnly
         [SerializeField] private UIButton _versusAIButton;
         [SerializeField] private UIButton _onlineButton;
         [SerializeField] private UIButton _hostFriendButton;
+        [SerializeField] private UITextMeshInputField _joinCodeInputField;
+        [SerializeField] private UIButton _joinFriendButton;
         [SerializeField] private QuickPlaySelectedArmy _selectedArmy;
         [SerializeField] private HostFriendPopup _hostFriendPopup;
         [SerializeField] private DeveloperArmies _developerArmies;
@@ -39,11 +41,13 @@ namespace SongsOfConquest.Client.BattleOnly
             _versusAIButton.OnClicked += HandleVersusAIClicked;
             _onlineButton.OnClicked += HandleOnlineClicked;
             _hostFriendButton.OnClicked += HandleHostFriendClicked;
+            _joinFriendButton.OnClicked += HandleJoinFriendClicked;
         }
 
         private void Start()
         {
             _hostFriendButton.Interactable = SelectedArmy != null;
+            _joinFriendButton.Interactable = SelectedArmy != null;
             if (SelectedArmy != null)
             {
                 _selectedArmy.SetArmy(SelectedArmy, false);
@@ -56,6 +60,7 @@ namespace SongsOfConquest.Client.BattleOnly
             _versusAIButton.OnClicked -= HandleVersusAIClicked;
             _onlineButton.OnClicked -= HandleOnlineClicked;
             _hostFriendButton.OnClicked -= HandleHostFriendClicked;
+            _joinFriendButton.OnClicked -= HandleJoinFriendClicked;
         }
 
         private void HandleHotseatClicked() => OpenArmyCreator(NetworkLocation.Local);
@@ -69,9 +74,16 @@ namespace SongsOfConquest.Client.BattleOnly
                 versus => _hostFriendPopup.Hide(), (game, mode) => Async<BattleTroopPlacementDefinition[]>.MakePrecompleted(new BattleTroopPlacementDefinition[0]), () => Async.MakePrecompleted());
         }
 
+        // The selected army joins the friend's battle of the code typed; the battle begins once both armies are declared.
+        private void HandleJoinFriendClicked()
+        {
+            _battleOnlyUtility.JoinBattle(_menuSystem, _joinCodeInputField.InputFieldValue, SelectedArmy, HandleError, payload => Async.MakePrecompleted(), game => Async.MakePrecompleted(),
+                versus => Async.MakePrecompleted(), (game, mode) => Async<BattleTroopPlacementDefinition[]>.MakePrecompleted(new BattleTroopPlacementDefinition[0]), () => Async.MakePrecompleted());
+        }
+
         private void HandleError(BattleOnlyError error)
         {
-            Debug.LogWarning("The battle could not be hosted: " + error);
+            Debug.LogWarning("The online battle failed: " + error);
             _hostFriendPopup.Hide();
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's battle-only layer: army definitions, saved army files, battle-only commanders, the army rules, the lobby's network teams and the host/join utility (an online battle is hosted as a listed game of the in-memory lobby server, waits there for its second player and its army, which the console line remote-army brings, and opens the battle of the two armies), all in memory.
+// Stand-in for the game's battle-only layer: army definitions, saved army files, battle-only commanders, the army rules, the lobby's network teams and the host/join utility (an online battle is hosted as a listed game of the in-memory lobby server, waits there for its second player and its army, which the console line remote-army brings, and opens the battle of the two armies; joining by code enters a battle that another player hosts, which the console line remote-host-battle lists), all in memory.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -113,7 +113,8 @@ namespace SongsOfConquest.Common.BattleOnly
 
     // Keeps the invite code and the battle hosted or joined. An online battle is hosted as a new listed game, which waits for a
     // second player; when one joins, both sides meet (the versus step), and once it has declared its army the battle of the host's
-    // army (the attacker) against it opens. Joining another's battle is only recorded.
+    // army (the attacker) against it opens. Joining another's battle by its code takes the second side of that game, declares this
+    // player's army, and once the server has it the battle of the host's army against it opens.
     public class BattleOnlyUtility : IBattleOnlyUtility
     {
         private readonly ILavaNetManager _lavaNet;
@@ -172,16 +173,8 @@ namespace SongsOfConquest.Common.BattleOnly
                         onError(BattleOnlyError.FailedToCreateGame);
                         return;
                     }
-                    IGame game = created.value;
-                    game.client.Players.Setup(_socialManager.GetNickname(), 0);
-                    game.client.Teams.Join(0, "");
-                    game.server.Commands.OnResponseExecuted += response =>
-                    {
-                        if (response is SongsOfConquest.Client.View.Menu.ArmyCreator.Commands.ArmyCreatorDeclareArmyCommand.Response declared && _lavaNet.currentGame == game)
-                        {
-                            onDeployment(game, mode).Wait(placements => onOutro().Wait(() => OpenBattle(menuSystem, game, armies[0], declared.ArmyReference)));
-                        }
-                    };
+                    IGame game = TakeSide(created.value, 0);
+                    game.server.Commands.OnResponseExecuted += response => OpenBattleOnceDeclared(response, menuSystem, game, mode, armies[0], onDeployment, onOutro);
                     game.client.Players.OnPlayerConnected += player =>
                     {
                         if (player.ClientID != game.client.ClientID && _lavaNet.currentGame == game)
@@ -196,6 +189,23 @@ namespace SongsOfConquest.Common.BattleOnly
                     onWaitingForPlayers(game);
                 });
             }));
+        }
+
+        // This player sets up in the game and takes the side of that team.
+        private IGame TakeSide(IGame game, int team)
+        {
+            game.client.Players.Setup(_socialManager.GetNickname(), 0);
+            game.client.Teams.Join(team, "");
+            return game;
+        }
+
+        // Once the other side's army is declared (while this game is still the current one), deployment and outro run and the battle opens.
+        private void OpenBattleOnceDeclared(ICommandResponse response, IMenuSystem menuSystem, IGame game, BattleMode mode, BattleOnlyArmyDefinition hostArmy, Func<IGame, BattleMode, Async<BattleTroopPlacementDefinition[]>> onDeployment, Func<Async> onOutro)
+        {
+            if (response is SongsOfConquest.Client.View.Menu.ArmyCreator.Commands.ArmyCreatorDeclareArmyCommand.Response declared && _lavaNet.currentGame == game)
+            {
+                onDeployment(game, mode).Wait(placements => onOutro().Wait(() => OpenBattle(menuSystem, game, hostArmy, declared.ArmyReference)));
+            }
         }
 
         // The battle scene opens with the host's army against the other player's, each side played by the client on its team.
@@ -221,6 +231,33 @@ namespace SongsOfConquest.Common.BattleOnly
         {
             JoinedGameCode = gameCode;
             Armies = new[] { army };
+            onLoad(new LoadPayload { battleMode = BattleMode.Online, isJoiningWithGameCode = true }).Wait(() => _lavaNet.ConnectOnline(_socialManager.userId, NetworkRegion.Default).Wait(connected =>
+            {
+                if (!connected.success)
+                {
+                    onError(BattleOnlyError.FailedToConnectOnline);
+                    return;
+                }
+                BattleOnlyArmyDefinition hostArmy = RemoteBattleOnlyPlayer.HostedArmy(gameCode);
+                _lavaNet.JoinOnlineLobby(gameCode).Wait(joined =>
+                {
+                    if (!joined.success || hostArmy == null)
+                    {
+                        onError(BattleOnlyError.FailedToJoinGame);
+                        return;
+                    }
+                    IGame game = TakeSide(_lavaNet.currentGame, 1);
+                    game.client.Commands.OnResponseExecuted += response => OpenBattleOnceDeclared(response, menuSystem, game, BattleMode.Online, hostArmy, onDeployment, onOutro);
+                    onWaitingForPlayers(game);
+                    onVersus(new VersusInfo
+                    {
+                        attacker = new VersusTeam { name = hostArmy.ArmyName, commander = hostArmy.Commander },
+                        defender = new VersusTeam { name = _socialManager.GetNickname(), commander = army.Commander, isLocal = true },
+                    });
+                    game.client.Commands.SendRequest(new SongsOfConquest.Client.View.Menu.ArmyCreator.Commands.ArmyCreatorDeclareArmyCommand.Request(
+                        new ArmyReference { Commander = army.Commander, Faction = army.Troops.FirstOrDefault().FactionIndex, Troops = army.Troops.ToArray() }));
+                });
+            }));
         }
 
         public void DisbandCurrentGame()
@@ -238,10 +275,33 @@ namespace SongsOfConquest.Common.BattleOnly
 
 namespace Fennelia.Networking
 {
-    // The other player of a hosted online battle brings its army (its choice, typed on the console for it).
+    // The other player of a hosted online battle brings its army, or hosts a battle of its own for this player to join by its code (its choices, typed on the console for it).
     [QFSW.QC.CommandPrefix("remote-")]
     public static class RemoteBattleOnlyPlayer
     {
+        private static readonly Dictionary<string, global::SongsOfConquest.Common.BattleOnly.BattleOnlyArmyDefinition> _hostedArmies = new Dictionary<string, global::SongsOfConquest.Common.BattleOnly.BattleOnlyArmyDefinition>();
+
+        // The army of the battle another player hosts under that code, if it hosts one.
+        public static global::SongsOfConquest.Common.BattleOnly.BattleOnlyArmyDefinition HostedArmy(string gameCode)
+        {
+            return gameCode != null && _hostedArmies.TryGetValue(gameCode, out var army) ? army : null;
+        }
+
+        [QFSW.QC.Command("host-battle")]
+        [QFSW.QC.CommandDescription("Another player hosts an online battle for a friend, listed in the battle lobby with its army: a commander and one stack of a faction's unit")]
+        private static string HostBattle(string commander, int faction, int unit, int size)
+        {
+            string code = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
+            Zenject.ProjectContext.Instance.Container.Resolve<LobbyServer>().Games.Add(new NetworkGameInfo { GameId = code, GameName = commander, IsInviteOnly = true, MaxPlayers = 2, Lobby = "OnlineBattle" });
+            _hostedArmies[code] = new global::SongsOfConquest.Common.BattleOnly.BattleOnlyArmyDefinition
+            {
+                ArmyName = commander,
+                Commander = new global::SongsOfConquest.Common.CommanderReference { Name = commander },
+                Troops = new List<global::SongsOfConquest.Common.TroopReference> { new global::SongsOfConquest.Common.TroopReference(faction, unit, size, default) },
+            };
+            return "Hosting a battle with code " + code + ".";
+        }
+
         [QFSW.QC.Command("army")]
         [QFSW.QC.CommandDescription("The other player of a hosted online battle takes the second side and declares its army: a commander and one stack of a faction's unit")]
         private static string Army(string commander, int faction, int unit, int size)
