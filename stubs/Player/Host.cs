@@ -40,11 +40,13 @@ namespace EnginePlayer
         {
             if (!Scenes.Table.ContainsKey(scene))
             {
-                throw new ArgumentException("No scene named '" + scene + "' in the scenes table.");
+                throw new ArgumentException(UnknownScene(scene));
             }
             SceneManager.LoadScene(scene);
             Frames(1);
         }
+
+        public static string UnknownScene(string scene) => "No scene named '" + scene + "' in the scenes table.";
 
         public void Frames(int count)
         {
@@ -251,10 +253,16 @@ namespace EnginePlayer
                     return command == "hover" ? Hover(argument) : "Usage: tile <x> <y> [right]";
                 case "drag":
                     return Drag(argument);
+                case "slide":
+                    return Slide(argument);
                 case "frames":
                     Frames(int.TryParse(argument, out int count) ? count : 1);
                     return "";
                 case "load":
+                    if (!Scenes.Table.ContainsKey(argument))
+                    {
+                        return UnknownScene(argument);
+                    }
                     Load(argument);
                     return "";
                 case "dump":
@@ -310,7 +318,7 @@ namespace EnginePlayer
         {
             if (argument == "connect")
             {
-                InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
+                InputSystem.AddDevice<UnityEngine.InputSystem.XInput.XInputController>();
             }
             else if (argument == "disconnect" && UnityEngine.InputSystem.Gamepad.all.Count > 0)
             {
@@ -324,22 +332,45 @@ namespace EnginePlayer
             return "";
         }
 
-        // Presses the pointer on the first object, carries it to the second and lets go there: begin drag, drag and end drag
-        // on the object that takes drags, drop on the one let go over.
+        // Presses the pointer on the first object (button down, pointer down), carries it to the second (pointer enter) and lets go
+        // there (button up): begin drag, drag and end drag on the object that takes drags, drop on the one let go over.
         private string Drag(string argument)
         {
             string[] words = argument.Split(' ');
-            GameObject from = words.Length == 2 ? ExecuteEvents.GetEventHandler<IDragHandler>(Find(words[0])) : null;
+            GameObject start = words.Length == 2 ? Find(words[0]) : null;
+            GameObject from = ExecuteEvents.GetEventHandler<IDragHandler>(start);
             GameObject to = words.Length == 2 ? Find(words[1]) : null;
-            if (from == null || to == null)
+            if (start == null || to == null)
             {
-                return "Usage: drag <object that takes drags> <object>";
+                return "Usage: drag <object> <object>";
             }
             var pointer = new PointerEventData(EventSystem.current) { pointerDrag = from, dragging = true, position = to.transform.position };
+            Input.Press("Mouse0");
+            ExecuteEvents.ExecuteHierarchy(start, pointer, ExecuteEvents.pointerDownHandler);
+            Frames(1);
             ExecuteEvents.Execute(from, pointer, ExecuteEvents.beginDragHandler);
             ExecuteEvents.Execute(from, pointer, ExecuteEvents.dragHandler);
+            LeaveHovered();
+            _hovered = to;
+            ExecuteEvents.Execute(to, pointer, ExecuteEvents.pointerEnterHandler);
             ExecuteEvents.ExecuteHierarchy(to, pointer, ExecuteEvents.dropHandler);
             ExecuteEvents.Execute(from, pointer, ExecuteEvents.endDragHandler);
+            ExecuteEvents.ExecuteHierarchy(start, pointer, ExecuteEvents.pointerUpHandler);
+            Input.Release("Mouse0");
+            Frames(1);
+            return "";
+        }
+
+        // Moves the slider at or under the object to the value, as its handle dragged there does.
+        private string Slide(string argument)
+        {
+            int space = argument.LastIndexOf(' ');
+            UnityEngine.UI.Slider slider = space > 0 ? Find(argument.Substring(0, space))?.GetComponentInChildren<UnityEngine.UI.Slider>() : null;
+            if (slider == null || !slider.IsInteractable() || !float.TryParse(argument.Substring(space + 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value))
+            {
+                return "Usage: slide <object with an interactable slider> <value>";
+            }
+            slider.value = value;
             Frames(1);
             return "";
         }

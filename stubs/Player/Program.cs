@@ -11,7 +11,13 @@ namespace EnginePlayer
             UnityEngine.PlayerPrefs.FilePath = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "prefs");
             try
             {
-                Host host = new Host(System.Array.Find(args, a => !a.StartsWith("--")) ?? Scenes.First);
+                string first = System.Array.Find(args, a => !a.StartsWith("--")) ?? Scenes.First;
+                if (!Scenes.Table.ContainsKey(first))
+                {
+                    Console.WriteLine(Host.UnknownScene(first));
+                    return 1;
+                }
+                Host host = new Host(first);
                 string line;
                 while (!host.QuitRequested && (line = Console.ReadLine()) != null)
                 {

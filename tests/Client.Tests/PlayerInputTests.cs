@@ -48,6 +48,29 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TheVolumeAHotkeyRebindAndTheAnalyticsOptOutAreKeptAcrossARestart()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "PlayerInputTests" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Start(folder, "click _eulaPopup(Clone)/_acceptButton\nclick MainMenuInstaller/OptionsButton\nclick CleanButton(Clone)Audio/_button\nslide SliderPrefab(Clone)MasterVolume 40\n"
+                    + "click CleanButton(Clone)Controls/_button\nclick _buttonPrefab(Clone)#2\nkey J\nclick CleanButton(Clone)Other/_button\n"
+                    + "click ButtonPrefab(Clone)Analytics/OptOutButton\nclick ConfirmPopup/_yesButton\nclick OptionsMenuInstaller/CloseButton\nquit\n");
+                string output = Start(folder, "click MainMenuInstaller/OptionsButton\nclick CleanButton(Clone)Audio/_button\ndump\nclick CleanButton(Clone)Controls/_button\ndump\n"
+                    + "click CleanButton(Clone)Other/_button\ndump\nload Adventure\nframes 2\ntile 5 5\ntile 5 7\nkey J\nframes 60\ndump\nquit\n");
+
+                Assert.Contains("_slider [slider 40]", output);
+                Assert.Contains("_text \"Adventure/MoveToDestination\"\n      _buttonPrefab\n        _button [button]\n        _text\n        _image\n        _inputIcon\n      _buttonContainer\n        _buttonPrefab(Clone)\n          _button [button]\n          _text \"J\"", output);
+                Assert.Contains("Analytics/Body/Off", output);
+                Assert.Contains("Commander 4 [at (5.00, 0.00, 7.00)]", output);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {
             Host host = new Host();
@@ -98,7 +121,6 @@ namespace Client.Tests
             Assert.Contains("_text \"My first kingdom\"", host.Dump());
             Assert.DoesNotContain("_text \"QuickSave\"", host.Dump());
             host.Execute("click SaveLoadGameMenuInstaller/CloseButton");
-            host.Execute("key Escape");
 
             host.Execute("key F5");
             host.Frames(5);

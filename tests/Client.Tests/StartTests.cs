@@ -7,12 +7,21 @@ namespace Client.Tests
     public class StartTests
     {
         [Fact]
-        public void StartLoadsTheFirstSceneWithItsContext()
+        public void StartShowsTheMainMenuPage()
+        {
+            string page = new Host().Section("MainMenuInstaller");
+
+            Assert.Contains("  SkirmishButton\n    _button [button]\n", page);
+            Assert.DoesNotContain("[hidden]", page);
+        }
+
+        [Fact]
+        public void AnUnknownSceneIsRefusedAndTheNextLineIsRead()
         {
             Host host = new Host();
 
-            Assert.NotNull(host.Find("SceneContext"));
-            Assert.Contains("ProjectContext", host.Dump());
+            Assert.Equal("No scene named 'Nowhere' in the scenes table.", host.Execute("load Nowhere"));
+            Assert.Contains("MainMenuInstaller", host.Execute("dump"));
         }
     }
 }

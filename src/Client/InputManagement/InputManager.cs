@@ -43,6 +43,7 @@ namespace SongsOfConquest.Client.InputManagement
         private readonly Dictionary<ActionReference, string> _overrides = new Dictionary<ActionReference, string>();
         private int _uiSquelchFrame = -2;
         private bool _gamepadSeen;
+        private (ActionReference Action, Async<RebindingResponse> Response)? _rebind;
 
         public InputManager()
         {
@@ -86,6 +87,21 @@ namespace SongsOfConquest.Client.InputManagement
                 return;
             }
 
+            if (_rebind.HasValue && control.device is UnityEngine.InputSystem.Keyboard)
+            {
+                (ActionReference action, Async<RebindingResponse> response) = _rebind.Value;
+                _rebind = null;
+                bool cancelled = control.name == "Escape";
+                if (!cancelled)
+                {
+                    _overrides[action] = control.name;
+                    OnBindingChanged?.Invoke(action);
+                }
+
+                response.Complete(new RebindingResponse { action = action, result = cancelled ? RebindingResult.CancelledByUser : RebindingResult.Success, message = cancelled ? "Cancelled" : string.Empty });
+                return;
+            }
+
             TriggerBound(control, default);
         }
 
@@ -95,6 +111,8 @@ namespace SongsOfConquest.Client.InputManagement
             TriggerBound(control, value);
         }
 
+        // A press that a callback below the never-blocked level takes goes to no further action. A button
+        // of an axis action (its binding names the negative, then the positive button) passes -1 or 1.
         private void TriggerBound(UnityEngine.InputSystem.InputControl control, Vector2 value)
         {
             bool gamepad = control.device is UnityEngine.InputSystem.Gamepad;
@@ -103,9 +121,10 @@ namespace SongsOfConquest.Client.InputManagement
             {
                 string binding = gamepad ? entry.Value.Gamepad
                     : _overrides.TryGetValue(entry.Key, out string custom) ? custom : entry.Value.Keyboard;
-                if (binding != null && binding.Split(" | ").Contains(control.name))
+                int index = binding == null ? -1 : Array.IndexOf(binding.Split(" | "), control.name);
+                if (index >= 0 && Trigger(entry.Key, value == default && AxisButtons.TryGetValue(entry.Key, out Vector2[] directions) ? directions[index] : value))
                 {
-                    TriggerAction(entry.Key, value);
+                    return;
                 }
             }
         }
@@ -116,8 +135,9 @@ namespace SongsOfConquest.Client.InputManagement
 
         public InputMode CurrentInputMode { get; private set; } = InputMode.KeyboardMouse;
 
-        // The pad model cannot be told without a device.
-        public GamepadType CurrentGamepadType => GamepadType.Unknown;
+        // The model of the last gamepad connected: an XInput pad is an Xbox one.
+        public GamepadType CurrentGamepadType => UnityEngine.InputSystem.Gamepad.all.LastOrDefault() is UnityEngine.InputSystem.XInput.XInputController
+            ? GamepadType.XboxOneController : GamepadType.Unknown;
 
         public InputLevel CurrentInputLevel
         {
@@ -139,29 +159,62 @@ namespace SongsOfConquest.Client.InputManagement
         // scheme to gamepad, one bound only to the keyboard switches it to keyboard and mouse.
         public void TriggerAction(ActionReference action, Vector2 value = default)
         {
+            Trigger(action, value);
+        }
+
+        // Every callback of the top level gets the press; only when there is none, each one never blocked
+        // does. The UI's confirm, cancel and navigate actions then reach the selected object as submit,
+        // cancel and move. True when a callback of the top level took the press.
+        private bool Trigger(ActionReference action, Vector2 value)
+        {
             int frame = Time.frameCount;
             if (IsSquelched(action, frame))
             {
-                return;
+                return false;
             }
 
             UpdateInputMode(action);
             _presses[action] = (frame, value);
 
-            // Every callback of the top level gets the press, and so does each one never blocked.
             int top = TopLevelFor(action);
-            var listeners = new List<InputCallback>();
-            foreach ((InputLevel level, InputCallback callback) in _callbacks)
+            List<InputCallback> listeners = _callbacks.Where(entry => entry.Callback.Handles(action) && (int)entry.Level == top).Select(entry => entry.Callback).ToList();
+            bool taken = listeners.Count > 0;
+            if (!taken)
             {
-                if (callback.Handles(action) && ((int)level >= NeverBlockedLevel || (int)level == top))
-                {
-                    listeners.Add(callback);
-                }
+                listeners = _callbacks.Where(entry => entry.Callback.Handles(action) && (int)entry.Level >= NeverBlockedLevel).Select(entry => entry.Callback).ToList();
             }
 
             foreach (InputCallback callback in listeners)
             {
                 Invoke(callback, value);
+            }
+
+            SendToSelected(action, value);
+            return taken;
+        }
+
+        private static void SendToSelected(ActionReference action, Vector2 value)
+        {
+            GameObject selected = UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject;
+            if (selected == null)
+            {
+                return;
+            }
+
+            if (action == InputActions.UI.Confirm)
+            {
+                UnityEngine.EventSystems.ExecuteEvents.Execute(selected, new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.submitHandler);
+            }
+            else if (action == InputActions.UI.Cancel)
+            {
+                UnityEngine.EventSystems.ExecuteEvents.Execute(selected, new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.cancelHandler);
+            }
+            else if (action == InputActions.UI.Navigate && value != Vector2.zero)
+            {
+                var move = new UnityEngine.EventSystems.AxisEventData(UnityEngine.EventSystems.EventSystem.current) { moveVector = value };
+                move.moveDir = Mathf.Abs(value.x) > Mathf.Abs(value.y) ? (value.x > 0f ? UnityEngine.EventSystems.MoveDirection.Right : UnityEngine.EventSystems.MoveDirection.Left)
+                    : value.y > 0f ? UnityEngine.EventSystems.MoveDirection.Up : UnityEngine.EventSystems.MoveDirection.Down;
+                UnityEngine.EventSystems.ExecuteEvents.Execute(selected, move, UnityEngine.EventSystems.ExecuteEvents.moveHandler);
             }
         }
 
@@ -244,14 +297,15 @@ namespace SongsOfConquest.Client.InputManagement
             return owner != null && _pollers.ContainsKey(owner) && Time.frameCount <= _lastButtonPressFrame + 1;
         }
 
+        // A mouse button pressed or released reads so during the frame after.
         public bool IsMouseButtonDown(object owner, MouseButton button)
         {
-            return false;
+            return UnityEngine.Input.GetMouseButtonDown((int)button);
         }
 
         public bool IsMouseButtonUp(object owner, MouseButton button)
         {
-            return false;
+            return UnityEngine.Input.GetMouseButtonUp((int)button);
         }
 
         public bool IsCtrlHeld()
@@ -335,16 +389,11 @@ namespace SongsOfConquest.Client.InputManagement
             return true;
         }
 
-        // A new binding is the next key pressed. No keyboard is attached here, so the wait ends
-        // at once as cancelled.
+        // A new binding is the next keyboard key pressed; Escape cancels the wait.
         public Async<RebindingResponse> AddOverride(ActionReference action)
         {
-            return Async<RebindingResponse>.MakePrecompleted(new RebindingResponse
-            {
-                action = action,
-                result = RebindingResult.CancelledByUser,
-                message = "NoKeyboard"
-            });
+            _rebind = (action, new Async<RebindingResponse>());
+            return _rebind.Value.Response;
         }
 
         public Async<RebindingResponse> RemoveOverride(ActionReference action)
@@ -511,6 +560,13 @@ namespace SongsOfConquest.Client.InputManagement
             }
         }
 
+        // The values that the buttons bound to an axis action pass, in the order of its bindings.
+        private static readonly Dictionary<ActionReference, Vector2[]> AxisButtons = new Dictionary<ActionReference, Vector2[]>
+        {
+            [InputActions.UI.SwitchTab] = new[] { Vector2.left, Vector2.right },
+            [InputActions.UI.Navigate] = new[] { Vector2.zero, Vector2.up, Vector2.down, Vector2.left, Vector2.right },
+        };
+
         private static Dictionary<ActionReference, DefaultBinding> CreateDefaults()
         {
             var defaults = new Dictionary<ActionReference, DefaultBinding>();
@@ -528,7 +584,7 @@ namespace SongsOfConquest.Client.InputManagement
             Add(InputActions.UI.Cancel, "Escape", "Button East");
             Add(InputActions.UI.Confirm, "Enter", "Button South");
             Add(InputActions.UI.ExitMenu, "Escape", null);
-            Add(InputActions.UI.Navigate, "Arrow Keys", "Left Stick");
+            Add(InputActions.UI.Navigate, "Arrow Keys", "Left Stick | Dpad Up | Dpad Down | Dpad Left | Dpad Right");
             Add(InputActions.UI.Scroll, "Mouse Wheel", "Right Stick");
             Add(InputActions.UI.SwitchTab, "Q | E", "Left Shoulder | Right Shoulder");
 

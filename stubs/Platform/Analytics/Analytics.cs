@@ -1,4 +1,4 @@
-// Stand-in for the analytics service: events are recorded in memory (none after opting out), nothing is sent.
+// Stand-in for the analytics service: events are recorded in memory (none after opting out, which the player's prefs keep), nothing is sent.
 using System.Collections.Generic;
 using Fennelia.Analytics;
 
@@ -19,11 +19,17 @@ namespace Fennelia.Analytics
             PrivacyURL = privacyURL;
         }
 
-        public bool HasOptedOut { get; private set; }
+        private const string OptedOutKey = "Analytics/OptedOut";
+
+        public bool HasOptedOut => UnityEngine.PlayerPrefs.GetInt(OptedOutKey) == 1;
 
         public string PrivacyURL { get; }
 
-        public void OptOut() => HasOptedOut = true;
+        public void OptOut()
+        {
+            UnityEngine.PlayerPrefs.SetInt(OptedOutKey, 1);
+            UnityEngine.PlayerPrefs.Save();
+        }
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's legacy Input: the keys and mouse buttons that the player presses are down for the frame after the press; the pointer rests where the player puts it (the origin at start).
+// Stand-in for the engine's legacy Input: the keys and mouse buttons that the player presses are down for the frame after the press, and a button released is up for the frame after; the pointer rests where the player puts it (the origin at start).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,6 +18,8 @@ namespace UnityEngine
     {
         private static readonly HashSet<string> down = new HashSet<string>();
         private static int downFrame = -1;
+        private static readonly HashSet<string> up = new HashSet<string>();
+        private static int upFrame = -1;
 
         public static Vector3 mousePosition { get; set; }
 
@@ -30,6 +32,22 @@ namespace UnityEngine
                 downFrame = Time.frameCount + 1;
             }
             down.Add(key);
+        }
+
+        // A mouse button ("Mouse0", "Mouse1") released now reads up during the next frame.
+        public static void Release(string key)
+        {
+            if (upFrame != Time.frameCount + 1)
+            {
+                up.Clear();
+                upFrame = Time.frameCount + 1;
+            }
+            up.Add(key);
+        }
+
+        public static bool GetMouseButtonUp(int button)
+        {
+            return upFrame == Time.frameCount && up.Contains("Mouse" + button);
         }
 
         internal static bool IsDown(string key)

@@ -156,4 +156,12 @@ namespace UnityEngine.InputSystem
 
         public static IReadOnlyList<Gamepad> all => InputSystem.devices.OfType<Gamepad>().ToList();
     }
+
+    namespace XInput
+    {
+        // An Xbox pad, the kind that the player connects.
+        public class XInputController : Gamepad
+        {
+        }
+    }
 }
