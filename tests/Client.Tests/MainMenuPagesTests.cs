@@ -321,18 +321,16 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void GamepadControlsHelpOpensFromThePauseMenuWithAGamepad()
+        public void GamepadControlsHelpShowsThePadsControlsAndSwitchesTabsByTheShoulderButtons()
         {
             Host host = new Host("Adventure");
-            host.Frames(2);
-            Assert.Null(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
+            PlayerLines.Run(host, "frames 2", "gamepad connect", "frames 2", "key Start", "frames 2", "click PauseMenuInstaller/GamepadControlsButton", "frames 2");
+            Assert.Contains("_tabTitleLabel \"GamepadControls/Category/Adventure.Gamepad\"", host.Dump());
+            Assert.Contains("StartButtonLabel \"<sprite name=\"Gamepad_Start\"> GamepadControls/Common/TogglePause.Gamepad\"", host.Dump());
 
-            PlayerLines.Run(host, "gamepad connect", "frames 2", "key Start", "frames 2");
-            Assert.Contains("_text \"Pause/GamepadControls\"", host.Dump());
-            host.Execute("click PauseMenuInstaller/GamepadControlsButton");
-            host.Frames(2);
-
-            Assert.NotNull(host.Find("GamepadMenuInstaller/_gamepadControlsMenu"));
+            PlayerLines.Run(host, "key Right Shoulder", "frames 2");
+            Assert.Contains("_tabTitleLabel \"GamepadControls/Category/Battle.Gamepad\"", host.Dump());
+            Assert.Contains("Gamepad_ButtonWest\"> GamepadControls/Battle/UseAbility.Gamepad", host.Dump());
             host.Execute("gamepad disconnect");
         }
 
