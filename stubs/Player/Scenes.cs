@@ -615,6 +615,17 @@ namespace EnginePlayer
                     Get<SceneDebuggerWindowManager.Settings>(installer, "_settings").Windows.Add(new SceneDebuggerWindowManager.Window { Type = type, Prefab = window.AddComponent<GameObjectContext>() });
                 }
             },
+            // The menus' blocker, and its image, stretch over the screen.
+            ["PauseMenuUIBlockerInstaller"] = installer =>
+            {
+                var blocker = Get<PauseMenuUIBlocker.Settings>(installer, "_settings").Blocker;
+                foreach (var rect in new[] { (RectTransform)blocker.transform, (RectTransform)Get<Component>(blocker, "_image").transform })
+                {
+                    rect.anchorMin = Vector2.zero;
+                    rect.anchorMax = Vector2.one;
+                    rect.sizeDelta = Vector2.zero;
+                }
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

@@ -71,6 +71,17 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void WhilePausedAMapClickStopsAtTheBlockerAndOneEscapeClosesThePause()
+        {
+            Host host = Starts.Adventure("tile 5 5", "key Escape", "tile 5 7", "tile 5 7", "frames 60");
+            Assert.Contains("Commander 4 [at (5.00, 0.00, 5.00)]", host.Dump());
+
+            host.Execute("key Escape");
+            Assert.DoesNotContain("  Blocker", host.Section("PauseMenuUIBlockerInstaller"));
+            Assert.Contains("Commander 4 [at (5.00, 0.00, 7.00)]", host.DumpAfter("tile 5 7", "tile 5 7", "frames 60"));
+        }
+
+        [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {
             Host host = new Host();

@@ -73,14 +73,29 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        // There is no pointer hardware here, so the pointer is never over the UI.
+        // Wherever the pointer is, it is over the UI while an active object covers the screen (its rect stretched over its parent's,
+        // and so on up to the root canvas) with a graphic that takes the pointer (a raycast target), as a menu's blocker does.
         public bool IsPointerOverGameObject()
         {
-            return false;
+            return System.Linq.Enumerable.Any(SceneManagement.SceneManager.AllRootObjects(), root => root.activeSelf && Covered(root.transform));
         }
 
         public bool IsPointerOverGameObject(int pointerId)
         {
+            return IsPointerOverGameObject();
+        }
+
+        private static bool Covered(Transform parent)
+        {
+            foreach (Transform child in parent)
+            {
+                if (child.gameObject.activeSelf && child is RectTransform rect && rect.anchorMin == Vector2.zero && rect.anchorMax == Vector2.one
+                    && (System.Linq.Enumerable.Any(child.GetComponents<UI.Graphic>(), graphic => graphic.raycastTarget && graphic.isActiveAndEnabled) || Covered(child)))
+                {
+                    return true;
+                }
+            }
+
             return false;
         }
 
