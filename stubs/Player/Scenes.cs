@@ -626,6 +626,17 @@ namespace EnginePlayer
                     rect.sizeDelta = Vector2.zero;
                 }
             },
+            // The pause menu's buttons stand in a column, Resume at the top.
+            ["PauseMenuInstaller"] = installer =>
+            {
+                var settings = Get<_8_UILayer.ClientView.Menu.Paus.PauseMenu.Settings>(installer, "Settings");
+                var buttons = new[] { settings.ResumeButton, settings.OptionsButton, settings.SaveGameButton, settings.LoadGameButton, settings.TutorialsButton,
+                    settings.GamepadControlsButton, settings.RestartButton, settings.QuitToMainMenuButton, settings.QuitToMapEditorButton, settings.QuitApplicationButton };
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    buttons[i].transform.localPosition = new Vector3(0f, -60f * i, 0f);
+                }
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

@@ -82,6 +82,18 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TheGamepadMovesTheFocusAndPressesTheFocusedButtonOfThePauseAndOptionsMenus()
+        {
+            Host host = Starts.Adventure("gamepad connect", "frames 2", "key Start", "frames 2", "key Dpad Down", "frames 2", "key Button South", "frames 2");
+            Assert.Contains("  CloseButton\n    _button [button] [focus]\n", host.Section("OptionsMenuInstaller"));
+
+            PlayerLines.Run(host, "key Button South", "frames 2");
+            Assert.Contains("  ResumeButton\n    _button [button] [focus]\n", host.Section("PauseMenuInstaller"));
+            PlayerLines.Run(host, "key Button South", "frames 2", "gamepad disconnect");
+            Assert.DoesNotContain("  Blocker", host.Section("PauseMenuUIBlockerInstaller"));
+        }
+
+        [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {
             Host host = new Host();

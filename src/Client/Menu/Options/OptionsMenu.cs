@@ -28,6 +28,7 @@ namespace SongsOfConquest.Client.Menu.Options
             public UIButton CloseButton;
             public UIButton ExitToMenuButton;
             public UIButton QuitApplicationButton;
+            public UISelectionLayer SelectionLayer;
         }
 
         private const string LocalizationPrefix = "Options";
@@ -38,14 +39,16 @@ namespace SongsOfConquest.Client.Menu.Options
         private readonly IInputManager _inputManager;
         private readonly ILocalizationHandler _localizationHandler;
         private readonly ISceneLoader _sceneLoader;
+        private readonly IUISelectionLayerStack _selectionLayerStack;
         private readonly MenuFactoryController _controller;
         private OptionsResponse _returnResponse = OptionsResponse.Close;
         private Async<OptionsResponse> _async;
         private int _currentContent;
 
         public OptionsMenu(Settings settings, List<IOptionsContent> contents, IMenuFactoryCollection factory, IClientSettings clientSettings,
-            IInputManager inputManager, ILocalizationHandler localizationHandler, ISceneLoader sceneLoader)
+            IInputManager inputManager, ILocalizationHandler localizationHandler, ISceneLoader sceneLoader, IUISelectionLayerStack selectionLayerStack)
         {
+            _selectionLayerStack = selectionLayerStack;
             _settings = settings;
             _contents = contents;
             _factory = factory;
@@ -124,11 +127,18 @@ namespace SongsOfConquest.Client.Menu.Options
         public void OnOpened()
         {
             _inputManager.AddInputCallback(InputLevel.O_OptionsMenu, InputActions.UI.ExitMenu, Close);
+            // The gamepad's focus starts on the close button, as the pause menu's does on Resume.
+            if (!_selectionLayerStack.IsLayerOnStack(_settings.SelectionLayer))
+            {
+                _settings.SelectionLayer.DefaultSelectable = _settings.CloseButton.GetSelectable();
+                _selectionLayerStack.Push(_settings.SelectionLayer);
+            }
         }
 
         public void OnClosed()
         {
             _inputManager.Unregister(this);
+            _selectionLayerStack.TryPop(_settings.SelectionLayer);
         }
 
         private IOptionsContent CurrentContent => _currentContent < _contents.Count ? _contents[_currentContent] : null;
