@@ -128,6 +128,7 @@ namespace Client.Tests
 
             host.Execute("key Escape");
             Assert.DoesNotContain("CancelSpellButton", host.Dump());
+            host.Execute("click PauseMenuInstaller/ResumeButton");
             host.Execute("click Quickbar/Slot0");
             Assert.Contains("CancelSpellButton", host.Dump());
 
