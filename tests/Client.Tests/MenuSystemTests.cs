@@ -40,22 +40,21 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void AGameSavedByNameAndAQuickSaveAreListedForLoadingAndLoadWithoutError()
+        public void AGameSavedByNameAndAQuickSaveLoadWithTheirFiguresAndRound()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            PlayerLines.Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
-                "type SaveLoadGameMenuInstaller/NameInputField Before the siege", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2", "key F5", "frames 2");
+            Host host = Starts.Adventure("key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
+                "type SaveLoadGameMenuInstaller/NameInputField Before the siege", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2",
+                "tile 5 5", "tile 8 5", "tile 8 5", "frames 120", "key F5", "frames 2", "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
+            Assert.Contains("RoundLabel(<color=#FFFFFF>2</color>)", host.Dump());
 
-            PlayerLines.Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3");
-            string list = host.Dump();
-            Assert.Contains("_text \"Before the siege\"", list);
+            string list = host.DumpAfter("key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3");
             Assert.Contains("_text \"QuickSave\"", list);
+            string loaded = host.DumpAfter("click EntryPrefab(Clone)", "frames 60", "key Space", "frames 60");
+            Assert.Contains("Commander 4 [at (5.00, 0.00, 5.00)]", loaded);
+            Assert.Contains("RoundLabel(<color=#FFFFFF>1</color>)", loaded);
+            Assert.Null(host.Find("LoadingScreenInstaller"));
 
-            string console = PlayerLines.Run(host, "click EntryPrefab(Clone)", "frames 5", "key F9", "frames 5");
-
-            Assert.DoesNotContain("Failed to", console);
-            Assert.DoesNotContain("Error", console);
+            Assert.Contains("Commander 4 [at (8.00, 0.00, 5.00)]", host.DumpAfter("key F9", "frames 60", "key Space", "frames 60"));
         }
     }
 }

@@ -1,10 +1,11 @@
-// Stand-in for loading saved adventures: reads the snapshots the in-memory saver keeps and puts them back into the adventure state.
+// Stand-in for loading saved adventures: reads the snapshots the in-memory saver keeps and loads the adventure anew with the saved state.
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using Fennelia.Networking;
-using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client;
+using SongsOfConquest.Client.Adventure.AsyncOperations;
 using SongsOfConquest.Common.Gamestate.Facade;
 
 namespace SongsOfConquest.Common.Gamestate.Global
@@ -13,14 +14,27 @@ namespace SongsOfConquest.Common.Gamestate.Global
     {
         private readonly InMemoryGameSaver _saver;
         private readonly ILavaNetManager _lavaNetManager;
+        private readonly ISceneLoader _sceneLoader;
 
-        // The running game's adventure state, read when a save or load happens.
-        private IClientAdventureFacade _facade => _lavaNetManager.currentGame?.client?.Context?.GetInstance<IClientAdventureFacade>();
-
-        public InMemoryGameLoader(InMemoryGameSaver saver, ILavaNetManager lavaNetManager)
+        public InMemoryGameLoader(InMemoryGameSaver saver, ILavaNetManager lavaNetManager, ISceneLoader sceneLoader)
         {
             _saver = saver;
             _lavaNetManager = lavaNetManager;
+            _sceneLoader = sceneLoader;
+        }
+
+        // The running game goes on with the saved state through the load-adventure operation, which loads the adventure scene anew.
+        private void LoadAdventure(SerializedAdventureState saved)
+        {
+            IGame game = _lavaNetManager.currentGame;
+            NetworkLocation location = !game.isOnline ? NetworkLocation.Local : game.isHosting ? NetworkLocation.Host : NetworkLocation.OnlineClient;
+            _sceneLoader.StartAsyncOperation(container =>
+            {
+                container.Bind<IGame>().FromInstance(game).AsSingle();
+                container.Bind<NetworkLocation>().FromInstance(location).AsSingle();
+                container.Bind<IAdventureState>().FromInstance(saved.State).AsSingle();
+                container.BindInterfacesAndSelfTo<AOLoadAdventureGame>().AsSingle();
+            });
         }
 
         private (LoadGameDefinition definition, SerializedAdventureState state)? Find(LoadGameDefinition loadDef)
@@ -40,7 +54,7 @@ namespace SongsOfConquest.Common.Gamestate.Global
             var save = Find(loadDef);
             if (save.HasValue)
             {
-                _facade.Deserialize(save.Value.state);
+                LoadAdventure(save.Value.state);
             }
             return UniTask.CompletedTask;
         }
@@ -50,7 +64,7 @@ namespace SongsOfConquest.Common.Gamestate.Global
             var quickSave = _saver.Saves.LastOrDefault(s => s.definition.IsQuickSave && s.definition.GameMode == gameMode);
             if (quickSave.definition != null)
             {
-                _facade.Deserialize(quickSave.state);
+                LoadAdventure(quickSave.state);
             }
             return UniTask.CompletedTask;
         }
