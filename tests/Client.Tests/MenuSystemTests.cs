@@ -56,5 +56,18 @@ namespace Client.Tests
 
             Assert.Contains("Commander 4 [at (8.00, 0.00, 5.00)]", host.DumpAfter("key F9", "frames 60", "key Space", "frames 60"));
         }
+
+        [Fact]
+        public void ALobbyRowsNameOpensTheUserMenuWhoseSetNameRenamesTheTeam()
+        {
+            Host host = new Host();
+            string menu = host.DumpAfter("frames 2", "click MainMenuInstaller/SkirmishButton/_button", "frames 30", "click ContentParent/PlayerEntryPrefab(Clone)/_nameButton", "frames 2");
+            Assert.Contains("_buttonLabel \"Lobby/LobbyPlayerMenu/SetName\"", menu);
+
+            string lobby = host.DumpAfter("click userButtonEntry(Clone)/_button", "frames 2", "type _popupPrefab(Clone)/_inputField Red Riders", "click _popupPrefab(Clone)/_confirmButton", "frames 2");
+
+            Assert.Contains("_nameText \"Red Riders\"", lobby);
+            Assert.Null(host.Find("userButtonEntry(Clone)"));
+        }
     }
 }

@@ -23,6 +23,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         [SerializeField] private TeamColorController _colorController;
         [SerializeField] private FactionUIController _factionController;
         [SerializeField] private UITextMesh _nameText;
+        [SerializeField] private UIButton _nameButton;
         [SerializeField] private UIButton _settingsButton;
         [SerializeField] private UIButton _takeTeamButton;
         [SerializeField] private UIButton _colorButton;
@@ -35,6 +36,8 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         [Inject] private IFactionLookup _factionLookup;
         [Inject] private IWielderLookup _wielderLookup;
         [Inject] private ILocalizationHandler _localization;
+        [Inject] private Fennelia.Networking.IGame _game;
+        [Inject] private SongsOfConquest.SocialPlatforms.IPlatformUtility _platformUtility;
 
         private IconDropdown _iconDropdown;
         private PlatformUserMenu _platformUserMenu;
@@ -56,6 +59,14 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _factionButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Faction, TeamId);
             _wielderButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Wielder, TeamId);
             _aiModeButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.AiMode, TeamId);
+            _nameButton.OnClicked += HandleNameClicked;
+        }
+
+        // The name opens the user menu of the row's player (naming the team, and the player's profile actions).
+        private void HandleNameClicked()
+        {
+            string userId = _lobbyFacade.HasClient(TeamId) ? _game.GetNetworkPlayer(_lobbyFacade.GetClientForTeam(TeamId))?.userID : null;
+            _platformUserMenu.Show(_nameButton.Position, string.IsNullOrEmpty(userId) ? null : _platformUtility.TryParseFromString(userId), LobbyTeamState);
         }
 
         public void SetEntry(ILobbyTeamState team, Team networkTeam, IconDropdown iconDropdown, PlatformUserMenu platformUserMenu)
