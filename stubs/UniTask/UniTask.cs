@@ -67,7 +67,8 @@ namespace Cysharp.Threading.Tasks
             }
 
             UniTaskLoop.EnsureRunner();
-            task.ConfigureAwait(false).GetAwaiter().UnsafeOnCompleted(() => UniTaskLoop.Dispatch(continuation));
+            // Run where the task completes (not queued to the thread pool, as a test runner's synchronization context would have it).
+            task.ContinueWith(_ => UniTaskLoop.Dispatch(continuation), System.Threading.CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
         }
 
         public readonly struct Awaiter : ICriticalNotifyCompletion
