@@ -65,7 +65,7 @@ namespace EnginePlayer
             ["MainMenu"] = new SceneDefinition
             {
                 Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
-                Installers = With(MenuSystem, new[]
+                Installers = With(new[] { "EnginePlayer.MenuTooltipInstaller" }, MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
                 }),

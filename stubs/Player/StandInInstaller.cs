@@ -315,3 +315,20 @@ namespace EnginePlayer
         }
     }
 }
+
+namespace EnginePlayer
+{
+    // The main menu scene's tooltips, on which its pages and the lobby draw: the details drawer and the tooltip manager that draws a hovered widget's details.
+    public class MenuTooltipInstaller : Zenject.MonoInstaller<MenuTooltipInstaller>
+    {
+        [SerializeField] private SongsOfConquest.Common.Details.DetailsComponentManifest _detailsComponentManifest;
+        [SerializeField] private SongsOfConquest.Client.Menu.MenuIconManifest _menuIconManifest;
+        [SerializeField] private SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings _menuFactorySettings;
+
+        public override void InstallBindings()
+        {
+            SongsOfConquest.Common.Details.DetailsDrawer.Install(Container, _detailsComponentManifest, _menuIconManifest, _menuFactorySettings);
+            Container.BindInterfacesTo<SongsOfConquest.Client.Menu.Tooltip.TooltipManager>().AsSingle();
+        }
+    }
+}

@@ -69,5 +69,32 @@ namespace Client.Tests
             Assert.Contains("_nameText \"Red Riders\"", lobby);
             Assert.Null(host.Find("userButtonEntry(Clone)"));
         }
+
+        [Fact]
+        public void HoveringTheNonAggressionPactButtonDrawsItsDetails()
+        {
+            Host host = Starts.Adventure("click KingdomInformationHUDInstaller/PlayerButton", "frames 10", "hover _nonAggressionPactButton/_button", "frames 2");
+
+            string tooltip = host.Section("WidgetTooltip");
+            Assert.Contains("_textMesh \"Adventure/NonAggressionPact/TooltipTitle\"", tooltip);
+            Assert.Contains("RemoteStatusLabel(Team 2, <color=#E05A4F>Adventure/NonAggressionPact/HostileStatus</color>)", tooltip);
+        }
+
+        [Fact]
+        public void HoveringTheLobbysMapSettingsFactionAndCommanderDrawsTheirDetails()
+        {
+            const string Row = "ContentParent/PlayerEntryPrefab(Clone)/";
+            Host host = new Host();
+            host.DumpAfter("frames 2", "click MainMenuInstaller/SkirmishButton/_button", "frames 30", "hover LobbyMapSettings/_changeMapSettingsButton", "frames 2");
+            Assert.Contains("Lobby/MapSettings/ResourcesMultiplier/Normal", host.Section("WidgetTooltip"));
+
+            host.DumpAfter("click " + Row + "_factionButton/_button", "click IconDropdown/_itemContainer/Arleon", "hover " + Row + "_factionButton", "frames 2");
+            Assert.Contains("_textMesh \"Factions/Arleon\"", host.Section("WidgetTooltip"));
+
+            host.DumpAfter("click " + Row + "_wielderButton/_button", "click IconDropdown/_itemContainer/Ela", "hover " + Row + "_wielderButton", "frames 2");
+            string commander = host.Section("WidgetTooltip");
+            Assert.Contains("_textMesh \"Wielders/Ela\"", commander);
+            Assert.Contains("Commanders/Details/CommanderStat/Offense", commander);
+        }
     }
 }

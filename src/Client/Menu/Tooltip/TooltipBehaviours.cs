@@ -75,7 +75,7 @@ namespace SongsOfConquest.Client.Menu.Tooltip
     }
 
     /// <summary>
-    /// Shows tooltips: the one of the scene object under the pointer, drawn anew each time the
+    /// Shows tooltips: the one of the widget under the pointer, the one of the scene object under the pointer, drawn anew each time the
     /// pointer moves, and those forced open for a location until hidden. The details drawer draws
     /// each into its tooltip panel; a tooltip without contents hides its panel.
     /// </summary>
@@ -88,6 +88,8 @@ namespace SongsOfConquest.Client.Menu.Tooltip
         private Vector2 _pointer;
         private UI.UITransform _hoverPanel;
         private UI.UITransform _forcedPanel;
+        private UI.UITransform _widgetPanel;
+        private object _widgetShown;
 
         public TooltipManager(IDetailsDrawer drawer, SongsOfConquest.Common.Localization.ILocalizationHandler localization)
         {
@@ -116,6 +118,16 @@ namespace SongsOfConquest.Client.Menu.Tooltip
 
         public void Tick()
         {
+            // The hovered widget's details, or else its tooltip's text, drawn anew when the widget or what it shows changes.
+            UI.UITransform widget = UI.UITransform.Hovered;
+            object shown = widget == null ? null : (object)widget.Details ?? widget.Tooltip;
+            if (shown != _widgetShown)
+            {
+                _widgetShown = shown;
+                TooltipDescription tooltip = shown as TooltipDescription;
+                Draw(ref _widgetPanel, "WidgetTooltip", shown as IDetails ?? (string.IsNullOrEmpty(tooltip?.Title + tooltip?.Text + tooltip?.TextKey) ? null
+                    : new PlainTextDetails { Title = tooltip.Title, Text = tooltip.Text, TextKey = tooltip.TextKey }));
+            }
             Vector2 pointer = UnityEngine.Input.mousePosition;
             if (pointer == _pointer)
             {
@@ -128,7 +140,7 @@ namespace SongsOfConquest.Client.Menu.Tooltip
 
         public void Dispose()
         {
-            foreach (UI.UITransform panel in new[] { _hoverPanel, _forcedPanel })
+            foreach (UI.UITransform panel in new[] { _hoverPanel, _forcedPanel, _widgetPanel })
             {
                 if (panel != null)
                 {

@@ -166,13 +166,15 @@ namespace SongsOfConquest.Client.UI
             }
         }
 
-        public void OnPointerEnter(PointerEventData eventData)
+        public override void OnPointerEnter(PointerEventData eventData)
         {
+            base.OnPointerEnter(eventData);
             OnHoverEnter?.Invoke(this);
         }
 
-        public void OnPointerExit(PointerEventData eventData)
+        public override void OnPointerExit(PointerEventData eventData)
         {
+            base.OnPointerExit(eventData);
             OnHoverExit?.Invoke(this);
         }
 

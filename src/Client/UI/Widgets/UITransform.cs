@@ -15,7 +15,7 @@ namespace SongsOfConquest.Client.UI
     /// events while anyone listens to them.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
-    public class UITransform : UnityTransform, IUITransform, IPointerClickHandler, IDragHandler
+    public class UITransform : UnityTransform, IUITransform, IPointerClickHandler, IDragHandler, IPointerEnterHandler, IPointerExitHandler
     {
         public Action<Vector2> OnClickedInside { get; set; }
         public Action<Vector2> OnRightClickedInside { get; set; }
@@ -126,6 +126,22 @@ namespace SongsOfConquest.Client.UI
         {
             var handler = eventData.button == PointerEventData.InputButton.Right ? OnRightClickedInside : OnClickedInside;
             handler?.Invoke(UITransformOperations.ToLocalPercent(this, eventData.position));
+        }
+
+        // The widget under the pointer, whose details (or else its tooltip) the tooltip manager draws.
+        public static UITransform Hovered { get; private set; }
+
+        public virtual void OnPointerEnter(PointerEventData eventData)
+        {
+            Hovered = this;
+        }
+
+        public virtual void OnPointerExit(PointerEventData eventData)
+        {
+            if (Hovered == this)
+            {
+                Hovered = null;
+            }
         }
 
         public virtual void OnDrag(PointerEventData eventData)

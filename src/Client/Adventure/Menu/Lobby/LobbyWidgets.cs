@@ -38,6 +38,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         [Inject] private ILocalizationHandler _localization;
         [Inject] private Fennelia.Networking.IGame _game;
         [Inject] private SongsOfConquest.SocialPlatforms.IPlatformUtility _platformUtility;
+        [Inject] private SongsOfConquest.Common.Bacterias.IBacteriaLookup _bacteriaLookup;
 
         private IconDropdown _iconDropdown;
         private PlatformUserMenu _platformUserMenu;
@@ -106,6 +107,12 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _factionButton.Text = IconDropdown.FactionText(LobbyTeamState.FactionIndex, _factionLookup, _localization);
             _wielderButton.Text = IconDropdown.WielderText(LobbyTeamState.StartingCommander, _wielderLookup, _localization);
             _aiModeButton.Text = IconDropdown.AiModeText(LobbyTeamState.AiMode, LobbyTeamState.AiDifficulty, _localization);
+
+            // The faction's and the starting commander's lobby details, drawn when their buttons are hovered.
+            var faction = _factionLookup.GetFaction(LobbyTeamState.FactionIndex);
+            _factionButton.SetDetails(faction == null ? null : new SongsOfConquest.Client.Lobby.FactionLobbyDetails { TitleKey = faction.NameKey, LoreText = faction.DescriptionKey });
+            var wielder = LobbyTeamState.StartingCommander == null || LobbyTeamState.StartingCommander == CommanderReference.Random ? null : _wielderLookup.Get(LobbyTeamState.StartingCommander);
+            _wielderButton.SetDetails(wielder == null ? null : new SongsOfConquest.Client.Lobby.CommanderLobbyDetails { WielderDef = wielder, BacteriaLookup = _bacteriaLookup, FactionLookup = _factionLookup });
         }
 
         // Shows the team's colour again after it changed.
