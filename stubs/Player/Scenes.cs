@@ -420,6 +420,12 @@ namespace EnginePlayer
                 settings.leftInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
                 settings.rightInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
             },
+            // A user menu's buttons and its blocker are hidden until the menu is shown.
+            ["PlatformUserMenu"] = menu =>
+            {
+                Get<GameObject>(menu, "_container").SetActive(false);
+                Get<Component>(menu, "_uiBlocker").gameObject.SetActive(false);
+            },
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
