@@ -65,7 +65,7 @@ namespace EnginePlayer
             ["MainMenu"] = new SceneDefinition
             {
                 Components = new[] { "UnityEngine.Camera", "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands },
-                Installers = With(MenuSystem, new[]
+                Installers = With(new[] { "EnginePlayer.MenuTooltipInstaller" }, MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
                 }),
@@ -419,6 +419,12 @@ namespace EnginePlayer
                 var settings = Get<SongsOfConquest.Client.Adventure.UI.Trading.TradingMenu.Settings>(installer, "_settings");
                 settings.leftInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
                 settings.rightInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
+            },
+            // A user menu's buttons and its blocker are hidden until the menu is shown.
+            ["PlatformUserMenu"] = menu =>
+            {
+                Get<GameObject>(menu, "_container").SetActive(false);
+                Get<Component>(menu, "_uiBlocker").gameObject.SetActive(false);
             },
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),

@@ -40,22 +40,61 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void AGameSavedByNameAndAQuickSaveAreListedForLoadingAndLoadWithoutError()
+        public void AGameSavedByNameAndAQuickSaveLoadWithTheirFiguresAndRound()
         {
-            Host host = new Host("Adventure");
-            host.Frames(2);
-            PlayerLines.Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
-                "type SaveLoadGameMenuInstaller/NameInputField Before the siege", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2", "key F5", "frames 2");
+            Host host = Starts.Adventure("key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
+                "type SaveLoadGameMenuInstaller/NameInputField Before the siege", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2",
+                "tile 5 5", "tile 8 5", "tile 8 5", "frames 120", "key F5", "frames 2", "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
+            Assert.Contains("RoundLabel(<color=#FFFFFF>2</color>)", host.Dump());
 
-            PlayerLines.Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3");
-            string list = host.Dump();
-            Assert.Contains("_text \"Before the siege\"", list);
+            string list = host.DumpAfter("key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3");
             Assert.Contains("_text \"QuickSave\"", list);
+            string loaded = host.DumpAfter("click EntryPrefab(Clone)", "frames 60", "key Space", "frames 60");
+            Assert.Contains("Commander 4 [at (5.00, 0.00, 5.00)]", loaded);
+            Assert.Contains("RoundLabel(<color=#FFFFFF>1</color>)", loaded);
+            Assert.Null(host.Find("LoadingScreenInstaller"));
 
-            string console = PlayerLines.Run(host, "click EntryPrefab(Clone)", "frames 5", "key F9", "frames 5");
+            Assert.Contains("Commander 4 [at (8.00, 0.00, 5.00)]", host.DumpAfter("key F9", "frames 60", "key Space", "frames 60"));
+        }
 
-            Assert.DoesNotContain("Failed to", console);
-            Assert.DoesNotContain("Error", console);
+        [Fact]
+        public void ALobbyRowsNameOpensTheUserMenuWhoseSetNameRenamesTheTeam()
+        {
+            Host host = new Host();
+            string menu = host.DumpAfter("frames 2", "click MainMenuInstaller/SkirmishButton/_button", "frames 30", "click ContentParent/PlayerEntryPrefab(Clone)/_nameButton", "frames 2");
+            Assert.Contains("_buttonLabel \"Lobby/LobbyPlayerMenu/SetName\"", menu);
+
+            string lobby = host.DumpAfter("click userButtonEntry(Clone)/_button", "frames 2", "type _popupPrefab(Clone)/_inputField Red Riders", "click _popupPrefab(Clone)/_confirmButton", "frames 2");
+
+            Assert.Contains("_nameText \"Red Riders\"", lobby);
+            Assert.Null(host.Find("userButtonEntry(Clone)"));
+        }
+
+        [Fact]
+        public void HoveringTheNonAggressionPactButtonDrawsItsDetails()
+        {
+            Host host = Starts.Adventure("click KingdomInformationHUDInstaller/PlayerButton", "frames 10", "hover _nonAggressionPactButton/_button", "frames 2");
+
+            string tooltip = host.Section("WidgetTooltip");
+            Assert.Contains("_textMesh \"Adventure/NonAggressionPact/TooltipTitle\"", tooltip);
+            Assert.Contains("RemoteStatusLabel(Team 2, <color=#E05A4F>Adventure/NonAggressionPact/HostileStatus</color>)", tooltip);
+        }
+
+        [Fact]
+        public void HoveringTheLobbysMapSettingsFactionAndCommanderDrawsTheirDetails()
+        {
+            const string Row = "ContentParent/PlayerEntryPrefab(Clone)/";
+            Host host = new Host();
+            host.DumpAfter("frames 2", "click MainMenuInstaller/SkirmishButton/_button", "frames 30", "hover LobbyMapSettings/_changeMapSettingsButton", "frames 2");
+            Assert.Contains("Lobby/MapSettings/ResourcesMultiplier/Normal", host.Section("WidgetTooltip"));
+
+            host.DumpAfter("click " + Row + "_factionButton/_button", "click IconDropdown/_itemContainer/Arleon", "hover " + Row + "_factionButton", "frames 2");
+            Assert.Contains("_textMesh \"Factions/Arleon\"", host.Section("WidgetTooltip"));
+
+            host.DumpAfter("click " + Row + "_wielderButton/_button", "click IconDropdown/_itemContainer/Ela", "hover " + Row + "_wielderButton", "frames 2");
+            string commander = host.Section("WidgetTooltip");
+            Assert.Contains("_textMesh \"Wielders/Ela\"", commander);
+            Assert.Contains("Commanders/Details/CommanderStat/Offense", commander);
         }
     }
 }

@@ -23,6 +23,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         [SerializeField] private TeamColorController _colorController;
         [SerializeField] private FactionUIController _factionController;
         [SerializeField] private UITextMesh _nameText;
+        [SerializeField] private UIButton _nameButton;
         [SerializeField] private UIButton _settingsButton;
         [SerializeField] private UIButton _takeTeamButton;
         [SerializeField] private UIButton _colorButton;
@@ -35,6 +36,9 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         [Inject] private IFactionLookup _factionLookup;
         [Inject] private IWielderLookup _wielderLookup;
         [Inject] private ILocalizationHandler _localization;
+        [Inject] private Fennelia.Networking.IGame _game;
+        [Inject] private SongsOfConquest.SocialPlatforms.IPlatformUtility _platformUtility;
+        [Inject] private SongsOfConquest.Common.Bacterias.IBacteriaLookup _bacteriaLookup;
 
         private IconDropdown _iconDropdown;
         private PlatformUserMenu _platformUserMenu;
@@ -56,6 +60,14 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _factionButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Faction, TeamId);
             _wielderButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Wielder, TeamId);
             _aiModeButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.AiMode, TeamId);
+            _nameButton.OnClicked += HandleNameClicked;
+        }
+
+        // The name opens the user menu of the row's player (naming the team, and the player's profile actions).
+        private void HandleNameClicked()
+        {
+            string userId = _lobbyFacade.HasClient(TeamId) ? _game.GetNetworkPlayer(_lobbyFacade.GetClientForTeam(TeamId))?.userID : null;
+            _platformUserMenu.Show(_nameButton.Position, string.IsNullOrEmpty(userId) ? null : _platformUtility.TryParseFromString(userId), LobbyTeamState);
         }
 
         public void SetEntry(ILobbyTeamState team, Team networkTeam, IconDropdown iconDropdown, PlatformUserMenu platformUserMenu)
@@ -95,6 +107,12 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _factionButton.Text = IconDropdown.FactionText(LobbyTeamState.FactionIndex, _factionLookup, _localization);
             _wielderButton.Text = IconDropdown.WielderText(LobbyTeamState.StartingCommander, _wielderLookup, _localization);
             _aiModeButton.Text = IconDropdown.AiModeText(LobbyTeamState.AiMode, LobbyTeamState.AiDifficulty, _localization);
+
+            // The faction's and the starting commander's lobby details, drawn when their buttons are hovered.
+            var faction = _factionLookup.GetFaction(LobbyTeamState.FactionIndex);
+            _factionButton.SetDetails(faction == null ? null : new SongsOfConquest.Client.Lobby.FactionLobbyDetails { TitleKey = faction.NameKey, LoreText = faction.DescriptionKey });
+            var wielder = LobbyTeamState.StartingCommander == null || LobbyTeamState.StartingCommander == CommanderReference.Random ? null : _wielderLookup.Get(LobbyTeamState.StartingCommander);
+            _wielderButton.SetDetails(wielder == null ? null : new SongsOfConquest.Client.Lobby.CommanderLobbyDetails { WielderDef = wielder, BacteriaLookup = _bacteriaLookup, FactionLookup = _factionLookup });
         }
 
         // Shows the team's colour again after it changed.
