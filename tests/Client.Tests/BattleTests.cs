@@ -45,10 +45,16 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void EachTroopHasANameLabelOverItsFigure()
+        public void EachTroopsNameLabelFollowsItsSizeAndGoesWhenItDies()
         {
+            const string Label = "    _entryPrefab\\(Clone\\)\n      _text \"";
             Host host = new Host("Battle");
-            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(host.Dump(), "    _entryPrefab\\(Clone\\)\n      _text \"10 ").Count);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(host.Dump(), Label + "10 ").Count);
+
+            // The computer's troop strikes the attacker's: three of its ten units fall.
+            string dump = host.DumpAfter("frames 160", "tile 4 1 right", "frames 30", "click BattleEndTurnHUD/_endTurnButton", "frames 85");
+            Assert.Matches(Label + "7 0:0:", dump);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(host.DumpAfter("battle-kill-defender-troops", "frames 5"), Label));
         }
 
         [Fact]

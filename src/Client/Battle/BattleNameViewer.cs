@@ -1,6 +1,7 @@
 using SongsOfConquest.Client.Battle.View;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Battle.Facade;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.Battle
@@ -20,6 +21,20 @@ namespace SongsOfConquest.Client.Battle
 
         public override void Initialize()
         {
+            SpawnAll();
+            _battleFacade.Commands.OnDamage += HandleDamage;
+        }
+
+        public override void Dispose()
+        {
+            _battleFacade.Commands.OnDamage -= HandleDamage;
+            base.Dispose();
+        }
+
+        // A struck troop's label shows its new size; a dead troop's goes.
+        private void HandleDamage(OnDamagePayload payload)
+        {
+            DespawnAll();
             SpawnAll();
         }
 
