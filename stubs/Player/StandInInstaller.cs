@@ -237,6 +237,12 @@ namespace EnginePlayer
             {
                 factions.AddFaction(new FactionDefinition(0, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
             }
+            // A random commander is resolved to one of its army's faction before the battle is built.
+            foreach (var army in setup == null ? new ArmyReference[0] : new[] { setup.AttackerArmy, setup.DefenderArmy }.Where(x => x.Commander == null || x.Commander.IsRandom))
+            {
+                var pool = wielders.GetByFaction(army.Faction).ToArray();
+                army.Commander = new CommanderReference(pool[Fennelia.Utilities.Random.Range(0, pool.Length)]);
+            }
             var client = new InMemoryClientBattle(battle)
             {
                 Attacker = sides?[0] ?? new CommanderState(0, setup?.AttackerArmy.Commander ?? new CommanderReference { Name = "BattleAttacker" }) { TeamId = 0, SpellbookQuickbar = new[] { 105, 110 } },

@@ -50,8 +50,8 @@ namespace Client.Tests
         }
 
         // From the main menu through the battlegrounds' army creator to a hotseat battle (or one against the computer) on the level
-        // picked (if one is): each side the player sets up picks the faction, a commander (the army selector's fifth and sixth
-        // buttons) and one kind of troop twice.
+        // picked (if one is): each side the player sets up picks the faction, a commander in a hotseat battle (the army selector's
+        // fifth and sixth buttons; against the computer it stays the default, random one) and one kind of troop twice.
         internal static Host HotseatBattle(string level = null, string mode = "_hotseatButton")
         {
             Host host = ArmyCreator(mode);
@@ -60,14 +60,14 @@ namespace Client.Tests
                 host.Execute("click LevelDropdown/_dropdown");
                 host.Execute("click " + level);
             }
-            var sides = new[] { ("_buttonPrefab(Clone)/_button#5", "_buttonPrefab(Clone)/_button#1"), ("_buttonPrefab(Clone)/_button#6", "_buttonPrefab(Clone)/_button#2") };
-            foreach ((string commander, string troop) in mode == "_hotseatButton" ? sides : sides.Take(1))
+            var sides = new[] { ("click _buttonPrefab(Clone)/_button#5", "click _buttonPrefab(Clone)/_button#1"), ("click _buttonPrefab(Clone)/_button#6", "click _buttonPrefab(Clone)/_button#2") };
+            foreach ((string commander, string troop) in mode == "_hotseatButton" ? sides : new[] { ("frames 0", sides[0].Item2) })
             {
                 host.Execute("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button");
                 host.Execute("frames 3");
-                host.Execute("click " + commander);
-                host.Execute("click " + troop);
-                host.Execute("click " + troop);
+                host.Execute(commander);
+                host.Execute(troop);
+                host.Execute(troop);
                 host.Execute("click ArmyCreatorInstaller/NextButton/_button");
                 host.Execute("frames 3");
             }
