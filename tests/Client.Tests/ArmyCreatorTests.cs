@@ -97,6 +97,15 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void RandomizeBuysAnArmyOfThePickedFactionThatTheTreasuryPaysFor()
+        {
+            Host host = ArmyCreator("_hotseatButton");
+            string dump = host.DumpAfter("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button", "frames 3", "click ArmyCreatorInstaller/RandomizeButton/_button");
+            Assert.Contains("_treasuryText \"<color=#ffffff>0</color>\"", dump);
+            Assert.Contains("_textComponent \"625\"\n        _text\n      _costText \"18,750\"\n", dump);
+        }
+
+        [Fact]
         public void TheBattlegroundsHostADevelopersArmyForAFriendShowingTheGamesCodeUntilTheFriendJoinsAndTheBattleOfBothArmiesBegins()
         {
             Host host = new Host();

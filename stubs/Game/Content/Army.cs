@@ -36,6 +36,7 @@ namespace SongsOfConquest.Common.Army
             List<ICommanderDefinition> commanders = _wielderLookup.GetByFaction(factionIndex).ToList();
             var army = new ArmyReference
             {
+                Faction = factionIndex,
                 Commander = commanders.Count == 0 ? CommanderReference.Random : commanders[_random.Next(commanders.Count)].GetReference(),
             };
             var kinds = _factionLookup.GetPurchasableUnitsAsReferences(factionIndex)
