@@ -221,11 +221,11 @@ namespace EnginePlayer
                     }
                 }
             }
-            // Two spells that strike one enemy, paid with the essence the commanders gather (and the battle cheat adds).
+            // Two spells that strike one enemy (for twice their cost in damage), paid with the essence the commanders gather (and the battle cheat adds).
             var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();
             foreach (var cost in new[] { 5, 10 })
             {
-                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost) { Tiers = { new SpellTier { Target = SpellTargetType.SingleEnemy } } };
+                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost) { Tiers = { new SpellTier { Target = SpellTargetType.SingleEnemy, Damage = 2 * cost } } };
                 spell.Cost.Add(new EssenceCost(EssenceType.Regular, cost));
                 spells.Add(spell);
             }

@@ -145,6 +145,21 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void ASpellOfOneEnemyIsRefusedOnTheOwnTroopAndItsDamageReachesTheEnemyItIsCastOn()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            host.Execute("battle-add-essence 5");
+            host.Execute("click Quickbar/Slot0");
+            Assert.DoesNotContain("[Game log]", PlayerLines.Run(host, "tile 1 1"));
+            Assert.Contains("CancelSpellButton", host.Dump());
+
+            // Ten damage: three of the enemy's units of three health fall.
+            Assert.Matches(@"\[Game log\] BattleLog/TroopDamage/Generic\(.*, 10, 3\)", PlayerLines.Run(host, "tile 8 1"));
+            Assert.Contains("      _text \"7 0:1:", host.Dump());
+        }
+
+        [Fact]
         public void OnTheSiegeLevelTheAmbiencePlaysItsFarOffFightingAndATroopNextToTheGateStrikesItWhileAFieldBattleHasNeither()
         {
             string field = new Host("Battle").Dump();

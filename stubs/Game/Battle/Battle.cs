@@ -1033,6 +1033,16 @@ namespace SongsOfConquest.Client.Battle
             CastSpells.Add(response);
             OnEssenceWalletChanged?.Invoke(new OnEssenceWalletChangedPayload { CommanderId = commander.Id });
             OnSpellCasted?.Invoke(response);
+            // Its effect reaches each troop affected: the damage of its tier, and its statuses.
+            SpellTier effect = spell.Tiers[tier];
+            foreach (var troop in targets.Select(_battle.GetAtPoint).OfType<BattleTroopState>().ToList())
+            {
+                effect.Bacterias.ForEach(x => troop.Bacterias.Add(x.BacteriaType));
+                if (effect.Damage > 0)
+                {
+                    _battle.Damage(-1, troop.Id, effect.Damage, AttackTrigger.Normal, DamageType.Regular);
+                }
+            }
         }
 
         public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)

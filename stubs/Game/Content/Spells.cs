@@ -117,6 +117,8 @@ namespace SongsOfConquest.Common.Spells
         public List<SpellBacteria> Bacterias = new List<SpellBacteria>();
         public int AmountOfTargets = 1;
         public bool CastedInstantly;
+        // The damage it deals to each troop it affects.
+        public int Damage;
 
         public bool IsCastedInstantly()
         {

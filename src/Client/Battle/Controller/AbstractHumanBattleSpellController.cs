@@ -200,7 +200,7 @@ namespace SongsOfConquest.Client.Battle.Controller
 
         private void AddTarget(Vector2Int position)
         {
-            if (!IsCasting(CurrentState) || _selectedTargets.Contains(position))
+            if (!IsCasting(CurrentState) || _selectedTargets.Contains(position) || !IsAllowedTarget(_battleFacade.Troops.GetAtPoint(position)))
             {
                 return;
             }
@@ -218,6 +218,26 @@ namespace SongsOfConquest.Client.Battle.Controller
             ClearCast();
             _battleFacade.Commands.CastSpell(spell, tier, targets);
             OnSpellCast?.Invoke(spell, targets);
+        }
+
+        // A spell of one enemy (or one ally) takes only a troop of the other side (or its own side); other spells take any tile.
+        private bool IsAllowedTarget(SongsOfConquest.Common.Battle.IBattleTroopState troop)
+        {
+            switch (_currentSpellTier.Target)
+            {
+                case SpellTargetType.Enemy:
+                case SpellTargetType.EnemySingle:
+                case SpellTargetType.SingleEnemy:
+                case SpellTargetType.SingleEnemyNoCommander:
+                    return troop != null && troop.TeamId != _battleFacade.Teams.Current.Id;
+                case SpellTargetType.Ally:
+                case SpellTargetType.FriendlySingle:
+                case SpellTargetType.SingleAlly:
+                case SpellTargetType.SingleAllyNoCommander:
+                    return troop != null && troop.TeamId == _battleFacade.Teams.Current.Id;
+                default:
+                    return true;
+            }
         }
 
         private void ClearCast()
