@@ -423,7 +423,13 @@ namespace EnginePlayer
                 }
                 if (typeof(ScriptableObject).IsAssignableFrom(type))
                 {
-                    installers.Add((IInstaller)ScriptableObject.CreateInstance(type));
+                    var asset = ScriptableObject.CreateInstance(type);
+                    // A scene's own asset data, by "Scene/Installer".
+                    if (Scenes.Assets.TryGetValue(scene.name + "/" + type.Name, out Action<object> fill))
+                    {
+                        fill(asset);
+                    }
+                    installers.Add((IInstaller)asset);
                 }
                 else if (typeof(MonoBehaviour).IsAssignableFrom(type))
                 {

@@ -258,13 +258,16 @@ namespace EnginePlayer
                 Installers = With(new[]
                 {
                     "EnginePlayer.BattleStandInInstaller",
+                    // The HUD's details drawer brings the menu widget factory, which the options menu then uses.
+                    "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
                 }, MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Adventure.Debugging.SceneDebuggerWindowManagerInstaller",
                     "SongsOfConquest.Client.Battle.View.BattleViewInstaller",
-                    "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
                     "SongsOfConquest.Client.Battle.BattleNameViewerInstaller+UnityEngine.Canvas",
                     "SongsOfConquest.Client.View.Menu.MenuViewInstaller",
+                    "SongsOfConquest.Client.Grid.GridInstaller",
+                    "SongsOfConquest.Client.Path.LinePathInstaller",
                 }),
             },
         };
@@ -275,6 +278,8 @@ namespace EnginePlayer
             // The map cameras stand above the map's near edge, looking down onto it.
             ["SongsOfConquest.Client.Adventure.AdventureSceneInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 16f),
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 6f),
+            // The battle scene's path asset draws the battle's paths.
+            ["Battle/LinePathInstaller"] = installer => Set(installer, ("_pathType", SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle)),
             // The camera's spots over the map behind the main menu, the title's first (where the camera starts), and the menu map of each faction.
             ["SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller/_mainMenuSettings"] = asset =>
             {

@@ -265,6 +265,7 @@ namespace EnginePlayer
                 client.AddMapEntity(gate);
             }
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
+            Container.BindInterfacesTo<Fennelia.Pathfinding.PathfinderCacheProvider>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();

@@ -103,6 +103,21 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AHoveredTileInReachShowsThePathToItWithItsTilesOutlinedAndAHoveredEnemyShowsItsTooltip()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            string dump = host.DumpAfter("hover 3 1", "frames 2");
+            Assert.Contains("GridInstance\n    Path\n      Path\n    PathOutsideReach\n      Path\n    DestinationPrefab(Clone)\n", dump);
+            Assert.Contains("GridSpriteRenderer\n  Grid Sprite [turned 90, 0, 0]\n  Grid Sprite [turned 90, 0, 0]\n  Grid Sprite [turned 90, 0, 0]\nGridPrefabRenderer", dump);
+            Assert.Contains("RangedRenderer\n  Range Outline\n", dump);
+
+            dump = host.DumpAfter("hover 8 1", "frames 2");
+            Assert.DoesNotContain("DestinationPrefab(Clone)", dump);
+            Assert.Matches("ForcedTooltip\n  TextMeshPrefab\\(Clone\\).* \"10 0:1:Regular x0\"", dump);
+        }
+
+        [Fact]
         public void CommanderHUDShowsTheAttackersLevelAndPortraitAndNoPlayerNameAgainstTheComputer()
         {
             Host host = new Host("Battle");

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using SongsOfConquest.Client.Grid;
+using _6_GameLogicLayer.Battle.Client.PathRenderer;
 using Fennelia.Pathfinding;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Spells;
@@ -55,6 +58,12 @@ namespace SongsOfConquest.Client.Battle
         }
 
         private readonly List<Vector2Int> _selectedTargets = new List<Vector2Int>();
+        private readonly IGrid _grid;
+
+        public BattleGridManager(IGrid grid)
+        {
+            _grid = grid;
+        }
 
         public State CurrentState { get; private set; }
         public Vector2Int CurrentTile { get; private set; }
@@ -68,11 +77,25 @@ namespace SongsOfConquest.Client.Battle
         {
             CurrentTile = currentTile;
             PathToCurrentTile = pathToCurrentTile;
+            RefreshGrid();
         }
 
         public void SetState(State state)
         {
             CurrentState = state;
+            RefreshGrid();
+        }
+
+        // While the current troop is shown, the tiles of the path to the hovered tile are marked and outlined.
+        private void RefreshGrid()
+        {
+            _grid.Clear();
+            _grid.ClearRange();
+            if (CurrentState == State.CurrentTroop && PathToCurrentTile != null && PathToCurrentTile.Length > 1)
+            {
+                _grid.Set(PathToCurrentTile[0].point, PathToCurrentTile.Select(node => node.point).ToArray(), Fennelia.Cartography.GridType.Path);
+            }
+            _grid.Refresh();
         }
 
         public void SetCurrentSpell(ISpellDefinition spellDefinition)
@@ -210,6 +233,15 @@ namespace SongsOfConquest.Client.Battle
             CastingSpell
         }
 
+        private readonly IPathRenderer _pathRenderer;
+        private readonly IClientBattleFacade _battleFacade;
+
+        public BattlePathManager(IPathRenderer pathRenderer, IClientBattleFacade battleFacade)
+        {
+            _pathRenderer = pathRenderer;
+            _battleFacade = battleFacade;
+        }
+
         public State CurrentState { get; private set; }
         public Vector2Int CurrentTile { get; private set; }
         public PathNode[] PathToCurrentTile { get; private set; }
@@ -219,6 +251,7 @@ namespace SongsOfConquest.Client.Battle
         {
             CurrentTile = currentTile;
             PathToCurrentTile = pathToCurrentTile;
+            RefreshPath();
         }
 
         public void SetState(State state)
@@ -228,6 +261,20 @@ namespace SongsOfConquest.Client.Battle
             {
                 MovementDestination = null;
             }
+            RefreshPath();
+        }
+
+        // While the current troop is shown, the path to the hovered tile is drawn with the part it reaches this turn.
+        private void RefreshPath()
+        {
+            IBattleTroopState troop = _battleFacade.Troops.Current;
+            if (CurrentState != State.CurrentTroop || troop == null || PathToCurrentTile == null || PathToCurrentTile.Length < 2)
+            {
+                _pathRenderer.Clear();
+                return;
+            }
+            PathNode reachable = PathToCurrentTile.LastOrDefault(node => node.travelCost <= troop.MovesLeft);
+            _pathRenderer.Draw(PathToCurrentTile, troop.MovesLeft, troop.Stats.Movement.GetValue(), reachable, PathToCurrentTile[PathToCurrentTile.Length - 1]);
         }
 
         public void SetCurrentTroopIsMoving(Vector2Int movementDestination)

@@ -117,6 +117,11 @@ namespace SongsOfConquest.Client.Battle.Controller
             }
 
             SetHoverTile(_controllerUtility.GetTileAtMousePos());
+            // A troop inspected under the pointer shows its tooltip.
+            if (Controller.StateMachine.CurrentStateType == State.InspectTroop && !Controller.ShowingInspectDetails)
+            {
+                Controller.ShowInspectDetails(Controller.TroopToInspect);
+            }
         }
 
         private void SetHoverTile(Vector2Int tile)
@@ -127,9 +132,14 @@ namespace SongsOfConquest.Client.Battle.Controller
             }
 
             Controller.CurrentHoverTile = tile;
+            // The path goes only to a walkable tile; the grid and path show it.
+            IBattleTroopState current = _battleFacade.Troops.Current;
+            Controller.PathToCurrentTile = current != null && _battleFacade.Level.IsWalkable(current.TeamId, tile) ? _battleFacade.Level.PointsInPath(current, current.Position, tile) : null;
             _battleCursorManager.SetCurrentTile(tile);
             _battleHighlightManager.SetCurrentTile(tile);
+            _battleGridManager.SetCurrentTile(tile, Controller.PathToCurrentTile);
             _battleSpellController.SetCurrentTile(tile);
+            _battlePathManager.SetCurrentTile(tile, Controller.PathToCurrentTile);
         }
     }
 

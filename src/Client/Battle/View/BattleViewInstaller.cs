@@ -131,6 +131,7 @@ namespace SongsOfConquest.Client.Battle.View
 
       // Facade utilities
       Container.BindInterfacesTo<BattleGridProvider>().AsSingle().NonLazy();
+      Container.BindInterfacesTo<MapManager>().AsSingle();
       // The highlight utilities are NonLazy, so they exist from install time whether or not
       // anything injects them.
       Container.BindInterfacesAndSelfTo<TroopHighlightUtility>().AsSingle().NonLazy();

@@ -62,10 +62,18 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
     public class BattleTooltipUtility : IBattleTooltipUtility
     {
         private readonly IClientBattleFacade _battleFacade;
+        private readonly SongsOfConquest.Client.Menu.Tooltip.ITooltipManager _tooltipManager;
+        // The source of the shown details; kept inactive, so the pointer's hover tooltip never takes it.
+        private readonly SongsOfConquest.Client.Menu.Tooltip.RuntimeSceneTooltipBehavior _source;
+        private SongsOfConquest.Client.Menu.Tooltip.ITooltipManager.Handle _handle;
 
-        public BattleTooltipUtility(IClientBattleFacade battleFacade)
+        public BattleTooltipUtility(IClientBattleFacade battleFacade, SongsOfConquest.Client.Menu.Tooltip.ITooltipManager tooltipManager)
         {
             _battleFacade = battleFacade;
+            _tooltipManager = tooltipManager;
+            _source = new GameObject("BattleTooltipSource").AddComponent<SongsOfConquest.Client.Menu.Tooltip.RuntimeSceneTooltipBehavior>();
+            _source.gameObject.SetActive(false);
+            _source.OnGetTooltip = _ => ShownDetails;
         }
 
         public IDetails ShownDetails { get; private set; }
@@ -75,11 +83,14 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
         {
             ShownDetails = details;
             ShownTile = tilePosition;
+            _tooltipManager.HideTooltip(_handle);
+            _handle = _tooltipManager.ForceDisplayTooltip(_source, new SongsOfConquest.Client.Menu.Tooltip.TooltipLocation(UnityEngine.Input.mousePosition));
         }
 
         public void ClearSpecific()
         {
             ShownDetails = null;
+            _tooltipManager.HideTooltip(_handle);
         }
 
         public IDetails GetInspectTroopDetails(IBattleTroopState troopToInspect, Vector2Int? attackPosition = null)

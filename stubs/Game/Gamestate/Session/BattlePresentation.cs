@@ -97,8 +97,12 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
     {
     }
 
-    public class BattleGridProvider
+    // The battle's grid marks, kept by tile as the adventure's grid provider keeps them.
+    public class BattleGridProvider : SongsOfConquest.Client.Adventure.AdventureGridProvider
     {
+        public BattleGridProvider(Fennelia.Cartography.ICartographyConverter converter) : base(converter)
+        {
+        }
     }
 
     // Outlines troop figures by troop id: a troop's figure carries an outline while the troop is outlined.
