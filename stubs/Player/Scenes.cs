@@ -75,10 +75,12 @@ namespace EnginePlayer
                 Components = new[]
                 {
                     "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands,
-                    "SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
-                    "SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu",
+                    // The menu holds the save-army popup of its army editor.
+                    "SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu+SongsOfConquest.Client.BattleOnly.ArmyCreatorSaveArmyPopup",
                 },
                 Installers = MenuSystem,
+                // The army editor's troop draft (a warrior and a veteran of each of a faction's eight troops) and its seven troop slots.
+                ArraySizes = { ["ArmyCreatorTroopDraft/_troopEntries"] = 16, ["ArmyCreatorArmyContainer/_troopEntries"] = 7 },
             },
             ["LoadingScreen"] = new SceneDefinition
             {

@@ -131,6 +131,8 @@ namespace EnginePlayer
             }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
+            // The battlegrounds field Ela with seven troop slots.
+            ((SongsOfConquest.Common.BattleOnly.BattleOnlyCommanderLookup)Container.Resolve<SongsOfConquest.Common.BattleOnly.IBattleOnlyCommanderLookup>()).Add(new SongsOfConquest.Common.BattleOnly.BattleOnlyCommanderDefinition { Reference = new CommanderReference("Ela"), Skills = { new SongsOfConquest.Common.Skills.SkillReference(SkillTypes.TroopSize, 7) } });
             // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
             // Arleon's has two missions, the first one on two difficulties and with an outro video; each difficulty's level of a mission is one of the game's maps.
             var maps = Container.Resolve<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>();

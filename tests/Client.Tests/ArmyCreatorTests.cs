@@ -9,22 +9,19 @@ namespace Client.Tests
     public class ArmyCreatorTests
     {
         [Fact]
-        public void TheSaveButtonOpensTheSaveArmyPopupWhichNeedsANameSavesUnderItAndAsksBeforeReplacingASavedArmy()
+        public void TheSaveButtonOpensTheSaveArmyPopupWithTheArmysNameWhichSavesUnderItAndAsksBeforeReplacingASavedArmy()
         {
             Host host = new Host("BattleOnlyQuickPlayScene");
             Assert.DoesNotContain("_nameField", host.Dump());
 
-            host.Execute("click _armyContainer/_saveButton");
-            Assert.Contains("    _saveButton\n      _button [button, disabled]\n", host.Dump());
-            host.Execute("type _container/_nameField Vanguard");
-            string dump = host.Dump();
-            Assert.Contains("_armyNameText \"Vanguard\"", dump);
+            string dump = host.DumpAfter("click _armyContainer/_saveButton");
+            Assert.Contains("    _nameField\n      _inputField [input \"Vanguard\"]", dump);
             Assert.Contains("    _saveButton\n      _button [button]\n", dump);
+            Assert.Contains("_armyNameText \"Guard\"", host.DumpAfter("type _container/_nameField Guard"));
             host.Execute("click _container/_saveButton");
             Assert.DoesNotContain("_nameField", host.Dump());
 
             host.Execute("click _armyContainer/_saveButton");
-            host.Execute("type _container/_nameField Vanguard");
             host.Execute("click _container/_saveAndPlayButton");
             Assert.Contains("_title \"Common/AreYouSure\"", host.Dump());
             host.Execute("click _noButton");
@@ -34,6 +31,25 @@ namespace Client.Tests
             host.Execute("click _container/_saveAndPlayButton");
             host.Execute("click _yesButton");
             Assert.DoesNotContain("_nameField", host.Dump());
+        }
+
+        [Fact]
+        public void AnArmySavedInTheBattlegroundsIsListedWithTheOthersAndPickedAndSavedToPlayItHostsItsBattle()
+        {
+            Host host = new Host();
+            string dump = host.DumpAfter("click MoreButton", "click BattlegroundsButton", "frames 3", "click _armyContainer/_saveButton", "type _container/_nameField Guard", "click _container/_saveButton");
+            Assert.Contains("  _selectedArmy\n    _armyNameText \"Guard\"\n", dump);
+            Assert.Contains("  _armyList\n    CleanButton(Clone)Vanguard\n", dump);
+            Assert.Contains("    CleanButton(Clone)Guard\n", dump);
+            Assert.Contains("  _selectedArmy\n    _armyNameText \"Vanguard\"\n", host.DumpAfter("click CleanButton(Clone)Vanguard/_button"));
+
+            host.Execute("click _armyContainer/_saveButton");
+            host.Execute("type _container/_nameField Rear");
+            Assert.Matches(@"_gameCodeInputField\n +_inputField \[input ""\w+""\]", host.DumpAfter("click _container/_saveAndPlayButton", "frames 20"));
+            host.Execute("remote-join Bob");
+            dump = host.DumpAfter("remote-army Rowan 1 1 7", "frames 200");
+            Assert.Contains("_text \"10 1:0:Regular x10\"", dump);
+            Assert.Contains("_text \"7 1:1:Regular x7\"", dump);
         }
 
         // From the main menu to the battlegrounds' army creator, opened by the given button of its menu.

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.Menu.Loading;
@@ -13,9 +15,12 @@ namespace SongsOfConquest.Client.BattleOnly
 {
     /// <summary>
     /// The battlegrounds menu: the army creator opens from it for a hotseat battle, a battle
-    /// against the computer or an online battle; and the selected army (the first of the
-    /// developers' armies) hosts an online battle for a friend, whose join code the host-friend
-    /// popup shows while it waits; or it joins the battle a friend hosts by the code typed.
+    /// against the computer or an online battle; it lists the developers' armies and the saved
+    /// ones, and the army picked (at first the one last saved, else the developers' first) is the
+    /// selected army, which the army editor opens to be saved under a name; the selected army
+    /// hosts an online battle for a friend, whose join code the host-friend popup shows while it
+    /// waits (as it does when an army is saved to play), or it joins the battle a friend hosts by
+    /// the code typed.
     /// </summary>
     public class BattleOnlyQuickPlayMenu : MonoBehaviour
     {
@@ -28,12 +33,17 @@ namespace SongsOfConquest.Client.BattleOnly
         [SerializeField] private QuickPlaySelectedArmy _selectedArmy;
         [SerializeField] private HostFriendPopup _hostFriendPopup;
         [SerializeField] private DeveloperArmies _developerArmies;
+        [SerializeField] private ArmyCreatorSaveArmyPopup _saveArmyPopup;
+        [SerializeField] private UITransform _armyList;
 
         [Inject] private ISceneLoader _sceneLoader;
         [Inject] private IBattleOnlyUtility _battleOnlyUtility;
         [Inject] private IMenuSystem _menuSystem;
+        [Inject] private IBattleOnlyArmyFileSerializer _armySerializer;
+        [Inject] private SongsOfConquest.Client.Settings.IClientSettings _clientSettings;
+        [Inject] private SongsOfConquest.Client.Menu.Utils.IMenuFactoryCollection _menuFactory;
 
-        private BattleOnlyArmyDefinition SelectedArmy => _developerArmies != null && _developerArmies.Entries != null && _developerArmies.Entries.Count > 0 ? _developerArmies.Entries[0] : null;
+        private BattleOnlyArmyDefinition SelectedArmy { get; set; }
 
         private void Awake()
         {
@@ -46,16 +56,62 @@ namespace SongsOfConquest.Client.BattleOnly
 
         private void Start()
         {
-            _hostFriendButton.Interactable = SelectedArmy != null;
-            _joinFriendButton.Interactable = SelectedArmy != null;
-            if (SelectedArmy != null)
+            _saveArmyPopup.OnClosed += HandleSaveArmyPopupClosed;
+            ListArmies();
+        }
+
+        // The developers' armies and the saved ones, each a button that picks it; the one last saved or picked is selected.
+        private void ListArmies()
+        {
+            _armySerializer.LoadArmies().Wait(saved =>
             {
-                _selectedArmy.SetArmy(SelectedArmy, false);
+                foreach (Transform entry in _armyList.transform)
+                {
+                    Destroy(entry.gameObject);
+                }
+                List<BattleOnlyArmyDefinition> armies = (_developerArmies?.Entries ?? new List<BattleOnlyArmyDefinition>()).Concat(saved).ToList();
+                foreach (BattleOnlyArmyDefinition army in armies)
+                {
+                    _menuFactory.CreateCleanButton(_armyList, army.ArmyName, () =>
+                    {
+                        _clientSettings.BattleOnlySelectedArmy = army.ArmyName;
+                        Select(army);
+                    });
+                }
+                Select(armies.FirstOrDefault(x => x.ArmyName == _clientSettings.BattleOnlySelectedArmy) ?? armies.FirstOrDefault());
+            });
+        }
+
+        // The selected army's card shows it, and the army editor opens a copy of it.
+        private void Select(BattleOnlyArmyDefinition army)
+        {
+            SelectedArmy = army;
+            _hostFriendButton.Interactable = army != null;
+            _joinFriendButton.Interactable = army != null;
+            if (army != null)
+            {
+                _selectedArmy.SetArmy(army, false);
+                _saveArmyPopup.GetComponentInChildren<ArmyCreatorMenu>(true).Open(new BattleOnlyArmyDefinition { ArmyName = army.ArmyName, Commander = army.Commander, Troops = army.Troops.ToList() });
+            }
+        }
+
+        // A saved army is listed and selected; saved to play, it hosts the battle.
+        private void HandleSaveArmyPopupClosed(ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination destination)
+        {
+            if (destination == ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination.None)
+            {
+                return;
+            }
+            ListArmies();
+            if (destination == ArmyCreatorSaveArmyPopup.CloseSaveArmyPopupDestination.QuickplayMenu)
+            {
+                HandleHostFriendClicked();
             }
         }
 
         private void OnDestroy()
         {
+            _saveArmyPopup.OnClosed -= HandleSaveArmyPopupClosed;
             _hotseatButton.OnClicked -= HandleHotseatClicked;
             _versusAIButton.OnClicked -= HandleVersusAIClicked;
             _onlineButton.OnClicked -= HandleOnlineClicked;

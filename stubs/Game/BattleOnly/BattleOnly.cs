@@ -25,6 +25,7 @@ namespace SongsOfConquest.Common.BattleOnly
     {
         Async<bool> Exists(BattleOnlyArmyDefinition army, string armyName);
         Async SaveArmy(BattleOnlyArmyDefinition army);
+        Async<List<BattleOnlyArmyDefinition>> LoadArmies();
     }
 
     // Saved armies by name; saving under a taken name replaces that army.
@@ -43,6 +44,11 @@ namespace SongsOfConquest.Common.BattleOnly
         {
             _armies[army.ArmyName] = army;
             return Async.MakePrecompleted();
+        }
+
+        public Async<List<BattleOnlyArmyDefinition>> LoadArmies()
+        {
+            return Async<List<BattleOnlyArmyDefinition>>.MakePrecompleted(_armies.Values.ToList());
         }
     }
 
