@@ -288,7 +288,7 @@ namespace Client.Tests
             host.Execute("click MainMenuFoldoutPrefab(Clone)/BattlegroundsButton");
             host.Frames(5);
 
-            Assert.Contains("ArmyCreatorSaveArmyPopup", host.Dump());
+            Assert.Contains("BattleOnlyQuickPlayMenu", host.Dump());
         }
 
         [Fact]
