@@ -131,6 +131,8 @@ namespace EnginePlayer
             }
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Ela", (int)FactionTypes.Arleon, "Wielders/Ela"));
             ((WielderLookup)Container.Resolve<IWielderLookup>()).Add(new CommanderDefinition("Rowan", (int)FactionTypes.Arleon, "Wielders/Rowan"));
+            // The battlegrounds field Ela with seven troop slots.
+            ((SongsOfConquest.Common.BattleOnly.BattleOnlyCommanderLookup)Container.Resolve<SongsOfConquest.Common.BattleOnly.IBattleOnlyCommanderLookup>()).Add(new SongsOfConquest.Common.BattleOnly.BattleOnlyCommanderDefinition { Reference = new CommanderReference("Ela"), Skills = { new SongsOfConquest.Common.Skills.SkillReference(SkillTypes.TroopSize, 7) } });
             // Two campaigns, named by their factions as the campaign select page finds them: the neutral one opens with an intro video.
             // Arleon's has two missions, the first one on two difficulties and with an outro video; each difficulty's level of a mission is one of the game's maps.
             var maps = Container.Resolve<SongsOfConquest.Server.Adventure.Map.Provider.AdventureMapProvider>();
@@ -221,11 +223,11 @@ namespace EnginePlayer
                     }
                 }
             }
-            // Two spells that strike one enemy, paid with the essence the commanders gather (and the battle cheat adds).
+            // Two spells that strike one enemy (for twice their cost in damage), paid with the essence the commanders gather (and the battle cheat adds).
             var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();
             foreach (var cost in new[] { 5, 10 })
             {
-                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost) { Tiers = { new SpellTier { Target = SpellTargetType.SingleEnemy } } };
+                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost) { Tiers = { new SpellTier { Target = SpellTargetType.SingleEnemy, Damage = 2 * cost } } };
                 spell.Cost.Add(new EssenceCost(EssenceType.Regular, cost));
                 spells.Add(spell);
             }
@@ -236,6 +238,12 @@ namespace EnginePlayer
             if (factions.GetFaction(0) == null)
             {
                 factions.AddFaction(new FactionDefinition(0, "Factions/Arleon") { Visuals = new SongsOfConquest.Client.View.VisualDefinitions.VisualFactionDefinition() });
+            }
+            // A random commander is resolved to one of its army's faction before the battle is built.
+            foreach (var army in setup == null ? new ArmyReference[0] : new[] { setup.AttackerArmy, setup.DefenderArmy }.Where(x => x.Commander == null || x.Commander.IsRandom))
+            {
+                var pool = wielders.GetByFaction(army.Faction).ToArray();
+                army.Commander = new CommanderReference(pool[Fennelia.Utilities.Random.Range(0, pool.Length)]);
             }
             var client = new InMemoryClientBattle(battle)
             {
@@ -259,6 +267,7 @@ namespace EnginePlayer
                 client.AddMapEntity(gate);
             }
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
+            Container.BindInterfacesTo<Fennelia.Pathfinding.PathfinderCacheProvider>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();

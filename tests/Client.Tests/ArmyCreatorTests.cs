@@ -9,22 +9,19 @@ namespace Client.Tests
     public class ArmyCreatorTests
     {
         [Fact]
-        public void TheSaveButtonOpensTheSaveArmyPopupWhichNeedsANameSavesUnderItAndAsksBeforeReplacingASavedArmy()
+        public void TheSaveButtonOpensTheSaveArmyPopupWithTheArmysNameWhichSavesUnderItAndAsksBeforeReplacingASavedArmy()
         {
             Host host = new Host("BattleOnlyQuickPlayScene");
             Assert.DoesNotContain("_nameField", host.Dump());
 
-            host.Execute("click _armyContainer/_saveButton");
-            Assert.Contains("    _saveButton\n      _button [button, disabled]\n", host.Dump());
-            host.Execute("type _container/_nameField Vanguard");
-            string dump = host.Dump();
-            Assert.Contains("_armyNameText \"Vanguard\"", dump);
+            string dump = host.DumpAfter("click _armyContainer/_saveButton");
+            Assert.Contains("    _nameField\n      _inputField [input \"Vanguard\"]", dump);
             Assert.Contains("    _saveButton\n      _button [button]\n", dump);
+            Assert.Contains("_armyNameText \"Guard\"", host.DumpAfter("type _container/_nameField Guard"));
             host.Execute("click _container/_saveButton");
             Assert.DoesNotContain("_nameField", host.Dump());
 
             host.Execute("click _armyContainer/_saveButton");
-            host.Execute("type _container/_nameField Vanguard");
             host.Execute("click _container/_saveAndPlayButton");
             Assert.Contains("_title \"Common/AreYouSure\"", host.Dump());
             host.Execute("click _noButton");
@@ -34,6 +31,25 @@ namespace Client.Tests
             host.Execute("click _container/_saveAndPlayButton");
             host.Execute("click _yesButton");
             Assert.DoesNotContain("_nameField", host.Dump());
+        }
+
+        [Fact]
+        public void AnArmySavedInTheBattlegroundsIsListedWithTheOthersAndPickedAndSavedToPlayItHostsItsBattle()
+        {
+            Host host = new Host();
+            string dump = host.DumpAfter("click MoreButton", "click BattlegroundsButton", "frames 3", "click _armyContainer/_saveButton", "type _container/_nameField Guard", "click _container/_saveButton");
+            Assert.Contains("  _selectedArmy\n    _armyNameText \"Guard\"\n", dump);
+            Assert.Contains("  _armyList\n    CleanButton(Clone)Vanguard\n", dump);
+            Assert.Contains("    CleanButton(Clone)Guard\n", dump);
+            Assert.Contains("  _selectedArmy\n    _armyNameText \"Vanguard\"\n", host.DumpAfter("click CleanButton(Clone)Vanguard/_button"));
+
+            host.Execute("click _armyContainer/_saveButton");
+            host.Execute("type _container/_nameField Rear");
+            Assert.Matches(@"_gameCodeInputField\n +_inputField \[input ""\w+""\]", host.DumpAfter("click _container/_saveAndPlayButton", "frames 20"));
+            host.Execute("remote-join Bob");
+            dump = host.DumpAfter("remote-army Rowan 1 1 7", "frames 200");
+            Assert.Contains("_text \"10 1:0:Regular x10\"", dump);
+            Assert.Contains("_text \"7 1:1:Regular x7\"", dump);
         }
 
         // From the main menu to the battlegrounds' army creator, opened by the given button of its menu.
@@ -50,8 +66,8 @@ namespace Client.Tests
         }
 
         // From the main menu through the battlegrounds' army creator to a hotseat battle (or one against the computer) on the level
-        // picked (if one is): each side the player sets up picks the faction, a commander (the army selector's fifth and sixth
-        // buttons) and one kind of troop twice.
+        // picked (if one is): each side the player sets up picks the faction, a commander in a hotseat battle (the army selector's
+        // fifth and sixth buttons; against the computer it stays the default, random one) and one kind of troop twice.
         internal static Host HotseatBattle(string level = null, string mode = "_hotseatButton")
         {
             Host host = ArmyCreator(mode);
@@ -60,14 +76,14 @@ namespace Client.Tests
                 host.Execute("click LevelDropdown/_dropdown");
                 host.Execute("click " + level);
             }
-            var sides = new[] { ("_buttonPrefab(Clone)/_button#5", "_buttonPrefab(Clone)/_button#1"), ("_buttonPrefab(Clone)/_button#6", "_buttonPrefab(Clone)/_button#2") };
-            foreach ((string commander, string troop) in mode == "_hotseatButton" ? sides : sides.Take(1))
+            var sides = new[] { ("click _buttonPrefab(Clone)/_button#5", "click _buttonPrefab(Clone)/_button#1"), ("click _buttonPrefab(Clone)/_button#6", "click _buttonPrefab(Clone)/_button#2") };
+            foreach ((string commander, string troop) in mode == "_hotseatButton" ? sides : new[] { ("frames 0", sides[0].Item2) })
             {
                 host.Execute("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button");
                 host.Execute("frames 3");
-                host.Execute("click " + commander);
-                host.Execute("click " + troop);
-                host.Execute("click " + troop);
+                host.Execute(commander);
+                host.Execute(troop);
+                host.Execute(troop);
                 host.Execute("click ArmyCreatorInstaller/NextButton/_button");
                 host.Execute("frames 3");
             }
@@ -94,6 +110,15 @@ namespace Client.Tests
             Assert.Contains("_treasuryText \"<color=#ffffff>24,940</color>\"", dump);
             Assert.Contains("_textComponent \"5\"\n        _text\n      _costText \"50\"\n", dump);
             Assert.Contains("_textComponent \"1\"\n        _text\n      _costText \"10\"\n", dump);
+        }
+
+        [Fact]
+        public void RandomizeBuysAnArmyOfThePickedFactionThatTheTreasuryPaysFor()
+        {
+            Host host = ArmyCreator("_hotseatButton");
+            string dump = host.DumpAfter("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button", "frames 3", "click ArmyCreatorInstaller/RandomizeButton/_button");
+            Assert.Contains("_treasuryText \"<color=#ffffff>0</color>\"", dump);
+            Assert.Contains("_textComponent \"625\"\n        _text\n      _costText \"18,750\"\n", dump);
         }
 
         [Fact]

@@ -45,10 +45,16 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void EachTroopHasANameLabelOverItsFigure()
+        public void EachTroopsNameLabelFollowsItsSizeAndGoesWhenItDies()
         {
+            const string Label = "    _entryPrefab\\(Clone\\)\n      _text \"";
             Host host = new Host("Battle");
-            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(host.Dump(), "    _entryPrefab\\(Clone\\)\n      _text \"10 ").Count);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(host.Dump(), Label + "10 ").Count);
+
+            // The computer's troop strikes the attacker's: three of its ten units fall.
+            string dump = host.DumpAfter("frames 160", "tile 4 1 right", "frames 30", "click BattleEndTurnHUD/_endTurnButton", "frames 85");
+            Assert.Matches(Label + "7 0:0:", dump);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(host.DumpAfter("battle-kill-defender-troops", "frames 5"), Label));
         }
 
         [Fact]
@@ -97,6 +103,21 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AHoveredTileInReachShowsThePathToItWithItsTilesOutlinedAndAHoveredEnemyShowsItsTooltip()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            string dump = host.DumpAfter("hover 3 1", "frames 2");
+            Assert.Contains("GridInstance\n    Path\n      Path\n    PathOutsideReach\n      Path\n    DestinationPrefab(Clone)\n", dump);
+            Assert.Contains("GridSpriteRenderer\n  Grid Sprite [turned 90, 0, 0]\n  Grid Sprite [turned 90, 0, 0]\n  Grid Sprite [turned 90, 0, 0]\nGridPrefabRenderer", dump);
+            Assert.Contains("RangedRenderer\n  Range Outline\n", dump);
+
+            dump = host.DumpAfter("hover 8 1", "frames 2");
+            Assert.DoesNotContain("DestinationPrefab(Clone)", dump);
+            Assert.Matches("ForcedTooltip\n  TextMeshPrefab\\(Clone\\).* \"10 0:1:Regular x0\"", dump);
+        }
+
+        [Fact]
         public void CommanderHUDShowsTheAttackersLevelAndPortraitAndNoPlayerNameAgainstTheComputer()
         {
             Host host = new Host("Battle");
@@ -137,6 +158,21 @@ namespace Client.Tests
             dump = host.Dump();
             Assert.DoesNotContain("CancelSpellButton", dump);
             Assert.Contains("SpellAmount \"0\"", dump);
+        }
+
+        [Fact]
+        public void ASpellOfOneEnemyIsRefusedOnTheOwnTroopAndItsDamageReachesTheEnemyItIsCastOn()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            host.Execute("battle-add-essence 5");
+            host.Execute("click Quickbar/Slot0");
+            Assert.DoesNotContain("[Game log]", PlayerLines.Run(host, "tile 1 1"));
+            Assert.Contains("CancelSpellButton", host.Dump());
+
+            // Ten damage: three of the enemy's units of three health fall.
+            Assert.Matches(@"\[Game log\] BattleLog/TroopDamage/Generic\(.*, 10, 3\)", PlayerLines.Run(host, "tile 8 1"));
+            Assert.Contains("      _text \"7 0:1:", host.Dump());
         }
 
         [Fact]
