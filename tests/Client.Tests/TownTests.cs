@@ -87,28 +87,22 @@ namespace Client.Tests
             Assert.Equal(2, Count(dump, "_totalAmountText \"/4\""));
         }
 
+        // With 30 gold, six of the ten militia upgrade at five gold each; the purchase spends it, so the four left are beyond reach.
         [Fact]
-        public void TheMoveButtonTakesTheCommanderToTheTownWhereItsStackIsUpgraded()
+        public void TheMoveButtonTakesTheCommanderToTheTownWhereItsStackIsUpgradedForItsCost()
         {
-            var host = new Host("Adventure");
-            host.Frames(2);
-            host.Execute("tile 5 5");
-            host.Execute("tile 3 3");
-            Assert.True(host.Click("CommanderHUDInstaller/MoveButton/_moveButton/_button"));
-            host.Frames(30);
-            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_upgradeTroopsButton/_button"));
+            Host host = Starts.Adventure("adv-empty-resources", "adv-add-gold 30", "tile 5 5", "tile 3 3", "click CommanderHUDInstaller/MoveButton/_moveButton/_button", "frames 30");
             string entry = "_upgradeTroopsSubMenu/_upgradeTroopsContainer/_upgradeEntryPrefab(Clone)";
-            Assert.Contains("_targetTroopText \"Neutral/MilitiaUpgraded/Name\"", host.Dump());
+            string priced = host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_upgradeTroopsButton/_button");
+            AssertLines(priced, "_targetTroopText \"Neutral/MilitiaUpgraded/Name\"", "_targetTroopPortrait", "_targetTroopAmountText \"6\"");
+            AssertLines(priced, "_goldPriceText \"5\"", "_slider", "_slider [slider 6]");
+            AssertLines(priced, "_purchaseButton", "_button [button]");
+            Assert.Contains("_purchaseButtonGoldAmount \"30\"", priced);
 
-            Assert.True(host.Click(entry + "/_targetTroopButton/_button"));
-            // Ten militia upgrade for the difference of the two kinds' prices, five gold each.
-            string priced = host.Dump();
-            Assert.Contains("_goldPriceText \"5\"", priced);
-            Assert.Contains("_purchaseButtonGoldAmount \"50\"", priced);
-            Assert.True(host.Click(entry + "/_purchaseButton/_button"));
-
-            // The whole stack is upgraded: nothing is left to upgrade.
-            Assert.Null(host.Find(entry));
+            string spent = host.DumpAfter("click " + entry + "/_purchaseButton/_button");
+            AssertLines(spent, "_purchaseButton", "_button [button, disabled]");
+            Assert.Contains("_targetTroopAmountText \"4\"", spent);
+            Assert.Contains("_purchaseButtonGoldAmount \"20\"", spent);
         }
 
         [Fact]

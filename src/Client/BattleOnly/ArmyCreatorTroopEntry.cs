@@ -116,7 +116,7 @@ namespace SongsOfConquest.Client.BattleOnly
             _unitCosts = new List<CostEntry>
             {
                 new CostEntry(ResourceType.Gold, unitCost.GetAmount(ResourceType.Gold)),
-                new CostEntry(exotic?.Type ?? ResourceType.Gold, exotic?.Amount ?? 0),
+                exotic,
             };
             _costs = _unitCosts.Select(x => new CostEntry(x.Type, x.Amount * size)).ToList();
             _costText.Text = string.Join(" ", _costs.Where(x => x.Amount > 0).Select(x => x.Amount.ToString()));

@@ -83,7 +83,7 @@ namespace SongsOfConquest.Common.Economy
     public class Cost
     {
         [Serializable]
-        public class CostEntry
+        public struct CostEntry
         {
             public ResourceType Type;
             public int Amount;
@@ -116,22 +116,22 @@ namespace SongsOfConquest.Common.Economy
 
         public void Add(ResourceType type, int amount)
         {
-            CostEntry entry = CostEntries.FirstOrDefault(x => x.Type == type);
-            if (entry == null)
+            int index = CostEntries.FindIndex(x => x.Type == type);
+            if (index < 0)
             {
                 CostEntries.Add(new CostEntry(type, amount));
             }
             else
             {
-                entry.Amount += amount;
+                CostEntries[index] = new CostEntry(type, CostEntries[index].Amount + amount);
             }
         }
 
         public void Multiply(float factor)
         {
-            foreach (CostEntry entry in CostEntries)
+            for (int i = 0; i < CostEntries.Count; i++)
             {
-                entry.Amount = Mathf.RoundToInt(entry.Amount * factor);
+                CostEntries[i] = new CostEntry(CostEntries[i].Type, Mathf.RoundToInt(CostEntries[i].Amount * factor));
             }
         }
 
