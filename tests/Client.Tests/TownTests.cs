@@ -213,23 +213,24 @@ namespace Client.Tests
             Assert.Single(Regex.Matches(dump, @"_roundEntryPrefab\(Clone\)\n\s*_filledSlot"));
         }
 
-        // The hire menu from the town's mini-menu offers the faction's commanders; the one bought joins the commander list.
+        // The hire menu from the town's mini-menu names the commanders; an owned one (the first, selected) cannot be hired again. A free one, for
+        // its price of 1000 gold, joins the commander list; the 500 gold left are too little for the next.
         [Fact]
-        public void ACommanderHiredInTheTownJoinsTheCommanderList()
+        public void ACommanderHiredInTheTownForItsPriceJoinsTheCommanderList()
         {
-            var host = new Host("Adventure");
-            host.Frames(2);
-            host.Execute("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button");
-            host.Frames(30);
-            host.Execute("click PurchaseWielderAction");
-            host.Frames(30);
-            Assert.Equal(2, Count(host.Dump(), "WielderButton_"));
+            const string Menu = "PurchaseWielderMenuPrefab(Clone)/";
+            string[] open = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30" };
+            Host host = Starts.Adventure(open);
+            string dump = host.Dump();
+            AssertLines(dump, "_nameText \"Commanders/Commander01/Name\"", "_entryPrefab(Clone)", "_nameText \"Wielders/Ela\"");
+            AssertLines(dump, "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
 
-            host.Execute("click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#1");
-            Assert.True(host.Click("PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton"));
-            host.Frames(30);
+            dump = host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#3");
+            AssertLines(dump, "_descriptionText \"Wielders/Ela\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button]");
+            Assert.Equal(3, Count(host.DumpAfter("click " + Menu + "_wielderDetails/_purchaseButton", "frames 30"), "WielderButton_"));
 
-            Assert.Equal(3, Count(host.Dump(), "WielderButton_"));
+            host.DumpAfter(open);
+            AssertLines(host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#4"), "_descriptionText \"Wielders/Rowan\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
         }
 
         [Fact]

@@ -1,7 +1,10 @@
 using System;
+using System.Linq;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Localization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;
@@ -14,6 +17,8 @@ namespace SongsOfConquest.Client.UI
         [SerializeField] private UITextMesh _nameText;
         [SerializeField] private GameObject _selectedFrame;
 
+        [Inject] private ILocalizationHandler _localizationHandler;
+
         public event Action<PurchaseWielderEntry> OnSelect;
         public event Action<PurchaseWielderEntry> OnDoubleClick;
 
@@ -25,6 +30,7 @@ namespace SongsOfConquest.Client.UI
         {
             CommanderDefinition = definition;
             OwnedCommander = ownedCommander;
+            _nameText.Text = _localizationHandler.GetText(definition.NameKey);
         }
 
         public void SetSelected(bool selected)
@@ -46,13 +52,17 @@ namespace SongsOfConquest.Client.UI
         }
     }
 
-    // The details of the wielder chosen in the purchase menu, and its purchase button. A wielder
-    // the team already owns cannot be bought again.
+    // The details of the wielder chosen in the purchase menu (name, description, price), and its purchase button. A wielder
+    // the team already owns cannot be bought again, nor one that the game refuses (taken, no room, too little gold).
     public class PurchaseWielderDetails : MonoBehaviour
     {
+        [SerializeField] private UITextMesh _descriptionText;
+        [SerializeField] private UITextMesh _costText;
         [SerializeField] private UIButton _purchaseButton;
 
         [Inject] private IClientAdventureFacade _adventureFacade;
+        [Inject] private IWielderLookup _wielderLookup;
+        [Inject] private ILocalizationHandler _localizationHandler;
 
         public event Action OnPurchase;
 
@@ -60,7 +70,7 @@ namespace SongsOfConquest.Client.UI
         public int MapEntityId { get; private set; } = -1;
         public ICommanderState OwnedWielder { get; private set; }
         public ICommanderDefinition NonOwnedWielder { get; private set; }
-        public bool CanPurchase => NonOwnedWielder != null && OwnedWielder == null;
+        public bool CanPurchase => NonOwnedWielder != null && OwnedWielder == null && _adventureFacade.Commands.CanPurchaseCommander(MapEntityId, NonOwnedWielder.GetReference()).success;
 
         private void Awake()
         {
@@ -119,6 +129,9 @@ namespace SongsOfConquest.Client.UI
 
         private void Refresh()
         {
+            ICommanderDefinition definition = NonOwnedWielder ?? _wielderLookup.Get(OwnedWielder.Reference);
+            _descriptionText.Text = definition.GetTooltip(_localizationHandler, true).Text;
+            _costText.Text = string.Join(" ", _adventureFacade.Commands.CommanderCost.CostEntries.Select(x => new Resource(x.Type, x.Amount).ToLocalizedString(_localizationHandler)));
             if (_purchaseButton != null)
             {
                 _purchaseButton.Interactable = CanPurchase;

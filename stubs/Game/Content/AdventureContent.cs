@@ -80,7 +80,7 @@ namespace EnginePlayer
                 {
                     if (!wielders.HasByName(Commander(teamId, i)))
                     {
-                        wielders.Add(new CommanderDefinition(Commander(teamId, i), teamId % 2, "Commanders/" + Commander(teamId, i) + "/Name"));
+                        wielders.Add(new CommanderDefinition(Commander(teamId, i), teamId % 2, "Commanders/" + Commander(teamId, i) + "/Name") { DescriptionKey = "Commanders/" + Commander(teamId, i) + "/Description" });
                     }
                 }
             }

@@ -239,6 +239,9 @@ namespace SongsOfConquest.Common
             return Equals(obj as CommanderReference);
         }
 
+        public static bool operator ==(CommanderReference a, CommanderReference b) => a?.Equals(b) ?? b is null;
+        public static bool operator !=(CommanderReference a, CommanderReference b) => !(a == b);
+
         public override int GetHashCode()
         {
             return HashCode.Combine(Name, IsRandom);

@@ -122,6 +122,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         ValidationResult CanChoseSkillSkill(int commanderId);
         void InitiateSkillSelectionForCommander(int commanderId);
         void ChooseCommanderSkill(int commanderId, SkillReference skill);
+        SongsOfConquest.Common.Economy.Cost CommanderCost { get; }
+        ValidationResult CanPurchaseCommander(int mapEntityId, CommanderReference commander);
         void PurchaseCommander(int mapEntityId, CommanderReference commander);
         void UpdateSpellbookQuickbar(int commanderId, int[] quickbar);
         ValidationResult CanEjectCommander(int mapEntityId);

@@ -33,7 +33,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public List<string> SentCommands { get; } = new List<string>();
 
         // The price of hiring a commander, set by the start or the caller.
-        public Cost CommanderCost { get; set; } = new Cost();
+        public Cost CommanderCost { get; set; } = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 1000) });
 
         // The troop placements each commander was made ready for battle with.
         public Dictionary<int, BattleTroopPlacementDefinition[]> BattlePlacements { get; } = new Dictionary<int, BattleTroopPlacementDefinition[]>();
@@ -765,13 +765,25 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnCommanderInternalStateChanged?.Invoke(commander);
         }
 
+        // A commander no team fields, hired by the team that holds the entity while it has room under its cap and the price.
+        public ValidationResult CanPurchaseCommander(int mapEntityId, CommanderReference reference)
+        {
+            var team = _facade.TeamsState.Find(_facade.MapEntities.GetOwningTeamId(mapEntityId));
+            if (_facade.MapEntities.Get(mapEntityId) == null || team == null || _facade.Commanders.All.Any(x => x.Reference == reference)
+                || _facade.Commanders.GetForTeam(team.Id).Length >= team.Stats.CommanderPopulationCap.GetValue())
+            {
+                return ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+            }
+            return team.ResourcesState.CanAffordCost(CommanderCost) ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ENOUGH_RESOURCES);
+        }
+
         // Hires the commander for the team that holds the entity: the team pays the hiring price and the commander stands at the entity.
         public void PurchaseCommander(int mapEntityId, CommanderReference reference)
         {
             Record(nameof(PurchaseCommander), mapEntityId, reference);
             var entity = _facade.MapEntities.Get(mapEntityId);
             var team = _facade.TeamsState.Find(_facade.MapEntities.GetOwningTeamId(mapEntityId));
-            if (entity == null || team == null || !team.ResourcesState.Spend(CommanderCost))
+            if (!CanPurchaseCommander(mapEntityId, reference).success || !team.ResourcesState.Spend(CommanderCost))
             {
                 return;
             }
