@@ -112,22 +112,20 @@ namespace Client.Tests
             Assert.Contains("\nBattleHUDInstaller\n", host.DumpAfter("frames 60"));
         }
 
-        // Winning opens the victory screen, whose stats button opens the stats screen; losing (another start) opens the defeat screen.
+        // Winning opens the victory screen, whose stats button opens the stats screen with a line of each team's stats (name, battles won and
+        // lost, army, gold); another team's win (another start) opens the defeat screen.
         [Fact]
         public void WinningAndLosingOpenTheVictoryAndDefeatScreens()
         {
             Host host = Starts.Adventure();
             Assert.DoesNotContain("PostAdventureMenuPrefab(Clone)/_descriptionTitle", host.Execute("dump"));
-            host.Execute("adv-win");
-            host.Execute("frames 30");
-            string dump = host.Execute("dump");
+            string dump = host.DumpAfter("adv-win", "frames 30");
             Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", dump);
             Assert.DoesNotMatch("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n", dump);
-            host.Execute("click PostAdventureMenuPrefab(Clone)/_statsButton");
-            Assert.Matches("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n", host.Execute("dump"));
+            Assert.Matches("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 1, 0, 0, 21, 1500\\)\"\\n"
+                + " *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 2, 0, 0, 21, 1000\\)\"\\n *CloseButton", host.DumpAfter("click PostAdventureMenuPrefab(Clone)/_statsButton"));
 
-            host = Starts.Adventure("adv-lose", "frames 30");
-            Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", host.Execute("dump"));
+            Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", Starts.Adventure("adv-win 1", "frames 30").Dump());
         }
 
         // The dialogue tester's key opens its sample dialogue, which types each line and moves on with the confirm key.

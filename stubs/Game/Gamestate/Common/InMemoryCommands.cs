@@ -1116,12 +1116,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
         }
 
-        // The game has been decided.
+        // The game has been decided: the living teams outside the winning partnership have lost.
         public void CompleteWinCondition(AdventureGameResult result)
         {
             Record(nameof(CompleteWinCondition));
             _facade.Result = result;
             OnWinConditionComplete?.Invoke(result);
+            int[] winners = _facade.Teams.GetPartnershipByPartnershipId(result.WinningPartnershipId)?.TeamsInPartnership ?? new int[0];
+            foreach (var team in State.Teams.Where(t => t.IsAlive && !t.GetIsNeutral() && !winners.Contains(t.Id)).ToList())
+            {
+                OnTeamLost?.Invoke(new OnTeamLostPayload { TeamId = team.Id, LoseConditionText = string.Empty, CustomText = string.Empty });
+            }
         }
 
         // Battles.
