@@ -26,8 +26,9 @@ namespace Client.Tests
 
         // The first commander, its stack raised to twenty, walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu,
         // whose quick battle leaves both sides to the computer in the battle scene; back in the adventure the post-battle menu names the two
-        // commanders. Once it is confirmed the result holds in the adventure: the beaten commander's figure is gone from the map, and the winner
-        // gains the experience of the ten troops it slew, a new level whose menu offers three skills, and keeps the sixteen of its own that lived.
+        // commanders and loots the beaten one's sword. Once it is confirmed the result holds in the adventure: the beaten commander's figure is gone
+        // from the map, and the winner gains the experience of the ten troops it slew, a new level whose menu offers three skills, keeps the
+        // sixteen of its own that lived and carries the looted sword beside its own.
         [Fact]
         public void AnAttackOnAnEnemyCommanderGoesThroughAQuickBattleWhoseResultTheAdventureKeeps()
         {
@@ -47,6 +48,7 @@ namespace Client.Tests
             Assert.Contains("AttackerNameText \"Commanders/Commander00/Name\"", dump);
             Assert.Contains("DefenderNameText \"Commanders/Commander10/Name\"", dump);
             Assert.Matches("PostBattleMenu\\n *_confirmButton", dump);
+            Assert.Matches("_lootContainer\\n(.*\\n){3} *_entryPrefab\\(Clone\\)\\n(.*\\n){5} *_entryPrefab\\n", dump);
             Assert.Equal(5, Regex.Matches(dump, Figure).Count);
 
             dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 30");
@@ -59,6 +61,7 @@ namespace Client.Tests
             // Next round the winner walks to the second commander, and the trade shows its troops.
             dump = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60", "click EndTurnButton", "frames 10", "tile 6 5 right", "tile 6 5 right", "frames 200");
             Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"16\"", dump);
+            Assert.Matches("leftInventory\\n(.*\\n)* *Backpack\\n(.*\\n){6} *_artifactParent\\n(.*\\n){10} *_inventoryArtifactPrefab\\(Clone\\)\\n(.*\\n){9} *_selectionFrameParent", dump);
         }
 
         // The first commander declines the neutral army's offer to join (12 5): the pre-battle menu offers the battle, fought by the player

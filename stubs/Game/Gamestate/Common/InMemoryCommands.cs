@@ -1042,10 +1042,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         // The battle fought in the battle scene, kept until the adventure runs again: its result and the units left of each of its sides' stacks.
         private (IBattleResult Result, Dictionary<int, int> Survivors)? _foughtBattle;
 
-        // The battle's server reports the end of a battle of the adventure's commanders, with the units left of each stack (by troop id).
+        // The battle's server reports the end of a battle of the adventure's commanders, with the units left of each stack (by troop id);
+        // the beaten commander's artifacts are the loot.
         public void EndBattle(IBattleResult result, Dictionary<int, int> survivors)
         {
             Record(nameof(EndBattle));
+            var loser = new[] { result.Statistics.Attacker, result.Statistics.Defender }.FirstOrDefault(x => x.Outcome == BattleOutcome.Loss);
+            if (loser != null && result is BattleResult battleResult)
+            {
+                battleResult.Loot.Artifacts = _facade.Artifacts.GetForOwner(loser.Commander.Id).Select(x => x.Type).ToArray();
+            }
             _foughtBattle = (result, survivors);
         }
 
@@ -1085,6 +1091,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 else if (_facade.CommandersState.Find(sides[index].Commander.Id) is CommanderState winner)
                 {
                     GainExperience(winner, lost.GetValueOrDefault(sides[1 - index].Commander.Id) * ExperiencePerUnitSlain, XpSource.Battle);
+                    foreach (var artifact in sides[1 - index].Outcome == BattleOutcome.Loss ? _facade.Artifacts.GetForOwner(sides[1 - index].Commander.Id) : new IArtifactState[0])
+                    {
+                        artifact.OwnerId = winner.Id;
+                        artifact.EquippedInSlot = InventorySlot.Backpack;
+                        OnArtifactChanged?.Invoke(artifact.Id, true);
+                    }
                 }
             }
         }
