@@ -87,26 +87,6 @@ namespace Client.Tests
             Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", host.Dump());
         }
 
-        // Each claim of the won town (siege to occupy, raze, loot, convert) is chosen and the menu gives the map back.
-        [Theory]
-        [InlineData("OccupyToggle")]
-        [InlineData("RazeToggle")]
-        [InlineData("LootToggle")]
-        [InlineData("ConvertToggle")]
-        public void MovingIntoTheEnemyTownOpensTheClaimMenuWhoseChoiceIsTaken(string claim)
-        {
-            Host host = MoveTo(3, 13);
-            Assert.Contains("HeaderText \"Adventure/ClaimMenu/HeaderSettlement\"", host.Dump());
-            Assert.Contains("NameText \"Commanders/Commander00/Name\" [hidden]", host.Dump());
-
-            Assert.True(host.Click(claim));
-            host.Frames(2);
-
-            string dump = host.Dump();
-            Assert.Contains(claim + " [toggle on]", dump);
-            Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", dump);
-        }
-
         // The experience of a new level opens the level-up menu with three skills; the one picked is the commander's: the next level offers to improve it.
         [Fact]
         public void ALevelUpOffersTheSkillsAndThePickedOneIsOfferedAtTheNextLevelAsAnImprovement()

@@ -233,6 +233,24 @@ namespace Client.Tests
             AssertLines(host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#4"), "_descriptionText \"Wielders/Rowan\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
         }
 
+        // The second commander reaches the neutral mill (12 9), which is claimed outright: its flag is raised. The first occupies the enemy town
+        // (3 13) from its claim menu: the town is its team's, so entering it again opens the town's menu.
+        [Fact]
+        public void TheMillIsClaimedOnArrivalAndAnEnemyTownOccupiedBecomesTheSiegersTown()
+        {
+            const string Mill = "\n  Mill\\(Clone\\)\n(.*\n)*? *Flag \\[clip ";
+            Host host = Starts.Adventure("tile 6 5", "tile 12 9");
+            Assert.Matches(Mill + "Off", host.Section("MapObjects"));
+            host.Execute("tile 12 9");
+            host.Execute("frames 60");
+            Assert.Matches(Mill + "On", host.Section("MapObjects"));
+
+            string dump = host.DumpAfter("tile 5 5", "tile 3 13", "tile 3 13", "frames 30");
+            Assert.DoesNotContain("_buildingName \"MapEntities/Town/Name\"", dump);
+            dump = host.DumpAfter("click OccupyToggle", "frames 30", "tile 3 12", "tile 3 12", "frames 30", "tile 3 13", "tile 3 13", "frames 30");
+            Assert.Contains("_buildingName \"MapEntities/Town/Name\"", dump);
+        }
+
         [Fact]
         public void AMoveOntoTheTownsBuildSiteOpensTheBuildMenu()
         {

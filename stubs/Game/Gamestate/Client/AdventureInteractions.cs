@@ -57,16 +57,16 @@ namespace SongsOfConquest.Client.Gamestate
                 _menuSystem.ShowArtifactMarketMenu(entity.Id, commander.Id);
                 return;
             }
-            if (claimable && owner >= 0 && owner != commander.TeamId)
+            // The claims the game offers for the entity's kind, as the town's siege toggle asks for them.
+            var actions = new List<ClaimMapEntityAction>();
+            FinalizeBattleUtility.GetActionsForCategory(entity.Category, actions, false, false);
+            if (claimable && owner >= 0 && owner != commander.TeamId && !actions.Contains(ClaimMapEntityAction.Claim))
             {
-                // The claims the game offers for the entity's kind, as the town's siege toggle asks for them.
-                var actions = new List<ClaimMapEntityAction>();
-                FinalizeBattleUtility.GetActionsForCategory(entity.Category, actions, false, false);
                 _menuSystem.ShowClaimMenu(entity.Id, commander.Id, actions.ToArray());
                 return;
             }
-            // An unowned entity is claimed on arrival, and then serves its new owner.
-            if (claimable && owner < 0)
+            // An unowned entity, or another team's of a kind that is claimed outright (a mill), is claimed on arrival, and then serves its new owner.
+            if (claimable && owner != commander.TeamId)
             {
                 _commandProcessor.SendRequest(new ClaimMapEntityCommand.Request(commander.Id, entity.Id, ClaimMapEntityAction.Claim));
             }

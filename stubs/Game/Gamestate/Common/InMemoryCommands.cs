@@ -688,22 +688,33 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnMapEntitySiegeStateChanged?.Invoke(mapEntityId, state);
         }
 
+        // A siege's choice gives the entity to the sieger's team, under that siege state (razing or converting takes its rounds).
         public void SiegeConvert(int commanderId, int mapEntityId)
         {
             Record(nameof(SiegeConvert), commanderId, mapEntityId);
-            ChangeSiege(mapEntityId, MapEntityClaimState.Converting);
+            Siege(commanderId, mapEntityId, MapEntityClaimState.Converting, ClaimMapEntityAction.Convert);
         }
 
         public void SiegeOccupy(int commanderId, int mapEntityId)
         {
             Record(nameof(SiegeOccupy), commanderId, mapEntityId);
-            ChangeSiege(mapEntityId, MapEntityClaimState.Occupying);
+            Siege(commanderId, mapEntityId, MapEntityClaimState.Occupying, ClaimMapEntityAction.Occupy);
         }
 
         public void SiegeRaze(int commanderId, int mapEntityId)
         {
             Record(nameof(SiegeRaze), commanderId, mapEntityId);
-            ChangeSiege(mapEntityId, MapEntityClaimState.Razing);
+            Siege(commanderId, mapEntityId, MapEntityClaimState.Razing, ClaimMapEntityAction.Raze);
+        }
+
+        private void Siege(int commanderId, int mapEntityId, MapEntityClaimState state, ClaimMapEntityAction action)
+        {
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander != null && _facade.MapEntitiesState.Exists(mapEntityId))
+            {
+                _facade.MapEntitiesState.SetOwner(mapEntityId, commander.TeamId, commanderId, action);
+            }
+            ChangeSiege(mapEntityId, state);
         }
 
         public void SiegeLoot(int commanderId, int mapEntityId)

@@ -165,7 +165,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         }
 
         // Gives the entity to a team (the first owner it ever had is kept as its original owner) and announces the claim.
-        public void SetOwner(int mapEntityId, int teamId, int interactorId = -1)
+        public void SetOwner(int mapEntityId, int teamId, int interactorId = -1, ClaimMapEntityAction action = ClaimMapEntityAction.Claim)
         {
             int previous = GetOwningTeamId(mapEntityId);
             if (!_originalOwners.ContainsKey(mapEntityId))
@@ -180,7 +180,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 InteractorId = interactorId,
                 NewTeamId = teamId,
                 PreviousOwnerTeamId = previous,
-                Action = ClaimMapEntityAction.Claim
+                Action = action
             });
         }
 
