@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using EnginePlayer;
 using Xunit;
@@ -249,6 +250,25 @@ namespace Client.Tests
             Assert.DoesNotContain("_buildingName \"MapEntities/Town/Name\"", dump);
             dump = host.DumpAfter("click OccupyToggle", "frames 30", "tile 3 12", "tile 3 12", "frames 30", "tile 3 13", "tile 3 13", "frames 30");
             Assert.Contains("_buildingName \"MapEntities/Town/Name\"", dump);
+        }
+
+        // In its town (3 3) the first commander moves its ten troops into the defence and is stored there; the town's defence menu (from its
+        // mini-menu) shows the defending troops and the stored commander, whose eject button lets it out.
+        [Fact]
+        public void TroopsAndACommanderStoredInTheTownsDefenceStayThereUntilEjected()
+        {
+            string[] defence = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click ManageDefenceAction", "frames 30" };
+            const string Troops = "_mapEntityTroopHUD\n(.*\n){2} *Slot0\n(.*\n){2} *_amountText \"10\"";
+            const string Wielder = "\n      _defencePanelWielder\n *_storedWielderTopContainer\n *_storeButton\n(.*\n){4} *_";
+            Host host = EnterTown();
+            Assert.Matches("_defencePanelTroops\n *" + Troops, host.DumpAfter("click _defencePanelTroops/_moveToDefenceButton"));
+
+            string dump = host.DumpAfter(new[] { "click _defencePanelWielder/_storeButton", "frames 30" }.Concat(defence).ToArray());
+            Assert.Matches("_defencePanel\n *_defencePanelTroops\n *" + Troops, dump);
+            Assert.Matches(Wielder + "storedWielderContainer\n *_tradeButton\n(.*\n){4} *_ejectButton", dump);
+
+            dump = host.DumpAfter(new[] { "click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelWielder/_ejectButton", "frames 30" }.Concat(defence).ToArray());
+            Assert.Matches(Wielder + "noStoredWielderContainer", dump);
         }
 
         [Fact]

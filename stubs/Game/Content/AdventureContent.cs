@@ -14,13 +14,15 @@ namespace EnginePlayer
     public static class AdventureContent
     {
         // A faction's town (blueprint 1 + the faction's index): claimed by the team it starts with, it rises to level 3 and can be broken;
-        // it recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units.
+        // it recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, and holds a defending commander and troops.
         public static MapEntityBlueprint Town(int factionIndex)
         {
             var town = new MapEntityBlueprint((ushort)(1 + factionIndex), "MapEntities/Town/Name", MapEntityCategory.Town).WithView(MapEntityPrefabs.Town());
             town.AddComponentBlueprint(new ClaimableComponent());
             town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
             town.AddComponentBlueprint(new IsBrokenComponent());
+            town.AddComponentBlueprint(new CommanderStorageComponent());
+            town.AddComponentBlueprint(new TroopStorageComponent());
             town.AddComponentBlueprint(new TownRecruitmentPoolComponent
             {
                 AllEntries = new[] { new TroopReference(factionIndex, 0, TroopUpgradeType.Upgrade), new TroopReference(factionIndex, 1, TroopUpgradeType.Regular), new TroopReference(factionIndex, 2, TroopUpgradeType.Regular) },

@@ -1,6 +1,7 @@
 // Stand-in for the game's adventure-map entity components: component interfaces, component blueprints and their overridable data.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SongsOfConquest.Client.MapEntities;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Economy;
@@ -297,6 +298,46 @@ namespace SongsOfConquest.Common.Entities.Adventure
     {
         bool HasStoredCommander { get; }
         event Action<int> OnCommanderChange;
+    }
+
+    // A town's defending troops, as the game tells it which troops it holds.
+    public class TroopStorageComponent : ITroopStorageComponent
+    {
+        private readonly HashSet<int> _troopIds = new HashSet<int>();
+
+        public bool HasStoredTroops => _troopIds.Count > 0;
+        public int MaxSlots { get; set; } = 7;
+        public int UnlockedSlots { get; set; } = 7;
+        public event Action<int> OnTroopAdded;
+        public event Action<int> OnTroopRemoved;
+
+        public void SetTroops(IEnumerable<int> troopIds)
+        {
+            var now = new HashSet<int>(troopIds);
+            foreach (int id in _troopIds.Except(now).ToList())
+            {
+                _troopIds.Remove(id);
+                OnTroopRemoved?.Invoke(id);
+            }
+            foreach (int id in now.Where(_troopIds.Add).ToList())
+            {
+                OnTroopAdded?.Invoke(id);
+            }
+        }
+    }
+
+    // A town's room for a defending commander, as the game tells it which commander is stored (-1 for none).
+    public class CommanderStorageComponent : ICommanderStorageComponent
+    {
+        public int StoredCommanderId { get; private set; } = -1;
+        public bool HasStoredCommander => StoredCommanderId >= 0;
+        public event Action<int> OnCommanderChange;
+
+        public void SetStoredCommander(int commanderId)
+        {
+            StoredCommanderId = commanderId;
+            OnCommanderChange?.Invoke(commanderId);
+        }
     }
 
     public interface IStoryActorComponent

@@ -334,6 +334,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         private void RaiseTroopsUpdated(int parentId, TroopParentType parentType)
         {
+            if (parentType != TroopParentType.Commander && _facade.MapEntities.Get(parentId)?.GetComponent<ITroopStorageComponent>() is TroopStorageComponent storage)
+            {
+                storage.SetTroops(_facade.TroopsState.GetForMapEntity(parentId).Select(t => t.Id));
+            }
             OnTroopsUpdated?.Invoke(new OnTroopsUpdatedPayload { ParentId = parentId, ParentType = parentType });
         }
 
@@ -833,6 +837,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return;
             }
             commander.StoredBuildingId = -1;
+            (_facade.MapEntities.Get(mapEntityId)?.GetComponent<ICommanderStorageComponent>() as CommanderStorageComponent)?.SetStoredCommander(-1);
             OnCommanderEjectedFromBuilding?.Invoke(commander.Id, mapEntityId);
             OnCommanderInternalStateChanged?.Invoke(commander);
         }
@@ -846,6 +851,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return;
             }
             commander.StoredBuildingId = mapEntityId;
+            (_facade.MapEntities.Get(mapEntityId)?.GetComponent<ICommanderStorageComponent>() as CommanderStorageComponent)?.SetStoredCommander(commanderId);
             OnCommanderStoredInBuilding?.Invoke(commanderId, mapEntityId);
             OnCommanderInternalStateChanged?.Invoke(commander);
         }

@@ -173,7 +173,11 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 _originalOwners[mapEntityId] = teamId;
             }
             _owners[mapEntityId] = teamId;
-            Get(mapEntityId)?.GetComponent<IClaimableComponent>()?.SetClaimedTeam(teamId);
+            if (Get(mapEntityId)?.GetComponent<IClaimableComponent>() is ClaimableComponent claimable)
+            {
+                claimable.Status = MapEntityClaimState.Claimed;
+                claimable.SetClaimedTeam(teamId);
+            }
             _facade.CommandsState.RaiseMapEntityClaimed(new OnMapEntityClaimedPayload
             {
                 MapEntityId = mapEntityId,
@@ -313,6 +317,15 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 AddRecruitment(entity, pool is TownRecruitmentPoolComponent ? new TownRecruitmentPoolComponent() : new RecruitmentPoolComponent(), pool.AllEntries);
             }
+            // A blueprint that stores a defence gives its entity a storage of its own.
+            if (blueprint.TryGetComponentBlueprint(out CommanderStorageComponent _))
+            {
+                entity.AddComponent(new CommanderStorageComponent());
+            }
+            if (blueprint.TryGetComponentBlueprint(out TroopStorageComponent _))
+            {
+                entity.AddComponent(new TroopStorageComponent());
+            }
             if (blueprint.TryGetComponentBlueprint(out ArtifactMarketComponent market))
             {
                 entity.AddComponent(new ArtifactMarketComponent { Stock = market.Stock });
@@ -332,6 +345,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 _originalOwners[entity.Id] = teamId;
                 claimable?.SetOriginalOwnerTeamId(teamId);
                 claimable?.SetClaimedTeam(teamId);
+                if (claimable != null)
+                {
+                    claimable.Status = MapEntityClaimState.Claimed;
+                }
             }
             return entity;
         }
