@@ -57,7 +57,7 @@ namespace Client.Tests
             Assert.DoesNotContain("failed", host.Execute("adv-add-troop 0 0 5"));
 
             EnterTown(host, "_upgradeTroopsButton");
-            Assert.Contains("_currentTroopAmountText \"15\"", host.Dump());
+            Assert.Contains("_targetTroopAmountText \"15\"", host.Dump());
         }
 
         [Fact]

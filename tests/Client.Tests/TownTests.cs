@@ -253,7 +253,7 @@ namespace Client.Tests
         }
 
         // In its town (3 3) the first commander moves its ten troops into the defence and is stored there; the town's defence menu (from its
-        // mini-menu) shows the defending troops and the stored commander, whose eject button lets it out.
+        // mini-menu) shows the defending troops, the town's tower (one of level 1) and the stored commander, whose eject button lets it out.
         [Fact]
         public void TroopsAndACommanderStoredInTheTownsDefenceStayThereUntilEjected()
         {
@@ -265,6 +265,7 @@ namespace Client.Tests
 
             string dump = host.DumpAfter(new[] { "click _defencePanelWielder/_storeButton", "frames 30" }.Concat(defence).ToArray());
             Assert.Matches("_defencePanel\n *_defencePanelTroops\n *" + Troops, dump);
+            Assert.Matches("_towerContainer\n *_towerPrefab\\(Clone\\)\n(.*\n){11} *_towersLevelText \"<color=#FFFFFF>1</color> ", dump);
             Assert.Matches(Wielder + "storedWielderContainer\n *_tradeButton\n(.*\n){4} *_ejectButton", dump);
 
             dump = host.DumpAfter(new[] { "click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelWielder/_ejectButton", "frames 30" }.Concat(defence).ToArray());

@@ -30,6 +30,16 @@ namespace EnginePlayer
             return town;
         }
 
+        public const ushort TowerId = 40;
+
+        // A town's defence tower, a garrison that stands with the town (the Adventure scene's towns have one).
+        public static MapEntityBlueprint Tower()
+        {
+            var tower = new MapEntityBlueprint(TowerId, "MapEntities/Tower/Name", MapEntityCategory.Building);
+            tower.AddComponentBlueprint(new GarrisonComponent());
+            return tower;
+        }
+
         public const ushort DwellingId = 5;
 
         // A dwelling of the first faction's third unit.
@@ -65,7 +75,7 @@ namespace EnginePlayer
 
         public static IEnumerable<MapEntityBlueprint> Blueprints()
         {
-            return new[] { Town(0), Town(1), Dwelling(), Market(), Library() };
+            return new[] { Town(0), Town(1), Tower(), Dwelling(), Market(), Library() };
         }
 
         // The team's n-th commander; the two factions' commanders take turns by team. A game adds the definitions of its teams' commanders when it starts.

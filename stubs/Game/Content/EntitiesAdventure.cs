@@ -629,7 +629,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
     }
 
     [Serializable]
-    public class GarrisonComponent
+    public class GarrisonComponent : IGarrisonComponent
     {
     }
 

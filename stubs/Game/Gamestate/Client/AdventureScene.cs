@@ -492,6 +492,13 @@ namespace SongsOfConquest.Client.Gamestate
             };
             facade.Commanders.Add(hostile);
             facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.Regular), 3, hostile.Id, TroopParentType.Commander, 0);
+            // Each town's defence tower, a garrison on the town's tile.
+            foreach (IMapEntity town in facade.MapEntities.All.Where(e => e.Category == MapEntityCategory.Town).ToList())
+            {
+                IMapEntity tower = facade.MapEntities.CreateState(new MapEntityFormat((byte)town.Position.x, (byte)town.Position.y, AdventureContent.TowerId), -1);
+                facade.MapEntities.AddState(tower);
+                facade.MapEntitiesState.SetParent(tower.Id, town.Id);
+            }
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));
             facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));

@@ -326,6 +326,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 entity.AddComponent(new TroopStorageComponent());
             }
+            if (blueprint.TryGetComponentBlueprint(out GarrisonComponent garrison))
+            {
+                entity.AddComponent(garrison);
+            }
             if (blueprint.TryGetComponentBlueprint(out ArtifactMarketComponent market))
             {
                 entity.AddComponent(new ArtifactMarketComponent { Stock = market.Stock });
