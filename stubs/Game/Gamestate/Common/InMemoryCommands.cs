@@ -194,6 +194,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 if (state == MapEntityClaimState.Raze)
                 {
                     entities.SiegeStates.Remove(id);
+                    entities.GetChildEntities(id).ToList().ForEach(child => entities.RemoveState(child.Id));
                     entities.RemoveState(id);
                 }
                 else
@@ -1101,6 +1102,15 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
             for (int index = 0; index < sides.Length; index++)
             {
+                var statistics = _facade.TeamsState.Find(sides[index].TeamId)?.Statistics;
+                if (statistics != null && sides[index].Outcome == BattleOutcome.Win)
+                {
+                    statistics.BattlesWon++;
+                }
+                else if (statistics != null && sides[index].Outcome == BattleOutcome.Loss)
+                {
+                    statistics.BattlesLost++;
+                }
                 if (sides[index].Outcome != BattleOutcome.Win)
                 {
                     KillCommander(sides[index].Commander.Id);
