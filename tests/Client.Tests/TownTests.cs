@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using EnginePlayer;
 using Xunit;
@@ -87,28 +88,22 @@ namespace Client.Tests
             Assert.Equal(2, Count(dump, "_totalAmountText \"/4\""));
         }
 
+        // With 30 gold, six of the ten militia upgrade at five gold each; the purchase spends it, so the four left are beyond reach.
         [Fact]
-        public void TheMoveButtonTakesTheCommanderToTheTownWhereItsStackIsUpgraded()
+        public void TheMoveButtonTakesTheCommanderToTheTownWhereItsStackIsUpgradedForItsCost()
         {
-            var host = new Host("Adventure");
-            host.Frames(2);
-            host.Execute("tile 5 5");
-            host.Execute("tile 3 3");
-            Assert.True(host.Click("CommanderHUDInstaller/MoveButton/_moveButton/_button"));
-            host.Frames(30);
-            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_upgradeTroopsButton/_button"));
+            Host host = Starts.Adventure("adv-empty-resources", "adv-add-gold 30", "tile 5 5", "tile 3 3", "click CommanderHUDInstaller/MoveButton/_moveButton/_button", "frames 30");
             string entry = "_upgradeTroopsSubMenu/_upgradeTroopsContainer/_upgradeEntryPrefab(Clone)";
-            Assert.Contains("_targetTroopText \"Neutral/MilitiaUpgraded/Name\"", host.Dump());
+            string priced = host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_upgradeTroopsButton/_button");
+            AssertLines(priced, "_targetTroopText \"Neutral/MilitiaUpgraded/Name\"", "_targetTroopPortrait", "_targetTroopAmountText \"6\"");
+            AssertLines(priced, "_goldPriceText \"5\"", "_slider", "_slider [slider 6]");
+            AssertLines(priced, "_purchaseButton", "_button [button]");
+            Assert.Contains("_purchaseButtonGoldAmount \"30\"", priced);
 
-            Assert.True(host.Click(entry + "/_targetTroopButton/_button"));
-            // Ten militia upgrade for the difference of the two kinds' prices, five gold each.
-            string priced = host.Dump();
-            Assert.Contains("_goldPriceText \"5\"", priced);
-            Assert.Contains("_purchaseButtonGoldAmount \"50\"", priced);
-            Assert.True(host.Click(entry + "/_purchaseButton/_button"));
-
-            // The whole stack is upgraded: nothing is left to upgrade.
-            Assert.Null(host.Find(entry));
+            string spent = host.DumpAfter("click " + entry + "/_purchaseButton/_button");
+            AssertLines(spent, "_purchaseButton", "_button [button, disabled]");
+            Assert.Contains("_targetTroopAmountText \"4\"", spent);
+            Assert.Contains("_purchaseButtonGoldAmount \"20\"", spent);
         }
 
         [Fact]
@@ -219,23 +214,62 @@ namespace Client.Tests
             Assert.Single(Regex.Matches(dump, @"_roundEntryPrefab\(Clone\)\n\s*_filledSlot"));
         }
 
-        // The hire menu from the town's mini-menu offers the faction's commanders; the one bought joins the commander list.
+        // The hire menu from the town's mini-menu names the commanders; an owned one (the first, selected) cannot be hired again. A free one, for
+        // its price of 1000 gold, joins the commander list; the 500 gold left are too little for the next.
         [Fact]
-        public void ACommanderHiredInTheTownJoinsTheCommanderList()
+        public void ACommanderHiredInTheTownForItsPriceJoinsTheCommanderList()
         {
-            var host = new Host("Adventure");
-            host.Frames(2);
-            host.Execute("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button");
-            host.Frames(30);
-            host.Execute("click PurchaseWielderAction");
-            host.Frames(30);
-            Assert.Equal(2, Count(host.Dump(), "WielderButton_"));
+            const string Menu = "PurchaseWielderMenuPrefab(Clone)/";
+            string[] open = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30" };
+            Host host = Starts.Adventure(open);
+            string dump = host.Dump();
+            AssertLines(dump, "_nameText \"Commanders/Commander01/Name\"", "_entryPrefab(Clone)", "_nameText \"Wielders/Ela\"");
+            AssertLines(dump, "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
 
-            host.Execute("click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#1");
-            Assert.True(host.Click("PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton"));
-            host.Frames(30);
+            dump = host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#3");
+            AssertLines(dump, "_descriptionText \"Wielders/Ela\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button]");
+            Assert.Equal(3, Count(host.DumpAfter("click " + Menu + "_wielderDetails/_purchaseButton", "frames 30"), "WielderButton_"));
 
-            Assert.Equal(3, Count(host.Dump(), "WielderButton_"));
+            host.DumpAfter(open);
+            AssertLines(host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#4"), "_descriptionText \"Wielders/Rowan\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
+        }
+
+        // The second commander reaches the neutral mill (12 9), which is claimed outright: its flag is raised. The first occupies the enemy town
+        // (3 13) from its claim menu: the town is its team's, so entering it again opens the town's menu.
+        [Fact]
+        public void TheMillIsClaimedOnArrivalAndAnEnemyTownOccupiedBecomesTheSiegersTown()
+        {
+            const string Mill = "\n  Mill\\(Clone\\)\n(.*\n)*? *Flag \\[clip ";
+            Host host = Starts.Adventure("tile 6 5", "tile 12 9");
+            Assert.Matches(Mill + "Off", host.Section("MapObjects"));
+            host.Execute("tile 12 9");
+            host.Execute("frames 60");
+            Assert.Matches(Mill + "On", host.Section("MapObjects"));
+
+            string dump = host.DumpAfter("tile 5 5", "tile 3 13", "tile 3 13", "frames 30");
+            Assert.DoesNotContain("_buildingName \"MapEntities/Town/Name\"", dump);
+            dump = host.DumpAfter("click OccupyToggle", "frames 30", "tile 3 12", "tile 3 12", "frames 30", "tile 3 13", "tile 3 13", "frames 30");
+            Assert.Contains("_buildingName \"MapEntities/Town/Name\"", dump);
+        }
+
+        // In its town (3 3) the first commander moves its ten troops into the defence and is stored there; the town's defence menu (from its
+        // mini-menu) shows the defending troops, the town's tower (one of level 1) and the stored commander, whose eject button lets it out.
+        [Fact]
+        public void TroopsAndACommanderStoredInTheTownsDefenceStayThereUntilEjected()
+        {
+            string[] defence = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click ManageDefenceAction", "frames 30" };
+            const string Troops = "_mapEntityTroopHUD\n(.*\n){2} *Slot0\n(.*\n){2} *_amountText \"10\"";
+            const string Wielder = "\n      _defencePanelWielder\n *_storedWielderTopContainer\n *_storeButton\n(.*\n){4} *_";
+            Host host = EnterTown();
+            Assert.Matches("_defencePanelTroops\n *" + Troops, host.DumpAfter("click _defencePanelTroops/_moveToDefenceButton"));
+
+            string dump = host.DumpAfter(new[] { "click _defencePanelWielder/_storeButton", "frames 30" }.Concat(defence).ToArray());
+            Assert.Matches("_defencePanel\n *_defencePanelTroops\n *" + Troops, dump);
+            Assert.Matches("_towerContainer\n *_towerPrefab\\(Clone\\)\n(.*\n){11} *_towersLevelText \"<color=#FFFFFF>1</color> ", dump);
+            Assert.Matches(Wielder + "storedWielderContainer\n *_tradeButton\n(.*\n){4} *_ejectButton", dump);
+
+            dump = host.DumpAfter(new[] { "click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelWielder/_ejectButton", "frames 30" }.Concat(defence).ToArray());
+            Assert.Matches(Wielder + "noStoredWielderContainer", dump);
         }
 
         [Fact]

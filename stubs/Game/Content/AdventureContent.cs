@@ -14,18 +14,30 @@ namespace EnginePlayer
     public static class AdventureContent
     {
         // A faction's town (blueprint 1 + the faction's index): claimed by the team it starts with, it rises to level 3 and can be broken;
-        // it recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units.
+        // it recruits its faction's first unit upgraded (so it upgrades that unit's stacks) and its other two units, and holds a defending commander and troops.
         public static MapEntityBlueprint Town(int factionIndex)
         {
             var town = new MapEntityBlueprint((ushort)(1 + factionIndex), "MapEntities/Town/Name", MapEntityCategory.Town).WithView(MapEntityPrefabs.Town());
             town.AddComponentBlueprint(new ClaimableComponent());
             town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
             town.AddComponentBlueprint(new IsBrokenComponent());
+            town.AddComponentBlueprint(new CommanderStorageComponent());
+            town.AddComponentBlueprint(new TroopStorageComponent());
             town.AddComponentBlueprint(new TownRecruitmentPoolComponent
             {
                 AllEntries = new[] { new TroopReference(factionIndex, 0, TroopUpgradeType.Upgrade), new TroopReference(factionIndex, 1, TroopUpgradeType.Regular), new TroopReference(factionIndex, 2, TroopUpgradeType.Regular) },
             });
             return town;
+        }
+
+        public const ushort TowerId = 40;
+
+        // A town's defence tower, a garrison that stands with the town (the Adventure scene's towns have one).
+        public static MapEntityBlueprint Tower()
+        {
+            var tower = new MapEntityBlueprint(TowerId, "MapEntities/Tower/Name", MapEntityCategory.Building);
+            tower.AddComponentBlueprint(new GarrisonComponent());
+            return tower;
         }
 
         public const ushort DwellingId = 5;
@@ -63,7 +75,7 @@ namespace EnginePlayer
 
         public static IEnumerable<MapEntityBlueprint> Blueprints()
         {
-            return new[] { Town(0), Town(1), Dwelling(), Market(), Library() };
+            return new[] { Town(0), Town(1), Tower(), Dwelling(), Market(), Library() };
         }
 
         // The team's n-th commander; the two factions' commanders take turns by team. A game adds the definitions of its teams' commanders when it starts.
@@ -80,7 +92,7 @@ namespace EnginePlayer
                 {
                     if (!wielders.HasByName(Commander(teamId, i)))
                     {
-                        wielders.Add(new CommanderDefinition(Commander(teamId, i), teamId % 2, "Commanders/" + Commander(teamId, i) + "/Name"));
+                        wielders.Add(new CommanderDefinition(Commander(teamId, i), teamId % 2, "Commanders/" + Commander(teamId, i) + "/Name") { DescriptionKey = "Commanders/" + Commander(teamId, i) + "/Description" });
                     }
                 }
             }

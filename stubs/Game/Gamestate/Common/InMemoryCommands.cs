@@ -33,7 +33,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public List<string> SentCommands { get; } = new List<string>();
 
         // The price of hiring a commander, set by the start or the caller.
-        public Cost CommanderCost { get; set; } = new Cost();
+        public Cost CommanderCost { get; set; } = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 1000) });
 
         // The troop placements each commander was made ready for battle with.
         public Dictionary<int, BattleTroopPlacementDefinition[]> BattlePlacements { get; } = new Dictionary<int, BattleTroopPlacementDefinition[]>();
@@ -194,6 +194,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 if (state == MapEntityClaimState.Raze)
                 {
                     entities.SiegeStates.Remove(id);
+                    entities.GetChildEntities(id).ToList().ForEach(child => entities.RemoveState(child.Id));
                     entities.RemoveState(id);
                 }
                 else
@@ -334,6 +335,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         private void RaiseTroopsUpdated(int parentId, TroopParentType parentType)
         {
+            if (parentType != TroopParentType.Commander && _facade.MapEntities.Get(parentId)?.GetComponent<ITroopStorageComponent>() is TroopStorageComponent storage)
+            {
+                storage.SetTroops(_facade.TroopsState.GetForMapEntity(parentId).Select(t => t.Id));
+            }
             OnTroopsUpdated?.Invoke(new OnTroopsUpdatedPayload { ParentId = parentId, ParentType = parentType });
         }
 
@@ -688,22 +693,33 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnMapEntitySiegeStateChanged?.Invoke(mapEntityId, state);
         }
 
+        // A siege's choice gives the entity to the sieger's team, under that siege state (razing or converting takes its rounds).
         public void SiegeConvert(int commanderId, int mapEntityId)
         {
             Record(nameof(SiegeConvert), commanderId, mapEntityId);
-            ChangeSiege(mapEntityId, MapEntityClaimState.Converting);
+            Siege(commanderId, mapEntityId, MapEntityClaimState.Converting, ClaimMapEntityAction.Convert);
         }
 
         public void SiegeOccupy(int commanderId, int mapEntityId)
         {
             Record(nameof(SiegeOccupy), commanderId, mapEntityId);
-            ChangeSiege(mapEntityId, MapEntityClaimState.Occupying);
+            Siege(commanderId, mapEntityId, MapEntityClaimState.Occupying, ClaimMapEntityAction.Occupy);
         }
 
         public void SiegeRaze(int commanderId, int mapEntityId)
         {
             Record(nameof(SiegeRaze), commanderId, mapEntityId);
-            ChangeSiege(mapEntityId, MapEntityClaimState.Razing);
+            Siege(commanderId, mapEntityId, MapEntityClaimState.Razing, ClaimMapEntityAction.Raze);
+        }
+
+        private void Siege(int commanderId, int mapEntityId, MapEntityClaimState state, ClaimMapEntityAction action)
+        {
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander != null && _facade.MapEntitiesState.Exists(mapEntityId))
+            {
+                _facade.MapEntitiesState.SetOwner(mapEntityId, commander.TeamId, commanderId, action);
+            }
+            ChangeSiege(mapEntityId, state);
         }
 
         public void SiegeLoot(int commanderId, int mapEntityId)
@@ -765,13 +781,25 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnCommanderInternalStateChanged?.Invoke(commander);
         }
 
+        // A commander no team fields, hired by the team that holds the entity while it has room under its cap and the price.
+        public ValidationResult CanPurchaseCommander(int mapEntityId, CommanderReference reference)
+        {
+            var team = _facade.TeamsState.Find(_facade.MapEntities.GetOwningTeamId(mapEntityId));
+            if (_facade.MapEntities.Get(mapEntityId) == null || team == null || _facade.Commanders.All.Any(x => x.Reference == reference)
+                || _facade.Commanders.GetForTeam(team.Id).Length >= team.Stats.CommanderPopulationCap.GetValue())
+            {
+                return ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+            }
+            return team.ResourcesState.CanAffordCost(CommanderCost) ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ENOUGH_RESOURCES);
+        }
+
         // Hires the commander for the team that holds the entity: the team pays the hiring price and the commander stands at the entity.
         public void PurchaseCommander(int mapEntityId, CommanderReference reference)
         {
             Record(nameof(PurchaseCommander), mapEntityId, reference);
             var entity = _facade.MapEntities.Get(mapEntityId);
             var team = _facade.TeamsState.Find(_facade.MapEntities.GetOwningTeamId(mapEntityId));
-            if (entity == null || team == null || !team.ResourcesState.Spend(CommanderCost))
+            if (!CanPurchaseCommander(mapEntityId, reference).success || !team.ResourcesState.Spend(CommanderCost))
             {
                 return;
             }
@@ -810,6 +838,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return;
             }
             commander.StoredBuildingId = -1;
+            (_facade.MapEntities.Get(mapEntityId)?.GetComponent<ICommanderStorageComponent>() as CommanderStorageComponent)?.SetStoredCommander(-1);
             OnCommanderEjectedFromBuilding?.Invoke(commander.Id, mapEntityId);
             OnCommanderInternalStateChanged?.Invoke(commander);
         }
@@ -823,6 +852,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return;
             }
             commander.StoredBuildingId = mapEntityId;
+            (_facade.MapEntities.Get(mapEntityId)?.GetComponent<ICommanderStorageComponent>() as CommanderStorageComponent)?.SetStoredCommander(commanderId);
             OnCommanderStoredInBuilding?.Invoke(commanderId, mapEntityId);
             OnCommanderInternalStateChanged?.Invoke(commander);
         }
@@ -1030,10 +1060,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         // The battle fought in the battle scene, kept until the adventure runs again: its result and the units left of each of its sides' stacks.
         private (IBattleResult Result, Dictionary<int, int> Survivors)? _foughtBattle;
 
-        // The battle's server reports the end of a battle of the adventure's commanders, with the units left of each stack (by troop id).
+        // The battle's server reports the end of a battle of the adventure's commanders, with the units left of each stack (by troop id);
+        // the beaten commander's artifacts are the loot.
         public void EndBattle(IBattleResult result, Dictionary<int, int> survivors)
         {
             Record(nameof(EndBattle));
+            var loser = new[] { result.Statistics.Attacker, result.Statistics.Defender }.FirstOrDefault(x => x.Outcome == BattleOutcome.Loss);
+            if (loser != null && result is BattleResult battleResult)
+            {
+                battleResult.Loot.Artifacts = _facade.Artifacts.GetForOwner(loser.Commander.Id).Select(x => x.Type).ToArray();
+            }
             _foughtBattle = (result, survivors);
         }
 
@@ -1066,6 +1102,15 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
             for (int index = 0; index < sides.Length; index++)
             {
+                var statistics = _facade.TeamsState.Find(sides[index].TeamId)?.Statistics;
+                if (statistics != null && sides[index].Outcome == BattleOutcome.Win)
+                {
+                    statistics.BattlesWon++;
+                }
+                else if (statistics != null && sides[index].Outcome == BattleOutcome.Loss)
+                {
+                    statistics.BattlesLost++;
+                }
                 if (sides[index].Outcome != BattleOutcome.Win)
                 {
                     KillCommander(sides[index].Commander.Id);
@@ -1073,6 +1118,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 else if (_facade.CommandersState.Find(sides[index].Commander.Id) is CommanderState winner)
                 {
                     GainExperience(winner, lost.GetValueOrDefault(sides[1 - index].Commander.Id) * ExperiencePerUnitSlain, XpSource.Battle);
+                    foreach (var artifact in sides[1 - index].Outcome == BattleOutcome.Loss ? _facade.Artifacts.GetForOwner(sides[1 - index].Commander.Id) : new IArtifactState[0])
+                    {
+                        artifact.OwnerId = winner.Id;
+                        artifact.EquippedInSlot = InventorySlot.Backpack;
+                        OnArtifactChanged?.Invoke(artifact.Id, true);
+                    }
                 }
             }
         }
@@ -1104,12 +1155,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
         }
 
-        // The game has been decided.
+        // The game has been decided: the living teams outside the winning partnership have lost.
         public void CompleteWinCondition(AdventureGameResult result)
         {
             Record(nameof(CompleteWinCondition));
             _facade.Result = result;
             OnWinConditionComplete?.Invoke(result);
+            int[] winners = _facade.Teams.GetPartnershipByPartnershipId(result.WinningPartnershipId)?.TeamsInPartnership ?? new int[0];
+            foreach (var team in State.Teams.Where(t => t.IsAlive && !t.GetIsNeutral() && !winners.Contains(t.Id)).ToList())
+            {
+                OnTeamLost?.Invoke(new OnTeamLostPayload { TeamId = team.Id, LoseConditionText = string.Empty, CustomText = string.Empty });
+            }
         }
 
         // Battles.

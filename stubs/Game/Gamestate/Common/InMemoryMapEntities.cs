@@ -165,7 +165,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         }
 
         // Gives the entity to a team (the first owner it ever had is kept as its original owner) and announces the claim.
-        public void SetOwner(int mapEntityId, int teamId, int interactorId = -1)
+        public void SetOwner(int mapEntityId, int teamId, int interactorId = -1, ClaimMapEntityAction action = ClaimMapEntityAction.Claim)
         {
             int previous = GetOwningTeamId(mapEntityId);
             if (!_originalOwners.ContainsKey(mapEntityId))
@@ -173,14 +173,18 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 _originalOwners[mapEntityId] = teamId;
             }
             _owners[mapEntityId] = teamId;
-            Get(mapEntityId)?.GetComponent<IClaimableComponent>()?.SetClaimedTeam(teamId);
+            if (Get(mapEntityId)?.GetComponent<IClaimableComponent>() is ClaimableComponent claimable)
+            {
+                claimable.Status = MapEntityClaimState.Claimed;
+                claimable.SetClaimedTeam(teamId);
+            }
             _facade.CommandsState.RaiseMapEntityClaimed(new OnMapEntityClaimedPayload
             {
                 MapEntityId = mapEntityId,
                 InteractorId = interactorId,
                 NewTeamId = teamId,
                 PreviousOwnerTeamId = previous,
-                Action = ClaimMapEntityAction.Claim
+                Action = action
             });
         }
 
@@ -313,6 +317,19 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 AddRecruitment(entity, pool is TownRecruitmentPoolComponent ? new TownRecruitmentPoolComponent() : new RecruitmentPoolComponent(), pool.AllEntries);
             }
+            // A blueprint that stores a defence gives its entity a storage of its own.
+            if (blueprint.TryGetComponentBlueprint(out CommanderStorageComponent _))
+            {
+                entity.AddComponent(new CommanderStorageComponent());
+            }
+            if (blueprint.TryGetComponentBlueprint(out TroopStorageComponent _))
+            {
+                entity.AddComponent(new TroopStorageComponent());
+            }
+            if (blueprint.TryGetComponentBlueprint(out GarrisonComponent garrison))
+            {
+                entity.AddComponent(garrison);
+            }
             if (blueprint.TryGetComponentBlueprint(out ArtifactMarketComponent market))
             {
                 entity.AddComponent(new ArtifactMarketComponent { Stock = market.Stock });
@@ -332,6 +349,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 _originalOwners[entity.Id] = teamId;
                 claimable?.SetOriginalOwnerTeamId(teamId);
                 claimable?.SetClaimedTeam(teamId);
+                if (claimable != null)
+                {
+                    claimable.Status = MapEntityClaimState.Claimed;
+                }
             }
             return entity;
         }
