@@ -217,9 +217,20 @@ namespace EnginePlayer
                 case "":
                     return "";
                 case "click":
-                    bool right = argument.EndsWith(" right") && Find(argument) == null;
-                    return Click(right ? argument.Substring(0, argument.Length - 6) : argument, right ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left)
-                        ? "" : "Nothing to click at '" + argument + "'.";
+                    // Ctrl is held for the click only.
+                    bool ctrl = argument.EndsWith(" ctrl") && Find(argument) == null;
+                    string clicked = ctrl ? argument.Substring(0, argument.Length - 5) : argument;
+                    bool right = clicked.EndsWith(" right") && Find(clicked) == null;
+                    Keyboard.current.ctrlKey.isPressed = ctrl;
+                    try
+                    {
+                        return Click(right ? clicked.Substring(0, clicked.Length - 6) : clicked, right ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left)
+                            ? "" : "Nothing to click at '" + argument + "'.";
+                    }
+                    finally
+                    {
+                        Keyboard.current.ctrlKey.isPressed = false;
+                    }
                 case "type":
                     return Type(argument);
                 case "key":

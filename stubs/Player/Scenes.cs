@@ -403,7 +403,13 @@ namespace EnginePlayer
                 {
                     var slotObject = new GameObject(slot.ToString(), typeof(RectTransform), typeof(UnityEngine.UI.Image));
                     slotObject.transform.SetParent(((Component)panel).transform);
-                    slotObject.AddComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>().Slot = slot;
+                    var hudSlot = slotObject.AddComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>();
+                    hudSlot.Slot = slot;
+                    // The backpack has a cell for each of its 20 places.
+                    if (slot == InventorySlot.Backpack)
+                    {
+                        Set(hudSlot, ("_cells", new Vector2Int(4, 5)));
+                    }
                 }
             },
             // The lobby's map picker is the installer's object, which the picker shows while it is open and hides once a map is picked or it is cancelled.
@@ -419,6 +425,9 @@ namespace EnginePlayer
                 var settings = Get<SongsOfConquest.Client.Adventure.UI.Trading.TradingMenu.Settings>(installer, "_settings");
                 settings.leftInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
                 settings.rightInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
+                // Each side's inventory trades with the other's.
+                Set(settings.leftInventory, ("_otherInventory", settings.rightInventory));
+                Set(settings.rightInventory, ("_otherInventory", settings.leftInventory));
             },
             // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
             ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),

@@ -200,14 +200,14 @@ namespace Client.Tests
             Assert.Contains("EndTurnButton", dump);
         }
 
-        // A right click on the first commander's sword in its backpack equips it in its main hand.
+        // A right click on the first commander's sword in its backpack (its inventory at the market, outside a trade) equips it in its main hand.
         [Fact]
         public void InventoryEquipsABackpackArtifactIntoItsSlot()
         {
-            Host host = Trade();
-            Assert.Matches("leftInventory\\n(.*\\n)* *MainHand\\n(.*\\n){6} *_artifactParent\\n *_selectionFrameParent", host.Execute("dump"));
-            string dump = host.DumpAfter("click leftInventory/Backpack/_artifactParent/_inventoryArtifactPrefab(Clone)/_button right", "frames 10");
-            Assert.Matches("leftInventory\\n(.*\\n)* *MainHand\\n(.*\\n){6} *_artifactParent\\n *_inventoryArtifactPrefab\\(Clone\\)", dump);
+            Host host = Starts.Adventure("tile 5 5", "tile 9 8", "tile 9 8", "frames 30");
+            Assert.Matches("_inventoryHUD\\n(.*\\n)* *MainHand\\n(.*\\n){6} *_artifactParent\\n *_selectionFrameParent", host.Execute("dump"));
+            string dump = host.DumpAfter("click _inventoryHUD/Backpack/_artifactParent/_inventoryArtifactPrefab(Clone)/_button right", "frames 10");
+            Assert.Matches("_inventoryHUD\\n(.*\\n)* *MainHand\\n(.*\\n){6} *_artifactParent\\n *_inventoryArtifactPrefab\\(Clone\\)", dump);
         }
 
         // The first commander's troop panel in the trade: its ten troops in the first slot, two more open slots for its command of 3, the locked rest hidden.

@@ -256,7 +256,7 @@ namespace SongsOfConquest.Client.InputManagement
 
         public bool IsCtrlHeld()
         {
-            return false;
+            return UnityEngine.InputSystem.Keyboard.current.ctrlKey.isPressed;
         }
 
         // The deflection of a triggered stick action, during the frame after it was triggered.

@@ -61,9 +61,17 @@ namespace EnginePlayer
             return library;
         }
 
+        public const ushort ArtifactPickupId = 51;
+
+        // An artifact dropped on the ground, lying there to be picked up.
+        public static MapEntityBlueprint ArtifactPickup()
+        {
+            return new MapEntityBlueprint(ArtifactPickupId, "MapEntities/ArtifactPickup/Name", MapEntityCategory.Unique);
+        }
+
         public static IEnumerable<MapEntityBlueprint> Blueprints()
         {
-            return new[] { Town(0), Town(1), Dwelling(), Market(), Library() };
+            return new[] { Town(0), Town(1), Dwelling(), Market(), Library(), ArtifactPickup() };
         }
 
         // The team's n-th commander; the two factions' commanders take turns by team. A game adds the definitions of its teams' commanders when it starts.

@@ -288,6 +288,7 @@ namespace SongsOfConquest.Common.Artifacts
     {
         IArtifactState Get(int artifactId);
         void Add(IArtifactState artifact);
+        void Remove(int artifactId);
         IArtifactState[] GetForOwner(int ownerId);
         IArtifactState[] GetForOwner(int ownerId, InventorySlot slot);
         IArtifactState[] GetEquippedArtifactsFromSlot(ArtifactSlot slot, int ownerId);
@@ -317,6 +318,12 @@ namespace SongsOfConquest.Common.Artifacts
         {
             _artifacts.Add(artifact);
             RaiseArtifactChanged(artifact.Id, true);
+        }
+
+        // The artifact leaves play.
+        public void Remove(int artifactId)
+        {
+            _artifacts.RemoveAll(x => x.Id == artifactId);
         }
 
         public IArtifactState[] GetForOwner(int ownerId)

@@ -638,6 +638,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void GiveArtifact(int ownerId, int artifactId, InventorySlot slot, int positionIndex)
         {
             Record(nameof(GiveArtifact), ownerId, artifactId, slot, positionIndex);
+            new SongsOfConquest.Common.Artifacts.ArtifactInventory(_facade.Artifacts, null, null).TryGive(ownerId, artifactId, slot, positionIndex);
             OnArtifactChanged?.Invoke(artifactId, true);
         }
 
@@ -649,6 +650,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void RearrangeArtifact(int artifactId, InventorySlot slot, int positionIndex)
         {
             Record(nameof(RearrangeArtifact), artifactId, slot, positionIndex);
+            new SongsOfConquest.Common.Artifacts.ArtifactInventory(_facade.Artifacts, null, null).TryMove(_facade.Artifacts.Get(artifactId).OwnerId, artifactId, slot, positionIndex);
             OnArtifactChanged?.Invoke(artifactId, true);
         }
 
@@ -660,6 +662,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void DestroyArtifact(int artifactId)
         {
             Record(nameof(DestroyArtifact), artifactId);
+            _facade.Artifacts.Remove(artifactId);
             OnArtifactChanged?.Invoke(artifactId, false);
         }
 
@@ -671,6 +674,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void DropArtifactOnGround(int artifactId, Vector2Int point)
         {
             Record(nameof(DropArtifactOnGround), artifactId, point);
+            // The artifact leaves its owner and lies on the map as a pickup at that point.
+            _facade.Artifacts.Get(artifactId).OwnerId = -1;
+            _facade.MapEntities.AddState(_facade.MapEntities.CreateState(new MapEntityFormat((byte)point.x, (byte)point.y, EnginePlayer.AdventureContent.ArtifactPickupId), -1));
             OnArtifactChanged?.Invoke(artifactId, false);
         }
 

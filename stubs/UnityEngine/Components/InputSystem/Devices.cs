@@ -96,6 +96,9 @@ namespace UnityEngine.InputSystem
             }
 
             public bool wasPressedThisFrame => Input.IsDown(name);
+
+            // Held down by the player for as long as it sets so (a click with Ctrl held).
+            public bool isPressed { get; set; }
         }
 
         public class KeyControl : ButtonControl
@@ -130,7 +133,10 @@ namespace UnityEngine.InputSystem
         public Keyboard()
         {
             bKey = new Controls.KeyControl("B", this);
+            ctrlKey = new Controls.KeyControl("Ctrl", this);
         }
+
+        public Controls.KeyControl ctrlKey { get; }
 
         public Controls.KeyControl bKey { get; }
     }

@@ -1,0 +1,34 @@
+using EnginePlayer;
+using Xunit;
+
+namespace Client.Tests
+{
+    // The commanders' inventories, troop panels, spellbook and sheet in the Adventure scene.
+    [Collection("Player")]
+    public class AdventureInventoryTests
+    {
+        private const string Artifact = "Backpack/_artifactParent/_inventoryArtifactPrefab(Clone)";
+
+        // The first commander, selected, meets the second by a right click on it (twice: the path, then the move).
+        private static Host Trade(params string[] lines)
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 6 5 right", "tile 6 5 right", "frames 200");
+            PlayerLines.Run(host, lines);
+            return host;
+        }
+
+        // The first commander's artifact, dragged onto the second's backpack, changes hands; a Ctrl-click drops one on the ground, where it lies on the map.
+        [Fact]
+        public void ATradedArtifactChangesHandsAndACtrlClickDropsOneOnTheMap()
+        {
+            Host host = Trade("drag leftInventory/" + Artifact + " rightInventory/Backpack", "frames 5");
+            Assert.Null(host.Find("leftInventory/" + Artifact));
+            Assert.NotNull(host.Find("rightInventory/" + Artifact + "#2"));
+            Assert.DoesNotContain("ArtifactPickup", host.Dump());
+
+            host.DumpAfter("click rightInventory/" + Artifact + "/_button ctrl", "frames 5");
+            Assert.Null(host.Find("rightInventory/" + Artifact + "#2"));
+            Assert.Matches("\\nMapObjects\\n(  .*\\n)*  MapEntities/ArtifactPickup/Name\\n", host.Dump());
+        }
+    }
+}
