@@ -30,5 +30,20 @@ namespace Client.Tests
             Assert.Null(host.Find("rightInventory/" + Artifact + "#2"));
             Assert.Matches("\\nMapObjects\\n(  .*\\n)*  MapEntities/ArtifactPickup/Name\\n", host.Dump());
         }
+
+        // The sheet, opened by the gamepad's hotkey from the wielder list, closes by its button, opens again and closes by Escape.
+        [Fact]
+        public void TheCommanderSheetClosesByItsButtonAndEscapeAndOpensAgain()
+        {
+            Host host = Starts.Adventure("click WielderButton_Commander00", "gamepad connect", "key Dpad Right", "key Right Trigger", "frames 30");
+            Assert.NotNull(host.Find("_commanderSheet/_summary"));
+            host.Execute("click _commanderSheet/_closeButton");
+            Assert.Null(host.Find("_commanderSheet"));
+
+            PlayerLines.Run(host, "key Dpad Right", "key Right Trigger", "frames 30");
+            Assert.NotNull(host.Find("_commanderSheet/_summary"));
+            PlayerLines.Run(host, "key Escape", "frames 5");
+            Assert.Null(host.Find("_commanderSheet"));
+        }
     }
 }

@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
+using SongsOfConquest.Common.GameActions;
+using Zenject;
 
 namespace SongsOfConquest.Client.Adventure.UI
 {
@@ -12,15 +15,28 @@ namespace SongsOfConquest.Client.Adventure.UI
     public class CommanderSheet : MonoBehaviour
     {
         [SerializeField] private CommanderSheetSummary _summary;
+        [SerializeField] private UIButton _closeButton;
+
+        [Inject] private IInputManager _inputManager;
+        [Inject] private IHUDActionSignals _actionSignals;
 
         public bool IsOpen { get; private set; }
         public int CommanderId { get; private set; } = -1;
+
+        // Its close button closes it; it stays hidden until opened.
+        [Inject]
+        private void Initialize()
+        {
+            _closeButton.OnClicked += Close;
+            gameObject.SetActive(IsOpen);
+        }
 
         public void Open(int commanderId)
         {
             CommanderId = commanderId;
             IsOpen = true;
             gameObject.SetActive(true);
+            _inputManager.AddInputCallback(InputLevel.Menu, InputActions.UI.Cancel, Close);
             if (_summary != null)
             {
                 _summary.SetOwner(commanderId);
@@ -28,11 +44,14 @@ namespace SongsOfConquest.Client.Adventure.UI
             }
         }
 
+        // The HUD comes back once the sheet is closed.
         public void Close()
         {
             IsOpen = false;
+            _inputManager.Unregister(this);
             gameObject.SetActive(false);
             _summary?.ClearSummary();
+            _actionSignals.OnToggleInventory?.SafeInvoke(false);
         }
     }
 
