@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using EnginePlayer;
 using Xunit;
 
@@ -15,6 +17,28 @@ namespace Client.Tests
             Host host = Starts.Adventure("tile 5 5", "tile 6 5 right", "tile 6 5 right", "frames 200");
             PlayerLines.Run(host, lines);
             return host;
+        }
+
+        // The amounts of a troop panel's first three slots, such as "7,,3".
+        private static string Amounts(Host host, string panel)
+        {
+            string dump = host.Dump();
+            string below = dump.Substring(Regex.Match(dump, "\\n *" + panel + "\\n").Index);
+            return string.Join(",", Regex.Matches(below, "_amountText( \"(\\d+)\")?\\n").Take(3).Select(m => m.Groups[2].Value));
+        }
+
+        // Three troops split off the first commander's ten: dragged to an empty slot they move there, dragged back onto
+        // the seven they merge; that stack, dragged onto the second commander's eleven of another kind, swaps with them.
+        [Fact]
+        public void TroopStacksDraggedMoveMergeAndSwapThroughTheServer()
+        {
+            Host host = Trade("hover leftTroopHud/Slot0", "key Shift+3", "drag leftTroopHud/Slot1 leftTroopHud/Slot2", "frames 3");
+            Assert.Equal("7,,3", Amounts(host, "leftTroopHud"));
+            PlayerLines.Run(host, "drag leftTroopHud/Slot2 leftTroopHud/Slot0", "frames 3");
+            Assert.Equal("10,,", Amounts(host, "leftTroopHud"));
+            PlayerLines.Run(host, "drag leftTroopHud/Slot0 rightTroopHud/Slot0", "frames 3");
+            Assert.Equal("11,,", Amounts(host, "leftTroopHud"));
+            Assert.Equal("10,,", Amounts(host, "rightTroopHud"));
         }
 
         // The first commander's artifact, dragged onto the second's backpack, changes hands; a Ctrl-click drops one on the ground, where it lies on the map.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Utilities;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Client.View.Animation;
 using SongsOfConquest.Common;
@@ -16,7 +17,8 @@ using Zenject;
 namespace SongsOfConquest.Client.Adventure.UI
 {
     // One troop slot of a troop HUD: locked, empty, or holding a troop stack of a parent.
-    public class TroopHUDEntry : MonoBehaviour, IPointerDownHandler, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
+    public class TroopHUDEntry : MonoBehaviour, IPointerDownHandler, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler,
+        IBeginDragHandler, IDragHandler, IEndDragHandler, IDropHandler
     {
         [SerializeField] private UITransform _container;
         [SerializeField] private Selectable _selectable;
@@ -41,6 +43,8 @@ namespace SongsOfConquest.Client.Adventure.UI
         public event Action<TroopHUDEntry> OnHoverExit;
 
         public ITroopState Troop { get; set; }
+        // The movable that carries this entry's stack while it is dragged.
+        public TroopHUDEntryMovable CarriedBy { get; set; }
         public TroopReference? GarrisonTroop { get; private set; }
         public bool IsUnlocked { get; private set; } = true;
         public bool IsInteractable { get; private set; } = true;
@@ -216,6 +220,29 @@ namespace SongsOfConquest.Client.Adventure.UI
             }
         }
 
+        // A drag picks the stack up as a press does; it is let go over another slot or ends anywhere.
+        public void OnBeginDrag(PointerEventData eventData)
+        {
+            if (CarriedBy == null)
+            {
+                OnPointerDown(eventData);
+            }
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+        }
+
+        public void OnEndDrag(PointerEventData eventData)
+        {
+            CarriedBy?.EndDrag();
+        }
+
+        public void OnDrop(PointerEventData eventData)
+        {
+            eventData.pointerDrag?.GetComponent<TroopHUDEntry>()?.CarriedBy?.DropOn(this);
+        }
+
         public void OnPointerEnter(PointerEventData eventData)
         {
             OnHoverEnter?.Invoke(this);
@@ -237,9 +264,12 @@ namespace SongsOfConquest.Client.Adventure.UI
         public TroopHUDEntry SplitTarget { get; private set; }
         public bool IsDragging => Source != null;
 
+        [Inject] private IClientAdventureFacade _adventureFacade;
+
         public void BeginDrag(TroopHUDEntry entry, Vector3 startPosition)
         {
             Source = entry;
+            entry.CarriedBy = this;
             transform.position = startPosition;
             gameObject.SetActive(true);
         }
@@ -256,6 +286,29 @@ namespace SongsOfConquest.Client.Adventure.UI
             OnEndMove?.Invoke();
         }
 
+        // Lets the stack go over another unlocked slot, of this panel or another: the server moves it into an empty slot,
+        // merges it into a stack of its kind (as far as that one has room) or swaps it with another stack.
+        public void DropOn(TroopHUDEntry target)
+        {
+            TroopHUDEntry source = Source;
+            if (source?.Troop == null || target == source || !target.IsUnlocked || !target.IsInteractable)
+            {
+                return;
+            }
+            ITroopState troop = source.Troop;
+            if (target.Troop != null && target.Troop.Reference.IsSameKind(troop.Reference))
+            {
+                int amount = target.MaxSize > 0 ? Mathf.Min(troop.Stats.Size, target.MaxSize - target.Size) : troop.Stats.Size;
+                if (amount > 0)
+                {
+                    _adventureFacade.Commands.SplitTroop(troop.Id, amount, target.FormationIndex, target.ParentId, target.ParentType);
+                }
+                return;
+            }
+            _adventureFacade.Commands.SwapTroopPlace(troop.Id, source.FormationIndex, source.ParentId, source.ParentType,
+                target.Troop?.Id ?? -1, target.FormationIndex, target.ParentId, target.ParentType);
+        }
+
         // Splits the stack of the entry into the target slot instead of moving it.
         public void ForceSplit(TroopHUDEntry entry, TroopHUDEntry target)
         {
@@ -266,6 +319,10 @@ namespace SongsOfConquest.Client.Adventure.UI
 
         public void Reset()
         {
+            if (Source != null)
+            {
+                Source.CarriedBy = null;
+            }
             Source = null;
             SplitTarget = null;
             gameObject.SetActive(false);

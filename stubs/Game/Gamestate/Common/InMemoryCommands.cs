@@ -374,12 +374,25 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             Record(nameof(SplitTroop), troopId, amount, formationIndex, parentId, parentType);
             var troop = _facade.TroopsState.Find(troopId);
-            if (troop == null || amount <= 0 || amount >= troop.Stats.Size)
+            if (troop == null || amount <= 0 || amount > troop.Stats.Size)
             {
                 return;
             }
+            // Into a stack of its kind in that slot, else a new stack there; the whole stack moved leaves its slot empty.
+            var same = _facade.TroopsState.GetChildren(parentId, parentType).FirstOrDefault(t => t != troop && t.FormationIndex == formationIndex && t.Reference.IsSameKind(troop.Reference));
             troop.Stats.Size -= amount;
-            _facade.TroopsState.Create(troop.Reference, amount, parentId, parentType, formationIndex);
+            if (same != null)
+            {
+                same.Stats.Size += amount;
+            }
+            else
+            {
+                _facade.TroopsState.Create(troop.Reference, amount, parentId, parentType, formationIndex);
+            }
+            if (troop.Stats.Size == 0)
+            {
+                State.Troops.Remove(troop);
+            }
             RaiseTroopsUpdated(troop.ParentId, troop.ParentType);
             RaiseTroopsUpdated(parentId, parentType);
         }
