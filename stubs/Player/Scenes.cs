@@ -455,6 +455,23 @@ namespace EnginePlayer
                     troop.position = new Vector3(x, 0f, 0f);
                 }
             },
+            // A spellbook entry holds two cost places (an orb, its frame and the amount) and its art for each of three tiers.
+            ["SpellbookSpellEntry"] = entry =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    foreach ((string list, Type part) in new[] { ("_costBackgrounds", typeof(UnityEngine.UI.Image)), ("_costFrames", typeof(UnityEngine.UI.Image)), ("_costTexts", typeof(SongsOfConquest.Client.UI.UITextMesh)) })
+                    {
+                        var place = new GameObject(list.TrimStart('_') + i, typeof(RectTransform));
+                        place.transform.SetParent(((Component)entry).transform);
+                        ((System.Collections.IList)Get<object>(entry, list)).Add(place.AddComponent(part));
+                    }
+                }
+                foreach (string art in new[] { "_tierTicks", "_canCastMetalFrames", "_orderFrames", "_creationFrames", "_chaosFrames", "_arcanaFrames", "_destructionFrames", "_dualFrames" })
+                {
+                    Get<List<Sprite>>(entry, art).AddRange(new Sprite[3]);
+                }
+            },
             // A troop panel holds its nine slots.
             ["TroopHUD"] = panel =>
             {

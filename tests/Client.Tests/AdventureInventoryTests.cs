@@ -69,5 +69,23 @@ namespace Client.Tests
             PlayerLines.Run(host, "key Escape", "frames 5");
             Assert.Null(host.Find("_commanderSheet"));
         }
+
+        // After a turn the first commander has order essence: its book lists the spells, of which the town portal is castable
+        // (no overlay); the book closes by its button, and the portal picked is cast through the server, which puts the
+        // commander beside its town (3 3), and closes the book; Escape closes it too.
+        [Fact]
+        public void TheSpellbookCastsThePickedSpellOnTheMapAndClosesByItsButtonAndEscape()
+        {
+            string[] open = { "key Dpad Right", "key Left Trigger", "frames 30" };
+            Host host = Starts.Adventure("click EndTurnHUDInstaller/EndTurnButton", "frames 60", "click WielderButton_Commander00", "gamepad connect");
+            Assert.Matches("\\n *Spells/TownPortal\\n((?! *_iconOverlay).*\\n)*? *_closeButton", host.DumpAfter(open));
+            host.Execute("click _spellBook/_closeButton");
+            Assert.Null(host.Find("_spellBook"));
+
+            string cast = host.DumpAfter(open.Concat(new[] { "click Spells/TownPortal/_button", "frames 30" }).ToArray());
+            Assert.Contains("Commander 4 [at (2.00, 0.00, 2.00)]", cast);
+            Assert.DoesNotContain("_spellBook", cast);
+            Assert.DoesNotContain("_spellBook", host.DumpAfter(open.Concat(new[] { "key Escape", "frames 3" }).ToArray()));
+        }
     }
 }

@@ -171,6 +171,14 @@ namespace SongsOfConquest.Client.Gamestate
             // The action layer that hands a local commander's arrival at a map entity to the menus.
             Container.BindInterfacesTo<AdventureInteractionHandler>().AsSingle();
             Container.BindInterfacesTo<HUDActionSignals>().AsSingle();
+            // The adventure's spell, a town portal for an order essence: the caster steps beside its team's town.
+            var spells = (SongsOfConquest.Common.Spells.SpellManifest)Container.Resolve<SongsOfConquest.Common.Spells.ISpellsLookup>();
+            if (spells.GetSpellDefinition(3) == null)
+            {
+                var portal = new SongsOfConquest.Common.Spells.SpellDefinition(3, "Spells/TownPortal") { Tiers = { new SongsOfConquest.Common.Spells.SpellTier { Target = SongsOfConquest.Common.Spells.SpellTargetType.Settlement, EffectType = SongsOfConquest.Common.Spells.SpellEffectType.Teleport } } };
+                portal.Cost.Add(new SongsOfConquest.Common.Spells.EssenceCost(EssenceType.Order, 1));
+                spells.Add(portal);
+            }
             Container.BindInterfacesTo<CommanderNotificationSignals>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Battle.ThreatLevelUtility>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Army.ArmyFactory>().AsSingle();

@@ -124,6 +124,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         void ChooseCommanderSkill(int commanderId, SkillReference skill);
         void PurchaseCommander(int mapEntityId, CommanderReference commander);
         void UpdateSpellbookQuickbar(int commanderId, int[] quickbar);
+        void CastAdventureSpell(int commanderId, SongsOfConquest.Common.Spells.ISpellDefinition spell);
         ValidationResult CanEjectCommander(int mapEntityId);
         void EjectCommander(int mapEntityId);
         void StoreCommander(int commanderId, int mapEntityId);

@@ -805,6 +805,25 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             });
         }
 
+        // The caster pays the spell's essence; a teleport puts it on the first free tile beside its team's first town.
+        public void CastAdventureSpell(int commanderId, SongsOfConquest.Common.Spells.ISpellDefinition spell)
+        {
+            Record(nameof(CastAdventureSpell), commanderId, spell.NameKey);
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander == null || !commander.EssenceWallet.CanAffordToCast(spell))
+            {
+                return;
+            }
+            spell.Cost.ForEach(cost => commander.EssenceWallet.Add(cost.Type, -cost.Amount));
+            var town = _facade.MapEntities.GetAllOwnedEntitiesWithinCategory(commander.TeamId, MapEntityCategory.Town).FirstOrDefault();
+            if (spell.GetTier(0).EffectType == SongsOfConquest.Common.Spells.SpellEffectType.Teleport && town != null
+                && DropArtifactOnGroundCommand.TryGetArtifactSpawnPoint(town.Position, new List<Vector2Int>(), _facade.Level.GetElevation(town.Position), out Vector2Int point, _facade, commander.TeamId))
+            {
+                Teleport(commanderId, point);
+            }
+            OnCommanderInternalStateChanged?.Invoke(commander);
+        }
+
         public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)
         {
             Record(nameof(UpdateSpellbookQuickbar), commanderId, string.Join(" ", quickbar));

@@ -1,4 +1,4 @@
-// Stand-in for the spellbook panel: opened for a commander, it shows a button per spell of the game (usable when the commander can cast it) and hands out spell casts, quickbar changes and close requests.
+// Stand-in for the spellbook panel: opened for a commander, it lists the game's spells (in the adventure with the client's spell entries, castable by the commander's essence income; in battle a button per spell, usable when the commander can pay), casts a picked adventure spell through the server, and closes by its button and Escape.
 using System;
 using System.Collections.Generic;
 using SongsOfConquest.Common.Spells;
@@ -13,8 +13,22 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public event Action<ISpellDefinition> OnCastSpell;
         public event Action OnRequestClose;
 
+        [SerializeField] private SongsOfConquest.Client.UI.SpellbookSpellEntry _entryPrefab;
+        [SerializeField] private UnityEngine.UI.Button _closeButton;
+
         [InjectOptional] private ISpellsLookup _spells;
+        [InjectOptional] private SongsOfConquest.Client.Gamestate.IClientAdventureFacade _adventureFacade;
+        [InjectOptional] private SongsOfConquest.Common.GameActions.IHUDActionSignals _hudActionSignals;
+        [Inject] private SongsOfConquest.Client.InputManagement.IInputManager _inputManager;
+        [Inject] private DiContainer _container;
         private readonly List<GameObject> _spellButtons = new List<GameObject>();
+        private bool _isBattle;
+
+        private void Awake()
+        {
+            _entryPrefab.gameObject.SetActive(false);
+            _closeButton.onClick.AddListener(RequestClose);
+        }
 
         public RectTransform GamepadLocation { get; set; }
         public RectTransform GamepadTooltipLocation { get; set; }
@@ -27,23 +41,47 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             Commander = commander;
             CanCast = canCast;
             IsOpen = true;
+            _isBattle = isBattle;
             gameObject.SetActive(true);
             _spellButtons.ForEach(Destroy);
             _spellButtons.Clear();
             foreach (ISpellDefinition spell in _spells?.GetAllSpellDefinitions() ?? new List<ISpellDefinition>())
             {
+                if (!isBattle)
+                {
+                    // The adventure's entries come first in the book.
+                    var entry = _container.InstantiatePrefabForComponent<SongsOfConquest.Client.UI.SpellbookSpellEntry>(_entryPrefab, transform);
+                    entry.name = spell.NameKey;
+                    entry.transform.SetSiblingIndex(_spellButtons.Count);
+                    entry.Setup(spell);
+                    entry.RefreshState(commander, true);
+                    entry.OnClicked = picked => CastSpell(picked.SpellDefinition);
+                    _spellButtons.Add(entry.gameObject);
+                    continue;
+                }
                 var button = new GameObject(spell.NameKey, typeof(RectTransform)).AddComponent<UnityEngine.UI.Button>();
                 button.transform.SetParent(transform, false);
                 button.interactable = canCast && commander != null && commander.EssenceWallet.CanAffordToCast(spell);
                 button.onClick.AddListener(() => CastSpell(spell));
                 _spellButtons.Add(button.gameObject);
             }
+            if (!isBattle)
+            {
+                _inputManager.AddInputCallback(SongsOfConquest.Client.InputManagement.InputLevel.Menu, SongsOfConquest.Client.InputManagement.InputActions.UI.Cancel, RequestClose);
+            }
         }
 
+        // Closed in the adventure, the HUD comes back.
         public void Close(bool silentClose = false)
         {
+            bool wasOpen = IsOpen;
             IsOpen = false;
             Commander = null;
+            _inputManager.Unregister(this);
+            if (wasOpen && !_isBattle && !silentClose)
+            {
+                _hudActionSignals?.OnToggleSpellbook?.SafeInvoke(false);
+            }
         }
 
         // Picking a spell in the book: cast when the book is open, casting is allowed and the commander has the essence for it.
@@ -54,6 +92,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return false;
             }
             OnCastSpell?.Invoke(spell);
+            // An adventure spell is cast on the map by the server, and the book closes.
+            if (!_isBattle && _adventureFacade != null)
+            {
+                _adventureFacade.Commands.CastAdventureSpell(Commander.Id, spell);
+                RequestClose();
+            }
             return true;
         }
 
