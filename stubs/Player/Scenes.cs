@@ -181,7 +181,7 @@ namespace EnginePlayer
                 }),
                 // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text; the victory and defeat art of each faction (elf, human, orc, undead);
                 // the end-turn HUD's button to the multiplayer match rules.
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4, ["EndTurnHUD+Settings/MultiplayerOptionsButtons"] = 1 },
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4, ["EndTurnHUD+Settings/MultiplayerOptionsButtons"] = 1, ["GamepadTroopManagementMenu/_troopPanels"] = 3 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {

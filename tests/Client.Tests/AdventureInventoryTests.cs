@@ -87,5 +87,18 @@ namespace Client.Tests
             Assert.DoesNotContain("_spellBook", cast);
             Assert.DoesNotContain("_spellBook", host.DumpAfter(open.Concat(new[] { "key Escape", "frames 3" }).ToArray()));
         }
+
+        // With a gamepad the trade's troop panel opens the gamepad troop screen with both commanders' troops; confirm grabs the
+        // first commander's ten, the stick down moves the focus to the second's eleven, and confirm there swaps the stacks.
+        [Fact]
+        public void TheGamepadTroopScreenShowsTheTroopsAndSwapsAStackByTheGamepadsButtons()
+        {
+            Host host = Trade("gamepad connect", "click leftTroopSelection", "frames 5");
+            Assert.Equal("10,,", Amounts(host, "_troopPanels0"));
+            Assert.Equal("11,,", Amounts(host, "_troopPanels1"));
+            PlayerLines.Run(host, "key Button South", "stick Left Stick 0 -1", "key Button South", "frames 30");
+            Assert.Equal("11,,", Amounts(host, "_troopPanels0"));
+            Assert.Equal("10,,", Amounts(host, "_troopPanels1"));
+        }
     }
 }
