@@ -183,7 +183,7 @@ namespace EnginePlayer
                 }),
                 // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text; the victory and defeat art of each faction (elf, human, orc, undead);
                 // the end-turn HUD's button to the multiplayer match rules.
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4, ["EndTurnHUD+Settings/MultiplayerOptionsButtons"] = 1 },
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4, ["EndTurnHUD+Settings/MultiplayerOptionsButtons"] = 1, ["GamepadTroopManagementMenu/_troopPanels"] = 3 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {
@@ -410,7 +410,13 @@ namespace EnginePlayer
                 {
                     var slotObject = new GameObject(slot.ToString(), typeof(RectTransform), typeof(UnityEngine.UI.Image));
                     slotObject.transform.SetParent(((Component)panel).transform);
-                    slotObject.AddComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>().Slot = slot;
+                    var hudSlot = slotObject.AddComponent<SongsOfConquest.Client.Adventure.UI.InventoryHUDSlot>();
+                    hudSlot.Slot = slot;
+                    // The backpack has a cell for each of its 20 places.
+                    if (slot == InventorySlot.Backpack)
+                    {
+                        Set(hudSlot, ("_cells", new Vector2Int(4, 5)));
+                    }
                 }
             },
             // The lobby's map picker is the installer's object, which the picker shows while it is open and hides once a map is picked or it is cancelled.
@@ -426,6 +432,9 @@ namespace EnginePlayer
                 var settings = Get<SongsOfConquest.Client.Adventure.UI.Trading.TradingMenu.Settings>(installer, "_settings");
                 settings.leftInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
                 settings.rightInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
+                // Each side's inventory trades with the other's.
+                Set(settings.leftInventory, ("_otherInventory", settings.rightInventory));
+                Set(settings.rightInventory, ("_otherInventory", settings.leftInventory));
             },
             // A user menu's buttons and its blocker are hidden until the menu is shown.
             ["PlatformUserMenu"] = menu =>
@@ -457,6 +466,23 @@ namespace EnginePlayer
                     var troop = new GameObject("Troop", typeof(SongsOfConquest.Tools.Effects.TroopEffectPlaygroundTarget)).transform;
                     troop.SetParent(parent);
                     troop.position = new Vector3(x, 0f, 0f);
+                }
+            },
+            // A spellbook entry holds two cost places (an orb, its frame and the amount) and its art for each of three tiers.
+            ["SpellbookSpellEntry"] = entry =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    foreach ((string list, Type part) in new[] { ("_costBackgrounds", typeof(UnityEngine.UI.Image)), ("_costFrames", typeof(UnityEngine.UI.Image)), ("_costTexts", typeof(SongsOfConquest.Client.UI.UITextMesh)) })
+                    {
+                        var place = new GameObject(list.TrimStart('_') + i, typeof(RectTransform));
+                        place.transform.SetParent(((Component)entry).transform);
+                        ((System.Collections.IList)Get<object>(entry, list)).Add(place.AddComponent(part));
+                    }
+                }
+                foreach (string art in new[] { "_tierTicks", "_canCastMetalFrames", "_orderFrames", "_creationFrames", "_chaosFrames", "_arcanaFrames", "_destructionFrames", "_dualFrames" })
+                {
+                    Get<List<Sprite>>(entry, art).AddRange(new Sprite[3]);
                 }
             },
             // A troop panel holds its nine slots.

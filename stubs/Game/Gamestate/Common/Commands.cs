@@ -126,6 +126,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         ValidationResult CanPurchaseCommander(int mapEntityId, CommanderReference commander);
         void PurchaseCommander(int mapEntityId, CommanderReference commander);
         void UpdateSpellbookQuickbar(int commanderId, int[] quickbar);
+        void CastAdventureSpell(int commanderId, SongsOfConquest.Common.Spells.ISpellDefinition spell);
         ValidationResult CanEjectCommander(int mapEntityId);
         void EjectCommander(int mapEntityId);
         void StoreCommander(int commanderId, int mapEntityId);

@@ -379,12 +379,25 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             Record(nameof(SplitTroop), troopId, amount, formationIndex, parentId, parentType);
             var troop = _facade.TroopsState.Find(troopId);
-            if (troop == null || amount <= 0 || amount >= troop.Stats.Size)
+            if (troop == null || amount <= 0 || amount > troop.Stats.Size)
             {
                 return;
             }
+            // Into a stack of its kind in that slot, else a new stack there; the whole stack moved leaves its slot empty.
+            var same = _facade.TroopsState.GetChildren(parentId, parentType).FirstOrDefault(t => t != troop && t.FormationIndex == formationIndex && t.Reference.IsSameKind(troop.Reference));
             troop.Stats.Size -= amount;
-            _facade.TroopsState.Create(troop.Reference, amount, parentId, parentType, formationIndex);
+            if (same != null)
+            {
+                same.Stats.Size += amount;
+            }
+            else
+            {
+                _facade.TroopsState.Create(troop.Reference, amount, parentId, parentType, formationIndex);
+            }
+            if (troop.Stats.Size == 0)
+            {
+                State.Troops.Remove(troop);
+            }
             RaiseTroopsUpdated(troop.ParentId, troop.ParentType);
             RaiseTroopsUpdated(parentId, parentType);
         }
@@ -643,6 +656,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void GiveArtifact(int ownerId, int artifactId, InventorySlot slot, int positionIndex)
         {
             Record(nameof(GiveArtifact), ownerId, artifactId, slot, positionIndex);
+            new SongsOfConquest.Common.Artifacts.ArtifactInventory(_facade.Artifacts, null, null).TryGive(ownerId, artifactId, slot, positionIndex);
             OnArtifactChanged?.Invoke(artifactId, true);
         }
 
@@ -654,6 +668,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void RearrangeArtifact(int artifactId, InventorySlot slot, int positionIndex)
         {
             Record(nameof(RearrangeArtifact), artifactId, slot, positionIndex);
+            new SongsOfConquest.Common.Artifacts.ArtifactInventory(_facade.Artifacts, null, null).TryMove(_facade.Artifacts.Get(artifactId).OwnerId, artifactId, slot, positionIndex);
             OnArtifactChanged?.Invoke(artifactId, true);
         }
 
@@ -665,6 +680,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void DestroyArtifact(int artifactId)
         {
             Record(nameof(DestroyArtifact), artifactId);
+            _facade.Artifacts.Remove(artifactId);
             OnArtifactChanged?.Invoke(artifactId, false);
         }
 
@@ -676,6 +692,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void DropArtifactOnGround(int artifactId, Vector2Int point)
         {
             Record(nameof(DropArtifactOnGround), artifactId, point);
+            // The artifact leaves its owner and lies on the map as a pickup at that point.
+            _facade.Artifacts.Get(artifactId).OwnerId = -1;
+            _facade.MapEntities.AddState(_facade.MapEntities.CreateState(new MapEntityFormat((byte)point.x, (byte)point.y, EnginePlayer.AdventureContent.ArtifactPickupId), -1));
             OnArtifactChanged?.Invoke(artifactId, false);
         }
 
@@ -812,6 +831,25 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 Name = definition.NameKey,
                 Position = entity.Position,
             });
+        }
+
+        // The caster pays the spell's essence; a teleport puts it on the first free tile beside its team's first town.
+        public void CastAdventureSpell(int commanderId, SongsOfConquest.Common.Spells.ISpellDefinition spell)
+        {
+            Record(nameof(CastAdventureSpell), commanderId, spell.NameKey);
+            var commander = _facade.CommandersState.Find(commanderId);
+            if (commander == null || !commander.EssenceWallet.CanAffordToCast(spell))
+            {
+                return;
+            }
+            spell.Cost.ForEach(cost => commander.EssenceWallet.Add(cost.Type, -cost.Amount));
+            var town = _facade.MapEntities.GetAllOwnedEntitiesWithinCategory(commander.TeamId, MapEntityCategory.Town).FirstOrDefault();
+            if (spell.GetTier(0).EffectType == SongsOfConquest.Common.Spells.SpellEffectType.Teleport && town != null
+                && DropArtifactOnGroundCommand.TryGetArtifactSpawnPoint(town.Position, new List<Vector2Int>(), _facade.Level.GetElevation(town.Position), out Vector2Int point, _facade, commander.TeamId))
+            {
+                Teleport(commanderId, point);
+            }
+            OnCommanderInternalStateChanged?.Invoke(commander);
         }
 
         public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)
