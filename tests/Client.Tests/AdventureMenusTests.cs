@@ -61,7 +61,7 @@ namespace Client.Tests
             // Next round the winner walks to the second commander, and the trade shows its troops.
             dump = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60", "click EndTurnButton", "frames 10", "tile 6 5 right", "tile 6 5 right", "frames 200");
             Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"16\"", dump);
-            Assert.Matches("leftInventory\\n(.*\\n)* *Backpack\\n(.*\\n){6} *_artifactParent\\n(.*\\n){10} *_inventoryArtifactPrefab\\(Clone\\)\\n(.*\\n){9} *_selectionFrameParent", dump);
+            Assert.Matches("leftInventory\\n(.*\\n)* *Backpack\\n(.*\\n)*? *_artifactParent\\n *_inventoryArtifactPrefab\\(Clone\\)\\n(.*\\n){9} *_inventoryArtifactPrefab\\(Clone\\)", dump);
         }
 
         // The first commander declines the neutral army's offer to join (12 5): the pre-battle menu offers the battle, fought by the player
