@@ -147,9 +147,10 @@ namespace Client.Tests
             Assert.DoesNotContain("BattleSpell5", dump);
             Assert.Contains("CancelSpellButton", dump);
 
-            host.Execute("key Escape");
-            Assert.DoesNotContain("CancelSpellButton", host.Dump());
-            host.Execute("click PauseMenuInstaller/ResumeButton");
+            // Escape cancels the aimed spell and opens no pause menu.
+            dump = host.DumpAfter("key Escape");
+            Assert.DoesNotContain("CancelSpellButton", dump);
+            Assert.DoesNotContain("\"Pause/Title\"", dump);
             host.Execute("click Quickbar/Slot0");
             Assert.Contains("CancelSpellButton", host.Dump());
 

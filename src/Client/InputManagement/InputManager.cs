@@ -111,7 +111,7 @@ namespace SongsOfConquest.Client.InputManagement
             TriggerBound(control, value);
         }
 
-        // A press that a menu's callback takes goes to no further action. A button
+        // A press that a callback below the never-blocked level takes goes to no further action. A button
         // of an axis action (its binding names the negative, then the positive button) passes -1 or 1.
         private void TriggerBound(UnityEngine.InputSystem.InputControl control, Vector2 value)
         {
@@ -162,9 +162,9 @@ namespace SongsOfConquest.Client.InputManagement
             Trigger(action, value);
         }
 
-        // Every callback of the top level gets the press; unless that level is a menu's, so does each one
-        // never blocked. The UI's confirm, cancel and navigate actions then reach the selected object as
-        // submit, cancel and move. True when a menu's callback took the press.
+        // Every callback of the top level gets the press; only when there is none, each one never blocked
+        // does. The UI's confirm, cancel and navigate actions then reach the selected object as submit,
+        // cancel and move. True when a callback of the top level took the press.
         private bool Trigger(ActionReference action, Vector2 value)
         {
             int frame = Time.frameCount;
@@ -178,10 +178,10 @@ namespace SongsOfConquest.Client.InputManagement
 
             int top = TopLevelFor(action);
             List<InputCallback> listeners = _callbacks.Where(entry => entry.Callback.Handles(action) && (int)entry.Level == top).Select(entry => entry.Callback).ToList();
-            bool taken = listeners.Count > 0 && top >= (int)InputLevel.Low;
+            bool taken = listeners.Count > 0;
             if (!taken)
             {
-                listeners.AddRange(_callbacks.Where(entry => entry.Callback.Handles(action) && (int)entry.Level >= NeverBlockedLevel).Select(entry => entry.Callback));
+                listeners = _callbacks.Where(entry => entry.Callback.Handles(action) && (int)entry.Level >= NeverBlockedLevel).Select(entry => entry.Callback).ToList();
             }
 
             foreach (InputCallback callback in listeners)

@@ -51,7 +51,6 @@ namespace SongsOfConquest.Client.Battle.Controller
 
         public virtual void Initialize()
         {
-            SetInputCallback();
         }
 
         public virtual void Dispose()
@@ -89,6 +88,16 @@ namespace SongsOfConquest.Client.Battle.Controller
             if (previous == state)
             {
                 return;
+            }
+
+            // The cast takes Escape (and the gamepad's cancel) only while it aims.
+            if (IsCasting(state) && !IsCasting(previous))
+            {
+                SetInputCallback();
+            }
+            else if (!IsCasting(state) && IsCasting(previous))
+            {
+                _inputManager.Unregister(this);
             }
 
             switch (state)
