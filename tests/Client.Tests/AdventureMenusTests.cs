@@ -65,7 +65,7 @@ namespace Client.Tests
         }
 
         // The first commander declines the neutral army's offer to join (12 5): the pre-battle menu offers the battle, fought by the player
-        // (the human controller) in the battle scene; once the army's troops are slain the adventure shows the post-battle menu, and after it
+        // (the human controller) in the battle scene, whose keys work once the loading screen has its key; once the army's troops are slain the adventure shows the post-battle menu, and after it
         // the army is gone from the map and the winner has gained the experience of its three troops.
         [Fact]
         public void TheNeutralArmyDeclinedIsFoughtByThePlayerInTheBattleSceneAndTheResultComesBackToTheAdventure()
@@ -78,6 +78,8 @@ namespace Client.Tests
 
             Assert.Contains("[HumanBattleController: Main]", PlayerLines.Run(host, "click PreBattleMenu/_battleButton", "frames 400"));
             Assert.Contains("\nBattleHUDInstaller\n", host.Dump());
+            // Once the loading screen has its key, the battle's own keys work: B opens the spellbook.
+            Assert.Contains("BattleSpell5 [button", host.DumpAfter("key Space", "frames 40", "key B", "frames 5"));
 
             dump = host.DumpAfter("battle-kill-defender-troops", "frames 600");
             Assert.Contains("AdventureHUDInstaller", dump);
