@@ -436,6 +436,15 @@ namespace EnginePlayer
                 Set(settings.leftInventory, ("_otherInventory", settings.rightInventory));
                 Set(settings.rightInventory, ("_otherInventory", settings.leftInventory));
             },
+            // The army editor's troop slots take the drops of its one troop draft.
+            ["ArmyCreatorArmyContainer"] = container =>
+            {
+                foreach (Component entry in Get<Component[]>(container, "_troopEntries"))
+                {
+                    UnityEngine.Object.Destroy(Get<Component>(entry, "_troopDraft").gameObject);
+                    Set(entry, ("_troopDraft", Get<Component>(container, "_armyCreatorTroopDraft")));
+                }
+            },
             // A user menu's buttons and its blocker are hidden until the menu is shown.
             ["PlatformUserMenu"] = menu =>
             {

@@ -52,6 +52,16 @@ namespace Client.Tests
             Assert.Contains("_text \"7 1:1:Regular x7\"", dump);
         }
 
+        // A troop of the draft dragged onto an empty slot of the army editor is placed there once the button is let go.
+        [Fact]
+        public void ATroopDraggedFromTheDraftOntoAnEmptySlotJoinsTheArmy()
+        {
+            Host host = new Host();
+            string dump = host.DumpAfter("click MoreButton", "click BattlegroundsButton", "frames 3", "click CleanButton(Clone)Vanguard/_button",
+                "drag _armyCreatorTroopDraft/_troopEntries1/_button _armyContainer/_troopEntries6/_button", "frames 2");
+            Assert.Matches("_troopEntries6\n(.*\n){5} *_nameText \"Arleon/Archer/Name\"\n *_sizeText \"1\"", dump);
+        }
+
         // From the main menu to the battlegrounds' army creator, opened by the given button of its menu.
         internal static Host ArmyCreator(string mode)
         {
