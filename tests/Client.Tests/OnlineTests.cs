@@ -110,13 +110,14 @@ namespace Client.Tests
         }
 
         private const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
+        private const string Ready = "click LobbyMenuButtonsInstaller/SetReadyButton/_button";
 
         // A hosted online game: another player joins its lobby (through the network stand-in's console command) and takes the second team, this
-        // player the first; after the given lobby lines, Start builds the adventure of the two human teams.
+        // player the first, and both are ready; after the given lobby lines, Start builds the adventure of the two human teams.
         private static Host AdventureWithPartner(params string[] lobby)
         {
             Host host = OpenGameList();
-            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "remote-take-team");
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "remote-take-team", "remote-ready", Ready);
             Run(host, lobby);
             Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10");
             return host;
@@ -169,6 +170,23 @@ namespace Client.Tests
             // Its leaving drops it from the lobby and frees its team.
             Run(host, "remote-leave", "frames 5");
             Assert.DoesNotContain("_nameText \"Partner\"", host.Dump());
+        }
+
+        // A hosted lobby is an online one: it shows its game code and, once this player holds a team, its Ready button; the presence is the online
+        // lobby's with its party; leaving with another player in it asks first.
+        [Fact]
+        public void AHostedLobbyShowsItsCodeAndReadyButtonAndAsksBeforeLeavingAnotherPlayer()
+        {
+            Host host = OpenGameList();
+            string output = Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "frames 2");
+
+            string buttons = host.Section("LobbyMenuButtonsInstaller");
+            Assert.Contains("SetReadyButton\n    _button [button]", buttons);
+            Assert.Matches("GameCodeInputField\n    _inputField \\[input \"[0-9A-F]{8}\"\\]", buttons);
+            Assert.Contains("Discord activity: RichPresence/Details/InOnlineLobby | Skirmish (2/8)", output);
+
+            Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 5");
+            Assert.Contains("Lobby/MultiplayerLeaveConfirmation", host.Dump());
         }
 
         // The host of a joined game leaves its started adventure: the host-disconnect message shows and this client takes over as host, so another player can join it.
@@ -225,17 +243,18 @@ namespace Client.Tests
             Assert.Contains("InputSpectatingView\n  _entryPrefab(Clone)\n    _canvasGroup\n    _textMesh \"Team 2\"", dump);
         }
 
-        // A hosted online game with turn timers on (a minute each turn) and another player on the second team: its adventure counts the host's synced time down.
+        // A hosted online game whose host turns turn timers on (a minute each turn) in the adventure's multiplayer rules: from the next round, its adventure counts the host's synced time down.
         [Fact]
         public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
         {
-            Host host = AdventureWithPartner("click TogglePrefab(Clone)TurnTimers/_toggle", "type TimeInputFieldPrefab(Clone)AdvTurnTimeBase/_minutesField 1",
-                "click _mapSettingsMenu/_applyButton/_button");
-            // The minute began when the adventure came up, a little before the loading screen's key.
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:57\"", host.Dump());
+            Host host = AdventureWithPartner();
+            Run(host, "click EndTurnHUDInstaller/MultiplayerOptionsButtons0/_button", "frames 30", "click MultiplayerSettingsMenu/_turnTimesToggle/_toggle",
+                "type MultiplayerSettingsMenu/_advTurnTimeBase/_minutesField 1", "click MultiplayerSettingsMenu/_closeButton/_button",
+                "click EndTurnHUDInstaller/EndTurnButton", "frames 30", "remote-end-turn", "frames 30");
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"01:00\"", host.Dump());
 
             Run(host, "frames 120");
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:55\"", host.Dump());
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:58\"", host.Dump());
         }
 
         // A save loaded from the pause menu while this player hosts an online game is hosted anew: the adventure gives way to the loaded game's

@@ -1,4 +1,4 @@
-// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it, end its adventure turns, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
+// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it and declare it ready, end its adventure turns, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking.Commands;
@@ -66,6 +66,20 @@ namespace Fennelia.Networking
             }
             remote.Teams.Join(open.Id, null);
             return "Client " + remote.ClientID + " takes team " + (open.Id + 1) + ".";
+        }
+
+        [Command("ready")]
+        [CommandDescription("The other player declares its lobby team ready, as its Ready button does")]
+        private static string Ready()
+        {
+            LocalClient remote = Remote;
+            LobbyFacade lobby = Game?.Host?.Context.GetInstance<LobbyFacade>();
+            if (remote == null || lobby == null || !lobby.Commands.CanSetReady(remote.ClientID, true).success)
+            {
+                return "The other player holds no lobby team.";
+            }
+            lobby.Commands.SetReady(remote.ClientID, true);
+            return "Client " + remote.ClientID + " is ready.";
         }
 
         [Command("leave")]

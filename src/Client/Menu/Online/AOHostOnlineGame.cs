@@ -87,7 +87,7 @@ namespace SongsOfConquest.Client.Menu.Online
                 container.BindInterfacesAndSelfTo<SongsOfConquest.Common.Lobby.AOSetupNewGameLobby>().AsSingle();
                 container.Bind<IGame>().FromInstance(game).AsSingle();
                 container.BindInstance(settings.GameMode).AsSingle();
-                container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Host).AsSingle();
+                container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Online).AsSingle();
             });
         }
 

@@ -98,7 +98,7 @@ namespace SongsOfConquest.Client.Menu.Online
                 container.BindInterfacesAndSelfTo<SongsOfConquest.Common.Lobby.AOSyncLobbyState>().AsSingle();
                 container.Bind<IGame>().FromInstance(game).AsSingle();
                 container.BindInstance(gameMode).AsSingle();
-                container.Bind<NetworkLocation>().FromInstance(NetworkLocation.OnlineClient).AsSingle();
+                container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Online).AsSingle();
             });
         }
 

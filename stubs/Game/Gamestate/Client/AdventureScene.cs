@@ -33,7 +33,7 @@ namespace SongsOfConquest.Client.Gamestate
                 if (game?.isOnline == true)
                 {
                     Container.Bind<GameMode>().FromInstance(GameMode.MultiPlayer).AsSingle();
-                    Container.Bind<NetworkLocation>().FromInstance(game.isHosting ? NetworkLocation.Host : NetworkLocation.OnlineClient).AsSingle();
+                    Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Online).AsSingle();
                 }
                 else
                 {
