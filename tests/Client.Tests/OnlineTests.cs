@@ -204,18 +204,23 @@ namespace Client.Tests
             Assert.DoesNotContain("Mismatch", output);
         }
 
-        // The lobby's Start builds an adventure of two human teams, each held by its player's client: the online players panel lists both as connected.
+        // The lobby's Start builds an adventure of two human teams, each held by its player's client: the online players panel lists both as connected,
+        // and the partner as disconnected once it has left.
         [Fact]
-        public void OnlinePlayersPanelListsTheTwoHumanTeamsThatTheLobbysStartBuilt()
+        public void OnlinePlayersPanelListsTheTwoHumanTeamsAndThePartnerDisconnectedOnceItLeft()
         {
             Host host = AdventureWithPartner();
+            const string Connected = "_statusText \"Common/ClientDisconnectMenu/Entry/Connected\"";
 
             string panel = host.DumpAfter("adv-show-online-client-menu", "frames 2").Split("OnlineClientStatusMenu(Clone)")[1].Split("    EntryParent\n")[1];
-            Assert.Equal(2, Count(panel, "_statusText \"Common/ClientDisconnectMenu/Entry/Connected\""));
-            Assert.Contains("_nameText \"Team 1\"", panel);
+            Assert.Equal(2, Count(panel, Connected));
             Assert.Contains("_nameText \"Team 2\"", panel);
 
-            Assert.DoesNotContain("_teamIdText \"", host.DumpAfter("click OnlineClientStatusMenu(Clone)/CloseButton/_button", "frames 1"));
+            Run(host, "click OnlineClientStatusMenu(Clone)/CloseButton/_button", "remote-leave", "frames 1");
+            panel = host.DumpAfter("adv-show-online-client-menu", "frames 2").Split("OnlineClientStatusMenu(Clone)")[1].Split("    EntryParent\n")[1];
+            Assert.Equal(1, Count(panel, Connected));
+            Assert.Contains("_nameText \"Team 2\"", panel.Split(Connected)[1]);
+            Assert.Contains("_statusText \"Common/ClientDisconnectMenu/Entry/Disconnected\"", panel);
         }
 
         // Both clients have the game's state when the lobby's Start built it: no desync holds the map back, this player ends its turn and the partner's comes.

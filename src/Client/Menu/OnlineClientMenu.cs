@@ -55,7 +55,7 @@ namespace SongsOfConquest.Client.Menu
                 {
                     OnlineClientMenuEntry entry = _container.InstantiatePrefab(_settings.EntryPrefab.gameObject, _settings.EntryParent)
                         .GetComponent<OnlineClientMenuEntry>();
-                    entry.Initialize(team, true, _game != null && _game.isHosting, default, _facade.Teams.GetPartnershipByTeamId(team.Id));
+                    entry.Initialize(team, _facade.Teams.GetClientsInTeam(team.Id).Length > 0, _game != null && _game.isHosting, default, _facade.Teams.GetPartnershipByTeamId(team.Id));
                     _entries.Add(entry);
                 }
             }
