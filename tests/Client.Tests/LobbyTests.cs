@@ -65,6 +65,18 @@ namespace Client.Tests
             Assert.Contains("_mapNameHeader \"Duel\"", host.Section("LobbyNavigation"));
         }
 
+        // The map filters' Clear turns every filter off, which filters nothing: the list keeps all the maps.
+        [Fact]
+        public void ClearingTheMapFiltersKeepsEveryMapListed()
+        {
+            Host host = OpenLobby();
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", "click _clearButton/_button", "frames 5");
+
+            string list = host.Section("LobbyMapSettingsMenuInstaller");
+            Assert.Equal(3, Count(list, "EntryPrefab(Clone)"));
+            Assert.Contains("_text \"Lobby/MapSelect/RandomMapFormat(Wilds)\"", list);
+        }
+
         [Fact]
         public void ChallengePageListsTheDuelMapAndConfirmSetsIt()
         {

@@ -16,13 +16,13 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
     {
         Internal,
         Local,
+        Cartographer,
         LocalFile,
         File,
         Random,
         RandomMapGeneratorPreset,
         ModIO,
-        Steam,
-        Cartographer
+        Steam
     }
 
     [Serializable]

@@ -360,9 +360,9 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             // The map type options leave out Cartographer, so dropdown index 2 stands for enum
             // value 3. The index is cast straight to MapProviderType after this, so the remap must
             // happen first.
-            if (dropdownIndex == 2)
+            if (dropdownIndex >= 2)
             {
-                dropdownIndex = 3;
+                dropdownIndex++;
             }
 
             var mapType = (MapProviderType)dropdownIndex;
