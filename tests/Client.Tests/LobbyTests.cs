@@ -122,6 +122,23 @@ namespace Client.Tests
             Assert.Contains("_inputField [input \"1234\"]", rules);
         }
 
+        // Each of the five rule dropdowns offers its rule's values; a picked value is kept once applied.
+        [Fact]
+        public void RuleDropdownsOfferTheirValuesAndKeepThePickedOne()
+        {
+            Host host = OpenLobby();
+            const string Rules = "LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshDropdownPrefab(Clone)";
+            Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click " + Rules + "HostileGrowthRate/_dropdown",
+                "click Item 3: Lobby/MapSettings/HostileGrowthSpeed/Fast", "click _lobbyMapSettingsMenu/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
+            Assert.Contains("_captionText \"Lobby/MapSettings/HostileGrowthSpeed/Fast\"", host.Section("LobbyMapSettings"));
+
+            foreach (string rule in new[] { "ResourcesMultiplier", "DwellingMultiplier", "HostileInitialSize", "HostileGrowthRate", "InitialExploration" })
+            {
+                Run(host, "click " + Rules + rule + "/_dropdown");
+            }
+            Assert.Equal(5, Count(host.Dump(), "Item 2: Lobby/MapSettings/"));
+        }
+
         [Fact]
         public void APlayerTakesATeamAndSetsItsFactionAndTheOtherTeamGetsAComputerPlayer()
         {

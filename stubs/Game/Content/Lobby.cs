@@ -6,18 +6,28 @@ namespace SongsOfConquest.Common.Lobby
     // Hostile army size at the start, in percent of the map's own.
     public enum HostileInitialSize
     {
+        Half = 50,
+        Smaller = 75,
         Normal = 100,
+        Larger = 150,
+        Double = 200,
     }
 
     // Hostile army growth, in percent of the map's own.
     public enum HostileGrowthSpeed
     {
+        None = 0,
+        Slow = 50,
         Normal = 100,
+        Fast = 150,
+        VeryFast = 200,
     }
 
     public enum InitialExploration
     {
         None,
+        Surroundings,
+        Full,
     }
 
     public enum ForceQuickBattleSetting
@@ -31,13 +41,19 @@ namespace SongsOfConquest.Common.Lobby
     // Resource income, in percent of the normal amount.
     public enum ResourcesMultiplier
     {
+        Low = 50,
         Normal = 100,
+        High = 150,
+        VeryHigh = 200,
     }
 
     // Dwelling troop growth, in percent of the normal amount.
     public enum DwellingMultiplier
     {
+        Low = 50,
         Normal = 100,
+        High = 150,
+        VeryHigh = 200,
     }
 
     // The rules a lobby sets for its game; times are in seconds.
