@@ -161,6 +161,24 @@ namespace Client.Tests
             Assert.DoesNotContain("\n    root\n", rows);
         }
 
+        // Each team starts in a partnership of its own, which its row's partnership dropdown changes; in the game the lobby built, the computer's
+        // team is this player's enemy, so a move onto its commander attacks it.
+        [Fact]
+        public void EachTeamStartsInItsOwnPartnershipSoTheComputersCommanderCanBeAttacked()
+        {
+            Host host = OpenLobby();
+            const string Partnership = "click ContentParent/PlayerEntryPrefab(Clone)/_partnershipButton/_button#2";
+            Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_aiModeButton/_button", "click IconDropdown/_itemContainer/Challenging");
+            Assert.Contains("_partnershipButton\n        _button [button]\n        _text \"1\"", host.Section("LobbyPlayerMenuInstaller"));
+
+            Run(host, Partnership, "click IconDropdown/_itemContainer/Partnership0");
+            Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller"), "_partnershipButton\n        _button [button]\n        _text \"0\""));
+
+            Run(host, Partnership, "click IconDropdown/_itemContainer/Partnership1", "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space",
+                "frames 10", "tile 5 5", "tile 5 15", "tile 5 15", "frames 300");
+            Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", host.Dump());
+        }
+
         [Fact]
         public void StartIsOpenOnceThePlayerHoldsATeamAndBuildsTheAdventureThroughTheLoadingScreen()
         {

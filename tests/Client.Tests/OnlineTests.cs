@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using Xunit;
 
@@ -111,6 +112,8 @@ namespace Client.Tests
 
         private const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
         private const string Ready = "click LobbyMenuButtonsInstaller/SetReadyButton/_button";
+        // The partner's team joins this player's partnership.
+        private static readonly string[] Partners = { "click ContentParent/PlayerEntryPrefab(Clone)/_partnershipButton/_button#2", "click IconDropdown/_itemContainer/Partnership0" };
 
         // A hosted online game: another player joins its lobby (through the network stand-in's console command) and takes the second team, this
         // player the first, and both are ready; after the given lobby lines, Start builds the adventure of the two human teams.
@@ -129,7 +132,7 @@ namespace Client.Tests
         [Fact]
         public void MinimapPingIsNotSentWhenCoopPingsAreOff()
         {
-            Host host = AdventureWithPartner();
+            Host host = AdventureWithPartner(Partners);
 
             Run(host, "click MinimapHUDInstaller/transform right", "remote-ping 3 4", "frames 1");
 
@@ -140,7 +143,7 @@ namespace Client.Tests
         [Fact]
         public void MinimapPingComesBackAsPartnerPingWhenCoopPingsAreOn()
         {
-            Host host = AdventureWithPartner("set-gameconfig co-op.enableMiniMapPings true");
+            Host host = AdventureWithPartner(Partners.Append("set-gameconfig co-op.enableMiniMapPings true").ToArray());
 
             Run(host, "click MinimapHUDInstaller/transform right", "frames 1");
             Assert.Equal(1, Count(host.Dump(), "PartnerPing(Clone)"));
@@ -239,7 +242,7 @@ namespace Client.Tests
         [Fact]
         public void PartnersCursorShowsWithItsTeamsNameWhenInputSpectatingIsAllowed()
         {
-            Host host = AdventureWithPartner("set-gameconfig co-op.allowInputSpectating true");
+            Host host = AdventureWithPartner(Partners.Append("set-gameconfig co-op.allowInputSpectating true").ToArray());
 
             Run(host, "remote-cursor 5 6", "frames 1");
 

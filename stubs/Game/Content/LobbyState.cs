@@ -99,8 +99,8 @@ namespace SongsOfConquest.Common.Lobby
 
         public static List<LobbyTeamState> Slots(int count) => Enumerable.Range(0, Math.Max(MaxTeams, count)).Select(Slot).ToList();
 
-        // A team slot as a new lobby holds it: open, in the colour of its number and named after it.
-        public static LobbyTeamState Slot(int id) => new LobbyTeamState { Id = id, Color = id, StoredName = "Team " + (id + 1) };
+        // A team slot as a new lobby holds it: open, in the colour and partnership of its number and named after it.
+        public static LobbyTeamState Slot(int id) => new LobbyTeamState { Id = id, Color = id, PartnershipIndex = id, StoredName = "Team " + (id + 1) };
     }
 
     public interface ILobbyState

@@ -17,7 +17,7 @@ using Zenject;
 namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 {
     // One team's row of the lobby player list: who plays the team, and buttons that take the open team for the local
-    // player and open the dropdown of its colour, faction, starting commander and computer player.
+    // player and open the dropdown of its colour, faction, starting commander, computer player and partnership.
     public class LobbyPlayerEntry : MonoBehaviour
     {
         [SerializeField] private TeamColorController _colorController;
@@ -29,6 +29,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         [SerializeField] private UIButton _factionButton;
         [SerializeField] private UIButton _wielderButton;
         [SerializeField] private UIButton _aiModeButton;
+        [SerializeField] private UIButton _partnershipButton;
 
         [Inject] private IClientLobbyFacade _lobbyFacade;
         [Inject] private NetworkLocation _networkLocation;
@@ -56,6 +57,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _factionButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Faction, TeamId);
             _wielderButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Wielder, TeamId);
             _aiModeButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.AiMode, TeamId);
+            _partnershipButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Partnership, TeamId);
         }
 
         public void SetEntry(ILobbyTeamState team, Team networkTeam, IconDropdown iconDropdown, PlatformUserMenu platformUserMenu)
@@ -89,12 +91,14 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _colorButton.Interactable = canEdit;
             _factionButton.Interactable = canEdit;
             _wielderButton.Interactable = canEdit;
+            _partnershipButton.Interactable = canEdit;
             _aiModeButton.Active = isOpen && _lobbyFacade.IsHosting && !hasClient;
 
             _colorButton.Text = LobbyTeamState.Color.ToString();
             _factionButton.Text = IconDropdown.FactionText(LobbyTeamState.FactionIndex, _factionLookup, _localization);
             _wielderButton.Text = IconDropdown.WielderText(LobbyTeamState.StartingCommander, _wielderLookup, _localization);
             _aiModeButton.Text = IconDropdown.AiModeText(LobbyTeamState.AiMode, LobbyTeamState.AiDifficulty, _localization);
+            _partnershipButton.Text = LobbyTeamState.PartnershipIndex.ToString();
         }
 
         // Shows the team's colour again after it changed.
