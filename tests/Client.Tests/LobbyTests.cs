@@ -179,6 +179,22 @@ namespace Client.Tests
             Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", host.Dump());
         }
 
+        // A row's settings button opens the panel of its team's player settings, named after its player; the panel's close button hides it.
+        [Fact]
+        public void ARowsSettingsButtonShowsItsTeamsPlayerSettings()
+        {
+            Host host = OpenLobby();
+            Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_settingsButton/_button", "frames 2");
+
+            string panel = host.Section("LobbyPlayerMenuInstaller").Split("PlayerSettingsMenu\n")[1];
+            Assert.Contains("_subHeader \"root\"", panel);
+            Assert.Contains("\"Lobby/PlayerSettingsMenu/TroopProductionMultiple\"\n      TextMeshPrefab(Clone)1.00 \"1.00\"", panel);
+            Assert.Contains("Lobby/PlayerSettingsMenu/DefaultSettings", panel);
+
+            Run(host, "click PlayerSettingsMenu/_closeButton/_button", "frames 2");
+            Assert.DoesNotContain("Lobby/PlayerSettingsMenu/Header", host.Dump());
+        }
+
         [Fact]
         public void StartIsOpenOnceThePlayerHoldsATeamAndBuildsTheAdventureThroughTheLoadingScreen()
         {

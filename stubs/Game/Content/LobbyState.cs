@@ -36,12 +36,15 @@ namespace SongsOfConquest.Common.Lobby
         Abandon,
     }
 
-    // What a team starts with beyond the map: extra resources and its troop production rate.
+    // What a team starts with beyond the map: extra resources, its income, troop production and experience rates and a marketplace.
     [Serializable]
     public class TeamPlayerSettings
     {
         public Resource[] StartingResources = Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Distinct().Select(x => new Resource(x, 0)).ToArray();
         public float TroopProductionMultiple = 1f;
+        public float IncomeMultiple = 1f;
+        public bool StartWithMarketPlace;
+        public float XPBonusMultiple = 1f;
         public AiDifficulty Difficulty;
 
         // Difficulty settings do not carry per-team bonuses here, so only the difficulty is kept.

@@ -263,15 +263,49 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         }
     }
 
-    // The panel of one team's player settings in the lobby.
+    // The panel of one team's player settings in the lobby: its details drawn into the content, until its close button hides it.
     public class LobbyPlayerSettingsMenu : MonoBehaviour
     {
+        [SerializeField] private UITransform _content;
+        [SerializeField] private UIButton _closeButton;
+        [SerializeField] private SongsOfConquest.Common.Details.DetailsComponentManifest _detailsComponentManifest;
+        [SerializeField] private MenuIconManifest _menuIconManifest;
+        [SerializeField] private SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings _menuFactorySettings;
+
+        [Inject] private DiContainer _container;
+        [Inject] private IClientLobbyFacade _lobbyFacade;
+        [Inject] private ILocalizationHandler _localization;
+
+        private SongsOfConquest.Common.Details.IDetailsDrawer _drawer;
+
         public ILobbyTeamState Team { get; private set; }
+
+        private void Awake()
+        {
+            _closeButton.OnClicked += Hide;
+        }
 
         public void Show(ILobbyTeamState team)
         {
             Team = team;
             gameObject.SetActive(true);
+            if (_drawer == null)
+            {
+                DiContainer container = _container.CreateSubContainer();
+                SongsOfConquest.Common.Details.DetailsDrawer.Install(container, _detailsComponentManifest, _menuIconManifest, _menuFactorySettings);
+                _drawer = container.Resolve<SongsOfConquest.Common.Details.IDetailsDrawer>();
+            }
+            TeamPlayerSettings settings = team.PlayerSettings;
+            _drawer.StartBuild(_content, _content);
+            new LobbyPlayerSettingsDetails
+            {
+                PlayerName = _lobbyFacade.HasClient(team.Id) ? _lobbyFacade.GetClientName(_lobbyFacade.GetClientForTeam(team.Id)) : team.StoredName,
+                IncomeMultiple = settings.IncomeMultiple,
+                TroopProductionMultiple = settings.TroopProductionMultiple,
+                StartWithMarketPlace = settings.StartWithMarketPlace,
+                XPBonusMultiple = settings.XPBonusMultiple,
+                UsingDefaultSettings = settings.IncomeMultiple == 1f && settings.TroopProductionMultiple == 1f && !settings.StartWithMarketPlace && settings.XPBonusMultiple == 1f,
+            }.Draw(_drawer, _localization);
         }
 
         public void Hide()
