@@ -192,6 +192,19 @@ namespace Client.Tests
             Assert.Contains("Lobby/MultiplayerLeaveConfirmation", host.Dump());
         }
 
+        // The host of a joined game leaves its lobby: the host-disconnect message shows, and its confirm leads to the main menu.
+        [Fact]
+        public void HostLeavingAJoinedLobbyShowsItsMessageWhoseConfirmLeadsToTheMainMenu()
+        {
+            Host host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", "remote-leave", "frames 5");
+            Assert.Contains("HeaderText \"Lobby/HostDisconnected/Header\"", host.Section("PopupMenuInstaller"));
+
+            string dump = host.DumpAfter("click PopupMenuInstaller/PositiveButton/_button", "frames 120");
+            Assert.Contains("MainMenuSceneInstaller", dump);
+            Assert.DoesNotContain("LobbyNavigation", dump);
+        }
+
         // The host of a joined game leaves its started adventure: the host-disconnect message shows and this client takes over as host, so another player can join it.
         [Fact]
         public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()

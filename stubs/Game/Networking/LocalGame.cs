@@ -125,6 +125,11 @@ namespace Fennelia.Networking
             _game.properties.isInviteOnly = info.IsInviteOnly;
             info.PlayerCount++;
             currentLobby = info.GameId;
+            if (!hosting)
+            {
+                // The other player, who hosts the listed game, has set up its new lobby.
+                global::SongsOfConquest.Common.Lobby.LobbySetupCallbacks.SetupNewGameLobby(null, global::SongsOfConquest.Common.NetworkLocation.Online, null);
+            }
         }
 
         // Ends the current game: its client leaves and both sides are dropped.

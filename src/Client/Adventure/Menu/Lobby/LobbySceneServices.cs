@@ -43,8 +43,8 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
                 return;
             }
 
-            _menuSystem.ShowBlockingMessage(this, _localization.GetText("Lobby/HostDisconnected/Header"), _localization.GetText("Lobby/HostDisconnected/Message"));
-            _menuSystem.AbandonGame(_game, MainMenuSceneType.MainMenu);
+            _menuSystem.ShowMessage(_localization.GetText("Lobby/HostDisconnected/Header"), _localization.GetText("Lobby/HostDisconnected/Message"), _localization.GetText("Common/Confirm"))
+                .Wait(_ => _menuSystem.AbandonGame(_game, MainMenuSceneType.MainMenu));
         }
     }
 
