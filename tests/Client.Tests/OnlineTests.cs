@@ -264,18 +264,36 @@ namespace Client.Tests
             Assert.Contains("InputSpectatingView\n  _entryPrefab(Clone)\n    _canvasGroup\n    _textMesh \"Team 2\"", dump);
         }
 
-        // A hosted online game whose host turns turn timers on (a minute each turn) in the adventure's multiplayer rules: from the next round, its adventure counts the host's synced time down.
+        // A hosted online game whose host turns turn timers on (five seconds each turn) in the adventure's multiplayer rules: from the next round, its
+        // adventure counts the host's synced time down, and when it runs out the turn passes to the partner as the end-turn button would pass it.
         [Fact]
-        public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
+        public void AdventureTurnTimerCountsTheHostsSyncedTimeDownAndItsEndPassesTheTurn()
         {
             Host host = AdventureWithPartner();
             Run(host, "click EndTurnHUDInstaller/MultiplayerOptionsButtons0/_button", "frames 30", "click MultiplayerSettingsMenu/_turnTimesToggle/_toggle",
-                "type MultiplayerSettingsMenu/_advTurnTimeBase/_minutesField 1", "click MultiplayerSettingsMenu/_closeButton/_button",
+                "type MultiplayerSettingsMenu/_advTurnTimeBase/_secondsField 5", "click MultiplayerSettingsMenu/_closeButton/_button",
                 "click EndTurnHUDInstaller/EndTurnButton", "frames 30", "remote-end-turn", "frames 30");
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"01:00\"", host.Dump());
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:05\"", host.Dump());
 
             Run(host, "frames 120");
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:58\"", host.Dump());
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:03\"", host.Dump());
+            Assert.Contains("_nameText \"Team 1\"\n          _currentTurnMarker", host.Dump());
+
+            Run(host, "frames 200");
+            Assert.Contains("_nameText \"Team 2\"\n          _currentTurnMarker", host.Dump());
+        }
+
+        // A battle turn's ninety seconds run out: the turn passes as the end-turn button passes it, and the new turn's timer starts again, so
+        // the timer shows no more.
+        [Fact]
+        public void ABattleTurnWhoseTimeRunsOutPasses()
+        {
+            Host host = new Host("Battle");
+            Run(host, "frames 5470");
+            Assert.Contains("BattleTurnTimerHUD\n  _timerText \"00:02\"", host.Dump());
+
+            Assert.Contains("ShowCurrentTroop -> ShowCurrentTroop", Run(host, "frames 150"));
+            Assert.DoesNotContain("BattleTurnTimerHUD\n  _timerText", host.Dump());
         }
 
         // A save loaded from the pause menu while this player hosts an online game is hosted anew: the adventure gives way to the loaded game's

@@ -1,4 +1,4 @@
-// Stand-in for the networking library's manager and games: a game keeps its server and its client in memory; online calls go to the in-memory lobby server; the host sends each adventure turn its time when turn timers are on.
+// Stand-in for the networking library's manager and games: a game keeps its server and its client in memory; online calls go to the in-memory lobby server; the host sends each adventure turn its time when turn timers are on, and ends the turn when that time runs out.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -368,15 +368,31 @@ namespace Fennelia.Networking
         private void BeginTurn(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn)
         {
             _turnBegun |= turn.Teams.Count > 0;
-            SendTurnTime(facade, turn, Network);
+            _turnTimeLeft = SendTurnTime(facade, turn, Network);
         }
 
-        private static void SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
+        // The time left of the turn whose time the host sent (negative: the turn is not timed).
+        private float _turnTimeLeft = -1f;
+
+        // Counts the timed turn down; when its time runs out, the clients are told and the teams whose turn it is end it, as their end-turn buttons do.
+        public void TickTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, float deltaSeconds)
+        {
+            if (_turnTimeLeft < 0f || (_turnTimeLeft -= deltaSeconds) > 0f)
+            {
+                return;
+            }
+            _turnTimeLeft = -1f;
+            var teams = facade.State.Round.CurrentTurn.Teams.Select(t => t.TeamId).Where(id => facade.Commands.CanSetReadyToEndTurn(id, true)).ToList();
+            Network.SendAll(new NetworkMessage("AdvTurnTimerEndTurn", string.Join(",", teams)));
+            teams.ForEach(id => facade.Commands.SetReadyToEndTurn(id, true));
+        }
+
+        private static float SendTurnTime(global::SongsOfConquest.Common.Gamestate.Facade.InMemoryAdventureFacade facade, global::SongsOfConquest.Common.Gamestate.Facade.AdventureTurnData turn, INetworkServer network)
         {
             var settings = facade.MapSettings;
             if (settings == null || !settings.TurnTimesEnabled || facade.Teams.HumanControlledTeamsCount < 2)
             {
-                return;
+                return -1f;
             }
             int commanders = turn.Teams.Sum(t => facade.MapEntities.GetAllOwnedEntitiesWithinCategory(t.TeamId, global::SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Commander).Count());
             int towns = turn.Teams.Sum(t => facade.MapEntities.GetAllOwnedEntitiesWithinCategory(t.TeamId, global::SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Town).Count());
@@ -386,6 +402,7 @@ namespace Fennelia.Networking
                 seconds = Math.Min(seconds, settings.TurnTimeMax);
             }
             network.SendAll(new NetworkMessage("AdvTurnTimerSync", seconds.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+            return seconds;
         }
 
         public void Connect(LocalClient client)

@@ -254,7 +254,7 @@ namespace SongsOfConquest.Server.Battle
         float TimeLeftInSeconds();
     }
 
-    // Counts down a fixed time per turn; StartTurn restarts it, Tick spends the elapsed seconds (each frame's, where bound).
+    // Counts down a fixed time per turn; StartTurn restarts it, Tick spends the elapsed seconds (each frame's, where bound) and ends a battle's turn at zero.
     public class BattleTurnTimerManager : IBattleTurnTimerManager, Zenject.ITickable
     {
         public void Tick() => Tick(UnityEngine.Time.unscaledDeltaTime);
@@ -288,6 +288,11 @@ namespace SongsOfConquest.Server.Battle
                 return;
             }
             _timeLeft = Math.Max(0f, _timeLeft - deltaSeconds);
+            // A turn whose time has run out passes, as the end-turn button passes it; the new turn starts the timer again.
+            if (_timeLeft == 0f && _battle != null)
+            {
+                _battle.EndTurn();
+            }
         }
 
         public float TimeLeftInSeconds()

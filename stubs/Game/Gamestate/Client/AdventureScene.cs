@@ -98,6 +98,7 @@ namespace SongsOfConquest.Client.Gamestate
                 Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();
             }
             Container.BindInterfacesTo<BattleAftermath>().AsSingle();
+            Container.BindInterfacesTo<TurnClock>().AsSingle();
             SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
             var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
             if (artifacts.GetDefinition((ArtifactTypes)AdventureContent.MarketArtifact) == null)
@@ -246,6 +247,21 @@ namespace SongsOfConquest.Client.Gamestate
                     host.BeginFirstTurn(_facade);
                 }
             }
+        }
+
+        // The host's clock of a timed turn runs with the adventure scene's frames.
+        public class TurnClock : ITickable
+        {
+            private readonly InMemoryAdventureFacade _facade;
+            private readonly IGame _game;
+
+            public TurnClock(InMemoryAdventureFacade facade, IGame game)
+            {
+                _facade = facade;
+                _game = game;
+            }
+
+            public void Tick() => (_game.server as LocalServer)?.TickTurnTime(_facade, Time.unscaledDeltaTime);
         }
 
         // The game's server goes on with the adventure once its scene runs again: a battle fought meanwhile in the battle scene is carried
