@@ -50,6 +50,32 @@ namespace Client.Tests
             Assert.DoesNotContain("StartGameButton", dump);
         }
 
+        // Joined, the listed game holds two players; left again, one.
+        [Fact]
+        public void LeavingAJoinedListedGameFreesItsSeat()
+        {
+            Host host = OpenGameList();
+            Run(host, "click EntryParent/EntryPrefab(Clone)/_button/_button", "click GameListMenuInstaller/JoinButton/_button", "frames 200",
+                "click LobbyNavigation/_commonBackButton/_button", "frames 60", "click MainMenuInstaller/MultiplayerButton/_button", "frames 10");
+
+            Assert.Contains("_playerInfoText \"1/<low>4</low>\"", host.Dump());
+        }
+
+        // The host of the joined listed game takes the other team and starts the game: this client enters the adventure of that lobby, on its own team.
+        [Fact]
+        public void TheHostStartingAJoinedListedGameBringsThisClientIntoItsAdventure()
+        {
+            Host host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", TakeTeam, "remote-take-team");
+
+            Assert.Contains("The host starts the game.", Run(host, "remote-start", "frames 300", "key Space", "frames 30"));
+            string dump = host.Dump();
+            Assert.Contains("AdventureHUDInstaller", dump);
+            Assert.DoesNotContain("LobbyNavigation", dump);
+            Assert.Contains("_nameText \"Team 1\"\n          _currentTurnMarker\n        _entryPrefab(Clone)\n          _nameText \"Team 2\"", dump);
+            Assert.Contains("EndTurnButton\n        _button [button]\n", dump);
+        }
+
         [Fact]
         public void QuickJoinJoinsTheOpenGameAndHostListsANewGameThisPlayerHosts()
         {
@@ -205,16 +231,18 @@ namespace Client.Tests
             Assert.DoesNotContain("LobbyNavigation", dump);
         }
 
-        // The host of a joined game leaves its started adventure: the host-disconnect message shows and this client takes over as host, so another player can join it.
+        // The host of a joined listed game leaves the adventure it started: the host-disconnect message shows and this client takes over as host from
+        // its own state, so another player can join the game it hosts.
         [Fact]
         public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()
         {
             Host host = OpenGameList();
-            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", "load Adventure", "frames 30");
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", TakeTeam, "remote-take-team",
+                "remote-start", "frames 300", "key Space", "frames 30");
 
             Assert.Contains("Client 0 left the game.", Run(host, "remote-leave"));
+            Assert.Contains("HeaderText \"Common/HostDisconnectMenu/Title\"\n  DescriptionText \"Common/HostDisconnectMenu/Description\"", host.Section("BlockingSystemMessageMenuInstaller"));
 
-            Assert.Contains("BlockingSystemMessageMenuInstaller\n  HeaderText \"Common/HostDisconnectMenu/Title\"", host.Dump());
             string output = Run(host, "frames 2", "remote-join Second");
             Assert.Contains("Second joined as client 2", output);
             Assert.DoesNotContain("Mismatch", output);

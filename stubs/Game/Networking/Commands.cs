@@ -556,6 +556,17 @@ namespace Fennelia.Networking.Commands
         {
             public string GetDebugInfo() => string.Empty;
         }
+
+        // A client in a lobby hears of it there, where the lobby starts the game's sync.
+        public class ResponseExecutor : AbstractCommandResponseExecutor<Response>
+        {
+            [Zenject.InjectOptional] private global::SongsOfConquest.Common.Lobby.LobbyFacade _lobby;
+
+            protected override void Execute(Response response, ExecutorInfo info)
+            {
+                _lobby?.Commands.RaiseCommand(response);
+            }
+        }
     }
 
     // Tells every side which client took over as host, with the checksum of the state it now serves.

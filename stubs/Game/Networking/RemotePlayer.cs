@@ -1,4 +1,4 @@
-// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it and declare it ready, end its adventure turns, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
+// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it and declare it ready, start a joined game as its host, end its adventure turns, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking.Commands;
@@ -80,6 +80,28 @@ namespace Fennelia.Networking
             }
             lobby.Commands.SetReady(remote.ClientID, true);
             return "Client " + remote.ClientID + " is ready.";
+        }
+
+        [Command("start")]
+        [CommandDescription("The host of the game this client joined starts it from its lobby, as its Start button does")]
+        private static string Start()
+        {
+            LocalGame game = Game;
+            if (game?.Host == null || game.isHosting)
+            {
+                return "No joined game to start.";
+            }
+            var config = ProjectContext.Instance.Container.Resolve<global::Fennelia.GameConfig.IGameConfig>();
+            var resources = new global::SongsOfConquest.Common.Gamestate.TeamResourcesState();
+            foreach (global::SongsOfConquest.Common.Economy.ResourceType type in System.Enum.GetValues(typeof(global::SongsOfConquest.Common.Economy.ResourceType)))
+            {
+                resources.GetResource(type).Amount = config.GetValue("resources.startingResources." + type, 0);
+            }
+            LobbyFacade lobby = game.Host.Context.GetInstance<LobbyFacade>();
+            game.properties.isOpen = false;
+            lobby.Commands.PurgeUnassignedClients();
+            ProjectContext.Instance.Container.Resolve<global::SongsOfConquest.Client.Adventure.AsyncOperations.Utils.IAdventureGameFactory>().Create(game, resources, lobby.MapSettings);
+            return "The host starts the game.";
         }
 
         [Command("leave")]

@@ -210,7 +210,7 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
                 return;
             }
 
-            LoadAdventure(_game, _networkLocation);
+            LoadAdventure(_game, _networkLocation, container => container.Bind<GameMode>().FromInstance(_gameMode).AsSingle());
         }
     }
 }

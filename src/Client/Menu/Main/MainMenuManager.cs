@@ -131,6 +131,11 @@ namespace SongsOfConquest.Client.Menu.Main
             {
                 _menuSystemManager.Main.CloseMenu();
             }
+            // A listed game that this client joined is left, which frees its seat there.
+            if (shouldAbandonGame && _lavaNet.currentGame?.isOnline == true && !_lavaNet.currentGame.isHosting)
+            {
+                _lavaNet.LeaveOnlineLobby();
+            }
             _settings.BackButton.Active = sceneType != MainMenuSceneType.Title && sceneType != MainMenuSceneType.Menu && sceneType != MainMenuSceneType.MainMenu;
             _settings.OptionsButton.Active = true;
 
