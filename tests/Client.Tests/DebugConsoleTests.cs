@@ -89,6 +89,8 @@ namespace Client.Tests
 
             host.Execute("simulate-network-timeout 5");
             host.Frames(10);
+            host.Execute("click PopupMenuInstaller/PositiveButton/_button");
+            host.Frames(120);
 
             Assert.Null(host.Find("LobbyNavigation"));
             Assert.NotNull(host.Find("MainMenuInstaller/CampaignButton"));

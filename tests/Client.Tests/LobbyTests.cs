@@ -195,6 +195,18 @@ namespace Client.Tests
             Assert.DoesNotContain("Lobby/PlayerSettingsMenu/Header", host.Dump());
         }
 
+        // The starting commander picked in a row is the team's in the game that the lobby builds: it stands at the map's place for it.
+        [Fact]
+        public void TheCommanderPickedInARowIsTheTeamsInTheGame()
+        {
+            Host host = OpenLobby();
+            Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_factionButton/_button", "click IconDropdown/_itemContainer/Arleon",
+                "click ContentParent/PlayerEntryPrefab(Clone)/_wielderButton/_button", "click IconDropdown/_itemContainer/Rowan",
+                "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10", "tile 6 5", "frames 5");
+
+            Assert.Contains("NameText \"Wielders/Rowan\"", host.Section("AdventureHUDInstaller"));
+        }
+
         [Fact]
         public void StartIsOpenOnceThePlayerHoldsATeamAndBuildsTheAdventureThroughTheLoadingScreen()
         {

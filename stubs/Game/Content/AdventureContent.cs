@@ -105,7 +105,8 @@ namespace EnginePlayer
                 map.Contents.MapEntities.Add(TownPlace(teamId));
                 for (int i = 0; i < 2; i++)
                 {
-                    map.Contents.CommanderSpawnPoints.Add(new CommanderSpawnPoint { Type = CommanderSpawnPointType.MapPlacedCommander, TeamId = teamId, Position = CommanderPlace(teamId, i), CommanderReference = new CommanderReference(Commander(teamId, i)) });
+                    // The second place takes the team's starting commander, the one picked in the lobby (a random one of its faction if none is).
+                    map.Contents.CommanderSpawnPoints.Add(new CommanderSpawnPoint { Type = CommanderSpawnPointType.MapPlacedCommander, TeamId = teamId, Position = CommanderPlace(teamId, i), CommanderReference = i == 0 ? new CommanderReference(Commander(teamId, i)) : CommanderReference.Random });
                 }
             }
             map.Contents.MapEntities.Add(new MapEntityFormat(8, 3, DwellingId));
