@@ -57,12 +57,16 @@ namespace Client.Tests
             Host host = OpenLobby();
             Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5");
 
-            string log = PlayerLines.Run(host, FirstMap, SelectMap, "frames 5");
+            Assert.Contains("\nLobbyMapSettingsMenuInstaller\n", host.Dump());
 
-            Assert.Contains("Nothing to click at 'LobbyMapSettingsMenuInstaller/SelectButton/_button'", log);
+            string log = PlayerLines.Run(host, FirstMap, "frames 5");
+
+            string dump = host.Dump();
+            Assert.DoesNotContain("\nLobbyMapSettingsMenuInstaller\n", dump);
             Assert.DoesNotContain("is not on stack", log);
-            Assert.DoesNotContain("Debug/ExceptionDetector", host.Dump());
+            Assert.DoesNotContain("Debug/ExceptionDetector", dump);
             Assert.Contains("_mapNameHeader \"Duel\"", host.Section("LobbyNavigation"));
+            Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
         }
 
         // The map filters' Clear turns every filter off, which filters nothing: the list keeps all the maps.
