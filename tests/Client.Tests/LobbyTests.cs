@@ -57,12 +57,28 @@ namespace Client.Tests
             Host host = OpenLobby();
             Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5");
 
-            string log = PlayerLines.Run(host, FirstMap, SelectMap, "frames 5");
+            Assert.Contains("\nLobbyMapSettingsMenuInstaller\n", host.Dump());
 
-            Assert.Contains("Nothing to click at 'LobbyMapSettingsMenuInstaller/SelectButton/_button'", log);
+            string log = PlayerLines.Run(host, FirstMap, "frames 5");
+
+            string dump = host.Dump();
+            Assert.DoesNotContain("\nLobbyMapSettingsMenuInstaller\n", dump);
             Assert.DoesNotContain("is not on stack", log);
-            Assert.DoesNotContain("Debug/ExceptionDetector", host.Dump());
+            Assert.DoesNotContain("Debug/ExceptionDetector", dump);
             Assert.Contains("_mapNameHeader \"Duel\"", host.Section("LobbyNavigation"));
+            Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
+        }
+
+        // The map filters' Clear turns every filter off, which filters nothing: the list keeps all the maps.
+        [Fact]
+        public void ClearingTheMapFiltersKeepsEveryMapListed()
+        {
+            Host host = OpenLobby();
+            Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", "click _clearButton/_button", "frames 5");
+
+            string list = host.Section("LobbyMapSettingsMenuInstaller");
+            Assert.Equal(3, Count(list, "EntryPrefab(Clone)"));
+            Assert.Contains("_text \"Lobby/MapSelect/RandomMapFormat(Wilds)\"", list);
         }
 
         [Fact]
@@ -110,6 +126,23 @@ namespace Client.Tests
             Assert.Contains("_inputField [input \"1234\"]", rules);
         }
 
+        // Each of the five rule dropdowns offers its rule's values; a picked value is kept once applied.
+        [Fact]
+        public void RuleDropdownsOfferTheirValuesAndKeepThePickedOne()
+        {
+            Host host = OpenLobby();
+            const string Rules = "LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshDropdownPrefab(Clone)";
+            Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click " + Rules + "HostileGrowthRate/_dropdown",
+                "click Item 3: Lobby/MapSettings/HostileGrowthSpeed/Fast", "click _lobbyMapSettingsMenu/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
+            Assert.Contains("_captionText \"Lobby/MapSettings/HostileGrowthSpeed/Fast\"", host.Section("LobbyMapSettings"));
+
+            foreach (string rule in new[] { "ResourcesMultiplier", "DwellingMultiplier", "HostileInitialSize", "HostileGrowthRate", "InitialExploration" })
+            {
+                Run(host, "click " + Rules + rule + "/_dropdown");
+            }
+            Assert.Equal(5, Count(host.Dump(), "Item 2: Lobby/MapSettings/"));
+        }
+
         [Fact]
         public void APlayerTakesATeamAndSetsItsFactionAndTheOtherTeamGetsAComputerPlayer()
         {
@@ -130,6 +163,52 @@ namespace Client.Tests
             Assert.DoesNotContain("_takeTeamButton", row[2]);
             Assert.Contains("_text \"Common/AiMode/Challenging\"", row[2]);
             Assert.DoesNotContain("\n    root\n", rows);
+        }
+
+        // Each team starts in a partnership of its own, which its row's partnership dropdown changes; in the game the lobby built, the computer's
+        // team is this player's enemy, so a move onto its commander attacks it.
+        [Fact]
+        public void EachTeamStartsInItsOwnPartnershipSoTheComputersCommanderCanBeAttacked()
+        {
+            Host host = OpenLobby();
+            const string Partnership = "click ContentParent/PlayerEntryPrefab(Clone)/_partnershipButton/_button#2";
+            Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_aiModeButton/_button", "click IconDropdown/_itemContainer/Challenging");
+            Assert.Contains("_partnershipButton\n        _button [button]\n        _text \"1\"", host.Section("LobbyPlayerMenuInstaller"));
+
+            Run(host, Partnership, "click IconDropdown/_itemContainer/Partnership0");
+            Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller"), "_partnershipButton\n        _button [button]\n        _text \"0\""));
+
+            Run(host, Partnership, "click IconDropdown/_itemContainer/Partnership1", "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space",
+                "frames 10", "tile 5 5", "tile 5 15", "tile 5 15", "frames 300");
+            Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", host.Dump());
+        }
+
+        // A row's settings button opens the panel of its team's player settings, named after its player; the panel's close button hides it.
+        [Fact]
+        public void ARowsSettingsButtonShowsItsTeamsPlayerSettings()
+        {
+            Host host = OpenLobby();
+            Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_settingsButton/_button", "frames 2");
+
+            string panel = host.Section("LobbyPlayerMenuInstaller").Split("PlayerSettingsMenu\n")[1];
+            Assert.Contains("_subHeader \"root\"", panel);
+            Assert.Contains("\"Lobby/PlayerSettingsMenu/TroopProductionMultiple\"\n      TextMeshPrefab(Clone)1.00 \"1.00\"", panel);
+            Assert.Contains("Lobby/PlayerSettingsMenu/DefaultSettings", panel);
+
+            Run(host, "click PlayerSettingsMenu/_closeButton/_button", "frames 2");
+            Assert.DoesNotContain("Lobby/PlayerSettingsMenu/Header", host.Dump());
+        }
+
+        // The starting commander picked in a row is the team's in the game that the lobby builds: it stands at the map's place for it.
+        [Fact]
+        public void TheCommanderPickedInARowIsTheTeamsInTheGame()
+        {
+            Host host = OpenLobby();
+            Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_factionButton/_button", "click IconDropdown/_itemContainer/Arleon",
+                "click ContentParent/PlayerEntryPrefab(Clone)/_wielderButton/_button", "click IconDropdown/_itemContainer/Rowan",
+                "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10", "tile 6 5", "frames 5");
+
+            Assert.Contains("NameText \"Wielders/Rowan\"", host.Section("AdventureHUDInstaller"));
         }
 
         [Fact]

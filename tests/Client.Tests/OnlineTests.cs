@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using Xunit;
 
@@ -47,6 +48,32 @@ namespace Client.Tests
             string dump = host.Dump();
             Assert.Contains("LobbyNavigation", dump);
             Assert.DoesNotContain("StartGameButton", dump);
+        }
+
+        // Joined, the listed game holds two players; left again, one.
+        [Fact]
+        public void LeavingAJoinedListedGameFreesItsSeat()
+        {
+            Host host = OpenGameList();
+            Run(host, "click EntryParent/EntryPrefab(Clone)/_button/_button", "click GameListMenuInstaller/JoinButton/_button", "frames 200",
+                "click LobbyNavigation/_commonBackButton/_button", "frames 60", "click MainMenuInstaller/MultiplayerButton/_button", "frames 10");
+
+            Assert.Contains("_playerInfoText \"1/<low>4</low>\"", host.Dump());
+        }
+
+        // The host of the joined listed game takes the other team and starts the game: this client enters the adventure of that lobby, on its own team.
+        [Fact]
+        public void TheHostStartingAJoinedListedGameBringsThisClientIntoItsAdventure()
+        {
+            Host host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", TakeTeam, "remote-take-team");
+
+            Assert.Contains("The host starts the game.", Run(host, "remote-start", "frames 300", "key Space", "frames 30"));
+            string dump = host.Dump();
+            Assert.Contains("AdventureHUDInstaller", dump);
+            Assert.DoesNotContain("LobbyNavigation", dump);
+            Assert.Contains("_nameText \"Team 1\"\n          _currentTurnMarker\n        _entryPrefab(Clone)\n          _nameText \"Team 2\"", dump);
+            Assert.Contains("EndTurnButton\n        _button [button]\n", dump);
         }
 
         [Fact]
@@ -110,13 +137,16 @@ namespace Client.Tests
         }
 
         private const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
+        private const string Ready = "click LobbyMenuButtonsInstaller/SetReadyButton/_button";
+        // The partner's team joins this player's partnership.
+        private static readonly string[] Partners = { "click ContentParent/PlayerEntryPrefab(Clone)/_partnershipButton/_button#2", "click IconDropdown/_itemContainer/Partnership0" };
 
         // A hosted online game: another player joins its lobby (through the network stand-in's console command) and takes the second team, this
-        // player the first; after the given lobby lines, Start builds the adventure of the two human teams.
+        // player the first, and both are ready; after the given lobby lines, Start builds the adventure of the two human teams.
         private static Host AdventureWithPartner(params string[] lobby)
         {
             Host host = OpenGameList();
-            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "remote-take-team");
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "remote-take-team", "remote-ready", Ready);
             Run(host, lobby);
             Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10");
             return host;
@@ -128,7 +158,7 @@ namespace Client.Tests
         [Fact]
         public void MinimapPingIsNotSentWhenCoopPingsAreOff()
         {
-            Host host = AdventureWithPartner();
+            Host host = AdventureWithPartner(Partners);
 
             Run(host, "click MinimapHUDInstaller/transform right", "remote-ping 3 4", "frames 1");
 
@@ -139,7 +169,7 @@ namespace Client.Tests
         [Fact]
         public void MinimapPingComesBackAsPartnerPingWhenCoopPingsAreOn()
         {
-            Host host = AdventureWithPartner("set-gameconfig co-op.enableMiniMapPings true");
+            Host host = AdventureWithPartner(Partners.Append("set-gameconfig co-op.enableMiniMapPings true").ToArray());
 
             Run(host, "click MinimapHUDInstaller/transform right", "frames 1");
             Assert.Equal(1, Count(host.Dump(), "PartnerPing(Clone)"));
@@ -171,33 +201,70 @@ namespace Client.Tests
             Assert.DoesNotContain("_nameText \"Partner\"", host.Dump());
         }
 
-        // The host of a joined game leaves its started adventure: the host-disconnect message shows and this client takes over as host, so another player can join it.
+        // A hosted lobby is an online one: it shows its game code and, once this player holds a team, its Ready button; the presence is the online
+        // lobby's with its party; leaving with another player in it asks first.
+        [Fact]
+        public void AHostedLobbyShowsItsCodeAndReadyButtonAndAsksBeforeLeavingAnotherPlayer()
+        {
+            Host host = OpenGameList();
+            string output = Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "frames 2");
+
+            string buttons = host.Section("LobbyMenuButtonsInstaller");
+            Assert.Contains("SetReadyButton\n    _button [button]", buttons);
+            Assert.Matches("GameCodeInputField\n    _inputField \\[input \"[0-9A-F]{8}\"\\]", buttons);
+            Assert.Contains("Discord activity: RichPresence/Details/InOnlineLobby | Skirmish (2/8)", output);
+
+            Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 5");
+            Assert.Contains("Lobby/MultiplayerLeaveConfirmation", host.Dump());
+        }
+
+        // The host of a joined game leaves its lobby: the host-disconnect message shows, and its confirm leads to the main menu.
+        [Fact]
+        public void HostLeavingAJoinedLobbyShowsItsMessageWhoseConfirmLeadsToTheMainMenu()
+        {
+            Host host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", "remote-leave", "frames 5");
+            Assert.Contains("HeaderText \"Lobby/HostDisconnected/Header\"", host.Section("PopupMenuInstaller"));
+
+            string dump = host.DumpAfter("click PopupMenuInstaller/PositiveButton/_button", "frames 120");
+            Assert.Contains("MainMenuSceneInstaller", dump);
+            Assert.DoesNotContain("LobbyNavigation", dump);
+        }
+
+        // The host of a joined listed game leaves the adventure it started: the host-disconnect message shows and this client takes over as host from
+        // its own state, so another player can join the game it hosts.
         [Fact]
         public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()
         {
             Host host = OpenGameList();
-            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", "load Adventure", "frames 30");
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", TakeTeam, "remote-take-team",
+                "remote-start", "frames 300", "key Space", "frames 30");
 
             Assert.Contains("Client 0 left the game.", Run(host, "remote-leave"));
+            Assert.Contains("HeaderText \"Common/HostDisconnectMenu/Title\"\n  DescriptionText \"Common/HostDisconnectMenu/Description\"", host.Section("BlockingSystemMessageMenuInstaller"));
 
-            Assert.Contains("BlockingSystemMessageMenuInstaller\n  HeaderText \"Common/HostDisconnectMenu/Title\"", host.Dump());
             string output = Run(host, "frames 2", "remote-join Second");
             Assert.Contains("Second joined as client 2", output);
             Assert.DoesNotContain("Mismatch", output);
         }
 
-        // The lobby's Start builds an adventure of two human teams, each held by its player's client: the online players panel lists both as connected.
+        // The lobby's Start builds an adventure of two human teams, each held by its player's client: the online players panel lists both as connected,
+        // and the partner as disconnected once it has left.
         [Fact]
-        public void OnlinePlayersPanelListsTheTwoHumanTeamsThatTheLobbysStartBuilt()
+        public void OnlinePlayersPanelListsTheTwoHumanTeamsAndThePartnerDisconnectedOnceItLeft()
         {
             Host host = AdventureWithPartner();
+            const string Connected = "_statusText \"Common/ClientDisconnectMenu/Entry/Connected\"";
 
             string panel = host.DumpAfter("adv-show-online-client-menu", "frames 2").Split("OnlineClientStatusMenu(Clone)")[1].Split("    EntryParent\n")[1];
-            Assert.Equal(2, Count(panel, "_statusText \"Common/ClientDisconnectMenu/Entry/Connected\""));
-            Assert.Contains("_nameText \"Team 1\"", panel);
+            Assert.Equal(2, Count(panel, Connected));
             Assert.Contains("_nameText \"Team 2\"", panel);
 
-            Assert.DoesNotContain("_teamIdText \"", host.DumpAfter("click OnlineClientStatusMenu(Clone)/CloseButton/_button", "frames 1"));
+            Run(host, "click OnlineClientStatusMenu(Clone)/CloseButton/_button", "remote-leave", "frames 1");
+            panel = host.DumpAfter("adv-show-online-client-menu", "frames 2").Split("OnlineClientStatusMenu(Clone)")[1].Split("    EntryParent\n")[1];
+            Assert.Equal(1, Count(panel, Connected));
+            Assert.Contains("_nameText \"Team 2\"", panel.Split(Connected)[1]);
+            Assert.Contains("_statusText \"Common/ClientDisconnectMenu/Entry/Disconnected\"", panel);
         }
 
         // Both clients have the game's state when the lobby's Start built it: no desync holds the map back, this player ends its turn and the partner's comes.
@@ -216,7 +283,7 @@ namespace Client.Tests
         [Fact]
         public void PartnersCursorShowsWithItsTeamsNameWhenInputSpectatingIsAllowed()
         {
-            Host host = AdventureWithPartner("set-gameconfig co-op.allowInputSpectating true");
+            Host host = AdventureWithPartner(Partners.Append("set-gameconfig co-op.allowInputSpectating true").ToArray());
 
             Run(host, "remote-cursor 5 6", "frames 1");
 
@@ -225,17 +292,36 @@ namespace Client.Tests
             Assert.Contains("InputSpectatingView\n  _entryPrefab(Clone)\n    _canvasGroup\n    _textMesh \"Team 2\"", dump);
         }
 
-        // A hosted online game with turn timers on (a minute each turn) and another player on the second team: its adventure counts the host's synced time down.
+        // A hosted online game whose host turns turn timers on (five seconds each turn) in the adventure's multiplayer rules: from the next round, its
+        // adventure counts the host's synced time down, and when it runs out the turn passes to the partner as the end-turn button would pass it.
         [Fact]
-        public void AdventureTurnTimerShowsTheHostsSyncedTimeLeftWithTwoHumanTeams()
+        public void AdventureTurnTimerCountsTheHostsSyncedTimeDownAndItsEndPassesTheTurn()
         {
-            Host host = AdventureWithPartner("click TogglePrefab(Clone)TurnTimers/_toggle", "type TimeInputFieldPrefab(Clone)AdvTurnTimeBase/_minutesField 1",
-                "click _mapSettingsMenu/_applyButton/_button");
-            // The minute began when the adventure came up, a little before the loading screen's key.
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:57\"", host.Dump());
+            Host host = AdventureWithPartner();
+            Run(host, "click EndTurnHUDInstaller/MultiplayerOptionsButtons0/_button", "frames 30", "click MultiplayerSettingsMenu/_turnTimesToggle/_toggle",
+                "type MultiplayerSettingsMenu/_advTurnTimeBase/_secondsField 5", "click MultiplayerSettingsMenu/_closeButton/_button",
+                "click EndTurnHUDInstaller/EndTurnButton", "frames 30", "remote-end-turn", "frames 30");
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:05\"", host.Dump());
 
             Run(host, "frames 120");
-            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:55\"", host.Dump());
+            Assert.Contains("AdventureTurnTimerHUD\n  _timerText \"00:03\"", host.Dump());
+            Assert.Contains("_nameText \"Team 1\"\n          _currentTurnMarker", host.Dump());
+
+            Run(host, "frames 200");
+            Assert.Contains("_nameText \"Team 2\"\n          _currentTurnMarker", host.Dump());
+        }
+
+        // A battle turn's ninety seconds run out: the turn passes as the end-turn button passes it, and the new turn's timer starts again, so
+        // the timer shows no more.
+        [Fact]
+        public void ABattleTurnWhoseTimeRunsOutPasses()
+        {
+            Host host = new Host("Battle");
+            Run(host, "frames 5470");
+            Assert.Contains("BattleTurnTimerHUD\n  _timerText \"00:02\"", host.Dump());
+
+            Assert.Contains("ShowCurrentTroop -> ShowCurrentTroop", Run(host, "frames 150"));
+            Assert.DoesNotContain("BattleTurnTimerHUD\n  _timerText", host.Dump());
         }
 
         // A save loaded from the pause menu while this player hosts an online game is hosted anew: the adventure gives way to the loaded game's

@@ -36,12 +36,15 @@ namespace SongsOfConquest.Common.Lobby
         Abandon,
     }
 
-    // What a team starts with beyond the map: extra resources and its troop production rate.
+    // What a team starts with beyond the map: extra resources, its income, troop production and experience rates and a marketplace.
     [Serializable]
     public class TeamPlayerSettings
     {
         public Resource[] StartingResources = Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Distinct().Select(x => new Resource(x, 0)).ToArray();
         public float TroopProductionMultiple = 1f;
+        public float IncomeMultiple = 1f;
+        public bool StartWithMarketPlace;
+        public float XPBonusMultiple = 1f;
         public AiDifficulty Difficulty;
 
         // Difficulty settings do not carry per-team bonuses here, so only the difficulty is kept.
@@ -99,8 +102,8 @@ namespace SongsOfConquest.Common.Lobby
 
         public static List<LobbyTeamState> Slots(int count) => Enumerable.Range(0, Math.Max(MaxTeams, count)).Select(Slot).ToList();
 
-        // A team slot as a new lobby holds it: open, in the colour of its number and named after it.
-        public static LobbyTeamState Slot(int id) => new LobbyTeamState { Id = id, Color = id, StoredName = "Team " + (id + 1) };
+        // A team slot as a new lobby holds it: open, in the colour and partnership of its number and named after it.
+        public static LobbyTeamState Slot(int id) => new LobbyTeamState { Id = id, Color = id, PartnershipIndex = id, StoredName = "Team " + (id + 1) };
     }
 
     public interface ILobbyState

@@ -1,4 +1,4 @@
-// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it, end its adventure turns, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
+// Stand-in for another player's client on the network: debug console commands bring a remote player into the game this client is in, take a lobby team for it and declare it ready, start a joined game as its host, end its adventure turns, drop it (or the game's host), and send its minimap pings and cursor, carried out by the in-memory game's server.
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking.Commands;
@@ -66,6 +66,42 @@ namespace Fennelia.Networking
             }
             remote.Teams.Join(open.Id, null);
             return "Client " + remote.ClientID + " takes team " + (open.Id + 1) + ".";
+        }
+
+        [Command("ready")]
+        [CommandDescription("The other player declares its lobby team ready, as its Ready button does")]
+        private static string Ready()
+        {
+            LocalClient remote = Remote;
+            LobbyFacade lobby = Game?.Host?.Context.GetInstance<LobbyFacade>();
+            if (remote == null || lobby == null || !lobby.Commands.CanSetReady(remote.ClientID, true).success)
+            {
+                return "The other player holds no lobby team.";
+            }
+            lobby.Commands.SetReady(remote.ClientID, true);
+            return "Client " + remote.ClientID + " is ready.";
+        }
+
+        [Command("start")]
+        [CommandDescription("The host of the game this client joined starts it from its lobby, as its Start button does")]
+        private static string Start()
+        {
+            LocalGame game = Game;
+            if (game?.Host == null || game.isHosting)
+            {
+                return "No joined game to start.";
+            }
+            var config = ProjectContext.Instance.Container.Resolve<global::Fennelia.GameConfig.IGameConfig>();
+            var resources = new global::SongsOfConquest.Common.Gamestate.TeamResourcesState();
+            foreach (global::SongsOfConquest.Common.Economy.ResourceType type in System.Enum.GetValues(typeof(global::SongsOfConquest.Common.Economy.ResourceType)))
+            {
+                resources.GetResource(type).Amount = config.GetValue("resources.startingResources." + type, 0);
+            }
+            LobbyFacade lobby = game.Host.Context.GetInstance<LobbyFacade>();
+            game.properties.isOpen = false;
+            lobby.Commands.PurgeUnassignedClients();
+            ProjectContext.Instance.Container.Resolve<global::SongsOfConquest.Client.Adventure.AsyncOperations.Utils.IAdventureGameFactory>().Create(game, resources, lobby.MapSettings);
+            return "The host starts the game.";
         }
 
         [Command("leave")]

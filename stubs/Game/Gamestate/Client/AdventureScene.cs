@@ -33,7 +33,7 @@ namespace SongsOfConquest.Client.Gamestate
                 if (game?.isOnline == true)
                 {
                     Container.Bind<GameMode>().FromInstance(GameMode.MultiPlayer).AsSingle();
-                    Container.Bind<NetworkLocation>().FromInstance(game.isHosting ? NetworkLocation.Host : NetworkLocation.OnlineClient).AsSingle();
+                    Container.Bind<NetworkLocation>().FromInstance(NetworkLocation.Online).AsSingle();
                 }
                 else
                 {
@@ -98,6 +98,7 @@ namespace SongsOfConquest.Client.Gamestate
                 Container.BindInterfacesTo<OnlineAdventureStart>().AsSingle();
             }
             Container.BindInterfacesTo<BattleAftermath>().AsSingle();
+            Container.BindInterfacesTo<TurnClock>().AsSingle();
             SetUpUnits((FactionLookup)Container.Resolve<IFactionLookup>());
             var artifacts = (ArtifactLookup)Container.Resolve<IArtifactLookup>();
             if (artifacts.GetDefinition((ArtifactTypes)AdventureContent.MarketArtifact) == null)
@@ -254,6 +255,21 @@ namespace SongsOfConquest.Client.Gamestate
                     host.BeginFirstTurn(_facade);
                 }
             }
+        }
+
+        // The host's clock of a timed turn runs with the adventure scene's frames.
+        public class TurnClock : ITickable
+        {
+            private readonly InMemoryAdventureFacade _facade;
+            private readonly IGame _game;
+
+            public TurnClock(InMemoryAdventureFacade facade, IGame game)
+            {
+                _facade = facade;
+                _game = game;
+            }
+
+            public void Tick() => (_game.server as LocalServer)?.TickTurnTime(_facade, Time.unscaledDeltaTime);
         }
 
         // The game's server goes on with the adventure once its scene runs again: a battle fought meanwhile in the battle scene is carried

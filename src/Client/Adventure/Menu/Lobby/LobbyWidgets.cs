@@ -17,7 +17,7 @@ using Zenject;
 namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 {
     // One team's row of the lobby player list: who plays the team, and buttons that take the open team for the local
-    // player and open the dropdown of its colour, faction, starting commander and computer player.
+    // player and open the dropdown of its colour, faction, starting commander, computer player and partnership.
     public class LobbyPlayerEntry : MonoBehaviour
     {
         [SerializeField] private TeamColorController _colorController;
@@ -30,6 +30,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         [SerializeField] private UIButton _factionButton;
         [SerializeField] private UIButton _wielderButton;
         [SerializeField] private UIButton _aiModeButton;
+        [SerializeField] private UIButton _partnershipButton;
 
         [Inject] private IClientLobbyFacade _lobbyFacade;
         [Inject] private NetworkLocation _networkLocation;
@@ -60,6 +61,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _factionButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Faction, TeamId);
             _wielderButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Wielder, TeamId);
             _aiModeButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.AiMode, TeamId);
+            _partnershipButton.OnClicked += () => _iconDropdown.Open(IconDropdownType.Partnership, TeamId);
             _nameButton.OnClicked += HandleNameClicked;
         }
 
@@ -101,6 +103,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _colorButton.Interactable = canEdit;
             _factionButton.Interactable = canEdit;
             _wielderButton.Interactable = canEdit;
+            _partnershipButton.Interactable = canEdit;
             _aiModeButton.Active = isOpen && _lobbyFacade.IsHosting && !hasClient;
 
             _colorButton.Text = LobbyTeamState.Color.ToString();
@@ -113,6 +116,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _factionButton.SetDetails(faction == null ? null : new SongsOfConquest.Client.Lobby.FactionLobbyDetails { TitleKey = faction.NameKey, LoreText = faction.DescriptionKey });
             var wielder = LobbyTeamState.StartingCommander == null || LobbyTeamState.StartingCommander == CommanderReference.Random ? null : _wielderLookup.Get(LobbyTeamState.StartingCommander);
             _wielderButton.SetDetails(wielder == null ? null : new SongsOfConquest.Client.Lobby.CommanderLobbyDetails { WielderDef = wielder, BacteriaLookup = _bacteriaLookup, FactionLookup = _factionLookup });
+            _partnershipButton.Text = LobbyTeamState.PartnershipIndex.ToString();
         }
 
         // Shows the team's colour again after it changed.
@@ -277,15 +281,49 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
         }
     }
 
-    // The panel of one team's player settings in the lobby.
+    // The panel of one team's player settings in the lobby: its details drawn into the content, until its close button hides it.
     public class LobbyPlayerSettingsMenu : MonoBehaviour
     {
+        [SerializeField] private UITransform _content;
+        [SerializeField] private UIButton _closeButton;
+        [SerializeField] private SongsOfConquest.Common.Details.DetailsComponentManifest _detailsComponentManifest;
+        [SerializeField] private MenuIconManifest _menuIconManifest;
+        [SerializeField] private SongsOfConquest.Client.Menu.Utils.MenuFactoryCollectionSettings _menuFactorySettings;
+
+        [Inject] private DiContainer _container;
+        [Inject] private IClientLobbyFacade _lobbyFacade;
+        [Inject] private ILocalizationHandler _localization;
+
+        private SongsOfConquest.Common.Details.IDetailsDrawer _drawer;
+
         public ILobbyTeamState Team { get; private set; }
+
+        private void Awake()
+        {
+            _closeButton.OnClicked += Hide;
+        }
 
         public void Show(ILobbyTeamState team)
         {
             Team = team;
             gameObject.SetActive(true);
+            if (_drawer == null)
+            {
+                DiContainer container = _container.CreateSubContainer();
+                SongsOfConquest.Common.Details.DetailsDrawer.Install(container, _detailsComponentManifest, _menuIconManifest, _menuFactorySettings);
+                _drawer = container.Resolve<SongsOfConquest.Common.Details.IDetailsDrawer>();
+            }
+            TeamPlayerSettings settings = team.PlayerSettings;
+            _drawer.StartBuild(_content, _content);
+            new LobbyPlayerSettingsDetails
+            {
+                PlayerName = _lobbyFacade.HasClient(team.Id) ? _lobbyFacade.GetClientName(_lobbyFacade.GetClientForTeam(team.Id)) : team.StoredName,
+                IncomeMultiple = settings.IncomeMultiple,
+                TroopProductionMultiple = settings.TroopProductionMultiple,
+                StartWithMarketPlace = settings.StartWithMarketPlace,
+                XPBonusMultiple = settings.XPBonusMultiple,
+                UsingDefaultSettings = settings.IncomeMultiple == 1f && settings.TroopProductionMultiple == 1f && !settings.StartWithMarketPlace && settings.XPBonusMultiple == 1f,
+            }.Draw(_drawer, _localization);
         }
 
         public void Hide()
