@@ -239,6 +239,7 @@ namespace SongsOfConquest.Common
             return Equals(obj as CommanderReference);
         }
 
+        // References compare by the commander they name, as a copy of the random pick is the random pick.
         public static bool operator ==(CommanderReference a, CommanderReference b) => a?.Equals(b) ?? b is null;
         public static bool operator !=(CommanderReference a, CommanderReference b) => !(a == b);
 
@@ -246,11 +247,6 @@ namespace SongsOfConquest.Common
         {
             return HashCode.Combine(Name, IsRandom);
         }
-
-        // References compare by the commander they name, as a copy of the random pick is the random pick.
-        public static bool operator ==(CommanderReference a, CommanderReference b) => a is null ? b is null : a.Equals(b);
-
-        public static bool operator !=(CommanderReference a, CommanderReference b) => !(a == b);
 
         public override string ToString()
         {
