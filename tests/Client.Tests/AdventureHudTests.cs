@@ -153,6 +153,16 @@ namespace Client.Tests
             Assert.Contains("_name \"Research/Category/Magic\"", dump);
         }
 
+        // The library's research costs 500 gold: 499 buy nothing, 500 buy it.
+        [Fact]
+        public void ResearchIsBoughtOnlyWhenTheTeamCanPayItsCost()
+        {
+            const string bought = "menuStackPrefab\\(Clone\\)\\n(.*\\n){10} *_maxedOutVisuals";
+            string[] buy = { "click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30", "click menuStackPrefab(Clone)/_button", "frames 10" };
+            Assert.DoesNotMatch(bought, Starts.Adventure("adv-empty-resources", "adv-add-gold 499").DumpAfter(buy));
+            Assert.Matches(bought, Starts.Adventure("adv-empty-resources", "adv-add-gold 500").DumpAfter(buy));
+        }
+
         [Fact]
         public void OwnedEntitiesButtonListsTheLocalTeamsBuildings()
         {

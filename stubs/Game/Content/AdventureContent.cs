@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Map;
@@ -57,7 +58,7 @@ namespace EnginePlayer
         public static MapEntityBlueprint Library()
         {
             var library = new MapEntityBlueprint(LibraryId, "MapEntities/Library/Name", MapEntityCategory.Building);
-            library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition() } } } } } } } });
+            library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition { Requirements = { Cost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 500) }) } } } } } } } } } });
             return library;
         }
 

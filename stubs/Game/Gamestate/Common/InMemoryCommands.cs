@@ -9,6 +9,7 @@ using SongsOfConquest.Common.Adventure.UpdateMapSettingsCommand;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Economy;
+using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Lobby;
@@ -571,9 +572,21 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 return ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
             }
-            return _facade.ResearchState.HasResearch(new[] { research }, teamId, mapEntityId, true)
-                ? ValidationResult.Fail(ValidationResult.NOT_ALLOWED)
-                : ValidationResult.Succeed();
+            if (_facade.ResearchState.HasResearch(new[] { research }, teamId, mapEntityId, true))
+            {
+                return ValidationResult.Fail(ValidationResult.NOT_ALLOWED);
+            }
+            return _facade.TeamsState.Find(teamId).ResourcesState.CanAffordCost(ResearchCost(research))
+                ? ValidationResult.Succeed()
+                : ValidationResult.Fail(ValidationResult.NOT_ENOUGH_RESOURCES);
+        }
+
+        // The price of the research, as the research stacks of the buildings offer it.
+        private Cost ResearchCost(ResearchTypes research)
+        {
+            return _facade.MapEntitiesState.Blueprints.Values.Select(b => b.GetComponentBlueprint<ActionProviderComponent>()).Where(c => c != null)
+                .SelectMany(c => c.ActionProviders.OfType<BuyResearchActionProvider>()).SelectMany(p => p.Categories).SelectMany(c => c.Stacks)
+                .SelectMany(s => s.Definitions).FirstOrDefault(d => d.ResearchType == research)?.Requirements.Cost;
         }
 
         public void BuyResearch(int mapEntityId, ResearchTypes research, int teamId)
@@ -583,6 +596,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 return;
             }
+            _facade.TeamsState.Find(teamId).ResourcesState.Spend(ResearchCost(research));
+            OnResourceUpdated?.Invoke(new ResourceUpdatedPayload { TeamId = teamId });
             var state = _facade.ResearchState.Add(teamId, mapEntityId, research);
             OnResearchPurchased?.Invoke(new OnResearchPurchasedPayload { ResearchId = state.Id, TeamId = teamId, MapEntityId = mapEntityId });
             OnResearchStateChanged?.Invoke(state.Id, true);
