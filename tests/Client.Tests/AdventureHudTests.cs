@@ -153,14 +153,25 @@ namespace Client.Tests
             Assert.Contains("_name \"Research/Category/Magic\"", dump);
         }
 
+        private const string ResearchBought = "menuStackPrefab\\(Clone\\)\\n(.*\\n){10} *_maxedOutVisuals";
+        private static readonly string[] BuyResearch = { "click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30", "click menuStackPrefab(Clone)/_button", "frames 10" };
+
         // The library's research costs 500 gold: 499 buy nothing, 500 buy it.
         [Fact]
         public void ResearchIsBoughtOnlyWhenTheTeamCanPayItsCost()
         {
-            const string bought = "menuStackPrefab\\(Clone\\)\\n(.*\\n){10} *_maxedOutVisuals";
-            string[] buy = { "click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30", "click menuStackPrefab(Clone)/_button", "frames 10" };
-            Assert.DoesNotMatch(bought, Starts.Adventure("adv-empty-resources", "adv-add-gold 499").DumpAfter(buy));
-            Assert.Matches(bought, Starts.Adventure("adv-empty-resources", "adv-add-gold 500").DumpAfter(buy));
+            Assert.DoesNotMatch(ResearchBought, Starts.Adventure("adv-empty-resources", "adv-add-gold 499").DumpAfter(BuyResearch));
+            Assert.Matches(ResearchBought, Starts.Adventure("adv-empty-resources", "adv-add-gold 500").DumpAfter(BuyResearch));
+        }
+
+        // The town earns 500 gold a day and the claimed mill 5 wood: the overview shows them, and the next day an emptied treasury holds the 500 gold that the research costs.
+        [Fact]
+        public void TheTeamsIncomeShowsInTheOverviewAndTheNextDayPaysIt()
+        {
+            string dump = Starts.Adventure("adv-claim-everything").DumpAfter("click KingdomInformationHUDInstaller/OwnedEntitiesButton/_button", "frames 30");
+            Assert.Matches("_categoryText \"MapEntities/Town/Name\"\n(.*\n) *_goldIncomeText \"\\+500\"", dump);
+            Assert.Matches("_categoryText \"Adventure/KingdomEntityOverview/Category/Claimed\"\n(.*\n){3} *_woodIncomeText \"\\+5\"", dump);
+            Assert.Matches(ResearchBought, Starts.Adventure("adv-empty-resources", "click EndTurnHUDInstaller/EndTurnButton", "frames 60").DumpAfter(BuyResearch));
         }
 
         [Fact]

@@ -22,11 +22,18 @@ namespace EnginePlayer
             town.AddComponentBlueprint(new ClaimableComponent());
             town.AddComponentBlueprint(new LevelComponent { LevelUpgrades = { 2, 3 } });
             town.AddComponentBlueprint(new IsBrokenComponent());
+            town.AddComponentBlueprint(Income(ResourceType.Gold, 500));
             town.AddComponentBlueprint(new TownRecruitmentPoolComponent
             {
                 AllEntries = new[] { new TroopReference(factionIndex, 0, TroopUpgradeType.Upgrade), new TroopReference(factionIndex, 1, TroopUpgradeType.Regular), new TroopReference(factionIndex, 2, TroopUpgradeType.Regular) },
             });
             return town;
+        }
+
+        // An income of one resource a day, at every level.
+        public static IncomeGeneratorComponent Income(ResourceType type, int amount)
+        {
+            return new IncomeGeneratorComponent { IncomePerLevel = { new IncomeGeneratorLevelDefinition { Level = 1, Definition = { Resources = new[] { new Resource(type, amount) } } } } };
         }
 
         public const ushort DwellingId = 5;

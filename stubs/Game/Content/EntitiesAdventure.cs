@@ -1,6 +1,7 @@
 // Stand-in for the game's adventure-map entity components: component interfaces, component blueprints and their overridable data.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SongsOfConquest.Client.MapEntities;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Economy;
@@ -537,6 +538,11 @@ namespace SongsOfConquest.Common.Entities.Adventure
     {
         public int Level;
         public Income Definition = new Income();
+
+        public override string ToString()
+        {
+            return string.Join(", ", Definition.Resources.Select(r => "+" + r.Amount + " " + r.Type));
+        }
     }
 
     public abstract class ActionProvider
@@ -641,6 +647,19 @@ namespace SongsOfConquest.Common.Entities.Adventure
     public class IncomeGeneratorComponent
     {
         public List<IncomeGeneratorLevelDefinition> IncomePerLevel = new List<IncomeGeneratorLevelDefinition>();
+    }
+
+    // An entity's income: the blueprint's income of the highest level that the entity has reached.
+    public class EntityIncomeGenerator : IIncomeGeneratorComponent
+    {
+        public IMapEntity Entity;
+        public List<IncomeGeneratorLevelDefinition> IncomePerLevel;
+
+        public Income GetCurrentIncome()
+        {
+            int level = Entity.TryGetComponent(out ILevelComponent levels) ? levels.Level : 1;
+            return IncomePerLevel.Where(x => x.Level <= level).OrderBy(x => x.Level).LastOrDefault()?.Definition ?? new Income();
+        }
     }
 
     [Serializable]

@@ -378,6 +378,7 @@ namespace SongsOfConquest.Client.Gamestate
             // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
             var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
+            mill.AddComponentBlueprint(AdventureContent.Income(ResourceType.Wood, 5));
             var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
             var critters = new MapEntityBlueprint(12, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
             // The neutral team is the computer's.
@@ -407,7 +408,6 @@ namespace SongsOfConquest.Client.Gamestate
                 // The first team plays Arleon, as does the second.
                 var team = (TeamState)facade.Teams.Create(teamId, teamId, teamId == 0 ? (int)FactionTypes.Arleon : teamId, "Team " + (teamId + 1), resources, 4);
                 team.AiMode = teamId == 0 ? SongsOfConquest.Common.Ai.AiMode.Player : SongsOfConquest.Common.Ai.AiMode.Advanced;
-                team.Income[ResourceType.Gold] = 500;
                 facade.TeamsState.InteractionStates[teamId] = teamId == 0 ? TeamInteractionState.Outside : TeamInteractionState.AiControlsUnit;
                 for (int i = 0; i < 2; i++)
                 {

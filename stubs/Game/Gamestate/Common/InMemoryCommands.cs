@@ -169,6 +169,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                     teamData.IsAlive = _facade.TeamsState.Find(teamData.TeamId)?.IsAlive ?? false;
                 }
                 RefillMoves();
+                PayIncome();
                 SpendSiegeRound();
             }
             OnTurnQueueUpdated?.Invoke(new OnTurnQueueUpdatedPayload { OldRound = oldRound, NewRound = round });
@@ -202,6 +203,19 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                     entities.SetSiegeState(id, MapEntityClaimState.Claimed);
                     OnMapEntitySiegeStateChanged?.Invoke(id, MapEntityClaimState.Claimed);
                 }
+            }
+        }
+
+        // A new day pays each team the income of what it holds.
+        private void PayIncome()
+        {
+            foreach (var team in State.Teams.Where(t => t.IsAlive))
+            {
+                foreach (ResourceType type in Enum.GetValues(typeof(ResourceType)))
+                {
+                    team.ResourcesState.GetResource(type).Amount += _facade.Teams.GetIncome(team.Id, type).Amount;
+                }
+                OnResourceUpdated?.Invoke(new ResourceUpdatedPayload { TeamId = team.Id });
             }
         }
 

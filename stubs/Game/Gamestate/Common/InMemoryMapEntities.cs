@@ -322,6 +322,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 entity.AddComponent(new EntityLevel { MaxLevel = levels.LevelUpgrades.Count + 1 });
             }
+            if (blueprint.TryGetComponentBlueprint(out IncomeGeneratorComponent income))
+            {
+                entity.AddComponent(new EntityIncomeGenerator { Entity = entity, IncomePerLevel = income.IncomePerLevel });
+            }
             if (blueprint.TryGetComponentBlueprint(out IsBrokenComponent _))
             {
                 entity.AddComponent(new EntityIsBroken());

@@ -84,6 +84,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             var team = Find(teamId);
             int amount = team != null && team.Income.TryGetValue(type, out var value) ? value : 0;
+            amount += _facade.MapEntities.GetAllOwnedEntities(teamId).Select(e => e.GetComponent<IIncomeGeneratorComponent>()).Where(c => c != null)
+                .SelectMany(c => c.GetCurrentIncome().Resources).Where(r => r.Type == type).Sum(r => r.Amount);
             return new Resource(type, amount);
         }
 
