@@ -174,6 +174,16 @@ namespace Client.Tests
             Assert.Matches(ResearchBought, Starts.Adventure("adv-empty-resources", "click EndTurnHUDInstaller/EndTurnButton", "frames 60").DumpAfter(BuyResearch));
         }
 
+        // With a co-op partner, the player menu's resource button offers the team's resources: each click on gold sends 500 of its 1500.
+        [Fact]
+        public void TheResourcePopupSendsResourcesToThePartner()
+        {
+            Host host = Starts.Adventure("remote-join Bob", "click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30", "click _resourceButton");
+            Assert.Contains("_text \"<sprite name=\"Gold\"> 500 / 1500\"", host.Execute("dump"));
+            string dump = host.DumpAfter("click _resourcePopup/Gold/_button", "click _resourcePopup/Gold/_button", "click _resourcePopup/Gold/_button");
+            Assert.Matches("Gold\\n *_button \\[button, disabled\\]\\n *_text \"<sprite name=\"Gold\"> 500 / 0\"", dump);
+        }
+
         [Fact]
         public void OwnedEntitiesButtonListsTheLocalTeamsBuildings()
         {

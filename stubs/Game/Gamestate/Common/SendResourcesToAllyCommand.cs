@@ -50,9 +50,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
         {
-            private readonly IServerAdventureFacade _facade;
+            private readonly InMemoryAdventureFacade _facade;
 
-            public ResponseBuilder(IServerAdventureFacade facade)
+            public ResponseBuilder(InMemoryAdventureFacade facade)
             {
                 _facade = facade;
             }
@@ -61,6 +61,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 _facade.Teams.Get(request.FromTeamId).Resources.GetResource(request.Type).Amount -= request.Amount;
                 _facade.Teams.Get(request.ToTeamId).Resources.GetResource(request.Type).Amount += request.Amount;
+                // The teams' resource displays (of every client, as they share the state) are told that both stocks changed.
+                _facade.CommandsState.RaiseResourceUpdated(request.FromTeamId);
+                _facade.CommandsState.RaiseResourceUpdated(request.ToTeamId);
                 Add(new Response(request.FromTeamId, request.ToTeamId, request.Type, request.Amount), ResponseProcessType.ProcessAndSend);
             }
         }
@@ -81,23 +84,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
 
             public string GetDebugInfo() => $"{Amount} {Type} from team {FromTeamId} to team {ToTeamId}";
-        }
-
-        // The teams' resource displays are told that both stocks changed.
-        public class ResponseExecutor : AbstractCommandResponseExecutor<Response>
-        {
-            private readonly InMemoryAdventureFacade _facade;
-
-            public ResponseExecutor(InMemoryAdventureFacade facade)
-            {
-                _facade = facade;
-            }
-
-            protected override void Execute(Response response, ExecutorInfo info)
-            {
-                _facade.CommandsState.RaiseResourceUpdated(response.FromTeamId);
-                _facade.CommandsState.RaiseResourceUpdated(response.ToTeamId);
-            }
         }
     }
 }
