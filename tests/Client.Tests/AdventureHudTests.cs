@@ -81,8 +81,24 @@ namespace Client.Tests
         public void ObjectivesHudListsTheLocalTeamsObjectives()
         {
             string dump = Starts.Adventure().Execute("dump");
-            Assert.Contains("Objectives/Team0/Win", dump);
-            Assert.DoesNotContain("Objectives/Team1/Win", dump);
+            Assert.Contains("ObjectiveText \"Objectives/Team 1/Win\"", dump);
+            Assert.DoesNotContain("Objectives/Team 2/Win", dump);
+        }
+
+        // A hotseat game from the main menu: the first team razes its town; on the second team's turn its objective shows, its town
+        // (not razed) is listed, and its commander's notice shows.
+        [Fact]
+        public void InAHotseatGameTheHudFollowsTheTeamOnTurn()
+        {
+            const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button", Town = "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button";
+            Host host = new Host();
+            string dump = host.DumpAfter("frames 2", "click MainMenuInstaller/HotseatButton/_button", "frames 30", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
+                "click LevelContainer/EntryPrefab(Clone)/_button/_button", TakeTeam, TakeTeam, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60",
+                Town, "frames 30", "click ToggleRazeOccupyAction", "frames 30", "click RazeToggle", "frames 30", "click EndTurnHUDInstaller/EndTurnButton", "frames 60",
+                "tile 5 15", "tile 28 15", "tile 28 15", "frames 300", Town, "frames 30");
+            Assert.Contains("ObjectiveText \"Objectives/Team 2/Win\"", dump);
+            Assert.Contains("InformationText \"Common/OutOfMovesNotification\"", dump);
+            Assert.Contains("_siegeStateDescription\n", dump);
         }
 
         [Fact]

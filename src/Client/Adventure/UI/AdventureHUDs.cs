@@ -195,14 +195,27 @@ namespace SongsOfConquest.Client.Adventure.UI
 
         public void Initialize()
         {
+            _facade.Commands.OnNewTurn += HandleNewTurn;
+            _facade.Commands.OnMapEntityClaimed += HandleEntityClaimed;
+            _facade.Commands.OnMapEntitySiegeStateChanged += HandleSiegeStateChanged;
             Refresh();
         }
 
         public void Dispose()
         {
+            _facade.Commands.OnNewTurn -= HandleNewTurn;
+            _facade.Commands.OnMapEntityClaimed -= HandleEntityClaimed;
+            _facade.Commands.OnMapEntitySiegeStateChanged -= HandleSiegeStateChanged;
             _pool.DespawnAll();
             _entries.Clear();
         }
+
+        // The list follows the team in control, and the towns that change hands.
+        private void HandleNewTurn(OnNewTurnPayload payload) => Refresh();
+
+        private void HandleEntityClaimed(Common.Gamestate.Facade.OnMapEntityClaimedPayload payload) => Refresh();
+
+        private void HandleSiegeStateChanged(int entityId, MapEntityClaimState state) => Refresh();
 
         public void Refresh()
         {
@@ -264,11 +277,13 @@ namespace SongsOfConquest.Client.Adventure.UI
 
         public void Initialize()
         {
+            _facade.Commands.OnNewTurn += HandleNewTurn;
             Refresh();
         }
 
         public void Dispose()
         {
+            _facade.Commands.OnNewTurn -= HandleNewTurn;
             _pool.DespawnAll();
             _entries.Clear();
         }
@@ -297,5 +312,8 @@ namespace SongsOfConquest.Client.Adventure.UI
 
             _settings.Root?.SetActive(_entries.Count > 0);
         }
+
+        // The objectives follow the team in control.
+        private void HandleNewTurn(OnNewTurnPayload payload) => Refresh();
     }
 }

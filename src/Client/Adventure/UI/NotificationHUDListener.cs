@@ -46,11 +46,19 @@ namespace SongsOfConquest.Client.Adventure.UI
         public void Initialize()
         {
             _actionSignals.ShowCommanderNotification += HandleCommanderNotification;
+            _facade.Commands.OnNewTurn += HandleNewTurn;
         }
 
         public void Dispose()
         {
             _actionSignals.ShowCommanderNotification -= HandleCommanderNotification;
+            _facade.Commands.OnNewTurn -= HandleNewTurn;
+        }
+
+        // The HUD shows the notifications of the team in control.
+        private void HandleNewTurn(OnNewTurnPayload payload)
+        {
+            _notificationHUD.SetTeam(_facade.Teams.LocalTeamInControlId);
         }
 
         private void HandleCommanderNotification(string notificationKey, int commanderId)

@@ -51,17 +51,6 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 Container.Bind<GameMode>().FromInstance(GameMode.Standalone).AsSingle();
             }
-            // Each team's objective, kept where the client reads its objective providers.
-            DiContainer client = Container.Resolve<IGame>().client.Context.Container;
-            if (!client.HasBinding<SongsOfConquest.Common.Objectives.IObjectiveProvider>())
-            {
-                var objectives = new SongsOfConquest.Common.Objectives.ObjectiveProvider();
-                for (int teamId = 0; teamId < 2; teamId++)
-                {
-                    objectives.Add(teamId, new SongsOfConquest.Common.Objectives.Objective { identifier = "Win" + teamId, name = "Objectives/Team" + teamId + "/Win", maxValue = 1 });
-                }
-                client.Bind<SongsOfConquest.Common.Objectives.IObjectiveProvider>().FromInstance(objectives);
-            }
             // The game's server holds the adventure state (built there by the game factory); a state with no teams yet gets the two teams below.
             var facade = Container.Resolve<IGame>().server?.Context.GetInstance<InMemoryAdventureFacade>() ?? new InMemoryAdventureFacade(null, Container.Resolve<IFactionLookup>(), Container.Resolve<IWielderLookup>(),
                 new ArtifactFacade(Container.Resolve<IArtifactLookup>()));
@@ -88,6 +77,17 @@ namespace SongsOfConquest.Client.Gamestate
             else
             {
                 HoldTeams(facade, Container.Resolve<IGame>());
+            }
+            // Each team's objective, named by the team and kept where the client reads its objective providers.
+            DiContainer client = Container.Resolve<IGame>().client.Context.Container;
+            if (!client.HasBinding<SongsOfConquest.Common.Objectives.IObjectiveProvider>())
+            {
+                var objectives = new SongsOfConquest.Common.Objectives.ObjectiveProvider();
+                foreach (var team in facade.State.Teams.Where(t => !t.IsNeutral))
+                {
+                    objectives.Add(team.Id, new SongsOfConquest.Common.Objectives.Objective { identifier = "Win" + team.Id, name = "Objectives/" + team.Name + "/Win", maxValue = 1 });
+                }
+                client.Bind<SongsOfConquest.Common.Objectives.IObjectiveProvider>().FromInstance(objectives);
             }
             if (facade.LevelState.StartInfo.Mode == AdventureGameMode.Campaign)
             {
