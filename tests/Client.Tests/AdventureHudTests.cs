@@ -101,6 +101,14 @@ namespace Client.Tests
             Assert.Contains("_siegeStateDescription\n", dump);
         }
 
+        // The first commander keeps its path to (8, 5) when the second is selected: its destination button in the list walks it there.
+        [Fact]
+        public void TheDestinationButtonMovesADeselectedCommanderAlongItsPath()
+        {
+            Host host = Starts.Adventure("click WielderButton_Commander00", "tile 8 5", "click WielderButton_Commander01", "frames 5");
+            Assert.Contains("Commander 4 [at (8.00, 0.00, 5.00)]", host.DumpAfter("click _listParent/_entryPrefab(Clone)/_destinationButton/_button", "frames 200"));
+        }
+
         [Fact]
         public void PauseButtonOpensThePauseMenu()
         {

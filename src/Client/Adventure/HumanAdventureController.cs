@@ -331,9 +331,15 @@ namespace SongsOfConquest.Client.Adventure
 
         private void HandleCommanderChanged(CommanderChangedPayload payload)
         {
+            // The deselected commander keeps its destination; only its drawn path goes, and a selected one's shows.
             if (payload.DeselectedCommander != null && payload.DeselectedCommander.Destination.HasDestination)
             {
-                ClearDestination(payload.DeselectedCommander);
+                _pathRenderer.Clear();
+                _grid.Clear();
+            }
+            if (payload.SelectedCommander != null && payload.SelectedCommander.Destination.HasDestination)
+            {
+                SetDestination(payload.SelectedCommander, payload.SelectedCommander.Destination.Point);
             }
         }
 
