@@ -109,6 +109,15 @@ namespace Client.Tests
             Assert.Contains("Commander 4 [at (8.00, 0.00, 5.00)]", host.DumpAfter("click _listParent/_entryPrefab(Clone)/_destinationButton/_button", "frames 200"));
         }
 
+        // The end-turn key (Enter, then Shift) ends the turn twice, and the end-turn label offers the new turn's end again, not "Wait".
+        [Fact]
+        public void TheEndTurnKeyEndsTheTurn()
+        {
+            string dump = Starts.Adventure("key Enter", "frames 60", "key Shift", "frames 60").Execute("dump");
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>3</color>)\"", dump);
+            Assert.Contains("GamepadEndTurnLabel \"<color=#FFFFFF>Adventure/EndTurn/SetAsReady[Shift | Enter]</color>\"", dump);
+        }
+
         [Fact]
         public void PauseButtonOpensThePauseMenu()
         {

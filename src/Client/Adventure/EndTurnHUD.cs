@@ -401,9 +401,9 @@ namespace SongsOfConquest.Client.Adventure
             // A new turn always starts not ready, whatever the turn data held before.
             _playerIsReady = false;
             UpdateTeamLocalState();
-            UpdateTeamLocalState();
             UpdateButtonSprite();
             UpdateEndTurnButton();
+            UpdateTooltip();
         }
 
         private void UpdateTeamLocalState()

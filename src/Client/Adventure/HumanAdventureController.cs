@@ -80,6 +80,7 @@ namespace SongsOfConquest.Client.Adventure
             _inputManager.Screen.Primary.OnClick += HandlePrimaryClick;
             _inputManager.Screen.Secondary.OnClick += HandleSecondaryClick;
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.MoveToDestination, HandleMoveToDestinationKey);
+            _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Common.EndTurn, HandleEndTurnKey);
             _actionSignals.OnMoveToDestination += MoveToDestination;
             _selectionHandler.OnCommanderChanged += HandleCommanderChanged;
             _facade.Commands.OnCommanderMoved += HandleCommanderMoved;
@@ -254,6 +255,14 @@ namespace SongsOfConquest.Client.Adventure
             }
 
             return true;
+        }
+
+        private void HandleEndTurnKey()
+        {
+            if (CanEndTurn)
+            {
+                _actionSignals.TryToggleEndTurn.SafeInvoke();
+            }
         }
 
         private void HandleMoveToDestinationKey()
