@@ -247,13 +247,26 @@ namespace Client.Tests
             Assert.Matches("_spellBook\\n *Spells/Spark", WielderListHotkey("Left Trigger").Execute("dump"));
         }
 
+        // A click in the middle of the minimap moves the camera to the middle of the 32 x 32 map.
         [Fact]
         public void ClickingTheMinimapMovesTheCamera()
         {
             Host host = Starts.Adventure();
+            Assert.Equal("The camera is located at 16 x -4", host.Execute("adv-move-camera-to"));
             host.Execute("click MinimapHUDInstaller/transform");
             host.Execute("frames 60");
-            Assert.Equal("The camera is located at -16 x -16", host.Execute("adv-move-camera-to"));
+            Assert.Equal("The camera is located at 16 x 16", host.Execute("adv-move-camera-to"));
+        }
+
+        // A commander hired in the town gets its marker on the minimap beside the five commanders' there from the start.
+        [Fact]
+        public void TheMinimapMarksACommanderHiredLater()
+        {
+            Host host = Starts.Adventure("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30",
+                "click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#1");
+            Assert.Equal(5, System.Text.RegularExpressions.Regex.Matches(host.Execute("dump"), "_smallObjectPrefab\\(Clone\\)").Count);
+            string dump = host.DumpAfter("click PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton", "frames 30");
+            Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(dump, "_smallObjectPrefab\\(Clone\\)").Count);
         }
 
         [Fact]

@@ -320,11 +320,10 @@ namespace SongsOfConquest.Client.Adventure.Minimap
         
         private Vector3 LocalToWorld(Vector2 localPercent)
         {
-            // The percent is shifted by -1, so a value of 1 maps to point 0; PointToWorld is
-            // expected to match this offset.
+            // The percent of the minimap is that of the map, as the markers are placed.
             var point = new Unity.Mathematics.float2(
-                _converter.WorldSize.x * (localPercent.x - 1f),
-                _converter.WorldSize.y * (localPercent.y - 1f));
+                _converter.WorldSize.x * localPercent.x,
+                _converter.WorldSize.y * localPercent.y);
 
             var position = _converter.PointToWorld(point);
             // Keeps the camera's current height so only its ground position moves.

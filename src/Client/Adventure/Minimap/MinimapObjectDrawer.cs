@@ -4,6 +4,7 @@ using System.Linq;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Objectives;
 using Unity.Mathematics;
 using UnityEngine;
@@ -49,13 +50,44 @@ namespace SongsOfConquest.Client.Adventure.Minimap
 
         public void Initialize()
         {
+            if (_facade != null)
+            {
+                _facade.Commands.OnCommanderAdded += HandleCommanderChanged;
+                _facade.Commands.OnCommanderMoved += HandleCommanderMoved;
+                _facade.Commands.OnCommanderRemoved += HandleCommanderRemoved;
+                _facade.Commands.OnMapEntityCreated += HandleEntityChanged;
+                _facade.Commands.OnMapEntityDestroyed += HandleEntityDestroyed;
+                _facade.Commands.OnMapEntityClaimed += HandleEntityClaimed;
+            }
             Redraw();
         }
 
         public void Dispose()
         {
+            if (_facade != null)
+            {
+                _facade.Commands.OnCommanderAdded -= HandleCommanderChanged;
+                _facade.Commands.OnCommanderMoved -= HandleCommanderMoved;
+                _facade.Commands.OnCommanderRemoved -= HandleCommanderRemoved;
+                _facade.Commands.OnMapEntityCreated -= HandleEntityChanged;
+                _facade.Commands.OnMapEntityDestroyed -= HandleEntityDestroyed;
+                _facade.Commands.OnMapEntityClaimed -= HandleEntityClaimed;
+            }
             Clear();
         }
+
+        // The markers follow the map: commanders that come, move or go, and entities built, destroyed or claimed.
+        private void HandleCommanderChanged(ICommanderState commander) => Redraw();
+
+        private void HandleCommanderMoved(OnCommanderMovedPayload payload) => Redraw();
+
+        private void HandleCommanderRemoved(OnCommanderRemovedPayload payload) => Redraw();
+
+        private void HandleEntityChanged(int entityId) => Redraw();
+
+        private void HandleEntityDestroyed(OnMapEntityDestroyedPayload payload) => Redraw();
+
+        private void HandleEntityClaimed(OnMapEntityClaimedPayload payload) => Redraw();
 
         public void Redraw()
         {
@@ -104,6 +136,7 @@ namespace SongsOfConquest.Client.Adventure.Minimap
             foreach (IMinimapObjectBehavior behaviour in _objects)
             {
                 behaviour.Dispose();
+                UnityEngine.Object.Destroy(((Component)behaviour).gameObject);
             }
 
             _objects.Clear();
