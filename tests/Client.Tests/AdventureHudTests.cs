@@ -18,6 +18,16 @@ namespace Client.Tests
             return Starts.Adventure("click WielderButton_Commander00", "gamepad connect", "key Dpad Right", "key " + hotkey, "frames 30");
         }
 
+        // A hotseat game of two human teams on the first map, built in the lobby from the main menu.
+        private static Host Hotseat()
+        {
+            const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
+            Host host = new Host();
+            PlayerLines.Run(host, "frames 2", "click MainMenuInstaller/HotseatButton/_button", "frames 30", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
+                "click LevelContainer/EntryPrefab(Clone)/_button/_button", TakeTeam, TakeTeam, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
+            return host;
+        }
+
         // The HUD's toggle key hides and shows its parts; a part hidden on purpose stays hidden when the HUD shows again.
         [Fact]
         public void TheHudToggleHidesAndShowsItsPartsButNotOneHiddenOnPurpose()
@@ -90,11 +100,8 @@ namespace Client.Tests
         [Fact]
         public void InAHotseatGameTheHudFollowsTheTeamOnTurn()
         {
-            const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button", Town = "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button";
-            Host host = new Host();
-            string dump = host.DumpAfter("frames 2", "click MainMenuInstaller/HotseatButton/_button", "frames 30", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
-                "click LevelContainer/EntryPrefab(Clone)/_button/_button", TakeTeam, TakeTeam, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60",
-                Town, "frames 30", "click ToggleRazeOccupyAction", "frames 30", "click RazeToggle", "frames 30", "click EndTurnHUDInstaller/EndTurnButton", "frames 60",
+            const string Town = "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button";
+            string dump = Hotseat().DumpAfter(Town, "frames 30", "click ToggleRazeOccupyAction", "frames 30", "click RazeToggle", "frames 30", "click EndTurnHUDInstaller/EndTurnButton", "frames 60",
                 "tile 5 15", "tile 28 15", "tile 28 15", "frames 300", Town, "frames 30");
             Assert.Contains("ObjectiveText \"Objectives/Team 2/Win\"", dump);
             Assert.Contains("InformationText \"Common/OutOfMovesNotification\"", dump);
@@ -269,12 +276,14 @@ namespace Client.Tests
             Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(dump, "_smallObjectPrefab\\(Clone\\)").Count);
         }
 
+        // The match rules button is for the host of a game of two humans: a hotseat game shows it, the single-player adventure does not.
         [Fact]
         public void MultiplayerSettingsAreRemovedOutsideAHostedHumanGame()
         {
             string dump = Starts.Adventure().Execute("dump");
-            Assert.DoesNotContain("MultiplayerSettingsMenu", dump);
             Assert.Contains("EndTurnButton", dump);
+            Assert.DoesNotContain("MultiplayerOptionsButtons0", dump);
+            Assert.Contains("MultiplayerOptionsButtons0", Hotseat().Execute("dump"));
         }
 
         // A right click on the first commander's sword in its backpack equips it in its main hand.
