@@ -125,6 +125,15 @@ namespace Client.Tests
             Assert.Contains("GamepadEndTurnLabel \"<color=#FFFFFF>Adventure/EndTurn/SetAsReady[Shift | Enter]</color>\"", dump);
         }
 
+        // The End Turn notice of commanders with moves left shows where the selected commander stands on the screen, the second a tile further right.
+        [Fact]
+        public void ACommanderNotificationShowsAtTheCommander()
+        {
+            string dump = Starts.Adventure("click WielderButton_Commander00").DumpAfter("click EndTurnHUDInstaller/EndTurnButton", "frames 2");
+            Assert.Contains("_simplePanelPrefab(Clone) [at (482.48, 362.05, 21.55)]\n        _text \"Adventure/EndTurn/UnitsWithMovesLeft\"", dump);
+            Assert.Contains("_simplePanelPrefab(Clone) [at (525.89, 362.05, 21.55)]", Starts.Adventure("click WielderButton_Commander01").DumpAfter("click EndTurnHUDInstaller/EndTurnButton", "frames 2"));
+        }
+
         [Fact]
         public void PauseButtonOpensThePauseMenu()
         {

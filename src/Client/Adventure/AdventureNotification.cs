@@ -89,12 +89,15 @@ namespace SongsOfConquest.Client.Adventure
         private readonly ILocalizationHandler _localization;
         private readonly IClientAdventureFacade _facade;
         private readonly ITime _time;
+        private readonly Fennelia.Cartography.ICartographyConverter _converter;
         private readonly List<(IPoolable Notification, float HideAt)> _shown = new List<(IPoolable, float)>();
         private readonly List<string> _history = new List<string>();
 
         public AdventureNotification(Settings settings, IUIPool<SimpleNotification> simplePool, IUIPool<IconNotification> iconPool,
-            ILocalizationHandler localization, ITime time, [InjectOptional] IClientAdventureFacade facade)
+            ILocalizationHandler localization, ITime time, [InjectOptional] IClientAdventureFacade facade,
+            [InjectOptional] Fennelia.Cartography.ICartographyConverter converter)
         {
+            _converter = converter;
             _settings = settings ?? new Settings();
             _simplePool = simplePool;
             _iconPool = iconPool;
@@ -141,7 +144,16 @@ namespace SongsOfConquest.Client.Adventure
 
         public void ShowCommanderNotification(string notificationKey, int commanderId, params object[] translationParameters)
         {
-            ShowSimple(_localization.GetText(notificationKey, translationParameters), Vector3.zero);
+            ShowSimple(_localization.GetText(notificationKey, translationParameters), CommanderScreenPosition(commanderId));
+        }
+
+        // Where the commander stands on the screen.
+        private Vector3 CommanderScreenPosition(int commanderId)
+        {
+            ICommanderState commander = _facade?.Commanders.Get(commanderId);
+            return commander == null || _converter == null || Camera.main == null
+                ? Vector3.zero
+                : Camera.main.WorldToScreenPoint(_converter.PointToWorld(new Unity.Mathematics.int2(commander.Position.x, commander.Position.y)));
         }
 
         public void ShowCursorNotification(string notificationKey)
