@@ -18,6 +18,16 @@ namespace Client.Tests
             return Starts.Adventure("click WielderButton_Commander00", "gamepad connect", "key Dpad Right", "key " + hotkey, "frames 30");
         }
 
+        // A hotseat game of two human teams on the first map, built in the lobby from the main menu.
+        private static Host Hotseat()
+        {
+            const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
+            Host host = new Host();
+            PlayerLines.Run(host, "frames 2", "click MainMenuInstaller/HotseatButton/_button", "frames 30", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
+                "click LevelContainer/EntryPrefab(Clone)/_button/_button", TakeTeam, TakeTeam, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
+            return host;
+        }
+
         // The HUD's toggle key hides and shows its parts; a part hidden on purpose stays hidden when the HUD shows again.
         [Fact]
         public void TheHudToggleHidesAndShowsItsPartsButNotOneHiddenOnPurpose()
@@ -81,8 +91,47 @@ namespace Client.Tests
         public void ObjectivesHudListsTheLocalTeamsObjectives()
         {
             string dump = Starts.Adventure().Execute("dump");
-            Assert.Contains("Objectives/Team0/Win", dump);
-            Assert.DoesNotContain("Objectives/Team1/Win", dump);
+            Assert.Contains("ObjectiveText \"Objectives/Team 1/Win\"", dump);
+            Assert.DoesNotContain("Objectives/Team 2/Win", dump);
+        }
+
+        // A hotseat game from the main menu: the first team razes its town; on the second team's turn its objective shows, its town
+        // (not razed) is listed, and its commander's notice shows.
+        [Fact]
+        public void InAHotseatGameTheHudFollowsTheTeamOnTurn()
+        {
+            const string Town = "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button";
+            string dump = Hotseat().DumpAfter(Town, "frames 30", "click ToggleRazeOccupyAction", "frames 30", "click RazeToggle", "frames 30", "click EndTurnHUDInstaller/EndTurnButton", "frames 60",
+                "tile 5 15", "tile 28 15", "tile 28 15", "frames 300", Town, "frames 30");
+            Assert.Contains("ObjectiveText \"Objectives/Team 2/Win\"", dump);
+            Assert.Contains("InformationText \"Common/OutOfMovesNotification\"", dump);
+            Assert.Contains("_siegeStateDescription\n", dump);
+        }
+
+        // The first commander keeps its path to (8, 5) when the second is selected: its destination button in the list walks it there.
+        [Fact]
+        public void TheDestinationButtonMovesADeselectedCommanderAlongItsPath()
+        {
+            Host host = Starts.Adventure("click WielderButton_Commander00", "tile 8 5", "click WielderButton_Commander01", "frames 5");
+            Assert.Contains("Commander 4 [at (8.00, 0.00, 5.00)]", host.DumpAfter("click _listParent/_entryPrefab(Clone)/_destinationButton/_button", "frames 200"));
+        }
+
+        // The end-turn key (Enter, then Shift) ends the turn twice, and the end-turn label offers the new turn's end again, not "Wait".
+        [Fact]
+        public void TheEndTurnKeyEndsTheTurn()
+        {
+            string dump = Starts.Adventure("key Enter", "frames 60", "key Shift", "frames 60").Execute("dump");
+            Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>3</color>)\"", dump);
+            Assert.Contains("GamepadEndTurnLabel \"<color=#FFFFFF>Adventure/EndTurn/SetAsReady[Shift | Enter]</color>\"", dump);
+        }
+
+        // The End Turn notice of commanders with moves left shows where the selected commander stands on the screen, the second a tile further right.
+        [Fact]
+        public void ACommanderNotificationShowsAtTheCommander()
+        {
+            string dump = Starts.Adventure("click WielderButton_Commander00").DumpAfter("click EndTurnHUDInstaller/EndTurnButton", "frames 2");
+            Assert.Contains("_simplePanelPrefab(Clone) [at (482.48, 362.05, 21.55)]\n        _text \"Adventure/EndTurn/UnitsWithMovesLeft\"", dump);
+            Assert.Contains("_simplePanelPrefab(Clone) [at (525.89, 362.05, 21.55)]", Starts.Adventure("click WielderButton_Commander01").DumpAfter("click EndTurnHUDInstaller/EndTurnButton", "frames 2"));
         }
 
         [Fact]
@@ -153,6 +202,37 @@ namespace Client.Tests
             Assert.Contains("_name \"Research/Category/Magic\"", dump);
         }
 
+        private const string ResearchBought = "menuStackPrefab\\(Clone\\)\\n(.*\\n){10} *_maxedOutVisuals";
+        private static readonly string[] BuyResearch = { "click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30", "click menuStackPrefab(Clone)/_button", "frames 10" };
+
+        // The library's research costs 500 gold: 499 buy nothing, 500 buy it.
+        [Fact]
+        public void ResearchIsBoughtOnlyWhenTheTeamCanPayItsCost()
+        {
+            Assert.DoesNotMatch(ResearchBought, Starts.Adventure("adv-empty-resources", "adv-add-gold 499").DumpAfter(BuyResearch));
+            Assert.Matches(ResearchBought, Starts.Adventure("adv-empty-resources", "adv-add-gold 500").DumpAfter(BuyResearch));
+        }
+
+        // The town earns 500 gold a day and the claimed mill 5 wood: the overview shows them, and the next day an emptied treasury holds the 500 gold that the research costs.
+        [Fact]
+        public void TheTeamsIncomeShowsInTheOverviewAndTheNextDayPaysIt()
+        {
+            string dump = Starts.Adventure("adv-claim-everything").DumpAfter("click KingdomInformationHUDInstaller/OwnedEntitiesButton/_button", "frames 30");
+            Assert.Matches("_categoryText \"MapEntities/Town/Name\"\n(.*\n) *_goldIncomeText \"\\+500\"", dump);
+            Assert.Matches("_categoryText \"Adventure/KingdomEntityOverview/Category/Claimed\"\n(.*\n){3} *_woodIncomeText \"\\+5\"", dump);
+            Assert.Matches(ResearchBought, Starts.Adventure("adv-empty-resources", "click EndTurnHUDInstaller/EndTurnButton", "frames 60").DumpAfter(BuyResearch));
+        }
+
+        // With a co-op partner, the player menu's resource button offers the team's resources: each click on gold sends 500 of its 1500.
+        [Fact]
+        public void TheResourcePopupSendsResourcesToThePartner()
+        {
+            Host host = Starts.Adventure("remote-join Bob", "click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30", "click _resourceButton");
+            Assert.Contains("_text \"<sprite name=\"Gold\"> 500 / 1500\"", host.Execute("dump"));
+            string dump = host.DumpAfter("click _resourcePopup/Gold/_button", "click _resourcePopup/Gold/_button", "click _resourcePopup/Gold/_button");
+            Assert.Matches("Gold\\n *_button \\[button, disabled\\]\\n *_text \"<sprite name=\"Gold\"> 500 / 0\"", dump);
+        }
+
         [Fact]
         public void OwnedEntitiesButtonListsTheLocalTeamsBuildings()
         {
@@ -183,21 +263,36 @@ namespace Client.Tests
             Assert.Matches("_spellBook\\n *Spells/Spark", WielderListHotkey("Left Trigger").Execute("dump"));
         }
 
+        // A click in the middle of the minimap moves the camera to the middle of the 32 x 32 map.
         [Fact]
         public void ClickingTheMinimapMovesTheCamera()
         {
             Host host = Starts.Adventure();
+            Assert.Equal("The camera is located at 16 x -4", host.Execute("adv-move-camera-to"));
             host.Execute("click MinimapHUDInstaller/transform");
             host.Execute("frames 60");
-            Assert.Equal("The camera is located at -16 x -16", host.Execute("adv-move-camera-to"));
+            Assert.Equal("The camera is located at 16 x 16", host.Execute("adv-move-camera-to"));
         }
 
+        // A commander hired in the town gets its marker on the minimap beside the five commanders' there from the start.
+        [Fact]
+        public void TheMinimapMarksACommanderHiredLater()
+        {
+            Host host = Starts.Adventure("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30",
+                "click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#1");
+            Assert.Equal(5, System.Text.RegularExpressions.Regex.Matches(host.Execute("dump"), "_smallObjectPrefab\\(Clone\\)").Count);
+            string dump = host.DumpAfter("click PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton", "frames 30");
+            Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(dump, "_smallObjectPrefab\\(Clone\\)").Count);
+        }
+
+        // The match rules button is for the host of a game of two humans: a hotseat game shows it, the single-player adventure does not.
         [Fact]
         public void MultiplayerSettingsAreRemovedOutsideAHostedHumanGame()
         {
             string dump = Starts.Adventure().Execute("dump");
-            Assert.DoesNotContain("MultiplayerSettingsMenu", dump);
             Assert.Contains("EndTurnButton", dump);
+            Assert.DoesNotContain("MultiplayerOptionsButtons0", dump);
+            Assert.Contains("MultiplayerOptionsButtons0", Hotseat().Execute("dump"));
         }
 
         // A right click on the first commander's sword in its backpack (its inventory at the market, outside a trade) equips it in its main hand.

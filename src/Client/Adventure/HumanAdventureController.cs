@@ -80,6 +80,7 @@ namespace SongsOfConquest.Client.Adventure
             _inputManager.Screen.Primary.OnClick += HandlePrimaryClick;
             _inputManager.Screen.Secondary.OnClick += HandleSecondaryClick;
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.MoveToDestination, HandleMoveToDestinationKey);
+            _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Common.EndTurn, HandleEndTurnKey);
             _actionSignals.OnMoveToDestination += MoveToDestination;
             _selectionHandler.OnCommanderChanged += HandleCommanderChanged;
             _facade.Commands.OnCommanderMoved += HandleCommanderMoved;
@@ -256,6 +257,14 @@ namespace SongsOfConquest.Client.Adventure
             return true;
         }
 
+        private void HandleEndTurnKey()
+        {
+            if (CanEndTurn)
+            {
+                _actionSignals.TryToggleEndTurn.SafeInvoke();
+            }
+        }
+
         private void HandleMoveToDestinationKey()
         {
             if (CanInteract && SelectedOwnCommander() != null)
@@ -331,9 +340,15 @@ namespace SongsOfConquest.Client.Adventure
 
         private void HandleCommanderChanged(CommanderChangedPayload payload)
         {
+            // The deselected commander keeps its destination; only its drawn path goes, and a selected one's shows.
             if (payload.DeselectedCommander != null && payload.DeselectedCommander.Destination.HasDestination)
             {
-                ClearDestination(payload.DeselectedCommander);
+                _pathRenderer.Clear();
+                _grid.Clear();
+            }
+            if (payload.SelectedCommander != null && payload.SelectedCommander.Destination.HasDestination)
+            {
+                SetDestination(payload.SelectedCommander, payload.SelectedCommander.Destination.Point);
             }
         }
 

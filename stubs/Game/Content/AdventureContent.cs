@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Map;
@@ -23,6 +24,7 @@ namespace EnginePlayer
             town.AddComponentBlueprint(new IsBrokenComponent());
             town.AddComponentBlueprint(new CommanderStorageComponent());
             town.AddComponentBlueprint(new TroopStorageComponent());
+            town.AddComponentBlueprint(Income(ResourceType.Gold, 500));
             town.AddComponentBlueprint(new TownRecruitmentPoolComponent
             {
                 AllEntries = new[] { new TroopReference(factionIndex, 0, TroopUpgradeType.Upgrade), new TroopReference(factionIndex, 1, TroopUpgradeType.Regular), new TroopReference(factionIndex, 2, TroopUpgradeType.Regular) },
@@ -38,6 +40,12 @@ namespace EnginePlayer
             var tower = new MapEntityBlueprint(TowerId, "MapEntities/Tower/Name", MapEntityCategory.Building);
             tower.AddComponentBlueprint(new GarrisonComponent());
             return tower;
+        }
+
+        // An income of one resource a day, at every level.
+        public static IncomeGeneratorComponent Income(ResourceType type, int amount)
+        {
+            return new IncomeGeneratorComponent { IncomePerLevel = { new IncomeGeneratorLevelDefinition { Level = 1, Definition = { Resources = new[] { new Resource(type, amount) } } } } };
         }
 
         public const ushort DwellingId = 5;
@@ -69,7 +77,7 @@ namespace EnginePlayer
         public static MapEntityBlueprint Library()
         {
             var library = new MapEntityBlueprint(LibraryId, "MapEntities/Library/Name", MapEntityCategory.Building);
-            library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition() } } } } } } } });
+            library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition { Requirements = { Cost = new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, 500) }) } } } } } } } } } });
             return library;
         }
 

@@ -578,6 +578,11 @@ namespace SongsOfConquest.Common.Entities.Adventure
     {
         public int Level;
         public Income Definition = new Income();
+
+        public override string ToString()
+        {
+            return string.Join(", ", Definition.Resources.Select(r => "+" + r.Amount + " " + r.Type));
+        }
     }
 
     public abstract class ActionProvider
@@ -682,6 +687,19 @@ namespace SongsOfConquest.Common.Entities.Adventure
     public class IncomeGeneratorComponent
     {
         public List<IncomeGeneratorLevelDefinition> IncomePerLevel = new List<IncomeGeneratorLevelDefinition>();
+    }
+
+    // An entity's income: the blueprint's income of the highest level that the entity has reached.
+    public class EntityIncomeGenerator : IIncomeGeneratorComponent
+    {
+        public IMapEntity Entity;
+        public List<IncomeGeneratorLevelDefinition> IncomePerLevel;
+
+        public Income GetCurrentIncome()
+        {
+            int level = Entity.TryGetComponent(out ILevelComponent levels) ? levels.Level : 1;
+            return IncomePerLevel.Where(x => x.Level <= level).OrderBy(x => x.Level).LastOrDefault()?.Definition ?? new Income();
+        }
     }
 
     [Serializable]

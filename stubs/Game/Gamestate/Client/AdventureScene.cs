@@ -51,17 +51,6 @@ namespace SongsOfConquest.Client.Gamestate
             {
                 Container.Bind<GameMode>().FromInstance(GameMode.Standalone).AsSingle();
             }
-            // Each team's objective, kept where the client reads its objective providers.
-            DiContainer client = Container.Resolve<IGame>().client.Context.Container;
-            if (!client.HasBinding<SongsOfConquest.Common.Objectives.IObjectiveProvider>())
-            {
-                var objectives = new SongsOfConquest.Common.Objectives.ObjectiveProvider();
-                for (int teamId = 0; teamId < 2; teamId++)
-                {
-                    objectives.Add(teamId, new SongsOfConquest.Common.Objectives.Objective { identifier = "Win" + teamId, name = "Objectives/Team" + teamId + "/Win", maxValue = 1 });
-                }
-                client.Bind<SongsOfConquest.Common.Objectives.IObjectiveProvider>().FromInstance(objectives);
-            }
             // The game's server holds the adventure state (built there by the game factory); a state with no teams yet gets the two teams below.
             var facade = Container.Resolve<IGame>().server?.Context.GetInstance<InMemoryAdventureFacade>() ?? new InMemoryAdventureFacade(null, Container.Resolve<IFactionLookup>(), Container.Resolve<IWielderLookup>(),
                 new ArtifactFacade(Container.Resolve<IArtifactLookup>()));
@@ -88,6 +77,17 @@ namespace SongsOfConquest.Client.Gamestate
             else
             {
                 HoldTeams(facade, Container.Resolve<IGame>());
+            }
+            // Each team's objective, named by the team and kept where the client reads its objective providers.
+            DiContainer client = Container.Resolve<IGame>().client.Context.Container;
+            if (!client.HasBinding<SongsOfConquest.Common.Objectives.IObjectiveProvider>())
+            {
+                var objectives = new SongsOfConquest.Common.Objectives.ObjectiveProvider();
+                foreach (var team in facade.State.Teams.Where(t => !t.IsNeutral))
+                {
+                    objectives.Add(team.Id, new SongsOfConquest.Common.Objectives.Objective { identifier = "Win" + team.Id, name = "Objectives/" + team.Name + "/Win", maxValue = 1 });
+                }
+                client.Bind<SongsOfConquest.Common.Objectives.IObjectiveProvider>().FromInstance(objectives);
             }
             if (facade.LevelState.StartInfo.Mode == AdventureGameMode.Campaign)
             {
@@ -402,6 +402,7 @@ namespace SongsOfConquest.Client.Gamestate
             // The neutral team's mill to claim, a gate on the first commanders' way and a spot of critters.
             var mill = new MapEntityBlueprint(10, "MapEntities/Mill/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Mill());
             mill.AddComponentBlueprint(new ClaimableComponent());
+            mill.AddComponentBlueprint(AdventureContent.Income(ResourceType.Wood, 5));
             var gate = new MapEntityBlueprint(11, "MapEntities/Gate/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Gate());
             var critters = new MapEntityBlueprint(12, "MapEntities/Critters/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.CritterSpot());
             // The neutral team is the computer's.
@@ -431,7 +432,6 @@ namespace SongsOfConquest.Client.Gamestate
                 // The first team plays Arleon, as does the second.
                 var team = (TeamState)facade.Teams.Create(teamId, teamId, teamId == 0 ? (int)FactionTypes.Arleon : teamId, "Team " + (teamId + 1), resources, 4);
                 team.AiMode = teamId == 0 ? SongsOfConquest.Common.Ai.AiMode.Player : SongsOfConquest.Common.Ai.AiMode.Advanced;
-                team.Income[ResourceType.Gold] = 500;
                 facade.TeamsState.InteractionStates[teamId] = teamId == 0 ? TeamInteractionState.Outside : TeamInteractionState.AiControlsUnit;
                 for (int i = 0; i < 2; i++)
                 {
