@@ -279,7 +279,7 @@ namespace Client.Tests
         public void TheMinimapMarksACommanderHiredLater()
         {
             Host host = Starts.Adventure("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30",
-                "click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#1");
+                "click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#3");
             Assert.Equal(5, System.Text.RegularExpressions.Regex.Matches(host.Execute("dump"), "_smallObjectPrefab\\(Clone\\)").Count);
             string dump = host.DumpAfter("click PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton", "frames 30");
             Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(dump, "_smallObjectPrefab\\(Clone\\)").Count);
