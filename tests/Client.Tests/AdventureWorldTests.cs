@@ -31,7 +31,7 @@ namespace Client.Tests
     [Collection("Player")]
     public class AdventureWorldTests
     {
-        // The first commander (5 5) is selected by a tile click; a click on another tile draws the path's tiles with an outline, and the path's line with a marker at its end, and one more where this turn's moves run out.
+        // The first commander (5 5) is selected by a tile click; a click on another tile draws the path's tiles with an outline (in place of the old one), and the path's line with a marker at its end, and one more where this turn's moves run out.
         [Fact]
         public void TheGridAndPathFollowTheDestinationAndMarkWhereThisTurnsMovesRunOut()
         {
@@ -43,13 +43,17 @@ namespace Client.Tests
             host.Execute("tile 5 9");
             string dump = host.Dump();
             Assert.Equal(5, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
-            Assert.Contains("Range Outline", dump);
+            int outlines = Count(dump, "Range Outline");
+            Assert.True(outlines > 0);
             Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
 
             host.Execute("tile 5 30");
             dump = host.Dump();
             Assert.Equal(26, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
             Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n    DestinationPrefab(Clone)\n", dump);
+            // The old path's outline goes with it: back to the first path, its outline alone stands; selecting the other commander clears it.
+            Assert.Equal(outlines, Count(host.DumpAfter("tile 5 9"), "Range Outline"));
+            Assert.Equal(0, Count(host.DumpAfter("tile 6 5"), "Range Outline"));
         }
 
         // The lines of the n-th map object of that name in the dump.

@@ -238,6 +238,7 @@ namespace SongsOfConquest.Client.Adventure
             PathNode reachable = path.LastOrDefault(node => node.travelCost <= commander.MovesLeft);
             _pathRenderer.Draw(path, commander.MovesLeft, commander.Stats.Movement.GetValue(), reachable, path[path.Length - 1]);
             _grid.Clear();
+            _grid.ClearRange();
             _grid.Set(path[0].point, path.Select(node => node.point).ToArray(), GridType.Path);
             _grid.Refresh();
             OnDestinationSet?.Invoke(commander.Id);
@@ -327,6 +328,7 @@ namespace SongsOfConquest.Client.Adventure
             commander.Destination.HasDestination = false;
             _pathRenderer.Clear();
             _grid.Clear();
+            _grid.ClearRange();
         }
 
         private void HandleCommanderChanged(CommanderChangedPayload payload)
