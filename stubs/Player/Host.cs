@@ -172,6 +172,9 @@ namespace EnginePlayer
                     case Light light:
                         text.Append(" [light ").Append(light.intensity.ToString("F2")).Append(']');
                         break;
+                    case ParticleSystem particles when particles.isPlaying:
+                        text.Append(" [emitting ").Append(particles.emission.rateOverTime.constant.ToString("F0")).Append(']');
+                        break;
                 }
             }
             // A commander's figure on the map: where it stands.

@@ -68,6 +68,7 @@ namespace EnginePlayer
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
+                    "SongsOfConquest.Client.Audio.MusicSceneInstaller",
                 }),
             },
             ["BattleOnlyQuickPlayScene"] = new SceneDefinition
@@ -265,6 +266,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Battle.HUD.BattleHUDInstaller",
                     "SongsOfConquest.Client.Battle.BattleNameViewerInstaller+UnityEngine.Canvas",
                     "SongsOfConquest.Client.View.Menu.MenuViewInstaller",
+                    "SongsOfConquest.Client.Audio.MusicSceneInstaller",
                 }),
             },
         };

@@ -34,6 +34,8 @@ namespace EnginePlayer
             Container.BindInterfacesTo<LocalizationHandler>().AsSingle();
             Container.BindInterfacesTo<LanguageManifest>().AsSingle();
             Container.BindInterfacesAndSelfTo<SoundManager>().AsSingle();
+            // The music keeps playing across scenes: each scene's music player sets its type and faction.
+            Container.BindInterfacesTo<SongsOfConquest.Client.Gamestate.MusicManager>().AsSingle();
             Container.Bind<LobbyServer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Utilities.AddonManager>().AsSingle();
             Container.BindInterfacesTo<LavaNetManager>().AsSingle();

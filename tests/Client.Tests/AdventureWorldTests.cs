@@ -165,6 +165,16 @@ namespace Client.Tests
             Assert.DoesNotContain("Pennants", host.Dump());
         }
 
+        // The console's rain becomes the map's current weather, and its particles emit; thunder's sounds print once the sound logs are on.
+        [Fact]
+        public void TheConsolesRainAndThunderShowInTheWeather()
+        {
+            Host host = Starts.Adventure("adv-rain 1", "frames 40");
+            Assert.Contains("Current: time 1, wind 0.3, rain 1, thunder 0 (overridden)", host.Execute("adv-log-atmosphere"));
+            Assert.Matches(@"RainWeatherEffect\n  _particleSystem \[emitting [1-9]", host.Dump());
+            Assert.Contains("Sound event posted: Weather_Thunder", PlayerLines.Run(host, "toggle-wwise-logs", "adv-thunder 1", "frames 60", "toggle-wwise-logs"));
+        }
+
         // The keep's sprite leans to the camera's pitch; at night the lanterns' light flickers about its intensity.
         [Fact]
         public void TheKeepLeansToTheCameraAndTheLanternsFlickerAtNight()
@@ -202,6 +212,13 @@ namespace Client.Tests
             }
 
             Assert.Equal("Music: Dark (Default), faction: Arleon", host.Execute("adv-music"));
+        }
+
+        // The adventure started directly plays the map's music for the local team's faction at once.
+        [Fact]
+        public void TheAdventureStartedDirectlyPlaysItsMusic()
+        {
+            Assert.Equal("Music: Peaceful (Default), faction: Arleon", Starts.Adventure().Execute("adv-music"));
         }
 
         [Fact]

@@ -8,6 +8,9 @@ namespace SongsOfConquest.Client.AtmosphereNS
     /// </summary>
     public class AtmosphereAdapter : IAtmosphereAdapter
     {
+        // The map whose current condition the override becomes.
+        [Zenject.InjectOptional] private SongsOfConquest.Client.Gamestate.IClientAdventureFacade _facade;
+
         private AtmosphereCondition _regularCondition;
 
         public bool IsOverridden { get; private set; }
@@ -32,8 +35,12 @@ namespace SongsOfConquest.Client.AtmosphereNS
             Apply(_regularCondition);
         }
 
-        private static void Apply(AtmosphereCondition condition)
+        private void Apply(AtmosphereCondition condition)
         {
+            if (_facade != null)
+            {
+                _facade.Level.GetMap().Metadata.AtmosphereCondition = condition;
+            }
             Atmosphere.time = condition.time;
             Atmosphere.wind = condition.wind;
             Atmosphere.rain = condition.rain;

@@ -61,6 +61,9 @@ namespace Fennelia.Sound
 
         public static bool IsWwiseLoggingEnabled { get; set; }
 
+        // The client's debug setting of extensive sound logs (console toggle-wwise-logs) prints the events as well.
+        [Zenject.InjectOptional] private global::SongsOfConquest.Client.Settings.IClientSettings _clientSettings;
+
         public SoundManager()
         {
             _instance = this;
@@ -82,7 +85,7 @@ namespace Fennelia.Sound
         {
             var controller = new EventController(key, gameObject);
             PostedEvents.Add(controller);
-            if (IsWwiseLoggingEnabled)
+            if (IsWwiseLoggingEnabled || _clientSettings != null && _clientSettings.Debug.ShowExtensiveWWiseLogs)
             {
                 Debug.Log($"Sound event posted: {key}" + (gameObject != null ? $" on {gameObject.name}" : string.Empty));
             }

@@ -43,11 +43,11 @@ namespace Fennelia.AtmosphereNS
             var metadata = _facade.Level.GetMap().Metadata;
             AtmosphereCondition condition = metadata.DefaultAtmosphereCondition;
             condition.time = TimesOfDay[Math.Max(0, round) % TimesOfDay.Length];
-            metadata.AtmosphereCondition = condition;
             if (_adapter != null && _adapter.IsOverridden)
             {
                 return;
             }
+            metadata.AtmosphereCondition = condition;
             Atmosphere.time = condition.time;
             Atmosphere.wind = condition.wind;
             Atmosphere.rain = condition.rain;

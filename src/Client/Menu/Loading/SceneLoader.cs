@@ -34,6 +34,17 @@ namespace SongsOfConquest.Client.Menu.Loading
             // Scenes that the engine loads itself (the first one) count as current too.
             TrackActiveScene(SceneManager.GetActiveScene());
             SceneManager.activeSceneChanged += (_, scene) => TrackActiveScene(scene);
+            // The engine's own load of the first scene completes a load too, once the scene is set up.
+            Action<Scene, LoadSceneMode> firstLoaded = null;
+            firstLoaded = (_, _) =>
+            {
+                SceneManager.sceneLoaded -= firstLoaded;
+                if (State == SceneLoaderState.Inactive)
+                {
+                    OnSceneLoadCompleted?.Invoke();
+                }
+            };
+            SceneManager.sceneLoaded += firstLoaded;
         }
 
         private void TrackActiveScene(Scene scene)

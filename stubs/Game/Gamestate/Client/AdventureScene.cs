@@ -148,7 +148,6 @@ namespace SongsOfConquest.Client.Gamestate
                 LavaNetManager.BindClientServices(Container, localGame);
             }
             Container.Bind<ICartographyManifest>().To<CartographyManifest>().AsSingle();
-            Container.BindInterfacesTo<MusicManager>().AsSingle();
             Container.BindInterfacesTo<Fennelia.AtmosphereNS.MapAtmosphere>().AsSingle();
             Container.Bind<ICartographyConverter>().FromInstance(new CartographyConverter(MapSize, MapSize)).AsSingle();
             // The fog shows what the local team has explored.
