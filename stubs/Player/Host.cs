@@ -172,6 +172,9 @@ namespace EnginePlayer
                     case Light light:
                         text.Append(" [light ").Append(light.intensity.ToString("F2")).Append(']');
                         break;
+                    case LineRenderer line when line.positionCount > 0:
+                        text.Append(" [line to ").Append(line.GetPosition(line.positionCount - 1).ToString("F2")).Append(']');
+                        break;
                     case ParticleSystem particles when particles.isPlaying:
                         text.Append(" [emitting ").Append(particles.emission.rateOverTime.constant.ToString("F0")).Append(']');
                         break;

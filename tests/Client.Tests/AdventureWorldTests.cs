@@ -45,12 +45,12 @@ namespace Client.Tests
             Assert.Equal(5, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
             int outlines = Count(dump, "Range Outline");
             Assert.True(outlines > 0);
-            Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
+            Assert.Contains("GridInstance\n    Path [line to (5.00, 0.00, 9.00)]\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
 
             host.Execute("tile 5 30");
             dump = host.Dump();
             Assert.Equal(26, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
-            Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n    DestinationPrefab(Clone)\n", dump);
+            Assert.Matches(@"GridInstance\n    Path \[line .*\n    Path \[line to \(5.00, 0.00, 30.00\)\]\n    DestinationPrefab\(Clone\)\n    DestinationPrefab\(Clone\)\n", dump);
             // The old path's outline goes with it: back to the first path, its outline alone stands; selecting the other commander clears it.
             Assert.Equal(outlines, Count(host.DumpAfter("tile 5 9"), "Range Outline"));
             Assert.Equal(0, Count(host.DumpAfter("tile 6 5"), "Range Outline"));
@@ -221,10 +221,13 @@ namespace Client.Tests
             Assert.Equal("Music: Peaceful (Default), faction: Arleon", Starts.Adventure().Execute("adv-music"));
         }
 
+        // The first commander (5 5) sent to the enemy's commander (5 15) has a line run to its target; a destination with nothing on it has none.
         [Fact]
-        public void TargetLineStandsReadyInTheAdventure()
+        public void TheTargetLineRunsToTheMovesTarget()
         {
-            Assert.Contains("\nLineTarget\n  Path\n", Starts.Adventure().Dump());
+            Host host = Starts.Adventure("tile 5 5");
+            Assert.Contains("\nLineTarget\n  Path [line to (5.00, 0.00, 15.00)]\n", host.DumpAfter("tile 5 15"));
+            Assert.Contains("\nLineTarget\n  Path\n", host.DumpAfter("tile 5 9"));
         }
 
         // The first commander's figure stands at its tile (5 5); sent to the gate's far side (5 7), it walks there.

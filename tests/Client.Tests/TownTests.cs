@@ -50,7 +50,7 @@ namespace Client.Tests
             host.Execute("tile 3 3");
 
             string destination = host.Dump();
-            AssertLines(destination, "GridInstance", "Path", "Path", "DestinationPrefab(Clone)");
+            AssertLines(destination, "GridInstance", "Path [line to (3.00, 0.00, 3.00)]", "Path", "DestinationPrefab(Clone)");
             AssertLines(destination, "MoveButton", "_moveButton", "_button [button]");
             Assert.Contains("_softGlow", destination);
         }

@@ -51,6 +51,7 @@ namespace SongsOfConquest.Client.Adventure
         private readonly IGrid _grid;
         private readonly IHUDActionSignals _actionSignals;
         private readonly IClientCommandProcessor _commandProcessor;
+        [Zenject.InjectOptional] private SongsOfConquest.Client.Target.ILineTargetRenderer _targetLine;
         private bool _enabled = true;
         // The own commander that a sent move takes to another of the team's commanders, to trade on arrival.
         private (int CommanderId, int TargetId)? _tradeOnArrival;
@@ -241,6 +242,12 @@ namespace SongsOfConquest.Client.Adventure
             _grid.ClearRange();
             _grid.Set(path[0].point, path.Select(node => node.point).ToArray(), GridType.Path);
             _grid.Refresh();
+            // A destination that holds an enemy commander or a map object is the move's target: a line runs to it from the commander.
+            _targetLine?.Clear();
+            if (_facade.Commanders.GetAtPoint(commander.TeamId, tile) != null || _facade.MapEntities.GetAt(commander.TeamId, tile) != null)
+            {
+                _targetLine?.Draw(_converter.PointToWorld(commander.Position.ToInt2()).ToVector3(), _converter.PointToWorld(tile.ToInt2()).ToVector3());
+            }
             OnDestinationSet?.Invoke(commander.Id);
         }
 
@@ -329,6 +336,7 @@ namespace SongsOfConquest.Client.Adventure
             _pathRenderer.Clear();
             _grid.Clear();
             _grid.ClearRange();
+            _targetLine?.Clear();
         }
 
         private void HandleCommanderChanged(CommanderChangedPayload payload)

@@ -47,6 +47,11 @@ namespace UnityEngine
             linePositions[index] = position;
         }
 
+        public Vector3 GetPosition(int index)
+        {
+            return linePositions[index];
+        }
+
         // Sets as many points as fit in positionCount, as the engine does.
         public void SetPositions(Vector3[] positions)
         {
