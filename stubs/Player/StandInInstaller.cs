@@ -256,9 +256,10 @@ namespace EnginePlayer
             // A siege is fought before a town's gate, which troops can break down.
             if (client.MapType == SongsOfConquest.Common.Map.MapType.Siege)
             {
-                var gate = new SongsOfConquest.Common.Entities.MapEntity(client.NextMapEntityId, new SongsOfConquest.Common.Entities.MapEntityBlueprint(1, "MapEntities/Gate/Name", SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Building), new Vector2Int(4, 1));
+                var gate = new SongsOfConquest.Common.Entities.MapEntity(client.NextMapEntityId, new SongsOfConquest.Common.Entities.MapEntityBlueprint(1, "MapEntities/Gate/Name", SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Building).WithView(EnginePlayer.MapEntityPrefabs.BattleGate()), new Vector2Int(4, 1));
                 gate.AddComponent(new SongsOfConquest.Common.Entities.BattleDestructibleComponent(30));
                 client.AddMapEntity(gate);
+                client.DefendersGateId = gate.Id;
             }
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();

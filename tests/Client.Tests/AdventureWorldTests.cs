@@ -134,6 +134,20 @@ namespace Client.Tests
             Assert.Equal("_eastDoor", Door());
         }
 
+        // A siege's gate (4 1) opens for the defenders' troop (8 1, the third to act) stepping onto it, and closes once it steps off.
+        [Fact]
+        public void ASiegesGateOpensForATroopSteppingOntoItAndClosesWhenItStepsOff()
+        {
+            Host host = ArmyCreatorTests.HotseatBattle("Item 2: Battle/Siege");
+            string Door() => host.Dump().Split('\n').Single(line => line.Contains("_eastDoor")).Trim();
+            PlayerLines.Run(host, "frames 170", "click BattleEndTurnHUD/_endTurnButton", "frames 30", "click BattleEndTurnHUD/_endTurnButton", "frames 30");
+            Assert.Equal("_eastDoor", Door());
+            PlayerLines.Run(host, "tile 4 1 right", "frames 60");
+            Assert.Equal("_eastDoor [turned 0, 246, 0]", Door());
+            PlayerLines.Run(host, "tile 5 1 right", "frames 120");
+            Assert.Equal("_eastDoor", Door());
+        }
+
         // Each round turns the day to dusk and then to night, when the towns light their lanterns; the console overrides the time of day until reset.
         [Fact]
         public void RoundsTurnTheDayToNightWhenTheTownsLightTheirLanternsAndTheConsoleOverridesTheTimeOfDay()

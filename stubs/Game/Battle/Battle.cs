@@ -1052,7 +1052,9 @@ namespace SongsOfConquest.Client.Battle
         private bool IsInside(Vector2Int point) => point.x >= 0 && point.y >= 0 && point.x < Width && point.y < Height;
         private static bool AreNeighbours(Vector2Int a, Vector2Int b) => Math.Max(Math.Abs(a.x - b.x), Math.Abs(a.y - b.y)) == 1;
 
-        public bool IsWalkable(int teamId, Vector2Int point) => IsInside(point) && _battle.GetAtPoint(point) == null && GetAt(teamId, point) == null;
+        // The defenders (the second team) pass through their own gate.
+        public int DefendersGateId { get; set; } = -1;
+        public bool IsWalkable(int teamId, Vector2Int point) => IsInside(point) && _battle.GetAtPoint(point) == null && (GetAt(teamId, point) == null || teamId == 1 && GetAt(teamId, point).Id == DefendersGateId);
         public string GetGroundSoundKey(Vector2Int point) => GroundKey;
         public string GetGroundSpecialEffectKey(Vector2Int point) => GroundKey;
 

@@ -81,6 +81,12 @@ namespace EnginePlayer
             return Root("Gate", typeof(GateController));
         }
 
+        // A siege's gate in battle: its doors open for a troop stepping onto it and close when it steps off.
+        public static GameObject BattleGate()
+        {
+            return Root("BattleGate", typeof(BattleGateController));
+        }
+
         // A spot where critters wander within a tile and a half: two pigs at level 1, one more at level 2. Its level controller stands below its context's root, so the
         // critters' node, further down, has its manager before the first level comes.
         public static GameObject CritterSpot()

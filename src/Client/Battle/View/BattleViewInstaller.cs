@@ -262,6 +262,7 @@ namespace SongsOfConquest.Client.Battle.View
           NonLazy();
 
       Container.BindInterfacesTo<BattleLogCollector>().AsSingle();
+      Container.BindInterfacesTo<BattleTroopMovementDetector>().AsSingle();
     }
   }
 }

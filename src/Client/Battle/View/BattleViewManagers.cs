@@ -47,6 +47,14 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session
                 var figure = new GameObject(entity.NameKey);
                 figure.transform.position = _converter.PointToWorld(entity.Position.ToInt2()).ToVector3();
                 _container.InstantiateComponent<SongsOfConquest.Client.Battle.MapEntities.BattleAttackableController>(figure, new object[] { entity });
+                // The entity's own view (a siege's gate with its doors) stands on its figure, given the entity.
+                GameObject prefab = (entity as MapEntity)?.Blueprint.GetComponentBlueprint<ViewComponent>()?._defaultPrefab;
+                if (prefab != null)
+                {
+                    DiContainer view = _container.CreateSubContainer();
+                    view.Bind<IMapEntity>().FromInstance(entity);
+                    view.InstantiatePrefab(prefab, figure.transform);
+                }
             }
         }
 
