@@ -267,6 +267,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Battle.BattleNameViewerInstaller+UnityEngine.Canvas",
                     "SongsOfConquest.Client.View.Menu.MenuViewInstaller",
                     "SongsOfConquest.Client.Audio.MusicSceneInstaller",
+                    "SongsOfConquest.Client.Path.LinePathInstaller",
                 }),
             },
         };
@@ -589,6 +590,8 @@ namespace EnginePlayer
                 path.sprite.type = SongsOfConquest.Client.Grid.GridSpriteType.Filled;
                 path.range.enabled = true;
             },
+            // The battle scene's path installer draws a battle's paths (the scene being set up is the last loaded).
+            ["LinePathInstaller"] = installer => Set(installer, ("_pathType", UnityEngine.SceneManagement.SceneManager.GetSceneAt(UnityEngine.SceneManagement.SceneManager.sceneCount - 1).name == "Battle" ? SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle : SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Adventure)),
             // The scene's debugger windows: each a context prefab with its window's installer; the region debugger's draws on the map and has none.
             ["SceneDebuggerWindowManagerInstaller"] = installer =>
             {

@@ -259,6 +259,15 @@ namespace Client.Tests
             Assert.EndsWith(" [at (5.00, 0.00, 7.00)]", Figure());
         }
 
+        // In a battle the pointed tile shows the current troop's path there (from 1 1), its line ending short of the marker.
+        [Fact]
+        public void TheBattlesPathLineFollowsThePointedTile()
+        {
+            Host host = new Host("Battle");
+            Assert.Contains("  GridInstance\n    Path\n      Path [line to (3.40, 0.00, 1.00)]\n", host.DumpAfter("frames 170", "hover 4 1"));
+            Assert.Contains("  GridInstance\n    Path\n      Path [line to (4.40, 0.00, 1.00)]\n", host.DumpAfter("hover 5 1"));
+        }
+
         // Back from a battle (the first commander attacks the enemy's at 5 15 and fights it out by a quick battle), the map's tooltips set up
         // with the adventure's camera: pointing at the second commander (6 5) names it.
         [Fact]

@@ -16,6 +16,7 @@ namespace SongsOfConquest.Client.Battle.Controller
     public class MouseKeyboardHumanBattleControllerModule : HumanBattleController.AbstractInputModule
     {
         [Zenject.InjectOptional] private SongsOfConquest.Client.Battle.UI.BattleHUDStateHandler _hudStateHandler;
+        [Zenject.InjectOptional] private _6_GameLogicLayer.Battle.Client.PathRenderer.IPathRenderer _pathRenderer;
 
         public override void SetActive(bool active)
         {
@@ -106,6 +107,7 @@ namespace SongsOfConquest.Client.Battle.Controller
             }
 
             _soundManager.PostEvent(Controller.MovementReason == MovementReason.Attack ? "Battle_ClickAttack" : "Common_SelectTile");
+            _pathRenderer?.Clear();
             Controller.StateMachine.ChangeState(next);
         }
 
@@ -130,6 +132,15 @@ namespace SongsOfConquest.Client.Battle.Controller
             _battleCursorManager.SetCurrentTile(tile);
             _battleHighlightManager.SetCurrentTile(tile);
             _battleSpellController.SetCurrentTile(tile);
+
+            // The local current troop's path to the hovered free tile, the part within its moves first.
+            _pathRenderer?.Clear();
+            IBattleTroopState current = _battleFacade.Troops.Current;
+            PathNode[] path = current != null && _battleFacade.Teams.IsCurrentLocal ? _battleFacade.Level.PointsInPath(current, current.Position, tile) : null;
+            if (path != null && path.Length > 1)
+            {
+                _pathRenderer?.Draw(path, current.MovesLeft, current.Stats.Movement.GetValue(), path.Last(node => node.travelCost <= current.MovesLeft), path[path.Length - 1]);
+            }
         }
     }
 
