@@ -208,6 +208,15 @@ namespace Client.Tests
             Assert.All(intensities, x => Assert.InRange(x, 0.8f - 0.3f, 0.8f + 0.3f));
         }
 
+        // Once the town menu's close-up (the first commander walks into its town, 3 3) has ended, the keep leans to the camera's pitch again.
+        [Fact]
+        public void AfterAMenusCloseUpTheKeepLeansToTheCameraAgain()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 3 3", "tile 3 3", "frames 60", "click TownInteractionMenuPrefab(Clone)/_wielderInteractHeader/_closeButton/_button", "frames 60");
+            Assert.Contains("\nCamera [turned 55, 0, 0]\n", host.Dump());
+            Assert.Contains("Keep [turned 55, 0, 0]", MapObject(host, "Town(Clone)"));
+        }
+
         // Through the skirmish lobby the scene loader loads the adventure, and the music player plays the map's music for the local team's faction.
         [Fact]
         public void MusicFollowsTheSceneAndTheLocalFaction()

@@ -41,6 +41,8 @@ namespace SongsOfConquest.Client.Adventure
             }
         }
 
+        public bool IsStopping => _camerasToStop.Count > 0;
+
         public void SetTarget(Transform target)
         {
             _currentTarget = target;

@@ -8,7 +8,8 @@ namespace SongsOfConquest.Client.Adventure
     /// <summary>
     /// Close-up cameras of the adventure map: one for story focus (with panning), one for targets
     /// shown left of a menu, one further left, and one for dialogue. Starting a focus stops the
-    /// others; every change of focus raises OnCameraBlend.
+    /// others; every change of focus raises OnCameraBlend once the camera has turned to it (a stopped
+    /// focus's camera blends out first).
     /// </summary>
     public class AdventureFocusCameraSystem : MonoBehaviour, IAdventureFocusCameraSystem
     {
@@ -24,6 +25,8 @@ namespace SongsOfConquest.Client.Adventure
         private AdventureFocusCamera _targetFarLeft;
         private AdventureFocusCamera _dialogue;
         private AdventureFocusCamera _active;
+        // Frames until OnCameraBlend, counted once no stopped camera blends out: the camera is placed after the frame's updates.
+        private int _blendFrames;
 
         private void Awake()
         {
@@ -39,6 +42,10 @@ namespace SongsOfConquest.Client.Adventure
             _targetLeft.Update();
             _targetFarLeft.Update();
             _dialogue.Update();
+            if (_blendFrames > 0 && !_story.IsStopping && !_targetLeft.IsStopping && !_targetFarLeft.IsStopping && !_dialogue.IsStopping && --_blendFrames == 0)
+            {
+                OnCameraBlend?.Invoke();
+            }
         }
 
         public void StartStoryFocus(Transform transform, CameraFocusPointType cameraDistance, bool instantBlend, Vector2 panningOffset, float panningSpeed)
@@ -65,7 +72,7 @@ namespace SongsOfConquest.Client.Adventure
             if (_active == _dialogue)
             {
                 _dialogue.SetTarget(target);
-                OnCameraBlend?.Invoke();
+                _blendFrames = 2;
             }
         }
 
@@ -78,7 +85,7 @@ namespace SongsOfConquest.Client.Adventure
 
             _active.StopAll();
             _active = null;
-            OnCameraBlend?.Invoke();
+            _blendFrames = 2;
         }
 
         private void Focus(AdventureFocusCamera camera, Transform target)
@@ -90,7 +97,7 @@ namespace SongsOfConquest.Client.Adventure
 
             _active = camera;
             camera.SetTarget(target);
-            OnCameraBlend?.Invoke();
+            _blendFrames = 2;
         }
     }
 }
