@@ -590,6 +590,13 @@ namespace EnginePlayer
                 path.sprite.type = SongsOfConquest.Client.Grid.GridSpriteType.Filled;
                 path.range.enabled = true;
             },
+            // The quick battle's hourglass turns itself over (by twice its angle) every second and a half.
+            ["QuickBattleMenu"] = menu =>
+            {
+                var hourglass = Get<RectTransform>(menu, "_hourglass");
+                UnityEngine.Object.DestroyImmediate(Get<Component>(menu, "_hourglassRotate").gameObject);
+                Set(menu, ("_hourglassRotate", Set(hourglass.gameObject.AddComponent<RotateSpriteInterval>(), ("SpriteToRotate", hourglass), ("interval", 1.5f), ("angle", 90f))));
+            },
             // The battle scene's path installer draws a battle's paths (the scene being set up is the last loaded).
             ["LinePathInstaller"] = installer => Set(installer, ("_pathType", UnityEngine.SceneManagement.SceneManager.GetSceneAt(UnityEngine.SceneManagement.SceneManager.sceneCount - 1).name == "Battle" ? SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle : SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Adventure)),
             // The scene's debugger windows: each a context prefab with its window's installer; the region debugger's draws on the map and has none.

@@ -217,6 +217,14 @@ namespace Client.Tests
             Assert.Contains("Keep [turned 55, 0, 0]", MapObject(host, "Town(Clone)"));
         }
 
+        // The quick battle's hourglass turns over while the battle is fought (the first commander attacks the enemy's at 5 15).
+        [Fact]
+        public void TheQuickBattlesHourglassTurns()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 60", "click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 90");
+            Assert.Matches(@"_hourglass \[turned 0, 0, \d+\]", host.Dump());
+        }
+
         // Through the skirmish lobby the scene loader loads the adventure, and the music player plays the map's music for the local team's faction.
         [Fact]
         public void MusicFollowsTheSceneAndTheLocalFaction()
