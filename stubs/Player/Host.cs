@@ -185,6 +185,12 @@ namespace EnginePlayer
             {
                 text.Append(" [at ").Append(transform.position.ToString("F2")).Append(']');
             }
+            // The team colour of a commander's figure or of a claimed object's flag; -1 for none.
+            if ((components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any() || components.OfType<SongsOfConquest.Client.MapEntities.ClaimedTeamColor>().Any())
+                && components.OfType<SongsOfConquest.Client.MapEntities.TeamColorController>().FirstOrDefault() is { } teamColor)
+            {
+                text.Append(" [team colour ").Append(teamColor.Color).Append(']');
+            }
             // An object turned on its own: its local rotation, in whole degrees.
             Vector3 angles = transform.localEulerAngles;
             int[] degrees = new[] { angles.x, angles.y, angles.z }.Select(angle => Mathf.RoundToInt(angle) % 360).ToArray();

@@ -182,7 +182,7 @@ namespace EnginePlayer
                 }),
                 // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text; the victory and defeat art of each faction (elf, human, orc, undead);
                 // the end-turn HUD's button to the multiplayer match rules.
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4, ["EndTurnHUD+Settings/MultiplayerOptionsButtons"] = 1 },
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4, ["EndTurnHUD+Settings/MultiplayerOptionsButtons"] = 1, ["WielderBannerController/_banners"] = 3 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {
@@ -597,6 +597,9 @@ namespace EnginePlayer
                 UnityEngine.Object.DestroyImmediate(Get<Component>(menu, "_hourglassRotate").gameObject);
                 Set(menu, ("_hourglassRotate", Set(hourglass.gameObject.AddComponent<RotateSpriteInterval>(), ("SpriteToRotate", hourglass), ("interval", 1.5f), ("angle", 90f))));
             },
+            // A commander's banners stand while its figure idles.
+            ["WielderBannerController"] = banner => Get<SongsOfConquest.Client.View.Animation.SpriteAnimator>(banner, "_animatorToSyncWith").Animation = Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(),
+                ("_clips", new List<SongsOfConquest.Client.View.Animation.SpriteAnimationClip> { new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = "Idle" } })),
             // The battle scene's path installer draws a battle's paths (the scene being set up is the last loaded).
             ["LinePathInstaller"] = installer => Set(installer, ("_pathType", UnityEngine.SceneManagement.SceneManager.GetSceneAt(UnityEngine.SceneManagement.SceneManager.sceneCount - 1).name == "Battle" ? SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle : SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Adventure)),
             // The scene's debugger windows: each a context prefab with its window's installer; the region debugger's draws on the map and has none.

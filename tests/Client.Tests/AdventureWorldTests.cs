@@ -73,7 +73,7 @@ namespace Client.Tests
             Assert.DoesNotContain("Dock", town);
             Assert.Contains("Flag [clip On, frame Flag On 1]", town);
             string mill = MapObject(host, "Mill(Clone)");
-            Assert.Contains("Flag [clip Off, frame Flag Off 1]", mill);
+            Assert.Contains("Flag [clip Off, frame Flag Off 1] [team colour -1]", mill);
             Assert.Contains("Sails [clip Turn, frame Sails 1]", mill);
             Assert.Contains("Smoke [clip Smoke, frame Smoke 1]", mill);
 
@@ -84,11 +84,24 @@ namespace Client.Tests
             Assert.DoesNotContain("frame Sails 1", mill);
             Assert.DoesNotContain("frame Smoke 1", mill);
 
-            // Claimed by the local team, the mill's flag waves too.
+            // Claimed by the local team, the mill's flag waves too, in the team's colour.
             host.Execute("adv-claim-everything");
-            Assert.Contains("Flag [clip On, frame Flag On 1]", MapObject(host, "Mill(Clone)"));
+            Assert.Contains("Flag [clip On, frame Flag On 1] [team colour 0]", MapObject(host, "Mill(Clone)"));
             host.Execute("frames 12");
             Assert.Contains("Flag [clip On, frame Flag On 2]", MapObject(host, "Mill(Clone)"));
+        }
+
+        // Each commander's figure flies its banner in its team's colour (the player's at 5 5, the enemy's at 5 15, none for the neutral army at 12 5);
+        // the player's town, with no defence, shows no fortified banner.
+        [Fact]
+        public void CommandersFlyTheirBannersInTheirTeamsColourAndAnUndefendedTownNone()
+        {
+            Host host = Starts.Adventure();
+            string dump = host.Dump();
+            Assert.Contains(" [at (5.00, 0.00, 5.00)] [team colour 0]\n  _animatorToSyncWith [clip Idle]\n  _banners0\n", dump);
+            Assert.Contains(" [at (5.00, 0.00, 15.00)] [team colour 1]\n", dump);
+            Assert.Contains(" [at (12.00, 0.00, 5.00)] [team colour -1]\n", dump);
+            Assert.Contains("    Fortified\n    Addon\n", MapObject(host, "Town(Clone)"));
         }
 
         // The critter spot's two pigs are drawn straight to the screen near the spot (10 10), and wander about it over the frames.
@@ -267,13 +280,13 @@ namespace Client.Tests
         {
             Host host = Starts.Adventure();
             string Figure() => host.Dump().Split('\n').First(line => line.StartsWith("Commander "));
-            Assert.EndsWith(" [at (5.00, 0.00, 5.00)]", Figure());
+            Assert.Contains(" [at (5.00, 0.00, 5.00)]", Figure());
 
             PlayerLines.Run(host, "tile 5 5", "tile 5 7", "tile 5 7", "frames 20");
             Assert.DoesNotContain(" [at (5.00, 0.00, 5.00)]", Figure());
             Assert.DoesNotContain(" [at (5.00, 0.00, 7.00)]", Figure());
             host.Execute("frames 60");
-            Assert.EndsWith(" [at (5.00, 0.00, 7.00)]", Figure());
+            Assert.Contains(" [at (5.00, 0.00, 7.00)]", Figure());
         }
 
         // In a battle the pointed tile shows the current troop's path there (from 1 1), its line ending short of the marker.

@@ -1,3 +1,6 @@
+using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 using UnityEngine.UI;
@@ -54,6 +57,12 @@ namespace SongsOfConquest.Client.MapEntities
             Color = faction == FactionTypes.NotApplicable || faction == FactionTypes.None ? (int)TeamColor.Unset : (int)faction;
         }
 
+        // A team's colour; none for a neutral team or no team.
+        public static int ColorOf(ITeamState team)
+        {
+            return team == null || team.GetIsNeutral() ? (int)TeamColor.Unset : team.Color;
+        }
+
         private void Start()
         {
             Apply();
@@ -107,6 +116,41 @@ namespace SongsOfConquest.Client.MapEntities
                 Color primary = colors.Primary;
                 graphic.color = new Color(primary.r, primary.g, primary.b, graphic.color.a);
             }
+        }
+    }
+
+    /// <summary>
+    /// Gives the team colour controller on its object the colour of the team that has claimed its
+    /// map object, following each new claim.
+    /// </summary>
+    public class ClaimedTeamColor : MonoBehaviour
+    {
+        [InjectOptional] private IMapEntity _mapEntity;
+        [InjectOptional] private IClientAdventureFacade _adventureFacade;
+        private IClaimableComponent _claimableComponent;
+
+        [Inject]
+        public void Initialize()
+        {
+            _claimableComponent = _adventureFacade == null || _mapEntity == null ? null : _adventureFacade.MapEntities.GetComponentOf<IClaimableComponent>(_mapEntity);
+            if (_claimableComponent != null)
+            {
+                _claimableComponent.OnClaimedTeamSet += HandleClaimedTeamSet;
+                HandleClaimedTeamSet(_claimableComponent.ClaimedTeamId);
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (_claimableComponent != null)
+            {
+                _claimableComponent.OnClaimedTeamSet -= HandleClaimedTeamSet;
+            }
+        }
+
+        private void HandleClaimedTeamSet(int teamId)
+        {
+            GetComponent<TeamColorController>().Color = TeamColorController.ColorOf(_adventureFacade.Teams.Get(teamId));
         }
     }
 }

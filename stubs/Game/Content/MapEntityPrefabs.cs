@@ -39,6 +39,8 @@ namespace EnginePlayer
             Art(Node<LevelNode>(town, "Level2", ("_visibleAtLevels", new[] { 2, 3 })), "Towers");
             Art(Node<IsBrokenNode>(town, "Broken"), "Rubble").SetActive(false);
             Flag(town);
+            // Its banners stand while a commander or troops hold its defence.
+            Node<FortifiedBannerIndicator>(town, "Fortified");
             Art(Node<AddonNode>(town, "Addon"), "Dock");
             foreach (FactionTypes faction in new[] { FactionTypes.Arleon, FactionTypes.Barya })
             {
@@ -124,6 +126,9 @@ namespace EnginePlayer
             var clips = new[] { ("Off", 1), ("On", 3) }.Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites("Flag " + x.Item1, x.Item2), FrameRate = 6f }).ToList();
             flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", clips));
             flag.AddComponent<ClaimedAnimationNode>();
+            // It flies the colour of the team that has claimed its object.
+            flag.AddComponent<TeamColorController>();
+            flag.AddComponent<ClaimedTeamColor>();
         }
 
         // The frames of a sheet, named by it and their number from 1.

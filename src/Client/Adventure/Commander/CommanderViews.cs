@@ -17,12 +17,14 @@ namespace SongsOfConquest.Client.Adventure.Commander
         private readonly Dictionary<int, CommanderViewMonoContainer> _views = new Dictionary<int, CommanderViewMonoContainer>();
         private readonly IClientAdventureFacade _facade;
         private readonly ICartographyConverter _converter;
+        private readonly DiContainer _container;
         private CommanderViewMonoContainer _moving;
 
-        public CommanderViews(IClientAdventureFacade facade, ICartographyConverter converter)
+        public CommanderViews(IClientAdventureFacade facade, ICartographyConverter converter, DiContainer container)
         {
             _facade = facade;
             _converter = converter;
+            _container = container;
         }
 
         public int MovingCommanderId => _moving != null && _moving.IsWalking && HasView(_moving.TargetId) ? _moving.TargetId : -1;
@@ -61,6 +63,9 @@ namespace SongsOfConquest.Client.Adventure.Commander
         {
             var figure = new GameObject("Commander " + commander.Id).AddComponent<CommanderViewMonoContainer>();
             figure.Setup(commander, _converter);
+            // Its banner, in its team's colour, shows the size of its army.
+            figure.gameObject.AddComponent<SongsOfConquest.Client.MapEntities.TeamColorController>().Color = SongsOfConquest.Client.MapEntities.TeamColorController.ColorOf(_facade.Teams.Get(commander.TeamId));
+            _container.InstantiateComponent<SongsOfConquest.Client.MapEntities.WielderBannerController>(figure.gameObject, new object[] { commander });
             _views[commander.Id] = figure;
         }
 
