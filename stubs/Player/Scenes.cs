@@ -600,6 +600,15 @@ namespace EnginePlayer
             // A commander's banners stand while its figure idles.
             ["WielderBannerController"] = banner => Get<SongsOfConquest.Client.View.Animation.SpriteAnimator>(banner, "_animatorToSyncWith").Animation = Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(),
                 ("_clips", new List<SongsOfConquest.Client.View.Animation.SpriteAnimationClip> { new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = "Idle" } })),
+            // A path's end marker pulses; the loading screen's spinner turns half a round a second; the map cameras cull nothing.
+            ["PathDestination"] = marker =>
+            {
+                var pulse = ((Component)marker).gameObject.AddComponent<ScalePulseSprite>();
+                UnityEngine.Object.DestroyImmediate(Get<Transform>(pulse, "_spriteToPulse").gameObject);
+                Set(pulse, ("_spriteToPulse", ((Component)marker).transform), ("_scale", 0.1f), ("_speed", 1f));
+            },
+            ["LoadingScreenInstaller"] = installer => Set(((Component)installer).gameObject.AddComponent<RotateSprite>(), ("speed", -180f)),
+            ["CinemachineBrain"] = brain => ((Component)brain).gameObject.AddComponent<DisableCameraCulling>(),
             // The battle scene's path installer draws a battle's paths (the scene being set up is the last loaded).
             ["LinePathInstaller"] = installer => Set(installer, ("_pathType", UnityEngine.SceneManagement.SceneManager.GetSceneAt(UnityEngine.SceneManagement.SceneManager.sceneCount - 1).name == "Battle" ? SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle : SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Adventure)),
             // The scene's debugger windows: each a context prefab with its window's installer; the region debugger's draws on the map and has none.

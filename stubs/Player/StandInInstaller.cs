@@ -262,6 +262,8 @@ namespace EnginePlayer
                 client.DefendersGateId = gate.Id;
             }
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
+            // The battlefield's ground: one quad under all its tiles.
+            Container.BindInterfacesTo<SongsOfConquest.Client.Effects.GroundQuad>().AsSingle().WithArguments(new Material(Shader.Find("Unlit/Texture")), new Vector2(client.Width, client.Width), -0.01f, 0, true);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();

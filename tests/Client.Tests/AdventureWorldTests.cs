@@ -104,6 +104,18 @@ namespace Client.Tests
             Assert.Contains("    Fortified\n    Addon\n", MapObject(host, "Town(Clone)"));
         }
 
+        // The mill's water wheel turns over the frames, and the town's ground lies flat under the leaning camera.
+        [Fact]
+        public void TheMillsWheelTurnsAndTheTownsGroundLiesFlat()
+        {
+            Host host = Starts.Adventure();
+            string Wheel() => MapObject(host, "Mill(Clone)").Split('\n').Single(line => line.Contains("Wheel"));
+            Assert.Contains("GroundArleon [turned 90, 0, 0]", MapObject(host, "Town(Clone)"));
+            string wheel = Wheel();
+            host.Execute("frames 30");
+            Assert.NotEqual(wheel, Wheel());
+        }
+
         // The critter spot's two pigs are drawn straight to the screen near the spot (10 10), and wander about it over the frames.
         [Fact]
         public void CrittersWanderAboutTheirSpotOverTheFrames()

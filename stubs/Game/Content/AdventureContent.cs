@@ -46,7 +46,7 @@ namespace EnginePlayer
         // An artifact market with one artifact for sale.
         public static MapEntityBlueprint Market()
         {
-            var market = new MapEntityBlueprint(MarketId, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building);
+            var market = new MapEntityBlueprint(MarketId, "MapEntities/ArtifactMarket/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Market());
             market.AddComponentBlueprint(new ArtifactMarketComponent { Stock = { (ArtifactTypes)MarketArtifact } });
             return market;
         }
@@ -56,7 +56,7 @@ namespace EnginePlayer
         // Arleon's library, where a team researches its spells.
         public static MapEntityBlueprint Library()
         {
-            var library = new MapEntityBlueprint(LibraryId, "MapEntities/Library/Name", MapEntityCategory.Building);
+            var library = new MapEntityBlueprint(LibraryId, "MapEntities/Library/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.Library());
             library.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuyResearchActionProvider { Categories = { new ResearchCategory { LocalizationKey = "Research/Category/Magic", Stacks = { new ResearchStack { NameKey = "Research/Stack/Spells", Definitions = { new SongsOfConquest.Common.Research.ResearchDefinition() } } } } } } } });
             return library;
         }

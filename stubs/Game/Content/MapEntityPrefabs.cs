@@ -44,7 +44,8 @@ namespace EnginePlayer
             Art(Node<AddonNode>(town, "Addon"), "Dock");
             foreach (FactionTypes faction in new[] { FactionTypes.Arleon, FactionTypes.Barya })
             {
-                Node<GroundThemeNode>(town, "Ground" + faction, ("_factions", new[] { faction }));
+                // Each lies flat on the map whatever the camera's pitch.
+                Node<GroundThemeNode>(town, "Ground" + faction, ("_factions", new[] { faction })).gameObject.AddComponent<ClientRuntime.Common.Effects.ForceFlat>();
             }
             GameObject lanterns = Art(Node<DayNightEnabler>(town, "NightLights", ("EnableOn", DayTime.Night)), "Lanterns");
             Scenes.Set(lanterns.AddComponent<LightFlicker>(), ("_light", lanterns.AddComponent<Light>()));
@@ -72,9 +73,41 @@ namespace EnginePlayer
             GameObject race = Art(mill.transform, "Race");
             Scenes.Set(race.AddComponent<MaterialScroller>(), ("_material", race.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture"))), ("_offset", new Vector2(0f, 0.5f)));
             Art(mill.transform, "Puff").AddComponent<SongsOfConquest.Client.Effects.ObjectFloater>();
+            // Its water wheel turns a quarter round a second.
+            Art(mill.transform, "Wheel").AddComponent<SongsOfConquest.Client.Effects.EffectRotation>().rotateVector = new Vector3(90f, 0f, 0f);
             // Its shadow, drawn unlit, half faded.
             Scenes.Set(mill.AddComponent<UnlitSpriteFader>(), ("Fade", 0.5f), ("_sprites", new[] { Node<SpriteMesh>(mill, "Shadow") }));
             return mill;
+        }
+
+        // An artifact market: its stalls rise with its team's count of marketplaces.
+        public static GameObject Market()
+        {
+            GameObject market = Root("Market", typeof(MarketplaceLevelController));
+            Art(Node<LevelNode>(market, "Stalls", ("_visibleAtLevels", new[] { 1, 2, 3, 4, 5 })), "Stall");
+            return market;
+        }
+
+        // A library: its scrolls show once its team has researched there.
+        public static GameObject Library()
+        {
+            GameObject library = Root("Library", typeof(ResearchController));
+            Art(Node<ResearchNode>(library, "Research"), "Scrolls");
+            return library;
+        }
+
+        // A build site, filled with plots where its area is larger than its building's.
+        public static GameObject BuildSite()
+        {
+            return Root("BuildSite", typeof(BuildSiteFiller));
+        }
+
+        // A shrine: its glow shows while the selected commander has not yet visited it.
+        public static GameObject Shrine()
+        {
+            GameObject shrine = Root("Shrine", typeof(InteractableController));
+            Art(Node<InteractableNode>(shrine, "Unvisited"), "Glow");
+            return shrine;
         }
 
         // A gate in a wall: its doors turn about its rotation.

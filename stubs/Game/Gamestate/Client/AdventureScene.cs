@@ -424,7 +424,7 @@ namespace SongsOfConquest.Client.Gamestate
                 facade.MapEntitiesState.RoundsToConvert[entity.Id] = 5;
             }
             // A build site of the first team's town, beside it, where the town rises to its next level.
-            var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building);
+            var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.BuildSite());
             buildSite.AddComponentBlueprint(new ActionProviderComponent { ActionProviders = { new BuildOnBuildSiteActionProvider { Buildings = { firstTown.BlueprintId } } } });
             facade.MapEntitiesState.Blueprints[buildSite.Id] = buildSite;
             var buildSiteEntity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat(3, 5, buildSite.Id), 0);
@@ -472,6 +472,10 @@ namespace SongsOfConquest.Client.Gamestate
                 popup.Header = "MapEntities/" + name + "/Header";
                 popup.Body = "MapEntities/" + name + "/Body";
                 var blueprint = new MapEntityBlueprint((ushort)(20 + id), "MapEntities/" + name + "/Name", MapEntityCategory.Building);
+                if (name == "Shrine")
+                {
+                    blueprint.WithView(MapEntityPrefabs.Shrine());
+                }
                 facade.MapEntitiesState.Blueprints[blueprint.Id] = blueprint;
                 var entity = (MapEntity)facade.MapEntities.CreateState(new MapEntityFormat((byte)(id - 6), 11, blueprint.Id), -1);
                 entity.AddComponent(popup);
