@@ -361,6 +361,11 @@ namespace EnginePlayer
             foreach ((int id, string name) in effects)
             {
                 var prefab = new GameObject(name + "Effect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
+                // A chain lightning strikes with a flash of light that fades, its bolt shown for a moment.
+                if (name == nameof(SpellTypes.ChainLightning))
+                {
+                    prefab.AddComponent<LightningStrike>();
+                }
                 var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)id, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
                 Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
             }

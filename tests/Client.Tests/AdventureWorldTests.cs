@@ -116,6 +116,15 @@ namespace Client.Tests
             Assert.NotEqual(wheel, Wheel());
         }
 
+        // The chain lightning's effect (the effect playground's next spell) strikes with a flash of light that fades, its bolt shown for a moment.
+        [Fact]
+        public void ALightningStrikeFlashesAndFades()
+        {
+            Host host = new Host("TroopEffectPlayground");
+            Assert.Matches(@"ChainLightningEffect\(Clone\)\n  _light \[light [1-7]\.\d\d\]\n  _spriteContainer\n", host.DumpAfter("click _spellRightButton", "click _castButton", "frames 3"));
+            Assert.Matches(@"ChainLightningEffect\(Clone\)\n  _light \[light -?0\.00\]\n[A-Z]", host.DumpAfter("frames 20"));
+        }
+
         // The critter spot's two pigs are drawn straight to the screen near the spot (10 10), and wander about it over the frames.
         [Fact]
         public void CrittersWanderAboutTheirSpotOverTheFrames()
