@@ -125,6 +125,15 @@ namespace Client.Tests
             Assert.Matches(@"ChainLightningEffect\(Clone\)\n  _light \[light -?0\.00\]\n[A-Z]", host.DumpAfter("frames 20"));
         }
 
+        // The shrine (8 11) glows while the selected commander has not visited it; once the commander has, the glow is gone.
+        [Fact]
+        public void TheShrinesGlowGoesOnceTheCommanderHasVisitedIt()
+        {
+            Host host = Starts.Adventure();
+            Assert.Contains("  Shrine(Clone)\n    Unvisited\n      Glow\n", host.Dump());
+            Assert.Contains("  Shrine(Clone)\n    Unvisited\n    _cameraNode\n", host.DumpAfter("tile 5 5", "tile 8 11", "tile 8 11", "frames 100"));
+        }
+
         // The critter spot's two pigs are drawn straight to the screen near the spot (10 10), and wander about it over the frames.
         [Fact]
         public void CrittersWanderAboutTheirSpotOverTheFrames()

@@ -78,6 +78,8 @@ namespace SongsOfConquest.Common.Gamestate
                 }
                 else if (entity != null)
                 {
+                    // The commander has visited it.
+                    (entity as SongsOfConquest.Common.Entities.MapEntity)?.AddVisit(commander.Id);
                     _facade.CommandsState.RaiseInteractionResult(commander.Id, entity.Id);
                     _facade.CommandsState.RaiseMapTriggers(TriggerExecutedCommand.TriggerSource.ExploreMapEntity, commander, end, entity.Id);
                 }
