@@ -88,7 +88,7 @@ namespace EnginePlayer
             return market;
         }
 
-        // A library: its scrolls show once its team has researched there.
+        // A library: its research node shows its scrolls once its team has the research the node asks for (none here).
         public static GameObject Library()
         {
             GameObject library = Root("Library", typeof(ResearchController));
