@@ -134,6 +134,16 @@ namespace Client.Tests
             Assert.Contains("  Shrine(Clone)\n    Unvisited\n    _cameraNode\n", host.DumpAfter("tile 5 5", "tile 8 11", "tile 8 11", "frames 100"));
         }
 
+        // The town's streamer stands still until its waving flag raises a gust, then flutters.
+        [Fact]
+        public void ATownsStreamerFluttersAtItsFlagsGust()
+        {
+            Host host = Starts.Adventure();
+            Assert.Contains("Streamer [clip Still,", MapObject(host, "Town(Clone)"));
+            host.Execute("frames 30");
+            Assert.Contains("Streamer [clip Flutter,", MapObject(host, "Town(Clone)"));
+        }
+
         // The critter spot's two pigs are drawn straight to the screen near the spot (10 10), and wander about it over the frames.
         [Fact]
         public void CrittersWanderAboutTheirSpotOverTheFrames()

@@ -38,7 +38,20 @@ namespace EnginePlayer
             forge.AddComponent<SpriteFlicker>();
             Art(Node<LevelNode>(town, "Level2", ("_visibleAtLevels", new[] { 2, 3 })), "Towers");
             Art(Node<IsBrokenNode>(town, "Broken"), "Rubble").SetActive(false);
-            Flag(town);
+            SongsOfConquest.Client.View.Animation.SpriteAnimator flag = Flag(town);
+            // Its streamer flutters at each gust of its waving flag.
+            var streamer = new GameObject("Streamer", false, town.transform, null).AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+            streamer.Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", new[] { ("Still", false), ("Flutter", false) }
+                .Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites("Streamer " + x.Item1, 2), FrameRate = 6f, Loop = x.Item2 }).ToList()));
+            System.Type entryType = typeof(AnimationTriggerController).GetNestedType("AnimationEntry", System.Reflection.BindingFlags.NonPublic);
+            object entry = System.Activator.CreateInstance(entryType, true);
+            foreach ((string field, object value) in new (string, object)[] { ("TriggerAnimator", flag), ("PlayAnimator", streamer), ("TriggerName", "Gust"), ("ClipName", "Flutter") })
+            {
+                entryType.GetField(field).SetValue(entry, value);
+            }
+            var entries = System.Array.CreateInstance(entryType, 1);
+            entries.SetValue(entry, 0);
+            Scenes.Set(town.AddComponent<AnimationTriggerController>(), ("_entries", entries));
             // Its banners stand while a commander or troops hold its defence.
             Node<FortifiedBannerIndicator>(town, "Fortified");
             Art(Node<AddonNode>(town, "Addon"), "Dock");
@@ -153,15 +166,19 @@ namespace EnginePlayer
         }
 
         // The flag: its sprite animator plays the claimed clip ("On", waving) or the unclaimed one ("Off", hanging).
-        private static void Flag(GameObject parent)
+        private static SongsOfConquest.Client.View.Animation.SpriteAnimator Flag(GameObject parent)
         {
             var flag = new GameObject("Flag", false, parent.transform, null);
-            var clips = new[] { ("Off", 1), ("On", 3) }.Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites("Flag " + x.Item1, x.Item2), FrameRate = 6f }).ToList();
-            flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", clips));
+            // Waving, it raises a gust at its last frame.
+            var clips = new[] { ("Off", 1), ("On", 3) }.Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites("Flag " + x.Item1, x.Item2), FrameRate = 6f,
+                Triggers = x.Item1 == "On" ? new[] { new SongsOfConquest.Client.View.Animation.SpriteAnimationClip.Trigger { Frame = 2, Name = "Gust" } } : new SongsOfConquest.Client.View.Animation.SpriteAnimationClip.Trigger[0] }).ToList();
+            var animator = flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+            animator.Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", clips));
             flag.AddComponent<ClaimedAnimationNode>();
             // It flies the colour of the team that has claimed its object.
             flag.AddComponent<TeamColorController>();
             flag.AddComponent<ClaimedTeamColor>();
+            return animator;
         }
 
         // The frames of a sheet, named by it and their number from 1.
