@@ -612,7 +612,13 @@ namespace EnginePlayer
                 UnityEngine.Object.DestroyImmediate(Get<Transform>(pulse, "_spriteToPulse").gameObject);
                 Set(pulse, ("_spriteToPulse", ((Component)marker).transform), ("_scale", 0.1f), ("_speed", 1f));
             },
-            ["LoadingScreenInstaller"] = installer => Set(((Component)installer).gameObject.AddComponent<RotateSprite>(), ("speed", -180f)),
+            ["LoadingScreenInstaller"] = installer =>
+            {
+                GameObject spinner = Get<SongsOfConquest.Client.Menu.LoadingScreenMenu.Settings>(installer, "_settings").Spinningloader;
+                var spin = spinner.AddComponent<RotateSprite>();
+                UnityEngine.Object.DestroyImmediate(Get<Component>(spin, "SpriteToRotate").gameObject);
+                Set(spin, ("SpriteToRotate", spinner.AddComponent<UnityEngine.UI.Image>()), ("speed", -180f));
+            },
             ["CinemachineBrain"] = brain => ((Component)brain).gameObject.AddComponent<DisableCameraCulling>(),
             // The battle scene's path installer draws a battle's paths (the scene being set up is the last loaded).
             ["LinePathInstaller"] = installer => Set(installer, ("_pathType", UnityEngine.SceneManagement.SceneManager.GetSceneAt(UnityEngine.SceneManagement.SceneManager.sceneCount - 1).name == "Battle" ? SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle : SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Adventure)),
