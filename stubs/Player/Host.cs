@@ -174,12 +174,24 @@ namespace EnginePlayer
                     case Light light:
                         text.Append(" [light ").Append(light.intensity.ToString("F2")).Append(']');
                         break;
+                    case LineRenderer line when line.positionCount > 0:
+                        text.Append(" [line to ").Append(line.GetPosition(line.positionCount - 1).ToString("F2")).Append(']');
+                        break;
+                    case ParticleSystem particles when particles.isPlaying:
+                        text.Append(" [emitting ").Append(particles.emission.rateOverTime.constant.ToString("F0")).Append(']');
+                        break;
                 }
             }
             // A commander's figure on the map: where it stands; a notification: where it shows on the screen.
             if (components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any() || components.OfType<SongsOfConquest.Client.Adventure.SimpleNotification>().Any())
             {
                 text.Append(" [at ").Append(transform.position.ToString("F2")).Append(']');
+            }
+            // The team colour of a commander's figure or of a claimed object's flag; -1 for none.
+            if ((components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any() || components.OfType<SongsOfConquest.Client.MapEntities.ClaimedTeamColor>().Any())
+                && components.OfType<SongsOfConquest.Client.MapEntities.TeamColorController>().FirstOrDefault() is { } teamColor)
+            {
+                text.Append(" [team colour ").Append(teamColor.Color).Append(']');
             }
             // An object turned on its own: its local rotation, in whole degrees.
             Vector3 angles = transform.localEulerAngles;

@@ -68,6 +68,7 @@ namespace EnginePlayer
                 Installers = With(new[] { "EnginePlayer.MenuTooltipInstaller" }, MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.Menu.Main.MainMenuSceneInstaller",
+                    "SongsOfConquest.Client.Audio.MusicSceneInstaller",
                 }),
             },
             ["BattleOnlyQuickPlayScene"] = new SceneDefinition
@@ -183,7 +184,7 @@ namespace EnginePlayer
                 }),
                 // The level-up menu's prefab: a header over each of its three skill choices (left, middle, command); the turn queue's round text; the victory and defeat art of each faction (elf, human, orc, undead);
                 // the end-turn HUD's button to the multiplayer match rules.
-                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4, ["EndTurnHUD+Settings/MultiplayerOptionsButtons"] = 1, ["GamepadTroopManagementMenu/_troopPanels"] = 3 },
+                ArraySizes = { ["CommanderLevelUpMenu+Settings/SkillChoiceHeaders"] = 3, ["TeamQueueHUDBehaviour/_roundTexts"] = 1, ["PostAdventureMenu/_victoryImages"] = 4, ["PostAdventureMenu/_defeatImages"] = 4, ["EndTurnHUD+Settings/MultiplayerOptionsButtons"] = 1, ["GamepadTroopManagementMenu/_troopPanels"] = 3, ["WielderBannerController/_banners"] = 3 },
             },
             ["OnlineGameListScene"] = new SceneDefinition
             {
@@ -269,6 +270,7 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Battle.BattleNameViewerInstaller+UnityEngine.Canvas",
                     "SongsOfConquest.Client.View.Menu.MenuViewInstaller",
                     "SongsOfConquest.Client.Grid.GridInstaller",
+                    "SongsOfConquest.Client.Audio.MusicSceneInstaller",
                     "SongsOfConquest.Client.Path.LinePathInstaller",
                 }),
             },
@@ -365,6 +367,11 @@ namespace EnginePlayer
             foreach ((int id, string name) in effects)
             {
                 var prefab = new GameObject(name + "Effect", false, null, UnityEngine.SceneManagement.SceneManager.AssetStore);
+                // A chain lightning strikes with a flash of light that fades, its bolt shown for a moment.
+                if (name == nameof(SpellTypes.ChainLightning))
+                {
+                    prefab.AddComponent<LightningStrike>();
+                }
                 var entry = new SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry { Id = (ushort)id, Prefab = prefab.AddComponent<SongsOfConquest.Client.View.Effects.CenteredSingleSpellBehaviour>() };
                 Get<List<SongsOfConquest.Client.View.Effects.SpecialEffectsManifest.Entry>>(manifest, "_entries").Add(entry);
             }
@@ -635,6 +642,33 @@ namespace EnginePlayer
                 path.sprite.type = SongsOfConquest.Client.Grid.GridSpriteType.Filled;
                 path.range.enabled = true;
             },
+            // The quick battle's hourglass turns itself over (by twice its angle) every second and a half.
+            ["QuickBattleMenu"] = menu =>
+            {
+                var hourglass = Get<RectTransform>(menu, "_hourglass");
+                UnityEngine.Object.DestroyImmediate(Get<Component>(menu, "_hourglassRotate").gameObject);
+                Set(menu, ("_hourglassRotate", Set(hourglass.gameObject.AddComponent<RotateSpriteInterval>(), ("SpriteToRotate", hourglass), ("interval", 1.5f), ("angle", 90f))));
+            },
+            // A commander's banners stand while its figure idles.
+            ["WielderBannerController"] = banner => Get<SongsOfConquest.Client.View.Animation.SpriteAnimator>(banner, "_animatorToSyncWith").Animation = Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(),
+                ("_clips", new List<SongsOfConquest.Client.View.Animation.SpriteAnimationClip> { new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = "Idle" } })),
+            // A path's end marker pulses; the loading screen's spinner turns half a round a second; the map cameras cull nothing.
+            ["PathDestination"] = marker =>
+            {
+                var pulse = ((Component)marker).gameObject.AddComponent<ScalePulseSprite>();
+                UnityEngine.Object.DestroyImmediate(Get<Transform>(pulse, "_spriteToPulse").gameObject);
+                Set(pulse, ("_spriteToPulse", ((Component)marker).transform), ("_scale", 0.1f), ("_speed", 1f));
+            },
+            ["LoadingScreenInstaller"] = installer =>
+            {
+                GameObject spinner = Get<SongsOfConquest.Client.Menu.LoadingScreenMenu.Settings>(installer, "_settings").Spinningloader;
+                var spin = spinner.AddComponent<RotateSprite>();
+                UnityEngine.Object.DestroyImmediate(Get<Component>(spin, "SpriteToRotate").gameObject);
+                Set(spin, ("SpriteToRotate", spinner.AddComponent<UnityEngine.UI.Image>()), ("speed", -180f));
+            },
+            ["CinemachineBrain"] = brain => ((Component)brain).gameObject.AddComponent<DisableCameraCulling>(),
+            // The battle scene's path installer draws a battle's paths (the scene being set up is the last loaded).
+            ["LinePathInstaller"] = installer => Set(installer, ("_pathType", UnityEngine.SceneManagement.SceneManager.GetSceneAt(UnityEngine.SceneManagement.SceneManager.sceneCount - 1).name == "Battle" ? SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle : SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Adventure)),
             // The scene's debugger windows: each a context prefab with its window's installer; the region debugger's draws on the map and has none.
             ["SceneDebuggerWindowManagerInstaller"] = installer =>
             {

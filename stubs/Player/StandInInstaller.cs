@@ -34,6 +34,8 @@ namespace EnginePlayer
             Container.BindInterfacesTo<LocalizationHandler>().AsSingle();
             Container.BindInterfacesTo<LanguageManifest>().AsSingle();
             Container.BindInterfacesAndSelfTo<SoundManager>().AsSingle();
+            // The music keeps playing across scenes: each scene's music player sets its type and faction.
+            Container.BindInterfacesTo<SongsOfConquest.Client.Gamestate.MusicManager>().AsSingle();
             Container.Bind<LobbyServer>().AsSingle();
             Container.BindInterfacesTo<SongsOfConquest.Common.Utilities.AddonManager>().AsSingle();
             Container.BindInterfacesTo<LavaNetManager>().AsSingle();
@@ -262,12 +264,15 @@ namespace EnginePlayer
             // A siege is fought before a town's gate, which troops can break down.
             if (client.MapType == SongsOfConquest.Common.Map.MapType.Siege)
             {
-                var gate = new SongsOfConquest.Common.Entities.MapEntity(client.NextMapEntityId, new SongsOfConquest.Common.Entities.MapEntityBlueprint(1, "MapEntities/Gate/Name", SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Building), new Vector2Int(4, 1));
+                var gate = new SongsOfConquest.Common.Entities.MapEntity(client.NextMapEntityId, new SongsOfConquest.Common.Entities.MapEntityBlueprint(1, "MapEntities/Gate/Name", SongsOfConquest.Common.Entities.Adventure.MapEntityCategory.Building).WithView(EnginePlayer.MapEntityPrefabs.BattleGate()), new Vector2Int(4, 1));
                 gate.AddComponent(new SongsOfConquest.Common.Entities.BattleDestructibleComponent(30));
                 client.AddMapEntity(gate);
+                client.DefendersGateId = gate.Id;
             }
             Fennelia.Cartography.CartographyContextInstaller.Install(Container, default, default, client.Width);
             Container.BindInterfacesTo<Fennelia.Pathfinding.PathfinderCacheProvider>().AsSingle();
+            // The battlefield's ground: one quad under all its tiles.
+            Container.BindInterfacesTo<SongsOfConquest.Client.Effects.GroundQuad>().AsSingle().WithArguments(new Material(Shader.Find("Unlit/Texture")), new Vector2(client.Width, client.Width), -0.01f, 0, true);
             Container.BindInterfacesTo<SongsOfConquest.Utilities.CameraLookup>().AsSingle();
             Container.BindInstance(battle).AsSingle();
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();

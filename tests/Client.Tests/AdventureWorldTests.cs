@@ -31,7 +31,7 @@ namespace Client.Tests
     [Collection("Player")]
     public class AdventureWorldTests
     {
-        // The first commander (5 5) is selected by a tile click; a click on another tile draws the path's tiles with an outline, and the path's line with a marker at its end, and one more where this turn's moves run out.
+        // The first commander (5 5) is selected by a tile click; a click on another tile draws the path's tiles with an outline (in place of the old one), and the path's line with a marker at its end, and one more where this turn's moves run out.
         [Fact]
         public void TheGridAndPathFollowTheDestinationAndMarkWhereThisTurnsMovesRunOut()
         {
@@ -43,13 +43,17 @@ namespace Client.Tests
             host.Execute("tile 5 9");
             string dump = host.Dump();
             Assert.Equal(5, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
-            Assert.Contains("Range Outline", dump);
-            Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
+            int outlines = Count(dump, "Range Outline");
+            Assert.True(outlines > 0);
+            Assert.Contains("GridInstance\n    Path [line to (5.00, 0.00, 9.00)]\n    Path\n    DestinationPrefab(Clone)\n  ", dump);
 
             host.Execute("tile 5 30");
             dump = host.Dump();
             Assert.Equal(26, Count(dump, "Grid Sprite [turned 90, 0, 0]\n"));
-            Assert.Contains("GridInstance\n    Path\n    Path\n    DestinationPrefab(Clone)\n    DestinationPrefab(Clone)\n", dump);
+            Assert.Matches(@"GridInstance\n    Path \[line .*\n    Path \[line to \(5.00, 0.00, 30.00\)\]\n    DestinationPrefab\(Clone\)\n    DestinationPrefab\(Clone\)\n", dump);
+            // The old path's outline goes with it: back to the first path, its outline alone stands; selecting the other commander clears it.
+            Assert.Equal(outlines, Count(host.DumpAfter("tile 5 9"), "Range Outline"));
+            Assert.Equal(0, Count(host.DumpAfter("tile 6 5"), "Range Outline"));
         }
 
         // The lines of the n-th map object of that name in the dump.
@@ -69,7 +73,7 @@ namespace Client.Tests
             Assert.DoesNotContain("Dock", town);
             Assert.Contains("Flag [clip On, frame Flag On 1]", town);
             string mill = MapObject(host, "Mill(Clone)");
-            Assert.Contains("Flag [clip Off, frame Flag Off 1]", mill);
+            Assert.Contains("Flag [clip Off, frame Flag Off 1] [team colour -1]", mill);
             Assert.Contains("Sails [clip Turn, frame Sails 1]", mill);
             Assert.Contains("Smoke [clip Smoke, frame Smoke 1]", mill);
 
@@ -80,11 +84,64 @@ namespace Client.Tests
             Assert.DoesNotContain("frame Sails 1", mill);
             Assert.DoesNotContain("frame Smoke 1", mill);
 
-            // Claimed by the local team, the mill's flag waves too.
+            // Claimed by the local team, the mill's flag waves too, in the team's colour.
             host.Execute("adv-claim-everything");
-            Assert.Contains("Flag [clip On, frame Flag On 1]", MapObject(host, "Mill(Clone)"));
+            Assert.Contains("Flag [clip On, frame Flag On 1] [team colour 0]", MapObject(host, "Mill(Clone)"));
             host.Execute("frames 12");
             Assert.Contains("Flag [clip On, frame Flag On 2]", MapObject(host, "Mill(Clone)"));
+        }
+
+        // Each commander's figure flies its banner in its team's colour (the player's at 5 5, the enemy's at 5 15, none for the neutral army at 12 5);
+        // the player's town, with no defence, shows no fortified banner.
+        [Fact]
+        public void CommandersFlyTheirBannersInTheirTeamsColourAndAnUndefendedTownNone()
+        {
+            Host host = Starts.Adventure();
+            string dump = host.Dump();
+            Assert.Contains(" [at (5.00, 0.00, 5.00)] [team colour 0]\n  _animatorToSyncWith [clip Idle]\n  _banners0\n", dump);
+            Assert.Contains(" [at (5.00, 0.00, 15.00)] [team colour 1]\n", dump);
+            Assert.Contains(" [at (12.00, 0.00, 5.00)] [team colour -1]\n", dump);
+            Assert.Contains("    Fortified\n    Addon\n", MapObject(host, "Town(Clone)"));
+        }
+
+        // The mill's water wheel turns over the frames, and the town's ground lies flat under the leaning camera.
+        [Fact]
+        public void TheMillsWheelTurnsAndTheTownsGroundLiesFlat()
+        {
+            Host host = Starts.Adventure();
+            string Wheel() => MapObject(host, "Mill(Clone)").Split('\n').Single(line => line.Contains("Wheel"));
+            Assert.Contains("GroundArleon [turned 90, 0, 0]", MapObject(host, "Town(Clone)"));
+            string wheel = Wheel();
+            host.Execute("frames 30");
+            Assert.NotEqual(wheel, Wheel());
+        }
+
+        // The chain lightning's effect (the effect playground's next spell) strikes with a flash of light that fades, its bolt shown for a moment.
+        [Fact]
+        public void ALightningStrikeFlashesAndFades()
+        {
+            Host host = new Host("TroopEffectPlayground");
+            Assert.Matches(@"ChainLightningEffect\(Clone\)\n  _light \[light [1-7]\.\d\d\]\n  _spriteContainer\n", host.DumpAfter("click _spellRightButton", "click _castButton", "frames 3"));
+            Assert.Matches(@"ChainLightningEffect\(Clone\)\n  _light \[light -?0\.00\]\n[A-Z]", host.DumpAfter("frames 20"));
+        }
+
+        // The shrine (8 11) glows while the selected commander has not visited it; once the commander has, the glow is gone.
+        [Fact]
+        public void TheShrinesGlowGoesOnceTheCommanderHasVisitedIt()
+        {
+            Host host = Starts.Adventure();
+            Assert.Contains("  Shrine(Clone)\n    Unvisited\n      Glow\n", host.Dump());
+            Assert.Contains("  Shrine(Clone)\n    Unvisited\n    _cameraNode\n", host.DumpAfter("tile 5 5", "tile 8 11", "tile 8 11", "frames 100"));
+        }
+
+        // The town's streamer stands still until its waving flag raises a gust, then flutters.
+        [Fact]
+        public void ATownsStreamerFluttersAtItsFlagsGust()
+        {
+            Host host = Starts.Adventure();
+            Assert.Contains("Streamer [clip Still,", MapObject(host, "Town(Clone)"));
+            host.Execute("frames 30");
+            Assert.Contains("Streamer [clip Flutter,", MapObject(host, "Town(Clone)"));
         }
 
         // The critter spot's two pigs are drawn straight to the screen near the spot (10 10), and wander about it over the frames.
@@ -130,6 +187,20 @@ namespace Client.Tests
             Assert.Equal("_eastDoor", Door());
         }
 
+        // A siege's gate (4 1) opens for the defenders' troop (8 1, the third to act) stepping onto it, and closes once it steps off.
+        [Fact]
+        public void ASiegesGateOpensForATroopSteppingOntoItAndClosesWhenItStepsOff()
+        {
+            Host host = ArmyCreatorTests.HotseatBattle("Item 2: Battle/Siege");
+            string Door() => host.Dump().Split('\n').Single(line => line.Contains("_eastDoor")).Trim();
+            PlayerLines.Run(host, "frames 170", "click BattleEndTurnHUD/_endTurnButton", "frames 30", "click BattleEndTurnHUD/_endTurnButton", "frames 30");
+            Assert.Equal("_eastDoor", Door());
+            PlayerLines.Run(host, "tile 4 1 right", "frames 60");
+            Assert.Equal("_eastDoor [turned 0, 246, 0]", Door());
+            PlayerLines.Run(host, "tile 5 1 right", "frames 120");
+            Assert.Equal("_eastDoor", Door());
+        }
+
         // Each round turns the day to dusk and then to night, when the towns light their lanterns; the console overrides the time of day until reset.
         [Fact]
         public void RoundsTurnTheDayToNightWhenTheTownsLightTheirLanternsAndTheConsoleOverridesTheTimeOfDay()
@@ -161,6 +232,16 @@ namespace Client.Tests
             Assert.DoesNotContain("Pennants", host.Dump());
         }
 
+        // The console's rain becomes the map's current weather, and its particles emit; thunder's sounds print once the sound logs are on.
+        [Fact]
+        public void TheConsolesRainAndThunderShowInTheWeather()
+        {
+            Host host = Starts.Adventure("adv-rain 1", "frames 40");
+            Assert.Contains("Current: time 1, wind 0.3, rain 1, thunder 0 (overridden)", host.Execute("adv-log-atmosphere"));
+            Assert.Matches(@"RainWeatherEffect\n  _particleSystem \[emitting [1-9]", host.Dump());
+            Assert.Contains("Sound event posted: Weather_Thunder", PlayerLines.Run(host, "toggle-wwise-logs", "adv-thunder 1", "frames 60", "toggle-wwise-logs"));
+        }
+
         // The keep's sprite leans to the camera's pitch; at night the lanterns' light flickers about its intensity.
         [Fact]
         public void TheKeepLeansToTheCameraAndTheLanternsFlickerAtNight()
@@ -178,6 +259,23 @@ namespace Client.Tests
             }
             Assert.True(intensities.Count > 5);
             Assert.All(intensities, x => Assert.InRange(x, 0.8f - 0.3f, 0.8f + 0.3f));
+        }
+
+        // Once the town menu's close-up (the first commander walks into its town, 3 3) has ended, the keep leans to the camera's pitch again.
+        [Fact]
+        public void AfterAMenusCloseUpTheKeepLeansToTheCameraAgain()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 3 3", "tile 3 3", "frames 60", "click TownInteractionMenuPrefab(Clone)/_wielderInteractHeader/_closeButton/_button", "frames 60");
+            Assert.Contains("\nCamera [turned 55, 0, 0]\n", host.Dump());
+            Assert.Contains("Keep [turned 55, 0, 0]", MapObject(host, "Town(Clone)"));
+        }
+
+        // The quick battle's hourglass turns over while the battle is fought (the first commander attacks the enemy's at 5 15).
+        [Fact]
+        public void TheQuickBattlesHourglassTurns()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 60", "click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 90");
+            Assert.Matches(@"_hourglass \[turned 0, 0, \d+\]", host.Dump());
         }
 
         // Through the skirmish lobby the scene loader loads the adventure, and the music player plays the map's music for the local team's faction.
@@ -200,10 +298,20 @@ namespace Client.Tests
             Assert.Equal("Music: Dark (Default), faction: Arleon", host.Execute("adv-music"));
         }
 
+        // The adventure started directly plays the map's music for the local team's faction at once.
         [Fact]
-        public void TargetLineStandsReadyInTheAdventure()
+        public void TheAdventureStartedDirectlyPlaysItsMusic()
         {
-            Assert.Contains("\nLineTarget\n  Path\n", Starts.Adventure().Dump());
+            Assert.Equal("Music: Peaceful (Default), faction: Arleon", Starts.Adventure().Execute("adv-music"));
+        }
+
+        // The first commander (5 5) sent to the enemy's commander (5 15) has a line run to its target; a destination with nothing on it has none.
+        [Fact]
+        public void TheTargetLineRunsToTheMovesTarget()
+        {
+            Host host = Starts.Adventure("tile 5 5");
+            Assert.Contains("\nLineTarget\n  Path [line to (5.00, 0.00, 15.00)]\n", host.DumpAfter("tile 5 15"));
+            Assert.Contains("\nLineTarget\n  Path\n", host.DumpAfter("tile 5 9"));
         }
 
         // The first commander's figure stands at its tile (5 5); sent to the gate's far side (5 7), it walks there.
@@ -212,13 +320,22 @@ namespace Client.Tests
         {
             Host host = Starts.Adventure();
             string Figure() => host.Dump().Split('\n').First(line => line.StartsWith("Commander "));
-            Assert.EndsWith(" [at (5.00, 0.00, 5.00)]", Figure());
+            Assert.Contains(" [at (5.00, 0.00, 5.00)]", Figure());
 
             PlayerLines.Run(host, "tile 5 5", "tile 5 7", "tile 5 7", "frames 20");
             Assert.DoesNotContain(" [at (5.00, 0.00, 5.00)]", Figure());
             Assert.DoesNotContain(" [at (5.00, 0.00, 7.00)]", Figure());
             host.Execute("frames 60");
-            Assert.EndsWith(" [at (5.00, 0.00, 7.00)]", Figure());
+            Assert.Contains(" [at (5.00, 0.00, 7.00)]", Figure());
+        }
+
+        // In a battle the pointed tile shows the current troop's path there (from 1 1), its line ending short of the marker.
+        [Fact]
+        public void TheBattlesPathLineFollowsThePointedTile()
+        {
+            Host host = new Host("Battle");
+            Assert.Contains("  GridInstance\n    Path\n      Path [line to (3.40, 0.00, 1.00)]\n", host.DumpAfter("frames 170", "hover 4 1"));
+            Assert.Contains("  GridInstance\n    Path\n      Path [line to (4.40, 0.00, 1.00)]\n", host.DumpAfter("hover 5 1"));
         }
 
         // Back from a battle (the first commander attacks the enemy's at 5 15 and fights it out by a quick battle), the map's tooltips set up

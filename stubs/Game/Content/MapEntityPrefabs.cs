@@ -38,11 +38,27 @@ namespace EnginePlayer
             forge.AddComponent<SpriteFlicker>();
             Art(Node<LevelNode>(town, "Level2", ("_visibleAtLevels", new[] { 2, 3 })), "Towers");
             Art(Node<IsBrokenNode>(town, "Broken"), "Rubble").SetActive(false);
-            Flag(town);
+            SongsOfConquest.Client.View.Animation.SpriteAnimator flag = Flag(town);
+            // Its streamer flutters at each gust of its waving flag.
+            var streamer = new GameObject("Streamer", false, town.transform, null).AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+            streamer.Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", new[] { ("Still", false), ("Flutter", false) }
+                .Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites("Streamer " + x.Item1, 2), FrameRate = 6f, Loop = x.Item2 }).ToList()));
+            System.Type entryType = typeof(AnimationTriggerController).GetNestedType("AnimationEntry", System.Reflection.BindingFlags.NonPublic);
+            object entry = System.Activator.CreateInstance(entryType, true);
+            foreach ((string field, object value) in new (string, object)[] { ("TriggerAnimator", flag), ("PlayAnimator", streamer), ("TriggerName", "Gust"), ("ClipName", "Flutter") })
+            {
+                entryType.GetField(field).SetValue(entry, value);
+            }
+            var entries = System.Array.CreateInstance(entryType, 1);
+            entries.SetValue(entry, 0);
+            Scenes.Set(town.AddComponent<AnimationTriggerController>(), ("_entries", entries));
+            // Its banners stand while a commander or troops hold its defence.
+            Node<FortifiedBannerIndicator>(town, "Fortified");
             Art(Node<AddonNode>(town, "Addon"), "Dock");
             foreach (FactionTypes faction in new[] { FactionTypes.Arleon, FactionTypes.Barya })
             {
-                Node<GroundThemeNode>(town, "Ground" + faction, ("_factions", new[] { faction }));
+                // Each lies flat on the map whatever the camera's pitch.
+                Node<GroundThemeNode>(town, "Ground" + faction, ("_factions", new[] { faction })).gameObject.AddComponent<ClientRuntime.Common.Effects.ForceFlat>();
             }
             GameObject lanterns = Art(Node<DayNightEnabler>(town, "NightLights", ("EnableOn", DayTime.Night)), "Lanterns");
             Scenes.Set(lanterns.AddComponent<LightFlicker>(), ("_light", lanterns.AddComponent<Light>()));
@@ -70,15 +86,53 @@ namespace EnginePlayer
             GameObject race = Art(mill.transform, "Race");
             Scenes.Set(race.AddComponent<MaterialScroller>(), ("_material", race.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture"))), ("_offset", new Vector2(0f, 0.5f)));
             Art(mill.transform, "Puff").AddComponent<SongsOfConquest.Client.Effects.ObjectFloater>();
+            // Its water wheel turns a quarter round a second.
+            Art(mill.transform, "Wheel").AddComponent<SongsOfConquest.Client.Effects.EffectRotation>().rotateVector = new Vector3(90f, 0f, 0f);
             // Its shadow, drawn unlit, half faded.
             Scenes.Set(mill.AddComponent<UnlitSpriteFader>(), ("Fade", 0.5f), ("_sprites", new[] { Node<SpriteMesh>(mill, "Shadow") }));
             return mill;
+        }
+
+        // An artifact market: its stalls rise with its team's count of marketplaces.
+        public static GameObject Market()
+        {
+            GameObject market = Root("Market", typeof(MarketplaceLevelController));
+            Art(Node<LevelNode>(market, "Stalls", ("_visibleAtLevels", new[] { 1, 2, 3, 4, 5 })), "Stall");
+            return market;
+        }
+
+        // A library: its research node shows its scrolls once its team has the research the node asks for (none here).
+        public static GameObject Library()
+        {
+            GameObject library = Root("Library", typeof(ResearchController));
+            Art(Node<ResearchNode>(library, "Research"), "Scrolls");
+            return library;
+        }
+
+        // A build site, filled with plots where its area is larger than its building's.
+        public static GameObject BuildSite()
+        {
+            return Root("BuildSite", typeof(BuildSiteFiller));
+        }
+
+        // A shrine: its glow shows while the selected commander has not yet visited it.
+        public static GameObject Shrine()
+        {
+            GameObject shrine = Root("Shrine", typeof(InteractableController));
+            Art(Node<InteractableNode>(shrine, "Unvisited"), "Glow");
+            return shrine;
         }
 
         // A gate in a wall: its doors turn about its rotation.
         public static GameObject Gate()
         {
             return Root("Gate", typeof(GateController));
+        }
+
+        // A siege's gate in battle: its doors open for a troop stepping onto it and close when it steps off.
+        public static GameObject BattleGate()
+        {
+            return Root("BattleGate", typeof(BattleGateController));
         }
 
         // A spot where critters wander within a tile and a half: two pigs at level 1, one more at level 2. Its level controller stands below its context's root, so the
@@ -112,12 +166,19 @@ namespace EnginePlayer
         }
 
         // The flag: its sprite animator plays the claimed clip ("On", waving) or the unclaimed one ("Off", hanging).
-        private static void Flag(GameObject parent)
+        private static SongsOfConquest.Client.View.Animation.SpriteAnimator Flag(GameObject parent)
         {
             var flag = new GameObject("Flag", false, parent.transform, null);
-            var clips = new[] { ("Off", 1), ("On", 3) }.Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites("Flag " + x.Item1, x.Item2), FrameRate = 6f }).ToList();
-            flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>().Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", clips));
+            // Waving, it raises a gust at its last frame.
+            var clips = new[] { ("Off", 1), ("On", 3) }.Select(x => new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = x.Item1, Frames = Sprites("Flag " + x.Item1, x.Item2), FrameRate = 6f,
+                Triggers = x.Item1 == "On" ? new[] { new SongsOfConquest.Client.View.Animation.SpriteAnimationClip.Trigger { Frame = 2, Name = "Gust" } } : new SongsOfConquest.Client.View.Animation.SpriteAnimationClip.Trigger[0] }).ToList();
+            var animator = flag.AddComponent<SongsOfConquest.Client.View.Animation.SpriteAnimator>();
+            animator.Animation = Scenes.Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(), ("_clips", clips));
             flag.AddComponent<ClaimedAnimationNode>();
+            // It flies the colour of the team that has claimed its object.
+            flag.AddComponent<TeamColorController>();
+            flag.AddComponent<ClaimedTeamColor>();
+            return animator;
         }
 
         // The frames of a sheet, named by it and their number from 1.

@@ -263,6 +263,7 @@ namespace SongsOfConquest.Client.Battle.View
           NonLazy();
 
       Container.BindInterfacesTo<BattleLogCollector>().AsSingle();
+      Container.BindInterfacesTo<BattleTroopMovementDetector>().AsSingle();
     }
   }
 }
