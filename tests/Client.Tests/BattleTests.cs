@@ -108,9 +108,9 @@ namespace Client.Tests
             Host host = new Host("Battle");
             host.Execute("frames 160");
             string dump = host.DumpAfter("hover 3 1", "frames 2");
-            Assert.Contains("GridInstance\n    Path\n      Path\n    PathOutsideReach\n      Path\n    DestinationPrefab(Clone)\n", dump);
+            Assert.Contains("GridInstance\n    Path\n      Path [line to (2.40, 0.00, 1.00)]\n    PathOutsideReach\n      Path\n    DestinationPrefab(Clone)\n", dump);
             Assert.Contains("GridSpriteRenderer\n  Grid Sprite [turned 90, 0, 0]\n  Grid Sprite [turned 90, 0, 0]\n  Grid Sprite [turned 90, 0, 0]\nGridPrefabRenderer", dump);
-            Assert.Contains("RangedRenderer\n  Range Outline\n", dump);
+            Assert.Contains("RangedRenderer\n  Range Outline [line", dump);
 
             dump = host.DumpAfter("hover 8 1", "frames 2");
             Assert.DoesNotContain("DestinationPrefab(Clone)", dump);

@@ -355,6 +355,8 @@ namespace SongsOfConquest.Client.Adventure
             {
                 _pathRenderer.Clear();
                 _grid.Clear();
+                _grid.ClearRange();
+                _targetLine?.Clear();
             }
             if (payload.SelectedCommander != null && payload.SelectedCommander.Destination.HasDestination)
             {
