@@ -357,8 +357,8 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 
         private void HandleMapTypeChanged(int dropdownIndex, bool newValue)
         {
-            // The map type options leave out Cartographer, so dropdown index 2 stands for enum
-            // value 3. The index is cast straight to MapProviderType after this, so the remap must
+            // The map type options leave out Cartographer, so dropdown index 2 and each after it
+            // stand for the enum value one higher. The index is cast straight to MapProviderType after this, so the remap must
             // happen first.
             if (dropdownIndex >= 2)
             {
