@@ -77,6 +77,7 @@ namespace Client.Tests
             Run(host, "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", "click _clearButton/_button", "frames 5");
 
             string list = host.Section("LobbyMapSettingsMenuInstaller");
+            Assert.DoesNotContain("[toggle on]", list);
             Assert.Equal(3, Count(list, "EntryPrefab(Clone)"));
             Assert.Contains("_text \"Lobby/MapSelect/RandomMapFormat(Wilds)\"", list);
         }

@@ -55,8 +55,8 @@ namespace Client.Tests
         public void LeavingAJoinedListedGameFreesItsSeat()
         {
             Host host = OpenGameList();
-            Run(host, "click EntryParent/EntryPrefab(Clone)/_button/_button", "click GameListMenuInstaller/JoinButton/_button", "frames 200",
-                "click LobbyNavigation/_commonBackButton/_button", "frames 60", "click MainMenuInstaller/MultiplayerButton/_button", "frames 10");
+            Assert.Contains("Skirmish (2/4)", Run(host, "click EntryParent/EntryPrefab(Clone)/_button/_button", "click GameListMenuInstaller/JoinButton/_button", "frames 200"));
+            Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 60", "click MainMenuInstaller/MultiplayerButton/_button", "frames 10");
 
             Assert.Contains("_playerInfoText \"1/<low>4</low>\"", host.Dump());
         }
@@ -213,6 +213,7 @@ namespace Client.Tests
             Assert.Contains("SetReadyButton\n    _button [button]", buttons);
             Assert.Matches("GameCodeInputField\n    _inputField \\[input \"[0-9A-F]{8}\"\\]", buttons);
             Assert.Contains("Discord activity: RichPresence/Details/InOnlineLobby | Skirmish (2/8)", output);
+            Assert.Matches("join string --lbId=[0-9A-F]{8} --reg=", output);
 
             Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 5");
             Assert.Contains("Lobby/MultiplayerLeaveConfirmation", host.Dump());

@@ -146,7 +146,7 @@ namespace SongsOfConquest.SocialPlatforms
         void StopCurrentActivity(ActivityResult result);
     }
 
-    // Keeps the current activity and passes it on as rich presence; localized strings show their key.
+    // Keeps the current activity and passes it on as rich presence (a party's join string is logged); localized strings show their key.
     public class InMemoryActivityManager : IActivityManager
     {
         private readonly IRichPresenceManager _richPresenceManager;
@@ -169,6 +169,10 @@ namespace SongsOfConquest.SocialPlatforms
             if (data.PartySize.HasValue && data.PartyMaxSize.HasValue)
             {
                 state += " (" + data.PartySize.Value + "/" + data.PartyMaxSize.Value + ")";
+            }
+            if (data.ConnectString != null)
+            {
+                Debug.Log("Activity party " + data.PartyID + ", join string " + data.ConnectString);
             }
 
             _richPresenceManager?.UpdateActivity(new RichPresenceActivity { State = state, Details = data.OverrideDetails.Text });
