@@ -405,6 +405,8 @@ namespace EnginePlayer
             settings.wind.maxEmissionPerTile = 0.5f;
             settings.thunder.lightThunder = new Fennelia.AtmosphereNS.AtmosphereSettings.ThunderSettings.ThunderEntry { amplitude = 0.2f, frequency = 10f, duration = 0.5f };
             settings.thunder.heavyThunder = new Fennelia.AtmosphereNS.AtmosphereSettings.ThunderSettings.ThunderEntry { amplitude = 0.6f, frequency = 20f, duration = 1f };
+            settings.thunder.thunderDelay = 6f;
+            settings.thunder.lightningDelay = 3f;
         }
 
         // The parts of the game's prefabs and assets that the code finds without a field, by class name, wherever the class stands: added to each object of the class as it is made.

@@ -92,9 +92,10 @@ namespace Client.Tests
         }
 
         // Each commander's figure flies its banner in its team's colour (the player's at 5 5, the enemy's at 5 15, none for the neutral army at 12 5);
-        // the player's town, with no defence, shows no fortified banner.
+        // the player's town (3 3) shows its fortified banners once the second commander (6 5) has moved its troops into the town's defence;
+        // the enemy's town (3 13), occupied by the first commander through its claim menu, flies the player's colour.
         [Fact]
-        public void CommandersFlyTheirBannersInTheirTeamsColourAndAnUndefendedTownNone()
+        public void CommandersFlyTheirBannersInTheirTeamsColourAndADefendedTownItsFortifiedBanners()
         {
             Host host = Starts.Adventure();
             string dump = host.Dump();
@@ -102,6 +103,12 @@ namespace Client.Tests
             Assert.Contains(" [at (5.00, 0.00, 15.00)] [team colour 1]\n", dump);
             Assert.Contains(" [at (12.00, 0.00, 5.00)] [team colour -1]\n", dump);
             Assert.Contains("    Fortified\n    Addon\n", MapObject(host, "Town(Clone)"));
+            Assert.Contains("] [team colour 1]\n", MapObject(host, "Town(Clone)", 2));
+
+            PlayerLines.Run(host, "tile 6 5", "tile 3 3", "tile 3 3", "frames 30", "click _defencePanelTroops/_moveToDefenceButton", "frames 5");
+            Assert.Contains("    Fortified\n      _staticBanner\n      _banner\n    Addon\n", MapObject(host, "Town(Clone)"));
+            PlayerLines.Run(host, "click TownInteractionMenuPrefab(Clone)/_wielderInteractHeader/_closeButton/_button", "frames 30", "tile 5 5", "tile 3 13", "tile 3 13", "frames 30", "click OccupyToggle", "frames 30");
+            Assert.Contains("] [team colour 0]\n", MapObject(host, "Town(Clone)", 2));
         }
 
         // The mill's water wheel turns over the frames, and the town's ground lies flat under the leaning camera.
@@ -239,7 +246,9 @@ namespace Client.Tests
             Host host = Starts.Adventure("adv-rain 1", "frames 40");
             Assert.Contains("Current: time 1, wind 0.3, rain 1, thunder 0 (overridden)", host.Execute("adv-log-atmosphere"));
             Assert.Matches(@"RainWeatherEffect\n  _particleSystem \[emitting [1-9]", host.Dump());
-            Assert.Contains("Sound event posted: Weather_Thunder", PlayerLines.Run(host, "toggle-wwise-logs", "adv-thunder 1", "frames 60", "toggle-wwise-logs"));
+            // The first thunder comes at once, the next some seconds later.
+            string log = PlayerLines.Run(host, "toggle-wwise-logs", "adv-thunder 1", "frames 60", "toggle-wwise-logs");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(log, "Sound event posted: Weather_Thunder"));
         }
 
         // The keep's sprite leans to the camera's pitch; at night the lanterns' light flickers about its intensity.
