@@ -182,8 +182,8 @@ namespace EnginePlayer
                         break;
                 }
             }
-            // A commander's figure on the map: where it stands; a notification: where it shows on the screen.
-            if (components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any() || components.OfType<SongsOfConquest.Client.Adventure.SimpleNotification>().Any())
+            // A commander's figure on the map: where it stands; a notification: where it shows on the screen; a camera that follows the pointer: where it stands.
+            if (components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any() || components.OfType<SongsOfConquest.Client.Adventure.SimpleNotification>().Any() || components.OfType<CameraMouseFollow>().Any())
             {
                 text.Append(" [at ").Append(transform.position.ToString("F2")).Append(']');
             }

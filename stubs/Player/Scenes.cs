@@ -231,7 +231,7 @@ namespace EnginePlayer
             },
             ["ArmyCreator"] = new SceneDefinition
             {
-                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "UnityEngine.Camera" },
+                Components = new[] { "SongsOfConquest.Client.Menu.ConfirmPopup", GlobalCommands, "UnityEngine.Camera+CameraMouseFollow" },
                 Installers = With(MenuSystem, new[]
                 {
                     "SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector.BannerInstaller",
@@ -669,6 +669,8 @@ namespace EnginePlayer
                 Set(spin, ("SpriteToRotate", spinner.AddComponent<UnityEngine.UI.Image>()), ("speed", -180f));
             },
             ["CinemachineBrain"] = brain => ((Component)brain).gameObject.AddComponent<DisableCameraCulling>(),
+            // The army creator's still backdrop camera stands a tile above its board's middle, and drifts a little toward the pointer.
+            ["CameraMouseFollow"] = follow => ((Component)follow).transform.position = new Vector3(0f, 1f, 0f),
             // The battle scene's path installer draws a battle's paths (the scene being set up is the last loaded).
             ["LinePathInstaller"] = installer => Set(installer, ("_pathType", UnityEngine.SceneManagement.SceneManager.GetSceneAt(UnityEngine.SceneManagement.SceneManager.sceneCount - 1).name == "Battle" ? SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle : SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Adventure)),
             // The scene's debugger windows: each a context prefab with its window's installer; the region debugger's draws on the map and has none.

@@ -279,6 +279,14 @@ namespace Client.Tests
             Assert.Contains("Keep [turned 55, 0, 0]", MapObject(host, "Town(Clone)"));
         }
 
+        // The army creator's backdrop camera (a tile above the board's middle) drifts toward the pointer, which rests at the screen's bottom left.
+        [Fact]
+        public void TheArmyCreatorsCameraDriftsTowardThePointer()
+        {
+            Host host = ArmyCreatorTests.ArmyCreator("_hotseatButton");
+            Assert.Contains("\nCamera [at (-0.11, 0.89, 0.00)]\n", host.DumpAfter("frames 60"));
+        }
+
         // The quick battle's hourglass turns over while the battle is fought (the first commander attacks the enemy's at 5 15).
         [Fact]
         public void TheQuickBattlesHourglassTurns()
