@@ -116,6 +116,10 @@ namespace EnginePlayer
             {
                 Dump(root.transform, 0, false, text);
             }
+            if (Cursor.Texture != null)
+            {
+                text.Append("Cursor ").Append(Cursor.Texture.name).Append('\n');
+            }
             // Meshes drawn straight to the screen (no object holds them): each by its material, where it stood in the last frame.
             if (Graphics.Drawn.Count > 0)
             {

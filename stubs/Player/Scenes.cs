@@ -318,6 +318,14 @@ namespace EnginePlayer
             // The effect playground's effects: one for each spell, under the id its tier names.
             ["SongsOfConquest.Tools.Effects.TroopEffectPlaygroundSpellMenu/_manifest"] = manifest =>
                 SpecialEffects(manifest, Enum.GetValues(typeof(SpellTypes)).Cast<SpellTypes>().Select(type => ((int)type, type.ToString()))),
+            // The battle pointer's looks, each a blank texture of its name.
+            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cursorSettings"] = settings =>
+            {
+                foreach (System.Reflection.FieldInfo look in settings.GetType().GetFields())
+                {
+                    look.SetValue(settings, new Texture2D(32, 32) { name = look.Name });
+                }
+            },
             // The battle camera looks down on the battlefield from above its near edge.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings =>
             {

@@ -111,10 +111,14 @@ namespace Client.Tests
             Assert.Contains("GridInstance\n    Path\n      Path [line to (2.40, 0.00, 1.00)]\n    PathOutsideReach\n      Path\n    DestinationPrefab(Clone)\n", dump);
             Assert.Contains("GridSpriteRenderer\n  Grid Sprite [turned 90, 0, 0]\n  Grid Sprite [turned 90, 0, 0]\n  Grid Sprite [turned 90, 0, 0]\nGridPrefabRenderer", dump);
             Assert.Contains("RangedRenderer\n  Range Outline [line", dump);
+            Assert.Contains("\nCursor Move\n", dump);
 
             dump = host.DumpAfter("hover 8 1", "frames 2");
             Assert.DoesNotContain("DestinationPrefab(Clone)", dump);
             Assert.Matches("ForcedTooltip\n  TextMeshPrefab\\(Clone\\).* \"10 0:1:Regular x0\"", dump);
+            // The pointer inspects an enemy out of reach, and shows the strike once the troop has come near enough to walk up to it.
+            Assert.Contains("\nCursor Inspect\n", dump);
+            Assert.Contains("\nCursor Attack\n", host.DumpAfter("tile 4 1 right", "frames 30", "hover 8 1", "frames 2"));
         }
 
         [Fact]

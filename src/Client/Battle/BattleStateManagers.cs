@@ -9,9 +9,28 @@ using UnityEngine;
 
 namespace SongsOfConquest.Client.Battle
 {
-    // The battle cursor: which tile it is on and what it is showing (nothing is drawn here).
-    public class BattleCursorManager : IBattleCursorManager
+    // The battle cursor: the pointer takes the look of what a click on its tile does for the current troop.
+    public class BattleCursorManager : IBattleCursorManager, System.IDisposable
     {
+        // The pointer's looks: a strike, a move, an inspection and an ability's target.
+        [System.Serializable]
+        public class Settings
+        {
+            public Texture2D Attack;
+            public Texture2D Move;
+            public Texture2D Inspect;
+            public Texture2D Target;
+        }
+
+        private readonly Settings _settings;
+        private readonly IClientBattleFacade _battleFacade;
+
+        public BattleCursorManager(Settings settings, IClientBattleFacade battleFacade)
+        {
+            _settings = settings;
+            _battleFacade = battleFacade;
+        }
+
         public enum State
         {
             None,
@@ -29,17 +48,42 @@ namespace SongsOfConquest.Client.Battle
         public void SetCurrentTile(Vector2Int currentTile)
         {
             CurrentTile = currentTile;
+            RefreshCursor();
         }
 
         public void SetState(State state)
         {
             CurrentState = state;
+            RefreshCursor();
         }
 
         public void SetCurrentSpell(ISpellDefinition spellDefinition, SpellTier currentTier)
         {
             CurrentSpell = spellDefinition;
             CurrentSpellTier = currentTier;
+        }
+
+        // An enemy that the current troop strikes from here or walks up to, a free tile in its reach, else what is inspected or targeted.
+        private void RefreshCursor()
+        {
+            IBattleTroopState troop = _battleFacade.Troops.Current;
+            IBattleTroopState enemy = troop == null ? null : _battleFacade.Troops.GetAtPoint(CurrentTile);
+            bool strikes = enemy != null && enemy.TeamId != troop.TeamId && (_battleFacade.Level.AllAttackableEnemiesFromCurrentPosition(troop).Contains(enemy) || _battleFacade.Level.AllEnemiesWithinMeleeReach(troop).Contains(enemy));
+            Texture2D look = CurrentState switch
+            {
+                State.CurrentTroop or State.InspectTroop when strikes => _settings.Attack,
+                State.CurrentTroop when troop != null && _battleFacade.Level.IsWalkable(troop.TeamId, CurrentTile) && _battleFacade.Level.IsPointWithinReach(troop, troop.Position, CurrentTile, troop.MovesLeft) => _settings.Move,
+                State.InspectTroop or State.InspectTile => _settings.Inspect,
+                State.ChoosingAbilityTarget => _settings.Target,
+                _ => null
+            };
+            Cursor.SetCursor(look, Vector2.zero, CursorMode.Auto);
+        }
+
+        // The pointer's own look comes back when the battle goes.
+        public void Dispose()
+        {
+            Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
         }
     }
 

@@ -33,6 +33,7 @@ namespace UnityEngine
             InvokeScheduler.Clear();
             Time.Reset();
             Graphics.Drawn.Clear();
+            Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
             Screen.Reset();
             PlayerPrefs.Load();
             Application.QuitRequested = false;

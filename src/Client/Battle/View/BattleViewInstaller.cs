@@ -78,6 +78,9 @@ namespace SongsOfConquest.Client.Battle.View
     [Header("Debug")]
     public GameObject BattleConsoleCommandsPrefab;
 
+    [Header("Input")]
+    [SerializeField] private BattleCursorManager.Settings _cursorSettings;
+
     [Header("Gamepad")]
     [SerializeField] private BattleGamepadTileCursor _battleGamepadTileCursorPrefab;
     [SerializeField] private BattleGamepadTileInfo _battleGamepadTileInfo;
@@ -144,7 +147,7 @@ namespace SongsOfConquest.Client.Battle.View
       Container.BindInterfacesTo<OutlineUpdater>().AsSingle().NonLazy();
 
       // Input
-      Container.BindInterfacesAndSelfTo<BattleCursorManager>().AsSingle();
+      Container.BindInterfacesAndSelfTo<BattleCursorManager>().AsSingle().WithArguments(_cursorSettings);
 
       // Highlighting
       Container.BindInterfacesAndSelfTo<BattleHighlightManager>().AsSingle();
