@@ -43,12 +43,15 @@ namespace Client.Tests
             Assert.Contains("    CleanButton(Clone)Guard\n", dump);
             Assert.Contains("  _selectedArmy\n    _armyNameText \"Vanguard\"\n", host.DumpAfter("click CleanButton(Clone)Vanguard/_button"));
 
+            // An archer joins the picked army, which is saved as Rear and plays with it.
+            host.Execute("drag _armyCreatorTroopDraft/_troopEntries1/_button _armyContainer/_troopEntries6/_button");
             host.Execute("click _armyContainer/_saveButton");
             host.Execute("type _container/_nameField Rear");
             Assert.Matches(@"_gameCodeInputField\n +_inputField \[input ""\w+""\]", host.DumpAfter("click _container/_saveAndPlayButton", "frames 20"));
             host.Execute("remote-join Bob");
             dump = host.DumpAfter("remote-army Rowan 1 1 7", "frames 200");
             Assert.Contains("_text \"10 1:0:Regular x10\"", dump);
+            Assert.Contains("_text \"1 1:1:Regular x1\"", dump);
             Assert.Contains("_text \"7 1:1:Regular x7\"", dump);
         }
 
