@@ -374,7 +374,7 @@ namespace EnginePlayer
             ExecuteEvents.Execute(from, pointer, ExecuteEvents.beginDragHandler);
             ExecuteEvents.Execute(from, pointer, ExecuteEvents.dragHandler);
             LeaveHovered();
-            _hovered = to;
+            _hovered = EventSystem.PointedAt = to;
             ExecuteEvents.Execute(to, pointer, ExecuteEvents.pointerEnterHandler);
             ExecuteEvents.ExecuteHierarchy(to, pointer, ExecuteEvents.dropHandler);
             ExecuteEvents.Execute(from, pointer, ExecuteEvents.endDragHandler);
@@ -409,7 +409,7 @@ namespace EnginePlayer
                 return "Nothing to hover at '" + nameOrPath + "'.";
             }
             LeaveHovered();
-            _hovered = target;
+            _hovered = EventSystem.PointedAt = target;
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
             Frames(1);
             return "";
@@ -421,7 +421,7 @@ namespace EnginePlayer
             {
                 ExecuteEvents.Execute(_hovered, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
             }
-            _hovered = null;
+            _hovered = EventSystem.PointedAt = null;
         }
 
         // Puts the pointer on the map tile as the scene's camera shows it, and presses the button if one is given.

@@ -532,6 +532,17 @@ namespace EnginePlayer
                     Get<List<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>>(quickbar, "_entries").Add(slot.AddComponent<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>());
                 }
             },
+            // The spellbook's canvas scales with the screen; its quickbar holds four spell slots.
+            ["SpellBook"] = book =>
+            {
+                ((Component)book).gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+                for (int i = 0; i < 4; i++)
+                {
+                    var slot = new GameObject("QuickbarSlot" + i, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI));
+                    slot.transform.SetParent(((Component)book).transform);
+                    Get<List<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>>(book, "_quickbar").Add(slot.AddComponent<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>());
+                }
+            },
             // The adventure HUD's parts stand under the containers that the HUD state handler fades.
             ["AdventureHUDInstaller"] = installer =>
             {

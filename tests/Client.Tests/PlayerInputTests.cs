@@ -93,6 +93,19 @@ namespace Client.Tests
             Assert.DoesNotContain("  Blocker", host.Section("PauseMenuUIBlockerInstaller"));
         }
 
+        // A spell dragged from the adventure spellbook is let go over its quickbar's second slot, which keeps it when the book opens again.
+        [Fact]
+        public void ASpellDraggedOntoTheSpellbooksQuickbarStaysThere()
+        {
+            string[] open = { "key Dpad Right", "key Left Trigger", "frames 30" };
+            Host host = Starts.Adventure("click EndTurnHUDInstaller/EndTurnButton", "frames 60", "click WielderButton_Commander00", "gamepad connect");
+            PlayerLines.Run(host, open);
+            PlayerLines.Run(host, "drag Spells/Spark QuickbarSlot1", "frames 30", "key Escape", "frames 5");
+            PlayerLines.Run(host, open);
+            Assert.Contains("QuickbarSlot0 \"Spells/TownPortal\"\n          QuickbarSlot1 \"Spells/Spark\"\n", host.Dump());
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {

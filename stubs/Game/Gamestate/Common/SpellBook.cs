@@ -15,6 +15,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         [SerializeField] private SongsOfConquest.Client.UI.SpellbookSpellEntry _entryPrefab;
         [SerializeField] private UnityEngine.UI.Button _closeButton;
+        // The book's quickbar, onto which a spell of the book is dragged (by the movable spell), and which keeps the commander's quickbar.
+        [SerializeField] private List<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry> _quickbar = new List<SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry>();
+        [SerializeField] private SongsOfConquest.Client.Adventure.UI.SpellbookMovableSpell _movableSpell;
 
         [InjectOptional] private ISpellsLookup _spells;
         [InjectOptional] private SongsOfConquest.Client.Gamestate.IClientAdventureFacade _adventureFacade;
@@ -23,11 +26,23 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         [Inject] private DiContainer _container;
         private readonly List<GameObject> _spellButtons = new List<GameObject>();
         private bool _isBattle;
+        private bool _fillingQuickbar;
 
         private void Awake()
         {
             _entryPrefab.gameObject.SetActive(false);
             _closeButton.onClick.AddListener(RequestClose);
+            _quickbar.ForEach(slot => slot.OnChanged += HandleQuickbarChanged);
+        }
+
+        // A quickbar slot shows the name of its spell; one changed by a drop changes the commander's quickbar.
+        private void HandleQuickbarChanged(SongsOfConquest.Client.Adventure.UI.SpellbookQuickbarEntry slot)
+        {
+            slot.GetComponent<TMPro.TMP_Text>().text = slot.Spell?.NameKey;
+            if (!_fillingQuickbar)
+            {
+                SetQuickbar(_quickbar.ConvertAll(entry => entry.Spell == null ? -1 : (int)entry.Spell.Id).ToArray());
+            }
         }
 
         public RectTransform GamepadLocation { get; set; }
@@ -38,6 +53,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public void Show(ICommanderState commander, bool isBattle = false, bool canCast = true)
         {
+            _fillingQuickbar = true;
+            for (int i = 0; i < _quickbar.Count; i++)
+            {
+                int spell = commander != null && i < commander.SpellbookQuickbar.Length ? commander.SpellbookQuickbar[i] : -1;
+                _quickbar[i].SetEmpty(true, false);
+                if (spell >= 0 && _spells != null)
+                {
+                    _quickbar[i].SetSpell(_spells.GetSpellDefinition(spell));
+                }
+            }
+            _fillingQuickbar = false;
             Commander = commander;
             CanCast = canCast;
             IsOpen = true;
@@ -56,6 +82,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                     entry.Setup(spell);
                     entry.RefreshState(commander, true);
                     entry.OnClicked = picked => CastSpell(picked.SpellDefinition);
+                    entry.OnBeginDragSpell = _movableSpell.BeginDrag;
                     _spellButtons.Add(entry.gameObject);
                     continue;
                 }

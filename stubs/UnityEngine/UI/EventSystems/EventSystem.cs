@@ -99,10 +99,18 @@ namespace UnityEngine.EventSystems
             return false;
         }
 
-        // Nothing is rendered, so a UI raycast hits nothing.
+        // The UI object the pointer has entered last (the player's host sets it), null while the pointer is off the UI.
+        internal static GameObject PointedAt;
+
+        // Nothing is rendered: a UI raycast hits the object the pointer is on and the objects it stands in, nearest first.
+
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            for (Transform hit = PointedAt != null && PointedAt.activeInHierarchy ? PointedAt.transform : null; hit != null; hit = hit.parent)
+            {
+                raycastResults.Add(new RaycastResult { gameObject = hit.gameObject, screenPosition = eventData.position });
+            }
         }
 
         protected override void OnEnable()
