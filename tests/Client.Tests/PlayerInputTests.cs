@@ -106,6 +106,15 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // On the gamepad troop screen of a trade, a mouse click outside the panel lets go of the stack grabbed by the gamepad.
+        [Fact]
+        public void AClickOutsideTheGamepadTroopScreenLetsGoOfTheGrabbedStack()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 6 5 right", "tile 6 5 right", "frames 200", "gamepad connect", "click leftTroopSelection", "frames 5", "key Button South", "frames 5");
+            Assert.Contains("    _grabTroops\n", host.Dump());
+            Assert.DoesNotContain("    _grabTroops\n", host.DumpAfter("tile 1 1", "frames 5", "gamepad disconnect"));
+        }
+
         [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {
