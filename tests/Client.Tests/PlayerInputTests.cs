@@ -93,6 +93,28 @@ namespace Client.Tests
             Assert.DoesNotContain("  Blocker", host.Section("PauseMenuUIBlockerInstaller"));
         }
 
+        // A spell dragged from the adventure spellbook is let go over its quickbar's second slot, which keeps it when the book opens again.
+        [Fact]
+        public void ASpellDraggedOntoTheSpellbooksQuickbarStaysThere()
+        {
+            string[] open = { "key Dpad Right", "key Left Trigger", "frames 30" };
+            Host host = Starts.Adventure("click EndTurnHUDInstaller/EndTurnButton", "frames 60", "click WielderButton_Commander00", "gamepad connect");
+            PlayerLines.Run(host, open);
+            PlayerLines.Run(host, "drag Spells/Spark QuickbarSlot1", "frames 30", "key Escape", "frames 5");
+            PlayerLines.Run(host, open);
+            Assert.Contains("QuickbarSlot0 \"Spells/TownPortal\"\n          QuickbarSlot1 \"Spells/Spark\"\n", host.Dump());
+            host.Execute("gamepad disconnect");
+        }
+
+        // On the gamepad troop screen of a trade, a mouse click outside the panel lets go of the stack grabbed by the gamepad.
+        [Fact]
+        public void AClickOutsideTheGamepadTroopScreenLetsGoOfTheGrabbedStack()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 6 5 right", "tile 6 5 right", "frames 200", "gamepad connect", "click leftTroopSelection", "frames 5", "key Button South", "frames 5");
+            Assert.Contains("    _grabTroops\n", host.Dump());
+            Assert.DoesNotContain("    _grabTroops\n", host.DumpAfter("tile 1 1", "frames 5", "gamepad disconnect"));
+        }
+
         [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {
