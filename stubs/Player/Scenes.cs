@@ -443,6 +443,13 @@ namespace EnginePlayer
                 Set(settings.leftInventory, ("_otherInventory", settings.rightInventory));
                 Set(settings.rightInventory, ("_otherInventory", settings.leftInventory));
             },
+            // The player menu's entries open its one resource popup, which the menu hides as it closes.
+            ["AdventurePlayerMenu"] = menu =>
+            {
+                Component entry = Get<Component>(menu, "playerMenuEntryPrefab");
+                UnityEngine.Object.DestroyImmediate(Get<Component>(entry, "_resourcePopup").gameObject);
+                Set(entry, ("_resourcePopup", Get<Component>(menu, "_sendResourcePopup")));
+            },
             // The army editor's troop slots take the drops of its one troop draft.
             ["ArmyCreatorArmyContainer"] = container =>
             {

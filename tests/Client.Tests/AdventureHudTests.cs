@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using Xunit;
 
@@ -18,13 +19,15 @@ namespace Client.Tests
             return Starts.Adventure("click WielderButton_Commander00", "gamepad connect", "key Dpad Right", "key " + hotkey, "frames 30");
         }
 
-        // A hotseat game of two human teams on the first map, built in the lobby from the main menu.
-        private static Host Hotseat()
+        // A hotseat game of two human teams on the first map, built in the lobby from the main menu (after the given lobby lines).
+        private static Host Hotseat(params string[] lobby)
         {
             const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
             Host host = new Host();
             PlayerLines.Run(host, "frames 2", "click MainMenuInstaller/HotseatButton/_button", "frames 30", "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5",
-                "click LevelContainer/EntryPrefab(Clone)/_button/_button", TakeTeam, TakeTeam, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
+                "click LevelContainer/EntryPrefab(Clone)/_button/_button", TakeTeam, TakeTeam);
+            PlayerLines.Run(host, lobby);
+            PlayerLines.Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 60");
             return host;
         }
 
@@ -106,6 +109,17 @@ namespace Client.Tests
             Assert.Contains("ObjectiveText \"Objectives/Team 2/Win\"", dump);
             Assert.Contains("InformationText \"Common/OutOfMovesNotification\"", dump);
             Assert.Contains("_siegeStateDescription\n", dump);
+        }
+
+        // The enemy town (3 13), occupied by the first commander, joins the town list.
+        [Fact]
+        public void TheTownListAddsATownOccupied()
+        {
+            const string Second = "TownListHUDInstaller/_entryParent/_entryPrefab(Clone)#2";
+            Host host = Starts.Adventure("tile 5 5", "tile 3 13", "tile 3 13", "frames 30");
+            Assert.Null(host.Find(Second));
+            PlayerLines.Run(host, "click OccupyToggle", "frames 30");
+            Assert.NotNull(host.Find(Second));
         }
 
         // The first commander keeps its path to (8, 5) when the second is selected: its destination button in the list walks it there.
@@ -205,12 +219,14 @@ namespace Client.Tests
         private const string ResearchBought = "menuStackPrefab\\(Clone\\)\\n(.*\\n){10} *_maxedOutVisuals";
         private static readonly string[] BuyResearch = { "click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30", "click menuStackPrefab(Clone)/_button", "frames 10" };
 
-        // The library's research costs 500 gold: 499 buy nothing, 500 buy it.
+        // The library's research costs 500 gold: 499 buy nothing, 500 buy it and are spent (the resource popup to a partner shows none left).
         [Fact]
         public void ResearchIsBoughtOnlyWhenTheTeamCanPayItsCost()
         {
             Assert.DoesNotMatch(ResearchBought, Starts.Adventure("adv-empty-resources", "adv-add-gold 499").DumpAfter(BuyResearch));
-            Assert.Matches(ResearchBought, Starts.Adventure("adv-empty-resources", "adv-add-gold 500").DumpAfter(BuyResearch));
+            Host host = Starts.Adventure("remote-join Bob", "adv-empty-resources", "adv-add-gold 500");
+            Assert.Matches(ResearchBought, host.DumpAfter(BuyResearch));
+            Assert.Contains("\"<sprite name=\"Gold\"> 500 / 0\"", host.DumpAfter("key Escape", "frames 10", "click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30", "click _resourceButton"));
         }
 
         // The town earns 500 gold a day and the claimed mill 5 wood: the overview shows them, and the next day an emptied treasury holds the 500 gold that the research costs.
@@ -223,14 +239,18 @@ namespace Client.Tests
             Assert.Matches(ResearchBought, Starts.Adventure("adv-empty-resources", "click EndTurnHUDInstaller/EndTurnButton", "frames 60").DumpAfter(BuyResearch));
         }
 
-        // With a co-op partner, the player menu's resource button offers the team's resources: each click on gold sends 500 of its 1500.
+        // A hotseat game of two partner teams: the first team's resource popup sends 500 of its 1500 gold per click to the second, until
+        // it has none left; on its turn the second team holds 3000; the popup has closed with the player menu.
         [Fact]
         public void TheResourcePopupSendsResourcesToThePartner()
         {
-            Host host = Starts.Adventure("remote-join Bob", "click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30", "click _resourceButton");
-            Assert.Contains("_text \"<sprite name=\"Gold\"> 500 / 1500\"", host.Execute("dump"));
-            string dump = host.DumpAfter("click _resourcePopup/Gold/_button", "click _resourcePopup/Gold/_button", "click _resourcePopup/Gold/_button");
+            const string Gold = "click _sendResourcePopup/Gold/_button";
+            string[] popup = { "click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30", "click _resourceButton" };
+            Host host = Hotseat("click ContentParent/PlayerEntryPrefab(Clone)/_partnershipButton/_button#2", "click IconDropdown/_itemContainer/Partnership0");
+            string dump = host.DumpAfter(popup.Concat(new[] { Gold, Gold, Gold }).ToArray());
             Assert.Matches("Gold\\n *_button \\[button, disabled\\]\\n *_text \"<sprite name=\"Gold\"> 500 / 0\"", dump);
+            Assert.DoesNotContain("_sendResourcePopup", host.DumpAfter("key Escape", "frames 10", "click EndTurnHUDInstaller/EndTurnButton", "frames 60", popup[0], popup[1]));
+            Assert.Contains("_text \"<sprite name=\"Gold\"> 500 / 3000\"", host.DumpAfter(popup[2]));
         }
 
         [Fact]

@@ -41,9 +41,10 @@ namespace Client.Tests
             Assert.Equal("10,,", Amounts(host, "rightTroopHud"));
         }
 
-        // The first commander's artifact, dragged onto the second's backpack, changes hands; a Ctrl-click drops one on the ground, where it lies on the map.
+        // The first commander's artifact, dragged onto the second's backpack, changes hands; a Ctrl-click drops one on the ground, where it lies on the map;
+        // a Ctrl right click, confirmed, destroys the other.
         [Fact]
-        public void ATradedArtifactChangesHandsAndACtrlClickDropsOneOnTheMap()
+        public void ATradedArtifactChangesHandsACtrlClickDropsOneOnTheMapAndACtrlRightClickDestroysOne()
         {
             Host host = Trade("drag leftInventory/" + Artifact + " rightInventory/Backpack", "frames 5");
             Assert.Null(host.Find("leftInventory/" + Artifact));
@@ -53,6 +54,9 @@ namespace Client.Tests
             host.DumpAfter("click rightInventory/" + Artifact + "/_button ctrl", "frames 5");
             Assert.Null(host.Find("rightInventory/" + Artifact + "#2"));
             Assert.Matches("\\nMapObjects\\n(  .*\\n)*  MapEntities/ArtifactPickup/Name\\n", host.Dump());
+
+            PlayerLines.Run(host, "click rightInventory/" + Artifact + "/_button right ctrl", "frames 5", "click ConfirmPopup/_yesButton", "frames 5");
+            Assert.Null(host.Find("rightInventory/" + Artifact));
         }
 
         // The sheet, opened by the gamepad's hotkey from the wielder list, closes by its button, opens again and closes by Escape.
