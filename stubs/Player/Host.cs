@@ -182,8 +182,9 @@ namespace EnginePlayer
                         break;
                 }
             }
-            // A commander's figure on the map: where it stands; a notification: where it shows on the screen.
-            if (components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any() || components.OfType<SongsOfConquest.Client.Adventure.SimpleNotification>().Any())
+            // A commander's figure on the map: where it stands; a notification or a minimap marker: where it shows on the screen.
+            if (components.OfType<SongsOfConquest.Client.Adventure.Commander.CommanderViewMonoContainer>().Any() || components.OfType<SongsOfConquest.Client.Adventure.SimpleNotification>().Any()
+                || components.OfType<SongsOfConquest.Client.Adventure.Minimap.MinimapObjectBehavior>().Any())
             {
                 text.Append(" [at ").Append(transform.position.ToString("F2")).Append(']');
             }

@@ -557,7 +557,12 @@ namespace EnginePlayer
                 UnityEngine.Object.DestroyImmediate(Get<Component>(settings.Portrait, "_selectable").gameObject);
                 Set(settings.Portrait, ("_selectable", settings.Portrait.gameObject.AddComponent<UnityEngine.UI.Button>()));
             },
-            ["MinimapHUDInstaller"] = part => InHudContainer(part, "MiniMapContainer"),
+            // The minimap's markers stand in a container at its lower left corner, where the map's first tile shows.
+            ["MinimapHUDInstaller"] = part =>
+            {
+                InHudContainer(part, "MiniMapContainer");
+                Get<Transform>(part, "_objectContainer").localPosition = ((RectTransform)((Component)part).transform).rect.min;
+            },
             ["EndTurnHUDInstaller"] = part => InHudContainer(part, "EndTurnContainer"),
             ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),
             ["ObjectivesHUDInstaller"] = part => InHudContainer(part, "ObjectivesContainer"),

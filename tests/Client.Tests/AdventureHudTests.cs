@@ -294,11 +294,16 @@ namespace Client.Tests
             Assert.Equal("The camera is located at 16 x 16", host.Execute("adv-move-camera-to"));
         }
 
-        // A commander hired in the town gets its marker on the minimap beside the five commanders' there from the start.
+        // The first commander's marker on the 100-wide minimap (its middle at 0, 0) moves with it three tiles east; a commander hired in the
+        // town gets its marker beside the five commanders' there from the start.
         [Fact]
-        public void TheMinimapMarksACommanderHiredLater()
+        public void TheMinimapMarkersFollowACommanderMovedAndOneHiredLater()
         {
-            Host host = Starts.Adventure("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30",
+            const string First = "_objectContainer\n *_smallObjectPrefab\\(Clone\\) \\[at \\(";
+            Host host = Starts.Adventure();
+            Assert.Matches(First + "-31.25, -31.25", host.Dump());
+            Assert.Matches(First + "-21.88, -31.25", host.DumpAfter("tile 5 5", "tile 8 5", "tile 8 5", "frames 200"));
+            PlayerLines.Run(host, "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30",
                 "click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#3");
             Assert.Equal(5, System.Text.RegularExpressions.Regex.Matches(host.Execute("dump"), "_smallObjectPrefab\\(Clone\\)").Count);
             string dump = host.DumpAfter("click PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton", "frames 30");

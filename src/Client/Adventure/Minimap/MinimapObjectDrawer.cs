@@ -126,7 +126,7 @@ namespace SongsOfConquest.Client.Adventure.Minimap
 
             behaviour.SetSize(mapSize, _hudSize);
             behaviour.SetType(type);
-            behaviour.SetPosition(point, mapSize);
+            behaviour.SetPosition(point, new int2(1, 1));
             behaviour.SetColor(team);
             _objects.Add(behaviour);
         }
