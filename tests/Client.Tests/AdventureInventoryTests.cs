@@ -104,5 +104,18 @@ namespace Client.Tests
             Assert.Equal("11,,", Amounts(host, "_troopPanels0"));
             Assert.Equal("10,,", Amounts(host, "_troopPanels1"));
         }
+
+        // In its town (3 3) the first commander's ten troops, moved into the defence, come back by the defence panel's gamepad troop screen
+        // (the commander's panel above the town's): the stick down, confirm on the town's ten, the stick up and confirm on the empty slot.
+        [Fact]
+        public void TheDefencePanelsGamepadTroopScreenMovesTheTownsTroopsToTheCommander()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 3 3", "tile 3 3", "frames 30", "click _defencePanelTroops/_moveToDefenceButton", "frames 5", "gamepad connect",
+                "click _defencePanelTroops/_mapEntityTroopSelection", "frames 5");
+            Assert.Equal("10,,", Amounts(host, "_troopPanels1"));
+            PlayerLines.Run(host, "stick Left Stick 0 -1", "key Button South", "stick Left Stick 0 1", "key Button South", "frames 30");
+            Assert.Equal("10,,", Amounts(host, "_troopPanels0"));
+            Assert.Equal(",,", Amounts(host, "_troopPanels1"));
+        }
     }
 }
