@@ -453,6 +453,13 @@ namespace EnginePlayer
                 Set(settings.leftInventory, ("_otherInventory", settings.rightInventory));
                 Set(settings.rightInventory, ("_otherInventory", settings.leftInventory));
             },
+            // The player menu's entries open its one resource popup, which the menu hides as it closes.
+            ["AdventurePlayerMenu"] = menu =>
+            {
+                Component entry = Get<Component>(menu, "playerMenuEntryPrefab");
+                UnityEngine.Object.DestroyImmediate(Get<Component>(entry, "_resourcePopup").gameObject);
+                Set(entry, ("_resourcePopup", Get<Component>(menu, "_sendResourcePopup")));
+            },
             // The army editor's troop slots take the drops of its one troop draft.
             ["ArmyCreatorArmyContainer"] = container =>
             {
@@ -571,7 +578,12 @@ namespace EnginePlayer
                 UnityEngine.Object.DestroyImmediate(Get<Component>(settings.Portrait, "_selectable").gameObject);
                 Set(settings.Portrait, ("_selectable", settings.Portrait.gameObject.AddComponent<UnityEngine.UI.Button>()));
             },
-            ["MinimapHUDInstaller"] = part => InHudContainer(part, "MiniMapContainer"),
+            // The minimap's markers stand in a container at its lower left corner, where the map's first tile shows.
+            ["MinimapHUDInstaller"] = part =>
+            {
+                InHudContainer(part, "MiniMapContainer");
+                Get<Transform>(part, "_objectContainer").localPosition = ((RectTransform)((Component)part).transform).rect.min;
+            },
             ["EndTurnHUDInstaller"] = part => InHudContainer(part, "EndTurnContainer"),
             ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),
             ["ObjectivesHUDInstaller"] = part => InHudContainer(part, "ObjectivesContainer"),

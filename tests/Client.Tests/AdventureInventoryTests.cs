@@ -41,9 +41,10 @@ namespace Client.Tests
             Assert.Equal("10,,", Amounts(host, "rightTroopHud"));
         }
 
-        // The first commander's artifact, dragged onto the second's backpack, changes hands; a Ctrl-click drops one on the ground, where it lies on the map.
+        // The first commander's artifact, dragged onto the second's backpack, changes hands; a Ctrl-click drops one on the ground, where it lies on the map;
+        // a Ctrl right click, confirmed, destroys the other.
         [Fact]
-        public void ATradedArtifactChangesHandsAndACtrlClickDropsOneOnTheMap()
+        public void ATradedArtifactChangesHandsACtrlClickDropsOneOnTheMapAndACtrlRightClickDestroysOne()
         {
             Host host = Trade("drag leftInventory/" + Artifact + " rightInventory/Backpack", "frames 5");
             Assert.Null(host.Find("leftInventory/" + Artifact));
@@ -53,6 +54,9 @@ namespace Client.Tests
             host.DumpAfter("click rightInventory/" + Artifact + "/_button ctrl", "frames 5");
             Assert.Null(host.Find("rightInventory/" + Artifact + "#2"));
             Assert.Matches("\\nMapObjects\\n(  .*\\n)*  MapEntities/ArtifactPickup/Name\\n", host.Dump());
+
+            PlayerLines.Run(host, "click rightInventory/" + Artifact + "/_button right ctrl", "frames 5", "click ConfirmPopup/_yesButton", "frames 5");
+            Assert.Null(host.Find("rightInventory/" + Artifact));
         }
 
         // The sheet, opened by the gamepad's hotkey from the wielder list, closes by its button, opens again and closes by Escape.
@@ -99,6 +103,19 @@ namespace Client.Tests
             PlayerLines.Run(host, "key Button South", "stick Left Stick 0 -1", "key Button South", "frames 30");
             Assert.Equal("11,,", Amounts(host, "_troopPanels0"));
             Assert.Equal("10,,", Amounts(host, "_troopPanels1"));
+        }
+
+        // In its town (3 3) the first commander's ten troops, moved into the defence, come back by the defence panel's gamepad troop screen
+        // (the commander's panel above the town's): the stick down, confirm on the town's ten, the stick up and confirm on the empty slot.
+        [Fact]
+        public void TheDefencePanelsGamepadTroopScreenMovesTheTownsTroopsToTheCommander()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 3 3", "tile 3 3", "frames 30", "click _defencePanelTroops/_moveToDefenceButton", "frames 5", "gamepad connect",
+                "click _defencePanelTroops/_mapEntityTroopSelection", "frames 5");
+            Assert.Equal("10,,", Amounts(host, "_troopPanels1"));
+            PlayerLines.Run(host, "stick Left Stick 0 -1", "key Button South", "stick Left Stick 0 1", "key Button South", "frames 30");
+            Assert.Equal("10,,", Amounts(host, "_troopPanels0"));
+            Assert.Equal(",,", Amounts(host, "_troopPanels1"));
         }
     }
 }
