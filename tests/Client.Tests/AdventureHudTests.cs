@@ -98,6 +98,15 @@ namespace Client.Tests
             Assert.DoesNotContain("Objectives/Team 2/Win", dump);
         }
 
+        // Each team of a game built from the lobby flies the colour of its row: its own by default, or the one picked.
+        [Fact]
+        public void TheTeamsOfAGameBuiltFromTheLobbyTakeTheColoursOfTheirRows()
+        {
+            string dump = Hotseat("click ContentParent/PlayerEntryPrefab(Clone)/_colorButton/_button#2", "click IconDropdown/_itemContainer/Color3").Execute("dump");
+            Assert.Matches("Commander \\d+ \\[at \\(5.00, 0.00, 5.00\\)\\] \\[team colour 0\\]", dump);
+            Assert.Matches("Commander \\d+ \\[at \\(5.00, 0.00, 15.00\\)\\] \\[team colour 3\\]", dump);
+        }
+
         // A hotseat game from the main menu: the first team razes its town; on the second team's turn its objective shows, its town
         // (not razed) is listed, and its commander's notice shows.
         [Fact]

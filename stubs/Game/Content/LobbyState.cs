@@ -174,6 +174,11 @@ namespace SongsOfConquest.Common.Lobby
         public void SetTeamColor(int teamId, int color)
         {
             Change(teamId, x => x.Color = color);
+            // The game built from the lobby takes the colour of the server's team.
+            if (_facade.Game.server != null)
+            {
+                _facade.Game.server.Teams.Get(teamId).Color = color;
+            }
         }
 
         public void SetFaction(int teamId, int factionIndex)

@@ -140,7 +140,8 @@ namespace Fennelia.Networking.Games
         {
             if (!_teams.TryGetValue(teamId, out var team))
             {
-                team = new Team { TeamID = teamId };
+                // A team starts in a colour of its own, as the lobby's slots do.
+                team = new Team { TeamID = teamId, Color = teamId };
                 _teams.Add(teamId, team);
             }
             return team;
