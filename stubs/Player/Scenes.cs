@@ -555,6 +555,13 @@ namespace EnginePlayer
             ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),
             ["ObjectivesHUDInstaller"] = part => InHudContainer(part, "ObjectivesContainer"),
             ["TownListHUDInstaller"] = part => InHudContainer(part, "TownListContainer"),
+            // A town list entry's container is the entry itself, hidden while the entry is pooled.
+            ["TownListHUDEntryInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.TownListHUDEntry.Settings>(installer, "_settings");
+                UnityEngine.Object.DestroyImmediate(settings.Container.gameObject);
+                settings.Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
+            },
             ["NotificationHUDInstaller"] = part => InHudContainer(part, "NotificationHUDContainer"),
             ["KingdomInformationHUDInstaller"] = part => InHudContainer(part, "KingdomOverviewContainer"),
             ["OptionsButtonInstaller"] = part => InHudContainer(part, "OptionsButtonsContainer"),

@@ -117,18 +117,19 @@ namespace Client.Tests
             Assert.Contains("\nBattleHUDInstaller\n", host.DumpAfter("frames 60"));
         }
 
-        // Winning opens the victory screen, whose stats button opens the stats screen with a line of each team's stats (name, battles won and
-        // lost, army, gold); another team's win (another start) opens the defeat screen.
+        // After a quick battle won against the enemy's first commander, winning opens the victory screen, whose stats button opens the stats
+        // screen with a line of each team's stats (name, battles won and lost, army, gold); another team's win (another start) opens the defeat screen.
         [Fact]
         public void WinningAndLosingOpenTheVictoryAndDefeatScreens()
         {
-            Host host = Starts.Adventure();
-            Assert.DoesNotContain("PostAdventureMenuPrefab(Clone)/_descriptionTitle", host.Execute("dump"));
+            Host host = Starts.Adventure("tile 5 5", "adv-add-troop 0 0 10", "tile 5 15", "tile 5 15", "frames 60", "click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton",
+                "frames 3400", "click BattleMenuPrefab(Clone)/PostBattleMenu/_confirmButton", "frames 30");
+            Assert.DoesNotContain("ObjectivesTitleVictory", host.Execute("dump"));
             string dump = host.DumpAfter("adv-win", "frames 30");
             Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", dump);
             Assert.DoesNotMatch("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n", dump);
-            Assert.Matches("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 1, 0, 0, 21, 1500\\)\"\\n"
-                + " *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 2, 0, 0, 21, 1000\\)\"\\n *CloseButton", host.DumpAfter("click PostAdventureMenuPrefab(Clone)/_statsButton"));
+            Assert.Matches("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 1, 1, 0, 27, 1500\\)\"\\n"
+                + " *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 2, 0, 1, 11, 1000\\)\"\\n *CloseButton", host.DumpAfter("click PostAdventureMenuPrefab(Clone)/_statsButton"));
 
             Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", Starts.Adventure("adv-win 1", "frames 30").Dump());
         }

@@ -192,11 +192,11 @@ namespace Client.Tests
         }
 
         // Razing or converting the town, chosen in the claim menu from its mini-menu, shows in the mini-menu as the town's status with a mark
-        // for each round it takes, filled as the rounds pass.
+        // for each round it takes, filled as the rounds pass. Once the rounds are spent a razed town leaves the map and the town list.
         [Theory]
-        [InlineData("RazeToggle", "Raze", 3)]
-        [InlineData("ConvertToggle", "Convert", 5)]
-        public void TheTownsRazingOrConversionShowsAsItsStatusInTheMiniMenu(string claim, string status, int rounds)
+        [InlineData("RazeToggle", "Raze", 3, 1)]
+        [InlineData("ConvertToggle", "Convert", 5, 2)]
+        public void TheTownsRazingOrConversionShowsAsItsStatusInTheMiniMenu(string claim, string status, int rounds, int towns)
         {
             const string Entry = "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button";
             Host host = Starts.Adventure(Entry, "frames 30");
@@ -212,9 +212,16 @@ namespace Client.Tests
             dump = host.DumpAfter("click EndTurnButton", "frames 10", Entry, "frames 30");
             Assert.Equal(rounds, Count(dump, "_roundEntryPrefab(Clone)"));
             Assert.Single(Regex.Matches(dump, @"_roundEntryPrefab\(Clone\)\n\s*_filledSlot"));
+
+            for (int round = 1; round < rounds; round++)
+            {
+                dump = host.DumpAfter("click EndTurnButton", "frames 10");
+            }
+            Assert.Equal(towns, Count(host.Section("MapObjects"), "  Town(Clone)\n"));
+            Assert.Equal(towns - 1, Count(dump, "StatusBackground"));
         }
 
-        // The hire menu from the town's mini-menu names the commanders; an owned one (the first, selected) cannot be hired again. A free one, for
+        // The hire menu from the town's mini-menu names the commanders; one that a team fields (the enemy's first) cannot be hired. A free one, for
         // its price of 1000 gold, joins the commander list; the 500 gold left are too little for the next.
         [Fact]
         public void ACommanderHiredInTheTownForItsPriceJoinsTheCommanderList()
@@ -224,7 +231,8 @@ namespace Client.Tests
             Host host = Starts.Adventure(open);
             string dump = host.Dump();
             AssertLines(dump, "_nameText \"Commanders/Commander01/Name\"", "_entryPrefab(Clone)", "_nameText \"Wielders/Ela\"");
-            AssertLines(dump, "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
+            dump = host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#5");
+            AssertLines(dump, "_descriptionText \"Commanders/Commander10/Name", "Commanders/Commander10/Description\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
 
             dump = host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#3");
             AssertLines(dump, "_descriptionText \"Wielders/Ela\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button]");
