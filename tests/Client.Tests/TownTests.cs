@@ -218,7 +218,7 @@ namespace Client.Tests
                 dump = host.DumpAfter("click EndTurnButton", "frames 10");
             }
             Assert.Equal(towns, Count(host.Section("MapObjects"), "  Town(Clone)\n"));
-            Assert.Equal(towns - 1, Count(dump, "StatusBackground"));
+            Assert.Equal(towns - 1, Regex.Matches(dump, @"_entryPrefab\(Clone\)\n *Button\n").Count);
         }
 
         // The hire menu from the town's mini-menu names the commanders; one that a team fields (the enemy's first) cannot be hired. A free one, for
@@ -260,15 +260,17 @@ namespace Client.Tests
             Assert.Contains("_buildingName \"MapEntities/Town/Name\"", dump);
         }
 
-        // In its town (3 3) the first commander moves its ten troops into the defence and is stored there; the town's defence menu (from its
-        // mini-menu) shows the defending troops, the town's tower (one of level 1) and the stored commander, whose eject button lets it out.
+        // In a skirmish of the map Duel from the main menu, the first commander in its town (3 3) moves its ten troops into the defence and is
+        // stored there; the town's defence menu (from its mini-menu) shows the defending troops, the town's tower (one of level 1) and the stored
+        // commander, whose eject button lets it out.
         [Fact]
         public void TroopsAndACommanderStoredInTheTownsDefenceStayThereUntilEjected()
         {
             string[] defence = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click ManageDefenceAction", "frames 30" };
             const string Troops = "_mapEntityTroopHUD\n(.*\n){2} *Slot0\n(.*\n){2} *_amountText \"10\"";
             const string Wielder = "\n      _defencePanelWielder\n *_storedWielderTopContainer\n *_storeButton\n(.*\n){4} *_";
-            Host host = EnterTown();
+            var host = new Host();
+            PlayerLines.Run(host, "frames 2", "load-map Duel", "frames 200", "key Space", "frames 60", "tile 5 5", "tile 3 3", "tile 3 3", "frames 30");
             Assert.Matches("_defencePanelTroops\n *" + Troops, host.DumpAfter("click _defencePanelTroops/_moveToDefenceButton"));
 
             string dump = host.DumpAfter(new[] { "click _defencePanelWielder/_storeButton", "frames 30" }.Concat(defence).ToArray());

@@ -253,9 +253,11 @@ namespace SongsOfConquest.Common.Entities.Adventure
         public BacteriaDefinitionReference BacteriaReward { get; set; } = new BacteriaDefinitionReference();
         public event Action<int> OnClaimedTeamSet;
 
+        // A team's claim puts the entity in the claimed state.
         public void SetClaimedTeam(int teamId)
         {
             ClaimedTeamId = teamId;
+            Status = MapEntityClaimState.Claimed;
             OnClaimedTeamSet?.Invoke(teamId);
         }
 

@@ -443,9 +443,6 @@ namespace SongsOfConquest.Client.Gamestate
                 IMapEntity entity = facade.MapEntities.CreateState(AdventureContent.TownPlace(teamId), teamId);
                 facade.MapEntities.AddState(entity);
                 firstTown = firstTown ?? entity;
-                // Razing the town takes three rounds, converting it five.
-                facade.MapEntitiesState.RoundsToRaze[entity.Id] = 3;
-                facade.MapEntitiesState.RoundsToConvert[entity.Id] = 5;
             }
             // A build site of the first team's town, beside it, where the town rises to its next level.
             var buildSite = new MapEntityBlueprint(7, "MapEntities/BuildSite/Name", MapEntityCategory.Building).WithView(MapEntityPrefabs.BuildSite());
@@ -519,12 +516,10 @@ namespace SongsOfConquest.Client.Gamestate
             };
             facade.Commanders.Add(hostile);
             facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.Regular), 3, hostile.Id, TroopParentType.Commander, 0);
-            // Each town's defence tower, a garrison on the town's tile.
+            // Each town's parts: its rounds to raze and convert, and its defence tower.
             foreach (IMapEntity town in facade.MapEntities.All.Where(e => e.Category == MapEntityCategory.Town).ToList())
             {
-                IMapEntity tower = facade.MapEntities.CreateState(new MapEntityFormat((byte)town.Position.x, (byte)town.Position.y, AdventureContent.TowerId), -1);
-                facade.MapEntities.AddState(tower);
-                facade.MapEntitiesState.SetParent(tower.Id, town.Id);
+                facade.MapEntities.AddState(facade.MapEntitiesState.CreateTownParts(town));
             }
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));

@@ -173,11 +173,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 _originalOwners[mapEntityId] = teamId;
             }
             _owners[mapEntityId] = teamId;
-            if (Get(mapEntityId)?.GetComponent<IClaimableComponent>() is ClaimableComponent claimable)
-            {
-                claimable.Status = MapEntityClaimState.Claimed;
-                claimable.SetClaimedTeam(teamId);
-            }
+            (Get(mapEntityId)?.GetComponent<IClaimableComponent>() as ClaimableComponent)?.SetClaimedTeam(teamId);
             _facade.CommandsState.RaiseMapEntityClaimed(new OnMapEntityClaimedPayload
             {
                 MapEntityId = mapEntityId,
@@ -353,10 +349,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 _originalOwners[entity.Id] = teamId;
                 claimable?.SetOriginalOwnerTeamId(teamId);
                 claimable?.SetClaimedTeam(teamId);
-                if (claimable != null)
-                {
-                    claimable.Status = MapEntityClaimState.Claimed;
-                }
             }
             return entity;
         }
@@ -377,10 +369,21 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             ((SongsOfConquest.Common.Entities.MapEntity)entity).AddComponent(pool);
         }
 
-        // The states a map entity format places on the map: the entity itself.
+        // The states a map entity format places on the map: the entity itself, and a town's parts.
         public IEnumerable<IMapEntity> CreateAllStates(MapEntityFormat format)
         {
-            return new[] { CreateState(format, -1) };
+            IMapEntity entity = CreateState(format, -1);
+            return entity.Category == MapEntityCategory.Town ? new[] { entity, CreateTownParts(entity) } : new[] { entity };
+        }
+
+        // A town takes three rounds to raze and five to convert, and has a defence tower, a garrison on its tile, as its child (returned).
+        public IMapEntity CreateTownParts(IMapEntity town)
+        {
+            RoundsToRaze[town.Id] = 3;
+            RoundsToConvert[town.Id] = 5;
+            IMapEntity tower = CreateState(new MapEntityFormat((byte)town.Position.x, (byte)town.Position.y, EnginePlayer.AdventureContent.TowerId), -1);
+            SetParent(tower.Id, town.Id);
+            return tower;
         }
 
         public void AddState(IMapEntity mapEntity)
