@@ -433,6 +433,15 @@ namespace EnginePlayer
                 ((Component)installer).gameObject.SetActive(false);
             },
             // A menu's inventory panel stands in the menu's content, which the menu hides until it opens.
+            // The claim menu's parts stand in its container, which the menu shows while it is open.
+            ["ClaimMenuInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.ClaimMenu.Settings>(installer, "_settings");
+                foreach (var field in settings.GetType().GetFields().Where(x => x.Name != nameof(settings.ContainerCanvasGroup) && x.Name != nameof(settings.UIBlocker)))
+                {
+                    ((Component)field.GetValue(settings)).transform.SetParent(settings.ContainerCanvasGroup.transform);
+                }
+            },
             ["ArtifactMarketMenu"] = menu => Get<Component>(menu, "_inventoryHUD").transform.SetParent(Get<Component>(menu, "_topCanvasGroup").transform),
             ["TradingMenuInstaller"] = installer =>
             {

@@ -372,7 +372,7 @@ namespace Client.Tests
         public void ATownLootedThroughItsClaimMenuShowsItsRubble()
         {
             Host host = Starts.Adventure("tile 5 5", "tile 3 13", "tile 3 13", "frames 30");
-            Assert.Contains("    LootContainer\n    LootToggle [toggle off]", host.Dump());
+            Assert.Contains("      LootContainer\n      LootToggle [toggle off]", host.Dump());
             Assert.Contains("    Broken\n    Flag", MapObject(host, "Town(Clone)", 2));
 
             PlayerLines.Run(host, "click LootToggle", "frames 30");

@@ -242,8 +242,9 @@ namespace Client.Tests
             AssertLines(host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#4"), "_descriptionText \"Wielders/Rowan\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
         }
 
-        // The second commander reaches the neutral mill (12 9), which is claimed outright: its flag is raised. The first occupies the enemy town
-        // (3 13) from its claim menu: the town is its team's, so entering it again opens the town's menu.
+        // The second commander reaches the neutral mill (12 9), which is claimed outright: its flag is raised. In a quick play of the map Duel the
+        // first commander reaches the computer's town (3 13) and occupies it from its claim menu: the town is its team's, so entering it again
+        // opens the town's menu.
         [Fact]
         public void TheMillIsClaimedOnArrivalAndAnEnemyTownOccupiedBecomesTheSiegersTown()
         {
@@ -254,7 +255,10 @@ namespace Client.Tests
             host.Execute("frames 60");
             Assert.Matches(Mill + "On", host.Section("MapObjects"));
 
+            host = new Host();
+            PlayerLines.Run(host, "frames 2", "load-map Duel", "frames 200", "key Space", "frames 60");
             string dump = host.DumpAfter("tile 5 5", "tile 3 13", "tile 3 13", "frames 30");
+            Assert.Contains("HeaderText \"Adventure/ClaimMenu/HeaderSettlement\"", dump);
             Assert.DoesNotContain("_buildingName \"MapEntities/Town/Name\"", dump);
             dump = host.DumpAfter("click OccupyToggle", "frames 30", "tile 3 12", "tile 3 12", "frames 30", "tile 3 13", "tile 3 13", "frames 30");
             Assert.Contains("_buildingName \"MapEntities/Town/Name\"", dump);

@@ -49,7 +49,7 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
     {
         public QuickPlayPlayerSettings[] Players = Array.Empty<QuickPlayPlayerSettings>();
 
-        // A map's seats: this player holds the first, the computer plays the others fairly; each team in its own colour, with Arleon and a random first commander.
+        // A map's seats: this player holds the first, the computer plays the others fairly; each team in its own colour and partnership, with Arleon and a random first commander.
         public static QuickPlaySettings ForSeats(int seats)
         {
             var players = new QuickPlayPlayerSettings[seats];
@@ -62,6 +62,7 @@ namespace SongsOfConquest.Client.Adventure.AsyncOperations
                     Name = "Team " + (i + 1),
                     AiMode = i == 0 ? QuickPlayAiMode.Human : QuickPlayAiMode.Fair,
                     StartingWielder = CommanderReference.Random,
+                    PartnershipIndex = i,
                     FactionIndex = (int)FactionTypes.Arleon,
                 };
             }

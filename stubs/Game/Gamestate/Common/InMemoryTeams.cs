@@ -258,7 +258,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
                 return team.CommanderCountLimit;
             }
-            return _facade.MapSettings != null ? _facade.MapSettings.WielderCap : int.MaxValue;
+            // The map settings' wielder cap 0 is the lobby's Default: four, as the Adventure scene's teams have.
+            return _facade.MapSettings != null ? (_facade.MapSettings.WielderCap > 0 ? _facade.MapSettings.WielderCap : 4) : int.MaxValue;
         }
 
         public int GetTeamStateId(StartingTeamInfo startingTeamInfo)
