@@ -432,7 +432,6 @@ namespace EnginePlayer
                 Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenu.Settings>(installer, "_selectSettings").Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
                 ((Component)installer).gameObject.SetActive(false);
             },
-            // A menu's inventory panel stands in the menu's content, which the menu hides until it opens.
             // The claim menu's parts stand in its container, which the menu shows while it is open.
             ["ClaimMenuInstaller"] = installer =>
             {
@@ -442,6 +441,7 @@ namespace EnginePlayer
                     ((Component)field.GetValue(settings)).transform.SetParent(settings.ContainerCanvasGroup.transform);
                 }
             },
+            // A menu's inventory panel stands in the menu's content, which the menu hides until it opens.
             ["ArtifactMarketMenu"] = menu => Get<Component>(menu, "_inventoryHUD").transform.SetParent(Get<Component>(menu, "_topCanvasGroup").transform),
             ["TradingMenuInstaller"] = installer =>
             {
