@@ -243,8 +243,8 @@ namespace Client.Tests
         }
 
         // The second commander reaches the neutral mill (12 9), which is claimed outright: its flag is raised. In a quick play of the map Duel the
-        // first commander reaches the computer's town (3 13) and occupies it from its claim menu: the town is its team's, so entering it again
-        // opens the town's menu.
+        // first commander reaches the computer's town (3 13) and occupies it from its claim menu: the town is its team's, listed beside its own
+        // in the town list, and entering it again opens the town's menu.
         [Fact]
         public void TheMillIsClaimedOnArrivalAndAnEnemyTownOccupiedBecomesTheSiegersTown()
         {
@@ -262,9 +262,10 @@ namespace Client.Tests
             Assert.DoesNotContain("_buildingName \"MapEntities/Town/Name\"", dump);
             dump = host.DumpAfter("click OccupyToggle", "frames 30", "tile 3 12", "tile 3 12", "frames 30", "tile 3 13", "tile 3 13", "frames 30");
             Assert.Contains("_buildingName \"MapEntities/Town/Name\"", dump);
+            Assert.Equal(2, Regex.Matches(dump, @"_entryPrefab\(Clone\).*\n *Button ").Count);
         }
 
-        // In a skirmish of the map Duel from the main menu, the first commander in its town (3 3) moves its ten troops into the defence and is
+        // In a quick play of the map Duel from the main menu, the first commander in its town (3 3) moves its ten troops into the defence and is
         // stored there; the town's defence menu (from its mini-menu) shows the defending troops, the town's tower (one of level 1) and the stored
         // commander, whose eject button lets it out.
         [Fact]
