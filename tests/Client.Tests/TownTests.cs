@@ -222,7 +222,7 @@ namespace Client.Tests
         }
 
         // The hire menu from the town's mini-menu names the commanders; one that a team fields (the enemy's first) cannot be hired. A free one, for
-        // its price of 1000 gold, joins the commander list; the 500 gold left are too little for the next.
+        // its price of 1000 gold, joins the commander list; the 500 gold left are too little for the next. A quick play's team may field four.
         [Fact]
         public void ACommanderHiredInTheTownForItsPriceJoinsTheCommanderList()
         {
@@ -240,6 +240,11 @@ namespace Client.Tests
 
             host.DumpAfter(open);
             AssertLines(host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#4"), "_descriptionText \"Wielders/Rowan\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
+
+            // In a quick play of the map Duel the team's cap is the lobby's Default wielder cap, four.
+            host = new Host();
+            PlayerLines.Run(host, new[] { "frames 2", "load-map Duel", "frames 200", "key Space", "frames 60" }.Concat(open).ToArray());
+            Assert.Contains("WielderListHeader(Factions/Arleon) <color=#FFFFFF><b>2/4</b>", host.Dump());
         }
 
         // The second commander reaches the neutral mill (12 9), which is claimed outright: its flag is raised. In a quick play of the map Duel the
