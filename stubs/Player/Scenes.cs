@@ -441,6 +441,16 @@ namespace EnginePlayer
                     ((Component)field.GetValue(settings)).transform.SetParent(settings.ContainerCanvasGroup.transform);
                 }
             },
+            // The defence menu's buy and upgrade buttons are those of its troop panel, which shows the upgrade button while a defending stack can be upgraded.
+            ["DefenceMenu"] = menu =>
+            {
+                var troops = Get<Component>(Get<Component>(menu, "_defencePanel"), "_defencePanelTroops");
+                foreach (string button in new[] { "_purchaseTroopsButton", "_upgradeTroopsButton" })
+                {
+                    UnityEngine.Object.DestroyImmediate(Get<Component>(menu, button).gameObject);
+                    Set(menu, (button, Get<Component>(troops, button)));
+                }
+            },
             // A menu's inventory panel stands in the menu's content, which the menu hides until it opens.
             ["ArtifactMarketMenu"] = menu => Get<Component>(menu, "_inventoryHUD").transform.SetParent(Get<Component>(menu, "_topCanvasGroup").transform),
             ["TradingMenuInstaller"] = installer =>

@@ -272,7 +272,7 @@ namespace Client.Tests
 
         // In a quick play of the map Duel from the main menu, the first commander in its town (3 3) moves its ten troops into the defence and is
         // stored there; the town's defence menu (from its mini-menu) shows the defending troops, the town's tower (one of level 1) and the stored
-        // commander, whose eject button lets it out.
+        // commander, whose eject button lets it out; its troop panel's upgrade button opens the defending troops' upgrade page.
         [Fact]
         public void TroopsAndACommanderStoredInTheTownsDefenceStayThereUntilEjected()
         {
@@ -290,6 +290,9 @@ namespace Client.Tests
 
             dump = host.DumpAfter(new[] { "click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelWielder/_ejectButton", "frames 30" }.Concat(defence).ToArray());
             Assert.Matches(Wielder + "noStoredWielderContainer", dump);
+            // The troop panel's upgrade button opens the upgrade page of the defending stack.
+            Assert.Matches("_subPageHeaderText \"Adventure/TroopManagementMenu/UpgradeDefendingTroops\"[\\s\\S]*? _targetTroopAmountText \"10\"",
+                host.DumpAfter("click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelTroops/_upgradeTroopsButton", "frames 30"));
         }
 
         [Fact]
