@@ -442,6 +442,25 @@ namespace EnginePlayer
                 Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenu.Settings>(installer, "_selectSettings").Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
                 ((Component)installer).gameObject.SetActive(false);
             },
+            // The claim menu's parts stand in its container, which the menu shows while it is open.
+            ["ClaimMenuInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.ClaimMenu.Settings>(installer, "_settings");
+                foreach (var field in settings.GetType().GetFields().Where(x => x.Name != nameof(settings.ContainerCanvasGroup) && x.Name != nameof(settings.UIBlocker)))
+                {
+                    ((Component)field.GetValue(settings)).transform.SetParent(settings.ContainerCanvasGroup.transform);
+                }
+            },
+            // The defence menu's buy and upgrade buttons are those of its troop panel, which shows the upgrade button while a defending stack can be upgraded.
+            ["DefenceMenu"] = menu =>
+            {
+                var troops = Get<Component>(Get<Component>(menu, "_defencePanel"), "_defencePanelTroops");
+                foreach (string button in new[] { "_purchaseTroopsButton", "_upgradeTroopsButton" })
+                {
+                    UnityEngine.Object.DestroyImmediate(Get<Component>(menu, button).gameObject);
+                    Set(menu, (button, Get<Component>(troops, button)));
+                }
+            },
             // A menu's inventory panel stands in the menu's content, which the menu hides until it opens.
             ["ArtifactMarketMenu"] = menu => Get<Component>(menu, "_inventoryHUD").transform.SetParent(Get<Component>(menu, "_topCanvasGroup").transform),
             ["TradingMenuInstaller"] = installer =>
@@ -588,6 +607,13 @@ namespace EnginePlayer
             ["TeamQueueHUDBehaviour"] = part => InHudContainer(part, "TeamQueueContainer"),
             ["ObjectivesHUDInstaller"] = part => InHudContainer(part, "ObjectivesContainer"),
             ["TownListHUDInstaller"] = part => InHudContainer(part, "TownListContainer"),
+            // A town list entry's container is the entry itself, hidden while the entry is pooled.
+            ["TownListHUDEntryInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Adventure.UI.TownListHUDEntry.Settings>(installer, "_settings");
+                UnityEngine.Object.DestroyImmediate(settings.Container.gameObject);
+                settings.Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
+            },
             ["NotificationHUDInstaller"] = part => InHudContainer(part, "NotificationHUDContainer"),
             ["KingdomInformationHUDInstaller"] = part => InHudContainer(part, "KingdomOverviewContainer"),
             ["OptionsButtonInstaller"] = part => InHudContainer(part, "OptionsButtonsContainer"),

@@ -192,11 +192,11 @@ namespace Client.Tests
         }
 
         // Razing or converting the town, chosen in the claim menu from its mini-menu, shows in the mini-menu as the town's status with a mark
-        // for each round it takes, filled as the rounds pass.
+        // for each round it takes, filled as the rounds pass. Once the rounds are spent a razed town leaves the map and the town list.
         [Theory]
-        [InlineData("RazeToggle", "Raze", 3)]
-        [InlineData("ConvertToggle", "Convert", 5)]
-        public void TheTownsRazingOrConversionShowsAsItsStatusInTheMiniMenu(string claim, string status, int rounds)
+        [InlineData("RazeToggle", "Raze", 3, 1)]
+        [InlineData("ConvertToggle", "Convert", 5, 2)]
+        public void TheTownsRazingOrConversionShowsAsItsStatusInTheMiniMenu(string claim, string status, int rounds, int towns)
         {
             const string Entry = "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button";
             Host host = Starts.Adventure(Entry, "frames 30");
@@ -212,10 +212,17 @@ namespace Client.Tests
             dump = host.DumpAfter("click EndTurnButton", "frames 10", Entry, "frames 30");
             Assert.Equal(rounds, Count(dump, "_roundEntryPrefab(Clone)"));
             Assert.Single(Regex.Matches(dump, @"_roundEntryPrefab\(Clone\)\n\s*_filledSlot"));
+
+            for (int round = 1; round < rounds; round++)
+            {
+                dump = host.DumpAfter("click EndTurnButton", "frames 10");
+            }
+            Assert.Equal(towns, Count(host.Section("MapObjects"), "  Town(Clone)\n"));
+            Assert.Equal(towns - 1, Regex.Matches(dump, @"_entryPrefab\(Clone\)\n *Button\n").Count);
         }
 
-        // The hire menu from the town's mini-menu names the commanders; an owned one (the first, selected) cannot be hired again. A free one, for
-        // its price of 1000 gold, joins the commander list; the 500 gold left are too little for the next.
+        // The hire menu from the town's mini-menu names the commanders; one that a team fields (the enemy's first) cannot be hired. A free one, for
+        // its price of 1000 gold, joins the commander list; the 500 gold left are too little for the next. A quick play's team may field four.
         [Fact]
         public void ACommanderHiredInTheTownForItsPriceJoinsTheCommanderList()
         {
@@ -224,7 +231,8 @@ namespace Client.Tests
             Host host = Starts.Adventure(open);
             string dump = host.Dump();
             AssertLines(dump, "_nameText \"Commanders/Commander01/Name\"", "_entryPrefab(Clone)", "_nameText \"Wielders/Ela\"");
-            AssertLines(dump, "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
+            dump = host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#5");
+            AssertLines(dump, "_descriptionText \"Commanders/Commander10/Name", "Commanders/Commander10/Description\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
 
             dump = host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#3");
             AssertLines(dump, "_descriptionText \"Wielders/Ela\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button]");
@@ -232,10 +240,16 @@ namespace Client.Tests
 
             host.DumpAfter(open);
             AssertLines(host.DumpAfter("click " + Menu + "_entryContainer/_entryPrefab(Clone)#4"), "_descriptionText \"Wielders/Rowan\"", "_costText \"1000 Resources/Gold\"", "_purchaseButton", "_button [button, disabled]");
+
+            // In a quick play of the map Duel the team's cap is the lobby's Default wielder cap, four.
+            host = new Host();
+            PlayerLines.Run(host, new[] { "frames 2", "load-map Duel", "frames 200", "key Space", "frames 60" }.Concat(open).ToArray());
+            Assert.Contains("WielderListHeader(Factions/Arleon) <color=#FFFFFF><b>2/4</b>", host.Dump());
         }
 
-        // The second commander reaches the neutral mill (12 9), which is claimed outright: its flag is raised. The first occupies the enemy town
-        // (3 13) from its claim menu: the town is its team's, so entering it again opens the town's menu.
+        // The second commander reaches the neutral mill (12 9), which is claimed outright: its flag is raised. In a quick play of the map Duel the
+        // first commander reaches the computer's town (3 13) and occupies it from its claim menu: the town is its team's, listed beside its own
+        // in the town list, and entering it again opens the town's menu.
         [Fact]
         public void TheMillIsClaimedOnArrivalAndAnEnemyTownOccupiedBecomesTheSiegersTown()
         {
@@ -246,21 +260,27 @@ namespace Client.Tests
             host.Execute("frames 60");
             Assert.Matches(Mill + "On", host.Section("MapObjects"));
 
+            host = new Host();
+            PlayerLines.Run(host, "frames 2", "load-map Duel", "frames 200", "key Space", "frames 60");
             string dump = host.DumpAfter("tile 5 5", "tile 3 13", "tile 3 13", "frames 30");
+            Assert.Contains("HeaderText \"Adventure/ClaimMenu/HeaderSettlement\"", dump);
             Assert.DoesNotContain("_buildingName \"MapEntities/Town/Name\"", dump);
             dump = host.DumpAfter("click OccupyToggle", "frames 30", "tile 3 12", "tile 3 12", "frames 30", "tile 3 13", "tile 3 13", "frames 30");
             Assert.Contains("_buildingName \"MapEntities/Town/Name\"", dump);
+            Assert.Equal(2, Regex.Matches(dump, @"_entryPrefab\(Clone\).*\n *Button ").Count);
         }
 
-        // In its town (3 3) the first commander moves its ten troops into the defence and is stored there; the town's defence menu (from its
-        // mini-menu) shows the defending troops, the town's tower (one of level 1) and the stored commander, whose eject button lets it out.
+        // In a quick play of the map Duel from the main menu, the first commander in its town (3 3) moves its ten troops into the defence and is
+        // stored there; the town's defence menu (from its mini-menu) shows the defending troops, the town's tower (one of level 1) and the stored
+        // commander, whose eject button lets it out; its troop panel's upgrade button opens the defending troops' upgrade page.
         [Fact]
         public void TroopsAndACommanderStoredInTheTownsDefenceStayThereUntilEjected()
         {
             string[] defence = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click ManageDefenceAction", "frames 30" };
             const string Troops = "_mapEntityTroopHUD\n(.*\n){2} *Slot0\n(.*\n){2} *_amountText \"10\"";
             const string Wielder = "\n      _defencePanelWielder\n *_storedWielderTopContainer\n *_storeButton\n(.*\n){4} *_";
-            Host host = EnterTown();
+            var host = new Host();
+            PlayerLines.Run(host, "frames 2", "load-map Duel", "frames 200", "key Space", "frames 60", "tile 5 5", "tile 3 3", "tile 3 3", "frames 30");
             Assert.Matches("_defencePanelTroops\n *" + Troops, host.DumpAfter("click _defencePanelTroops/_moveToDefenceButton"));
 
             string dump = host.DumpAfter(new[] { "click _defencePanelWielder/_storeButton", "frames 30" }.Concat(defence).ToArray());
@@ -270,6 +290,9 @@ namespace Client.Tests
 
             dump = host.DumpAfter(new[] { "click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelWielder/_ejectButton", "frames 30" }.Concat(defence).ToArray());
             Assert.Matches(Wielder + "noStoredWielderContainer", dump);
+            // The troop panel's upgrade button opens the upgrade page of the defending stack.
+            Assert.Matches("_subPageHeaderText \"Adventure/TroopManagementMenu/UpgradeDefendingTroops\"[\\s\\S]*? _targetTroopAmountText \"10\"",
+                host.DumpAfter("click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelTroops/_upgradeTroopsButton", "frames 30"));
         }
 
         [Fact]
