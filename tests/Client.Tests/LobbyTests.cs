@@ -284,17 +284,22 @@ namespace Client.Tests
             Assert.DoesNotContain("_quickbattleDropdown", host.Dump());
         }
 
-        // The lobby is loaded through the loading screen; the main menu's popups still open after it.
+        // A joined lobby is loaded through the loading screen; a bad invite there leaves the game and shows LobbyNotFound until it is
+        // confirmed, and the confirm leaves the lobby.
         [Fact]
-        public void AnInviteToAnUnknownGameFromTheLobbyShowsLobbyNotFound()
+        public void AnInviteToAnUnknownGameFromAJoinedLobbyShowsLobbyNotFoundUntilConfirmed()
         {
-            Host host = OpenLobby();
-
-            Run(host, "accept-multiplayer-invite \"--lbId=NOPE --reg=UnitedStates\"", "frames 120");
+            Host host = new Host();
+            host.Frames(2);
+            Run(host, "accept-multiplayer-invite \"--lbId=FRIDAY01 --reg=UnitedStates\"", "frames 200", "accept-multiplayer-invite \"--lbId=NOPE --reg=UnitedStates\"", "frames 300");
 
             string popup = host.Section("PopupMenuInstaller");
             Assert.Contains("MessageText \"Networking/Error/LobbyNotFound\"", popup);
-            Assert.DoesNotContain("Debug/ExceptionDetector", host.Dump());
+            Assert.DoesNotContain("Lobby/HostDisconnected", popup);
+
+            string dump = host.DumpAfter("click PopupMenuInstaller/PositiveButton/_button", "frames 200");
+            Assert.DoesNotContain("LobbyNavigation", dump);
+            Assert.DoesNotContain("Debug/ExceptionDetector", dump);
         }
     }
 }

@@ -37,8 +37,9 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 
         private void HandlePlayerDisconnected(IPlayer player)
         {
-            // The host (the first client, id 0) sees to the teams of leaving clients itself.
-            if (_lobbyFacade.IsHosting || player.ClientID != 0)
+            // The host (the first client, id 0) sees to the teams of leaving clients itself; a client that leaves the game itself
+            // hears every player go, the host too, and is left with none.
+            if (_lobbyFacade.IsHosting || player.ClientID != 0 || _lobbyFacade.NetworkPlayerManager.All.Length == 0)
             {
                 return;
             }
