@@ -368,6 +368,17 @@ namespace Client.Tests
             Assert.Matches("_text \"Neutral/Archer/Name\"\\n *_amount \"<color=#FFFFFF>4</color> \\(\\+1\\)\"\\n(.*\\n){5} *_townNameText \"MapEntities/Stronghold/Name\"\\n *_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades\\(\\(2, 3\\)\\)\"", dump);
         }
 
+        // The stronghold's archer line pans the camera to the barracks that produce them, either side of it, one click each.
+        [Fact]
+        public void ATroopLineOfTheTroopOverviewPansToTheBuildingsProducingIt()
+        {
+            const string ArcherLine = "click _incomeEntryPrefab(Clone)/_button/_button";
+            Host host = Starts.Adventure("key F6", "frames 30", ArcherLine, "frames 60");
+            Assert.Equal("The camera is located at 0 x 8", host.Execute("adv-move-camera-to"));
+            PlayerLines.Run(host, ArcherLine, "frames 60");
+            Assert.Equal("The camera is located at 2 x 8", host.Execute("adv-move-camera-to"));
+        }
+
         // An artifact bought at the market pings the HUD: the ring plays and fades out.
         [Fact]
         public void ANewArtifactPingsTheHud()

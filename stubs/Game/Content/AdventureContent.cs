@@ -42,6 +42,14 @@ namespace EnginePlayer
             return tower;
         }
 
+        public const ushort BarracksId = 41;
+
+        // A town's barracks, a child of the town that produces one of the troops the town recruits (each of a town's troops has one).
+        public static MapEntityBlueprint Barracks()
+        {
+            return new MapEntityBlueprint(BarracksId, "MapEntities/Barracks/Name", MapEntityCategory.Building);
+        }
+
         // An income of one resource a day, at every level.
         public static IncomeGeneratorComponent Income(ResourceType type, int amount)
         {
@@ -91,7 +99,7 @@ namespace EnginePlayer
 
         public static IEnumerable<MapEntityBlueprint> Blueprints()
         {
-            return new[] { Town(0), Town(1), Tower(), Dwelling(), Market(), Library(), ArtifactPickup() };
+            return new[] { Town(0), Town(1), Tower(), Barracks(), Dwelling(), Market(), Library(), ArtifactPickup() };
         }
 
         // The team's n-th commander; the two factions' commanders take turns by team. A game adds the definitions of its teams' commanders when it starts.

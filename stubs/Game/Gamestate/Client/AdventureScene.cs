@@ -468,7 +468,11 @@ namespace SongsOfConquest.Client.Gamestate
             strongholdLevel.SetLevel(2);
             strongholdEntity.AddComponent(strongholdLevel);
             facade.MapEntities.AddState(strongholdEntity);
-            InMemoryMapEntities.AddRecruitment(strongholdEntity, new TownRecruitmentPoolComponent(), new TroopReference(0, 1, TroopUpgradeType.Regular));
+            var archer = new TroopReference(0, 1, TroopUpgradeType.Regular);
+            InMemoryMapEntities.AddRecruitment(strongholdEntity, new TownRecruitmentPoolComponent(), archer);
+            // Either side of the stronghold, its two barracks that produce its archers.
+            facade.MapEntities.AddState(facade.MapEntitiesState.CreateBarracks(strongholdEntity, 0, 8, archer));
+            facade.MapEntities.AddState(facade.MapEntitiesState.CreateBarracks(strongholdEntity, 2, 8, archer));
             // Beside the first team: a dwelling of the faction's third unit, an artifact market with one artifact for sale, and a small army of the neutral team.
             facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(8, 3, AdventureContent.DwellingId), -1));
             facade.MapEntities.AddState(facade.MapEntities.CreateState(new MapEntityFormat(9, 8, AdventureContent.MarketId), -1));
@@ -516,10 +520,10 @@ namespace SongsOfConquest.Client.Gamestate
             };
             facade.Commanders.Add(hostile);
             facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.Regular), 3, hostile.Id, TroopParentType.Commander, 0);
-            // Each town's parts: its rounds to raze and convert, and its defence tower.
+            // Each town's parts: its rounds to raze and convert, its defence tower and its barracks.
             foreach (IMapEntity town in facade.MapEntities.All.Where(e => e.Category == MapEntityCategory.Town).ToList())
             {
-                facade.MapEntities.AddState(facade.MapEntitiesState.CreateTownParts(town));
+                facade.MapEntitiesState.CreateTownParts(town).ToList().ForEach(facade.MapEntities.AddState);
             }
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));

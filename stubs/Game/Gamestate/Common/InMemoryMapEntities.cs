@@ -373,17 +373,28 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public IEnumerable<IMapEntity> CreateAllStates(MapEntityFormat format)
         {
             IMapEntity entity = CreateState(format, -1);
-            return entity.Category == MapEntityCategory.Town ? new[] { entity, CreateTownParts(entity) } : new[] { entity };
+            return entity.Category == MapEntityCategory.Town ? CreateTownParts(entity).Prepend(entity) : new[] { entity };
         }
 
-        // A town takes three rounds to raze and five to convert, and has a defence tower, a garrison on its tile, as its child (returned).
-        public IMapEntity CreateTownParts(IMapEntity town)
+        // A town takes three rounds to raze and five to convert, and has as its children (returned) a defence tower, a garrison on its tile,
+        // and west of it a column of barracks, one for each troop it recruits.
+        public IEnumerable<IMapEntity> CreateTownParts(IMapEntity town)
         {
             RoundsToRaze[town.Id] = 3;
             RoundsToConvert[town.Id] = 5;
             IMapEntity tower = CreateState(new MapEntityFormat((byte)town.Position.x, (byte)town.Position.y, EnginePlayer.AdventureContent.TowerId), -1);
             SetParent(tower.Id, town.Id);
-            return tower;
+            TroopReference[] troops = town.GetComponent<ITownRecruitmentPoolComponent>().AllIncomes;
+            return troops.Select((troop, i) => CreateBarracks(town, town.Position.x - 1, town.Position.y - 1 + i, troop)).Prepend(tower).ToArray();
+        }
+
+        // A barracks of the parent at the point, its child whose recruitment pool produces the troop (returned).
+        public IMapEntity CreateBarracks(IMapEntity parent, int x, int y, TroopReference troop)
+        {
+            IMapEntity barracks = CreateState(new MapEntityFormat((byte)x, (byte)y, EnginePlayer.AdventureContent.BarracksId), -1);
+            AddRecruitment(barracks, new RecruitmentPoolComponent(), troop);
+            SetParent(barracks.Id, parent.Id);
+            return barracks;
         }
 
         public void AddState(IMapEntity mapEntity)
