@@ -334,8 +334,8 @@ namespace Client.Tests
             Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
                 "type SaveLoadGameMenuInstaller/NameInputField Together", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2");
             // After the save the first commander moves away.
-            Run(host, "adv-teleport 12 8 8", "frames 30");
-            Assert.Contains("Commander 12 [at (8.00, 0.00, 8.00)]", host.Dump());
+            Run(host, "adv-teleport 18 8 8", "frames 30");
+            Assert.Contains("Commander 18 [at (8.00, 0.00, 8.00)]", host.Dump());
 
             Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3", "click EntryPrefab(Clone)", "frames 200");
 
@@ -349,7 +349,7 @@ namespace Client.Tests
             Run(host, "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space", "frames 10");
             dump = host.Dump();
             Assert.Contains("AdventureHUDInstaller", dump);
-            Assert.Contains("Commander 12 [at (5.00, 0.00, 5.00)]", dump);
+            Assert.Contains("Commander 18 [at (5.00, 0.00, 5.00)]", dump);
             Assert.DoesNotContain("Debug/ExceptionDetector", dump);
         }
 
