@@ -198,6 +198,11 @@ namespace EnginePlayer
             {
                 text.Append(" [team colour ").Append(teamColor.Color).Append(']');
             }
+            // The gamepad crosshair's colour, which tells what lies under the gamepad cursor.
+            if (components.OfType<SongsOfConquest.Client.Adventure.GamepadCrosshair>().Any())
+            {
+                text.Append(" [colour ").Append(transform.GetComponentInChildren<UnityEngine.UI.Image>().color).Append(']');
+            }
             // An object turned on its own: its local rotation, in whole degrees.
             Vector3 angles = transform.localEulerAngles;
             int[] degrees = new[] { angles.x, angles.y, angles.z }.Select(angle => Mathf.RoundToInt(angle) % 360).ToArray();

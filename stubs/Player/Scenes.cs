@@ -637,7 +637,12 @@ namespace EnginePlayer
                 Set(part, ("_highlightAlpha", 1f), ("_normalAlpha", 0f));
                 Get<CanvasGroup>(part, "_logWindow").alpha = 0f;
             },
-            ["GamepadCrosshair"] = part => InHudContainer(part, "GamepadCrosshair"),
+            // The gamepad crosshair fades in over a quarter of a second.
+            ["GamepadCrosshair"] = part =>
+            {
+                InHudContainer(part, "GamepadCrosshair");
+                Set(part, ("_appearAlpha", AnimationCurve.Linear(0f, 0f, 1f, 1f)), ("_appearTime", 0.25f));
+            },
             // The campaign select page holds one entry per faction, in the factions' order (the first two here).
             ["CampaignSelectMenuInstaller"] = installer =>
             {

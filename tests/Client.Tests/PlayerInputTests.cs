@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using EnginePlayer;
 using Xunit;
 
@@ -113,6 +114,19 @@ namespace Client.Tests
             Host host = Starts.Adventure("tile 5 5", "tile 6 5 right", "tile 6 5 right", "frames 200", "gamepad connect", "click leftTroopSelection", "frames 5", "key Button South", "frames 5");
             Assert.Contains("    _grabTroops\n", host.Dump());
             Assert.DoesNotContain("    _grabTroops\n", host.DumpAfter("tile 1 1", "frames 5", "gamepad disconnect"));
+        }
+
+        // The left stick pans the camera, and with it the gamepad crosshair in the middle of the screen, whose colour tells what lies under it: the second
+        // commander, the enemy's commander unseen in the fog, and the rock that the selected commander finds no way onto.
+        [Fact]
+        public void TheGamepadCrosshairTakesItsColourFromWhatLiesUnderIt()
+        {
+            Host host = Starts.Adventure("gamepad connect", "click WielderButton_Commander00", "frames 30");
+            string Pan(int pushes, string push) => host.DumpAfter(Enumerable.Repeat("stick Left Stick " + push, pushes).ToArray());
+            Assert.Contains("GamepadCrosshair [colour RGBA(1.000, 0.922, 0.016, 1.000)]", Pan(20, "-1 -0.5"));
+            Assert.Contains("GamepadCrosshair [colour RGBA(1.000, 1.000, 1.000, 1.000)]", Pan(20, "-0.1 1"));
+            Assert.Contains("GamepadCrosshair [colour RGBA(1.000, 0.000, 0.000, 1.000)]", Pan(40, "1 0.5"));
+            host.Execute("gamepad disconnect");
         }
 
         [Fact]

@@ -1,41 +1,54 @@
 using DG.Tweening;
 using Fennelia.Cartography;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Common.GameActions;
 using Unity.Mathematics;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.Adventure
 {
-    // The adventure map camera; the HUD's centre-selection signal moves it to the selected commander or map entity.
+    // The adventure map camera; the HUD's centre-selection signal moves it to the selected commander or map entity,
+    // and the camera's move action (the gamepad's left stick) pans it over the map.
     public class AdventureCameraController : AbstractCameraController, ICameraController, System.IDisposable
     {
         // A fixed panning speed for recordings; zero means the normal panning.
         public static float2 FIXED_PANNING;
 
         private const float TravelDuration = 0.5f;
+        // World units a second at a full push.
+        private const float PanSpeed = 30f;
 
         private Tween _travel;
         private readonly IHUDActionSignals _actionSignals;
         private readonly ISelectionHandler _selectionHandler;
         private readonly ICartographyConverter _converter;
+        private readonly IInputManager _inputManager;
 
-        public AdventureCameraController(Settings settings, IHUDActionSignals actionSignals, ISelectionHandler selectionHandler, ICartographyConverter converter) : base(settings)
+        public AdventureCameraController(Settings settings, IHUDActionSignals actionSignals, ISelectionHandler selectionHandler, ICartographyConverter converter, IInputManager inputManager) : base(settings)
         {
             _actionSignals = actionSignals;
             _selectionHandler = selectionHandler;
             _converter = converter;
+            _inputManager = inputManager;
         }
 
         public override void Initialize()
         {
             base.Initialize();
             _actionSignals.OnCenterSelection += CenterSelection;
+            _inputManager.AddInputCallback(InputLevel.Adventure, new StickCallback(InputActions.Camera.MoveCamera, Pan));
         }
 
         public void Dispose()
         {
             _actionSignals.OnCenterSelection -= CenterSelection;
+            _inputManager.Unregister(this);
+        }
+
+        private void Pan(Vector2 push)
+        {
+            Position += new Vector3(push.x, 0f, push.y) * PanSpeed * Time.deltaTime;
         }
 
         private void CenterSelection()

@@ -39,8 +39,9 @@ namespace SongsOfConquest.Client.Adventure
     // Takes the local player's map input: a primary click on an own commander selects it, a click on
     // another tile (or a secondary click on any tile) sets the selected commander's destination and
     // shows its path, and a second click there, the move button or its key sends the move. Also
-    // cycles the selection through the local team's commanders and towns.
-    public class HumanAdventureController : IHumanAdventureController, IInitializable, IDisposable
+    // cycles the selection through the local team's commanders and towns. In gamepad mode it follows
+    // what lies under the gamepad cursor, the crosshair in the middle of the screen.
+    public class HumanAdventureController : IHumanAdventureController, IInitializable, ITickable, IDisposable
     {
         private readonly IClientAdventureFacade _facade;
         private readonly ISelectionHandler _selectionHandler;
@@ -52,6 +53,8 @@ namespace SongsOfConquest.Client.Adventure
         private readonly IHUDActionSignals _actionSignals;
         private readonly IClientCommandProcessor _commandProcessor;
         [Zenject.InjectOptional] private SongsOfConquest.Client.Target.ILineTargetRenderer _targetLine;
+        [Zenject.Inject] private GamepadHumanAdventureControllerModule _gamepadModule;
+        [Zenject.Inject] private IFogRenderer _fogRenderer;
         private bool _enabled = true;
         // The own commander that a sent move takes to another of the team's commanders, to trade on arrival.
         private (int CommanderId, int TargetId)? _tradeOnArrival;
@@ -95,6 +98,27 @@ namespace SongsOfConquest.Client.Adventure
             _actionSignals.OnMoveToDestination -= MoveToDestination;
             _selectionHandler.OnCommanderChanged -= HandleCommanderChanged;
             _facade.Commands.OnCommanderMoved -= HandleCommanderMoved;
+        }
+
+        // The gamepad cursor's tile, what stands there, how much of it the local team has seen and whether the selected commander finds a way there.
+        public void Tick()
+        {
+            if (_inputManager.CurrentInputMode != InputMode.Gamepad || !TryGetTileAt(new Vector2(_inputManager.Screen.Width / 2f, _inputManager.Screen.Height / 2f), out Vector2Int tile))
+            {
+                return;
+            }
+
+            int teamId = _facade.Teams.LocalTeamInControlId;
+            byte fog = _fogRenderer.GetFog(tile.x, tile.y);
+            ICommanderState commander = SelectedOwnCommander();
+            _gamepadModule.SetHoverState(new AdventureHoverState
+            {
+                Tile = tile,
+                MapEntity = _facade.MapEntities.GetAt(teamId, tile),
+                Commander = _facade.Commanders.GetAtPoint(teamId, tile),
+                FogMode = fog == 0 ? MapCellFogMode.Unrevealed : fog == 255 ? MapCellFogMode.Revealed : MapCellFogMode.Explored,
+                DestinationReachable = commander == null || _facade.Level.TryGetShortestPathToPoints(commander.TeamId, commander.Position, new[] { tile }, out _, out _),
+            });
         }
 
         // The HUD is the local team's while one of its teams is in control.
@@ -188,12 +212,13 @@ namespace SongsOfConquest.Client.Adventure
         private bool TryGetClickedTile(out Vector2Int tile)
         {
             tile = default;
-            if (!CanInteract || _inputManager.Screen.Primary.IsOverUI)
-            {
-                return false;
-            }
+            return CanInteract && !_inputManager.Screen.Primary.IsOverUI && TryGetTileAt(_inputManager.Screen.Primary.Position, out tile);
+        }
 
-            Vector2 position = _inputManager.Screen.Primary.Position;
+        // The map tile at that point of the screen.
+        private bool TryGetTileAt(Vector2 position, out Vector2Int tile)
+        {
+            tile = default;
             if (!_converter.Raycast(_cameraLookup.GetBrainCamera().ScreenPointToRay(new Vector3(position.x, position.y)), out Unity.Mathematics.int2 point, out _))
             {
                 return false;

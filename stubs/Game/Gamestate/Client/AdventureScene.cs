@@ -524,6 +524,8 @@ namespace SongsOfConquest.Client.Gamestate
             // Each team plays in a partnership of its own.
             facade.Teams.AddPartnershipStates(facade.Teams.All.ToDictionary(t => t.Id, t => new System.Collections.Generic.List<int> { t.Id }));
             facade.TeamsState.ReplaceRoundData(facade.CreateRoundData(TurnStyle.Standard));
+            // A rock rises far from both teams, too steep for any commander to climb.
+            facade.LevelState.Elevations[new Vector2Int(25, 25)] = 2;
             // Each team has seen what its commanders see, as the game factory's first exploration does.
             facade.LevelState.InitialTeamExploration();
         }

@@ -191,7 +191,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return _facade.State.Commanders.Any(c => c.IsAlive && !c.IsStoredInBuilding() && c.Position == point);
         }
 
-        // Cheapest travel cost from a tile to every tile reachable within a budget, over the eight neighbours.
+        // Cheapest travel cost from a tile to every tile reachable within a budget, over the eight neighbours that lie no more than one step of elevation higher or lower.
         private Dictionary<Vector2Int, int> Search(int teamId, Vector2Int from, int budget, HashSet<Vector2Int> targets, out Dictionary<Vector2Int, Vector2Int> previous)
         {
             var costs = new Dictionary<Vector2Int, int> { [from] = 0 };
@@ -206,7 +206,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                     for (int dy = -1; dy <= 1; dy++)
                     {
                         var next = new Vector2Int(current.x + dx, current.y + dy);
-                        if (next == current || !IsPointWithinMapForTravel(next))
+                        if (next == current || !IsPointWithinMapForTravel(next) || !AreNeighboursWithValidElevationDifference(current, next))
                         {
                             continue;
                         }
