@@ -125,6 +125,19 @@ namespace Client.Tests
             Assert.Contains("_textComponent \"1\"\n        _text\n      _costText \"10\"\n", dump);
         }
 
+        // The slot shows a size of a thousand or more with its thousands separator, and reads it back so.
+        [Fact]
+        public void ASizeOfAThousandTypedInASlotStaysInTheArmy()
+        {
+            Host host = ArmyCreator("_hotseatButton");
+            host.Execute("click _factionSelectorContext/_buttonParent/_buttonPrefab(Clone)/_button");
+            host.Execute("frames 3");
+            host.Execute("click _buttonPrefab(Clone)/_button#1");
+            string dump = host.DumpAfter("type _sizeInputField 1000");
+            Assert.Contains("_textComponent \"1,000\"\n        _text\n      _costText \"10,000\"\n", dump);
+            Assert.Contains("_treasuryText \"<color=#ffffff>15,000</color>\"", dump);
+        }
+
         [Fact]
         public void RandomizeBuysAnArmyOfThePickedFactionThatTheTreasuryPaysFor()
         {

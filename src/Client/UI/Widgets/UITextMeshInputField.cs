@@ -27,7 +27,7 @@ namespace SongsOfConquest.Client.UI
             set => _inputField.text = value;
         }
 
-        public int InputFieldValueInt => int.TryParse(_inputField.text, out int value) ? value : 0;
+        public int InputFieldValueInt => int.TryParse(_inputField.text, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, null, out int value) ? value : 0;
 
         public string Text
         {
