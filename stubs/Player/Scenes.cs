@@ -312,9 +312,9 @@ namespace EnginePlayer
             },
             // The host-friend popup stands hidden in the battlegrounds menu until a hosted battle waits for its friend.
             ["SongsOfConquest.Client.BattleOnly.BattleOnlyQuickPlayMenu/_hostFriendPopup"] = popup => ((Component)popup).gameObject.SetActive(false),
-            // The battle's special effects: the far-off fighting of a siege, a structure hit and one destroyed.
+            // The battle's special effects: the far-off fighting of a siege, a structure hit and one destroyed, and each battle spell's own.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_specialEffectsManifest"] = manifest =>
-                SpecialEffects(manifest, new[] { BattleSpecialEffectType.SiegeAmbience, BattleSpecialEffectType.StructureHit, BattleSpecialEffectType.StructureDestroyed }.Select(type => ((int)type, type.ToString()))),
+                SpecialEffects(manifest, new[] { BattleSpecialEffectType.SiegeAmbience, BattleSpecialEffectType.StructureHit, BattleSpecialEffectType.StructureDestroyed }.Select(type => ((int)type, type.ToString())).Concat(new[] { (105, "BattleSpell5"), (110, "BattleSpell10") })),
             // The effect playground's effects: one for each spell, under the id its tier names.
             ["SongsOfConquest.Tools.Effects.TroopEffectPlaygroundSpellMenu/_manifest"] = manifest =>
                 SpecialEffects(manifest, Enum.GetValues(typeof(SpellTypes)).Cast<SpellTypes>().Select(type => ((int)type, type.ToString()))),

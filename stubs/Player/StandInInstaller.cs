@@ -225,11 +225,11 @@ namespace EnginePlayer
                     }
                 }
             }
-            // Two spells that strike one enemy (for twice their cost in damage), paid with the essence the commanders gather (and the battle cheat adds).
+            // Two spells that strike one enemy (for twice their cost in damage, with an effect of their own), paid with the essence the commanders gather (and the battle cheat adds).
             var spells = (SpellManifest)Container.Resolve<ISpellsLookup>();
             foreach (var cost in new[] { 5, 10 })
             {
-                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost) { Tiers = { new SpellTier { Target = SpellTargetType.SingleEnemy, Damage = 2 * cost } } };
+                var spell = new SpellDefinition(100 + cost, "BattleSpell" + cost) { Tiers = { new SpellTier { Target = SpellTargetType.SingleEnemy, Damage = 2 * cost, BattleSpecialEffect = 100 + cost } } };
                 spell.Cost.Add(new EssenceCost(EssenceType.Regular, cost));
                 spells.Add(spell);
             }

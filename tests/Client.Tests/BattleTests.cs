@@ -181,6 +181,16 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void ACastSpellPlaysItsEffectOnTheTroopItReaches()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            host.Execute("battle-add-essence 5");
+            Assert.DoesNotContain("BattleSpell5Effect(Clone)", host.DumpAfter("click Quickbar/Slot0"));
+            Assert.Contains("BattleSpell5Effect(Clone)", host.DumpAfter("tile 8 1", "frames 2"));
+        }
+
+        [Fact]
         public void OnTheSiegeLevelTheAmbiencePlaysItsFarOffFightingAndATroopNextToTheGateStrikesItWhileAFieldBattleHasNeither()
         {
             string field = new Host("Battle").Dump();

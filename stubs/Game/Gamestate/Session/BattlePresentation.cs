@@ -1,4 +1,4 @@
-// Stand-in for the battle scene's presentation pieces: view objects, pools and managers the battle view installer binds; they draw nothing here.
+// Stand-in for the battle scene's presentation pieces: view objects, pools and managers the battle view installer binds; they draw nothing here, but for the effects system, which plays a cast spell's effect.
 using UnityEngine;
 using Zenject;
 
@@ -62,8 +62,33 @@ namespace SongsOfConquest.Client.Session.Battle.Presentation.Session.Renderer
     {
     }
 
-    public class BattleEffectsSystem
+    // Plays a cast spell's battle effect on the troops it reaches.
+    public class BattleEffectsSystem : IInitializable, System.IDisposable
     {
+        private readonly global::SongsOfConquest.Client.Battle.IClientBattleFacade _battleFacade;
+        private readonly SongsOfConquest.Common.Spells.ISpellsLookup _spellsLookup;
+        private readonly SongsOfConquest.Client.View.Effects.ISpecialEffectsManager _effectsManager;
+        private readonly SongsOfConquest.Client.Battle.View.IBattleViewManager _viewManager;
+
+        public BattleEffectsSystem(global::SongsOfConquest.Client.Battle.IClientBattleFacade battleFacade, SongsOfConquest.Common.Spells.ISpellsLookup spellsLookup,
+            SongsOfConquest.Client.View.Effects.ISpecialEffectsManager effectsManager, SongsOfConquest.Client.Battle.View.IBattleViewManager viewManager)
+        {
+            _battleFacade = battleFacade;
+            _spellsLookup = spellsLookup;
+            _effectsManager = effectsManager;
+            _viewManager = viewManager;
+        }
+
+        public void Initialize() => _battleFacade.Commands.OnSpellCasted += HandleSpellCast;
+
+        public void Dispose() => _battleFacade.Commands.OnSpellCasted -= HandleSpellCast;
+
+        private void HandleSpellCast(SongsOfConquest.Common.Battle.Facade.SpellCastResponse response)
+        {
+            int effect = _spellsLookup.GetSpellDefinition(response.Identifier).GetTier(response.Tier).BattleSpecialEffect;
+            var targets = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(response.TargetsAffected, x => (SongsOfConquest.Client.View.Effects.ISpecialEffectTarget)_viewManager.GetTroopView(x.Id)));
+            _effectsManager.Apply((ushort)effect, targets);
+        }
     }
 
     public class BattleDamageNumberManager
