@@ -578,7 +578,7 @@ namespace EnginePlayer
                 context.Run(() =>
                 {
                     MonoBehaviour.SceneObjectsAwaitingWake = false;
-                    roots.ForEach(root => root.SetActive(true));
+                    roots.ForEach(root => root.SetActive(!Scenes.HiddenAtStart.Remove(root)));
                 });
             }
             finally

@@ -417,6 +417,9 @@ namespace EnginePlayer
             settings.thunder.lightningDelay = 3f;
         }
 
+        // The scene roots that the scene's data keeps inactive when the scene loads.
+        public static readonly HashSet<GameObject> HiddenAtStart = new HashSet<GameObject>();
+
         // The parts of the game's prefabs and assets that the code finds without a field, by class name, wherever the class stands: added to each object of the class as it is made.
         public static readonly Dictionary<string, Action<UnityEngine.Object>> Prefabs = new Dictionary<string, Action<UnityEngine.Object>>
         {
@@ -440,7 +443,7 @@ namespace EnginePlayer
             ["LobbyMapSettingsMenuInstaller"] = installer =>
             {
                 Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenu.Settings>(installer, "_selectSettings").Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
-                ((Component)installer).gameObject.SetActive(false);
+                HiddenAtStart.Add(((Component)installer).gameObject);
             },
             // The claim menu's parts stand in its container, which the menu shows while it is open.
             ["ClaimMenuInstaller"] = installer =>

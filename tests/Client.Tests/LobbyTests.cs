@@ -69,6 +69,18 @@ namespace Client.Tests
             Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller"), "PlayerEntryPrefab(Clone)"));
         }
 
+        // Until its page is opened the map picker is hidden: its Select button is not there to click.
+        [Fact]
+        public void TheMapPickerIsHiddenUntilItsPageOpens()
+        {
+            Host host = OpenLobby();
+
+            string output = Run(host, SelectMap, "frames 5");
+
+            Assert.Contains("Nothing to click at 'LobbyMapSettingsMenuInstaller/SelectButton/_button'", output);
+            Assert.DoesNotContain("Debug/ExceptionDetector", host.Dump());
+        }
+
         // The map filters' Clear turns every filter off, which filters nothing: the list keeps all the maps.
         [Fact]
         public void ClearingTheMapFiltersKeepsEveryMapListed()
