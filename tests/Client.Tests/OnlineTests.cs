@@ -219,6 +219,21 @@ namespace Client.Tests
             Assert.Contains("Lobby/MultiplayerLeaveConfirmation", host.Dump());
         }
 
+        // A new map undoes the teams' readiness: the host's Ready button is back and Start waits for the partner to be ready again.
+        [Fact]
+        public void ChangingTheMapOfAHostedLobbyResetsReadiness()
+        {
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "remote-take-team", "remote-ready", Ready,
+                "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button",
+                "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", "click LevelContainer/EntryPrefab(Clone)/_button/_button",
+                "click LobbyMapSettingsMenuInstaller/SelectButton/_button", "frames 5", Ready);
+
+            string buttons = host.Section("LobbyMenuButtonsInstaller");
+            Assert.Contains("SetNotReadyButton\n    _button [button]", buttons);
+            Assert.Contains("StartGameButton\n    _button [button, disabled]", buttons);
+        }
+
         // The host of a joined game leaves its lobby: the host-disconnect message shows, and its confirm leads to the main menu.
         [Fact]
         public void HostLeavingAJoinedLobbyShowsItsMessageWhoseConfirmLeadsToTheMainMenu()

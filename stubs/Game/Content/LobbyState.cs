@@ -213,10 +213,11 @@ namespace SongsOfConquest.Common.Lobby
             OnMapSettingsChanged?.Invoke(_facade.State.MapSettings);
         }
 
-        // A new map: its teams replace the lobby's (one per team slot of the map).
+        // A new map: its teams replace the lobby's (one per team slot of the map); no team is ready for it yet.
         public void SetNewMap(MapProviderData mapData, MapFormat.AdventureMapMetadata metadata, List<MiniMapPreviewStartingLocation> startingLocations, bool isServer)
         {
             LobbyState state = _facade.State;
+            state.Teams.ForEach(x => x.IsReadyToStart = false);
             state.CurrentMapProviderData = mapData;
             state.CurrentMap = metadata;
             state.StartingLocations = startingLocations ?? new List<MiniMapPreviewStartingLocation>();
