@@ -76,6 +76,18 @@ namespace Client.Tests
             Assert.Contains("EndTurnButton\n        _button [button]\n", dump);
         }
 
+        // This client holds no team when the host starts: it is sent away, and the message saying so stays until confirmed instead of the adventure.
+        [Fact]
+        public void AJoinedClientWithoutATeamIsSentAwayWhenTheHostStarts()
+        {
+            Host host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", "remote-start", "frames 300");
+
+            string dump = host.Dump();
+            Assert.Contains("HeaderText \"Lobby/LobbyPlayerMenu/Kicked/Title\"", host.Section("PopupMenuInstaller"));
+            Assert.DoesNotContain("AdventureHUDInstaller", dump);
+        }
+
         [Fact]
         public void QuickJoinJoinsTheOpenGameAndHostListsANewGameThisPlayerHosts()
         {

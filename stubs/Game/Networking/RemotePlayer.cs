@@ -100,6 +100,11 @@ namespace Fennelia.Networking
             LobbyFacade lobby = game.Host.Context.GetInstance<LobbyFacade>();
             game.properties.isOpen = false;
             lobby.Commands.PurgeUnassignedClients();
+            // This client without a team is sent away, so the game starts without it.
+            if (lobby.GetForClient(game.client.ClientID).Length == 0)
+            {
+                return "The host starts the game without this client.";
+            }
             ProjectContext.Instance.Container.Resolve<global::SongsOfConquest.Client.Adventure.AsyncOperations.Utils.IAdventureGameFactory>().Create(game, resources, lobby.MapSettings);
             return "The host starts the game.";
         }
