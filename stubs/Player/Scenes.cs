@@ -454,6 +454,14 @@ namespace EnginePlayer
                     ((Component)field.GetValue(settings)).transform.SetParent(settings.ContainerCanvasGroup.transform);
                 }
             },
+            // A client-disconnect row's kill and computer-player buttons stand in its button container, which the row hides for a team still played.
+            ["ClientDisconnectMenuEntry"] = entry =>
+            {
+                foreach (string button in new[] { "_killTeamButton", "_setAIButton" })
+                {
+                    Get<Component>(entry, button).transform.SetParent(Get<Component>(entry, "_buttonContainer").transform);
+                }
+            },
             // The defence menu's buy and upgrade buttons are those of its troop panel, which shows the upgrade button while a defending stack can be upgraded.
             ["DefenceMenu"] = menu =>
             {

@@ -432,12 +432,24 @@ namespace Client.Tests
             Run(host, "remote-leave", "frames 1");
             Assert.Contains("_nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 2, Common/ClientDisconnectMenu/Entry/Disconnected)\"", host.Dump());
 
-            Run(host, "click ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/_setAIButton/_button#2", "frames 1", "adv-show-online-client-menu", "frames 2");
+            Run(host, "click ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/_buttonContainer/_setAIButton/_button", "frames 1", "adv-show-online-client-menu", "frames 2");
 
             string dump = host.Dump();
             Assert.DoesNotContain("ClientDisconnectMenu/Entry/NameFormat", dump);
             Assert.Contains("_nameText \"Team 1\"", dump);
             Assert.DoesNotContain("_teamIdText \"2\"", dump);
+        }
+
+        // Only the team whose player left offers its kill and computer-player buttons: this player's own team, still played, offers none.
+        [Fact]
+        public void OnlyTheDisconnectedTeamsRowOffersItsDecisions()
+        {
+            Host host = AdventureWithPartner();
+            Run(host, "remote-leave", "frames 1");
+
+            string rows = host.Section("ClientDisconnectMenuInstaller").Split("EntryParent\n")[1].Split("\n  EntryPrefab\n")[0];
+            Assert.StartsWith("    EntryPrefab(Clone)\n      _nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 1, Common/ClientDisconnectMenu/Entry/Connected)\"\n", rows);
+            Assert.Equal(1, Count(rows, "_killTeamButton"));
         }
     }
 }
