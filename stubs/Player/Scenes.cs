@@ -454,6 +454,16 @@ namespace EnginePlayer
                     ((Component)field.GetValue(settings)).transform.SetParent(settings.ContainerCanvasGroup.transform);
                 }
             },
+            // The client-disconnect menu's parts stand in its container, hidden while it is closed; its save-and-quit and quit buttons in the host's button container.
+            ["ClientDisconnectMenuInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Menu.ClientDisconnectMenu.Settings>(installer, "_settings");
+                foreach (var field in settings.GetType().GetFields().Where(x => x.Name != nameof(settings.ContainerCanvasGroup) && x.Name != nameof(settings.UIBlocker)))
+                {
+                    object part = field.GetValue(settings);
+                    (part as GameObject ?? ((Component)part).gameObject).transform.SetParent(field.Name.EndsWith("QuitButton") ? settings.ButtonsContainer.transform : settings.ContainerCanvasGroup.transform);
+                }
+            },
             // A client-disconnect row's kill and computer-player buttons stand in its button container, which the row hides for a team still played.
             ["ClientDisconnectMenuEntry"] = entry =>
             {

@@ -432,12 +432,24 @@ namespace Client.Tests
             Run(host, "remote-leave", "frames 1");
             Assert.Contains("_nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 2, Common/ClientDisconnectMenu/Entry/Disconnected)\"", host.Dump());
 
-            Run(host, "click ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/_buttonContainer/_setAIButton/_button", "frames 1", "adv-show-online-client-menu", "frames 2");
+            Run(host, "click ClientDisconnectMenuInstaller/ContainerCanvasGroup/EntryParent/EntryPrefab(Clone)/_buttonContainer/_setAIButton/_button", "frames 1", "adv-show-online-client-menu", "frames 2");
 
             string dump = host.Dump();
             Assert.DoesNotContain("ClientDisconnectMenu/Entry/NameFormat", dump);
             Assert.Contains("_nameText \"Team 1\"", dump);
             Assert.DoesNotContain("_teamIdText \"2\"", dump);
+        }
+
+        // Closed, the client-disconnect menu shows nothing: its quit button is not there to leave the game by.
+        [Fact]
+        public void TheClosedClientDisconnectMenuOffersNoQuitButton()
+        {
+            Host host = Starts.Adventure();
+
+            string output = Run(host, "click ClientDisconnectMenuInstaller/QuitButton/_button", "frames 60");
+
+            Assert.Contains("Nothing to click at 'ClientDisconnectMenuInstaller/QuitButton/_button'", output);
+            Assert.Contains("AdventureHUDInstaller", host.Dump());
         }
 
         // Only the team whose player left offers its kill and computer-player buttons: this player's own team, still played, offers none.
@@ -447,8 +459,8 @@ namespace Client.Tests
             Host host = AdventureWithPartner();
             Run(host, "remote-leave", "frames 1");
 
-            string rows = host.Section("ClientDisconnectMenuInstaller").Split("EntryParent\n")[1].Split("\n  EntryPrefab\n")[0];
-            Assert.StartsWith("    EntryPrefab(Clone)\n      _nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 1, Common/ClientDisconnectMenu/Entry/Connected)\"\n", rows);
+            string rows = host.Section("ClientDisconnectMenuInstaller").Split("EntryParent\n")[1].Split("\n    EntryPrefab\n")[0];
+            Assert.StartsWith("      EntryPrefab(Clone)\n        _nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 1, Common/ClientDisconnectMenu/Entry/Connected)\"\n", rows);
             Assert.Equal(1, Count(rows, "_killTeamButton"));
         }
     }
