@@ -417,6 +417,9 @@ namespace EnginePlayer
             settings.thunder.lightningDelay = 3f;
         }
 
+        // The scene roots that the scene's data keeps inactive when the scene loads.
+        public static readonly HashSet<GameObject> HiddenAtStart = new HashSet<GameObject>();
+
         // The parts of the game's prefabs and assets that the code finds without a field, by class name, wherever the class stands: added to each object of the class as it is made.
         public static readonly Dictionary<string, Action<UnityEngine.Object>> Prefabs = new Dictionary<string, Action<UnityEngine.Object>>
         {
@@ -440,7 +443,7 @@ namespace EnginePlayer
             ["LobbyMapSettingsMenuInstaller"] = installer =>
             {
                 Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenu.Settings>(installer, "_selectSettings").Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
-                ((Component)installer).gameObject.SetActive(false);
+                HiddenAtStart.Add(((Component)installer).gameObject);
             },
             // The claim menu's parts stand in its container, which the menu shows while it is open.
             ["ClaimMenuInstaller"] = installer =>
@@ -449,6 +452,24 @@ namespace EnginePlayer
                 foreach (var field in settings.GetType().GetFields().Where(x => x.Name != nameof(settings.ContainerCanvasGroup) && x.Name != nameof(settings.UIBlocker)))
                 {
                     ((Component)field.GetValue(settings)).transform.SetParent(settings.ContainerCanvasGroup.transform);
+                }
+            },
+            // The client-disconnect menu's parts stand in its container, hidden while it is closed; its save-and-quit and quit buttons in the host's button container.
+            ["ClientDisconnectMenuInstaller"] = installer =>
+            {
+                var settings = Get<SongsOfConquest.Client.Menu.ClientDisconnectMenu.Settings>(installer, "_settings");
+                foreach (var field in settings.GetType().GetFields().Where(x => x.Name != nameof(settings.ContainerCanvasGroup) && x.Name != nameof(settings.UIBlocker)))
+                {
+                    object part = field.GetValue(settings);
+                    (part as GameObject ?? ((Component)part).gameObject).transform.SetParent(field.Name.EndsWith("QuitButton") ? settings.ButtonsContainer.transform : settings.ContainerCanvasGroup.transform);
+                }
+            },
+            // A client-disconnect row's kill and computer-player buttons stand in its button container, which the row hides for a team still played.
+            ["ClientDisconnectMenuEntry"] = entry =>
+            {
+                foreach (string button in new[] { "_killTeamButton", "_setAIButton" })
+                {
+                    Get<Component>(entry, button).transform.SetParent(Get<Component>(entry, "_buttonContainer").transform);
                 }
             },
             // The defence menu's buy and upgrade buttons are those of its troop panel, which shows the upgrade button while a defending stack can be upgraded.

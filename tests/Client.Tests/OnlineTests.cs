@@ -76,6 +76,18 @@ namespace Client.Tests
             Assert.Contains("EndTurnButton\n        _button [button]\n", dump);
         }
 
+        // This client holds no team when the host starts: it is sent away, and the message saying so stays until confirmed instead of the adventure.
+        [Fact]
+        public void AJoinedClientWithoutATeamIsSentAwayWhenTheHostStarts()
+        {
+            Host host = OpenGameList();
+            Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", "remote-start", "frames 300");
+
+            string dump = host.Dump();
+            Assert.Contains("HeaderText \"Lobby/LobbyPlayerMenu/Kicked/Title\"", host.Section("PopupMenuInstaller"));
+            Assert.DoesNotContain("AdventureHUDInstaller", dump);
+        }
+
         [Fact]
         public void QuickJoinJoinsTheOpenGameAndHostListsANewGameThisPlayerHosts()
         {
@@ -217,6 +229,21 @@ namespace Client.Tests
 
             Run(host, "click LobbyNavigation/_commonBackButton/_button", "frames 5");
             Assert.Contains("Lobby/MultiplayerLeaveConfirmation", host.Dump());
+        }
+
+        // A new map undoes the teams' readiness: the host's Ready button is back and Start waits for the partner to be ready again.
+        [Fact]
+        public void ChangingTheMapOfAHostedLobbyResetsReadiness()
+        {
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "remote-join Partner", TakeTeam, "remote-take-team", "remote-ready", Ready,
+                "click LobbyNavigation/_mapTypeMenu/_allMapsButton/_button", "frames 5", "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button",
+                "click LobbyMapSettingsMenuInstaller/SortPlayersButton/_button", "click LevelContainer/EntryPrefab(Clone)/_button/_button",
+                "click LobbyMapSettingsMenuInstaller/SelectButton/_button", "frames 5", Ready);
+
+            string buttons = host.Section("LobbyMenuButtonsInstaller");
+            Assert.Contains("SetNotReadyButton\n    _button [button]", buttons);
+            Assert.Contains("StartGameButton\n    _button [button, disabled]", buttons);
         }
 
         // The host of a joined game leaves its lobby: the host-disconnect message shows, and its confirm leads to the main menu.
@@ -405,12 +432,36 @@ namespace Client.Tests
             Run(host, "remote-leave", "frames 1");
             Assert.Contains("_nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 2, Common/ClientDisconnectMenu/Entry/Disconnected)\"", host.Dump());
 
-            Run(host, "click ClientDisconnectMenuInstaller/EntryParent/EntryPrefab(Clone)/_setAIButton/_button#2", "frames 1", "adv-show-online-client-menu", "frames 2");
+            Run(host, "click ClientDisconnectMenuInstaller/ContainerCanvasGroup/EntryParent/EntryPrefab(Clone)/_buttonContainer/_setAIButton/_button", "frames 1", "adv-show-online-client-menu", "frames 2");
 
             string dump = host.Dump();
             Assert.DoesNotContain("ClientDisconnectMenu/Entry/NameFormat", dump);
             Assert.Contains("_nameText \"Team 1\"", dump);
             Assert.DoesNotContain("_teamIdText \"2\"", dump);
+        }
+
+        // Closed, the client-disconnect menu shows nothing: its quit button is not there to leave the game by.
+        [Fact]
+        public void TheClosedClientDisconnectMenuOffersNoQuitButton()
+        {
+            Host host = Starts.Adventure();
+
+            string output = Run(host, "click ClientDisconnectMenuInstaller/QuitButton/_button", "frames 60");
+
+            Assert.Contains("Nothing to click at 'ClientDisconnectMenuInstaller/QuitButton/_button'", output);
+            Assert.Contains("AdventureHUDInstaller", host.Dump());
+        }
+
+        // Only the team whose player left offers its kill and computer-player buttons: this player's own team, still played, offers none.
+        [Fact]
+        public void OnlyTheDisconnectedTeamsRowOffersItsDecisions()
+        {
+            Host host = AdventureWithPartner();
+            Run(host, "remote-leave", "frames 1");
+
+            string rows = host.Section("ClientDisconnectMenuInstaller").Split("EntryParent\n")[1].Split("\n    EntryPrefab\n")[0];
+            Assert.StartsWith("      EntryPrefab(Clone)\n        _nameText \"Common/ClientDisconnectMenu/Entry/NameFormat(Team 1, Common/ClientDisconnectMenu/Entry/Connected)\"\n", rows);
+            Assert.Equal(1, Count(rows, "_killTeamButton"));
         }
     }
 }
