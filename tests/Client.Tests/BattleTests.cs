@@ -1,3 +1,4 @@
+using System.Linq;
 using EnginePlayer;
 using Xunit;
 
@@ -90,6 +91,22 @@ namespace Client.Tests
             host.Execute("key Shift");
             host.Execute("frames 5");
             Assert.Contains(EndTurnDisabled, host.Dump());
+        }
+
+        // With a gamepad the stick steps the cursor from the troop (1 1) to 4 1, where confirm moves it, and on to the enemy at 8 1, which confirm walks up to and strikes.
+        [Fact]
+        public void TheGamepadsConfirmMovesTheTroopToTheCursorsTileAndStrikesTheEnemyUnderIt()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            host.Execute("gamepad connect");
+            // Each push steps one tile once the stick has come back for a frame.
+            string StepRightAndConfirm(int steps, int frames) => PlayerLines.Run(host, Enumerable.Range(0, steps)
+                .SelectMany(_ => new[] { "stick Left Stick 1 0", "frames 1" }).Concat(new[] { "key Button South", "frames " + frames }).ToArray());
+            Assert.Contains("ShowCurrentTroop -> TroopMoveToPoint", StepRightAndConfirm(3, 30));
+            string log = StepRightAndConfirm(4, 60);
+            host.Execute("gamepad disconnect");
+            Assert.Matches(@"\[Game log\] BattleLog/TroopAttack/Basic\(.*, 10, 3\)", log);
         }
 
         [Fact]
@@ -209,7 +226,7 @@ namespace Client.Tests
 
             // The far-off fighting plays for a second at a time, every two to four seconds.
             Assert.Contains("BattleSiegeAmbienceManager", dump);
-            Assert.Contains(System.Linq.Enumerable.Range(0, 30), _ => host.Execute("frames 10") == "" && host.Dump().Contains("SiegeAmbienceEffect(Clone)"));
+            Assert.Contains(Enumerable.Range(0, 30), _ => host.Execute("frames 10") == "" && host.Dump().Contains("SiegeAmbienceEffect(Clone)"));
         }
 
         [Fact]

@@ -845,6 +845,75 @@ namespace SongsOfConquest.Client.Battle.Controller
             {
                 // Allows for subclasses to override behavior
             }
+
+            // The current troop acts on the tile: an enemy in reach is attacked, an enemy further away
+            // is walked up to and then attacked, and a free tile within the troop's moves is walked to.
+            protected void MoveOrAttack(Vector2Int tile)
+            {
+                if (!_isActive || Controller == null || !_battleFacade.IsBattleActive || !_battleFacade.Teams.IsCurrentLocal
+                    || Controller.StateMachine.CurrentStateType is State.SpellBookOpen or State.MenuSystemOpen or State.CastingSpell or State.TroopMoveToPoint or State.TroopAttack)
+                {
+                    return;
+                }
+
+                IBattleTroopState current = _battleFacade.Troops.Current;
+                IBattleTroopState target = _controllerUtility.GetTroopAtTile(tile);
+                Controller.PositionToAttack = tile;
+                State next = State.TroopMoveToPoint;
+                if (target != null && target.TeamId != current.TeamId)
+                {
+                    Controller.MovementReason = MovementReason.Attack;
+                    PathNode[] path = _battleFacade.Level.GetPathToFirstMeleeAttackPosition(current, tile).ToArray();
+                    if (_battleFacade.Level.AllAttackableEnemiesFromCurrentPosition(current).Contains(target))
+                    {
+                        next = State.TroopAttack;
+                    }
+                    else if (path.Length - 1 <= current.MovesLeft)
+                    {
+                        Controller.MovementDestination = path[path.Length - 1].point.ToVector2Int();
+                    }
+                    else
+                    {
+                        return;
+                    }
+                }
+                else if (target == null && _battleFacade.Level.AllAttackableMapEntitiesFromCurrentPosition(current).Any(x => x.Position == tile))
+                {
+                    Controller.MovementReason = MovementReason.Attack;
+                    next = State.TroopAttack;
+                }
+                else if (target == null && _battleFacade.Level.IsWalkable(current.TeamId, tile)
+                    && Mathf.Max(Mathf.Abs(tile.x - current.Position.x), Mathf.Abs(tile.y - current.Position.y)) <= current.MovesLeft)
+                {
+                    Controller.MovementReason = MovementReason.Explore;
+                    Controller.MovementDestination = tile;
+                }
+                else
+                {
+                    return;
+                }
+
+                _soundManager.PostEvent(Controller.MovementReason == MovementReason.Attack ? "Battle_ClickAttack" : "Common_SelectTile");
+                Controller.StateMachine.ChangeState(next);
+            }
+
+            protected void SetHoverTile(Vector2Int tile)
+            {
+                if (tile == Controller.CurrentHoverTile)
+                {
+                    return;
+                }
+
+                Controller.CurrentHoverTile = tile;
+                // The path goes only to a walkable tile; the grid and path show it.
+                IBattleTroopState current = _battleFacade.Troops.Current;
+                Controller.PathToCurrentTile = current != null && _battleFacade.Level.IsWalkable(current.TeamId, tile) ? _battleFacade.Level.PointsInPath(current, current.Position, tile) : null;
+                _battleCursorManager.SetCurrentTile(tile);
+                _battleHighlightManager.SetCurrentTile(tile);
+                _battleGridManager.SetCurrentTile(tile, Controller.PathToCurrentTile);
+                _battleSpellController.SetCurrentTile(tile);
+                _battlePathManager.SetCurrentTile(tile, Controller.PathToCurrentTile);
+            }
         }
     }
 }

@@ -1,9 +1,7 @@
-using System.Linq;
-using Fennelia.Pathfinding;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Battle.Facade;
 using UnityEngine;
-using MovementReason = SongsOfConquest.Client.Battle.Controller.HumanBattleController.MovementReason;
 using State = SongsOfConquest.Client.Battle.Controller.HumanBattleController.State;
 
 namespace SongsOfConquest.Client.Battle.Controller
@@ -57,56 +55,9 @@ namespace SongsOfConquest.Client.Battle.Controller
             (_battleFacade.Teams.Current == _battleFacade.Teams.AttackingTeam ? _hudStateHandler.AttackerSpellsHUD : _hudStateHandler.DefenderSpellsHUD)?.ShowSpellbook();
         }
 
-        // An enemy in reach is attacked, an enemy further away is walked up to and then attacked,
-        // and a free tile within the troop's moves is walked to.
         private void HandleSecondaryClick()
         {
-            if (!_isActive || Controller == null || !_battleFacade.IsBattleActive || !_battleFacade.Teams.IsCurrentLocal
-                || Controller.StateMachine.CurrentStateType is State.SpellBookOpen or State.MenuSystemOpen or State.CastingSpell or State.TroopMoveToPoint or State.TroopAttack)
-            {
-                return;
-            }
-
-            IBattleTroopState current = _battleFacade.Troops.Current;
-            Vector2Int tile = _controllerUtility.GetTileAtMousePos();
-            IBattleTroopState target = _controllerUtility.GetTroopAtTile(tile);
-            Controller.PositionToAttack = tile;
-            State next = State.TroopMoveToPoint;
-            if (target != null && target.TeamId != current.TeamId)
-            {
-                Controller.MovementReason = MovementReason.Attack;
-                PathNode[] path = _battleFacade.Level.GetPathToFirstMeleeAttackPosition(current, tile).ToArray();
-                if (_battleFacade.Level.AllAttackableEnemiesFromCurrentPosition(current).Contains(target))
-                {
-                    next = State.TroopAttack;
-                }
-                else if (path.Length - 1 <= current.MovesLeft)
-                {
-                    Controller.MovementDestination = path[path.Length - 1].point.ToVector2Int();
-                }
-                else
-                {
-                    return;
-                }
-            }
-            else if (target == null && _battleFacade.Level.AllAttackableMapEntitiesFromCurrentPosition(current).Any(x => x.Position == tile))
-            {
-                Controller.MovementReason = MovementReason.Attack;
-                next = State.TroopAttack;
-            }
-            else if (target == null && _battleFacade.Level.IsWalkable(current.TeamId, tile)
-                && Mathf.Max(Mathf.Abs(tile.x - current.Position.x), Mathf.Abs(tile.y - current.Position.y)) <= current.MovesLeft)
-            {
-                Controller.MovementReason = MovementReason.Explore;
-                Controller.MovementDestination = tile;
-            }
-            else
-            {
-                return;
-            }
-
-            _soundManager.PostEvent(Controller.MovementReason == MovementReason.Attack ? "Battle_ClickAttack" : "Common_SelectTile");
-            Controller.StateMachine.ChangeState(next);
+            MoveOrAttack(_controllerUtility.GetTileAtMousePos());
         }
 
         public override void OnTick()
@@ -123,32 +74,17 @@ namespace SongsOfConquest.Client.Battle.Controller
                 Controller.ShowInspectDetails(Controller.TroopToInspect);
             }
         }
-
-        private void SetHoverTile(Vector2Int tile)
-        {
-            if (tile == Controller.CurrentHoverTile)
-            {
-                return;
-            }
-
-            Controller.CurrentHoverTile = tile;
-            // The path goes only to a walkable tile; the grid and path show it.
-            IBattleTroopState current = _battleFacade.Troops.Current;
-            Controller.PathToCurrentTile = current != null && _battleFacade.Level.IsWalkable(current.TeamId, tile) ? _battleFacade.Level.PointsInPath(current, current.Position, tile) : null;
-            _battleCursorManager.SetCurrentTile(tile);
-            _battleHighlightManager.SetCurrentTile(tile);
-            _battleGridManager.SetCurrentTile(tile, Controller.PathToCurrentTile);
-            _battleSpellController.SetCurrentTile(tile);
-            _battlePathManager.SetCurrentTile(tile, Controller.PathToCurrentTile);
-        }
     }
 
     // Gamepad input for the human battle controller: the stick steps the hovered tile one tile
-    // at a time (a new step needs the stick to come back first).
+    // at a time (a new step needs the stick to come back first), the first step of a turn or after
+    // a cancel from the current troop; the cursor confirm acts on the hovered tile as the mouse's
+    // secondary click does.
     public class GamepadHumanBattleControllerModule : HumanBattleController.AbstractInputModule
     {
         private const float StickThreshold = 0.5f;
         private bool _stickHeld;
+        private bool _hasCursorTile;
 
         public override void SetActive(bool active)
         {
@@ -173,11 +109,28 @@ namespace SongsOfConquest.Client.Battle.Controller
             _inputManager.Unregister(this);
         }
 
+        public override void HandleNewTurn(OnNewTurnPayload payload)
+        {
+            _hasCursorTile = false;
+        }
+
         public override void OnTick()
         {
             if (!_isActive || Controller == null)
             {
                 return;
+            }
+
+            // Cancel takes the cursor away: the (-1, -1) sentinel marks no tile.
+            if (_inputManager.IsKeyDown(this, InputActions.Gamepad.CursorCancel))
+            {
+                _hasCursorTile = false;
+                SetHoverTile(new Vector2Int(-1, -1));
+            }
+
+            if (_hasCursorTile && _inputManager.IsKeyDown(this, InputActions.Gamepad.CursorConfirm))
+            {
+                MoveOrAttack(Controller.CurrentHoverTile);
             }
 
             Vector2 stick = _inputManager.GetStick(this, InputActions.Gamepad.MoveCursor);
@@ -196,11 +149,9 @@ namespace SongsOfConquest.Client.Battle.Controller
             Vector2Int step = Mathf.Abs(stick.x) >= Mathf.Abs(stick.y)
                 ? new Vector2Int(stick.x > 0 ? 1 : -1, 0)
                 : new Vector2Int(0, stick.y > 0 ? 1 : -1);
-            Vector2Int tile = Controller.CurrentHoverTile + step;
-            Controller.CurrentHoverTile = tile;
-            _battleCursorManager.SetCurrentTile(tile);
-            _battleHighlightManager.SetCurrentTile(tile);
-            _battleSpellController.SetCurrentTile(tile);
+            Vector2Int tile = (_hasCursorTile ? Controller.CurrentHoverTile : _battleFacade.Troops.Current.Position) + step;
+            _hasCursorTile = true;
+            SetHoverTile(tile);
         }
     }
 }
