@@ -93,7 +93,8 @@ namespace Client.Tests
             Assert.Contains(EndTurnDisabled, host.Dump());
         }
 
-        // With a gamepad the stick steps the cursor from the troop (1 1) to 4 1, where confirm moves it, and on to the enemy at 8 1, which confirm walks up to and strikes.
+        // With a gamepad the stick steps the cursor from the troop (1 1) to 4 1, where confirm moves it, and on to the enemy at 8 1, which confirm walks up to and
+        // strikes; Select ends the turn.
         [Fact]
         public void TheGamepadsConfirmMovesTheTroopToTheCursorsTileAndStrikesTheEnemyUnderIt()
         {
@@ -105,8 +106,10 @@ namespace Client.Tests
                 .SelectMany(_ => new[] { "stick Left Stick 1 0", "frames 1" }).Concat(new[] { "key Button South", "frames " + frames }).ToArray());
             Assert.Contains("ShowCurrentTroop -> TroopMoveToPoint", StepRightAndConfirm(3, 30));
             string log = StepRightAndConfirm(4, 60);
-            host.Execute("gamepad disconnect");
             Assert.Matches(@"\[Game log\] BattleLog/TroopAttack/Basic\(.*, 10, 3\)", log);
+            // Its end-turn button (Select) ends the turn.
+            Assert.Contains(EndTurnDisabled, host.DumpAfter("key Select", "frames 5"));
+            host.Execute("gamepad disconnect");
         }
 
         [Fact]

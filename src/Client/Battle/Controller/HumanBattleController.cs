@@ -897,6 +897,19 @@ namespace SongsOfConquest.Client.Battle.Controller
                 Controller.StateMachine.ChangeState(next);
             }
 
+            // The end-turn hotkey ends a local turn.
+            protected void HandleEndTurnHotkey()
+            {
+                if (!_isActive || Controller == null || Controller.StateMachine.CurrentStateType is State.SpellBookOpen or State.MenuSystemOpen
+                    || !_battleFacade.Commands.CanEndTurn())
+                {
+                    return;
+                }
+
+                _battleHudSignals.OnControllerCancelCast?.Invoke();
+                _battleFacade.Commands.EndTurn();
+            }
+
             protected void SetHoverTile(Vector2Int tile)
             {
                 if (tile == Controller.CurrentHoverTile)

@@ -33,18 +33,6 @@ namespace SongsOfConquest.Client.Battle.Controller
             _inputManager.Unregister(this);
         }
 
-        private void HandleEndTurnHotkey()
-        {
-            if (!_isActive || Controller == null || Controller.StateMachine.CurrentStateType is State.SpellBookOpen or State.MenuSystemOpen
-                || !_battleFacade.Commands.CanEndTurn())
-            {
-                return;
-            }
-
-            _battleHudSignals.OnControllerCancelCast?.Invoke();
-            _battleFacade.Commands.EndTurn();
-        }
-
         private void HandleSpellbookHotkey()
         {
             if (!_isActive || _hudStateHandler == null || !_battleFacade.IsBattleActive)
@@ -79,7 +67,7 @@ namespace SongsOfConquest.Client.Battle.Controller
     // Gamepad input for the human battle controller: the stick steps the hovered tile one tile
     // at a time (a new step needs the stick to come back first), the first step of a turn or after
     // a cancel from the current troop; the cursor confirm acts on the hovered tile as the mouse's
-    // secondary click does.
+    // secondary click does, and the end-turn button ends a local turn.
     public class GamepadHumanBattleControllerModule : HumanBattleController.AbstractInputModule
     {
         private const float StickThreshold = 0.5f;
@@ -97,6 +85,7 @@ namespace SongsOfConquest.Client.Battle.Controller
             if (active)
             {
                 _inputManager.RegisterAsButtonPoller(this, InputLevel.Global);
+                _inputManager.AddInputCallback(InputLevel.Global_Normal, InputActions.Common.EndTurn, HandleEndTurnHotkey);
             }
             else
             {
