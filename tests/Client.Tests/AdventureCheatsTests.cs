@@ -61,6 +61,19 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void RemoveTroopsCheatLeavesTheSelectedCommanderWithoutTroops()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-remove-troops"));
+
+            host.Execute("tile 3 3");
+            host.Execute("tile 3 3");
+            host.Frames(30);
+            Assert.Matches("TownInteractionMenuPrefab\\(Clone\\)\n *_wielderInteractHeader\n(.*\n){7} *_troopHUD\n(.*\n){5} *_amountText\n", host.Dump());
+        }
+
+        [Fact]
         public void WinCheatShowsTheVictoryScreen()
         {
             Host host = Start();

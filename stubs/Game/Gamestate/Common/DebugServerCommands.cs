@@ -410,6 +410,15 @@ namespace SongsOfConquest.Common.Gamestate
                 TroopId = troopId;
             }
         }
+
+        // The stack leaves its commander or building.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.RemoveTroop(request.TroopId);
+            }
+        }
     }
 
     public class RemoveCommanderCommand : ICommandContainer
