@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using EnginePlayer;
 using Xunit;
 
@@ -71,6 +72,20 @@ namespace Client.Tests
             host.Execute("tile 3 3");
             host.Frames(30);
             Assert.Matches("TownInteractionMenuPrefab\\(Clone\\)\n *_wielderInteractHeader\n(.*\n){7} *_troopHUD\n(.*\n){5} *_amountText\n", host.Dump());
+        }
+
+        // The first commander's backpack, seen in the trade with the second, holds its sword and the one the cheat added.
+        [Fact]
+        public void AddSpecificArtifactCheatPutsTheArtifactInTheSelectedCommandersBackpack()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-add-specific-artifact 0"));
+
+            PlayerLines.Run(host, "tile 6 5 right", "tile 6 5 right", "frames 200");
+            string dump = host.Dump();
+            string left = dump.Substring(dump.IndexOf("leftInventory"), dump.IndexOf("rightInventory") - dump.IndexOf("leftInventory"));
+            Assert.Equal(2, Regex.Matches(left, "_inventoryArtifactPrefab\\(Clone\\)").Count);
         }
 
         [Fact]

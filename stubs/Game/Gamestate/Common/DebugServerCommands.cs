@@ -267,6 +267,15 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
             }
         }
+
+        // The new artifact goes into the commander's backpack.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.Artifacts.Add(new ArtifactState(_facade.State.TakeId(), request.Type, request.CommanderId));
+            }
+        }
     }
 
     public class AddAdventureBacteriaCommand : ICommandContainer
