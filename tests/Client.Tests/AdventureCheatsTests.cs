@@ -88,6 +88,19 @@ namespace Client.Tests
             Assert.Equal(2, Regex.Matches(left, "_inventoryArtifactPrefab\\(Clone\\)").Count);
         }
 
+        // The skill added is the commander's: its next level offers to improve it.
+        [Fact]
+        public void AddSkillCheatGivesTheSelectedCommanderTheSkill()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-add-skill Newcomer"));
+
+            string offer = host.DumpAfter("adv-level-up", "frames 30");
+            Assert.Contains("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/ImproveSkillHeader\"", offer);
+            Assert.Matches("LeftSkill\\n *_headerText \"Skills/Newcomer/Name\"\\n((?! *_headerText).*\\n)*? *_skillLevelText \"2\"", offer);
+        }
+
         [Fact]
         public void WinCheatShowsTheVictoryScreen()
         {

@@ -348,6 +348,19 @@ namespace SongsOfConquest.Common.Gamestate
                 Free = free;
             }
         }
+
+        // The commander takes the skill.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                var commander = _facade.CommandersState.Find(request.CommanderId);
+                if (commander != null)
+                {
+                    _facade.CommandsState.AddSkill(commander, request.Skill);
+                }
+            }
+        }
     }
 
     public class AddRecruitmentPoolCommand : ICommandContainer

@@ -824,6 +824,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return;
             }
             commander.UnspentSkillPoints--;
+            AddSkill(commander, skill);
+        }
+
+        // The commander takes the skill (at its level) without a skill point.
+        public void AddSkill(CommanderState commander, SkillReference skill)
+        {
             commander.Skills.Add(skill);
             OnCommanderSkillAdded?.Invoke(commander, skill);
             OnCommanderInternalStateChanged?.Invoke(commander);
