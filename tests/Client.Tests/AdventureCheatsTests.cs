@@ -101,6 +101,18 @@ namespace Client.Tests
             Assert.Matches("LeftSkill\\n *_headerText \"Skills/Newcomer/Name\"\\n((?! *_headerText).*\\n)*? *_skillLevelText \"2\"", offer);
         }
 
+        // The neutral army at (12 5), a hostile commander of no one's, leaves the map; the teams' commanders stay.
+        [Fact]
+        public void KillHostilesCheatTakesTheHostileArmyOffTheMap()
+        {
+            Host host = Start();
+            Assert.Contains("[at (12.00, 0.00, 5.00)]", host.Dump());
+
+            string dump = host.DumpAfter("adv-kill-hostiles", "frames 5");
+            Assert.DoesNotContain("[at (12.00, 0.00, 5.00)]", dump);
+            Assert.Contains("[at (5.00, 0.00, 5.00)]", dump);
+        }
+
         [Fact]
         public void WinCheatShowsTheVictoryScreen()
         {

@@ -458,6 +458,26 @@ namespace SongsOfConquest.Common.Gamestate
                 RemoveArtifacts = removeArtifacts;
             }
         }
+
+        // The commander leaves the game, with its troops and artifacts if asked.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                if (request.RemoveTroops)
+                {
+                    _facade.State.Troops.RemoveAll(t => t.ParentType == TroopParentType.Commander && t.ParentId == request.CommanderId);
+                }
+                if (request.RemoveArtifacts)
+                {
+                    foreach (var artifact in _facade.Artifacts.GetForOwner(request.CommanderId))
+                    {
+                        _facade.Artifacts.Remove(artifact.Id);
+                    }
+                }
+                _facade.CommandsState.RemoveCommander(request.CommanderId);
+            }
+        }
     }
 
     public class KillCommanderCommand : ICommandContainer

@@ -1333,7 +1333,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             RemoveCommander(joiningCommanderId);
         }
 
-        private void RemoveCommander(int commanderId)
+        public void RemoveCommander(int commanderId)
         {
             if (State.Commanders.RemoveAll(c => c.Id == commanderId) > 0)
             {
