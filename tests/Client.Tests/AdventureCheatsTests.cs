@@ -113,6 +113,22 @@ namespace Client.Tests
             Assert.Contains("[at (5.00, 0.00, 5.00)]", dump);
         }
 
+        // The resync loads the adventure anew behind the loading screen, with the commander where it had moved.
+        [Fact]
+        public void ResyncStateCheatLoadsTheAdventureAgainFromItsState()
+        {
+            Host host = Start();
+            PlayerLines.Run(host, "tile 5 7", "tile 5 7", "frames 200");
+
+            Assert.Equal("", host.Execute("adv-resync-state"));
+            host.Frames(200);
+            Assert.Contains("_loadingText \"Common/LoadingMenu/PressAnyKeyToContinue\"", host.Dump());
+
+            string dump = host.DumpAfter("key Space", "frames 100");
+            Assert.Null(host.Find("LoadingScreenInstaller"));
+            Assert.Contains("[at (5.00, 0.00, 7.00)]", dump);
+        }
+
         [Fact]
         public void WinCheatShowsTheVictoryScreen()
         {

@@ -513,6 +513,8 @@ namespace Fennelia.Networking
             container.Bind<IMessageProcessor>().FromInstance(Messages);
             container.Bind<IInputReporter>().FromInstance(InputReporter);
             container.Bind<IClientChatSystem>().FromInstance(Chat);
+            // No battle is fought until a battle scene's facade takes over.
+            container.Bind<global::SongsOfConquest.Client.Battle.IClientBattleFacade>().FromInstance(new global::SongsOfConquest.Client.Battle.InMemoryClientBattle(new global::SongsOfConquest.Common.Battle.InMemoryBattle()));
             // The lobby is kept by the server: a client's lobby facade is the server's, so the lobby commands a client sends change the server's lobby.
             var lobby = _game.Host?.Context.GetInstance<global::SongsOfConquest.Common.Lobby.LobbyFacade>();
             if (lobby != null)
