@@ -129,6 +129,18 @@ namespace Client.Tests
             Assert.Contains("[at (5.00, 0.00, 7.00)]", dump);
         }
 
+        // Without an amount the whole stack is upgraded: the town's upgrade page then has nothing of the commander's to upgrade.
+        [Fact]
+        public void UpgradeTroopsCheatWithoutAnAmountUpgradesTheWholeStack()
+        {
+            Host host = Start();
+
+            Assert.Equal("Successfully upgraded all troops at slot 0", host.Execute("adv-upgrade-troops 0"));
+
+            EnterTown(host, "_upgradeTroopsButton");
+            Assert.DoesNotContain("_upgradeEntryPrefab(Clone)", host.Dump());
+        }
+
         [Fact]
         public void WinCheatShowsTheVictoryScreen()
         {

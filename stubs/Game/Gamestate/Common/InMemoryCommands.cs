@@ -538,6 +538,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public ValidationResult CanUpgradeTroops(int troopId, TroopUpgradeType upgradeType, IRecruitmentPoolComponent recruitmentPool, int amount)
         {
+            amount = WholeStackIfNegative(troopId, amount);
             var troop = _facade.TroopsState.Find(troopId);
             if (troop == null || amount <= 0 || amount > troop.Stats.Size)
             {
@@ -560,9 +561,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return cost;
         }
 
+        // A negative amount is the whole stack.
+        private int WholeStackIfNegative(int troopId, int amount)
+        {
+            return amount < 0 ? _facade.TroopsState.Find(troopId)?.Stats.Size ?? amount : amount;
+        }
+
         public void UpgradeTroops(int troopId, TroopUpgradeType upgradeType, IRecruitmentPoolComponent recruitmentPool, int amount)
         {
             Record(nameof(UpgradeTroops), troopId, upgradeType, amount);
+            amount = WholeStackIfNegative(troopId, amount);
             if (!CanUpgradeTroops(troopId, upgradeType, recruitmentPool, amount).success)
             {
                 return;
