@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using EnginePlayer;
 using Xunit;
 
@@ -58,6 +59,86 @@ namespace Client.Tests
 
             EnterTown(host, "_upgradeTroopsButton");
             Assert.Contains("_targetTroopAmountText \"15\"", host.Dump());
+        }
+
+        [Fact]
+        public void RemoveTroopsCheatLeavesTheSelectedCommanderWithoutTroops()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-remove-troops"));
+
+            host.Execute("tile 3 3");
+            host.Execute("tile 3 3");
+            host.Frames(30);
+            Assert.Matches("TownInteractionMenuPrefab\\(Clone\\)\n *_wielderInteractHeader\n(.*\n){7} *_troopHUD\n(.*\n){5} *_amountText\n", host.Dump());
+        }
+
+        // The first commander's backpack, seen in the trade with the second, holds its sword and the one the cheat added.
+        [Fact]
+        public void AddSpecificArtifactCheatPutsTheArtifactInTheSelectedCommandersBackpack()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-add-specific-artifact 0"));
+
+            PlayerLines.Run(host, "tile 6 5 right", "tile 6 5 right", "frames 200");
+            string dump = host.Dump();
+            string left = dump.Substring(dump.IndexOf("leftInventory"), dump.IndexOf("rightInventory") - dump.IndexOf("leftInventory"));
+            Assert.Equal(2, Regex.Matches(left, "_inventoryArtifactPrefab\\(Clone\\)").Count);
+        }
+
+        // The skill added is the commander's: its next level offers to improve it.
+        [Fact]
+        public void AddSkillCheatGivesTheSelectedCommanderTheSkill()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-add-skill Newcomer"));
+
+            string offer = host.DumpAfter("adv-level-up", "frames 30");
+            Assert.Contains("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/ImproveSkillHeader\"", offer);
+            Assert.Matches("LeftSkill\\n *_headerText \"Skills/Newcomer/Name\"\\n((?! *_headerText).*\\n)*? *_skillLevelText \"2\"", offer);
+        }
+
+        // The neutral army at (12 5), a hostile commander of no one's, leaves the map; the teams' commanders stay.
+        [Fact]
+        public void KillHostilesCheatTakesTheHostileArmyOffTheMap()
+        {
+            Host host = Start();
+            Assert.Contains("[at (12.00, 0.00, 5.00)]", host.Dump());
+
+            string dump = host.DumpAfter("adv-kill-hostiles", "frames 5");
+            Assert.DoesNotContain("[at (12.00, 0.00, 5.00)]", dump);
+            Assert.Contains("[at (5.00, 0.00, 5.00)]", dump);
+        }
+
+        // The resync loads the adventure anew behind the loading screen, with the commander where it had moved.
+        [Fact]
+        public void ResyncStateCheatLoadsTheAdventureAgainFromItsState()
+        {
+            Host host = Start();
+            PlayerLines.Run(host, "tile 5 7", "tile 5 7", "frames 200");
+
+            Assert.Equal("", host.Execute("adv-resync-state"));
+            host.Frames(200);
+            Assert.Contains("_loadingText \"Common/LoadingMenu/PressAnyKeyToContinue\"", host.Dump());
+
+            string dump = host.DumpAfter("key Space", "frames 100");
+            Assert.Null(host.Find("LoadingScreenInstaller"));
+            Assert.Contains("[at (5.00, 0.00, 7.00)]", dump);
+        }
+
+        // Without an amount the whole stack is upgraded: the town's upgrade page then has nothing of the commander's to upgrade.
+        [Fact]
+        public void UpgradeTroopsCheatWithoutAnAmountUpgradesTheWholeStack()
+        {
+            Host host = Start();
+
+            Assert.Equal("Successfully upgraded all troops at slot 0", host.Execute("adv-upgrade-troops 0"));
+
+            EnterTown(host, "_upgradeTroopsButton");
+            Assert.DoesNotContain("_upgradeEntryPrefab(Clone)", host.Dump());
         }
 
         [Fact]

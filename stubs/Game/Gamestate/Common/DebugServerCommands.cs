@@ -267,6 +267,15 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
             }
         }
+
+        // The new artifact goes into the commander's backpack.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.Artifacts.Add(new ArtifactState(_facade.State.TakeId(), request.Type, request.CommanderId));
+            }
+        }
     }
 
     public class AddAdventureBacteriaCommand : ICommandContainer
@@ -337,6 +346,19 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
                 Skill = skill;
                 Free = free;
+            }
+        }
+
+        // The commander takes the skill.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                var commander = _facade.CommandersState.Find(request.CommanderId);
+                if (commander != null)
+                {
+                    _facade.CommandsState.AddSkill(commander, request.Skill);
+                }
             }
         }
     }
@@ -410,6 +432,15 @@ namespace SongsOfConquest.Common.Gamestate
                 TroopId = troopId;
             }
         }
+
+        // The stack leaves its commander or building.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                _facade.CommandsState.RemoveTroop(request.TroopId);
+            }
+        }
     }
 
     public class RemoveCommanderCommand : ICommandContainer
@@ -425,6 +456,26 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
                 RemoveTroops = removeTroops;
                 RemoveArtifacts = removeArtifacts;
+            }
+        }
+
+        // The commander leaves the game, with its troops and artifacts if asked.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                if (request.RemoveTroops)
+                {
+                    _facade.State.Troops.RemoveAll(t => t.ParentType == TroopParentType.Commander && t.ParentId == request.CommanderId);
+                }
+                if (request.RemoveArtifacts)
+                {
+                    foreach (var artifact in _facade.Artifacts.GetForOwner(request.CommanderId))
+                    {
+                        _facade.Artifacts.Remove(artifact.Id);
+                    }
+                }
+                _facade.CommandsState.RemoveCommander(request.CommanderId);
             }
         }
     }

@@ -538,6 +538,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public ValidationResult CanUpgradeTroops(int troopId, TroopUpgradeType upgradeType, IRecruitmentPoolComponent recruitmentPool, int amount)
         {
+            amount = WholeStackIfNegative(troopId, amount);
             var troop = _facade.TroopsState.Find(troopId);
             if (troop == null || amount <= 0 || amount > troop.Stats.Size)
             {
@@ -560,9 +561,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return cost;
         }
 
+        // A negative amount is the whole stack.
+        private int WholeStackIfNegative(int troopId, int amount)
+        {
+            return amount < 0 ? _facade.TroopsState.Find(troopId)?.Stats.Size ?? amount : amount;
+        }
+
         public void UpgradeTroops(int troopId, TroopUpgradeType upgradeType, IRecruitmentPoolComponent recruitmentPool, int amount)
         {
             Record(nameof(UpgradeTroops), troopId, upgradeType, amount);
+            amount = WholeStackIfNegative(troopId, amount);
             if (!CanUpgradeTroops(troopId, upgradeType, recruitmentPool, amount).success)
             {
                 return;
@@ -824,6 +832,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return;
             }
             commander.UnspentSkillPoints--;
+            AddSkill(commander, skill);
+        }
+
+        // The commander takes the skill (at its level) without a skill point.
+        public void AddSkill(CommanderState commander, SkillReference skill)
+        {
             commander.Skills.Add(skill);
             OnCommanderSkillAdded?.Invoke(commander, skill);
             OnCommanderInternalStateChanged?.Invoke(commander);
@@ -1327,7 +1341,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             RemoveCommander(joiningCommanderId);
         }
 
-        private void RemoveCommander(int commanderId)
+        public void RemoveCommander(int commanderId)
         {
             if (State.Commanders.RemoveAll(c => c.Id == commanderId) > 0)
             {
