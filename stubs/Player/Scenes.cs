@@ -806,6 +806,21 @@ namespace EnginePlayer
                     buttons[i].transform.localPosition = new Vector3(0f, -60f * i, 0f);
                 }
             },
+            // A tooltip's side panels: each side's layout group stands on its parent; a panel fades and slides as a whole, its canvas group and rect its own.
+            ["DetailsSidePanelManager"] = manager =>
+            {
+                foreach (string side in new[] { "LeftSide", "RightSide" })
+                {
+                    UnityEngine.Object.DestroyImmediate(Get<Component>(manager, "_layoutGroup" + side).gameObject);
+                    Set(manager, ("_layoutGroup" + side, Get<RectTransform>(manager, "_sidePanel" + side + "Parent").gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>()));
+                }
+            },
+            ["DetailsSidePanel"] = panel =>
+            {
+                UnityEngine.Object.DestroyImmediate(Get<Component>(panel, "_canvasGroup").gameObject);
+                UnityEngine.Object.DestroyImmediate(Get<Component>(panel, "_rectTransform").gameObject);
+                Set(panel, ("_canvasGroup", ((Component)panel).gameObject.AddComponent<CanvasGroup>()), ("_rectTransform", ((Component)panel).gameObject.AddComponent<RectTransform>()));
+            },
             // The widget factory's layout prefabs carry their layout groups.
             ["MenuFactoryCollectionSettings"] = settings =>
             {

@@ -231,6 +231,18 @@ namespace Client.Tests
             Assert.Contains("Lobby/MultiplayerLeaveConfirmation", host.Dump());
         }
 
+        // The hosted lobby's rules tooltip shows its online settings and its turn timers in side panels beside its body, once they have faded in.
+        [Fact]
+        public void TheHostedLobbysRulesTooltipShowsItsOnlineSettingsAndTurnTimersInSidePanels()
+        {
+            Host host = OpenGameList();
+            Run(host, "click GameListMenuInstaller/HostButton/_button", "frames 200", "hover LobbyMapSettings/_changeMapSettingsButton", "frames 60");
+
+            string tooltip = host.Section("WidgetTooltip");
+            Assert.Contains("_titleText \"<color=#D8C7A0>Lobby/MapSettings/OnlineSettings</color>\"\n", tooltip);
+            Assert.Contains("_titleText \"<color=#D8C7A0>Lobby/MapSettings/TurnTimers</color>\"\n", tooltip);
+        }
+
         // A new map undoes the teams' readiness: the host's Ready button is back and Start waits for the partner to be ready again.
         [Fact]
         public void ChangingTheMapOfAHostedLobbyResetsReadiness()

@@ -82,6 +82,7 @@ namespace SongsOfConquest.Common.Details
         Sprite GetBuildingInProgressIcon();
         Sprite GetTroopIcon();
         Sprite GetPillageIcon();
+        System.Collections.Generic.IEnumerable<DetailsSidePanelDescription> AllSidePanels { get; }
         void RegisterSidePanelDescription(DetailsSidePanelDescription description);
         IUITextMesh AddText(string text, FontType fontType = FontType.Info1, HorizontalAlignment horizontalAlignment = HorizontalAlignment.Left,
             VerticalAlignment verticalAlignment = VerticalAlignment.Middle, FontColor fontColor = FontColor.Header);

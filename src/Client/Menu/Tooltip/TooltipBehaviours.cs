@@ -77,7 +77,8 @@ namespace SongsOfConquest.Client.Menu.Tooltip
     /// <summary>
     /// Shows tooltips: the one of the widget under the pointer, the one of the scene object under the pointer, drawn anew each time the
     /// pointer moves, and those forced open for a location until hidden. The details drawer draws
-    /// each into its tooltip panel; a tooltip without contents hides its panel.
+    /// each into its tooltip panel, the side panels the details register beside it; a tooltip
+    /// without contents hides its panel and puts its side panels away.
     /// </summary>
     public class TooltipManager : ITooltipManager, Zenject.ITickable, IDisposable
     {
@@ -154,17 +155,25 @@ namespace SongsOfConquest.Client.Menu.Tooltip
             if (panel == null)
             {
                 panel = new GameObject(name, typeof(RectTransform)).AddComponent<UI.UITransform>();
+                new GameObject("SidePanels", typeof(RectTransform)).AddComponent<DetailsSidePanelManager>().transform.SetParent(panel.transform);
             }
+            DetailsSidePanelManager sidePanels = panel.GetComponentInChildren<DetailsSidePanelManager>(true);
             panel.gameObject.SetActive(details != null);
-            // The contents of the last draw give way to the new ones.
+            // The contents of the last draw give way to the new ones; the side panels are put away.
             foreach (Transform child in panel.transform)
             {
-                UnityEngine.Object.Destroy(child.gameObject);
+                if (child != sidePanels.transform)
+                {
+                    UnityEngine.Object.Destroy(child.gameObject);
+                }
             }
+            sidePanels.Clear();
             if (details != null)
             {
                 _drawer.StartBuild(panel, panel);
                 details.Draw(_drawer, _localization);
+                // The side panels the details registered stand beside the body.
+                sidePanels.DrawPanels(_drawer.AllSidePanels, true);
             }
         }
     }
