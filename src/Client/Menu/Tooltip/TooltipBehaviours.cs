@@ -172,7 +172,8 @@ namespace SongsOfConquest.Client.Menu.Tooltip
             {
                 _drawer.StartBuild(panel, panel);
                 details.Draw(_drawer, _localization);
-                // The side panels the details registered stand beside the body.
+                // The side panels the details registered stand beside the body, after it.
+                sidePanels.transform.SetAsLastSibling();
                 sidePanels.DrawPanels(_drawer.AllSidePanels, true);
             }
         }
