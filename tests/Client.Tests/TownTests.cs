@@ -88,6 +88,19 @@ namespace Client.Tests
             Assert.Equal(2, Count(dump, "_totalAmountText \"/4\""));
         }
 
+        // With 10 gold, the purchase page's upgrade button upgrades two of the pool's four archers at five gold each: two are left to buy, and no gold for more upgrades.
+        [Fact]
+        public void TheUpgradeButtonUpgradesThePoolsTroopsItsGoldPaysFor()
+        {
+            Host host = EnterTown("adv-empty-resources", "adv-add-gold 10");
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
+            Assert.Equal(2, Count(host.Dump(), "_totalAmountText \"/4\""));
+
+            string dump = host.DumpAfter("click _troopContainer/_activeEntryPrefab(Clone)/_upgradeButton/_button#1");
+            Assert.Contains("_totalAmountText \"/2\"", dump);
+            Assert.Equal(1, Count(dump, "_totalAmountText \"/4\""));
+        }
+
         // With 30 gold, six of the ten militia upgrade at five gold each; the purchase spends it, so the four left are beyond reach.
         [Fact]
         public void TheMoveButtonTakesTheCommanderToTheTownWhereItsStackIsUpgradedForItsCost()

@@ -694,7 +694,7 @@ namespace SongsOfConquest.Common
 
         public Cost GetBaseTroopUpgradeCostInPool(TroopReference troop, TroopUpgradeType targetUpgrade)
         {
-            return GetBaseTroopUpgradeCost(troop, 1, targetUpgrade);
+            return GetBaseTroopUpgradeCost(troop, troop.Size, targetUpgrade);
         }
 
         public List<(EssenceType, int)> GetEssencesForTroops(TroopReference troop)

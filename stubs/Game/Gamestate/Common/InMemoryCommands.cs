@@ -593,6 +593,18 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void UpgradeTroopsInPool(TroopReference troop, int teamId, int mapEntityId)
         {
             Record(nameof(UpgradeTroopsInPool), troop, teamId, mapEntityId);
+            var team = _facade.TeamsState.Find(teamId);
+            Cost cost = _facade.FactionLookup.GetBaseTroopUpgradeCostInPool(troop, troop.UpgradeType + 1);
+            if (!CanUpgradeTroopsInPool(troop, teamId, mapEntityId).success || !team.ResourcesState.CanAffordCost(cost)
+                || !(_facade.MapEntitiesState.Get(mapEntityId).GetComponent<IRecruitmentPoolComponent>() is RecruitmentPoolComponent pool))
+            {
+                return;
+            }
+            // The pool's troops of this kind move up one upgrade, for the team's gold.
+            team.ResourcesState.Spend(cost);
+            pool.Available[(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType)] = pool.GetAvailableTroops(troop) - troop.Size;
+            pool.Available[(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType + 1)] = pool.GetAvailableTroops(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType + 1) + troop.Size;
+            OnResourceUpdated?.Invoke(new ResourceUpdatedPayload { TeamId = teamId });
             OnRecruitmentPoolUpdated?.Invoke();
         }
 
