@@ -131,6 +131,18 @@ namespace Client.Tests
             Assert.NotNull(host.Find(Second));
         }
 
+        // A building raised on the town's build site (3 5) pops a hammer over the town's entry in the town list, gone once it has faded.
+        [Fact]
+        public void ABuildingCompletedPopsAHammerOverItsTownsEntry()
+        {
+            const string Hammer = "TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/HammerIcon(Clone)";
+            Host host = Starts.Adventure("tile 5 5", "tile 3 5", "tile 3 5", "frames 60");
+            PlayerLines.Run(host, "click BuildMenuPrefab(Clone)/_container/_buildingButtonPrefab(Clone)/_button", "click BuildMenuPrefab(Clone)/_buildButton", "frames 5");
+            Assert.NotNull(host.Find(Hammer));
+            host.Execute("frames 60");
+            Assert.Null(host.Find(Hammer));
+        }
+
         // The first commander keeps its path to (8, 5) when the second is selected: its destination button in the list walks it there.
         [Fact]
         public void TheDestinationButtonMovesADeselectedCommanderAlongItsPath()

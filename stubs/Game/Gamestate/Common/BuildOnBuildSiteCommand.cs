@@ -19,7 +19,7 @@ namespace SongsOfConquest.Common.Gamestate
             }
         }
 
-        // The town that owns the site rises a level, up to its last; its level nodes hear of it through the town's level.
+        // The town that owns the site rises a level, up to its last; its level nodes hear of it through the town's level, the HUD through the construction completed on the site.
         public class ResponseBuilder : AdventureResponseBuilder<Request>
         {
             protected override void Build(Request request, int clientID)
@@ -34,6 +34,7 @@ namespace SongsOfConquest.Common.Gamestate
                 if (town.TryGetComponent(out ILevelComponent level) && level is EntityLevel levels && level.Level < level.MaxLevel)
                 {
                     levels.SetLevel(level.Level + 1);
+                    _facade.CommandsState.RaiseConstructionCompleted(site.Id);
                 }
             }
         }

@@ -1112,6 +1112,11 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnResourceUpdated?.Invoke(new ResourceUpdatedPayload { TeamId = teamId });
         }
 
+        public void RaiseConstructionCompleted(int buildingId)
+        {
+            OnConstructionCompleted?.Invoke(new OnConstructionCompletedPayload { EntityId = buildingId });
+        }
+
         public void RaiseMapEntityCreated(int mapEntityId)
         {
             OnMapEntityCreated?.Invoke(mapEntityId);
