@@ -273,6 +273,8 @@ namespace EnginePlayer
                     "SongsOfConquest.Client.Audio.MusicSceneInstaller",
                     "SongsOfConquest.Client.Path.LinePathInstaller",
                 }),
+                // The commander HUD's auto-battle button, which hands its side to the computer.
+                ArraySizes = { ["BattleCommanderHUD/_aiAutoBattleButtons"] = 1 },
             },
         };
 

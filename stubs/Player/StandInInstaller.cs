@@ -195,6 +195,11 @@ namespace EnginePlayer
             CommanderState[] sides = fought == null ? null : new[] { adventure.CommandersState.Find(fought.Value.Attacker), adventure.CommandersState.Find(fought.Value.Defender) };
             bool IsLocal(int teamId) => sides != null ? adventure.Teams.GetIsLocal(sides[teamId].TeamId) && adventure.TeamsState.Find(sides[teamId].TeamId).AiMode == AiMode.Player && !(teamId == 0 && fought.Value.Quick)
                 : setup == null ? teamId == 0 : game.server?.Teams.Get(teamId)?.Clients.Contains(game.client.ClientID) == true;
+            // A side is a human player's if its team is a human team of the adventure, or (in the battlegrounds) one a client joined.
+            bool IsHuman(int teamId) => sides != null ? adventure.TeamsState.Find(sides[teamId].TeamId).AiMode == AiMode.Player
+                : setup != null && game.server?.Teams.Get(teamId)?.HasClient == true;
+            // The scene's game mode: a battle of the adventure or one of its own (the battlegrounds, or loaded directly).
+            GameMode mode = sides != null ? GameMode.Battle : GameMode.BattleOnly;
             var battle = new InMemoryBattle();
             var attacker = new TeamState(0) { Name = "Attacker", AiMode = IsLocal(0) ? AiMode.None : AiMode.Advanced, IsLocal = IsLocal(0) };
             var defender = new TeamState(1) { Name = "Defender", AiMode = IsLocal(1) ? AiMode.None : AiMode.Advanced, IsLocal = IsLocal(1) };
@@ -253,7 +258,8 @@ namespace EnginePlayer
                 Defender = sides?[1] ?? new CommanderState(1, setup?.DefenderArmy.Commander ?? new CommanderReference { Name = "BattleDefender" }) { TeamId = 1 },
                 // The battle's level (picked in the army creator) gives the kind of map it is fought on.
                 MapType = Container.Resolve<SongsOfConquest.InternalLevelSerializer>().GetMapType(setup?.Level),
-                GameMode = sides != null ? GameMode.Battle : GameMode.BattleOnly,
+                // A battle of two human sides (hotseat, online or two human teams of the adventure) is player-versus-player.
+                GameMode = IsHuman(0) && IsHuman(1) ? GameMode.PlayerVsPlayer : mode,
             };
             // The end of a battle of the adventure's commanders goes to the adventure with the units left of each stack (after the client's
             // facade has named the sides' commanders in the result).
@@ -278,7 +284,7 @@ namespace EnginePlayer
             Container.BindInterfacesAndSelfTo<InMemoryClientBattle>().FromInstance(client).AsSingle();
             if (!Container.HasBinding<GameMode>())
             {
-                Container.BindInstance(client.GameMode).AsSingle();
+                Container.BindInstance(mode).AsSingle();
             }
             Container.BindInterfacesTo<InMemoryBattleAi>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongsOfConquest.Server.Battle.BattleTurnTimerManager>().FromInstance(new SongsOfConquest.Server.Battle.BattleTurnTimerManager(90f, battle)).AsSingle();
@@ -292,7 +298,7 @@ namespace EnginePlayer
             }
             // A battle-only game's client knows its battle-only lobby, whose teams are the game's.
             DiContainer gameClient = game.client?.Context.Container;
-            if (client.GameMode == GameMode.BattleOnly && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())
+            if (mode == GameMode.BattleOnly && gameClient != null && !gameClient.HasBinding<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>())
             {
                 gameClient.Bind<SongsOfConquest.Common.BattleOnly.ICommonBattleOnlyLobbyFacade>().FromInstance(new SongsOfConquest.Common.BattleOnly.BattleOnlyLobbyFacade(game));
             }

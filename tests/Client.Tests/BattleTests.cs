@@ -152,6 +152,24 @@ namespace Client.Tests
             Assert.DoesNotContain("_playerNameContainer", dump);
         }
 
+        // In a hotseat battle (two human sides) the attacker's commander HUD offers auto-battle on its turn, which, once confirmed,
+        // hands the attacker's troops to the computer: they walk up and strike without the player, while the defender ends its turns.
+        [Fact]
+        public void InAHotseatBattleTheAutoBattleButtonHandsTheAttackersSideToTheComputer()
+        {
+            Assert.DoesNotContain("_aiAutoBattleButtons0", new Host("Battle").Dump());
+            Host host = ArmyCreatorTests.HotseatBattle();
+            host.Execute("frames 160");
+            host.Execute("click BattleCommanderHUD/_aiAutoBattleButtons0/_button");
+            Assert.Contains("_title \"Battle/Tooltip/AutoBattle/Header\"", host.Dump());
+            host.Execute("click ConfirmPopup/_yesButton");
+            Assert.DoesNotContain("_aiAutoBattleButtons0", host.DumpAfter("frames 200"));
+            host.Execute("click BattleEndTurnHUD/_endTurnButton");
+            host.Execute("frames 5");
+            host.Execute("click BattleEndTurnHUD/_endTurnButton");
+            Assert.Contains("[Game log] BattleLog/TroopAttack/Basic(", PlayerLines.Run(host, "frames 200"));
+        }
+
         [Fact]
         public void EssenceMakesTheSpellsCastableAndASpellPickedInTheSpellbookOrOnTheQuickbarIsAimed()
         {
