@@ -69,6 +69,25 @@ namespace Client.Tests
             Assert.Contains("WielderButton_Commander00", dump);
         }
 
+        // A killed commander's revive counter in the wielder list: too soon until its team ends a turn, then a round less to wait for a
+        // free revival at each turn ended. The town's hire menu revives it for a hire's 1000 gold: it stands at the town and is listed alive.
+        [Fact]
+        public void AKilledCommandersReviveCounterCountsDownAndTheTownRevivesItForItsPrice()
+        {
+            const string Counter = "hover _listParent/_entryPrefab(Clone)/_reviveCounterButton";
+            const string EndTurn = "click EndTurnHUDInstaller/EndTurnButton";
+            string[] revive = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30",
+                "click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#1", "click PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton", "frames 30" };
+            Host host = Starts.Adventure("tile 5 5", "adv-kill-commander", "tile 6 5", Counter, "frames 40");
+            Assert.Contains("TooSoonToRevive({ RoundsUntilFree = 5 })", host.Dump());
+            Assert.Contains("ReviveForACost({ RoundsUntilFree = 3 })", host.DumpAfter(EndTurn, "frames 300", EndTurn, "frames 300", Counter, "frames 40"));
+
+            Assert.Matches("_costText \"1000 Resources/Gold\"\\n *_purchaseButton\\n *_button \\[button, disabled\\]", host.DumpAfter(new[] { "adv-empty-resources", "adv-add-gold 999" }.Concat(revive).ToArray()));
+            string dump = host.DumpAfter(new[] { "key Escape", "frames 10", "adv-add-gold 1" }.Concat(revive).ToArray());
+            Assert.Matches("WielderButton_Commander00\\n *_button \\[button\\]", dump);
+            Assert.Matches("Commander \\d+ \\[at \\(3.00, 0.00, 3.00\\)\\] \\[team colour 0\\]", dump);
+        }
+
         [Fact]
         public void KingdomHudPlayerButtonOpensThePlayerMenuWithBothTeams()
         {

@@ -157,6 +157,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         {
             var oldRound = Snapshot(State.Round);
             var round = State.Round;
+            CountTurnEndedAsDead(round.CurrentTurn);
             round.CurrentTurnIndex++;
             bool newRound = round.CurrentTurnIndex >= round.Turns.Count;
             if (newRound)
@@ -179,6 +180,18 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
             _facade.TeamsState.FollowTurn();
             OnNewTurn?.Invoke(new OnNewTurnPayload { NewTurn = round.CurrentTurn, RoundNumber = round.RoundNumber });
+        }
+
+        // The teams whose turn ends count it for their fallen commanders: once one turn is ended the commander may be revived, and each
+        // such turn takes a round off its wait to be revived for free (the plainest reading of the rounds the client shows counting down).
+        private void CountTurnEndedAsDead(AdventureTurnData turn)
+        {
+            foreach (var commander in State.Commanders.Where(c => !c.IsAlive && turn.Teams.Any(t => t.TeamId == c.TeamId)))
+            {
+                commander.TurnsEndedAsDead++;
+                commander.RoundsUntilRevival = Math.Max(0, commander.RoundsUntilRevival - 1);
+                commander.ReviveCost = commander.RoundsUntilRevival > 0 ? commander.ReviveCost : 0;
+            }
         }
 
         // A round passes for each town being razed or converted: once its rounds are spent, a razed town is gone and a converted one is its
@@ -319,13 +332,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
         }
 
-        // The commander falls (and waits to be revived).
+        // The commander falls and waits to be revived: for the rounds of the config's wielders.roundsUntilRevival (the client's default,
+        // five, unless set) a revival costs the gold of a hire, then it is free.
         public void KillCommander(int commanderId)
         {
             var commander = _facade.CommandersState.Find(commanderId);
             if (commander != null && commander.IsAlive)
             {
                 commander.IsAlive = false;
+                commander.TurnsEndedAsDead = 0;
+                commander.RoundsUntilRevival = Zenject.ProjectContext.Instance.Container.TryResolve<Fennelia.GameConfig.IGameConfig>()?.GetValue("wielders.roundsUntilRevival", 5) ?? 5;
+                commander.ReviveCost = CommanderCost.GetAmount(ResourceType.Gold);
                 OnCommanderInternalStateChanged?.Invoke(commander);
             }
         }
@@ -855,10 +872,17 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             OnCommanderInternalStateChanged?.Invoke(commander);
         }
 
-        // A commander no team fields, hired by the team that holds the entity while it has room under its cap and the price.
+        // A commander no team fields, hired by the team that holds the entity while it has room under its cap and the price; or the team's
+        // own fallen commander, revived there for its revive cost once the team has ended a turn since its fall (else too soon to revive).
         public ValidationResult CanPurchaseCommander(int mapEntityId, CommanderReference reference)
         {
             var team = _facade.TeamsState.Find(_facade.MapEntities.GetOwningTeamId(mapEntityId));
+            var fallen = team == null ? null : FindFallen(team.Id, reference);
+            if (fallen != null && _facade.MapEntities.Get(mapEntityId) != null)
+            {
+                return fallen.TurnsEndedAsDead == 0 ? ValidationResult.Fail(ValidationResult.NOT_ALLOWED)
+                    : team.ResourcesState.CanAffordCost(RevivalPrice(fallen)) ? ValidationResult.Succeed() : ValidationResult.Fail(ValidationResult.NOT_ENOUGH_RESOURCES);
+            }
             if (_facade.MapEntities.Get(mapEntityId) == null || team == null || _facade.Commanders.All.Any(x => x.Reference == reference)
                 || _facade.Commanders.GetForTeam(team.Id).Length >= team.Stats.CommanderPopulationCap.GetValue())
             {
@@ -873,8 +897,18 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             Record(nameof(PurchaseCommander), mapEntityId, reference);
             var entity = _facade.MapEntities.Get(mapEntityId);
             var team = _facade.TeamsState.Find(_facade.MapEntities.GetOwningTeamId(mapEntityId));
-            if (!CanPurchaseCommander(mapEntityId, reference).success || !team.ResourcesState.Spend(CommanderCost))
+            var fallen = team == null ? null : FindFallen(team.Id, reference);
+            if (!CanPurchaseCommander(mapEntityId, reference).success || !team.ResourcesState.Spend(fallen != null ? RevivalPrice(fallen) : CommanderCost))
             {
+                return;
+            }
+            if (fallen != null)
+            {
+                // Revived, it stands at the entity again; as it is back on the map, it is announced as a commander placed there is.
+                fallen.IsAlive = true;
+                fallen.Position = entity.Position;
+                OnCommanderRevived?.Invoke(fallen.Id);
+                OnCommanderAdded?.Invoke(fallen);
                 return;
             }
             var definition = _facade.WielderLookup.Get(reference);
@@ -886,6 +920,16 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 Name = definition.NameKey,
                 Position = entity.Position,
             });
+        }
+
+        private CommanderState FindFallen(int teamId, CommanderReference reference)
+        {
+            return State.Commanders.FirstOrDefault(c => c.TeamId == teamId && !c.IsAlive && c.Reference == reference);
+        }
+
+        private static Cost RevivalPrice(CommanderState fallen)
+        {
+            return new Cost(new[] { new Cost.CostEntry(ResourceType.Gold, fallen.ReviveCost) });
         }
 
         // The caster pays the spell's essence; a teleport puts it on the first free tile beside its team's first town.
