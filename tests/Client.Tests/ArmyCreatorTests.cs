@@ -50,9 +50,9 @@ namespace Client.Tests
             Assert.Matches(@"_gameCodeInputField\n +_inputField \[input ""\w+""\]", host.DumpAfter("click _container/_saveAndPlayButton", "frames 20"));
             host.Execute("remote-join Bob");
             dump = host.DumpAfter("remote-army Rowan 1 1 7", "frames 200");
-            Assert.Contains("_text \"10 1:0:Regular x10\"", dump);
-            Assert.Contains("_text \"1 1:1:Regular x1\"", dump);
-            Assert.Contains("_text \"7 1:1:Regular x7\"", dump);
+            Assert.Contains("_text \"10 1:0:None x10\"", dump);
+            Assert.Contains("_text \"1 1:1:None x1\"", dump);
+            Assert.Contains("_text \"7 1:1:None x7\"", dump);
         }
 
         // A troop of the draft dragged onto an empty slot of the army editor is placed there once the button is let go.
@@ -166,8 +166,8 @@ namespace Client.Tests
             Assert.Contains("joined", host.Execute("remote-join Bob"));
             Assert.DoesNotContain("_hostFriendPopup", host.Dump());
             string battle = host.DumpAfter("remote-army Ela 1 1 7", "frames 200");
-            Assert.Contains("_text \"10 1:0:Regular x10\"", battle);
-            Assert.Contains("_text \"7 1:1:Regular x7\"", battle);
+            Assert.Contains("_text \"10 1:0:None x10\"", battle);
+            Assert.Contains("_text \"7 1:1:None x7\"", battle);
         }
 
         [Fact]
@@ -176,8 +176,8 @@ namespace Client.Tests
             Host host = HotseatBattle();
             host.Execute("frames 160");
             string dump = host.Dump();
-            Assert.Contains("_text \"1 1:0:Regular x1\"", dump);
-            Assert.Contains("_text \"1 1:1:Regular x1\"", dump);
+            Assert.Contains("_text \"1 1:0:None x1\"", dump);
+            Assert.Contains("_text \"1 1:1:None x1\"", dump);
 
             host.Execute("battle-kill-defender-troops");
             host.Execute("frames 500");
@@ -192,7 +192,7 @@ namespace Client.Tests
         {
             Host host = HotseatBattle(mode: "_versusAIButton");
             host.Execute("frames 160");
-            Assert.Contains("_text \"625 1:0:Regular x625\"", host.Dump());
+            Assert.Contains("_text \"625 1:0:None x625\"", host.Dump());
 
             // The player's two troops end their turns; the computer's two walk up, and strike in the next round.
             void EndTurns()

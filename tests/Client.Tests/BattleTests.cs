@@ -135,7 +135,7 @@ namespace Client.Tests
 
             dump = host.DumpAfter("hover 8 1", "frames 2");
             Assert.DoesNotContain("DestinationPrefab(Clone)", dump);
-            Assert.Matches("ForcedTooltip\n  TextMeshPrefab\\(Clone\\).* \"10 0:1:Regular x0\"", dump);
+            Assert.Matches("ForcedTooltip\n  TextMeshPrefab\\(Clone\\).* \"10 0:1:None x0\"", dump);
             // The pointer inspects an enemy out of reach, and shows the strike once the troop has come near enough to walk up to it.
             Assert.Contains("\nCursor Inspect\n", dump);
             Assert.Contains("\nCursor Attack\n", host.DumpAfter("tile 4 1 right", "frames 30", "hover 8 1", "frames 2"));
@@ -296,7 +296,7 @@ namespace Client.Tests
             // The listed adventure game has no host here to join; the battle game this player hosts has.
             Assert.Contains("joined", host.Execute("remote-join Bob"));
             string battle = host.DumpAfter("remote-army Ela 1 1 7", "frames 200");
-            Assert.Contains("_text \"7 1:1:Regular x7\"", battle);
+            Assert.Contains("_text \"7 1:1:None x7\"", battle);
         }
 
         [Fact]
@@ -312,8 +312,8 @@ namespace Client.Tests
             string code = System.Text.RegularExpressions.Regex.Match(host.Execute("remote-host-battle Ela 1 1 7"), @"code (\w+)").Groups[1].Value;
             host.Execute("type BattleOnlyQuickPlayMenu/_joinCodeInputField " + code);
             string battle = host.DumpAfter("click BattleOnlyQuickPlayMenu/_joinFriendButton", "frames 200");
-            Assert.Contains("_text \"7 1:1:Regular x7\"", battle);
-            Assert.Contains("_text \"10 1:0:Regular x10\"", battle);
+            Assert.Contains("_text \"7 1:1:None x7\"", battle);
+            Assert.Contains("_text \"10 1:0:None x10\"", battle);
         }
     }
 }

@@ -83,9 +83,9 @@ namespace Client.Tests
             host.Execute("click " + Purchase + "#1");
 
             string dump = host.Dump();
-            // Both kinds are still offered, four each, and neither can be bought.
-            Assert.Equal(2, Regex.Matches(dump, @"_purchaseButton\n\s*_button \[button, disabled\]").Count);
-            Assert.Equal(2, Count(dump, "_totalAmountText \"/4\""));
+            // The three kinds (the upgraded militia too) are still offered, four each, and none can be bought.
+            Assert.Equal(3, Regex.Matches(dump, @"_purchaseButton\n\s*_button \[button, disabled\]").Count);
+            Assert.Equal(3, Count(dump, "_totalAmountText \"/4\""));
         }
 
         // With 10 gold, the purchase page's upgrade button upgrades two of the pool's four archers at five gold each: two are left to buy, and no gold for more upgrades.
@@ -94,11 +94,26 @@ namespace Client.Tests
         {
             Host host = EnterTown("adv-empty-resources", "adv-add-gold 10");
             Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
-            Assert.Equal(2, Count(host.Dump(), "_totalAmountText \"/4\""));
+            Assert.Equal(3, Count(host.Dump(), "_totalAmountText \"/4\""));
 
             string dump = host.DumpAfter("click _troopContainer/_activeEntryPrefab(Clone)/_upgradeButton/_button#1");
             Assert.Contains("_totalAmountText \"/2\"", dump);
-            Assert.Equal(1, Count(dump, "_totalAmountText \"/4\""));
+            Assert.Equal(2, Count(dump, "_totalAmountText \"/4\""));
+        }
+
+        // With 90 gold the upgrade button upgrades the pool's four archers for 20: the page's second row, the upgraded militia, archers and knights
+        // under the first row's, shows them, and two of them are bought with the 70 left.
+        [Fact]
+        public void ThePoolsUpgradedTroopsShowInTheUpgradedRowWhereTheyAreBought()
+        {
+            Host host = EnterTown("adv-empty-resources", "adv-add-gold 90");
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
+
+            string upgraded = host.DumpAfter("click _troopContainer/_activeEntryPrefab(Clone)/_upgradeButton/_button#1");
+            Assert.Equal(new[] { "/0", "/0", "/4", "/4", "/4", "/0" }, Regex.Matches(upgraded, "_totalAmountText \"(.*)\"").Select(m => m.Groups[1].Value));
+
+            string bought = host.DumpAfter("slide _troopContainer/_activeEntryPrefab(Clone)/_slider#5 2", "click " + Purchase + "#3");
+            Assert.Equal(new[] { "/0", "/0", "/4", "/4", "/2", "/0" }, Regex.Matches(bought, "_totalAmountText \"(.*)\"").Select(m => m.Groups[1].Value));
         }
 
         // With 30 gold, six of the ten militia upgrade at five gold each; the purchase spends it, so the four left are beyond reach.

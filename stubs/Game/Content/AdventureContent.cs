@@ -27,7 +27,7 @@ namespace EnginePlayer
             town.AddComponentBlueprint(Income(ResourceType.Gold, 500));
             town.AddComponentBlueprint(new TownRecruitmentPoolComponent
             {
-                AllEntries = new[] { new TroopReference(factionIndex, 0, TroopUpgradeType.Upgrade), new TroopReference(factionIndex, 1, TroopUpgradeType.Regular), new TroopReference(factionIndex, 2, TroopUpgradeType.Regular) },
+                AllEntries = new[] { new TroopReference(factionIndex, 0, TroopUpgradeType.Regular), new TroopReference(factionIndex, 1, TroopUpgradeType.None), new TroopReference(factionIndex, 2, TroopUpgradeType.None) },
             });
             return town;
         }
@@ -62,7 +62,7 @@ namespace EnginePlayer
         public static MapEntityBlueprint Dwelling()
         {
             var dwelling = new MapEntityBlueprint(DwellingId, "MapEntities/Dwelling/Name", MapEntityCategory.Building);
-            dwelling.AddComponentBlueprint(new RecruitmentPoolComponent { AllEntries = new[] { new TroopReference(0, 2, TroopUpgradeType.Regular) } });
+            dwelling.AddComponentBlueprint(new RecruitmentPoolComponent { AllEntries = new[] { new TroopReference(0, 2, TroopUpgradeType.None) } });
             return dwelling;
         }
 

@@ -31,14 +31,16 @@ namespace SongsOfConquest.Common
         TroopManager,
     }
 
+    // A troop's upgrade: None for a unit not upgraded (the first row of a town's purchase page), Regular for its first upgrade (the row under it,
+    // one up), Renowned for the next.
     public enum TroopUpgradeType
     {
-        None = -1,
-        Regular = 0,
+        None = 0,
         Base = 0,
         Basic = 0,
         Default = 0,
         Warrior = 0,
+        Regular = 1,
         Upgrade = 1,
         Veteran = 1,
         II = 1,
@@ -449,9 +451,8 @@ namespace SongsOfConquest.Common
             switch (upgradeType)
             {
                 case TroopUpgradeType.None:
-                case TroopUpgradeType.Regular:
                     return Vanilla;
-                case TroopUpgradeType.Upgrade:
+                case TroopUpgradeType.Regular:
                     return Upgraded;
                 case TroopUpgradeType.Renowned:
                     return SuperUpgraded;
@@ -602,7 +603,7 @@ namespace SongsOfConquest.Common
 
         public IUnitDefinition GetUnit(int factionIndex, int unitIndex)
         {
-            return GetUnit(factionIndex, unitIndex, TroopUpgradeType.Regular);
+            return GetUnit(factionIndex, unitIndex, TroopUpgradeType.None);
         }
 
         public IUnitDefinition GetUnit(int factionIndex, int unitIndex, TroopUpgradeType upgradeType)
@@ -666,7 +667,7 @@ namespace SongsOfConquest.Common
                 return Enumerable.Empty<TroopReference>();
             }
             return Enumerable.Range(0, faction.UnitCount).Select(index => (unit: faction.GetUnit(index), index)).Where(x => x.unit.IsPurchasable)
-                .Select(x => new TroopReference(factionIndex, x.index, TroopUpgradeType.Regular));
+                .Select(x => new TroopReference(factionIndex, x.index, TroopUpgradeType.None));
         }
 
         public IEnumerable<BuildingThatProducesUnit> GetBuildingsThatProduceUnit(TroopReference troop)

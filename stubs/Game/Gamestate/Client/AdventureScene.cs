@@ -468,7 +468,7 @@ namespace SongsOfConquest.Client.Gamestate
             strongholdLevel.SetLevel(2);
             strongholdEntity.AddComponent(strongholdLevel);
             facade.MapEntities.AddState(strongholdEntity);
-            var archer = new TroopReference(0, 1, TroopUpgradeType.Regular);
+            var archer = new TroopReference(0, 1, TroopUpgradeType.None);
             InMemoryMapEntities.AddRecruitment(strongholdEntity, new TownRecruitmentPoolComponent(), archer);
             // Either side of the stronghold, its two barracks that produce its archers.
             facade.MapEntities.AddState(facade.MapEntitiesState.CreateBarracks(strongholdEntity, 0, 8, archer));
@@ -519,7 +519,7 @@ namespace SongsOfConquest.Client.Gamestate
                 IsEmpty = true,
             };
             facade.Commanders.Add(hostile);
-            facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.Regular), 3, hostile.Id, TroopParentType.Commander, 0);
+            facade.TroopsState.Create(new TroopReference(0, 0, TroopUpgradeType.None), 3, hostile.Id, TroopParentType.Commander, 0);
             // Each town's parts: its rounds to raze and convert, its defence tower and its barracks.
             foreach (IMapEntity town in facade.MapEntities.All.Where(e => e.Category == MapEntityCategory.Town).ToList())
             {

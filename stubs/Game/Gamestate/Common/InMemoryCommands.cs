@@ -593,7 +593,8 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public ValidationResult CanUpgradeTroopsInPool(TroopReference troop, int teamId, int mapEntityId)
         {
-            return troop.Size > 0 && _facade.TeamsState.Find(teamId) != null
+            // The pool's troops move up one upgrade, which their unit must have.
+            return troop.Size > 0 && _facade.TeamsState.Find(teamId) != null && _facade.FactionLookup.GetUnit(troop.FactionIndex, troop.UnitIndex, troop.UpgradeType + 1) != null
                 ? ValidationResult.Succeed()
                 : ValidationResult.Fail(ValidationResult.NOT_ENOUGH_TROOPS);
         }

@@ -177,7 +177,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             commander.Actions.Add(new SongsOfConquest.Common.GameActions.GameAction { NameKey = "GameActions/Wait", ActionHUDIndex = 0 });
             commander.EssenceIncome[EssenceType.Order] = 1 + index;
             var payload = new CommanderPayload { commander = commander };
-            payload.troops.Add(_facade.TroopsState.New(new TroopReference(faction, index, TroopUpgradeType.Regular), 10 + index, commander.Id, TroopParentType.Commander, commander.TeamId, 0));
+            payload.troops.Add(_facade.TroopsState.New(new TroopReference(faction, index, TroopUpgradeType.None), 10 + index, commander.Id, TroopParentType.Commander, commander.TeamId, 0));
             payload.artifacts.Add(new ArtifactState(State.TakeId(), (ArtifactTypes)index, commander.Id));
             return payload;
         }
