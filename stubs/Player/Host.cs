@@ -56,7 +56,8 @@ namespace EnginePlayer
             }
         }
 
-        // Clicks (or submits) the selectable of the active object with that name or path; false when none is found.
+        // Presses the pointer on the active object with that name or path (pointer down on the nearest object from it up that takes it),
+        // lets go (pointer up there) and clicks (or submits) its selectable; false when none is found or nothing takes the press or click.
         public bool Click(string nameOrPath, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
         {
             GameObject target = Find(nameOrPath);
@@ -64,8 +65,12 @@ namespace EnginePlayer
             {
                 return false;
             }
-            bool handled = ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = button }, ExecuteEvents.pointerClickHandler)
-                || button == PointerEventData.InputButton.Left && ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            var pointer = new PointerEventData(EventSystem.current) { button = button };
+            pointer.pointerPress = ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(pointer.pointerPress, pointer, ExecuteEvents.pointerUpHandler);
+            bool handled = ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler)
+                || button == PointerEventData.InputButton.Left && ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler)
+                || pointer.pointerPress != null;
             Frames(1);
             return handled;
         }

@@ -79,6 +79,15 @@ namespace Client.Tests
             Assert.Contains("_nameText \"Team 1\"", dump);
             Assert.Contains("_nameText \"Team 2\"", dump);
         }
+
+        // A click outside the player menu, on its blocker, closes it: the blocker closes it as the pointer is pressed.
+        [Fact]
+        public void AClickOnThePlayerMenusBlockerClosesIt()
+        {
+            Host host = Starts.Adventure("click KingdomInformationHUDInstaller/PlayerButton/_button", "frames 30");
+            Assert.Contains("adventurePlayerMenu", host.Execute("dump"));
+            Assert.DoesNotContain("adventurePlayerMenu", host.DumpAfter("click adventurePlayerMenu/_uiBlocker", "frames 30"));
+        }
     
 
         // A commander that walks its last move is told so in the notification HUD.

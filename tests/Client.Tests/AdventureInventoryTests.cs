@@ -75,8 +75,9 @@ namespace Client.Tests
         }
 
         // After a turn the first commander has order essence: its book lists the spells, of which the town portal is castable
-        // (no overlay); the book closes by its button, and the portal picked is cast through the server, which puts the
-        // commander beside its town (3 3), and closes the book; Escape closes it too.
+        // (no overlay); the book closes by its button (pressed, the button takes the focus from the portrait, so a click beside
+        // the wielder list ends the gamepad's browsing before it starts anew), and the portal picked is cast through the server,
+        // which puts the commander beside its town (3 3), and closes the book; Escape closes it too.
         [Fact]
         public void TheSpellbookCastsThePickedSpellOnTheMapAndClosesByItsButtonAndEscape()
         {
@@ -85,6 +86,7 @@ namespace Client.Tests
             Assert.Matches("\\n *Spells/TownPortal\\n((?! *_iconOverlay).*\\n)*? *_closeButton", host.DumpAfter(open));
             host.Execute("click _spellBook/_closeButton");
             Assert.Null(host.Find("_spellBook"));
+            host.Execute("click WielderList/_uiBlocker");
 
             string cast = host.DumpAfter(open.Concat(new[] { "click Spells/TownPortal/_button", "frames 30" }).ToArray());
             Assert.Contains("Commander 4 [at (2.00, 0.00, 2.00)]", cast);

@@ -188,8 +188,9 @@ namespace Client.Tests
             Run(host, TakeTeam, "click ContentParent/PlayerEntryPrefab(Clone)/_aiModeButton/_button", "click IconDropdown/_itemContainer/Challenging");
             Assert.Contains("_partnershipButton\n        _button [button]\n        _text \"1\"", host.Section("LobbyPlayerMenuInstaller"));
 
+            // The second row's partnership button, pressed, holds the focus.
             Run(host, Partnership, "click IconDropdown/_itemContainer/Partnership0");
-            Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller"), "_partnershipButton\n        _button [button]\n        _text \"0\""));
+            Assert.Equal(2, Count(host.Section("LobbyPlayerMenuInstaller").Replace(" [focus]", ""), "_partnershipButton\n        _button [button]\n        _text \"0\""));
 
             Run(host, Partnership, "click IconDropdown/_itemContainer/Partnership1", "click LobbyMenuButtonsInstaller/StartGameButton/_button", "frames 200", "key Space",
                 "frames 10", "tile 5 5", "tile 5 15", "tile 5 15", "frames 300");
