@@ -141,6 +141,17 @@ namespace Client.Tests
             Assert.DoesNotContain("_upgradeEntryPrefab(Clone)", host.Dump());
         }
 
+        // As the town portal spell does, the selected commander is put beside its team's town (3 3).
+        [Fact]
+        public void TownPortalCheatTakesTheSelectedCommanderToItsTown()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-town-portal"));
+
+            Assert.Contains("Commander 4 [at (2.00, 0.00, 2.00)]", host.DumpAfter("frames 30"));
+        }
+
         [Fact]
         public void WinCheatShowsTheVictoryScreen()
         {

@@ -650,6 +650,19 @@ namespace SongsOfConquest.Common.Gamestate
                 CommanderId = commanderId;
             }
         }
+
+        // The commander goes through a town portal to its team's town, as the town portal spell takes it.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                var commander = _facade.CommandersState.Find(request.CommanderId);
+                if (commander != null)
+                {
+                    _facade.CommandsState.TownPortal(commander);
+                }
+            }
+        }
     }
 
     public class RandomEventCommand : ICommandContainer

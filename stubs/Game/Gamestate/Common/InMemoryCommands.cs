@@ -943,13 +943,21 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 return;
             }
             spell.Cost.ForEach(cost => commander.EssenceWallet.Add(cost.Type, -cost.Amount));
-            var town = _facade.MapEntities.GetAllOwnedEntitiesWithinCategory(commander.TeamId, MapEntityCategory.Town).FirstOrDefault();
-            if (spell.GetTier(0).EffectType == SongsOfConquest.Common.Spells.SpellEffectType.Teleport && town != null
-                && DropArtifactOnGroundCommand.TryGetArtifactSpawnPoint(town.Position, new List<Vector2Int>(), _facade.Level.GetElevation(town.Position), out Vector2Int point, _facade, commander.TeamId))
+            if (spell.GetTier(0).EffectType == SongsOfConquest.Common.Spells.SpellEffectType.Teleport)
             {
-                Teleport(commanderId, point);
+                TownPortal(commander);
             }
             OnCommanderInternalStateChanged?.Invoke(commander);
+        }
+
+        // The commander is put on a free tile beside its team's first town.
+        public void TownPortal(CommanderState commander)
+        {
+            var town = _facade.MapEntities.GetAllOwnedEntitiesWithinCategory(commander.TeamId, MapEntityCategory.Town).FirstOrDefault();
+            if (town != null && DropArtifactOnGroundCommand.TryGetArtifactSpawnPoint(town.Position, new List<Vector2Int>(), _facade.Level.GetElevation(town.Position), out Vector2Int point, _facade, commander.TeamId))
+            {
+                Teleport(commander.Id, point);
+            }
         }
 
         public void UpdateSpellbookQuickbar(int commanderId, int[] quickbar)
