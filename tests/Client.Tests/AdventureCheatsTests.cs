@@ -152,6 +152,28 @@ namespace Client.Tests
             Assert.Contains("Commander 4 [at (2.00, 0.00, 2.00)]", host.DumpAfter("frames 30"));
         }
 
+        // A day's movement more (20, two a tile) reaches (5 25) this turn: the path to it has no marker where the moves run out.
+        [Fact]
+        public void AddLagomMovementCheatLetsTheSelectedCommanderReachTwiceAsFar()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-add-lagom-movement"));
+
+            Assert.Contains("GridInstance\n    Path [line to (5.00, 0.00, 25.00)]\n    Path\n    DestinationPrefab(Clone)\n  ", host.DumpAfter("tile 5 25"));
+        }
+
+        // Ten days' movement more reaches (5 30), beyond two days' reach, this turn.
+        [Fact]
+        public void AddLotsOfMovementCheatLetsTheSelectedCommanderReachBeyondTwoDays()
+        {
+            Host host = Start();
+
+            Assert.Equal("", host.Execute("adv-add-lots-of-movement"));
+
+            Assert.Contains("GridInstance\n    Path [line to (5.00, 0.00, 30.00)]\n    Path\n    DestinationPrefab(Clone)\n  ", host.DumpAfter("tile 5 30"));
+        }
+
         [Fact]
         public void WinCheatShowsTheVictoryScreen()
         {

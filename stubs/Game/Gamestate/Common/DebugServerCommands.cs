@@ -1,4 +1,4 @@
-// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, experience, troops, deaths, random events, destroyed map entities, claims, the win condition and a team removed, troop damage, essence and battle map entities change the in-memory state and raise their events; the rest are recorded in the server's list of accepted requests.
+// Stand-in for the server commands that the adventure and battle cheats send: resources, AI mode, commander position, the town portal, movement, experience, troops, deaths, random events, destroyed map entities, claims, the win condition and a team removed, troop damage, essence and battle map entities change the in-memory state and raise their events; the rest are recorded in the server's list of accepted requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -297,6 +297,19 @@ namespace SongsOfConquest.Common.Gamestate
                 Duration = duration;
                 Power = power;
                 Payload = payload;
+            }
+        }
+
+        // A movement bacteria gives the commander a day's movement more to spend; the other kinds are recorded.
+        public class ResponseBuilder : AdventureResponseBuilder<Request>
+        {
+            protected override void Build(Request request, int clientID)
+            {
+                var commander = _facade.CommandersState.Find(request.OwnerId);
+                if (request.Bacteria == BacteriaTypes.MoveCommanderBacteria && commander != null)
+                {
+                    commander.MovesLeft += commander.StatsState.Movement.GetValue();
+                }
             }
         }
     }
