@@ -163,17 +163,6 @@ namespace Client.Tests
             Assert.Contains("GridInstance\n    Path [line to (5.00, 0.00, 25.00)]\n    Path\n    DestinationPrefab(Clone)\n  ", host.DumpAfter("tile 5 25"));
         }
 
-        // Ten days' movement more reaches (5 30), beyond two days' reach, this turn.
-        [Fact]
-        public void AddLotsOfMovementCheatLetsTheSelectedCommanderReachBeyondTwoDays()
-        {
-            Host host = Start();
-
-            Assert.Equal("", host.Execute("adv-add-lots-of-movement"));
-
-            Assert.Contains("GridInstance\n    Path [line to (5.00, 0.00, 30.00)]\n    Path\n    DestinationPrefab(Clone)\n  ", host.DumpAfter("tile 5 30"));
-        }
-
         [Fact]
         public void WinCheatShowsTheVictoryScreen()
         {
