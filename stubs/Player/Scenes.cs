@@ -448,23 +448,14 @@ namespace EnginePlayer
                 HiddenAtStart.Add(((Component)installer).gameObject);
             },
             // The claim menu's parts stand in its container, which the menu shows while it is open.
-            ["ClaimMenuInstaller"] = installer =>
-            {
-                var settings = Get<SongsOfConquest.Client.Adventure.ClaimMenu.Settings>(installer, "_settings");
-                foreach (var field in settings.GetType().GetFields().Where(x => x.Name != nameof(settings.ContainerCanvasGroup) && x.Name != nameof(settings.UIBlocker)))
-                {
-                    ((Component)field.GetValue(settings)).transform.SetParent(settings.ContainerCanvasGroup.transform);
-                }
-            },
+            ["ClaimMenuInstaller"] = installer => InContainer(Get<SongsOfConquest.Client.Adventure.ClaimMenu.Settings>(installer, "_settings"), "ContainerCanvasGroup", "UIBlocker"),
             // The client-disconnect menu's parts stand in its container, hidden while it is closed; its save-and-quit and quit buttons in the host's button container.
             ["ClientDisconnectMenuInstaller"] = installer =>
             {
                 var settings = Get<SongsOfConquest.Client.Menu.ClientDisconnectMenu.Settings>(installer, "_settings");
-                foreach (var field in settings.GetType().GetFields().Where(x => x.Name != nameof(settings.ContainerCanvasGroup) && x.Name != nameof(settings.UIBlocker)))
-                {
-                    object part = field.GetValue(settings);
-                    (part as GameObject ?? ((Component)part).gameObject).transform.SetParent(field.Name.EndsWith("QuitButton") ? settings.ButtonsContainer.transform : settings.ContainerCanvasGroup.transform);
-                }
+                InContainer(settings, nameof(settings.ContainerCanvasGroup), nameof(settings.UIBlocker));
+                settings.SaveAndQuitButton.transform.SetParent(settings.ButtonsContainer.transform);
+                settings.QuitButton.transform.SetParent(settings.ButtonsContainer.transform);
             },
             // A client-disconnect row's kill and computer-player buttons stand in its button container, which the row hides for a team still played.
             ["ClientDisconnectMenuEntry"] = entry =>
@@ -495,6 +486,21 @@ namespace EnginePlayer
                 Set(settings.leftInventory, ("_otherInventory", settings.rightInventory));
                 Set(settings.rightInventory, ("_otherInventory", settings.leftInventory));
             },
+            // The menu system's menus and popups stand in their containers, hidden while they are closed; their blockers and their outer transforms beside them.
+            ["SaveLoadGameMenuInstaller"] = installer => InContainer(Get<SaveLoadGameMenu.Settings>(installer, "Settings"), "ContainerTransform"),
+            ["OptionsMenuInstaller"] = installer => InContainer(Get<SongsOfConquest.Client.Menu.Options.OptionsMenu.Settings>(installer, "settings"), "ContainerTransform"),
+            ["CodexMenuInstaller"] = installer => InContainer(Get<CodexMenu.Settings>(installer, "_settings"), "WindowTransform", "UIBlocker"),
+            ["PopupMenuInstaller"] = installer => InContainer(installer, "ContainerTransform", "TopContainer", "UIblockerTransform"),
+            ["QuitToDesktopPopupInstaller"] = installer => InContainer(Get<SongsOfConquest.Client.Menu.Popup.QuitToDesktopPopup.Settings>(installer, "_settings"), "ContainerTransform", "MainTransform", "UIBlockerTransform"),
+            ["BlockingSystemMessageMenuInstaller"] = installer => InContainer(Get<BlockingSystemMessageMenu.Settings>(installer, "_settings"), "ContainerCanvasGroup", "MainTransform", "UIBlocker"),
+            ["HostDisconnectMenuInstaller"] = installer => InContainer(Get<HostDisconnectMenu.Settings>(installer, "_settings"), "ContainerCanvasGroup", "MainTransform", "UIBlocker"),
+            ["DialogueMenuInstaller"] = installer => InContainer(Get<DialogueMenu.Settings>(installer, "_settings"), "Container"),
+            ["BugReporterController"] = controller => InContainer(controller, "_menuContainer", "_topLevelContainer", "_background", "_blocker"),
+            // The tutorial menu's parts stand in its container, hidden while it is closed; its simple popup beside it.
+            ["TutorialMenu"] = menu => InContainer(menu, "_topContainer", "_simplePopup"),
+            // The research menu's and the changelog's parts stand in their containers, hidden while they are closed, as their blockers (and the research menu's selected mark) beside them are.
+            ["ResearchMenu"] = menu => ClosedInContainer(menu, "_container", "_uiBlocker", "_selectedImage"),
+            ["ChangelogMenu"] = menu => ClosedInContainer(menu, "_container", "_uiblocker"),
             // The player menu's entries open its one resource popup, which the menu hides as it closes.
             ["AdventurePlayerMenu"] = menu =>
             {
@@ -797,10 +803,11 @@ namespace EnginePlayer
                     rect.sizeDelta = Vector2.zero;
                 }
             },
-            // The pause menu's buttons stand in a column, Resume at the top.
+            // The pause menu's parts stand in its container, hidden while it is closed; its buttons in a column, Resume at the top.
             ["PauseMenuInstaller"] = installer =>
             {
                 var settings = Get<_8_UILayer.ClientView.Menu.Paus.PauseMenu.Settings>(installer, "Settings");
+                InContainer(settings, nameof(settings.ContainerTransform));
                 var buttons = new[] { settings.ResumeButton, settings.OptionsButton, settings.SaveGameButton, settings.LoadGameButton, settings.TutorialsButton,
                     settings.GamepadControlsButton, settings.RestartButton, settings.QuitToMainMenuButton, settings.QuitToMapEditorButton, settings.QuitApplicationButton };
                 for (int i = 0; i < buttons.Length; i++)
@@ -844,6 +851,33 @@ namespace EnginePlayer
             var settings = Get<SongsOfConquest.Client.Adventure.UI.AdventureHUDStateHandler.Settings>(installer, "_settings");
             ((Component)part).transform.SetParent(((GameObject)settings.GetType().GetField(container).GetValue(settings)).transform);
         }
+
+        // A menu's parts (the objects its settings or the menu itself hold) stand in the container that it shows and hides, but for those named beside it
+        // and its selection layer, which registers itself as it wakes, before the menu pushes it.
+        private static void InContainer(object menu, string container, params string[] besides)
+        {
+            Transform parent = Part(menu, container);
+            foreach (string field in SerializedFields.Of(menu.GetType()).Select(x => x.Name).Where(x => !besides.Contains(x) && !(Get<object>(menu, x) is SongsOfConquest.Client.UI.UISelectionLayer)))
+            {
+                Transform part = Part(menu, field);
+                if (part != null && !parent.IsChildOf(part))
+                {
+                    part.SetParent(parent);
+                }
+            }
+        }
+
+        // A menu closed when the scene loads: its parts in its container, which is hidden, as the parts named beside it are.
+        private static void ClosedInContainer(object menu, string container, params string[] besides)
+        {
+            InContainer(menu, container, besides);
+            foreach (string part in besides.Append(container))
+            {
+                Part(menu, part).gameObject.SetActive(false);
+            }
+        }
+
+        private static Transform Part(object menu, string field) => (Get<object>(menu, field) as GameObject)?.transform ?? (Get<object>(menu, field) as Component)?.transform;
 
         // An object's serialized field by name.
         private static T Get<T>(object target, string field) => (T)SerializedFields.Of(target.GetType()).First(x => x.Name == field).GetValue(target);

@@ -265,6 +265,18 @@ namespace Client.Tests
             Assert.Contains("_name \"Research/Category/Magic\"", dump);
         }
 
+        // A closed menu's parts are hidden with it: the pause menu's Resume button is there to click only while the menu is open,
+        // and the research menu's categories leave as it closes.
+        [Fact]
+        public void AClosedMenusPartsAreNotThereToClick()
+        {
+            Host host = Starts.Adventure();
+            Assert.Equal("Nothing to click at 'ResumeButton'.", host.Execute("click ResumeButton"));
+            PlayerLines.Run(host, "key Escape", "frames 2");
+            Assert.Equal("", host.Execute("click ResumeButton"));
+            Assert.DoesNotContain("Research/Category", host.DumpAfter("click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30", "key Escape", "frames 30"));
+        }
+
         private const string ResearchBought = "menuStackPrefab\\(Clone\\)\\n(.*\\n){10} *_maxedOutVisuals";
         private static readonly string[] BuyResearch = { "click KingdomInformationHUDInstaller/ResearchButton/_button", "frames 30", "click menuStackPrefab(Clone)/_button", "frames 10" };
 

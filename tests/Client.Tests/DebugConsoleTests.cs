@@ -89,7 +89,7 @@ namespace Client.Tests
 
             host.Execute("simulate-network-timeout 5");
             host.Frames(10);
-            host.Execute("click PopupMenuInstaller/PositiveButton/_button");
+            host.Execute("click PopupMenuInstaller/ContainerTransform/PositiveButton/_button");
             host.Frames(120);
 
             Assert.Null(host.Find("LobbyNavigation"));

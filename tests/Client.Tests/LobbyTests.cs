@@ -310,7 +310,7 @@ namespace Client.Tests
             Assert.Contains("MessageText \"Networking/Error/LobbyNotFound\"", popup);
             Assert.DoesNotContain("Lobby/HostDisconnected", popup);
 
-            string dump = host.DumpAfter("click PopupMenuInstaller/PositiveButton/_button", "frames 200");
+            string dump = host.DumpAfter("click PopupMenuInstaller/ContainerTransform/PositiveButton/_button", "frames 200");
             Assert.DoesNotContain("LobbyNavigation", dump);
             Assert.DoesNotContain("Debug/ExceptionDetector", dump);
         }

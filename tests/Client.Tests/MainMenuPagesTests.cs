@@ -20,13 +20,13 @@ namespace Client.Tests
         {
             Start(out Host host);
             host.Execute("click MainMenuInstaller/OptionsButton");
-            bool before = host.Dump().Contains("TogglePrefab(Clone)EnableCloseupCamera\n      _toggle [toggle on");
+            bool before = host.Dump().Contains("TogglePrefab(Clone)EnableCloseupCamera\n        _toggle [toggle on");
 
             host.Execute("click ContentParent/TogglePrefab(Clone)EnableCloseupCamera/_toggle");
-            host.Execute("click OptionsMenuInstaller/CloseButton");
+            host.Execute("click OptionsMenuInstaller/ContainerTransform/CloseButton");
             host.Execute("click MainMenuInstaller/OptionsButton");
 
-            Assert.Contains("TogglePrefab(Clone)EnableCloseupCamera\n      _toggle [toggle " + (before ? "off" : "on"), host.Dump());
+            Assert.Contains("TogglePrefab(Clone)EnableCloseupCamera\n        _toggle [toggle " + (before ? "off" : "on"), host.Dump());
             host.Execute("click ContentParent/TogglePrefab(Clone)EnableCloseupCamera/_toggle");
         }
 
@@ -38,10 +38,10 @@ namespace Client.Tests
 
             foreach (string page in new[] { "Gameplay", "Video", "Audio", "Controls", "LevelEditor", "Other", "BlockedPlayers", "Trailer", "Tutorials" })
             {
-                Assert.Equal("", host.Execute("click OptionsMenuInstaller/TabParent/CleanButton(Clone)" + page + "/_button"));
-                Assert.NotEmpty(Section(host.Dump(), "OptionsMenuInstaller", "  ContentParent"));
+                Assert.Equal("", host.Execute("click OptionsMenuInstaller/ContainerTransform/TabParent/CleanButton(Clone)" + page + "/_button"));
+                Assert.NotEmpty(Section(host.Dump(), "OptionsMenuInstaller", "    ContentParent"));
             }
-            host.Execute("click OptionsMenuInstaller/TabParent/CleanButton(Clone)Other/_button");
+            host.Execute("click OptionsMenuInstaller/ContainerTransform/TabParent/CleanButton(Clone)Other/_button");
             Assert.Contains("_text \"Analytics/OptOutButton\"", host.Dump());
         }
 
@@ -59,7 +59,7 @@ namespace Client.Tests
                 Assert.Equal("", host.Execute("click CategoryTabParent/CategoryTabPrefab(Clone)/_button/_button#" + tab));
                 Assert.Equal("", host.Execute("click _buttonPrefab(Clone)/_button/_button#2"));
 
-                Assert.Contains(entries[tab - 1], Section(host.Dump(), "CodexMenuInstaller", "  ContentParent"));
+                Assert.Contains(entries[tab - 1], Section(host.Dump(), "CodexMenuInstaller", "    ContentParent"));
             }
         }
 
@@ -93,7 +93,7 @@ namespace Client.Tests
         {
             Start(out Host host);
             host.Execute("click MainMenuInstaller/OptionsButton");
-            host.Execute("click OptionsMenuInstaller/TabParent/CleanButton(Clone)Tutorials/_button");
+            host.Execute("click OptionsMenuInstaller/ContainerTransform/TabParent/CleanButton(Clone)Tutorials/_button");
 
             foreach (TutorialType type in Enum.GetValues(typeof(TutorialType)))
             {
@@ -324,7 +324,7 @@ namespace Client.Tests
         public void GamepadControlsHelpShowsThePadsControlsAndSwitchesTabsByTheShoulderButtons()
         {
             Host host = new Host("Adventure");
-            PlayerLines.Run(host, "frames 2", "gamepad connect", "frames 2", "key Start", "frames 2", "click PauseMenuInstaller/GamepadControlsButton", "frames 2");
+            PlayerLines.Run(host, "frames 2", "gamepad connect", "frames 2", "key Start", "frames 2", "click PauseMenuInstaller/ContainerTransform/GamepadControlsButton", "frames 2");
             Assert.Contains("_tabTitleLabel \"GamepadControls/Category/Adventure.Gamepad\"", host.Dump());
             Assert.Contains("StartButtonLabel \"<sprite name=\"Gamepad_Start\"> GamepadControls/Common/TogglePause.Gamepad\"", host.Dump());
 

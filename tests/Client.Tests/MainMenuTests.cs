@@ -54,7 +54,7 @@ namespace Client.Tests
             string dump = host.DumpAfter("tile 5 5", "click OptionsButtonInstaller/_button", "frames 30");
             Assert.Contains("NameText \"Commanders/Commander00/Name\"", dump);
             Assert.Contains("_entryPrefab(Clone)\n          _nameText \"Team 1\"\n          _currentTurnMarker\n        _entryPrefab(Clone)\n          _nameText \"Team 2\"", dump);
-            Assert.Contains("QuitToMapEditorButton\n    _button [button]", dump);
+            Assert.Contains("QuitToMapEditorButton\n      _button [button]", dump);
             Assert.DoesNotContain("QuitToMainMenuButton", dump);
             // Won, the quick play's victory screen offers a load and the way back to the map editor.
             Assert.Matches("_loadButton\n *_button \\[button\\]\n(.*\n){3} *_quitToMainButton\n *_button \\[button\\]\n *_text \"Pause/MapEditor\"", host.DumpAfter("click ResumeButton/_button", "adv-win", "frames 120"));
@@ -68,12 +68,12 @@ namespace Client.Tests
 
             host.Click("MainMenuInstaller/QuitButton");
             Assert.NotNull(host.Find("QuitToDesktopPopupInstaller/ContainerTransform"));
-            host.Click("QuitToDesktopPopupInstaller/CancelButton");
+            host.Click("QuitToDesktopPopupInstaller/ContainerTransform/CancelButton");
             Assert.False(Application.QuitRequested);
             Assert.Null(host.Find("QuitToDesktopPopupInstaller/ContainerTransform"));
 
             host.Click("MainMenuInstaller/QuitButton");
-            host.Click("QuitToDesktopPopupInstaller/ConfirmButton");
+            host.Click("QuitToDesktopPopupInstaller/ContainerTransform/ConfirmButton");
             Assert.True(Application.QuitRequested);
         }
     }

@@ -20,7 +20,7 @@ namespace Client.Tests
             Assert.DoesNotContain("Pause/Restart", pause);
             Assert.NotNull(host.Find("PauseMenuUIBlockerInstaller/Blocker"));
 
-            host.Execute("click PauseMenuInstaller/ResumeButton");
+            host.Execute("click PauseMenuInstaller/ContainerTransform/ResumeButton");
             host.Frames(2);
 
             Assert.Null(host.Find("PauseMenuUIBlockerInstaller/Blocker"));
@@ -32,7 +32,7 @@ namespace Client.Tests
             Host host = MainMenuPagesTests.ArleonCampaignMap();
             MainMenuPagesTests.StartArleonMission(host);
 
-            string console = PlayerLines.Run(host, "key Escape", "frames 5", "click PauseMenuInstaller/RestartButton", "frames 5", "click ConfirmPopup/_yesButton", "frames 300");
+            string console = PlayerLines.Run(host, "key Escape", "frames 5", "click PauseMenuInstaller/ContainerTransform/RestartButton", "frames 5", "click ConfirmPopup/_yesButton", "frames 300");
 
             Assert.Contains("[Game log] Adventure/Log/PlayerDisconnected(root)", console);
             Assert.Contains("Setting AI mode of team 1 in campaign to ForceActiveConstant", console);
@@ -42,12 +42,12 @@ namespace Client.Tests
         [Fact]
         public void AGameSavedByNameAndAQuickSaveLoadWithTheirFiguresAndRound()
         {
-            Host host = Starts.Adventure("key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
-                "type SaveLoadGameMenuInstaller/NameInputField Before the siege", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2",
+            Host host = Starts.Adventure("key Escape", "frames 2", "click PauseMenuInstaller/ContainerTransform/SaveGameButton", "frames 2",
+                "type SaveLoadGameMenuInstaller/ContainerTransform/NameInputField Before the siege", "click SaveLoadGameMenuInstaller/ContainerTransform/SaveButton", "frames 2",
                 "tile 5 5", "tile 8 5", "tile 8 5", "frames 120", "key F5", "frames 2", "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
             Assert.Contains("RoundLabel(<color=#FFFFFF>2</color>)", host.Dump());
 
-            string list = host.DumpAfter("key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3");
+            string list = host.DumpAfter("key Escape", "frames 2", "click PauseMenuInstaller/ContainerTransform/LoadGameButton", "frames 3");
             Assert.Contains("_text \"QuickSave\"", list);
             string loaded = host.DumpAfter("click EntryPrefab(Clone)", "frames 60", "key Space", "frames 60");
             Assert.Contains("Commander 4 [at (5.00, 0.00, 5.00)]", loaded);

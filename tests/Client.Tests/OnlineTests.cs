@@ -266,13 +266,13 @@ namespace Client.Tests
             Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", "remote-leave", "frames 5");
             Assert.Contains("HeaderText \"Lobby/HostDisconnected/Header\"", host.Section("PopupMenuInstaller"));
 
-            string dump = host.DumpAfter("click PopupMenuInstaller/PositiveButton/_button", "frames 120");
+            string dump = host.DumpAfter("click PopupMenuInstaller/ContainerTransform/PositiveButton/_button", "frames 120");
             Assert.Contains("MainMenuSceneInstaller", dump);
             Assert.DoesNotContain("LobbyNavigation", dump);
         }
 
-        // The host of a joined listed game leaves the adventure it started: the host-disconnect message shows and this client takes over as host from
-        // its own state, so another player can join the game it hosts.
+        // The host of a joined listed game leaves the adventure it started: the host-disconnect message is up only until this client takes over as host
+        // from its own state, a frame later, so another player can join the game it hosts.
         [Fact]
         public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()
         {
@@ -281,7 +281,7 @@ namespace Client.Tests
                 "remote-start", "frames 300", "key Space", "frames 30");
 
             Assert.Contains("Client 0 left the game.", Run(host, "remote-leave"));
-            Assert.Contains("HeaderText \"Common/HostDisconnectMenu/Title\"\n  DescriptionText \"Common/HostDisconnectMenu/Description\"", host.Section("BlockingSystemMessageMenuInstaller"));
+            Assert.DoesNotContain("Common/HostDisconnectMenu/Title", host.Section("BlockingSystemMessageMenuInstaller"));
 
             string output = Run(host, "frames 2", "remote-join Second");
             Assert.Contains("Second joined as client 2", output);
@@ -370,13 +370,13 @@ namespace Client.Tests
         public void LoadingASaveWhileHostingAnOnlineGameOpensTheLobbyOfTheLoadedGameWhoseStartGoesOnWithIt()
         {
             Host host = AdventureWithPartner();
-            Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/SaveGameButton", "frames 2",
-                "type SaveLoadGameMenuInstaller/NameInputField Together", "click SaveLoadGameMenuInstaller/SaveButton", "frames 2");
+            Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/ContainerTransform/SaveGameButton", "frames 2",
+                "type SaveLoadGameMenuInstaller/ContainerTransform/NameInputField Together", "click SaveLoadGameMenuInstaller/ContainerTransform/SaveButton", "frames 2");
             // After the save the first commander moves away.
             Run(host, "adv-teleport 18 8 8", "frames 30");
             Assert.Contains("Commander 18 [at (8.00, 0.00, 8.00)]", host.Dump());
 
-            Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/LoadGameButton", "frames 3", "click EntryPrefab(Clone)", "frames 200");
+            Run(host, "key Escape", "frames 2", "click PauseMenuInstaller/ContainerTransform/LoadGameButton", "frames 3", "click EntryPrefab(Clone)", "frames 200");
 
             string dump = host.Dump();
             Assert.DoesNotContain("AdventureHUDInstaller", dump);

@@ -56,12 +56,12 @@ namespace Client.Tests
             {
                 Start(folder, "click _eulaPopup(Clone)/_acceptButton\nclick MainMenuInstaller/OptionsButton\nclick CleanButton(Clone)Audio/_button\nslide SliderPrefab(Clone)MasterVolume 40\n"
                     + "click CleanButton(Clone)Controls/_button\nclick _buttonPrefab(Clone)#2\nkey J\nclick CleanButton(Clone)Other/_button\n"
-                    + "click ButtonPrefab(Clone)Analytics/OptOutButton\nclick ConfirmPopup/_yesButton\nclick OptionsMenuInstaller/CloseButton\nquit\n");
+                    + "click ButtonPrefab(Clone)Analytics/OptOutButton\nclick ConfirmPopup/_yesButton\nclick OptionsMenuInstaller/ContainerTransform/CloseButton\nquit\n");
                 string output = Start(folder, "click MainMenuInstaller/OptionsButton\nclick CleanButton(Clone)Audio/_button\ndump\nclick CleanButton(Clone)Controls/_button\ndump\n"
                     + "click CleanButton(Clone)Other/_button\ndump\nload Adventure\nframes 2\ntile 5 5\ntile 5 7\nkey J\nframes 60\ndump\nquit\n");
 
                 Assert.Contains("_slider [slider 40]", output);
-                Assert.Contains("_text \"Adventure/MoveToDestination\"\n      _buttonPrefab\n        _button [button]\n        _text\n        _image\n        _inputIcon\n      _buttonContainer\n        _buttonPrefab(Clone)\n          _button [button]\n          _text \"J\"", output);
+                Assert.Contains("_text \"Adventure/MoveToDestination\"\n        _buttonPrefab\n          _button [button]\n          _text\n          _image\n          _inputIcon\n        _buttonContainer\n          _buttonPrefab(Clone)\n            _button [button]\n            _text \"J\"", output);
                 Assert.Contains("Analytics/Body/Off", output);
                 Assert.Contains("Commander 4 [at (5.00, 0.00, 7.00)]", output);
             }
@@ -86,10 +86,10 @@ namespace Client.Tests
         public void TheGamepadMovesTheFocusAndPressesTheFocusedButtonOfThePauseAndOptionsMenus()
         {
             Host host = Starts.Adventure("gamepad connect", "frames 2", "key Start", "frames 2", "key Dpad Down", "frames 2", "key Button South", "frames 2");
-            Assert.Contains("  CloseButton\n    _button [button] [focus]\n", host.Section("OptionsMenuInstaller"));
+            Assert.Contains("    CloseButton\n      _button [button] [focus]\n", host.Section("OptionsMenuInstaller"));
 
             PlayerLines.Run(host, "key Button South", "frames 2");
-            Assert.Contains("  ResumeButton\n    _button [button] [focus]\n", host.Section("PauseMenuInstaller"));
+            Assert.Contains("    ResumeButton\n      _button [button] [focus]\n", host.Section("PauseMenuInstaller"));
             PlayerLines.Run(host, "key Button South", "frames 2", "gamepad disconnect");
             Assert.DoesNotContain("  Blocker", host.Section("PauseMenuUIBlockerInstaller"));
         }
@@ -139,7 +139,7 @@ namespace Client.Tests
             Assert.Contains("Item 2: Options/UISize/Large", host.Dump());
 
             Assert.Equal("", host.Execute("click Item 2: Options/UISize/Large"));
-            host.Execute("click OptionsMenuInstaller/CloseButton");
+            host.Execute("click OptionsMenuInstaller/ContainerTransform/CloseButton");
             host.Execute("click MainMenuInstaller/OptionsButton");
             host.Execute("click CleanButton(Clone)Video/_button");
             Assert.Contains("_captionText \"Options/UISize/Large\"", host.Dump());
@@ -169,22 +169,22 @@ namespace Client.Tests
             Host host = new Host("Adventure");
             host.Frames(5);
             host.Execute("key Escape");
-            host.Execute("click PauseMenuInstaller/SaveGameButton");
+            host.Execute("click PauseMenuInstaller/ContainerTransform/SaveGameButton");
             Assert.Equal("", host.Execute("type NameInputField My first kingdom"));
-            host.Execute("click SaveLoadGameMenuInstaller/SaveButton");
+            host.Execute("click SaveLoadGameMenuInstaller/ContainerTransform/SaveButton");
             host.Frames(5);
             Assert.Contains("\"Common/GameSaved\"", host.Dump());
 
             host.Execute("key Escape");
-            host.Execute("click PauseMenuInstaller/LoadGameButton");
+            host.Execute("click PauseMenuInstaller/ContainerTransform/LoadGameButton");
             Assert.Contains("_text \"My first kingdom\"", host.Dump());
             Assert.DoesNotContain("_text \"QuickSave\"", host.Dump());
-            host.Execute("click SaveLoadGameMenuInstaller/CloseButton");
+            host.Execute("click SaveLoadGameMenuInstaller/ContainerTransform/CloseButton");
 
             host.Execute("key F5");
             host.Frames(5);
             host.Execute("key Escape");
-            host.Execute("click PauseMenuInstaller/LoadGameButton");
+            host.Execute("click PauseMenuInstaller/ContainerTransform/LoadGameButton");
             Assert.Contains("_text \"QuickSave\"", host.Dump());
         }
     }
