@@ -274,7 +274,7 @@ namespace Client.Tests
         // The host of a joined listed game leaves the adventure it started: the host-disconnect message is up only until this client takes over as host
         // from its own state, a frame later, so another player can join the game it hosts.
         [Fact]
-        public void HostLeavingAStartedGameShowsItsMessageAndTheClientHostsFromItsOwnState()
+        public void HostLeavingAStartedGameLetsTheClientHostFromItsOwnState()
         {
             Host host = OpenGameList();
             Run(host, "type GameListMenuInstaller/JoinCodeInputField FRIDAY01", "click GameListMenuInstaller/JoinCodeButton/_button", "frames 200", TakeTeam, "remote-take-team",
