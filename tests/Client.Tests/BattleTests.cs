@@ -218,6 +218,22 @@ namespace Client.Tests
             Assert.Contains("      _text \"7 0:1:", host.Dump());
         }
 
+        // Once the spell is cast the troop acts again: a right click on the enemy that walked up strikes it.
+        [Fact]
+        public void AfterASpellIsCastTheTroopStillStrikesTheEnemy()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            host.Execute("tile 4 1 right");
+            host.Execute("frames 30");
+            host.Execute("click BattleEndTurnHUD/_endTurnButton");
+            host.Execute("frames 100");
+            host.Execute("battle-add-essence 5");
+            host.Execute("click Quickbar/Slot0");
+            host.Execute("tile 5 1");
+            Assert.Matches(@"\[Game log\] BattleLog/TroopAttack/Basic\(.*, 7, 2\)", PlayerLines.Run(host, "frames 30", "tile 5 1 right"));
+        }
+
         [Fact]
         public void ACastSpellPlaysItsEffectOnTheTroopItReaches()
         {

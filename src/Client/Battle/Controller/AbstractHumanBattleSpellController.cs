@@ -11,7 +11,7 @@ namespace SongsOfConquest.Client.Battle.Controller
 {
     // The spell-casting part of the human battle controller: which spell is being aimed, in which
     // casting state, and the targets picked so far. When a tier's number of targets is reached the
-    // cast is made and the controller goes back to Free.
+    // cast is made and the controller goes back to None, which returns the battle controller to the current troop.
     public abstract class AbstractHumanBattleSpellController : IHumanBattleSpellController, IInitializable, IDisposable, ITickable
     {
         public enum State
@@ -251,7 +251,7 @@ namespace SongsOfConquest.Client.Battle.Controller
 
         private void ClearCast()
         {
-            SetState(State.Free);
+            SetState(State.None);
             _currentSpell = null;
             _currentSpellTier = null;
             _selectedTargets.Clear();
