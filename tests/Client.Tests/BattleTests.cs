@@ -266,6 +266,23 @@ namespace Client.Tests
             Assert.Contains(Enumerable.Range(0, 30), _ => host.Execute("frames 10") == "" && host.Dump().Contains("SiegeAmbienceEffect(Clone)"));
         }
 
+        // A gate struck down to nothing leaves its tile: the attacker's next troop walks onto it instead of striking it again.
+        [Fact]
+        public void ABrokenGateLetsTheAttackersNextTroopWalkOntoItsTile()
+        {
+            Host host = ArmyCreatorTests.HotseatBattle("Item 2: Battle/Siege");
+            host.Execute("frames 170");
+            host.Execute("tile 3 1 right");
+            host.Execute("frames 60");
+            host.Execute("battle-damage-map-entity 1 29");
+            Assert.Contains("[Game log] BattleLog/MapEntityAttack/Basic(", PlayerLines.Run(host, "tile 4 1 right", "frames 30"));
+            host.Execute("click BattleEndTurnHUD/_endTurnButton");
+            host.Execute("frames 30");
+            string log = PlayerLines.Run(host, "tile 4 1 right", "frames 60");
+            Assert.DoesNotContain("MapEntityAttack", log);
+            Assert.Contains("-> TroopMoveToPoint", log);
+        }
+
         [Fact]
         public void WhenTheDefendersRiderFallsItsRiderlessMountShows()
         {

@@ -992,6 +992,11 @@ namespace SongsOfConquest.Client.Battle
                 health.Damage(damage);
                 var result = new DamageResult { StateId = mapEntityId, Damage = damage, SizeAfter = health.HealthLeft, Type = DamageType.Melee };
                 OnDamage?.Invoke(new OnDamagePayload { AttackerId = attackerId, Result = result, TargetIsMapEntity = true });
+                // A destroyed entity (a broken gate) leaves the battlefield: its tile is free to walk through and nothing strikes it again.
+                if (health.HealthLeft == 0)
+                {
+                    _mapEntities.RemoveAll(e => e.Id == mapEntityId);
+                }
             }
         }
 
