@@ -475,13 +475,11 @@ namespace EnginePlayer
                     Set(menu, (button, Get<Component>(troops, button)));
                 }
             },
-            // A menu's inventory panel stands in the menu's content, which the menu hides until it opens.
-            ["ArtifactMarketMenu"] = menu => Get<Component>(menu, "_inventoryHUD").transform.SetParent(Get<Component>(menu, "_topCanvasGroup").transform),
+            // The trading menu's parts stand in its background's content, which the menu hides until it opens.
             ["TradingMenuInstaller"] = installer =>
             {
                 var settings = Get<SongsOfConquest.Client.Adventure.UI.Trading.TradingMenu.Settings>(installer, "_settings");
-                settings.leftInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
-                settings.rightInventory.transform.SetParent(Get<Component>(settings.background, "_topCanvasGroup").transform);
+                InBackground(settings, nameof(settings.background));
                 // Each side's inventory trades with the other's.
                 Set(settings.leftInventory, ("_otherInventory", settings.rightInventory));
                 Set(settings.rightInventory, ("_otherInventory", settings.leftInventory));
@@ -501,6 +499,39 @@ namespace EnginePlayer
             // The research menu's and the changelog's parts stand in their containers, hidden while they are closed, as their blockers (and the research menu's selected mark) beside them are.
             ["ResearchMenu"] = menu => ClosedInContainer(menu, "_container", "_uiBlocker", "_selectedImage"),
             ["ChangelogMenu"] = menu => ClosedInContainer(menu, "_container", "_uiblocker"),
+            // The adventure's menus and popups, the lobby's rules, a campaign entry, the victory screen's stats and loot, and the speech bubble: their parts stand in the containers they hide
+            // (the town's and the dwelling's troop purchase pages and the market's and trading menu's inventory panels in their menus' content).
+            ["TownInteractionMenu"] = menu => InContainer(menu, "_topCanvasGroup"),
+            ["DwellingInteractionMenu"] = menu => InContainer(menu, "_topCanvasGroup"),
+            ["ArtifactMarketMenu"] = menu => InContainer(menu, "_topCanvasGroup"),
+            ["PurchaseWielderMenu"] = menu => InContainer(menu, "_topCanvasGroup"),
+            ["TroopManagementMenu"] = menu => InContainer(menu, "_topCanvasGroup"),
+            ["CommanderLevelUpMenuInstaller"] = installer => InBackground(Get<object>(installer, "_settings"), "AdventureMenuBackground"),
+            ["HostileJoinMenuInstaller"] = installer => InBackground(Get<object>(installer, "_settings"), "Background"),
+            ["RandomEventMenuInstaller"] = installer => InContainer(Get<object>(installer, "_settings"), "TopGameObject"),
+            ["WorldChoiceMenu"] = menu => InContainer(menu, "_container"),
+            ["WorldConfirmMenu"] = menu => InContainer(menu, "_container"),
+            ["WorldLorePanel"] = menu => InContainer(menu, "_container"),
+            ["MapMessagePopup"] = menu => InContainer(menu, "_container"),
+            ["CustomMessageMenu"] = menu => InContainer(menu, "_container"),
+            ["PostBattleLootContainer"] = loot => InContainer(loot, "_mainContainer"),
+            ["PostAdventureStatsMenuInstaller"] = installer => InContainer(Get<object>(installer, "_settings"), "Container"),
+            ["SpeechbubbleInstaller"] = installer => InContainer(installer, "_transform"),
+            ["LobbyMapSettingsMenu"] = menu => InContainer(menu, "_container", "_uiBlocker"),
+            ["CampaignSelectMenuEntry"] = entry => InContainer(entry, "_mainTransform"),
+            // Each side's spell panel stands in its container, hidden for a side not played here; the spellbook, its blocker, the target instruction and the hotkey icon beside it.
+            ["BattleHUDInstaller"] = installer =>
+            {
+                foreach (string side in new[] { "_attackerSpellsHUD", "_defenderSpellsHUD" })
+                {
+                    InContainer(Get<object>(installer, side), "Container", "SpellbookUIBlockerButton", "TargetInstruction", "SpellBook", "HotkeyInputIcon");
+                }
+            },
+            // The lobby's player settings panel and its row dropdown are closed until a row opens them.
+            ["LobbyPlayerSettingsMenu"] = menu => ((Component)menu).gameObject.SetActive(false),
+            ["IconDropdown"] = menu => ((Component)menu).gameObject.SetActive(false),
+            // A selection layer's default selectable stands in the canvas group that the layer makes interactable while it is on top.
+            ["UISelectionLayer"] = layer => InContainer(layer, "_canvasGroup"),
             // The player menu's entries open its one resource popup, which the menu hides as it closes.
             ["AdventurePlayerMenu"] = menu =>
             {
@@ -517,15 +548,13 @@ namespace EnginePlayer
                     Set(entry, ("_troopDraft", Get<Component>(container, "_armyCreatorTroopDraft")));
                 }
             },
-            // A user menu's buttons and its blocker are hidden until the menu is shown.
+            // A user menu's buttons and its blocker are hidden until the menu is shown; its button entry is a prefab, which only its copies stand for.
             ["PlatformUserMenu"] = menu =>
             {
+                Get<Component>(menu, "userButtonEntry").gameObject.blankPrefab = true;
                 Get<GameObject>(menu, "_container").SetActive(false);
                 Get<Component>(menu, "_uiBlocker").gameObject.SetActive(false);
             },
-            // The town and dwelling menus' troop purchase pages are hidden until the purchase page is opened.
-            ["TownInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
-            ["DwellingInteractionMenu"] = menu => Get<Component>(menu, "_purchaseTroopsSubMenu").gameObject.SetActive(false),
             // The map entity mini-menu's action buttons: defence, hiring and razing or occupying.
             ["MiniMenuActions"] = actions =>
             {
@@ -695,12 +724,16 @@ namespace EnginePlayer
                 UnityEngine.Object.DestroyImmediate(Get<CanvasGroup>(credits, "scrollAreaCG").gameObject);
                 Set(credits, ("topScrollSpeed", 50f), ("dragMulti", 50f), ("scrollAreaCG", Get<Transform>(credits, "ScrollArea").gameObject.AddComponent<CanvasGroup>()));
             },
-            // The battlegrounds result's buttons and commanders stand in its canvas group, which the menu shows once the result is in.
+            // The battlegrounds result's buttons and commanders stand in its canvas group, which the menu shows once the result is in; the victory's and the defeat's texts in their containers.
             ["BattleResultMenu"] = menu =>
             {
-                foreach (string part in new[] { "_battleOnlyQuickplayButton", "_battleOnlyMainMenuButton", "_attackerBattleOnlyCommander", "_defenderBattleOnlyCommander" })
+                foreach ((string container, string[] parts) in new[] { ("_battleOnlyCanvasGroup", new[] { "_battleOnlyQuickplayButton", "_battleOnlyMainMenuButton", "_attackerBattleOnlyCommander", "_defenderBattleOnlyCommander" }),
+                    ("_victoryContainer", new[] { "_victoryText", "_victoryTextGlow", "_victoryBackgroundCanvasGroup" }), ("_defeatContainer", new[] { "_defeatText", "_defeatTextCanvasGroup" }) })
                 {
-                    Get<Component>(menu, part).transform.SetParent(Get<Component>(menu, "_battleOnlyCanvasGroup").transform);
+                    foreach (string part in parts)
+                    {
+                        Get<Component>(menu, part).transform.SetParent(Get<Component>(menu, container).transform);
+                    }
                 }
             },
             // The save-army popup's dialog stands in its container, hidden until the popup opens; the army editor it saves from opens it with its save button.
@@ -854,9 +887,13 @@ namespace EnginePlayer
 
         // A menu's parts (the objects its settings or the menu itself hold) stand in the container that it shows and hides, but for those named beside it
         // and its selection layer, which registers itself as it wakes, before the menu pushes it.
-        private static void InContainer(object menu, string container, params string[] besides)
+        private static void InContainer(object menu, string container, params string[] besides) => InContainer(menu, Part(menu, container), besides);
+
+        // A menu's parts stand in the content of its adventure menu background, which the background shows and hides.
+        private static void InBackground(object menu, string background) => InContainer(menu, Part(Get<object>(menu, background), "_topCanvasGroup"));
+
+        private static void InContainer(object menu, Transform parent, params string[] besides)
         {
-            Transform parent = Part(menu, container);
             foreach (string field in SerializedFields.Of(menu.GetType()).Select(x => x.Name).Where(x => !besides.Contains(x) && !(Get<object>(menu, x) is SongsOfConquest.Client.UI.UISelectionLayer)))
             {
                 Transform part = Part(menu, field);

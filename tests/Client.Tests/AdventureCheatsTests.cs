@@ -22,7 +22,7 @@ namespace Client.Tests
             host.Execute("tile 3 3");
             host.Execute("tile 3 3");
             host.Frames(30);
-            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/" + page + "/_button"));
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_topCanvasGroup/" + page + "/_button"));
         }
 
         [Fact]
@@ -71,7 +71,7 @@ namespace Client.Tests
             host.Execute("tile 3 3");
             host.Execute("tile 3 3");
             host.Frames(30);
-            Assert.Matches("TownInteractionMenuPrefab\\(Clone\\)\n *_wielderInteractHeader\n(.*\n){7} *_troopHUD\n(.*\n){5} *_amountText\n", host.Dump());
+            Assert.Matches("TownInteractionMenuPrefab\\(Clone\\)\n(.*\n){4} *_wielderInteractHeader\n(.*\n){7} *_troopHUD\n(.*\n){4} *_amountText\n", host.Dump());
         }
 
         // The first commander's backpack, seen in the trade with the second, holds its sword and the one the cheat added.

@@ -77,7 +77,7 @@ namespace Client.Tests
             const string Counter = "hover _listParent/_entryPrefab(Clone)/_reviveCounterButton";
             const string EndTurn = "click EndTurnHUDInstaller/EndTurnButton";
             string[] revive = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30",
-                "click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#1", "click PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton", "frames 30" };
+                "click PurchaseWielderMenuPrefab(Clone)/_topCanvasGroup/_entryContainer/_entryPrefab(Clone)#1", "click PurchaseWielderMenuPrefab(Clone)/_topCanvasGroup/_wielderDetails/_purchaseButton", "frames 30" };
             Host host = Starts.Adventure("tile 5 5", "adv-kill-commander", "tile 6 5", Counter, "frames 40");
             Assert.Contains("TooSoonToRevive({ RoundsUntilFree = 5 })", host.Dump());
             Assert.Contains("ReviveForACost({ RoundsUntilFree = 3 })", host.DumpAfter(EndTurn, "frames 300", EndTurn, "frames 300", Counter, "frames 40"));
@@ -365,9 +365,9 @@ namespace Client.Tests
             Assert.Matches(First + "-31.25, -31.25", host.Dump());
             Assert.Matches(First + "-21.88, -31.25", host.DumpAfter("tile 5 5", "tile 8 5", "tile 8 5", "frames 200"));
             PlayerLines.Run(host, "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30",
-                "click PurchaseWielderMenuPrefab(Clone)/_entryContainer/_entryPrefab(Clone)#3");
+                "click PurchaseWielderMenuPrefab(Clone)/_topCanvasGroup/_entryContainer/_entryPrefab(Clone)#3");
             Assert.Equal(5, System.Text.RegularExpressions.Regex.Matches(host.Execute("dump"), "_smallObjectPrefab\\(Clone\\)").Count);
-            string dump = host.DumpAfter("click PurchaseWielderMenuPrefab(Clone)/_wielderDetails/_purchaseButton", "frames 30");
+            string dump = host.DumpAfter("click PurchaseWielderMenuPrefab(Clone)/_topCanvasGroup/_wielderDetails/_purchaseButton", "frames 30");
             Assert.Equal(6, System.Text.RegularExpressions.Regex.Matches(dump, "_smallObjectPrefab\\(Clone\\)").Count);
         }
 
@@ -397,10 +397,10 @@ namespace Client.Tests
         public void TroopPanelShowsTheCommandersTroopsAndSplitsTheHoveredStackByItsKey()
         {
             Host host = Trade();
-            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"10\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *Slot2\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *leftMoveAllButton", host.Execute("dump"));
+            Assert.Matches("leftTroopHud\\n.*\\n *Slot0\\n(.*\\n){2} *_amountText \"10\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *Slot2\\n(.*\\n){2} *_amountText\\n(.*\\n){3} *leftMoveAllButton", host.Execute("dump"));
             string dump = host.DumpAfter("hover leftTroopHud/Slot0", "key Shift+3", "frames 5");
-            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"7\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText \"3\"\\n(.*\\n){3} *Slot2\\n(.*\\n){2} *_amountText\\n", dump);
-            Assert.Matches("rightTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"11\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText\\n", dump);
+            Assert.Matches("leftTroopHud\\n.*\\n *Slot0\\n(.*\\n){2} *_amountText \"7\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText \"3\"\\n(.*\\n){3} *Slot2\\n(.*\\n){2} *_amountText\\n", dump);
+            Assert.Matches("rightTroopHud\\n.*\\n *Slot0\\n(.*\\n){2} *_amountText \"11\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText\\n", dump);
         }
 
         // The commander's attack of 3 and defence of 2 add to its troops' attack and defence.
@@ -435,18 +435,18 @@ namespace Client.Tests
         [Fact]
         public void ANewArtifactPingsTheHud()
         {
-            Host host = Starts.Adventure("tile 5 5", "tile 9 8", "tile 9 8", "frames 30", "click ArtifactMarketMenuPrefab(Clone)/_gridContainer/_artifactEntryPrefab(Clone)/_button");
+            Host host = Starts.Adventure("tile 5 5", "tile 9 8", "tile 9 8", "frames 30", "click ArtifactMarketMenuPrefab(Clone)/_topCanvasGroup/_gridContainer/_artifactEntryPrefab(Clone)/_button");
             Assert.Contains("UIRoundPingEffect\n  masterCanvas\n", host.DumpAfter("frames 110"));
-            Assert.Contains("UIRoundPingEffect\n  masterCanvas [hidden]\n", host.DumpAfter("click ArtifactMarketMenuPrefab(Clone)/_buyButton/_button", "frames 110"));
+            Assert.Contains("UIRoundPingEffect\n  masterCanvas [hidden]\n", host.DumpAfter("click ArtifactMarketMenuPrefab(Clone)/_topCanvasGroup/_buyButton/_button", "frames 110"));
         }
 
         [Fact]
         public void TradingMenuOpensForTwoCommandersAndMovesAllTroopsAcross()
         {
             // The commander further left on the map stands on the left panel.
-            string dump = Trade().DumpAfter("click TradingMenuPrefab(Clone)/leftMoveAllButton", "frames 5");
-            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText\\n", dump);
-            Assert.Matches("rightTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"11\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText \"10\"", dump);
+            string dump = Trade().DumpAfter("click TradingMenuPrefab(Clone)/background/_topCanvasGroup/leftMoveAllButton", "frames 5");
+            Assert.Matches("leftTroopHud\\n.*\\n *Slot0\\n(.*\\n){2} *_amountText\\n", dump);
+            Assert.Matches("rightTroopHud\\n.*\\n *Slot0\\n(.*\\n){2} *_amountText \"11\"\\n(.*\\n){3} *Slot1\\n(.*\\n){2} *_amountText \"10\"", dump);
         }
 
         // The pointer over the map shows what stands on the tile under it, and follows it to the next tile.

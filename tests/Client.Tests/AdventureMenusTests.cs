@@ -21,7 +21,7 @@ namespace Client.Tests
             Assert.Contains("HeaderText \"Adventure/RandomEvents/Storm/Name\"", dump);
             Assert.Contains("-5 Resources/Wood", dump);
 
-            Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/ConfirmButton", "frames 5"));
+            Assert.DoesNotContain("TopGameObject", host.DumpAfter("click RandomEventMenuPrefab(Clone)/TopGameObject/ConfirmButton", "frames 5"));
         }
 
         // The first commander, its stack raised to twenty, walks onto the enemy's first commander (5 15): the attack opens the pre-battle menu,
@@ -59,8 +59,8 @@ namespace Client.Tests
             Assert.Equal(3, Regex.Matches(dump, "SkillChoiceHeaders\\d \"Adventure/CommanderLevelUp/\\w+Header\"").Count);
 
             // Next round the winner walks to the second commander, and the trade shows its troops.
-            dump = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60", "click EndTurnButton", "frames 10", "tile 6 5 right", "tile 6 5 right", "frames 200");
-            Assert.Matches("leftTroopHud\\n(.*\\n){2} *Slot0\\n(.*\\n){2} *_amountText \"16\"", dump);
+            dump = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/AdventureMenuBackground/_topCanvasGroup/LeftSkill/_button", "frames 60", "click EndTurnButton", "frames 10", "tile 6 5 right", "tile 6 5 right", "frames 200");
+            Assert.Matches("leftTroopHud\\n.*\\n *Slot0\\n(.*\\n){2} *_amountText \"16\"", dump);
             Assert.Matches("leftInventory\\n(.*\\n)* *Backpack\\n(.*\\n)*? *_artifactParent\\n *_inventoryArtifactPrefab\\(Clone\\)\\n(.*\\n){9} *_inventoryArtifactPrefab\\(Clone\\)", dump);
         }
 
@@ -70,7 +70,7 @@ namespace Client.Tests
         [Fact]
         public void TheNeutralArmyDeclinedIsFoughtByThePlayerInTheBattleSceneAndTheResultComesBackToTheAdventure()
         {
-            Host host = Starts.Adventure("tile 5 5", "tile 12 5", "tile 12 5", "frames 30", "click HostileJoinMenuPrefab(Clone)/NoButton", "frames 60");
+            Host host = Starts.Adventure("tile 5 5", "tile 12 5", "tile 12 5", "frames 30", "click HostileJoinMenuPrefab(Clone)/Background/_topCanvasGroup/NoButton", "frames 60");
             string dump = host.Dump();
             Assert.Contains("DefenderNameText \"Commanders/Hostile0/Name\"", dump);
             Assert.Contains("_battleButton\n        _button [button]\n", dump);
@@ -102,7 +102,7 @@ namespace Client.Tests
             Assert.Matches("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("adv-level-up", "frames 30"));
             Assert.Equal(new Vector3(5, 0, 5), host.Find("Camera").transform.position);
 
-            Assert.DoesNotMatch("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60"));
+            Assert.DoesNotMatch("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/AdventureMenuBackground/_topCanvasGroup/LeftSkill/_button", "frames 60"));
             Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
 
             host.Execute("tile 5 15");
@@ -128,8 +128,8 @@ namespace Client.Tests
             string dump = host.DumpAfter("adv-win", "frames 30");
             Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleVictory\"", dump);
             Assert.DoesNotMatch("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n", dump);
-            Assert.Matches("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 1, 1, 0, 27, 1500\\)\"\\n"
-                + " *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 2, 0, 1, 11, 1000\\)\"\\n *CloseButton", host.DumpAfter("click PostAdventureMenuPrefab(Clone)/_statsButton"));
+            Assert.Matches("AdventurePostGameMenuPrefab\\(Clone\\)\\n *Container\\n *CloseButton\\n(.*\\n){4} *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 1, 1, 0, 27, 1500\\)\"\\n"
+                + " *TeamEntryPrefab\\(Clone\\) \"Adventure/PostAdventureStatsMenu/TeamStats\\(Team 2, 0, 1, 11, 1000\\)\"\\n", host.DumpAfter("click PostAdventureMenuPrefab(Clone)/_statsButton"));
 
             Assert.Contains("_descriptionTitle \"Adventure/PostAdventureMenu/ObjectivesTitleDefeat\"", Starts.Adventure("adv-win 1", "frames 30").Dump());
         }
@@ -158,7 +158,7 @@ namespace Client.Tests
 
             Assert.Matches(Open, host.DumpAfter("tile 9 5", "frames 60"));
 
-            Assert.DoesNotMatch(Open, host.DumpAfter("click LoreWorldPanelPrefab(Clone)/_closeButton", "frames 30"));
+            Assert.DoesNotMatch(Open, host.DumpAfter("click LoreWorldPanelPrefab(Clone)/_container/_closeButton", "frames 30"));
         }
 
         // The first commander walks along the row of map objects south of it (8 11 to 12 11), each raising its world popup: the shrine's
@@ -178,10 +178,10 @@ namespace Client.Tests
                 return host.DumpAfter("click " + answer, "frames 30");
             }
 
-            Assert.Contains("ExperienceText \"500 / 1000\"", VisitAndAnswer(8, "WorldMenuPrefab(Clone)/_buttonParent/Choice1", "_headerText \"MapEntities/Shrine/Header\"", "_text \"MapEntities/Shrine/Wisdom\""));
-            Assert.Contains("ExperienceText \"800 / 1000\"", VisitAndAnswer(9, "WorldConfirmMenuPrefab(Clone)/_confirmButton", "_costText \"Resources/Gold/Amount(100)\""));
-            Assert.Contains("ExperienceText \"900 / 1000\"", VisitAndAnswer(10, "CustomMessageMenuPrefab(Clone)/_positiveButton", "_bodyText \"MapEntities/Hermit/Body\"", "_text \"MapEntities/Hermit/Listen\""));
-            VisitAndAnswer(11, "HintPopupPrefab(Clone)/_closeButton", "_bodyText \"MapEntities/Signpost/Body\"");
+            Assert.Contains("ExperienceText \"500 / 1000\"", VisitAndAnswer(8, "WorldMenuPrefab(Clone)/_container/_buttonParent/Choice1", "_headerText \"MapEntities/Shrine/Header\"", "_text \"MapEntities/Shrine/Wisdom\""));
+            Assert.Contains("ExperienceText \"800 / 1000\"", VisitAndAnswer(9, "WorldConfirmMenuPrefab(Clone)/_container/_confirmButton", "_costText \"Resources/Gold/Amount(100)\""));
+            Assert.Contains("ExperienceText \"900 / 1000\"", VisitAndAnswer(10, "CustomMessageMenuPrefab(Clone)/_container/_positiveButton", "_bodyText \"MapEntities/Hermit/Body\"", "_text \"MapEntities/Hermit/Listen\""));
+            VisitAndAnswer(11, "HintPopupPrefab(Clone)/_container/_closeButton", "_bodyText \"MapEntities/Signpost/Body\"");
 
             VisitAndAnswer(12, "TeleportMenuPrefab(Clone)/_destinationParent/Destination1", "_text \"2, 10\"", "_text \"14, 2\"");
             Assert.Matches("HoverTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander00/Name\"", host.DumpAfter("frames 30", "hover 14 2", "frames 2"));

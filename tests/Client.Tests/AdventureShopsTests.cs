@@ -26,11 +26,11 @@ namespace Client.Tests
         {
             Host host = MoveTo(9, 8);
             Assert.Contains("_headerText \"MapEntities/ArtifactMarket/Name\"", host.Dump());
-            const string Entry = "ArtifactMarketMenuPrefab(Clone)/_gridContainer/_artifactEntryPrefab(Clone)/_button";
+            const string Entry = "ArtifactMarketMenuPrefab(Clone)/_topCanvasGroup/_gridContainer/_artifactEntryPrefab(Clone)/_button";
 
             Assert.True(host.Click(Entry));
             Assert.Contains("_buyItemTitle \"Artifacts/Ring\"", host.Dump());
-            Assert.True(host.Click("ArtifactMarketMenuPrefab(Clone)/_buyButton/_button"));
+            Assert.True(host.Click("ArtifactMarketMenuPrefab(Clone)/_topCanvasGroup/_buyButton/_button"));
 
             // The market's only artifact is sold: its place in the grid is empty.
             Assert.Matches(@"_gridContainer\n\s+_artifactEntryPrefab\(Clone\)\n\s+_button\n\s+_button \[button, disabled\]", host.Dump());
@@ -49,7 +49,7 @@ namespace Client.Tests
             string picked = host.Dump();
             Assert.Contains("_sellItemTitle \"Artifacts/Sword\"", picked);
             Assert.Matches(@"_sellButton\n(\s+_\w+( \[button\])?\n)*\s+_costText ""20 Gold""", picked);
-            Assert.True(host.Click("ArtifactMarketMenuPrefab(Clone)/_sellButton/_button"));
+            Assert.True(host.Click("ArtifactMarketMenuPrefab(Clone)/_topCanvasGroup/_sellButton/_button"));
             host.Frames(10);
 
             Assert.Null(host.Find(Owned));
@@ -62,7 +62,7 @@ namespace Client.Tests
             Host host = MoveTo(6, 5, true);
 
             Assert.Contains("_viewRadiusText \"0\"", host.Dump());
-            Assert.NotNull(host.Find("TradingMenuPrefab(Clone)/leftPortrait"));
+            Assert.NotNull(host.Find("TradingMenuPrefab(Clone)/background/_topCanvasGroup/leftPortrait"));
             Assert.Contains("NameText \"Commanders/Commander00/Name\" [hidden]", host.Dump());
         }
 
@@ -76,13 +76,13 @@ namespace Client.Tests
             Assert.Contains("TitleText \"Adventure/FightOrFlight/Join/Title\"", offer);
             Assert.Matches(Done + "Discard", offer);
 
-            Assert.True(host.Click("HostileJoinMenuPrefab(Clone)/YesButton"));
+            Assert.True(host.Click("HostileJoinMenuPrefab(Clone)/Background/_topCanvasGroup/YesButton"));
             host.Frames(30);
             string joined = host.Dump();
             Assert.Contains("JoinText \"Adventure/FightOrFlight/Join/JoinInformationText\"", joined);
             Assert.Matches(Done + "Close", joined);
 
-            Assert.True(host.Click("HostileJoinMenuPrefab(Clone)/DoneButton"));
+            Assert.True(host.Click("HostileJoinMenuPrefab(Clone)/Background/_topCanvasGroup/DoneButton"));
             host.Frames(30);
             Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", host.Dump());
         }
@@ -98,7 +98,7 @@ namespace Client.Tests
             Assert.Contains("_headerText \"Skills/TroopSize/Name\"", offer);
             Assert.Contains("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/NewSkillHeader\"", offer);
 
-            string after = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/LeftSkill/_button", "frames 60");
+            string after = host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/AdventureMenuBackground/_topCanvasGroup/LeftSkill/_button", "frames 60");
             Assert.DoesNotContain("SkillChoiceHeaders0 \"", after);
             Assert.Contains("NameText \"Commanders/Commander00/Name\"\n", after);
 

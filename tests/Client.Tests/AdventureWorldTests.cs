@@ -107,7 +107,7 @@ namespace Client.Tests
 
             PlayerLines.Run(host, "tile 6 5", "tile 3 3", "tile 3 3", "frames 30", "click _defencePanelTroops/_moveToDefenceButton", "frames 5");
             Assert.Contains("    Fortified\n      _staticBanner\n      _banner\n    Addon\n", MapObject(host, "Town(Clone)"));
-            PlayerLines.Run(host, "click TownInteractionMenuPrefab(Clone)/_wielderInteractHeader/_closeButton/_button", "frames 30", "tile 5 5", "tile 3 13", "tile 3 13", "frames 30", "click OccupyToggle", "frames 30");
+            PlayerLines.Run(host, "click TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_wielderInteractHeader/_closeButton/_button", "frames 30", "tile 5 5", "tile 3 13", "tile 3 13", "frames 30", "click OccupyToggle", "frames 30");
             Assert.Contains("] [team colour 0]\n", MapObject(host, "Town(Clone)", 2));
         }
 
@@ -274,7 +274,7 @@ namespace Client.Tests
         [Fact]
         public void AfterAMenusCloseUpTheKeepLeansToTheCameraAgain()
         {
-            Host host = Starts.Adventure("tile 5 5", "tile 3 3", "tile 3 3", "frames 60", "click TownInteractionMenuPrefab(Clone)/_wielderInteractHeader/_closeButton/_button", "frames 60");
+            Host host = Starts.Adventure("tile 5 5", "tile 3 3", "tile 3 3", "frames 60", "click TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_wielderInteractHeader/_closeButton/_button", "frames 60");
             Assert.Contains("\nCamera [turned 55, 0, 0]\n", host.Dump());
             Assert.Contains("Keep [turned 55, 0, 0]", MapObject(host, "Town(Clone)"));
         }

@@ -179,7 +179,7 @@ namespace Client.Tests
 
             host.Execute("battle-add-essence 5");
             Assert.Contains("SpellAmount \"1\"", host.Dump());
-            host.Execute("click BattleHUDInstaller/SpellbookButton");
+            host.Execute("click BattleHUDInstaller/Container/SpellbookButton");
             string dump = host.Dump();
             Assert.Contains("BattleSpell5 [button]\n", dump);
             Assert.Contains("BattleSpell10 [button, disabled]\n", dump);

@@ -72,7 +72,7 @@ namespace Client.Tests
             Assert.Contains("Successfully set campaign:Neutral as completed an unlocked!", PlayerLines.Run(host, "complete-all-campaigns"));
             host.Execute("click MainMenuInstaller/CampaignButton");
             host.Frames(3);
-            host.Execute("click Neutral/_startCampaignButton/_button");
+            host.Execute("click Neutral/_mainTransform/_startCampaignButton/_button");
             host.Frames(3);
 
             Assert.DoesNotContain("_avProMediaPlayerPrefab(Clone)", host.Dump());

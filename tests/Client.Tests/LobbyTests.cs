@@ -123,20 +123,30 @@ namespace Client.Tests
         public void MatchRulesChangeOnlyWhenApplied()
         {
             Host host = OpenLobby();
-            const string Toggle = "_lobbyMapSettingsMenu/_contentContainer/TogglePrefab(Clone)DisableRandomEvents/_toggle";
+            const string Toggle = "_lobbyMapSettingsMenu/_container/_contentContainer/TogglePrefab(Clone)DisableRandomEvents/_toggle";
 
             // Reopened, the rules page shows the lobby's rules.
-            Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click " + Toggle, "click _lobbyMapSettingsMenu/_cancelButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
+            Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click " + Toggle, "click _lobbyMapSettingsMenu/_container/_cancelButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
             Assert.Contains("_toggle [toggle off]", host.Section("LobbyMapSettings").Split("DisableRandomEvents")[1]);
 
             // A dropdown's item and a typed seed are kept too.
-            Run(host, "click " + Toggle, "click LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshDropdownPrefab(Clone)WielderCap/_dropdown", "click Item 3: 3",
-                "type LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshInputFieldPrefab(Clone)RandomSeed 1234",
-                "click _lobbyMapSettingsMenu/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
+            Run(host, "click " + Toggle, "click LobbyMapSettings/_lobbyMapSettingsMenu/_container/_contentContainer/TextMeshDropdownPrefab(Clone)WielderCap/_dropdown", "click Item 3: 3",
+                "type LobbyMapSettings/_lobbyMapSettingsMenu/_container/_contentContainer/TextMeshInputFieldPrefab(Clone)RandomSeed 1234",
+                "click _lobbyMapSettingsMenu/_container/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
             string rules = host.Section("LobbyMapSettings");
             Assert.Contains("_toggle [toggle on]", rules.Split("DisableRandomEvents")[1]);
             Assert.Contains("_captionText \"3\"", rules.Split("WielderCap")[1]);
             Assert.Contains("_inputField [input \"1234\"]", rules);
+        }
+
+        // The rules page's Apply button is there to click only while the page is open: it closes with the page.
+        [Fact]
+        public void AClosedRulesPagesApplyButtonIsNotThereToClick()
+        {
+            Host host = OpenLobby();
+            Assert.Equal("Nothing to click at '_applyButton/_button'.", host.Execute("click _applyButton/_button"));
+            Assert.Equal("", Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click _applyButton/_button"));
+            Assert.Equal("Nothing to click at '_applyButton/_button'.", host.Execute("click _applyButton/_button"));
         }
 
         // Each of the five rule dropdowns offers its rule's values; a picked value is kept once applied.
@@ -144,9 +154,9 @@ namespace Client.Tests
         public void RuleDropdownsOfferTheirValuesAndKeepThePickedOne()
         {
             Host host = OpenLobby();
-            const string Rules = "LobbyMapSettings/_lobbyMapSettingsMenu/_contentContainer/TextMeshDropdownPrefab(Clone)";
+            const string Rules = "LobbyMapSettings/_lobbyMapSettingsMenu/_container/_contentContainer/TextMeshDropdownPrefab(Clone)";
             Run(host, "click LobbyMapSettings/_changeMapSettingsButton/_button", "click " + Rules + "HostileGrowthRate/_dropdown",
-                "click Item 3: Lobby/MapSettings/HostileGrowthSpeed/Fast", "click _lobbyMapSettingsMenu/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
+                "click Item 3: Lobby/MapSettings/HostileGrowthSpeed/Fast", "click _lobbyMapSettingsMenu/_container/_applyButton/_button", "click LobbyMapSettings/_changeMapSettingsButton/_button");
             Assert.Contains("_captionText \"Lobby/MapSettings/HostileGrowthSpeed/Fast\"", host.Section("LobbyMapSettings"));
 
             foreach (string rule in new[] { "ResourcesMultiplier", "DwellingMultiplier", "HostileInitialSize", "HostileGrowthRate", "InitialExploration" })

@@ -108,7 +108,7 @@ namespace Client.Tests
         internal static Host ArleonCampaignMap()
         {
             Start(out Host host);
-            PlayerLines.Run(host, "click MainMenuInstaller/CampaignButton", "frames 3", "click Arleon/_startCampaignButton/_button", "frames 3");
+            PlayerLines.Run(host, "click MainMenuInstaller/CampaignButton", "frames 3", "click Arleon/_mainTransform/_startCampaignButton/_button", "frames 3");
             return host;
         }
 
@@ -127,7 +127,7 @@ namespace Client.Tests
             Assert.Contains("_campaignNameText \"Campaign/Arleon/Title\"", page);
 
             // The first mission is open, the second one locked until the first is won.
-            string map = host.DumpAfter("click Arleon/_startCampaignButton/_button", "frames 3");
+            string map = host.DumpAfter("click Arleon/_mainTransform/_startCampaignButton/_button", "frames 3");
             Assert.Contains("  Arleon1\n    _button [button]\n", map);
             Assert.Contains("  Arleon2\n    _button [button, disabled]\n", map);
             Assert.DoesNotContain("_linePrefab(Clone)", map);
@@ -175,7 +175,7 @@ namespace Client.Tests
             Start(out Host host);
             host.Execute("click MainMenuInstaller/CampaignButton");
             host.Frames(3);
-            Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.DumpAfter("click Neutral/_startCampaignButton/_button", "frames 3"));
+            Assert.Contains("_avProMediaPlayerPrefab(Clone)", host.DumpAfter("click Neutral/_mainTransform/_startCampaignButton/_button", "frames 3"));
 
             host.Frames(60 * 6);
 
@@ -192,7 +192,7 @@ namespace Client.Tests
             {
                 host.Execute("click MainMenuInstaller/CampaignButton");
                 host.Frames(3);
-                host.Execute("click CustomCampaignEntry/_startCampaignButton/_button");
+                host.Execute("click CustomCampaignEntry/_mainTransform/_startCampaignButton/_button");
                 host.Frames(3);
                 Assert.Contains("_titleText \"Campaign/Custom1/Title\"", host.Dump());
 

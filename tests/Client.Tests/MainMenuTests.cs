@@ -33,9 +33,9 @@ namespace Client.Tests
             Assert.Contains("TownInteractionMenuPrefab(Clone)", town);
             Assert.Contains("_amountText \"10\"", town);
             // The team started with the game's resources: the town's troops are for sale to it.
-            Assert.Matches("_purchaseButton\n *_button \\[button\\]\n(.*\n){3} *_purchaseButtonGoldIcon\n.*\n *_purchaseButtonGoldAmount \"120\"", host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
+            Assert.Matches("_purchaseButton\n *_button \\[button\\]\n(.*\n){3} *_purchaseButtonGoldIcon\n.*\n *_purchaseButtonGoldAmount \"120\"", host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_purchaseTroopsButton/_button"));
 
-            string dump = host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_wielderInteractHeader/_closeButton/_button", "frames 30", "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
+            string dump = host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_wielderInteractHeader/_closeButton/_button", "frames 30", "click EndTurnHUDInstaller/EndTurnButton", "frames 60");
             Assert.Contains("_roundTexts0 \"Adventure/TeamQueueHUD/RoundLabel(<color=#FFFFFF>2</color>)\"", dump);
             // Both teams are in the queue, the player's on turn again.
             Assert.Matches("_entryContainer\n *_entryPrefab\\(Clone\\)\n *_nameText \"Team 1\"\n *_currentTurnMarker\n *_entryPrefab\\(Clone\\)\n *_nameText \"Team 2\"\n *_roundTexts0", dump);

@@ -61,7 +61,7 @@ namespace Client.Tests
         {
             Host host = EnterTown();
             Assert.Contains("_buildingName \"MapEntities/Town/Name\"", host.Dump());
-            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_purchaseTroopsButton/_button"));
             string offered = host.Dump();
             Assert.Contains("_purchaseButtonGoldAmount \"120\"", offered);
             Assert.Contains("_purchaseButtonGoldAmount \"200\"", offered);
@@ -78,7 +78,7 @@ namespace Client.Tests
         public void WithoutGoldTheTownRefusesThePurchase()
         {
             Host host = EnterTown("adv-empty-resources");
-            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_purchaseTroopsButton/_button"));
 
             host.Execute("click " + Purchase + "#1");
 
@@ -93,7 +93,7 @@ namespace Client.Tests
         public void TheUpgradeButtonUpgradesThePoolsTroopsItsGoldPaysFor()
         {
             Host host = EnterTown("adv-empty-resources", "adv-add-gold 10");
-            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_purchaseTroopsButton/_button"));
             Assert.Equal(3, Count(host.Dump(), "_totalAmountText \"/4\""));
 
             string dump = host.DumpAfter("click _troopContainer/_activeEntryPrefab(Clone)/_upgradeButton/_button#1");
@@ -107,7 +107,7 @@ namespace Client.Tests
         public void ThePoolsUpgradedTroopsShowInTheUpgradedRowWhereTheyAreBought()
         {
             Host host = EnterTown("adv-empty-resources", "adv-add-gold 90");
-            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_purchaseTroopsButton/_button"));
+            Assert.True(host.Click("TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_purchaseTroopsButton/_button"));
 
             string upgraded = host.DumpAfter("click _troopContainer/_activeEntryPrefab(Clone)/_upgradeButton/_button#1");
             Assert.Equal(new[] { "/0", "/0", "/4", "/4", "/4", "/0" }, Regex.Matches(upgraded, "_totalAmountText \"(.*)\"").Select(m => m.Groups[1].Value));
@@ -122,7 +122,7 @@ namespace Client.Tests
         {
             Host host = Starts.Adventure("adv-empty-resources", "adv-add-gold 30", "tile 5 5", "tile 3 3", "click CommanderHUDInstaller/MoveButton/_moveButton/_button", "frames 30");
             string entry = "_upgradeTroopsSubMenu/_upgradeTroopsContainer/_upgradeEntryPrefab(Clone)";
-            string priced = host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_upgradeTroopsButton/_button");
+            string priced = host.DumpAfter("click TownInteractionMenuPrefab(Clone)/_topCanvasGroup/_upgradeTroopsButton/_button");
             AssertLines(priced, "_targetTroopText \"Neutral/MilitiaUpgraded/Name\"", "_targetTroopPortrait", "_targetTroopAmountText \"6\"");
             AssertLines(priced, "_goldPriceText \"5\"", "_slider", "_slider [slider 6]");
             AssertLines(priced, "_purchaseButton", "_button [button]");
@@ -145,7 +145,7 @@ namespace Client.Tests
             host.Frames(30);
             Assert.Contains("_buildingName \"MapEntities/Dwelling/Name\"", host.Dump());
 
-            Assert.True(host.Click("DwellingInteractionMenuPrefab(Clone)/" + Purchase));
+            Assert.True(host.Click("DwellingInteractionMenuPrefab(Clone)/_topCanvasGroup/" + Purchase));
 
             Assert.Contains("_totalAmountText \"/0\"", host.Dump());
         }
@@ -254,7 +254,7 @@ namespace Client.Tests
         [Fact]
         public void ACommanderHiredInTheTownForItsPriceJoinsTheCommanderList()
         {
-            const string Menu = "PurchaseWielderMenuPrefab(Clone)/";
+            const string Menu = "PurchaseWielderMenuPrefab(Clone)/_topCanvasGroup/";
             string[] open = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click PurchaseWielderAction", "frames 30" };
             Host host = Starts.Adventure(open);
             string dump = host.Dump();
@@ -305,7 +305,7 @@ namespace Client.Tests
         public void TroopsAndACommanderStoredInTheTownsDefenceStayThereUntilEjected()
         {
             string[] defence = { "click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click ManageDefenceAction", "frames 30" };
-            const string Troops = "_mapEntityTroopHUD\n(.*\n){2} *Slot0\n(.*\n){2} *_amountText \"10\"";
+            const string Troops = "_mapEntityTroopHUD\n(.*\n){1,2} *Slot0\n(.*\n){2} *_amountText \"10\"";
             const string Wielder = "\n      _defencePanelWielder\n *_storedWielderTopContainer\n *_storeButton\n(.*\n){4} *_";
             var host = new Host();
             PlayerLines.Run(host, "frames 2", "load-map Duel", "frames 200", "key Space", "frames 60", "tile 5 5", "tile 3 3", "tile 3 3", "frames 30");
