@@ -129,6 +129,16 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // Button South under the crosshair selects the second commander, then sets its destination two tiles on and, pressed again, sends it there.
+        [Fact]
+        public void TheGamepadSelectsAndMovesTheCommanderUnderTheCrosshair()
+        {
+            Host host = Starts.Adventure("gamepad connect", "frames 30");
+            PlayerLines.Run(host, Enumerable.Repeat("stick Left Stick -1 -0.5", 20).Append("key Button South").Concat(Enumerable.Repeat("stick Left Stick 0 1", 4)).ToArray());
+            Assert.Contains("Commander 7 [at (6.00, 0.00, 7.00)]", host.DumpAfter("key Button South", "frames 5", "key Button South", "frames 120"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {

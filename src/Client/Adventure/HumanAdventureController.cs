@@ -40,7 +40,7 @@ namespace SongsOfConquest.Client.Adventure
     // another tile (or a secondary click on any tile) sets the selected commander's destination and
     // shows its path, and a second click there, the move button or its key sends the move. Also
     // cycles the selection through the local team's commanders and towns. In gamepad mode it follows
-    // what lies under the gamepad cursor, the crosshair in the middle of the screen.
+    // what lies under the gamepad cursor, the crosshair in the middle of the screen, where Button South clicks.
     public class HumanAdventureController : IHumanAdventureController, IInitializable, ITickable, IDisposable
     {
         private readonly IClientAdventureFacade _facade;
@@ -85,6 +85,7 @@ namespace SongsOfConquest.Client.Adventure
             _inputManager.Screen.Secondary.OnClick += HandleSecondaryClick;
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.MoveToDestination, HandleMoveToDestinationKey);
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Common.EndTurn, HandleEndTurnKey);
+            _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Gamepad.AdventureSouthButton, HandleGamepadSouthButton);
             _actionSignals.OnMoveToDestination += MoveToDestination;
             _selectionHandler.OnCommanderChanged += HandleCommanderChanged;
             _facade.Commands.OnCommanderMoved += HandleCommanderMoved;
@@ -103,7 +104,7 @@ namespace SongsOfConquest.Client.Adventure
         // The gamepad cursor's tile, what stands there, how much of it the local team has seen and whether the selected commander finds a way there.
         public void Tick()
         {
-            if (_inputManager.CurrentInputMode != InputMode.Gamepad || !TryGetTileAt(new Vector2(_inputManager.Screen.Width / 2f, _inputManager.Screen.Height / 2f), out Vector2Int tile))
+            if (_inputManager.CurrentInputMode != InputMode.Gamepad || !TryGetCrosshairTile(out Vector2Int tile))
             {
                 return;
             }
@@ -185,11 +186,24 @@ namespace SongsOfConquest.Client.Adventure
 
         private void HandlePrimaryClick()
         {
-            if (!TryGetClickedTile(out Vector2Int tile))
+            if (TryGetClickedTile(out Vector2Int tile))
             {
-                return;
+                SelectOrClickDestination(tile);
             }
+        }
 
+        // The gamepad's Button South does on the tile under the crosshair what a primary click does there.
+        private void HandleGamepadSouthButton()
+        {
+            if (CanInteract && TryGetCrosshairTile(out Vector2Int tile))
+            {
+                SelectOrClickDestination(tile);
+            }
+        }
+
+        // An own commander on the tile is selected; another tile is the selected commander's destination.
+        private void SelectOrClickDestination(Vector2Int tile)
+        {
             ICommanderState commander = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControlId, tile);
             if (commander != null && commander.TeamId == _facade.Teams.LocalTeamInControlId)
             {
@@ -213,6 +227,12 @@ namespace SongsOfConquest.Client.Adventure
         {
             tile = default;
             return CanInteract && !_inputManager.Screen.Primary.IsOverUI && TryGetTileAt(_inputManager.Screen.Primary.Position, out tile);
+        }
+
+        // The map tile under the gamepad crosshair, in the middle of the screen.
+        private bool TryGetCrosshairTile(out Vector2Int tile)
+        {
+            return TryGetTileAt(new Vector2(_inputManager.Screen.Width / 2f, _inputManager.Screen.Height / 2f), out tile);
         }
 
         // The map tile at that point of the screen.
