@@ -139,6 +139,16 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // The left shoulder selects the team's next commander, the right shoulder its next town, whose mini-menu opens.
+        [Fact]
+        public void TheGamepadShouldersSelectTheNextCommanderAndTown()
+        {
+            Host host = Starts.Adventure("gamepad connect", "key Left Shoulder", "frames 5", "key Left Shoulder", "frames 5");
+            Assert.Contains("      NameText \"Commanders/Commander01/Name\"\n", host.Section("AdventureHUDInstaller"));
+            Assert.Matches("MapEntityMiniMenuPrefab\\(Clone\\)\n.*\n.*\n *_canvasGroup\n.*\n *_nameText \"MapEntities/Town/Name\"", host.DumpAfter("key Right Shoulder", "frames 30"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {

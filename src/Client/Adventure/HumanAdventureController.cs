@@ -86,6 +86,8 @@ namespace SongsOfConquest.Client.Adventure
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.MoveToDestination, HandleMoveToDestinationKey);
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Common.EndTurn, HandleEndTurnKey);
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Gamepad.AdventureSouthButton, HandleGamepadSouthButton);
+            _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.NextCommander, HandleNextCommanderKey);
+            _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.NextTown, HandleNextTownKey);
             _actionSignals.OnMoveToDestination += MoveToDestination;
             _selectionHandler.OnCommanderChanged += HandleCommanderChanged;
             _facade.Commands.OnCommanderMoved += HandleCommanderMoved;
@@ -316,6 +318,16 @@ namespace SongsOfConquest.Client.Adventure
             {
                 _actionSignals.TryToggleEndTurn.SafeInvoke();
             }
+        }
+
+        private void HandleNextCommanderKey()
+        {
+            TrySelectNextIdleCommander();
+        }
+
+        private void HandleNextTownKey()
+        {
+            TrySelectNextTown();
         }
 
         private void HandleMoveToDestinationKey()
