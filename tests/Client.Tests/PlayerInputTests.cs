@@ -149,6 +149,16 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // Button East takes the camera, panned away by the left stick, back to the selected commander at (5, 5).
+        [Fact]
+        public void TheGamepadsButtonEastReturnsTheCameraToTheSelectedCommander()
+        {
+            Host host = Starts.Adventure("gamepad connect", "key Left Shoulder", "frames 5");
+            PlayerLines.Run(host, Enumerable.Repeat("stick Left Stick 1 0", 10).Append("key Button East").Append("frames 60").ToArray());
+            Assert.Equal("The camera is located at 5 x 5", host.Execute("adv-move-camera-to"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {

@@ -8,8 +8,8 @@ using UnityEngine;
 
 namespace SongsOfConquest.Client.Adventure
 {
-    // The adventure map camera; the HUD's centre-selection signal moves it to the selected commander or map entity,
-    // and the camera's move action (the gamepad's left stick) pans it over the map.
+    // The adventure map camera; the HUD's centre-selection signal and the gamepad's Button East move it to the selected
+    // commander or map entity, and the camera's move action (the gamepad's left stick) pans it over the map.
     public class AdventureCameraController : AbstractCameraController, ICameraController, System.IDisposable
     {
         // A fixed panning speed for recordings; zero means the normal panning.
@@ -38,6 +38,7 @@ namespace SongsOfConquest.Client.Adventure
             base.Initialize();
             _actionSignals.OnCenterSelection += CenterSelection;
             _inputManager.AddInputCallback(InputLevel.Adventure, new StickCallback(InputActions.Camera.MoveCamera, Pan));
+            _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Gamepad.AdventureEastButton, CenterSelection);
         }
 
         public void Dispose()
