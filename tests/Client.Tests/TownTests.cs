@@ -219,6 +219,16 @@ namespace Client.Tests
             Assert.Contains(opened, host.Dump());
         }
 
+        // With a gamepad the town's mini-menu (the right shoulder picks the next town) focuses its first action, which the confirm button takes.
+        [Fact]
+        public void TheGamepadsConfirmTakesTheFocusedActionOfTheTownsMiniMenu()
+        {
+            Host host = Starts.Adventure("gamepad connect", "key Right Shoulder", "frames 30");
+            Assert.Contains("ManageDefenceAction [button] [focus]", host.Dump());
+            Assert.Contains("_mainTitle \"MapEntities/Town/Name\"", host.DumpAfter("key Button South", "frames 30"));
+            host.Execute("gamepad disconnect");
+        }
+
         // Razing or converting the town, chosen in the claim menu from its mini-menu, shows in the mini-menu as the town's status with a mark
         // for each round it takes, filled as the rounds pass. Once the rounds are spent a razed town leaves the map and the town list.
         [Theory]

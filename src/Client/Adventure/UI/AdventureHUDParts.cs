@@ -123,8 +123,8 @@ namespace SongsOfConquest.Client.Adventure.UI
         }
     }
 
-    // One action button of the map entity mini menu or the commander sheet.
-    public class MiniMenuActionButton : MonoBehaviour, IPointerClickHandler
+    // One action button of the map entity mini menu or the commander sheet; a click or a submit (the gamepad's confirm) takes it.
+    public class MiniMenuActionButton : MonoBehaviour, IPointerClickHandler, ISubmitHandler
     {
         [SerializeField] private HUDActionType _actionType;
         [SerializeField] private Selectable _selectable;
@@ -150,6 +150,11 @@ namespace SongsOfConquest.Client.Adventure.UI
             {
                 OnClicked?.Invoke(this);
             }
+        }
+
+        public void OnSubmit(BaseEventData eventData)
+        {
+            OnPointerClick(null);
         }
     }
 
