@@ -229,6 +229,16 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // The gamepad's D-pad up focuses the town list's entry, whose confirm opens the town's mini-menu.
+        [Fact]
+        public void TheGamepadsDpadUpFocusesTheTownList()
+        {
+            Host host = Starts.Adventure("gamepad connect", "key Dpad Up", "frames 5");
+            Assert.Contains("_entryParent\n        _entryPrefab(Clone)\n          Button\n            _button [button] [focus]\n", host.Dump());
+            Assert.Contains("ManageDefenceAction [button] [focus]", host.DumpAfter("key Button South", "frames 30"));
+            host.Execute("gamepad disconnect");
+        }
+
         // Razing or converting the town, chosen in the claim menu from its mini-menu, shows in the mini-menu as the town's status with a mark
         // for each round it takes, filled as the rounds pass. Once the rounds are spent a razed town leaves the map and the town list.
         [Theory]

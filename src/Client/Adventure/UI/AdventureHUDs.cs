@@ -163,7 +163,8 @@ namespace SongsOfConquest.Client.Adventure.UI
         }
     }
 
-    // The list of the local team's towns; choosing one selects it (and closes the list if set so).
+    // The list of the local team's towns; choosing one selects it (and closes the list if set so). The gamepad's town-list key
+    // (D-pad up) focuses its first entry.
     public class TownListUI : IInitializable, IDisposable
     {
         [Serializable]
@@ -180,6 +181,7 @@ namespace SongsOfConquest.Client.Adventure.UI
         private readonly ISelectionHandler _selectionHandler;
         private readonly bool _closeOnSelect;
         private readonly List<ITownListHUDEntry> _entries = new List<ITownListHUDEntry>();
+        [Inject] private SongsOfConquest.Client.InputManagement.IInputManager _inputManager;
 
         public TownListUI(Settings settings, IUIPool<ITownListHUDEntry> pool, IClientAdventureFacade facade, ISelectionHandler selectionHandler,
             bool closeOnSelect)
@@ -198,6 +200,7 @@ namespace SongsOfConquest.Client.Adventure.UI
             _facade.Commands.OnNewTurn += HandleNewTurn;
             _facade.Commands.OnMapEntityClaimed += HandleEntityClaimed;
             _facade.Commands.OnMapEntitySiegeStateChanged += HandleSiegeStateChanged;
+            _inputManager.AddInputCallback(SongsOfConquest.Client.InputManagement.InputLevel.ClientInput, SongsOfConquest.Client.InputManagement.InputActions.Gamepad.SelectTownList, HandleSelectTownListKey);
             Refresh();
         }
 
@@ -206,6 +209,7 @@ namespace SongsOfConquest.Client.Adventure.UI
             _facade.Commands.OnNewTurn -= HandleNewTurn;
             _facade.Commands.OnMapEntityClaimed -= HandleEntityClaimed;
             _facade.Commands.OnMapEntitySiegeStateChanged -= HandleSiegeStateChanged;
+            _inputManager.Unregister(this);
             _pool.DespawnAll();
             _entries.Clear();
         }
@@ -232,6 +236,14 @@ namespace SongsOfConquest.Client.Adventure.UI
                 entry.SetTown(town);
                 entry.OnUIEvent = HandleEntryEvent;
                 _entries.Add(entry);
+            }
+        }
+
+        private void HandleSelectTownListKey()
+        {
+            if (_entries.Count > 0)
+            {
+                EventSystem.current.SetSelectedGameObject(_entries[0].GetSelectable().gameObject);
             }
         }
 
