@@ -194,7 +194,9 @@ namespace EnginePlayer
             ["MainMenuContentScene"] = new SceneDefinition
             {
                 Installers = new[] { "SongsOfConquest.Client.Menu.Main.MainMenuInstaller" },
-                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager+Zenject.ZenjectBinding" },
+                // Its root selection layer, last, wakes after the menus' own layers.
+                Components = new[] { "SongsOfConquest.ClientView.Menu.Main.ReadURL", "SongsOfConquest.Client.Menu.Mods.MapOfTheWeek", "SongsOfConquest.Client.Menu.Main.SocialManagerInformationUI", "MainMenuThemeManager+Zenject.ZenjectBinding",
+                    "SongsOfConquest.Client.UI.UISelectionLayer+UnityEngine.CanvasGroup" },
             },
             ["CampaignSelectScene"] = new SceneDefinition
             {
@@ -801,6 +803,25 @@ namespace EnginePlayer
                     rect.anchorMin = Vector2.zero;
                     rect.anchorMax = Vector2.one;
                     rect.sizeDelta = Vector2.zero;
+                }
+            },
+            // The main menu's buttons stand in a column, Campaign at the top.
+            ["MainMenuInstaller"] = installer =>
+            {
+                var settings = ((SongsOfConquest.Client.Menu.Main.MainMenuInstaller)installer)._settings;
+                var buttons = new[] { settings.CampaignButton, settings.SkirmishButton, settings.HotseatButton, settings.MultiplayerButton, settings.CodexButton,
+                    settings.OptionsButton, settings.CreditsButton, settings.QuitButton, settings.MoreButton };
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    buttons[i].transform.localPosition = new Vector3(0f, -60f * i, 0f);
+                }
+            },
+            // A scene's root selection layer (the main menu's) is pushed as it wakes: with a gamepad it focuses the main menu's campaign button.
+            ["UISelectionLayer"] = layer =>
+            {
+                if (((Component)layer).transform.parent == null)
+                {
+                    Set(layer, ("_pushOnAwake", true), ("_defaultSelectable", UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Menu.Main.MainMenuInstaller>(true)._settings.CampaignButton.GetSelectable()));
                 }
             },
             // The pause menu's parts stand in its container, hidden while it is closed; its buttons in a column, Resume at the top.

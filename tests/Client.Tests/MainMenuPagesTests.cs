@@ -334,6 +334,17 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // With a gamepad the main menu focuses its first button; the D-pad moves down the column to Options, which the confirm button opens.
+        [Fact]
+        public void TheGamepadMovesDownTheMainMenuAndOpensTheOptions()
+        {
+            Start(out Host host);
+            PlayerLines.Run(host, "gamepad connect", "frames 2", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Dpad Down", "frames 2");
+            Assert.Contains("  OptionsButton\n    _button [button] [focus]\n", host.Section("MainMenuInstaller"));
+            Assert.Contains("    CloseButton\n      _button [button] [focus]\n", host.DumpAfter("key Button South", "frames 2"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void GamepadDisconnectShowsTheBlockingPopupUntilAGamepadIsBack()
         {
