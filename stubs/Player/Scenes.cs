@@ -444,9 +444,12 @@ namespace EnginePlayer
                 }
             },
             // The lobby's map picker is the installer's object, which the picker shows while it is open and hides once a map is picked or it is cancelled.
+            // Its selection layer has no default: the picker focuses the picked map's entry.
             ["LobbyMapSettingsMenuInstaller"] = installer =>
             {
-                Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenu.Settings>(installer, "_selectSettings").Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
+                var select = Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMapSelectMenu.Settings>(installer, "_selectSettings");
+                select.Container = ((Component)installer).gameObject.AddComponent<SongsOfConquest.Client.UI.UITransform>();
+                select.SelectionLayer.DefaultSelectable = null;
                 HiddenAtStart.Add(((Component)installer).gameObject);
             },
             // The claim menu's parts stand in its container, which the menu shows while it is open.
@@ -805,6 +808,8 @@ namespace EnginePlayer
                     rect.sizeDelta = Vector2.zero;
                 }
             },
+            // The lobby's map type menu focuses its all-maps button as it opens.
+            ["MapTypeMenu"] = menu => Get<SongsOfConquest.Client.UI.UISelectionLayer>(menu, "_selectionLayer").DefaultSelectable = Get<SongsOfConquest.Client.UI.UIButton>(menu, "_allMapsButton").GetSelectable(),
             // The main menu's buttons stand in a column, Campaign at the top.
             ["MainMenuInstaller"] = installer =>
             {

@@ -25,6 +25,17 @@ namespace Client.Tests
         private const string SelectMap = "click LobbyMapSettingsMenuInstaller/SelectButton/_button";
         private const string TakeTeam = "click ContentParent/PlayerEntryPrefab(Clone)/_takeTeamButton/_button";
 
+        // With a gamepad the lobby's map type menu focuses its all-maps button, whose confirm opens the map picker focused on the lobby's map.
+        [Fact]
+        public void TheGamepadConfirmsTheMapTypeAndFindsTheLobbysMapFocusedInThePicker()
+        {
+            Host host = new Host();
+            PlayerLines.Run(host, "frames 2", "gamepad connect", "frames 2", "key Dpad Down", "key Button South", "frames 30");
+            Assert.Contains("_allMapsButton\n      _button [button] [focus]\n", host.Dump());
+            Assert.Contains("EntryPrefab(Clone)\n      _button [button] [focus]\n        _button [button]\n        _text \"Duel\"", host.DumpAfter("key Button South", "frames 5"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void AllMapsPageListsTheGamesMapsAndSortsThemAndTheChosenMapSetsTheLobbysTeams()
         {
