@@ -345,6 +345,17 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // Button East (the gamepad's cancel) closes the options opened from the main menu; the focus comes back to the Options button.
+        [Fact]
+        public void TheGamepadsButtonEastClosesTheOptions()
+        {
+            Start(out Host host);
+            PlayerLines.Run(host, "gamepad connect", "frames 2", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Button South", "frames 2", "key Button East", "frames 2");
+            Assert.DoesNotContain("CloseButton", host.Section("OptionsMenuInstaller"));
+            Assert.Contains("  OptionsButton\n    _button [button] [focus]\n", host.Section("MainMenuInstaller"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void GamepadDisconnectShowsTheBlockingPopupUntilAGamepadIsBack()
         {

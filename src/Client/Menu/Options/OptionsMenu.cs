@@ -127,6 +127,11 @@ namespace SongsOfConquest.Client.Menu.Options
         public void OnOpened()
         {
             _inputManager.AddInputCallback(InputLevel.O_OptionsMenu, InputActions.UI.ExitMenu, Close);
+            // With a gamepad, Cancel (Button East) closes the menu too, as the codex does.
+            if (_inputManager.CurrentInputMode == InputMode.Controller)
+            {
+                _inputManager.AddInputCallback(InputLevel.O_OptionsMenu, InputActions.UI.Cancel, Close);
+            }
             // The gamepad's focus starts on the close button, as the pause menu's does on Resume.
             if (!_selectionLayerStack.IsLayerOnStack(_settings.SelectionLayer))
             {
