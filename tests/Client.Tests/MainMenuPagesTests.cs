@@ -356,6 +356,17 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // The gamepad's right shoulder opens the options' next tab, the left shoulder the one before.
+        [Fact]
+        public void TheGamepadsShouldersSwitchTheOptionsTabs()
+        {
+            Start(out Host host);
+            PlayerLines.Run(host, "click MainMenuInstaller/OptionsButton", "gamepad connect", "key Right Shoulder", "frames 2");
+            Assert.Contains("CleanButton(Clone)Video\n        _button [button, disabled]", host.Dump());
+            Assert.Contains("CleanButton(Clone)Gameplay\n        _button [button, disabled]", host.DumpAfter("key Left Shoulder", "frames 2"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void GamepadDisconnectShowsTheBlockingPopupUntilAGamepadIsBack()
         {

@@ -127,6 +127,7 @@ namespace SongsOfConquest.Client.Menu.Options
         public void OnOpened()
         {
             _inputManager.AddInputCallback(InputLevel.O_OptionsMenu, InputActions.UI.ExitMenu, Close);
+            _inputManager.AddInputCallback(InputLevel.O_OptionsMenu, new ClickAxisCallback(InputActions.UI.SwitchTab, HandleSwitchTab));
             // With a gamepad, Cancel (Button East) closes the menu too, as the codex does.
             if (_inputManager.CurrentInputMode == InputMode.Controller)
             {
@@ -174,6 +175,12 @@ namespace SongsOfConquest.Client.Menu.Options
                 tab.Interactable = i != _currentContent;
             }
             CurrentContent?.Draw(this, _controller);
+        }
+
+        // The switch-tab keys (the gamepad's shoulders, Q and E) open the tab before or after the open one, round the tabs.
+        private void HandleSwitchTab(int direction)
+        {
+            ShowContent((_currentContent + direction + _contents.Count) % _contents.Count);
         }
 
         private void HandleExitToMenuClicked()
