@@ -334,6 +334,39 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // With a gamepad the main menu focuses its first button; the D-pad moves down the column to Options, which the confirm button opens.
+        [Fact]
+        public void TheGamepadMovesDownTheMainMenuAndOpensTheOptions()
+        {
+            Start(out Host host);
+            PlayerLines.Run(host, "gamepad connect", "frames 2", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Dpad Down", "frames 2");
+            Assert.Contains("  OptionsButton\n    _button [button] [focus]\n", host.Section("MainMenuInstaller"));
+            Assert.Contains("    CloseButton\n      _button [button] [focus]\n", host.DumpAfter("key Button South", "frames 2"));
+            host.Execute("gamepad disconnect");
+        }
+
+        // Button East (the gamepad's cancel) closes the options opened from the main menu; the focus comes back to the Options button.
+        [Fact]
+        public void TheGamepadsButtonEastClosesTheOptions()
+        {
+            Start(out Host host);
+            PlayerLines.Run(host, "gamepad connect", "frames 2", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Dpad Down", "key Button South", "frames 2", "key Button East", "frames 2");
+            Assert.DoesNotContain("CloseButton", host.Section("OptionsMenuInstaller"));
+            Assert.Contains("  OptionsButton\n    _button [button] [focus]\n", host.Section("MainMenuInstaller"));
+            host.Execute("gamepad disconnect");
+        }
+
+        // The gamepad's right shoulder opens the options' next tab, the left shoulder the one before.
+        [Fact]
+        public void TheGamepadsShouldersSwitchTheOptionsTabs()
+        {
+            Start(out Host host);
+            PlayerLines.Run(host, "click MainMenuInstaller/OptionsButton", "gamepad connect", "key Right Shoulder", "frames 2");
+            Assert.Contains("CleanButton(Clone)Video\n        _button [button, disabled]", host.Dump());
+            Assert.Contains("CleanButton(Clone)Gameplay\n        _button [button, disabled]", host.DumpAfter("key Left Shoulder", "frames 2"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void GamepadDisconnectShowsTheBlockingPopupUntilAGamepadIsBack()
         {

@@ -129,6 +129,36 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // Button South under the crosshair selects the second commander, then sets its destination two tiles on and, pressed again, sends it there.
+        [Fact]
+        public void TheGamepadSelectsAndMovesTheCommanderUnderTheCrosshair()
+        {
+            Host host = Starts.Adventure("gamepad connect", "frames 30");
+            PlayerLines.Run(host, Enumerable.Repeat("stick Left Stick -1 -0.5", 20).Append("key Button South").Concat(Enumerable.Repeat("stick Left Stick 0 1", 4)).ToArray());
+            Assert.Contains("Commander 7 [at (6.00, 0.00, 7.00)]", host.DumpAfter("key Button South", "frames 5", "key Button South", "frames 120"));
+            host.Execute("gamepad disconnect");
+        }
+
+        // The left shoulder selects the team's next commander, the right shoulder its next town, whose mini-menu opens.
+        [Fact]
+        public void TheGamepadShouldersSelectTheNextCommanderAndTown()
+        {
+            Host host = Starts.Adventure("gamepad connect", "key Left Shoulder", "frames 5", "key Left Shoulder", "frames 5");
+            Assert.Contains("      NameText \"Commanders/Commander01/Name\"\n", host.Section("AdventureHUDInstaller"));
+            Assert.Matches("MapEntityMiniMenuPrefab\\(Clone\\)\n.*\n.*\n *_canvasGroup\n.*\n *_nameText \"MapEntities/Town/Name\"", host.DumpAfter("key Right Shoulder", "frames 30"));
+            host.Execute("gamepad disconnect");
+        }
+
+        // Button East takes the camera, panned away by the left stick, back to the selected commander at (5, 5).
+        [Fact]
+        public void TheGamepadsButtonEastReturnsTheCameraToTheSelectedCommander()
+        {
+            Host host = Starts.Adventure("gamepad connect", "key Left Shoulder", "frames 5");
+            PlayerLines.Run(host, Enumerable.Repeat("stick Left Stick 1 0", 10).Append("key Button East").Append("frames 60").ToArray());
+            Assert.Equal("The camera is located at 5 x 5", host.Execute("adv-move-camera-to"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void ADropdownItemIsPickedByClickAndKeptInTheSettings()
         {
