@@ -116,6 +116,17 @@ namespace Client.Tests
             Assert.DoesNotContain("    _grabTroops\n", host.DumpAfter("tile 1 1", "frames 5", "gamepad disconnect"));
         }
 
+        // With a gamepad, D-pad Down opens the selected commander's gamepad troop screen, its ten troops in focus, over the hidden HUD.
+        [Fact]
+        public void TheGamepadsDpadDownOpensTheSelectedCommandersTroopScreen()
+        {
+            Host host = Starts.Adventure("gamepad connect", "click WielderButton_Commander00", "frames 5", "key Dpad Down", "frames 5");
+            string dump = host.Dump();
+            host.Execute("gamepad disconnect");
+            Assert.Contains("    _troopPanels0\n      _movableHudTroop\n      _teamColorController\n      Slot0\n        _container\n        _selectable [button] [focus]\n        _amountText \"10\"\n", dump);
+            Assert.Contains("  SelectionHUDContainer [hidden]\n", dump);
+        }
+
         // The left stick pans the camera, and with it the gamepad crosshair in the middle of the screen, whose colour tells what lies under it: the second
         // commander, the enemy's commander unseen in the fog, and the rock that the selected commander finds no way onto.
         [Fact]

@@ -40,7 +40,8 @@ namespace SongsOfConquest.Client.Adventure
     // another tile (or a secondary click on any tile) sets the selected commander's destination and
     // shows its path, and a second click there, the move button or its key sends the move. Also
     // cycles the selection through the local team's commanders and towns. In gamepad mode it follows
-    // what lies under the gamepad cursor, the crosshair in the middle of the screen, where Button South clicks.
+    // what lies under the gamepad cursor, the crosshair in the middle of the screen, where Button South clicks;
+    // its D-pad Down opens the selected commander's gamepad troop screen.
     public class HumanAdventureController : IHumanAdventureController, IInitializable, ITickable, IDisposable
     {
         private readonly IClientAdventureFacade _facade;
@@ -55,6 +56,7 @@ namespace SongsOfConquest.Client.Adventure
         [Zenject.InjectOptional] private SongsOfConquest.Client.Target.ILineTargetRenderer _targetLine;
         [Zenject.Inject] private GamepadHumanAdventureControllerModule _gamepadModule;
         [Zenject.Inject] private IFogRenderer _fogRenderer;
+        [Zenject.Inject] private AdventureMenuSystem _menuSystem;
         private bool _enabled = true;
         // The own commander that a sent move takes to another of the team's commanders, to trade on arrival.
         private (int CommanderId, int TargetId)? _tradeOnArrival;
@@ -88,6 +90,7 @@ namespace SongsOfConquest.Client.Adventure
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Gamepad.AdventureSouthButton, HandleGamepadSouthButton);
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.NextCommander, HandleNextCommanderKey);
             _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Adventure.NextTown, HandleNextTownKey);
+            _inputManager.AddInputCallback(InputLevel.Adventure, InputActions.Gamepad.OpenTroopHUD, HandleOpenTroopHUD);
             _actionSignals.OnMoveToDestination += MoveToDestination;
             _selectionHandler.OnCommanderChanged += HandleCommanderChanged;
             _facade.Commands.OnCommanderMoved += HandleCommanderMoved;
@@ -328,6 +331,16 @@ namespace SongsOfConquest.Client.Adventure
         private void HandleNextTownKey()
         {
             TrySelectNextTown();
+        }
+
+        // The gamepad's D-pad Down opens the selected commander's gamepad troop screen.
+        private void HandleOpenTroopHUD()
+        {
+            ICommanderState commander = SelectedOwnCommander();
+            if (CanInteract && commander != null)
+            {
+                _menuSystem.ShowGamepadTroopManagementMenu(new TroopParentData(Common.TroopParentType.Commander, commander.Id));
+            }
         }
 
         private void HandleMoveToDestinationKey()
