@@ -285,7 +285,6 @@ namespace EnginePlayer
         {
             // The map cameras stand above the map's near edge, looking down onto it.
             ["SongsOfConquest.Client.Adventure.AdventureSceneInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 16f),
-            ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings => PlaceCamera(settings, 6f),
             // The battle scene's path asset draws the battle's paths.
             ["Battle/LinePathInstaller"] = installer => Set(installer, ("_pathType", SongsOfConquest.Client.Path.LinePathInstaller.LinePathType.Battle)),
             // The camera's spots over the map behind the main menu, the title's first (where the camera starts), and the menu map of each faction.
@@ -535,8 +534,6 @@ namespace EnginePlayer
             // The lobby's player settings panel and its row dropdown are closed until a row opens them.
             ["LobbyPlayerSettingsMenu"] = menu => ((Component)menu).gameObject.SetActive(false),
             ["IconDropdown"] = menu => ((Component)menu).gameObject.SetActive(false),
-            // A selection layer's default selectable stands in the canvas group that the layer makes interactable while it is on top.
-            ["UISelectionLayer"] = layer => InContainer(layer, "_canvasGroup"),
             // The player menu's entries open its one resource popup, which the menu hides as it closes.
             ["AdventurePlayerMenu"] = menu =>
             {
@@ -854,9 +851,11 @@ namespace EnginePlayer
                     buttons[i].transform.localPosition = new Vector3(0f, -60f * i, 0f);
                 }
             },
-            // A scene's root selection layer (the main menu's) is pushed as it wakes: with a gamepad it focuses the main menu's campaign button.
+            // A selection layer's default selectable stands in the canvas group that the layer makes interactable while it is on top. A scene's
+            // root selection layer (the main menu's) is pushed as it wakes: with a gamepad it focuses the main menu's campaign button.
             ["UISelectionLayer"] = layer =>
             {
+                InContainer(layer, "_canvasGroup");
                 if (((Component)layer).transform.parent == null)
                 {
                     Set(layer, ("_pushOnAwake", true), ("_defaultSelectable", UnityEngine.Object.FindObjectOfType<SongsOfConquest.Client.Menu.Main.MainMenuInstaller>(true)._settings.CampaignButton.GetSelectable()));

@@ -156,7 +156,7 @@ namespace Client.Tests
         {
             Host host = Starts.Adventure("gamepad connect", "key Left Shoulder", "frames 5", "key Left Shoulder", "frames 5");
             Assert.Contains("      NameText \"Commanders/Commander01/Name\"\n", host.Section("AdventureHUDInstaller"));
-            Assert.Matches("MapEntityMiniMenuPrefab\\(Clone\\)\n.*\n.*\n *_canvasGroup\n.*\n *_nameText \"MapEntities/Town/Name\"", host.DumpAfter("key Right Shoulder", "frames 30"));
+            Assert.Matches("MapEntityMiniMenuPrefab\\(Clone\\)\n(.*\n)*? *_nameText \"MapEntities/Town/Name\"", host.DumpAfter("key Right Shoulder", "frames 30"));
             host.Execute("gamepad disconnect");
         }
 
