@@ -452,6 +452,24 @@ namespace EnginePlayer
                 select.SelectionLayer.DefaultSelectable = null;
                 HiddenAtStart.Add(((Component)installer).gameObject);
             },
+            // The lobby's player rows stand in a column, each row's buttons side by side; its start button below the rows, its map settings button above the rows' take-team buttons,
+            // which the lobby menu focuses as it opens: with a gamepad the D-pad goes down from there to the rows and on to the start button.
+            ["LobbyPlayerMenuInstaller"] = installer => Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyPlayerMenu.Settings>(installer, "_settings").ContentParent.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>(),
+            ["LobbyPlayerEntry"] = entry =>
+            {
+                var buttons = new[] { "_nameButton", "_settingsButton", "_takeTeamButton", "_colorButton", "_factionButton", "_wielderButton", "_aiModeButton", "_partnershipButton" };
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    Get<Component>(entry, buttons[i]).transform.localPosition = new Vector3(100f * i, 0f, 0f);
+                }
+            },
+            ["LobbyMenuButtonsInstaller"] = installer => Get<SongsOfConquest.Client.Adventure.Menu.Lobby.LobbyMenuButtons.Settings>(installer, "_settings").StartGameButton.transform.localPosition = new Vector3(200f, -1000f, 0f),
+            ["LobbyMapSettings"] = settings =>
+            {
+                var button = Get<SongsOfConquest.Client.UI.UIButton>(settings, "_changeMapSettingsButton");
+                button.transform.localPosition = new Vector3(200f, 100f, 0f);
+                Get<SongsOfConquest.Client.UI.UISelectionLayer>(UnityEngine.Object.FindObjectOfType<LobbyMenu>(true), "_selectionLayer").DefaultSelectable = button.GetSelectable();
+            },
             // The claim menu's parts stand in its container, which the menu shows while it is open.
             ["ClaimMenuInstaller"] = installer => InContainer(Get<SongsOfConquest.Client.Adventure.ClaimMenu.Settings>(installer, "_settings"), "ContainerCanvasGroup", "UIBlocker"),
             // The client-disconnect menu's parts stand in its container, hidden while it is closed; its save-and-quit and quit buttons in the host's button container.

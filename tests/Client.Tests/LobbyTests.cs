@@ -36,6 +36,18 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // With a gamepad the lobby focuses its map settings button; the D-pad goes down to the first row's take-team button, then on to Start.
+        [Fact]
+        public void TheGamepadTakesATeamInTheLobbyAndStartsTheGame()
+        {
+            Host host = new Host();
+            PlayerLines.Run(host, "frames 2", "gamepad connect", "frames 2", "key Dpad Down", "key Button South", "frames 30", "key Button South", "frames 5",
+                "key Button South", "frames 5", "key Dpad Down", "key Button South", "frames 5");
+            Assert.Contains("_nameText \"root\"", host.Section("LobbyPlayerMenuInstaller"));
+            Assert.Contains("AdventureHUDInstaller", host.DumpAfter("key Dpad Down", "key Dpad Down", "key Button South", "frames 200"));
+            host.Execute("gamepad disconnect");
+        }
+
         [Fact]
         public void AllMapsPageListsTheGamesMapsAndSortsThemAndTheChosenMapSetsTheLobbysTeams()
         {

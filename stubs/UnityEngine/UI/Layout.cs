@@ -1,4 +1,4 @@
-// Stand-in for the engine's layout components: they hold their settings; no layout pass runs, so rects keep the sizes they are given.
+// Stand-in for the engine's layout components: they hold their settings; rects keep the sizes they are given, and a vertical group stands its children in a column.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -162,8 +162,21 @@ namespace UnityEngine.UI
     {
     }
 
+    // Stands its active children in a column, in sibling order from the top, each below the one before by its height and the spacing (their x kept).
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
+        private void LateUpdate()
+        {
+            float top = -padding.top;
+            foreach (Transform child in transform)
+            {
+                if (child.gameObject.activeSelf && child is RectTransform rect)
+                {
+                    rect.anchoredPosition = new Vector2(rect.anchoredPosition.x, top - rect.rect.height * (1f - rect.pivot.y));
+                    top -= rect.rect.height + spacing;
+                }
+            }
+        }
     }
 
     public class GridLayoutGroup : LayoutGroup
