@@ -780,6 +780,17 @@ namespace EnginePlayer
                 UnityEngine.Object.DestroyImmediate(Get<Component>(menu, "_hourglassRotate").gameObject);
                 Set(menu, ("_hourglassRotate", Set(hourglass.gameObject.AddComponent<RotateSpriteInterval>(), ("SpriteToRotate", hourglass), ("interval", 1.5f), ("angle", 90f))));
             },
+            // The pre-battle menu is hidden until an attack shows it; its withdraw, quick battle and battle buttons stand in a row below its deployment image,
+            // the ready button where the battle button stands.
+            ["PreBattleMenu"] = menu =>
+            {
+                ((Component)menu).gameObject.SetActive(false);
+                var buttons = new[] { "_cancelButton", "_quickButton", "_battleButton", "_readyButton" };
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    Get<Component>(menu, buttons[i]).transform.localPosition = new Vector3(200f * Math.Min(i, 2) - 200f, -300f, 0f);
+                }
+            },
             // A commander's banners stand while its figure idles.
             ["WielderBannerController"] = banner => Get<SongsOfConquest.Client.View.Animation.SpriteAnimator>(banner, "_animatorToSyncWith").Animation = Set(ScriptableObject.CreateInstance<SongsOfConquest.Client.View.Animation.SpriteAnimation>(),
                 ("_clips", new List<SongsOfConquest.Client.View.Animation.SpriteAnimationClip> { new SongsOfConquest.Client.View.Animation.SpriteAnimationClip { Name = "Idle" } })),

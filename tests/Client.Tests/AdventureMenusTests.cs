@@ -90,6 +90,18 @@ namespace Client.Tests
             Assert.Contains("ExperienceText \"300 / 1000\"", dump);
         }
 
+        // With a gamepad the pre-battle menu against the neutral army focuses the attacker's troop in the deployment; the D-pad moves the focus
+        // down to the quick battle button and right to the battle button, whose confirm has the player fight the army in the battle scene.
+        [Fact]
+        public void WithAGamepadThePreBattleMenusFocusReachesItsBattleButtonWhoseConfirmBeginsTheBattle()
+        {
+            Host host = Starts.Adventure("tile 5 5", "tile 12 5", "tile 12 5", "frames 30", "click HostileJoinMenuPrefab(Clone)/Background/_topCanvasGroup/NoButton", "frames 60", "gamepad connect");
+            Assert.Contains("Troop0 [button] [focus]", host.Dump());
+            Assert.Contains("_quickButton\n        _button [button] [focus]", host.DumpAfter("key Dpad Down", "frames 2"));
+            Assert.Contains("[HumanBattleController: Main]", PlayerLines.Run(host, "key Dpad Right", "frames 2", "key Button South", "frames 400"));
+            host.Execute("gamepad disconnect");
+        }
+
         // The level-up menu asks for a close-up: its focus camera is live and the camera stands at the commander while the menu is open, and
         // goes back over the map once a skill is picked. An attack's quick battle asks for the scene transition: its overlay darkens the adventure before the battle scene.
         [Fact]

@@ -306,11 +306,11 @@ namespace Client.Tests
         {
             // The commander at 5 5 attacks the enemy's at 5 15: the pre-battle menu shows both sides' formations.
             Host host = Starts.Adventure("tile 5 5", "tile 5 15", "tile 5 15", "frames 30");
-            const string AtFirst = "Spawnpoint(0,0)\n          Troop0\n";
+            const string AtFirst = "Spawnpoint(0,0)\n          Troop0 [button]";
             Assert.Contains(AtFirst, host.Dump());
 
             Assert.Contains(AtFirst, host.DumpAfter("drag Troop0 Spawnpoint(11,4)"));
-            Assert.Contains("Spawnpoint(0,8)\n          Troop0\n", host.DumpAfter("drag Troop0 Spawnpoint(0,8)"));
+            Assert.Contains("Spawnpoint(0,8)\n          Troop0 [button]", host.DumpAfter("drag Troop0 Spawnpoint(0,8)"));
 
             host.Execute("click PreBattleMenu/_battleButton");
             host.Execute("frames 200");

@@ -1,4 +1,4 @@
-// Stand-in for the deployment view drawn into the pre-battle image: shows its spawn points ("Spawnpoint(x,y)") and troops ("Troop<id>") as objects on the image, and a troop dragged onto a spawn point moves there when the validators allow it.
+// Stand-in for the deployment view drawn into the pre-battle image: shows its spawn points ("Spawnpoint(x,y)") and troops ("Troop<id>") as objects on the image, a troop dragged onto a spawn point moves there when the validators allow it, and the placing side's first troop takes the gamepad's focus.
 using System;
 using System.Collections.Generic;
 using SongsOfConquest.Common;
@@ -85,6 +85,8 @@ namespace SongsOfConquest.Client.Deployment
             troop.transform.SetParent(_spawnpoints[spawnpointId].transform);
             var view = troop.AddComponent<DeploymentTroopView>();
             view.Id = id;
+            view.Side = teamType;
+            troop.AddComponent<Selectable>().interactable = !isLocked;
             view.Hovered = entered =>
             {
                 if (entered)
@@ -110,9 +112,18 @@ namespace SongsOfConquest.Client.Deployment
 
         public void Update(bool canBeInteractedWith) => _interactable = canBeInteractedWith;
 
-        // Troops are moved with the pointer only: there is no gamepad navigation between them here.
+        // Troops are moved with the pointer only; the gamepad's focus goes to the active side's first troop, from which the
+        // navigation reaches the menu's buttons.
         public void SetupNavigation(BattleSide activeTeam)
         {
+            foreach (GameObject troop in _troops.Values)
+            {
+                if (troop.GetComponent<DeploymentTroopView>().Side == activeTeam)
+                {
+                    EventSystem.current.SetSelectedGameObject(troop);
+                    return;
+                }
+            }
         }
 
         public void Dispose() => Clear();
@@ -123,6 +134,7 @@ namespace SongsOfConquest.Client.Deployment
     public class DeploymentTroopView : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerEnterHandler, IPointerExitHandler
     {
         public int Id;
+        public BattleSide Side;
         public Action<bool> Hovered;
         private Transform _spawnpoint;
 
