@@ -140,6 +140,18 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // The crosshair panned onto the second commander shows its name in the HUD tooltip; Left Trigger held (for the frame of its press) shows its full tooltip there.
+        [Fact]
+        public void TheGamepadCrosshairShowsTheTooltipOfTheCommanderUnderIt()
+        {
+            Host host = Starts.Adventure("gamepad connect", "click WielderButton_Commander00", "frames 30");
+            string dump = host.DumpAfter(Enumerable.Repeat("stick Left Stick -1 -0.5", 20).Append("frames 2").ToArray());
+            Assert.Matches("_gamepadHUDTooltip\\n *Details\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", dump);
+            Assert.Matches("ForcedTooltip\\n *HeaderDividerPrefab\\(Clone\\)\\n *_textMesh \"Commanders/Commander01/Name\"", host.DumpAfter("key Left Trigger"));
+            Assert.DoesNotContain("ForcedTooltip", host.DumpAfter("frames 2"));
+            host.Execute("gamepad disconnect");
+        }
+
         // Button South under the crosshair selects the second commander, then sets its destination two tiles on and, pressed again, sends it there.
         [Fact]
         public void TheGamepadSelectsAndMovesTheCommanderUnderTheCrosshair()

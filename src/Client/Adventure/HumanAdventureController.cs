@@ -40,8 +40,8 @@ namespace SongsOfConquest.Client.Adventure
     // another tile (or a secondary click on any tile) sets the selected commander's destination and
     // shows its path, and a second click there, the move button or its key sends the move. Also
     // cycles the selection through the local team's commanders and towns. In gamepad mode it follows
-    // what lies under the gamepad cursor, the crosshair in the middle of the screen, where Button South clicks;
-    // its D-pad Down opens the selected commander's gamepad troop screen.
+    // what lies under the gamepad cursor, the crosshair in the middle of the screen, where Button South clicks
+    // and whose tile's tooltip shows (expanded while Left Trigger is held); its D-pad Down opens the selected commander's gamepad troop screen.
     public class HumanAdventureController : IHumanAdventureController, IInitializable, ITickable, IDisposable
     {
         private readonly IClientAdventureFacade _facade;
@@ -57,6 +57,9 @@ namespace SongsOfConquest.Client.Adventure
         [Zenject.Inject] private GamepadHumanAdventureControllerModule _gamepadModule;
         [Zenject.Inject] private IFogRenderer _fogRenderer;
         [Zenject.Inject] private AdventureMenuSystem _menuSystem;
+        [Zenject.Inject] private SongsOfConquest.Client.Adventure.Map.IAdventureTooltipManager _tooltipManager;
+        // The crosshair's tile whose tooltip shows, and whether it shows expanded (Left Trigger held).
+        private (Vector2Int Tile, bool Expanded)? _tooltipShown;
         private bool _enabled = true;
         // The own commander that a sent move takes to another of the team's commanders, to trade on arrival.
         private (int CommanderId, int TargetId)? _tradeOnArrival;
@@ -111,8 +114,11 @@ namespace SongsOfConquest.Client.Adventure
         {
             if (_inputManager.CurrentInputMode != InputMode.Gamepad || !TryGetCrosshairTile(out Vector2Int tile))
             {
+                ShowTooltip(null);
                 return;
             }
+
+            ShowTooltip((tile, _inputManager.IsKeyHeld(this, InputActions.Gamepad.ExpandTooltips)));
 
             int teamId = _facade.Teams.LocalTeamInControlId;
             byte fog = _fogRenderer.GetFog(tile.x, tile.y);
@@ -125,6 +131,30 @@ namespace SongsOfConquest.Client.Adventure
                 FogMode = fog == 0 ? MapCellFogMode.Unrevealed : fog == 255 ? MapCellFogMode.Revealed : MapCellFogMode.Explored,
                 DestinationReachable = commander == null || _facade.Level.TryGetShortestPathToPoints(commander.TeamId, commander.Position, new[] { tile }, out _, out _),
             });
+        }
+
+        // The crosshair's tile shows its tooltip in the HUD, or, while Left Trigger is held, its full tooltip at the tile.
+        private void ShowTooltip((Vector2Int Tile, bool Expanded)? tooltip)
+        {
+            if (Nullable.Equals(tooltip, _tooltipShown))
+            {
+                return;
+            }
+
+            if (tooltip == null || !tooltip.Value.Expanded && _tooltipShown?.Expanded == true)
+            {
+                _tooltipManager.HideTileTooltip();
+            }
+
+            _tooltipShown = tooltip;
+            if (tooltip?.Expanded == true)
+            {
+                _tooltipManager.ShowHoverTooltipForTile(tooltip.Value.Tile);
+            }
+            else if (tooltip != null)
+            {
+                _tooltipManager.ShowStaticTooltipForTile(tooltip.Value.Tile);
+            }
         }
 
         // The HUD is the local team's while one of its teams is in control.

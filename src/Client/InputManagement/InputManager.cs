@@ -285,10 +285,10 @@ namespace SongsOfConquest.Client.InputManagement
             return IsPressSeen(owner, action, 2);
         }
 
-        // Nothing can hold an input down without a device.
+        // A triggered press is held during the frame after it, while it is seen down.
         public bool IsKeyHeld(object owner, ActionReference action)
         {
-            return false;
+            return IsPressSeen(owner, action, 1);
         }
 
         // A button poller sees any key, mouse or gamepad button pressed in this or the last frame.

@@ -40,17 +40,31 @@ namespace SongsOfConquest.Client.Menu.Tooltip
     }
 
     /// <summary>
-    /// The HUD panel that shows the details of what the gamepad cursor points at; it is shown
-    /// only while it has details.
+    /// The HUD panel that shows the details of what the gamepad cursor points at, drawn by the
+    /// details drawer in place of the last ones; it is shown only while it has details.
     /// </summary>
     public class GamepadAdventureHUDTooltip : MonoBehaviour
     {
+        [Zenject.Inject] private IDetailsDrawer _drawer;
+        [Zenject.Inject] private SongsOfConquest.Common.Localization.ILocalizationHandler _localization;
+
         public IDetails Details { get; private set; }
 
         public void SetDetails(IDetails details)
         {
             Details = details;
             gameObject.SetActive(details != null);
+            foreach (Transform child in transform)
+            {
+                Destroy(child.gameObject);
+            }
+            if (details != null)
+            {
+                UI.UITransform panel = new GameObject("Details", typeof(RectTransform)).AddComponent<UI.UITransform>();
+                panel.transform.SetParent(transform);
+                _drawer.StartBuild(panel, panel);
+                details.Draw(_drawer, _localization);
+            }
         }
     }
 
