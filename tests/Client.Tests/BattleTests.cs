@@ -112,6 +112,21 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
+        // With a gamepad the cursor stepped onto the enemy at 8 1 inspects it; Button North shows its details and a second press closes them.
+        [Fact]
+        public void TheGamepadsInspectButtonShowsTheDetailsOfTheEnemyUnderTheCursor()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            host.Execute("gamepad connect");
+            PlayerLines.Run(host, Enumerable.Range(0, 7).SelectMany(_ => new[] { "stick Left Stick 1 0", "frames 1" }).ToArray());
+            string shown = host.DumpAfter("key Button North", "frames 2");
+            string closed = host.DumpAfter("key Button North", "frames 2");
+            host.Execute("gamepad disconnect");
+            Assert.Matches("ForcedTooltip\n  TextMeshPrefab\\(Clone\\).* \"10 0:1:None x0\"", shown);
+            Assert.DoesNotContain("ForcedTooltip\n  TextMeshPrefab", closed);
+        }
+
         [Fact]
         public void HoveringAnEnemyInspectsItUntilThePointerLeavesIt()
         {

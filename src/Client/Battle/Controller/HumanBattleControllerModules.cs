@@ -1,6 +1,7 @@
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
+using SongsOfConquest.Common.Entities;
 using UnityEngine;
 using State = SongsOfConquest.Client.Battle.Controller.HumanBattleController.State;
 
@@ -67,7 +68,8 @@ namespace SongsOfConquest.Client.Battle.Controller
     // Gamepad input for the human battle controller: the stick steps the hovered tile one tile
     // at a time (a new step needs the stick to come back first), the first step of a turn or after
     // a cancel from the current troop; the cursor confirm acts on the hovered tile as the mouse's
-    // secondary click does, and the end-turn button ends a local turn.
+    // secondary click does, the inspect button inspects it, and the end-turn button ends a local
+    // turn.
     public class GamepadHumanBattleControllerModule : HumanBattleController.AbstractInputModule
     {
         private const float StickThreshold = 0.5f;
@@ -122,6 +124,11 @@ namespace SongsOfConquest.Client.Battle.Controller
                 MoveOrAttack(Controller.CurrentHoverTile);
             }
 
+            if (_hasCursorTile && _inputManager.IsKeyDown(this, InputActions.Gamepad.UIExtraButton2))
+            {
+                Inspect(Controller.CurrentHoverTile);
+            }
+
             Vector2 stick = _inputManager.GetStick(this, InputActions.Gamepad.MoveCursor);
             if (stick.magnitude < StickThreshold)
             {
@@ -141,6 +148,40 @@ namespace SongsOfConquest.Client.Battle.Controller
             Vector2Int tile = (_hasCursorTile ? Controller.CurrentHoverTile : _battleFacade.Troops.Current.Position) + step;
             _hasCursorTile = true;
             SetHoverTile(tile);
+        }
+
+        // The inspect button shows the details of the troop or map object on the cursor's tile (a
+        // second press closes them), or inspects a ground tile the current troop can reach.
+        private void Inspect(Vector2Int tile)
+        {
+            if (Controller.ShowingInspectDetails)
+            {
+                Controller.ClearInspectTooltips();
+                return;
+            }
+
+            IBattleTroopState troop = _controllerUtility.GetTroopAtTile(tile);
+            IMapEntity mapEntity = _controllerUtility.GetMapEntityAtTile(tile);
+            if (troop != null)
+            {
+                Controller.ShowInspectDetails(troop);
+            }
+            else if (mapEntity != null)
+            {
+                Controller.EntityToInspect = mapEntity;
+                Controller.ShowInspectDetails();
+            }
+            else
+            {
+                Controller.PlayClickOnGroundSpecialEffect(_inputManager.Screen.Primary.Position);
+                _soundManager.PostEvent("Common_InspectTile");
+                IBattleTroopState current = _battleFacade.Troops.Current;
+                if (_battleFacade.Level.IsPointWithinReach(current, current.Position, tile, current.MovesLeft))
+                {
+                    Controller.TileToInspect = tile.ToInt2();
+                    Controller.StateMachine.ChangeState(State.InspectTile);
+                }
+            }
         }
     }
 }
