@@ -127,6 +127,18 @@ namespace Client.Tests
             Assert.DoesNotContain("ForcedTooltip\n  TextMeshPrefab", closed);
         }
 
+        // With a gamepad Right Trigger shows all enemies' influence for as long as it is held, then the current troop again.
+        [Fact]
+        public void TheGamepadsRightTriggerShowsAllEnemiesInfluenceWhileItIsHeld()
+        {
+            Host host = new Host("Battle");
+            host.Execute("frames 160");
+            host.Execute("gamepad connect");
+            string log = PlayerLines.Run(host, "key Right Trigger", "frames 2");
+            host.Execute("gamepad disconnect");
+            Assert.Contains("ShowCurrentTroop -> ShowAllEnemyInfluence\n[HumanBattleController: Main] ShowAllEnemyInfluence -> ShowCurrentTroop", log);
+        }
+
         [Fact]
         public void HoveringAnEnemyInspectsItUntilThePointerLeavesIt()
         {

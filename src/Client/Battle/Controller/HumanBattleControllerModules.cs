@@ -68,8 +68,8 @@ namespace SongsOfConquest.Client.Battle.Controller
     // Gamepad input for the human battle controller: the stick steps the hovered tile one tile
     // at a time (a new step needs the stick to come back first), the first step of a turn or after
     // a cancel from the current troop; the cursor confirm acts on the hovered tile as the mouse's
-    // secondary click does, the inspect button inspects it, and the end-turn button ends a local
-    // turn.
+    // secondary click does, the inspect button inspects it, the influence button shows all enemies'
+    // influence while held, and the end-turn button ends a local turn.
     public class GamepadHumanBattleControllerModule : HumanBattleController.AbstractInputModule
     {
         private const float StickThreshold = 0.5f;
@@ -127,6 +127,16 @@ namespace SongsOfConquest.Client.Battle.Controller
             if (_hasCursorTile && _inputManager.IsKeyDown(this, InputActions.Gamepad.UIExtraButton2))
             {
                 Inspect(Controller.CurrentHoverTile);
+            }
+
+            // The influence button shows all enemies' influence while it is held, except while a
+            // troop moves or strikes or a spell is picked or cast.
+            if (Controller.StateMachine.CurrentStateType is not (State.SpellBookOpen or State.TroopAttack or State.TroopMoveToPoint or State.CastingSpell))
+            {
+                if (_inputManager.IsKeyDown(this, InputActions.Battle.ShowAllEnemyInfluence))
+                    Controller.StateMachine.ChangeState(State.ShowAllEnemyInfluence);
+                else if (_inputManager.IsKeyUp(this, InputActions.Battle.ShowAllEnemyInfluence))
+                    Controller.StateMachine.ChangeState(State.ShowCurrentTroop);
             }
 
             Vector2 stick = _inputManager.GetStick(this, InputActions.Gamepad.MoveCursor);
