@@ -223,6 +223,14 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void HoveringTheCommanderHudsExperienceAndEssenceShowsTheirDetails()
+        {
+            Host host = Starts.Adventure("click WielderButton_Commander00", "hover ExperienceText", "frames 40");
+            Assert.Contains("Commanders/Tooltip/Description/ExperienceBar", host.Section("WidgetTooltip"));
+            Assert.Contains("Commanders/Tooltip/EssenceSources/Adventure(Units/Types/Order)", host.DumpAfter("hover EssenceTextPrefab(Clone)", "frames 40"));
+        }
+
+        [Fact]
         public void TheBugReportButtonOpensTheBugReporter()
         {
             Host host = Starts.Adventure();

@@ -133,9 +133,10 @@ namespace SongsOfConquest.Client.Menu.Tooltip
 
         public void Tick()
         {
-            // The hovered widget's details, or else its tooltip's text, drawn anew when the widget or what it shows changes.
+            // The hovered widget's (or text's) details, or else its tooltip's text, drawn anew when the widget or what it shows changes.
             UI.UITransform widget = UI.UITransform.Hovered;
-            object shown = widget == null ? null : (object)widget.Details ?? widget.Tooltip;
+            UI.UITextMesh text = UI.UITextMesh.Hovered;
+            object shown = widget != null ? (object)widget.Details ?? widget.Tooltip : text != null ? (object)text.Details ?? text.Tooltip : null;
             if (shown != _widgetShown)
             {
                 _widgetShown = shown;

@@ -14,7 +14,7 @@ namespace SongsOfConquest.Client.UI
     /// A text mesh that is also a user interface element. FontType and FontColor look the font and
     /// colour up in the current FontManifest. WriteText types the text out character by character.
     /// </summary>
-    public class UITextMesh : TextMeshProUGUI, IUITextMesh, IPointerClickHandler
+    public class UITextMesh : TextMeshProUGUI, IUITextMesh, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
     {
         private const float DefaultCharactersPerSecond = 60f;
         private static readonly Regex LinkPattern = new Regex("<link=\"?([^\">]*)\"?>");
@@ -230,6 +230,22 @@ namespace SongsOfConquest.Client.UI
         public void SetDetails(IDetails details)
         {
             Details = details;
+        }
+
+        // The text under the pointer, whose details (or else its tooltip) the tooltip manager draws.
+        public static UITextMesh Hovered { get; private set; }
+
+        public void OnPointerEnter(PointerEventData eventData)
+        {
+            Hovered = this;
+        }
+
+        public void OnPointerExit(PointerEventData eventData)
+        {
+            if (Hovered == this)
+            {
+                Hovered = null;
+            }
         }
 
         /// <summary>
