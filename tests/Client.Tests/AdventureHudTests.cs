@@ -148,6 +148,14 @@ namespace Client.Tests
             Assert.Contains("_siegeStateDescription\n", dump);
         }
 
+        // The first team's commander, selected as its turn ends, stays out of the second team's wielder list, which holds its other commander.
+        [Fact]
+        public void InAHotseatGameTheNextTeamsWielderListHoldsOnlyItsOwnCommanders()
+        {
+            string dump = Hotseat().DumpAfter("tile 5 5", "frames 5", "click EndTurnHUDInstaller/EndTurnButton", "frames 60", "tile 5 15", "frames 5");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(dump, "WielderButton_Commander"));
+        }
+
         // The enemy town (3 13), occupied by the first commander, joins the town list.
         [Fact]
         public void TheTownListAddsATownOccupied()

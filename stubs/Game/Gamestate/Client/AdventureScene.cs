@@ -165,7 +165,16 @@ namespace SongsOfConquest.Client.Gamestate
             // The selection is the game client's: the scene and the client context (which the cheats read) share it.
             if (!client.HasBinding<ISelectionHandler>())
             {
-                client.Bind<ISelectionHandler>().FromInstance(new SelectionHandler());
+                var selection = new SelectionHandler();
+                client.Bind<ISelectionHandler>().FromInstance(selection);
+                // A turn handed to another local team (hotseat) leaves the previous team's commander unselected, before the HUD hears of the turn.
+                facade.Commands.OnNewTurn += _ =>
+                {
+                    if (facade.Teams.LocalTeamInControl != null && selection.SelectedCommander != null && selection.SelectedCommander.TeamId != facade.Teams.LocalTeamInControlId)
+                    {
+                        selection.Select((ICommanderState)null, SelectionSource.Unknown);
+                    }
+                };
             }
             Container.Bind<ISelectionHandler>().FromInstance(client.Resolve<ISelectionHandler>()).AsSingle();
             // The action layer that hands a local commander's arrival at a map entity to the menus.
