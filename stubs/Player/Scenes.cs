@@ -541,6 +541,12 @@ namespace EnginePlayer
             ["SpeechbubbleInstaller"] = installer => InContainer(installer, "_transform"),
             ["LobbyMapSettingsMenu"] = menu => InContainer(menu, "_container", "_uiBlocker"),
             ["CampaignSelectMenuEntry"] = entry => InContainer(entry, "_mainTransform"),
+            // The campaign map's mission panel shows a mission's record in its completed container, which it hides for a mission not won.
+            ["CampaignMapSelectedInformationViewInstaller"] = installer =>
+            {
+                var settings = Get<CampaignMapSelectedInformationView.Settings>(installer, "_settings");
+                settings.CompletedText.transform.SetParent(settings.CompletedContainer.transform);
+            },
             // Each side's spell panel stands in its container, hidden for a side not played here; the spellbook, its blocker, the target instruction and the hotkey icon beside it.
             ["BattleHUDInstaller"] = installer =>
             {

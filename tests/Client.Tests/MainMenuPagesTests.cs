@@ -170,6 +170,19 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void TheNextMissionsPanelShowsNoRecordOfTheWonMissionPickedBeforeIt()
+        {
+            Host host = ArleonCampaignMap();
+            StartArleonMission(host);
+            PlayerLines.Run(host, "adv-win", "frames 120", "click _continueCampaignButton", "frames 405", "click CampaignMapNodes/Arleon1", "frames 30");
+
+            string panel = host.DumpAfter("click CampaignMapNodes/Arleon2", "frames 30");
+
+            Assert.Contains("MapNameText \"Arleon2\"", panel);
+            Assert.DoesNotContain("CompletedStatus", panel);
+        }
+
+        [Fact]
         public void ACampaignWithAnIntroPlaysItsVideoAndThenOpensItsMap()
         {
             Start(out Host host);
