@@ -6,7 +6,7 @@ namespace SongsOfConquest.Client
 {
     /// <summary>
     /// Base of a scene's camera controller: it keeps the camera's position and places the
-    /// scene's main camera there, starting from the position and angles in its settings. A close-up
+    /// scene's main camera to look at it, starting from the position and angles in its settings. A close-up
     /// (a live virtual camera, which the camera's brain follows) takes the camera while it lasts.
     /// </summary>
     public abstract class AbstractCameraController : IInitializable, ILateTickable
@@ -49,12 +49,12 @@ namespace SongsOfConquest.Client
 
         public virtual void Initialize()
         {
-            PlaceCamera();
             Camera camera = Camera.main;
             if (camera != null)
             {
                 camera.transform.eulerAngles = _settings.StartEulerAngles;
             }
+            PlaceCamera();
         }
 
         // When the last close-up ends, the camera comes back to where this controller keeps it, at its start angles.
@@ -64,18 +64,21 @@ namespace SongsOfConquest.Client
             bool isCloseUp = camera != null && camera.TryGetComponent(out Cinemachine.CinemachineBrain brain) && brain.ActiveVirtualCamera != null;
             if (_isCloseUp && !isCloseUp)
             {
-                PlaceCamera();
                 camera.transform.eulerAngles = _settings.StartEulerAngles;
+                PlaceCamera();
             }
             _isCloseUp = isCloseUp;
         }
 
+        // The position is a ground point and the camera's height (its y); the camera stands back along its view from
+        // that point, at that height, so the middle of the screen shows the point.
         private void PlaceCamera()
         {
             Camera camera = Camera.main;
             if (camera != null)
             {
-                camera.transform.position = _position;
+                Vector3 forward = camera.transform.forward;
+                camera.transform.position = new Vector3(_position.x, 0f, _position.z) - forward * (_position.y / -forward.y);
             }
         }
     }

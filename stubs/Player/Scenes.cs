@@ -293,7 +293,7 @@ namespace EnginePlayer
                 var settings = (SongsOfConquest.Client.Menu.Main.MainMenuManager.Settings)asset;
                 foreach ((string name, float x) in new[] { ("Title", 8f), ("Campaign", 2f), ("Multiplayer", 14f), ("Credits", 8f) })
                 {
-                    settings.ViewNodes.Add(new SongsOfConquest.Client.Menu.Main.MainMenuManager.ViewNode { Name = name, Position = new Vector3(x, name == "Credits" ? 30f : 20f, -4f), EulerAngles = new Vector3(55f, 0f, 0f) });
+                    settings.ViewNodes.Add(new SongsOfConquest.Client.Menu.Main.MainMenuManager.ViewNode { Name = name, Position = new Vector3(x, name == "Credits" ? 30f : 20f, name == "Credits" ? 17.00623f : 10.00415f), EulerAngles = new Vector3(55f, 0f, 0f) });
                 }
                 settings.Maps.Add(new SongsOfConquest.Client.Menu.Main.MainMenuManager.FactionMap { FactionIndex = (int)FactionTypes.Neutral, MapName = "Wilds" });
                 settings.Maps.Add(new SongsOfConquest.Client.Menu.Main.MainMenuManager.FactionMap { FactionIndex = (int)FactionTypes.Arleon, MapName = "Crossroads" });
@@ -329,10 +329,10 @@ namespace EnginePlayer
                     look.SetValue(settings, new Texture2D(32, 32) { name = look.Name });
                 }
             },
-            // The battle camera looks down on the battlefield from above its near edge.
+            // The battle camera looks down from 20 units above the battlefield's near edge at the middle of its view.
             ["SongsOfConquest.Client.Battle.View.BattleViewInstaller/_cameraSettings"] = settings =>
             {
-                ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(5f, 20f, -5f);
+                ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(5f, 20f, 6.547005f);
                 ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(60f, 0f, 0f);
             },
             ["SongsOfConquest.Client.Menu.CodexMenuInstaller/_adventureMapEntityManifest"] = manifest =>
@@ -933,7 +933,7 @@ namespace EnginePlayer
 
         private static void PlaceCamera(object settings, float mapCentre)
         {
-            ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(mapCentre, 20f, -4f);
+            ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartPosition = new Vector3(mapCentre, 20f, 10.00415f);
             ((SongsOfConquest.Client.AbstractCameraController.Settings)settings).StartEulerAngles = new Vector3(55f, 0f, 0f);
         }
 

@@ -263,7 +263,7 @@ namespace Client.Tests
         public void ClickingTheCommanderPortraitCentresTheCameraOnTheCommander()
         {
             Host host = Starts.Adventure();
-            Assert.Equal("The camera is located at 16 x -4", host.Execute("adv-move-camera-to"));
+            Assert.Equal("The camera is located at 16 x 10", host.Execute("adv-move-camera-to"));
             host.Execute("click WielderButton_Commander01");
             host.Execute("click _commanderHUDPortrait");
             host.Execute("frames 60");
@@ -365,7 +365,7 @@ namespace Client.Tests
         public void ClickingTheMinimapMovesTheCamera()
         {
             Host host = Starts.Adventure();
-            Assert.Equal("The camera is located at 16 x -4", host.Execute("adv-move-camera-to"));
+            Assert.Equal("The camera is located at 16 x 10", host.Execute("adv-move-camera-to"));
             host.Execute("click MinimapHUDInstaller/transform");
             host.Execute("frames 60");
             Assert.Equal("The camera is located at 16 x 16", host.Execute("adv-move-camera-to"));

@@ -108,14 +108,14 @@ namespace Client.Tests
         public void TheLevelUpMenuFocusesTheCameraOnTheCommanderAndABattleDarkensTheAdventureBeforeItsScene()
         {
             Host host = Starts.Adventure("tile 5 5");
-            Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
+            Vector3 overTheMap = host.Find("Camera").transform.position;
             Assert.DoesNotMatch("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.Dump());
 
             Assert.Matches("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("adv-level-up", "frames 30"));
             Assert.Equal(new Vector3(5, 0, 5), host.Find("Camera").transform.position);
 
             Assert.DoesNotMatch("MenuFocusCameraPrefab\\(Clone\\)\\n *_targetLeftCamera", host.DumpAfter("click CommanderLevelUpMenuPrefab(Clone)/AdventureMenuBackground/_topCanvasGroup/LeftSkill/_button", "frames 60"));
-            Assert.Equal(new Vector3(16, 20, -4), host.Find("Camera").transform.position);
+            Assert.Equal(overTheMap, host.Find("Camera").transform.position);
 
             host.Execute("tile 5 15");
             host.Execute("tile 5 15");

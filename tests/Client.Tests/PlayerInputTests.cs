@@ -172,13 +172,15 @@ namespace Client.Tests
             host.Execute("gamepad disconnect");
         }
 
-        // Button East takes the camera, panned away by the left stick, back to the selected commander at (5, 5).
+        // Button East takes the camera, panned away by the left stick, back to the selected commander at (5, 5), which then lies under the crosshair in the
+        // middle of the screen.
         [Fact]
         public void TheGamepadsButtonEastReturnsTheCameraToTheSelectedCommander()
         {
             Host host = Starts.Adventure("gamepad connect", "key Left Shoulder", "frames 5");
             PlayerLines.Run(host, Enumerable.Repeat("stick Left Stick 1 0", 10).Append("key Button East").Append("frames 60").ToArray());
             Assert.Equal("The camera is located at 5 x 5", host.Execute("adv-move-camera-to"));
+            Assert.Contains("GamepadCrosshair [colour RGBA(1.000, 0.922, 0.016, 1.000)]", host.Dump());
             host.Execute("gamepad disconnect");
         }
 

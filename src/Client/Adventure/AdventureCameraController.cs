@@ -65,7 +65,7 @@ namespace SongsOfConquest.Client.Adventure
 
         public void SnapToPosition(Vector3 position)
         {
-            Position = position;
+            MoveToPosition(position, instant: true);
         }
 
         public float GetDistanceFromGround()

@@ -14,7 +14,8 @@ namespace SongsOfConquest.Client.Battle
 
         public void SnapToPosition(Vector3 position)
         {
-            Position = position;
+            // Only the ground point moves; the camera keeps its height.
+            Position = new Vector3(position.x, Position.y, position.z);
         }
     }
 }
