@@ -649,7 +649,7 @@ namespace SongsOfConquest.Client.Adventure
             HideAll();
             var mapEntityView = GetMapEntityView(mapEntityId);
 
-            if (_clientSettings.EnableCloseupCamera)
+            if (mapEntityView != null && _clientSettings.EnableCloseupCamera)
             {
                 _cameraSystem.StartTargetLeftFocus(mapEntityView.CameraNode);
             }
@@ -872,11 +872,10 @@ namespace SongsOfConquest.Client.Adventure
             _hudStateHandler.HideAllExcept(
                 AdventureHUDElement.SelectionHUD,
                 AdventureHUDElement.ResourceHUD);
-            // The view can be null, and when the close-up camera is enabled it is dereferenced
-            // without a check.
+            // The view can be null, and then the close-up camera does not focus on it.
             var mapEntityView = GetMapEntityView(entityId);
 
-            if (_clientSettings.EnableCloseupCamera)
+            if (mapEntityView != null && _clientSettings.EnableCloseupCamera)
             {
                 _cameraSystem.StartTargetLeftFocus(mapEntityView.CameraNode);
             }
@@ -913,7 +912,7 @@ namespace SongsOfConquest.Client.Adventure
                 AdventureHUDElement.ResourceHUD);
             var mapEntityView = GetMapEntityView(entityId);
 
-            if (_clientSettings.EnableCloseupCamera)
+            if (mapEntityView != null && _clientSettings.EnableCloseupCamera)
             {
                 _cameraSystem.StartTargetLeftFocus(mapEntityView.CameraNode);
             }
@@ -1360,11 +1359,12 @@ namespace SongsOfConquest.Client.Adventure
             _miniMenu.Hide();
             
             // An id of -1 means no build site, so the camera is left alone. Any other id with no
-            // view gives a null view, which is dereferenced without a check.
+            // view gives a null view, and the camera is then left alone too.
             if (buildSiteId != -1 && _clientSettings.EnableCloseupCamera)
             {
                 var mapEntityView = GetMapEntityView(buildSiteId);
-                _cameraSystem.StartTargetLeftFocus(mapEntityView.CameraNode);
+                if (mapEntityView != null)
+                    _cameraSystem.StartTargetLeftFocus(mapEntityView.CameraNode);
             }
             
             // An already open build menu is pointed at the new site and plays a click before Show
