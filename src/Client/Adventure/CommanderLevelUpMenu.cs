@@ -167,6 +167,7 @@ namespace SongsOfConquest.Client.Adventure
             var commanderDefinition = _adventureFacade.Commanders.GetDefinition(commander);
             _settings.WielderTitleText.Text = commanderDefinition.GetRaceAndTitle(_localizationHandler);
             _wielderLookup.Get(commander.Reference).LoadPortrait(CommanderPortraitType.Large).Wait(sprite =>{
+                if (_settings.Portrait == null) return;
                 _settings.Portrait.Sprite = sprite;
                 SetupPortraitPivot(_settings.Portrait.MonoTransform.GetComponent<Image>());
             });
