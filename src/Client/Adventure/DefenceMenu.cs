@@ -186,6 +186,7 @@ namespace SongsOfConquest.Client.Adventure
         {
             // Exit closes the whole menu here. On the sub-pages the same action returns to this
             // level instead.
+            _inputManager.Unregister(this);
             _inputManager.AddInputCallback(InputLevel.UI, InputActions.UI.ExitMenu, Hide);
             
             _closeButton.gameObject.SetActive(_inputManager.CurrentInputMode != InputMode.Gamepad);
