@@ -136,8 +136,8 @@ namespace SongsOfConquest.Client.Adventure
             // layout.
             _autoScroller.Refresh();
 
-            // Only a pointer gets an initial focus here.
-            if(_inputManager.CurrentInputMode == InputMode.Pointer && firstSelectable != null)
+            // Only non-pointer input gets an initial focus here.
+            if(_inputManager.CurrentInputMode != InputMode.Pointer && firstSelectable != null)
             {
                 firstSelectable.Select();
             }
