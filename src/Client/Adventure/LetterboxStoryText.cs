@@ -107,6 +107,7 @@ namespace SongsOfConquest.Client.Adventure
 
         private IEnumerator TypeText(string text, string soundKey)
         {
+            _continueIcon.DOKill();
             _continueIcon.color = _continueIcon.color.With(alpha: 0);
             _loreText.maxVisibleCharacters = 0;
             // Pushes the bars fully off screen by their own height so the tween slides them in
