@@ -197,11 +197,15 @@ namespace SongsOfConquest.Client.Adventure
         }
 
         /// <summary>
-        /// A fresh Async is created even on the early return, so a repeat Show for the open entity
-        /// replaces the pending result object without completing the old one.
+        /// A fresh Async is created even on the early return; any pending one is first completed
+        /// with Cancel so its caller still gets a result.
         /// </summary>
         public Async<HUDActionType> Show(int entityId)
         {
+            if (_async != null)
+            {
+                _async.Complete(HUDActionType.Cancel);
+            }
             _async = new Async<HUDActionType>();
             if (_isVisible && _entity != null && _entity.Id == entityId)
             {
