@@ -389,6 +389,7 @@ namespace SongsOfConquest.Client.Adventure
             // or they would pile up on each Refresh.
             foreach (var placeholder in _noUpgradePlaceholders)
             {
+                placeholder.SetActive(false);
                 UnityEngine.Object.Destroy(placeholder);
             }
 
