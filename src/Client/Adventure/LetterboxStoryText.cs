@@ -62,7 +62,8 @@ namespace SongsOfConquest.Client.Adventure
             IScreenInputResponse response = _inputManager.Screen.Primary;
             // Appends to the existing click delegate rather than replacing it, so other
             // primary-click handlers keep working; ForceHide removes the same method group.
-            response.OnClick = (Action)Delegate.Combine(response.OnClick, new Action(AbortCurrentState));
+            response.OnClick = (Action)Delegate.Combine(Delegate.Remove(response.OnClick, new Action(AbortCurrentState)), new Action(AbortCurrentState));
+            _inputManager.Unregister(this);
             _inputManager.AddInputCallback(InputLevel.Cutscene, InputActions.UI.ExitMenu, AbortCurrentState);
             _inputManager.AddInputCallback(InputLevel.Cutscene, InputActions.UI.Confirm, AbortCurrentState);
 
@@ -84,8 +85,10 @@ namespace SongsOfConquest.Client.Adventure
             _titleText.Text = localizedHeader.ToUpper();
             _titleText.Active = localizedHeader.Length > 0;
 
-            // A new Async per call; a previous one not yet completed is dropped without
-            // completing.
+            // A new Async per call; a previous one not yet completed is completed first.
+            if (_loreAsync is not null)
+                _loreAsync.Complete();
+
             _loreAsync = new Async();
 
             _loreText.Text = localizedBody;

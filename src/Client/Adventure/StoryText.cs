@@ -58,7 +58,8 @@ namespace SongsOfConquest.Client.Adventure
             IScreenInputResponse response = _inputManager.Screen.Primary;
             // Appends to the existing click delegate so other handlers keep running; ForceHide
             // removes it again.
-            response.OnClick = (Action)Delegate.Combine(response.OnClick, new Action(AbortCurrentState));
+            response.OnClick = (Action)Delegate.Combine(Delegate.Remove(response.OnClick, new Action(AbortCurrentState)), new Action(AbortCurrentState));
+            _inputManager.Unregister(this);
             _inputManager.AddInputCallback(InputLevel.Cutscene, InputActions.UI.ExitMenu, AbortCurrentState);
             _inputManager.AddInputCallback(InputLevel.Cutscene, InputActions.UI.Confirm, AbortCurrentState);
             _inputManager.OnControlsChanged += HandleControlsChanged;
@@ -71,6 +72,9 @@ namespace SongsOfConquest.Client.Adventure
             // while the new text shows.
             _canvasGroup.DOKill();
             
+            if (_loreAsync is not null)
+                _loreAsync.Complete();
+
             _loreAsync = new Async();
 
             // The header is hidden through alpha, not deactivated, so its layout space stays
