@@ -35,6 +35,7 @@ namespace SongsOfConquest.Client.Adventure.UI
             _spellBook.OnQuickbarUpdated += HandleQuickbarUpdated;
             _spellBook.OnRequestClose += HandleRequestClose;
             _clientAdventureFacade.Commands.OnNewRound += HandleNewRound;
+            _clientAdventureFacade.Commands.OnTurnQueueUpdated += HandleTurnStyleUpdated;
             _sceneLoader.OnSceneLoadStarted += HandleSceneLoadStarted;
             
             _spellBook.GamepadLocation = _gamepadSpellbookLocation;
