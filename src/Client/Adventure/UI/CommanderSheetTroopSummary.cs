@@ -13,9 +13,9 @@ using Zenject;
 namespace SongsOfConquest.Client.Adventure.UI
 {
     /// <summary>
-    /// Builds one text entry per troop modifier type by summing what the commander's equipped
-    /// artifacts and own stats contribute. The totals are rebuilt from scratch on every update,
-    /// never patched in place.
+    /// Builds one text entry per filter group of each troop modifier type by summing what the
+    /// commander's equipped artifacts and own stats contribute. The totals are rebuilt from
+    /// scratch on every update, never patched in place.
     /// </summary>
     public class CommanderSheetTroopSummary : MonoBehaviour
     {
@@ -119,36 +119,32 @@ namespace SongsOfConquest.Client.Adventure.UI
                 
                 foreach (KeyValuePair<BacteriaModifierType, List<CommanderSheetModifierData>> modifier in _modifiers)
                 {
-                    // Summing across all groups of a type merges differently filtered entries into
-                    // one number, and the application type and filters shown are those of the last
-                    // group. For example, groups of 2 and 3 give one entry of 5.
-                    int amount = 0;
-                    BacteriaModifierApplicationType applicationType = BacteriaModifierApplicationType.Addition;
-                    
-                    IEnumerable<BacteriaPropagationFilter> filters = null;
+                    // Each filter group of a type gets its own entry, showing that group's own
+                    // application type and filters. For example, groups of 2 and 3 give two entries.
                     foreach (CommanderSheetModifierData data in modifier.Value)
                     {
-                        applicationType = data.ApplicationType;
-                        filters = data.Filters;
-                        amount += data.Amount;
+                        int amount = data.Amount;
+                        BacteriaModifierApplicationType applicationType = data.ApplicationType;
+                        
+                        IEnumerable<BacteriaPropagationFilter> filters = data.Filters;
+                        
+                        // A group whose contributions cancel to 0 gets no entry, yet its type still
+                        // counts in _modifiers.Count for the tab check below.
+                        if (amount == 0)
+                        {
+                            //empty? continue
+                            continue;
+                        }
+                        
+                        CommanderSheetSummaryEntry entry = Instantiate(_entryPrefab, transform);
+                        TooltipDescription tooltip = BacteriaModifierExtensions.GetTooltip(_localizationHandler, _factionLookup, modifier.Key, amount,
+                            applicationType, filters);
+                        
+                        entry.SetText(tooltip.Text);
+                        entry.enabled = true;
+                        
+                        _entries.Add(entry);
                     }
-                    
-                    // A type whose contributions cancel to 0 gets no entry, yet it still counts in
-                    // _modifiers.Count for the tab check below.
-                    if (amount == 0)
-                    {
-                        //empty? continue
-                        continue;
-                    }
-                    
-                    CommanderSheetSummaryEntry entry = Instantiate(_entryPrefab, transform);
-                    TooltipDescription tooltip = BacteriaModifierExtensions.GetTooltip(_localizationHandler, _factionLookup, modifier.Key, amount,
-                        applicationType, filters);
-                    
-                    entry.SetText(tooltip.Text);
-                    entry.enabled = true;
-                    
-                    _entries.Add(entry);
                 }
             }
 
@@ -325,15 +321,15 @@ namespace SongsOfConquest.Client.Adventure.UI
         }
         
         /// <summary>
-        /// Looser than CompareFilters: only Status is compared, and an empty or null set never
-        /// matches, so unfiltered modifiers always start their own new group.
+        /// Looser than CompareFilters: only Status is compared, and an empty or null set matches
+        /// only another empty or null set, so unfiltered modifiers share one group.
         /// </summary>
         private bool CompareFiltersByStatus(IEnumerable<BacteriaPropagationFilter> filter1, IEnumerable<BacteriaPropagationFilter> filter2)
         {
             if (filter1 == null || filter1.Count() <= 0)
             {
                 //no filters
-                return false;
+                return filter2 == null || filter2.Count() <= 0;
             }
 
             if (filter2 == null || filter2.Count() <= 0)
