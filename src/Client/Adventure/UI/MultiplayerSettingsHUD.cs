@@ -108,7 +108,7 @@ namespace SongsOfConquest.Client.Adventure.UI
 
         private void HandleHumanHostileUpdated()
         {
-            _humanHostileToggle.isOn = _facade.MapSettings.HumansFightForHostiles;
+            _humanHostileToggle.SetIsOnWithoutNotify(_facade.MapSettings.HumansFightForHostiles);
             var text = _localizationHandler.GetText(_humanHostileToggle.isOn ?
                 "Adventure/MultiplayerSettings/HumanHostileOff" :
                 "Adventure/MultiplayerSettings/HumanHostileOn");
