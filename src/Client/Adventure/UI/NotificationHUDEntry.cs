@@ -337,7 +337,8 @@ namespace SongsOfConquest.Client.Adventure.UI
 			if (EventSystem.current.currentSelectedGameObject == button.gameObject)
 			{
 				Selectable nextSelectable = button.GetSelectable().FindSelectable(Vector3.up);
-				EventSystem.current.SetSelectedGameObject(nextSelectable.gameObject);
+				if (nextSelectable != null)
+					EventSystem.current.SetSelectedGameObject(nextSelectable.gameObject);
 			}
 		}
 
