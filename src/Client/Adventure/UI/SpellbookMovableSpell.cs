@@ -117,7 +117,11 @@ namespace SongsOfConquest.Client.Adventure.UI
             // Refreshed before EndDrag so the drop target matches the current frame's cursor.
             UpdateHoveringEntry();
 
-            if (_inputManager.IsMouseButtonUp(this, MouseButton.Left) || shouldQuequickbarOrigin || _inputManager.IsKeyDown(this, InputActions.UI.Cancel))
+            var cancelPressed = _inputManager.IsKeyDown(this, InputActions.UI.Cancel);
+            if (cancelPressed)
+                _hoverQuickbarEntry = null;
+
+            if (_inputManager.IsMouseButtonUp(this, MouseButton.Left) || shouldQuequickbarOrigin || cancelPressed)
                 EndDrag();
         }
         
