@@ -260,7 +260,7 @@ namespace SongsOfConquest.Client.Adventure.UI
                 // Unsubscribes before destroying so the cancel handler is not kept alive by the
                 // entry.
                 removeEntry.OnSelectionCancel -= HandleSelectionCancel;
-                Destroy(removeEntry);
+                Destroy(removeEntry.gameObject);
             }
         }
 
