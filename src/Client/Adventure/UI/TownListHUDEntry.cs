@@ -198,7 +198,7 @@ namespace SongsOfConquest.Client.Adventure.UI
 			// inactive.
 			if (!_settings.StatusImage.IsActive())
 			{
-				_settings.AvailableBuildSite.gameObject.SetActive(_facade.MapEntities.IsConstructingAtMaxCapacity(_entity.Id));	
+				_settings.AvailableBuildSite.gameObject.SetActive(!_facade.MapEntities.IsConstructingAtMaxCapacity(_entity.Id));	
 			}
 		}
 
