@@ -15,6 +15,16 @@ namespace DG.Tweening
             return t;
         }
 
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            if (t != null && t.active)
+            {
+                t.target = target;
+            }
+
+            return t;
+        }
+
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             if (t != null && t.active && !t.started && t.parent == null)

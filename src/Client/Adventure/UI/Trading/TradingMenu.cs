@@ -115,9 +115,9 @@ public class TradingMenu : ITradingMenu, IDisposable
 
     public Async Open(TradeInitiatedPayload payload)
     {
-        // Fades the post-processing weight from 0 to 1 over 0.2 seconds. Close does not fade it
-        // back.
-        DOTween.To(() => 0f, (x) => _settings.PostProcessing.weight = x, 1f, 0.2f);
+        // Fades the post-processing weight from 0 to 1 over 0.2 seconds. Close resets it to 0.
+        DOTween.To(() => 0f, (x) => _settings.PostProcessing.weight = x, 1f, 0.2f)
+            .SetTarget(_settings.PostProcessing);
         _settings.TradingMenuTransform.SetAsFirstSibling();
         _soundManager.PostEvent("Adventure_TradingOpen");
         
@@ -411,6 +411,8 @@ public class TradingMenu : ITradingMenu, IDisposable
         }
         
         _settings.background.Close(false);
+        DOTween.Kill(_settings.PostProcessing);
+        _settings.PostProcessing.weight = 0f;
 
         _settings.leftInventory.Dispose();
         // Setting the delegate to null also drops the Close handler that Open attached with +=.
