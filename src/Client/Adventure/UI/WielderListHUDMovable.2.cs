@@ -40,7 +40,8 @@ namespace SongsOfConquest.Client.Adventure.UI
             _thisRectTransform.localScale = Vector3.one;
             _thisRectTransform.DOScale(1.7f, duration);
 
-            _canvasGroup.DOKill();
+            _canvasGroup.DOKill(true);
+            gameObject.SetActive(true);
             _canvasGroup.alpha = 1;
             // Only the fade's completion signals the caller; move, scale and fade share one
             // duration, so all three finish together.
