@@ -18,6 +18,7 @@ namespace SongsOfConquest.Client.Animation.Internal
         private class MeshPoolObject
         {
             public Mesh Mesh;
+            public bool FlipX;
         }
 
         /// <summary>
@@ -38,6 +39,8 @@ namespace SongsOfConquest.Client.Animation.Internal
         private MeshFilter _filter;
 
         private Sprite _previousSprite;
+        private Color _previousColor;
+        private bool _previousFlipX;
 
         private MeshPoolObject _currentPoolObject;
 
@@ -170,9 +173,9 @@ namespace SongsOfConquest.Client.Animation.Internal
 
         void Render()
         {
-            // Rebuilds only when the sprite differs from the last one drawn. With no sprite or no
-            // material, nothing is drawn and the current mesh is kept.
-            if (_sprite == null || Renderer.sharedMaterial == null || _sprite == _previousSprite)
+            // Rebuilds only when the sprite, color or flip differs from the last one drawn. With no
+            // sprite or no material, nothing is drawn and the current mesh is kept.
+            if (_sprite == null || Renderer.sharedMaterial == null || (_sprite == _previousSprite && _color == _previousColor && _flipX == _previousFlipX))
             {
                 return;
             }
@@ -209,10 +212,14 @@ namespace SongsOfConquest.Client.Animation.Internal
             {
                 _currentPoolObject = new MeshPoolObject();
                 _currentPoolObject.Mesh = new Mesh();
-                // The texture is set only when a new mesh is built. A reused mesh relies on the
-                // material already holding the texture.
-                Renderer.sharedMaterial.mainTexture = _sprite.texture;
+            }
 
+            // The texture is set on every take, because the sprite may sit on another texture.
+            Renderer.sharedMaterial.mainTexture = _sprite.texture;
+
+            // A new mesh, or a pooled one built with the other flip state, is (re)built.
+            if (_currentPoolObject.Mesh.vertexCount == 0 || _currentPoolObject.FlipX != _flipX)
+            {
                 // Negating x mirrors the sprite around its pivot, which also reverses the winding
                 // of every triangle.
                 _currentPoolObject.Mesh.vertices = _sprite.vertices.Select(x => new Vector3(_flipX ? -x.x : x.x, x.y, 0)).ToArray();
@@ -225,6 +232,7 @@ namespace SongsOfConquest.Client.Animation.Internal
                 _currentPoolObject.Mesh.uv = _sprite.uv;
                 _currentPoolObject.Mesh.RecalculateBounds();
                 _currentPoolObject.Mesh.RecalculateNormals();
+                _currentPoolObject.FlipX = _flipX;
             }
 
             // Colors are reapplied on every take because the previous holder of a pooled mesh may
@@ -235,6 +243,8 @@ namespace SongsOfConquest.Client.Animation.Internal
             Filter.mesh = _currentPoolObject.Mesh;
 
             _previousSprite = _sprite;
+            _previousColor = _color;
+            _previousFlipX = _flipX;
         }
 
         void ConvertSpriteMesh(SpriteMesh spriteMesh)

@@ -30,6 +30,8 @@ namespace UnityEngine
             set => meshVertices = Copy(value);
         }
 
+        public int vertexCount => meshVertices.Length;
+
         public Vector3[] normals
         {
             get => (Vector3[])meshNormals.Clone();
