@@ -15,9 +15,9 @@ namespace SongsOfConquest.Client.Animation.Internal
         private SpriteMesh _spriteMesh;
 
         /// <summary>
-        /// Toggles the SpriteMesh component itself rather than the MeshRenderer.
+        /// Toggles the MeshRenderer that draws the SpriteMesh.
         /// </summary>
-        public bool Visible { get => _spriteMesh.enabled; set => _spriteMesh.enabled = value; }
+        public bool Visible { get => GetComponent<MeshRenderer>().enabled; set => GetComponent<MeshRenderer>().enabled = value; }
         /// <summary>
         /// Sorting order does not apply here; reads return 0 and writes are ignored.
         /// </summary>
