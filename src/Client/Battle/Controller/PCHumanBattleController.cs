@@ -294,9 +294,9 @@ namespace SongsOfConquest.Client.Battle.Controller
             Camera camera = _camera.GetBrainCamera();
             Vector2 inputPos = _inputManager.Screen.Secondary.Position;
             
-            // The raycast result is not checked; on a miss, mousePosition keeps whatever the call
-            // left in it.
-            _converter.Raycast(camera.ScreenPointToRay(new Vector3(inputPos.x, inputPos.y)), out int2 mousePosition, out _);
+            // On a miss, mousePosition keeps whatever the call left in it, so a ground move
+            // needs a hit.
+            bool hitMap = _converter.Raycast(camera.ScreenPointToRay(new Vector3(inputPos.x, inputPos.y)), out int2 mousePosition, out _);
             var currentTile = _controllerUtility.GetTileAtMousePos();
             IBattleTroopState tileTroop = _controllerUtility.GetTroopAtTile(currentTile);
             // The entity is looked up at the hover tile rather than at the clicked tile, so it can
@@ -336,7 +336,7 @@ namespace SongsOfConquest.Client.Battle.Controller
                 } else if (CommonBattleFacade.Level.IsPointWithinReach(CommonBattleFacade.Troops.Current, CommonBattleFacade.Troops.Current.Position, tileEntity.Position, CommonBattleFacade.Troops.Current.MovesLeft, BattlePathType.Normal)) {
                     path = CommonBattleFacade.Level.PointsInPath(CommonBattleFacade.Troops.Current, CommonBattleFacade.Troops.Current.Position, tileEntity.Position, BattlePathType.Normal);
                 }
-            } else {
+            } else if (hitMap) {
                 path = CommonBattleFacade.Level.PointsInPath(CommonBattleFacade.Troops.Current, CommonBattleFacade.Troops.Current.Position, _movementDestination, BattlePathType.Normal);
             }
 
