@@ -74,8 +74,8 @@ namespace SongsOfConquest.Client.Battle.Controller
                 }
             }
             Camera camera = _camera.GetBrainCamera();
-            // The ray is cast from the secondary pointer position.
-            Vector2    mousePos = _inputManager.Screen.Secondary.Position;
+            // The ray is cast from the primary pointer position.
+            Vector2    mousePos = _inputManager.Screen.Primary.Position;
             if (!_converter.Raycast(camera.ScreenPointToRay(new Vector3(mousePos.x, mousePos.y)), out int2 pos, out _)) {
                 // A missed map raycast is fine only when a troop came from the UI; the troop's
                 // position then replaces pos.
