@@ -295,7 +295,7 @@ namespace SongsOfConquest.Client.Battle.HUD
             if (isMultiPlayer)
             {
                 var didCloseSpellbook = TryCloseSpellbook();
-                if (!didCloseSpellbook)
+                if (didCloseSpellbook)
                 {
                     ToggleSpellContainer(true);
                     return;
