@@ -89,8 +89,7 @@ namespace SongsOfConquest.Client.Battle.Menu
         /// </summary>
         private bool _isPlayingBattleOverRoutine;
         /// <summary>
-        /// Guards LoadAdventure against a second scene load. LoadMenuScene sets this flag but does
-        /// not check it.
+        /// Guards LoadAdventure and LoadMenuScene against a second scene load.
         /// </summary>
         private bool _isLoadingNextScene;
         /// <summary>
@@ -234,6 +233,8 @@ namespace SongsOfConquest.Client.Battle.Menu
         // Leaves the battle and setups up a new Unity Scene (scene swap)
         private void LoadMenuScene(SceneType sceneType)
         {
+            if(_isLoadingNextScene)
+                return;
             // Time is reset to 1 before the fade. Otherwise the transition could stay frozen or
             // slowed at the 0 or 0.3 scale set for slow motion.
             _isPlayingBattleOverRoutine = false;
