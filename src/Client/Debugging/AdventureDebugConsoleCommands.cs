@@ -621,6 +621,12 @@ namespace SongsOfConquest.Client.Debugging
 		[CommandDescription("Drown the world in a sea of gold")]
 		void SeaOfGold()
 		{
+			if (_selectionHandler.SelectedCommander == null)
+			{
+				Debug.LogWarning("Select a wielder to drown the world in gold");
+				return;
+			}
+
 			// The loop skips the outer ring of tiles: rows and columns 0 and Height-1 or Width-1.
 			for (int yB = 1; yB < _adventureFacade.Level.Height-1; yB++)
 				for (int xB = 1; xB < _adventureFacade.Level.Width-1; xB++)
@@ -636,8 +642,7 @@ namespace SongsOfConquest.Client.Debugging
 
 				}
 			
-			// This needs a selected commander. With none selected, it fails after the tiles have
-			// already been created.
+			// This needs a selected commander, which is checked before any tiles are created.
 			_game.server.Commands.ProcessServerRequest(new AddAdventureBacteriaCommand.Request
 			(
 				_selectionHandler.SelectedCommander.Id,
