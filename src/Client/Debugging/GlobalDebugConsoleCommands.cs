@@ -398,6 +398,11 @@ namespace SongsOfConquest.Client.Debugging
             // same config; the local config is only written when no game is running.
             if (_lavaNetManager.currentGame != null)
             {
+                if (_lavaNetManager.currentGame.server == null)
+                {
+                    Debug.LogError("Cannot set the game config if you are not the server!!");
+                    return;
+                }
                 _lavaNetManager.currentGame.server.Commands.SendRequest(new UpdateGameConfigCommand.Request()
                 {
                     Path = path,
