@@ -17,8 +17,8 @@ namespace SongsOfConquest.Client.Effects
 		public SpaceEnum RotationSpace;
 	    
 		/// <summary>
-		/// Rotation captured on Awake, restored before each serialize so the spinning seen in edit
-		/// mode is not saved into the scene or prefab.
+		/// Rotation captured on Awake, restored before the scene is saved so the spinning seen in edit
+		/// mode is not saved into the scene.
 		/// </summary>
 		protected Quaternion _originalRotation;
 
@@ -26,6 +26,24 @@ namespace SongsOfConquest.Client.Effects
 		{
 			_originalRotation = transform.rotation;
 		}
+
+#if UNITY_EDITOR
+		void OnEnable()
+		{
+			UnityEditor.SceneManagement.EditorSceneManager.sceneSaving += OnSceneSaving;
+		}
+
+		void OnDisable()
+		{
+			UnityEditor.SceneManagement.EditorSceneManager.sceneSaving -= OnSceneSaving;
+		}
+
+		private void OnSceneSaving(UnityEngine.SceneManagement.Scene scene, string path)
+		{
+			if (!Application.isPlaying && gameObject.scene == scene)
+				transform.rotation = _originalRotation;
+		}
+#endif
 
 		// Every frame, rotate the object by multiplying the rotate vector with the deltaTime relative to the frame.
 		void Update()
@@ -38,7 +56,6 @@ namespace SongsOfConquest.Client.Effects
 		public void OnBeforeSerialize()
 		{
 			// Runs in edit mode as well because of ExecuteInEditMode.
-			transform.rotation = _originalRotation;
 		}
 
 		public void OnAfterDeserialize()
