@@ -199,7 +199,7 @@ namespace SongsOfConquest.Client.Grid.Range
 			var hitsX = 0;
 			var hitsZ = 0;
 
-			for (var x = point.x - 1; x >= 0; x--)
+			for (var x = point.x; x >= 0; x--)
 			{
 				var xyz = new int2(x, point.y);
 				var x1 = translator.PointToWorld(xyz);
@@ -212,7 +212,7 @@ namespace SongsOfConquest.Client.Grid.Range
 				hitsX++;
 			}
 
-			for (var x = point.x + 1; x < translator.size.x; x++)
+			for (var x = point.x; x < translator.size.x; x++)
 			{
 				var xyz = new int2(x, point.y);
 				var x1 = translator.PointToWorld(xyz);
