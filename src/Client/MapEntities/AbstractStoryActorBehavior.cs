@@ -29,6 +29,7 @@ namespace SongsOfConquest.Client.MapEntities
         private float _dirtyTimer;
 
         private ISpriteAnimator _spriteAnimator;
+        private Tween _fadeTween;
 
         private const float _alphaFadeDuration = 0.33f;
 
@@ -215,6 +216,8 @@ namespace SongsOfConquest.Client.MapEntities
 
         private void Fade(float from, float to, float duration, System.Action onComplete = null)
         {
+            _fadeTween?.Kill();
+            _fadeTween = null;
             // Visuals without a sprite animator cannot fade; the completion action still runs at
             // once so hiding still deactivates.
             if (_spriteAnimator == default)
@@ -232,9 +235,8 @@ namespace SongsOfConquest.Client.MapEntities
 
             _spriteAnimator.Alpha = from;
 
-            // Starts from the alpha set above, so an unfinished earlier tween may still be running
-            // alongside this one.
-            DOTween.To(() => _spriteAnimator.Alpha, x => _spriteAnimator.Alpha = x, to, duration)
+            // Starts from the alpha set above; any unfinished earlier tween was stopped first.
+            _fadeTween = DOTween.To(() => _spriteAnimator.Alpha, x => _spriteAnimator.Alpha = x, to, duration)
             .OnComplete(() => onComplete?.Invoke());
         }
 
