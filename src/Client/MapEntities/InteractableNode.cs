@@ -66,8 +66,14 @@ namespace SongsOfConquest.Client.MapEntities
             if (shouldAnimate)
             {
                 var effect = _visible ? _showEffect : _hideEffect;
-                // Alpha and active state are snapped only after the effect finishes, so the effect
-                // plays on visible children and they end fully shown or hidden.
+                // When showing, children are made active and opaque first so the effect plays on
+                // visible children; alpha and active state are snapped again after the effect
+                // finishes so they end fully shown or hidden.
+                if (_visible)
+                {
+                    SetChildrenActive(true);
+                    SnapChildrenAlpha(1);
+                }
                 _effectsManager.Apply((ushort) effect, target).Wait(() =>
                 {
                     SnapChildrenAlpha(_visible ? 1 : 0);
