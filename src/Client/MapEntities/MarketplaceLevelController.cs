@@ -14,7 +14,7 @@ namespace SongsOfConquest.Client.MapEntities
         protected override void HandleInitialize()
         {
             base.HandleInitialize();
-            _marketplaceComponent = _mapEntity.GetComponent<IMarketplaceComponent>();
+            _marketplaceComponent = _mapEntity != null ? _mapEntity.GetComponent<IMarketplaceComponent>() : null;
 
             if (_marketplaceComponent == null)
             {
