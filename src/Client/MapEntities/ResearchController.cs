@@ -38,6 +38,11 @@ namespace SongsOfConquest.Client.MapEntities
         {
             // Inactive children are included so nodes that start hidden still get controlled;
             // everything starts hidden until an update decides otherwise.
+            if (_nodes != null)
+            {
+                return;
+            }
+
             _nodes = GetComponentsInChildren<ResearchNode>(true);
             SetAll(false);
         }
@@ -50,6 +55,12 @@ namespace SongsOfConquest.Client.MapEntities
         {
             // Both paths are tried; each returns early when its optional dependency was not
             // injected.
+            if (_nodes == null)
+            {
+                _nodes = GetComponentsInChildren<ResearchNode>(true);
+                SetAll(false);
+            }
+
             TryInitializeEditor();
             TryInitializeRuntime();
         }
