@@ -9,6 +9,7 @@ namespace SongsOfConquest.Client.MapEntities
     {
         [Inject] private ISpecialEffectsManager _effectsManager;
         [SerializeField] private ResearchTypes[] _requiredResearch;
+        private int _visibilityRequest;
 
         public ResearchTypes[] requiredResearch => _requiredResearch;
 
@@ -18,6 +19,7 @@ namespace SongsOfConquest.Client.MapEntities
         /// </summary>
         public void SetVisible(bool visible)
         {
+            var request = ++_visibilityRequest;
             for (int i = 0; i < transform.childCount; i++)
             {
                 var child = transform.GetChild(i);
@@ -38,7 +40,13 @@ namespace SongsOfConquest.Client.MapEntities
                 child.gameObject.SetActive(true);
                 var effectTarget = new WorldTransformSpecialEffectTarget(TryAddUnityTransform(child));
                 var effectType = visible ? AdventureSpecialEffectType.AdventureWarmup : AdventureSpecialEffectType.AdventureCooldown;
-                _effectsManager.Apply((ushort)effectType, effectTarget).Wait(() => child.gameObject.SetActive(visible));
+                _effectsManager.Apply((ushort)effectType, effectTarget).Wait(() =>
+                {
+                    if (request == _visibilityRequest)
+                    {
+                        child.gameObject.SetActive(visible);
+                    }
+                });
             }
         }
 
