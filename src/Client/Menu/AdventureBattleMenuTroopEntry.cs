@@ -60,12 +60,17 @@ namespace SongsOfConquest.Client.Menu
             _amount.text = size.ToString().Bold();
             _staticFrame.SetActive(false);
 
-            // Garrison markers are only turned on here, never off, so a reused entry keeps them
-            // from an earlier garrison troop.
+            // Garrison markers are turned on for garrison troops and off otherwise, since the
+            // entry may be reused.
             if (isFromGarrison)
             {
                 _defenceIcon.SetActive(true);
                 _defencePattern.SetActive(true);
+            }
+            else
+            {
+                _defenceIcon.SetActive(false);
+                _defencePattern.SetActive(false);
             }
         }
     }
