@@ -162,6 +162,7 @@ namespace SongsOfConquest.Client.Menu.BugReporting.Windows
 
                 case "fixed":
                 case "done":
+                case FixedInPreviousBuild:
                     return new Color(0.3f, 1, 0);
 
                 case FixedInFutureBuild:
