@@ -220,7 +220,7 @@ namespace SongsOfConquest.Client.Menu
         {
             // The Confirm input is registered for the view's whole life, so it can fire before any
             // map was shown; nothing starts until Show has set a map.
-            if (this._mapDefinition == null)
+            if (this._mapDefinition == null || !this._settings.StartGameButton.Interactable)
                 return;
 
             // The campaign state is saved before the scene load begins, so the chosen difficulty

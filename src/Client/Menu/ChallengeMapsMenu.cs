@@ -162,6 +162,11 @@ namespace SongsOfConquest.Client.Menu
 
         private void HandleConfirmClicked()
         {
+            // The Confirm input and a click on the selected entry come here too, so a map whose
+            // check has not allowed it is not set.
+            if (!_confirmButton.Interactable)
+                return;
+
             _hasSelection = true;
             var teams = new List<MiniMapPreviewStartingLocation>();
 
