@@ -274,6 +274,9 @@ namespace SongsOfConquest.Client.Menu
                 // is allowed at once.
                 if (mapData.type == MapProviderType.ModIO && _profanityCacheManager.ShouldFilterProfanitiesOnThisPlatform())
                     allowConfirm = await _profanityCacheManager.IsMapFiltered(mapData.path, gameObject.GetCancellationTokenOnDestroy());
+
+                if (_selectedEntry != entry)
+                    return;
                 
                 _confirmButton.Interactable = allowConfirm;
                 
@@ -293,6 +296,7 @@ namespace SongsOfConquest.Client.Menu
         public void Hide()
         {
             _selectionLayerStack.TryPop(_selectionLayer);
+            _inputManager.Unregister(this);
             // Running fade tweens are killed first, so they cannot raise alpha again after it is
             // set to zero.
             _canvasGroup.DOKill();
