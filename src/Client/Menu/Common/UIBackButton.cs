@@ -103,6 +103,7 @@ namespace SongsOfConquest.Client.Menu.Common
                         .OnComplete(() =>
                         {
                             _timeCircle.transform.localScale = Vector3.one;
+                            _holdTimer = 0;
                             OnClicked?.Invoke();
                         });
                 }
