@@ -145,7 +145,8 @@ namespace SongsOfConquest.Client.Menu
             if (_inputManager.CurrentInputMode == InputMode.KBM)
             {
                 _inputManager.AddInputCallback(inputLevel, InputActions.UI.ExitMenu, HandleNoClicked);
-                _inputManager.AddInputCallback(inputLevel, InputActions.UI.Confirm, HandleYesClicked);
+                // A popup that offers only deny closes on Confirm as well, but as a deny.
+                _inputManager.AddInputCallback(inputLevel, InputActions.UI.Confirm, showConfirm || !showDeny ? HandleYesClicked : HandleNoClicked);
             }
             else
             {
