@@ -65,6 +65,8 @@ namespace SongsOfConquest.Client.Menu
         /// </summary>
         public void OnSubmit(BaseEventData eventData)
         {
+            if (!_button.Active)
+                return;
             _button.OnClicked?.Invoke();
         }
 
