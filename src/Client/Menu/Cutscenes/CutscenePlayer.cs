@@ -185,7 +185,7 @@ namespace SongsOfConquest.Client.Menu.Cutscenes
 							}
 
 						default:
-							// After this load, break leads on to the Campaign load below as well.
+							// Loads the reward screen and goes no further.
 							_sceneLoader.Load(MainMenuSceneType.Reward,
 								new SceneLoaderOptions
 								{
@@ -197,7 +197,7 @@ namespace SongsOfConquest.Client.Menu.Cutscenes
 									container.BindInstance(_campaignCutsceneData.CampaignDefinition);
 									container.BindInstance(_campaignCutsceneData.CampaignState);
 								});
-							break;
+							return;
 					}
 				}
 
