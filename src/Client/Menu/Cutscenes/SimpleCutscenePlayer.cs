@@ -53,6 +53,7 @@ namespace SongsOfConquest.Client.Menu.Cutscenes
 		private float _delay;
 		private float _skipTimer;
 		private Queue< SimpleCutsceneEntry > _queue;
+		private int _typeVersion;
 
 		public SimpleCutscenePlayerBehavior( Settings settings, IAsyncTaskProcessor taskProcessor, ILocalizationHandler localization,
 		IInputManager inputManager, ISceneLoader sceneLoader, SimpleCutscene cutscene )
@@ -197,14 +198,24 @@ namespace SongsOfConquest.Client.Menu.Cutscenes
 			string textToUse = _localization.TryGetText( text, text );
 
 			_settings.textContainer.Active = true;
+			_typeVersion++;
 
 			if( animated )
 			{
-				_taskProcessor.Process( TypeText( _settings.text, textToUse ) );
+				_taskProcessor.Process( TypeTextWhileCurrent( TypeText( _settings.text, textToUse ), _typeVersion ) );
 			}
 			else
 			{
 				_settings.text.text = textToUse;
+				_settings.text.maxVisibleCharacters = textToUse.Length;
+			}
+		}
+
+		private IEnumerator TypeTextWhileCurrent( IEnumerator typing, int version )
+		{
+			while( version == _typeVersion && typing.MoveNext() )
+			{
+				yield return typing.Current;
 			}
 		}
 
@@ -232,6 +243,7 @@ namespace SongsOfConquest.Client.Menu.Cutscenes
 
 		private void HideText()
 		{
+			_typeVersion++;
 			_settings.textContainer.Active = false;
 			_settings.text.text = string.Empty;
 		}
