@@ -318,20 +318,23 @@ namespace SongsOfConquest.Client.Menu
 			// _async is cleared before completing it, so a dialogue queued through Then sees no
 			// running dialogue and can start. It still needs the state to reach None first.
 			_async = null;
-			async?.Complete();
 			_cameraManager.Hide();
 			// This goes straight to None. FadeOutWindow is not entered from here.
 			_stateMachine.ChangeState(State.None);
+			async?.Complete();
 		}
 
 		private void HandleNoneEnter()
 		{
 			_settings.Container.Active = false;
 			// The blocker stays enabled for one more frame, so the click that closed the dialogue
-			// does not reach the map underneath.
+			// does not reach the map underneath; a dialogue queued behind it keeps it.
 			_taskProcessor.WaitForNextFrame(1).Wait(delegate
 			{
-				_settings.UIBlockerImage.enabled = false;
+				if (_async == null)
+				{
+					_settings.UIBlockerImage.enabled = false;
+				}
 			});
 		}
 
@@ -653,6 +656,7 @@ namespace SongsOfConquest.Client.Menu
 			_activeConversants.Clear();
 			int conversantId = 0;
 			List<Async> list = new List<Async>();
+			HashSet<string> requested = new HashSet<string>();
 			using (List<DialogueDefinitionEntry>.Enumerator enumerator = dialogue.Entries.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -660,7 +664,7 @@ namespace SongsOfConquest.Client.Menu
 					DialogueDefinitionEntry entry = enumerator.Current;
 					// Entries that share a UniqueIdentifier share one conversant, so only the
 					// first occurrence requests persona information.
-					if (_activeConversants.ContainsKey(entry.UniqueIdentifier))
+					if (!requested.Add(entry.UniqueIdentifier))
 					{
 						continue;
 					}
