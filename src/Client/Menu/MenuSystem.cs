@@ -619,6 +619,13 @@ namespace SongsOfConquest.Client.Menu
 
             campaignStateHandler.Get(campaignIdentifier).Wait(campaignState =>
             {
+                // A missing state is reported by IsCampaignValid, which also leaves the game.
+                if (campaignState is null)
+                {
+                    Debug.LogError("Failed to restart campaign mission, campaign state is null");
+                    return;
+                }
+
                 SceneLoader.StartAsyncOperation(x =>
                 {
                     x.BindInterfacesAndSelfTo<AOAbandonAndStartOperation>().AsSingle();
