@@ -54,7 +54,7 @@ namespace SongsOfConquest.Client.Menu.Online
                     LoadingText = _localizationHandler.GetText("Networking/JoinOrCreateRandomGame", _localizationHandler.GetLocalizedGameModeName(_gameMode))
                 });
 
-            _lavaNet.JoinOnlineRandomOrCreateGame(0)
+            _lavaNet.JoinOnlineRandomOrCreateGame((int)_gameMode)
                     .Wait(HandleResponse);
         }
 
