@@ -116,6 +116,7 @@ namespace SongsOfConquest.Client.Menu.Options
                 string raw = parts[i].Trim();
                 if (raw.Contains("shift", System.StringComparison.InvariantCultureIgnoreCase)
                     || raw.Contains("control", System.StringComparison.InvariantCultureIgnoreCase)
+                    || raw.Contains("ctrl", System.StringComparison.InvariantCultureIgnoreCase)
                     || raw.Contains("alt", System.StringComparison.InvariantCultureIgnoreCase))
                 {
                     modifiers.Add(raw);
