@@ -59,6 +59,13 @@ namespace SongsOfConquest.Client.Menu
 
         private void Start()
         {
+            _uiBlocker.OnClicked -= Hide;
+            _uiBlocker.OnClicked += Hide;
+        }
+
+        private void OnEnable()
+        {
+            _uiBlocker.OnClicked -= Hide;
             _uiBlocker.OnClicked += Hide;
         }
 
@@ -398,8 +405,7 @@ namespace SongsOfConquest.Client.Menu
         }
 
         /// <summary>
-        /// Unsubscribes on disable while Start subscribes only once, so re-enabling leaves the
-        /// blocker click without its handler.
+        /// Unsubscribes on disable; OnEnable subscribes again when the menu is re-enabled.
         /// </summary>
         private void OnDisable()
         {
