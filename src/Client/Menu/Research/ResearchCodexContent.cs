@@ -41,8 +41,9 @@ namespace SongsOfConquest.Client.Menu.Research
 
 		public void SetDefinition(CodexResearchContentData researchContentData)
 		{
-			// Only info sections are despawned here; spacers spawned in earlier calls stay.
+			// Info sections and spacers spawned in earlier calls are despawned here.
 			_infoSectionPool.DespawnAll();
+			_spacerPool.DespawnAll();
 
 			_header.Text = _localizationHandler.GetText(researchContentData.Stack.NameKey);
 			_description.Text = _localizationHandler.GetText(researchContentData.Stack.DescriptionKey);
