@@ -478,10 +478,12 @@ namespace SongsOfConquest.Client.Adventure
             _soundManager.PostEvent("Adventure_LevelUpMenuConfirm");
 
             // Clearing the reference stops a later ForceClose from completing the same result a
-            // second time.
-            _async?.Complete(skill);
+            // second time; the menu is closed before the result is completed, so a next level-up
+            // opened by the completion stays open.
+            var completedAsync = _async;
             _async = null;
             Close();
+            completedAsync?.Complete(skill);
         }
 
         private void GamepadConfirmSkill()

@@ -360,8 +360,9 @@ namespace SongsOfConquest.Client.Menu
             if (_async != null && _async.IsCompleted == false)
             {
                 _soundManager.PostEvent("Adventure_DialogueTypingEnd");
-                _async.Complete();
+                var completedAsync = _async;
                 _async = null;
+                completedAsync.Complete();
             }
         }
 
