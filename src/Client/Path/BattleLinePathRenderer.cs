@@ -129,6 +129,11 @@ namespace SongsOfConquest.Client.Path
                 _reachableDestination.ShowAt(reachableDestWorldPos);
                 ShowLinePath(reachablePathPos, true, ref _spline, _line, _settings.ReachableAnimationSpeed);
             }
+            else
+            {
+                _line.positionCount = 0;
+                _reachableDestination.Hide();
+            }
 
             // The beyond-reach part starts at reachablePoint, so the two lines meet at the same
             // cell.
@@ -149,7 +154,7 @@ namespace SongsOfConquest.Client.Path
                 while (i < path.Length)
                 {
                     var node = path[i];
-                    if (node.flooredTravelCost - reachLeft - nonReachableStartIndex * maxReach < maxReach)
+                    if (node.flooredTravelCost - reachLeft - nonReachableStartIndex * maxReach <= maxReach)
                     {
                         i++;
                     }
@@ -161,6 +166,11 @@ namespace SongsOfConquest.Client.Path
 
                 _nonReachableDestination.ShowAt(nonReachableDestWorldPos, nonReachableStartIndex + 1);
                 ShowLinePath(nonReachablePath, false, ref _nonReachableSpline, _nonReachableLine, _settings.NonReachableAnimationSpeed);
+            }
+            else
+            {
+                _nonReachableLine.positionCount = 0;
+                _nonReachableDestination.Hide();
             }
         }
 
