@@ -67,6 +67,7 @@ namespace SongsOfConquest.Client
             _confirmButton.Active = false;
             _cancelButton.Active = false;
             _inputField.Active = false;
+            _countdown = 0f;
 
             // Hide runs from Awake, possibly before injection, so the stack can still be null
             // here.
