@@ -133,8 +133,11 @@ namespace SongsOfConquest.Client.UI
 
         private void HandleStoreClicked()
         {
-            // SelectedCommander is read before the null check below, so it must not be null here.
-            _adventureFacade.Commands.StoreCommander(_selectionHandler.SelectedCommander.Id, _mapEntity.Id);
+            // SelectedCommander may be null here, so the store command is sent only when a hero is selected.
+            if (_selectionHandler.SelectedCommander != null)
+            {
+                _adventureFacade.Commands.StoreCommander(_selectionHandler.SelectedCommander.Id, _mapEntity.Id);
+            }
 
             if (_selectionHandler.SelectedCommander != null)
             {
