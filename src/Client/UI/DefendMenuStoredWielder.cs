@@ -17,7 +17,7 @@ namespace SongsOfConquest.Client.UI
 
         /// <summary>
         /// Activates the panel before filling it; the troop view is keyed by the commander's Id as
-        /// a faction-owned troop parent.
+        /// a commander-owned troop parent.
         /// </summary>
         public void Show(ICommanderState commanderState)
         {
@@ -26,7 +26,7 @@ namespace SongsOfConquest.Client.UI
             _visibleCommander = commanderState;
 
             _portrait.SetCommander(_visibleCommander);
-            _troopHUD.SetOwner(_visibleCommander.Id, TroopParentType.Faction, false);
+            _troopHUD.SetOwner(_visibleCommander.Id, TroopParentType.Commander, false);
         }
 
         /// <summary>
