@@ -54,7 +54,7 @@ namespace SongsOfConquest.Client.UI
             text.ForceMeshUpdate();
             // Line height comes from the font face and not from the rendered lines. Whether
             // descentLine is negative depends on the font asset.
-            var lineHeight = text.font.faceInfo.ascentLine + text.font.faceInfo.descentLine;
+            var lineHeight = text.font.faceInfo.ascentLine + Mathf.Abs(text.font.faceInfo.descentLine);
             // For example, 3 wrapped lines with Lines set to 2 gives a height of lineHeight*2, or
             // MinLineHeight if that is larger, plus Offset.
             var lineCount = Mathf.Min(text.textInfo.lineCount, Lines);
