@@ -209,9 +209,8 @@ namespace SongsOfConquest.Client.UI
 
             if (!hasValidSelection)
             {
-                // This reads the last registered layer, not the top of the stack, so the two can
-                // differ.
-                var layer = _layers[^1];
+                // This reads the top of the stack, the only interactable layer.
+                var layer = _stack[^1].Layer;
                 var layerSelectable = layer.DefaultSelectable;
 
                 if (ValidSelectable(layerSelectable))
