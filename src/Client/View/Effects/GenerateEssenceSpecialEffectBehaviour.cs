@@ -156,7 +156,10 @@ namespace SongsOfConquest.Client.View.Effects
             foreach (CharacterEffectNodePositioner characterEffectNodePositioner in _characterEffectNodePositioners)
             {
                 Transform? node = GetNodeTransform(target, characterEffectNodePositioner.CharacterEffectNode);
-                characterEffectNodePositioner.transform.position = node.position;
+                if (node != null)
+                {
+                    characterEffectNodePositioner.transform.position = node.position;
+                }
             }
         }
 
