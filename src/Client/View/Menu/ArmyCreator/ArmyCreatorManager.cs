@@ -443,6 +443,8 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator
                 levels.AddRange(_internalLevelSerializer.GetAll(t, ContentProfileType.TEST));
 
             _levels = levels.ToArray();
+            if (_currentLevel < 0 || _currentLevel >= _levels.Length)
+                _currentLevel = 0;
 
             // Option order matches _levels, so a dropdown index can be used directly as a level
             // index in GetLevel.
@@ -454,8 +456,8 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator
 
         private string GetLevel(int levelIndex)
         {
-            // No bounds check is made here: an index outside _levels, for example a stored pref
-            // larger than the current list, throws when a battle starts.
+            // No bounds check is made here: an index outside _levels throws when a battle starts.
+            // SetupLevelDropdown resets a stored pref outside the current list to 0.
             return _levels[levelIndex];
         }
 
