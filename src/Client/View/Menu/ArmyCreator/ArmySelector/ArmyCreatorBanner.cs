@@ -61,7 +61,9 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
 
                     // Local sides show a label, not a name, so editing is switched off.
                     _settings.InputField.Interactable = false;
+                    _settings.InputField.OnInputFieldChanged -= HandleInputFieldChanged;
                     _settings.InputField.InputFieldValue = "Common/Attacker".Localize(_localizationHandler);
+                    _settings.InputField.OnInputFieldChanged += HandleInputFieldChanged;
                     _settings.InputField.Tooltip = null;
                     _settings.Transform.Recolor(_teamColorManifest.GetTeamColor(0), true);
                     _settings.InputField.TextColor = Color.white;
@@ -71,7 +73,9 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
                 case LayoutType.Defender:
 
                     _settings.InputField.Interactable = false;
+                    _settings.InputField.OnInputFieldChanged -= HandleInputFieldChanged;
                     _settings.InputField.InputFieldValue = "Common/Defender".Localize(_localizationHandler);
+                    _settings.InputField.OnInputFieldChanged += HandleInputFieldChanged;
                     _settings.InputField.Tooltip = null;
                     _settings.InputField.TextColor = Color.white;
                     _settings.Transform.Recolor(_teamColorManifest.GetTeamColor(1), true);
