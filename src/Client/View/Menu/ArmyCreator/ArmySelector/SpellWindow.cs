@@ -53,7 +53,7 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
 		private IUIPool<ICastableButton> _buttonFactory;
 
 		private int _currentPageIndex;
-		private int _maxAmountOfPages;
+		private int _maxAmountOfPages = 1;
 
 		[Inject]
 		public SpellWindow(
