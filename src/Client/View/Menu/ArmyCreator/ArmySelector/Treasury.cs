@@ -64,9 +64,8 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
 		{
 			var unit = _factionLookup.GetUnit(troopReference);
 			var isSameFaction = troopReference.FactionIndex == _armyReferenceBuilder.GetFaction();
-			// The multiplier is rounded before it is applied, so 1.5 becomes 2 times the gold
-			// cost.
-			return unit.Cost.GetAmount(Common.Economy.ResourceType.Gold) * Mathf.RoundToInt(isSameFaction ? 1 : _settings.MercenaryCostMultiplier);
+			// The multiplier is applied to the gold cost first, and the product is then rounded.
+			return Mathf.RoundToInt(unit.Cost.GetAmount(Common.Economy.ResourceType.Gold) * (isSameFaction ? 1 : _settings.MercenaryCostMultiplier));
 		}
 
 		private int GetTotalCost()
@@ -115,6 +114,11 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
 			var troop = _armyReferenceBuilder.GetTroop(slot);
 
 			var unitCost = GetUnitCost(troop);
+			if (unitCost == 0)
+			{
+				// A unit that costs no gold is not limited by the treasury.
+				return int.MaxValue;
+			}
 			var totalCost = GetTotalCost();
 			// This is the cost of everything except this slot's own troops, leaving the rest of
 			// the budget for this unit. The division is integer, so the result rounds down.
