@@ -182,9 +182,10 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector {
                 if (troop.Size <= 0) {
                     troop.FactionIndex = factionIndex;
                     troop.UnitIndex = unitIndex;
-                    // The troop's existing upgrade value is kept; only faction, unit and size are
-                    // set, with size always 1.
+                    // Faction, unit, size and upgrade are set, with size always 1 and the upgrade
+                    // taken from the toggle.
                     troop.Size = 1;
+                    troop = new TroopReference(troop.FactionIndex, troop.UnitIndex, troop.Size, GetUpgrade());
                     _armyReferenceBuilder.SetTroop(slotIndex, troop);
                     break;
                 }
