@@ -158,7 +158,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         {
             MapProviderData data = Add(name, MapProviderType.Internal, 2, 32, MusicType.Epic, MapTag.None);
             _entries[_entries.Count - 1].Campaign = true;
-            GetFormat(data).Metadata.ForcedAis = new[] { new AdventureMapMetadata.ForcedAi { Team = 0, IsForced = true }, new AdventureMapMetadata.ForcedAi { Team = 1, IsForced = true, Difficulty = SongsOfConquest.Common.Ai.AiDifficulty.Fair } };
+            GetFormat(data).Metadata.ForcedAis = new[] { new AdventureMapMetadata.ForcedAi { Team = 0 }, new AdventureMapMetadata.ForcedAi { Team = 1, IsForced = true, Difficulty = SongsOfConquest.Common.Ai.AiDifficulty.Fair } };
             return data;
         }
 

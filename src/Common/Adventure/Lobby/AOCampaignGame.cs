@@ -134,21 +134,17 @@ namespace SongsOfConquest.Common.Adventure.Lobby
                                                                             {
                                                                                 _localUser.Name
                                                                             };
-                                                            // Starts at 1 because slot 0 is the local player's
-                                                            // team; AiTeams[0] is skipped, so with three forced
-                                                            // entries only the entries at indices 1 and 2 get
-                                                            // computer control and a name.
-                                                            for(var i = 1; i < AiTeams.Length; ++i)
+                                                            // Every forced entry gets computer control and a
+                                                            // name on the team given by its metadata entry.
+                                                            for(var i = 0; i < AiTeams.Length; ++i)
                                                             {
                                                                 var forcedAi = AiTeams[i];
                                                                 _game.server.Teams.SetComputerControlled(forcedAi.Team, true);
                                                                 var name = NameGenerator.GetPlayerName(_localizationHandler, usedNames);
 
-                                                                // The name is set on team index i, the position in
-                                                                // the filtered array, while computer control is set
-                                                                // on forcedAi.Team; these match only when the forced
-                                                                // entries' Team values equal their positions.
-                                                                _game.server.Teams.SetName(i, name);
+                                                                // The name is set on the same team that was made
+                                                                // computer controlled.
+                                                                _game.server.Teams.SetName(forcedAi.Team, name);
                                                                 usedNames.Add(name);
                                                             }
 
@@ -161,7 +157,7 @@ namespace SongsOfConquest.Common.Adventure.Lobby
                                                                                         // lobby team gets its mode and difficulty from the
                                                                                         // same metadata entry that was made computer
                                                                                         // controlled.
-                                                                                        for(var i = 1; i < AiTeams.Length; ++i)
+                                                                                        for(var i = 0; i < AiTeams.Length; ++i)
                                                                                         {
                                                                                             var entry = AiTeams[i];
                                                                                             // SingleOrDefault throws if two lobby teams share an
