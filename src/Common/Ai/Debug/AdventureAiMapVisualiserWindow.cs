@@ -155,11 +155,10 @@ namespace SongsOfConquest.Common.Ai.Debug
             var localTeamId = _clientFacade.Teams.CurrentTeams.First().Id;
             var colors = new List<Color>();
             // SetPixels fills row by row with x changing fastest, so the inner j loop is the
-            // texture x and i is the row; that only matches the width by height texture when the
-            // map is square.
-            for (int i = 0; i < width; ++i)
+            // texture x and i is the row, matching the width by height texture.
+            for (int i = 0; i < height; ++i)
             {
-                for (int j = 0; j < height; ++j)
+                for (int j = 0; j < width; ++j)
                 {
                     var threatValue = _threatMapManager.GetThreatValueFor(localTeamId, new Vector2Int(j, i));
                     // Red grows with threat scaled by 1200 and blue with threat scaled by 170000;
