@@ -13,8 +13,8 @@ namespace SongsOfConquest.Common.Ai.Debug
     public class AdventureAiMapVisualiserWindowInstaller : MonoInstaller<AdventureAiMapVisualiserWindowInstaller>
     {
         /// <summary>
-        /// Being optional, _game may stay null, and the server check below then throws instead of
-        /// logging.
+        /// Being optional, _game may stay null, which the server check below treats as having no
+        /// server.
         /// </summary>
         [InjectOptional] private IGame _game;
         
@@ -24,7 +24,7 @@ namespace SongsOfConquest.Common.Ai.Debug
         {
             // Without a server this logs and binds nothing, so the window and its threat manager
             // never appear in this container.
-            if (_game.server == null)
+            if (_game == null || _game.server == null)
             {
                 UnityEngine.Debug.LogError("Trying to install and use the ai threatmap visualizer on the client! Not allowed!");
                 return;

@@ -26,7 +26,7 @@ namespace SongsOfConquest.Common.Ai.Debug
         {
             // Clients have no server context to pull the facade, registry and decision input from,
             // so binding stops here and the window is never created.
-            if (_game.server == null)
+            if (_game == null || _game.server == null)
             {
                 UnityEngine.Debug.LogError("Trying to install and use the AiCommanderInfoWindowInstaller on the client! Not allowed!");
                 return;
