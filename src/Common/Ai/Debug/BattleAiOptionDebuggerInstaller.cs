@@ -24,7 +24,7 @@ namespace SongsOfConquest.Common.Ai.Debug
         {
             // Only the server holds the AI context that the debugger list comes from. On a client,
             // installing stops here and no debugger is bound.
-            if (_game.server == null)
+            if (_game == null || _game.server == null)
             {
                 UnityEngine.Debug.LogError("Trying to install and use the ai visual debugger on the client! Not allowed!");
                 return;
