@@ -128,9 +128,9 @@ namespace SongsOfConquest.Spectating
         public void SetPosition(float2 position)
         {
             _timeSinceLastUpdate = 0f;
-            // Compares against the oldest kept point, not the newest, so small jitter around the
-            // start is dropped while later points still queue.
-            if (_reportedPositions.Count > 0 && Unity.Mathematics.math.distance(_reportedPositions[0], position) < 0.1f)
+            // Compares against the newest kept point, so a cursor holding still or jittering
+            // slightly adds no new points to the queue.
+            if (_reportedPositions.Count > 0 && Unity.Mathematics.math.distance(_reportedPositions[_reportedPositions.Count - 1], position) < 0.1f)
             {
                 return;
             }
