@@ -150,6 +150,7 @@ namespace SongsOfConquest.Tools.Troops
 			}
 
 			HandleResolutionChanged();
+			OnChanged?.Invoke();
 		}
 
 		private void HandleResolutionChanged()
