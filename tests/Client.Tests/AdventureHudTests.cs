@@ -360,6 +360,17 @@ namespace Client.Tests
             Assert.Matches("_spellBook\\n *Spells/Spark", WielderListHotkey("Left Trigger").Execute("dump"));
         }
 
+        // In a hotseat game the first team's spellbook, open at its End Turn, closes when the second team takes the turn.
+        [Fact]
+        public void InAHotseatGameTheSpellbookClosesWhenTheTurnPasses()
+        {
+            Host host = Hotseat();
+            Assert.Matches("_spellBook\\n *Spells/Spark", host.DumpAfter("click WielderButton_Commander00", "gamepad connect", "key Dpad Right", "key Left Trigger", "frames 30"));
+            string dump = host.DumpAfter("click EndTurnHUDInstaller/EndTurnButton", "frames 60");
+            Assert.Contains("ObjectiveText \"Objectives/Team 2/Win\"", dump);
+            Assert.DoesNotContain("_spellBook", dump);
+        }
+
         // A click in the middle of the minimap moves the camera to the middle of the 32 x 32 map.
         [Fact]
         public void ClickingTheMinimapMovesTheCamera()
