@@ -338,6 +338,14 @@ namespace Client.Tests
             Assert.Contains("_categoryText \"MapEntities/Town/Name\"", dump);
             Assert.Contains("_upgradeText \"Adventure/KingdomTroopOverview/TownUpgrades((1, 3))\"", dump);
         }
+
+        // With a gamepad the overview focuses its first row (the town's first group, listed last), where the D-pad starts.
+        [Fact]
+        public void WithAGamepadTheOwnedEntitiesOverviewFocusesItsFirstRow()
+        {
+            string dump = Starts.Adventure("gamepad connect").DumpAfter("click KingdomInformationHUDInstaller/OwnedEntitiesButton/_button", "frames 30");
+            Assert.Matches("_text \"MapEntities/BuildSite/Name\\(1\\)\"\n(.*\n){2} *_button \\[button\\] \\[focus\\]", dump);
+        }
     
         [Fact]
         public void TheTeamQueueNamesBothTeamsMarksTheTeamOnTurnAndShowsTheRound()
