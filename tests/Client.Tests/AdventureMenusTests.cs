@@ -39,6 +39,9 @@ namespace Client.Tests
 
             string dump = host.DumpAfter("tile 5 15", "frames 60");
             Assert.Contains("_instructionsText \"Adventure/PreBattleMenu/StateAttackerPlaceTroops\"", dump);
+            // Neither commander's troops are a town's garrison: their troop entries show no defence icon.
+            Assert.Matches("_attackerTroopParent\\n *_troopEntryPrefab\\(Clone\\)\\n", dump);
+            Assert.DoesNotMatch("_unlockedContainer\\n *_defenceIcon", dump);
 
             dump = host.DumpAfter("click BattleMenuPrefab(Clone)/PreBattleMenu/_quickButton", "frames 400");
             Assert.Contains("\nBattleHUDInstaller\n", dump);
