@@ -185,6 +185,10 @@ namespace Client.Tests
             Assert.Contains("_wielderNameText \"Wielders/Ela\"", dump);
             Assert.Contains("_wielderNameText \"Wielders/Rowan\"", dump);
             Assert.Contains("_battleOnlyQuickplayButton", dump);
+
+            // Its main menu button, clicked again before the screen has gone dark, leaves for the main menu once.
+            Assert.DoesNotContain("Transition already in progress", PlayerLines.Run(host, "click _battleOnlyMainMenuButton", "click _battleOnlyMainMenuButton", "frames 300"));
+            Assert.Contains("\nMainMenuInstaller\n", host.Dump());
         }
 
         [Fact]
