@@ -163,6 +163,17 @@ namespace Client.Tests
             Assert.DoesNotContain("DialogueMenuInstaller\n  Container", host.DumpAfter("key Enter", "frames 200", "key Enter", "frames 200"));
         }
 
+        // A second press of the key while the dialogue runs queues the sample dialogue again, which opens once the first one has closed.
+        [Fact]
+        public void ADialogueAskedForWhileOneRunsOpensAfterIt()
+        {
+            Host host = new Host();
+            host.DumpAfter("load DialogueTester", "key O", "frames 200", "key O", "frames 5");
+            string dump = host.DumpAfter("key Enter", "frames 200", "key Enter", "frames 200", "key Enter", "frames 200");
+            Assert.Contains("DialogueMenuInstaller\n  Container", dump);
+            Assert.Contains("DialogueText \"Hejsan! Vad kul att du är här!\"", dump);
+        }
+
         // The first commander reaches the locked magic gate (9 5): the gate is discovered and the lore panel tells so until closed.
         [Fact]
         public void ReachingTheMagicGateShowsItsUnlockedTipInTheLorePanel()
