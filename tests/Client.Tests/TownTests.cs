@@ -343,6 +343,17 @@ namespace Client.Tests
                 host.DumpAfter("click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelTroops/_upgradeTroopsButton", "frames 30"));
         }
 
+        // The town's defence menu opened from the town list before any commander is selected offers the store button; a click on it
+        // stores nothing and raises no exception popup.
+        [Fact]
+        public void TheDefenceMenusStoreButtonWithNoCommanderSelectedStoresNothing()
+        {
+            Host host = Starts.Adventure("click TownListHUDInstaller/_entryParent/_entryPrefab(Clone)/Button/_button", "frames 30", "click ManageDefenceAction", "frames 30");
+            string dump = host.DumpAfter("click DefenceMenuPrefab(Clone)/_defencePanel/_defencePanelWielder/_storeButton", "frames 30");
+            Assert.DoesNotContain("Debug/ExceptionDetector", dump);
+            Assert.Contains("_noStoredWielderContainer", dump);
+        }
+
         [Fact]
         public void AMoveOntoTheTownsBuildSiteOpensTheBuildMenu()
         {
