@@ -106,5 +106,18 @@ namespace Client.Tests
             Assert.Contains("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/ImproveSkillHeader\"", next);
             Assert.Matches("LeftSkill\\n *_headerText \"Skills/Newcomer/Name\"\\n((?! *_headerText).*\\n)*? *_skillLevelText \"2\"", next);
         }
+
+        // Experience enough for two levels at once opens the level-up menu for each in turn: the skill picked for the first opens it again
+        // for the second (level 3), and once that one is picked too the menu closes.
+        [Fact]
+        public void TwoLevelsGainedAtOnceOpenTheLevelUpMenuForEachInTurn()
+        {
+            const string Pick = "click CommanderLevelUpMenuPrefab(Clone)/AdventureMenuBackground/_topCanvasGroup/LeftSkill/_button";
+            Host host = Starts.Adventure("tile 5 5", "adv-get-experience 3000", "frames 30");
+            string next = host.DumpAfter(Pick, "frames 60");
+            Assert.Contains("SkillChoiceHeaders0 \"Adventure/CommanderLevelUp/NewSkillHeader\"", next);
+            Assert.Contains(" LevelText \"3\"\n", next);
+            Assert.DoesNotContain("SkillChoiceHeaders0 \"", host.DumpAfter(Pick, "frames 60"));
+        }
     }
 }
