@@ -138,6 +138,19 @@ namespace Client.Tests
             Assert.Contains("_treasuryText \"<color=#ffffff>15,000</color>\"", dump);
         }
 
+        // The hotseat army creator's banner shows the side's label, which leaves the player's name as it was: the online army creator's banner shows it.
+        [Fact]
+        public void TheHotseatBannersSideLabelLeavesThePlayersNameAsItWas()
+        {
+            Host host = ArmyCreator("_hotseatButton");
+            Assert.Contains("_inputField [input \"Common/Attacker\"]", host.Section("BannerInstaller"));
+
+            PlayerLines.Run(host, "load MainMenu", "frames 3", "click MoreButton", "click BattlegroundsButton", "frames 3", "click BattleOnlyQuickPlayMenu/_onlineButton", "frames 3");
+            string banner = host.Section("BannerInstaller");
+            Assert.DoesNotContain("Common/Attacker", banner);
+            Assert.Contains("_inputField [input \"" + (string.IsNullOrEmpty(System.Environment.UserName) ? "Player" : System.Environment.UserName) + "\"]", banner);
+        }
+
         [Fact]
         public void RandomizeBuysAnArmyOfThePickedFactionThatTheTreasuryPaysFor()
         {
