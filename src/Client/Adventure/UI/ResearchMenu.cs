@@ -353,15 +353,14 @@ namespace SongsOfConquest.Client.Adventure.UI
 
         private bool IsStackAllowed(ResearchStack stack)
         {
-            // Holds the team id despite the name; IsBanned is given the team id here as well as in
-            // Show.
-            var factionIndex = _facade.Teams.LocalTeamInControlId;
+            // IsBanned is given the team id here as well as in Show.
+            var teamId = _facade.Teams.LocalTeamInControlId;
             foreach (var rd in stack.Definitions)
             {
                 // A stack is rejected as a whole if any one of its definitions is outside the
                 // content profile or banned.
                 if (!_clientSettings.Debug.ContentProfile.IsIncludedInProfile(rd.ContentProfile) ||
-                    _facade.Teams.IsBanned(factionIndex, rd.ResearchType))
+                    _facade.Teams.IsBanned(teamId, rd.ResearchType))
                 {
                     return false;
                 }
