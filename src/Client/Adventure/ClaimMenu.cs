@@ -298,18 +298,17 @@ namespace SongsOfConquest.Client.Adventure
                     }
                 }
 
-                // Despite its name, this flag turns true after the first line. It makes every line
-                // after the first start with a newline.
-                bool first = false;
+                // Every line after the first starts with a newline.
+                bool pastFirstLine = false;
                 foreach (var pair in uniqueResources)
                 {
-                    if (first)
+                    if (pastFirstLine)
                     {
                         _settings.OccupyDescriptionText.Text += "\n";
                     }
                     else
                     {
-                        first = true;
+                        pastFirstLine = true;
                     }
 
                     var resource = pair.Value;
