@@ -316,7 +316,7 @@ namespace SongsOfConquest.Client.Adventure
                 }
 
                 _settings.OccupyDescriptionText.Text += "\n" + bacteriaDescription;
-                // The trims drop the trailing "\n" that line 293 leaves when the bacteria
+                // The trims drop the trailing "\n" that the line above leaves when the bacteria
                 // description is empty.
                 _settings.OccupyDescriptionText.Text = _settings.OccupyDescriptionText.Text.TrimEnd('\n');
                 _settings.OccupyDescriptionText.Text = _settings.OccupyDescriptionText.Text.TrimEnd('\r');
