@@ -151,14 +151,13 @@ namespace SongsOfConquest.Client.Battle.HUD
                 _wielderPortraitContainer.SetActive(false);
                 var troopsOfTeam = _battleFacade.Troops.GetAliveTroopsForTeam(_commanderState.TeamId).ToArray();
                 // The sort is ascending by troop value, and the reverse puts the highest value
-                // first. For example, values 10, 40, 25 end up as 40, 25, 10. Despite the "Asc" in
-                // the variable name, the array is in descending order.
+                // first. For example, values 10, 40, 25 end up as 40, 25, 10.
                 troopsOfTeam.Sort(CompareByCost);
-                var troopsOfTeamAsc = troopsOfTeam.Reverse().ToArray();
+                var troopsOfTeamDesc = troopsOfTeam.Reverse().ToArray();
                 _levelText.enabled = false;
 
                 //Determine the most valuable troop
-                var faction = troopsOfTeamAsc[0].Reference.FactionIndex;
+                var faction = troopsOfTeamDesc[0].Reference.FactionIndex;
                 _factionUIController.SetFaction(faction);
                 factionVisualDefinition = _factionLookup.GetFactionVisualDefinition(faction);
                 // The hostile side has no level, so it always uses the level-0 commander frame.
