@@ -24,10 +24,10 @@ public class LightFlicker : MonoBehaviour
 
     private void Update()
     {
-        float num = (Time.time + timeOffset) * _flickerSpeed;
+        float phase = (Time.time + timeOffset) * _flickerSpeed;
         // Two sine waves at 7x and 3x rates give an uneven flicker around _lightStrength, ranging
         // up to ±2 × _flickerAmt.
-        float num2 = Mathf.Sin(num * 7f) * _flickerAmt + Mathf.Sin(num * 3f) * _flickerAmt + _lightStrength;
-        _light.intensity = num2;
+        float intensity = Mathf.Sin(phase * 7f) * _flickerAmt + Mathf.Sin(phase * 3f) * _flickerAmt + _lightStrength;
+        _light.intensity = intensity;
     }
 }

@@ -81,26 +81,26 @@ public class SpriteFlicker : SelectableIgnoreBehavior
             _haveOverrideColor = false;
         }
 
-        float num = (Time.time + _timeOffset) * _flickerSpeed;
+        float phase = (Time.time + _timeOffset) * _flickerSpeed;
         // At Atmosphere.time 0 the night strength applies and at 1 the day strength applies.
         float lightStrength = Mathf.Lerp(_nightStrength, _dayStrength, Atmosphere.time);
-        float num2 = Mathf.Sin(num * 7f) * _flickerAmt + Mathf.Sin(num * 3f) * _flickerAmt + lightStrength;
+        float intensity = Mathf.Sin(phase * 7f) * _flickerAmt + Mathf.Sin(phase * 3f) * _flickerAmt + lightStrength;
         Color originalColor = _originalColor;
         switch (_type)
         {
             case Type.Additive:
             {
                 // Additive mode scales only RGB and keeps the renderer's current alpha.
-                originalColor.r *= num2;
-                originalColor.g *= num2;
-                originalColor.b *= num2;
+                originalColor.r *= intensity;
+                originalColor.g *= intensity;
+                originalColor.b *= intensity;
                 _spriteRenderer.color = new Color(originalColor.r, originalColor.g, originalColor.b, _spriteRenderer.color.a);
                 break;
             }
             case Type.Alpha:
             {
                 // Alpha mode scales only alpha and keeps the renderer's current RGB.
-                originalColor.a *= num2;
+                originalColor.a *= intensity;
                 _spriteRenderer.color = new Color(_spriteRenderer.color.r, _spriteRenderer.color.g, _spriteRenderer.color.b, originalColor.a);
                 break;
             }
