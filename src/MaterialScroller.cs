@@ -15,11 +15,11 @@ public class MaterialScroller : MonoBehaviour
     {
         // The period is the reciprocal of the larger offset component, so an offset of 0.25
         // repeats every 4 speed-scaled seconds.
-        float num = 1f / Mathf.Max(_offset.x, _offset.y);
-        float num2 = Time.realtimeSinceStartup * _speed % num;
+        float period = 1f / Mathf.Max(_offset.x, _offset.y);
+        float timeInPeriod = Time.realtimeSinceStartup * _speed % period;
         // Rounding to whole steps moves the texture in discrete jumps of _offset instead of
         // scrolling smoothly.
-        _material.mainTextureOffset = _offset * Mathf.RoundToInt(num2);
+        _material.mainTextureOffset = _offset * Mathf.RoundToInt(timeInPeriod);
     }
 
     private void OnDisable()
