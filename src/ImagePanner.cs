@@ -69,12 +69,12 @@ public class ImagePanner : MonoBehaviour
 
         // Progress for the current leg; a leg takes journeyLength / panSpeed seconds, so 200 / 2
         // gives 100 seconds.
-        float num = panTimer * panSpeed / journeyLength;
+        float progress = panTimer * panSpeed / journeyLength;
         if (isMovingForward)
         {
-            float t = Mathf.SmoothStep(0f, 1f, num);
+            float t = Mathf.SmoothStep(0f, 1f, progress);
             rectTransform.anchoredPosition = Vector2.Lerp(startPos, endPos, t);
-            if (num >= 1f)
+            if (progress >= 1f)
             {
                 isMovingForward = false;
                 panTimer = 0f;
@@ -82,9 +82,9 @@ public class ImagePanner : MonoBehaviour
         }
         else
         {
-            float t2 = Mathf.SmoothStep(0f, 1f, num);
+            float t2 = Mathf.SmoothStep(0f, 1f, progress);
             rectTransform.anchoredPosition = Vector2.Lerp(endPos, startPos, t2);
-            if (num >= 1f)
+            if (progress >= 1f)
             {
                 isMovingForward = true;
                 panTimer = 0f;
