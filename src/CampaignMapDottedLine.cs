@@ -140,11 +140,11 @@ public class CampaignMapDottedLine : MonoBehaviour
         List<Vector2> list = SampleBezierCurve(1000);
         foreach (Vector2 item in SpacePointsEvenly(list, _dotDensity).ToArray())
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate(_dotPrefab, _dotContainer);
-            _dots.Add(gameObject);
-            gameObject.GetComponent<RectTransform>().anchoredPosition = item;
-            gameObject.GetComponentInChildren<TeamColorUINode>().Color = _teamColor;
-            gameObject.SetActive(_visibleFromStart);
+            GameObject dot = UnityEngine.Object.Instantiate(_dotPrefab, _dotContainer);
+            _dots.Add(dot);
+            dot.GetComponent<RectTransform>().anchoredPosition = item;
+            dot.GetComponentInChildren<TeamColorUINode>().Color = _teamColor;
+            dot.SetActive(_visibleFromStart);
         }
     }
 
@@ -168,11 +168,11 @@ public class CampaignMapDottedLine : MonoBehaviour
         // Walks the polyline and drops a point every `spacing` units, so dot density here means
         // distance between dots in UI units.
         List<Vector2> list = new List<Vector2> { points[0] };
-        float num = 0f;
+        float distanceSinceLastPoint = 0f;
         for (int i = 1; i < points.Count; i++)
         {
-            num += Vector2.Distance(points[i - 1], points[i]);
-            while (num >= spacing)
+            distanceSinceLastPoint += Vector2.Distance(points[i - 1], points[i]);
+            while (distanceSinceLastPoint >= spacing)
             {
                 // The new point is placed at one spacing step from the segment start; when a step
                 // crosses a segment boundary, the position only approximates the leftover
@@ -180,7 +180,7 @@ public class CampaignMapDottedLine : MonoBehaviour
                 float t = spacing / Vector2.Distance(points[i - 1], points[i]);
                 Vector2 item = Vector2.Lerp(points[i - 1], points[i], t);
                 list.Add(item);
-                num -= spacing;
+                distanceSinceLastPoint -= spacing;
             }
         }
 
@@ -191,14 +191,14 @@ public class CampaignMapDottedLine : MonoBehaviour
     {
         // Both control points sit below their endpoints by the span length times the strength, so
         // the curve sags downward.
-        Vector2 vector = start + Vector2.down * ((end - start).magnitude * _curveStrength);
-        Vector2 vector2 = end + Vector2.down * ((end - start).magnitude * _curveStrength);
-        float num = 1f - t;
-        float num2 = t * t;
-        float num3 = num * num;
-        float num4 = num3 * num;
-        float num5 = num2 * t;
+        Vector2 startControl = start + Vector2.down * ((end - start).magnitude * _curveStrength);
+        Vector2 endControl = end + Vector2.down * ((end - start).magnitude * _curveStrength);
+        float oneMinusT = 1f - t;
+        float tSquared = t * t;
+        float oneMinusTSquared = oneMinusT * oneMinusT;
+        float oneMinusTCubed = oneMinusTSquared * oneMinusT;
+        float tCubed = tSquared * t;
         // Standard cubic Bézier: (1-t)³P0 + 3(1-t)²tP1 + 3(1-t)t²P2 + t³P3.
-        return num4 * start + 3f * num3 * t * vector + 3f * num * num2 * vector2 + num5 * end;
+        return oneMinusTCubed * start + 3f * oneMinusTSquared * t * startControl + 3f * oneMinusT * tSquared * endControl + tCubed * end;
     }
 }
