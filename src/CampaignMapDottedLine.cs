@@ -102,8 +102,7 @@ public class CampaignMapDottedLine : MonoBehaviour
             // Progress from 1/count to 1 is sent to the sound system with each dot.
             _soundManager.SetRTCPValue("DotProgress", progress);
             _soundManager.PostEvent("Common_MissionSelect_Dot");
-            int num = i;
-            i = num + 1;
+            i++;
         }
 
         yield return new WaitForSeconds(0.1f);
@@ -124,13 +123,9 @@ public class CampaignMapDottedLine : MonoBehaviour
             return _maxStrength;
         }
 
-        float num = _minDistance;
-        float num2 = _maxDistance;
-        float num3 = _maxStrength;
-        float num4 = _minStrength;
         // Linear interpolation from max strength at _minDistance to min strength at _maxDistance,
         // for example 400 with the defaults gives 0.5.
-        return num3 + (input - num) * (num4 - num3) / (num2 - num);
+        return _maxStrength + (input - _minDistance) * (_minStrength - _maxStrength) / (_maxDistance - _minDistance);
     }
 
     private void DrawDottedBezierCurve()
@@ -156,8 +151,7 @@ public class CampaignMapDottedLine : MonoBehaviour
         {
             float t = (float)i / (float)samples;
             list.Add(CalculateBezierPoint(t, startPos, endPos));
-            int num = i;
-            i = num + 1;
+            i++;
         }
 
         return list;
