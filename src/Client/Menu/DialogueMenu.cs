@@ -350,13 +350,13 @@ namespace SongsOfConquest.Client.Menu
 				PersonaInformation conversant = _activeConversants[entry.UniqueIdentifier];
 				InitializeConversant(entry, conversant);
 			}
-			TweenerCore<float, float, FloatOptions> item = _settings.BackgroundCanvasGroup.DOFade(1f, 0.5f);
-			_activeTweens.Add(item);
-			TweenerCore<float, float, FloatOptions> item2 = _settings.PortraitCanvasGroup.DOFade(1f, 0.75f);
-			_activeTweens.Add(item2);
+			TweenerCore<float, float, FloatOptions> backgroundFade = _settings.BackgroundCanvasGroup.DOFade(1f, 0.5f);
+			_activeTweens.Add(backgroundFade);
+			TweenerCore<float, float, FloatOptions> portraitFade = _settings.PortraitCanvasGroup.DOFade(1f, 0.75f);
+			_activeTweens.Add(portraitFade);
 			// Only the background tween drives the transition. The state check stops a late
 			// completion from advancing a dialogue that has already left FadeInWindow.
-			item.OnComplete(delegate
+			backgroundFade.OnComplete(delegate
 			{
 				if (_stateMachine.CurrentStateType == State.FadeInWindow)
 				{
@@ -367,9 +367,9 @@ namespace SongsOfConquest.Client.Menu
 
 		private void HandleFadeOutWindowEnter()
 		{
-			TweenerCore<float, float, FloatOptions> item = _settings.WindowCanvasGroup.DOFade(0f, 0.5f);
-			_activeTweens.Add(item);
-			item.OnComplete(delegate
+			TweenerCore<float, float, FloatOptions> windowFade = _settings.WindowCanvasGroup.DOFade(0f, 0.5f);
+			_activeTweens.Add(windowFade);
+			windowFade.OnComplete(delegate
 			{
 				_stateMachine.ChangeState(State.None);
 			});
@@ -435,8 +435,8 @@ namespace SongsOfConquest.Client.Menu
 			_settings.ClickToContinueCanvasGroup.alpha = 0f;
 			// Loops forever (-1 loops, yoyo), so it never completes on its own. ExitWaitForInput
 			// kills it through CompleteActiveTweens.
-			TweenerCore<float, float, FloatOptions> item = _settings.ClickToContinueCanvasGroup.DOFade(1f, 0.5f).SetLoops(-1, LoopType.Yoyo);
-			_activeTweens.Add(item);
+			TweenerCore<float, float, FloatOptions> clickToContinueFade = _settings.ClickToContinueCanvasGroup.DOFade(1f, 0.5f).SetLoops(-1, LoopType.Yoyo);
+			_activeTweens.Add(clickToContinueFade);
 		}
 
 		private void ExitWaitForInput()
@@ -531,13 +531,13 @@ namespace SongsOfConquest.Client.Menu
 		{
 			// Conversants with even indices appear on the left and odd ones on the right, so the
 			// first two distinct speakers (0 and 1) face each other.
-			bool flag = conversant.ConversantIndex % 2 == 0;
+			bool isLeftSide = conversant.ConversantIndex % 2 == 0;
 			_settings.NameText.Text = GetHeaderText(entry, conversant);
 			_settings.NameText.color = conversant.Color;
 			// With no portrait loader, both sides are hidden.
-			_settings.LeftPortraitContainer.Active = flag && conversant.PortraitLoader != null;
-			_settings.RightPortraitContainer.Active = !flag && conversant.PortraitLoader != null;
-			if (flag)
+			_settings.LeftPortraitContainer.Active = isLeftSide && conversant.PortraitLoader != null;
+			_settings.RightPortraitContainer.Active = !isLeftSide && conversant.PortraitLoader != null;
+			if (isLeftSide)
 			{
 				TryLoadPortrait(conversant, _settings.LeftPortraitImage, _settings.LeftPortraitPrefabContainer, _settings.LeftPortraitImageWithMask, _settings.LeftPortraitBorder);
 			}
@@ -546,18 +546,18 @@ namespace SongsOfConquest.Client.Menu
 				TryLoadPortrait(conversant, _settings.RightPortraitImage, _settings.RightPortraitPrefabContainer, _settings.RightPortraitImageWithMask, _settings.RightPortraitBorder);
 			}
 			UIImage[] teamColorObjects = _settings.TeamColorObjects;
-			foreach (UIImage uIImage in teamColorObjects)
+			foreach (UIImage image in teamColorObjects)
 			{
 				// Only RGB takes the team colour. Each image keeps its own alpha.
-				uIImage.SpriteColor = new Color(conversant.Color.r, conversant.Color.g, conversant.Color.b, uIImage.SpriteColor.a);
+				image.SpriteColor = new Color(conversant.Color.r, conversant.Color.g, conversant.Color.b, image.SpriteColor.a);
 			}
-			TeamColorController component = _settings.Container.gameObject.GetComponent<TeamColorController>();
-			if (component != null)
+			TeamColorController teamColorController = _settings.Container.gameObject.GetComponent<TeamColorController>();
+			if (teamColorController != null)
 			{
 				// The neutral team colour maps to -1 on the TeamColorController. Every other
 				// ColorIndex is passed through unchanged.
-				int num = ((conversant.ColorIndex == TeamColor.Neutral.GetTeamColorIndex()) ? (-1) : conversant.ColorIndex);
-				component.Color = num;
+				int colorIndex = ((conversant.ColorIndex == TeamColor.Neutral.GetTeamColorIndex()) ? (-1) : conversant.ColorIndex);
+				teamColorController.Color = colorIndex;
 			}
 			// The change sound only plays when the persona differs from the previous entry. -1
 			// marks the first entry of a dialogue, so opening a dialogue plays nothing here.
