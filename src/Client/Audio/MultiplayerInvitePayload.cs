@@ -165,8 +165,7 @@ namespace SongsOfConquest.Client.Audio
                 return null;
             }
 
-            var keyValuePair = (tokens[0], tokens[1]);
-            return keyValuePair;
+            return (tokens[0], tokens[1]);
         }
     }
 }

@@ -60,8 +60,7 @@ namespace SongsOfConquest.Client.UI
                 var go = _container.InstantiatePrefab(_entryPrefab.gameObject);
                 go.transform.SetParent(_entryContainer.transform);
                 go.transform.localScale = Vector3.one;
-                var entry = go.GetComponent<PurchaseWielderEntry>();
-                return entry;
+                return go.GetComponent<PurchaseWielderEntry>();
             }, 0, true, (entry) =>
             {
                 entry.transform.SetAsLastSibling();

@@ -779,8 +779,7 @@ namespace SongsOfConquest.Client.Adventure.Map
                 ? GroundGamepadDetails.TileState.Unexplored
                 : (canReach ? GroundGamepadDetails.TileState.PathReachable : GroundGamepadDetails.TileState.Unreachable);
 
-            GroundGamepadDetails result = new GroundGamepadDetails(desiredState);
-            return result;
+            return new GroundGamepadDetails(desiredState);
         }
 
 

@@ -199,8 +199,7 @@ namespace SongsOfConquest.Client.View.Effects
                 return _targetEffectOriginal;
             }
             
-            MMFeedbacks instance = Instantiate(_targetEffectOriginal, transform);
-            return instance;
+            return Instantiate(_targetEffectOriginal, transform);
         }
 
         private LineRenderer GetLine(int index)
