@@ -76,7 +76,7 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
 			_settings.ButtonParent.DestroyAllChildren();
 			// This spawns a fixed pool of buttons that are reused across pages, and Refresh relies
 			// on _buttons.Count as the page size.
-			for (int i = 0; i < 15; i++)
+			for (int i = 0; i < ButtonsPerPage; i++)
 			{
 				var button = _buttonFactory.Spawn();
 				_buttons.Add(button);
