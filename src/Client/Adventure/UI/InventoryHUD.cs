@@ -706,8 +706,8 @@ namespace SongsOfConquest.Client.Adventure.UI
                 if (freePos[0] == _slots[wantedInventorySlot].CellsCount - 1 || freePos[0] == _slots[wantedInventorySlot].CellsCount - 2)
                 {
                     // Grows the backpack when the artifact lands in one of the last two cells. The
-                    // +3 asks for room past that cell.
-                    _slots[wantedInventorySlot].RecalculateAndRebuild(freePos[0] + 3);
+                    // added slots ask for room past that cell.
+                    _slots[wantedInventorySlot].RecalculateAndRebuild(freePos[0] + InventoryHUDSlot.AdditionalSlotsWhenFull);
                 }
             }
         }
@@ -850,7 +850,7 @@ namespace SongsOfConquest.Client.Adventure.UI
                     artifactMovable.IntegrateTooltip = _otherInventory.ArtifactIntegratedTooltip;
                     if (positionIndex == otherHudSlot.CellsCount - 1 || positionIndex == otherHudSlot.CellsCount - 2)
                     {
-                        otherHudSlot.RecalculateAndRebuild(positionIndex + 3);
+                        otherHudSlot.RecalculateAndRebuild(positionIndex + InventoryHUDSlot.AdditionalSlotsWhenFull);
                     }
                 }
                 else
