@@ -657,7 +657,7 @@ namespace SongsOfConquest.Client.Adventure.Menu
             {
                 _notifications.ShowCenteredNotificationHeavy("Adventure/Notification/BattleRetreat");
             }
-            else if (_fogManager.GetFog(attacker.Position.x, attacker.Position.y) == 255)
+            else if (_fogManager.GetFog(attacker.Position.x, attacker.Position.y) == FogManager.Unexplored)
             {
                 _notifications.ShowCommanderNotification("Adventure/Notification/BattleRetreat", payload.AttackingCommanderId);
             }
