@@ -189,7 +189,7 @@ namespace SongsOfConquest.Client.UI
         {
             // The tier depends on the commander. Tick sprites are indexed by tier-1, and tier 0
             // falls back to the first tick.
-            _currentTier = _spellsLookup.GetDetails((SpellTypes)(int)SpellDefinition.Id, commanderState).CurrentTier;
+            _currentTier = _spellsLookup.GetDetails((SpellTypes)SpellDefinition.Id, commanderState).CurrentTier;
             // Without a battle facade, hasValidTarget stays false, so outside battle only the
             // isAdventure path can make a spell castable.
             bool hasValidTarget = _battleFacade != null && HasAvailableTargets(_battleFacade.Troops, commanderState, SpellDefinition.GetTier(_currentTier));
