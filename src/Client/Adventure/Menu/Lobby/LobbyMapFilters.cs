@@ -93,7 +93,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _contentProfileMappings = new int[Enum.GetNames(typeof(ContentProfileType)).Length];
             _contentProfileDrowdown.OnToggleChanged += HandleContentProfileChanged;
 
-            for (var i = 0; i < ((Array)Enum.GetValues(typeof(ContentProfileType))).Length; i++)
+            for (var i = 0; i < Enum.GetValues(typeof(ContentProfileType)).Length; i++)
             {
                 var contentProfileType = ((ContentProfileType[])Enum.GetValues(typeof(ContentProfileType)))[i];
                 _contentProfileMappings[i] = (int)contentProfileType;
@@ -106,7 +106,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _winConditionMappings = new int[Enum.GetNames(typeof(AdventureWinCondition)).Length];
             _winConditionDropdown.OnToggleChanged += HandleWinConditionChanged;
 
-            for (var i = 0; i < ((Array)Enum.GetValues(typeof(AdventureWinCondition))).Length; i++)
+            for (var i = 0; i < Enum.GetValues(typeof(AdventureWinCondition)).Length; i++)
             {
                 var winCondition = ((AdventureWinCondition[])Enum.GetValues(typeof(AdventureWinCondition)))[i];
                 _winConditionMappings[i] = (int)winCondition;
@@ -136,7 +136,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _tagMappings = new int[Enum.GetNames(typeof(MapTag)).Length];
             _mapTagDropdown.OnToggleChanged += HandleMapTagChanged;
 
-            for (var i = 0; i < ((Array)Enum.GetValues(typeof(MapTag))).Length; i++)
+            for (var i = 0; i < Enum.GetValues(typeof(MapTag)).Length; i++)
             {
                 var mapTag = ((MapTag[])Enum.GetValues(typeof(MapTag)))[i];
 
@@ -162,7 +162,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
 
             _mapTypeDropdown.OnToggleChanged += HandleMapTypeChanged;
 
-            for (var i = 0; i < ((Array)Enum.GetValues(typeof(MapProviderType))).Length; i++)
+            for (var i = 0; i < Enum.GetValues(typeof(MapProviderType)).Length; i++)
             {
                 var mapProviderType = ((MapProviderType[])Enum.GetValues(typeof(MapProviderType)))[i];
                 // Cartographer is never added as an option. HandleMapTypeChanged and
@@ -195,7 +195,7 @@ namespace SongsOfConquest.Client.Adventure.Menu.Lobby
             _sizeDropdown.OnToggleChanged += HandleMapSizeChanged;
 
             _sizeMapping = new int[Enum.GetNames(typeof(MapSize)).Length];
-            for (var i = 0; i < ((Array)Enum.GetValues(typeof(MapSize))).Length; i++)
+            for (var i = 0; i < Enum.GetValues(typeof(MapSize)).Length; i++)
             {
                 var mapSize = ((MapSize[])Enum.GetValues(typeof(MapSize)))[i];
                 _sizeMapping[i] = (int)mapSize;
