@@ -78,7 +78,7 @@ namespace SongsOfConquest.Client.Battle
         IMapEntity[] allOfType = _adventureFacade.MapEntities.GetAllOfType(BeaconEntityType);
         // A team needs 70% of all beacons, rounded up; for example 5 beacons need 4.
         int requiredBeacons = Mathf.CeilToInt((float) allOfType.Length * 0.7f);
-        int ownedBeacons = ((IEnumerable<IMapEntity>) allOfType).Count((Func<IMapEntity, bool>) (x => _adventureFacade.MapEntities.GetOwningTeamId(x.Id) == owningTeamId));
+        int ownedBeacons = allOfType.Count(x => _adventureFacade.MapEntities.GetOwningTeamId(x.Id) == owningTeamId);
         ITeamState team = _adventureFacade.Teams.Get(owningTeamId);
         string teamName = team != null ? team.Name : "Unknown";
         // With one beacon left the entry is bold, at zero it is red and bold, otherwise plain.
@@ -110,7 +110,7 @@ namespace SongsOfConquest.Client.Battle
       {
         ITeamState team = _adventureFacade.Teams.Get((r as KillTeamCommand.Response).teamId);
         string teamName = team != null ? team.Name : "Unknown";
-        string text = _localizationHandler.GetText("Adventure/Log/TeamDefeated", (object) teamName);
+        string text = _localizationHandler.GetText("Adventure/Log/TeamDefeated", teamName);
         _log.AddEntry(text, GameLogType.AlwaysShow, GameLogImportance.Normal);
       }
     }
