@@ -17,11 +17,8 @@ namespace SongsOfConquest.Common.Lobby.Commands {
             public Request(SocialPlatforms.CrossplayRealm[] availableCrossplayRealms) =>
                 AvailableCrossplayRealms = availableCrossplayRealms;
 
-            /// <summary>
-            /// The cast changes nothing, because the field already has this array type.
-            /// </summary>
             public string GetDebugInfo() => "AvailableRealms: " +
-                                            String.Join(",", AvailableCrossplayRealms as SocialPlatforms.CrossplayRealm[]);
+                                            String.Join(",", AvailableCrossplayRealms);
         }
 
         /// <summary>
