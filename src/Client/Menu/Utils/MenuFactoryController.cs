@@ -195,7 +195,7 @@ namespace SongsOfConquest.Client.Menu.Utils
             for(int i = 0; i < values.Length; i++)
             {
                 var value = values[i];
-                var contentProfileAttribute = (ContentProfileAttribute)value.GetAttributeOfType<ContentProfileAttribute>();
+                var contentProfileAttribute = value.GetAttributeOfType<ContentProfileAttribute>();
                 if (contentProfileAttribute == null || _clientSettings.Debug.ContentProfile.IsIncludedInProfile(contentProfileAttribute.type))
                 {
                     // Option labels use the key prefix/EnumTypeName/ValueName, e.g.
