@@ -197,7 +197,7 @@ namespace SongsOfConquest.Client.Menu.Utils
         /// </summary>
         public IUIText CreateText(IUITransform parent, string text)
         {
-            IUIText textSelectable = (IUIText)_textFactory.Create();
+            IUIText textSelectable = _textFactory.Create();
             textSelectable.Active = true;
             // This appends to the prefab's existing name instead of replacing it, so two controls
             // with the same text end up with the same name.
@@ -215,7 +215,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUITextMesh CreateTextMesh(IUITransform parent, string text)
         {
-            IUITextMesh textMeshSelectable = (IUITextMesh)_textMeshFactory.Create();
+            IUITextMesh textMeshSelectable = _textMeshFactory.Create();
             textMeshSelectable.Active = true;
             textMeshSelectable.Name += text;
             textMeshSelectable.Text = text;
@@ -231,7 +231,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUIInputField CreateInputField(IUITransform parent, string text, string tooltip, string value, Action<IUIInputField> callback = null)
         {
-            IUIInputField input = (IUIInputField)_inputFactory.Create();
+            IUIInputField input = _inputFactory.Create();
             input.Active = true;
             input.Name += text;
             input.Text = text;
@@ -256,7 +256,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUITextMeshInputField CreateTextMeshInputField(IUITransform parent, string text, string tooltip, string value, Action<IUITextMeshInputField> callback = null)
         {
-            IUITextMeshInputField input = (IUITextMeshInputField)_textMeshInputFactory.Create();
+            IUITextMeshInputField input = _textMeshInputFactory.Create();
             input.Active = true;
             input.Name += text;
             input.Text = text;
@@ -274,7 +274,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUITimeInputField CreateTimeInputField(IUITransform parent, string text, string tooltip, int minutes, int seconds, Action<IUITimeInputField> callback = null)
         {
-            IUITimeInputField input = (IUITimeInputField)_timeInputFactory.Create();
+            IUITimeInputField input = _timeInputFactory.Create();
             input.Active = true;
             input.Name += text;
             input.Text = text;
@@ -305,7 +305,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUIButton CreateButton(IUITransform parent, string text, string tooltip, Action callback, MenuColor color)
         {
-            IUIButton button = (IUIButton)_buttonFactory.Create();
+            IUIButton button = _buttonFactory.Create();
             button.Active = true;
             button.Name += text;
             button.Parent = parent;
@@ -351,7 +351,7 @@ namespace SongsOfConquest.Client.Menu.Utils
         /// </summary>
         public IUIButton CreateCleanButton(IUITransform parent, string text, Action callback)
         {
-            IUIButton button = (IUIButton)_cleanButtonFactory.Create();
+            IUIButton button = _cleanButtonFactory.Create();
             button.Active = true;
             button.Name += text;
             button.Parent = parent;
@@ -372,7 +372,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUISlider CreateSlider(IUITransform parent, string text, string tooltip, float startValue, float minValue, float maxValue, Action<float> callback)
         {
-            IUISlider slider = (IUISlider)_sliderFactory.Create();
+            IUISlider slider = _sliderFactory.Create();
             slider.Active = true;
             slider.Name += text;
             slider.Parent = parent;
@@ -403,7 +403,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUIToggle CreateToggle(IUITransform parent, string text, string tooltip, bool startValue, Action<bool> callback)
         {
-            IUIToggle toggle = (IUIToggle)_toggleFactory.Create();
+            IUIToggle toggle = _toggleFactory.Create();
             toggle.Active = true;
             toggle.Name += text;
             toggle.Parent = parent;
@@ -432,7 +432,7 @@ namespace SongsOfConquest.Client.Menu.Utils
         /// </summary>
         public IUIToggle CreateTinyToggle(IUITransform parent, string text, string tooltip, bool startValue, Action<bool> callback)
         {
-            IUIToggle toggle = (IUIToggle)_tinyToggleFactory.Create();
+            IUIToggle toggle = _tinyToggleFactory.Create();
             toggle.Active = true;
             toggle.Name += text;
             toggle.Parent = parent;
@@ -455,7 +455,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUIDropdown CreateDropdown(IUITransform parent, string text, string tooltip, List<UIDropdown.Option> options, int startValue, Action<int> callback)
         {
-            IUIDropdown dropdown = (IUIDropdown)_dropdownFactory.Create();
+            IUIDropdown dropdown = _dropdownFactory.Create();
             dropdown.Active = true;
             dropdown.Name += text;
             dropdown.Parent = parent;
@@ -483,7 +483,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUITextMeshDropdown CreateTextMeshDropdown(IUITransform parent, string text, string tooltip, List<UITextMeshDropdown.Option> options, int startValue, Action<int> callback)
         {
-            IUITextMeshDropdown dropdown = (IUITextMeshDropdown)_textMeshDropdownFactory.Create();
+            IUITextMeshDropdown dropdown = _textMeshDropdownFactory.Create();
             dropdown.Active = true;
             dropdown.Name += text;
             dropdown.Parent = parent;
@@ -513,7 +513,7 @@ namespace SongsOfConquest.Client.Menu.Utils
         /// </summary>
         public IUITransform CreateDivider(IUITransform parent, int height)
         {
-            IUITransform divider = (IUITransform)_dividerFactory.Create();
+            IUITransform divider = _dividerFactory.Create();
             divider.Active = true;
             divider.Name += "Divider " + height.ToString();
             divider.Parent = parent;
@@ -529,7 +529,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUITransform CreateHorizontalLayout(IUITransform parent, float spacing = 8f)
         {
-            IUITransform layout = (IUITransform)_horizontalLayoutFactory.Create();
+            IUITransform layout = _horizontalLayoutFactory.Create();
             layout.Active = true;
             layout.Name += "HorizontalLayout";
             layout.Parent = parent;
@@ -547,7 +547,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUITransform CreateVerticalLayout(IUITransform parent, float spacing = 8f)
         {
-            IUITransform layout = (IUITransform)_verticalLayoutFactory.Create();
+            IUITransform layout = _verticalLayoutFactory.Create();
             layout.Active = true;
             layout.Name += "VerticalLayout";
             layout.Parent = parent;
@@ -569,7 +569,7 @@ namespace SongsOfConquest.Client.Menu.Utils
         /// </summary>
         public IUIListView CreateListView(IUITransform parent)
         {
-            IUIListView listView = (IUIListView)_listViewFactory.Create();
+            IUIListView listView = _listViewFactory.Create();
             listView.Active = true;
             listView.Name += "ListView";
             listView.Parent = parent;
@@ -587,7 +587,7 @@ namespace SongsOfConquest.Client.Menu.Utils
         /// </summary>
         public IUIKeyBinding CreateKeyBinding(IUITransform parent)
         {
-            IUIKeyBinding keyBinding = (IUIKeyBinding)_keyBindingFactory.Create();
+            IUIKeyBinding keyBinding = _keyBindingFactory.Create();
             keyBinding.Active = true;
             keyBinding.Parent = parent;
             _keyBindings.Add(keyBinding);
@@ -602,7 +602,7 @@ namespace SongsOfConquest.Client.Menu.Utils
 
         public IUIImage CreateImage(IUITransform parent, Sprite sprite, bool preserveAspect = true)
         {
-            IUIImage image = (IUIImage)_imageFactory.Create();
+            IUIImage image = _imageFactory.Create();
             image.Active = true;
             // A null sprite is allowed and shows in the name as "Image NULL".
             image.Name += "Image " + (sprite != null ? sprite.name : "NULL");
