@@ -22,7 +22,7 @@ namespace SongsOfConquest.Client.Adventure
             
             // The rise scales with the font size, e.g. size 24 moves up 72 units; yMovement is not
             // used.
-            var offset = ((TMP_Text)_text).fontSize * 3;
+            var offset = _text.fontSize * 3;
             base.transform.DOLocalMoveY(base.transform.localPosition.y + offset, duration).SetEase(Ease.OutQuart).onComplete += HandleComplete;
             _text.DOFade(0, duration).SetEase(Ease.InQuart);
         }
