@@ -107,7 +107,7 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
         int slotSide = ArmySelectorSettings.GetSlotSide(index);
         // A negative x size means the slot container is mirrored, so the side is flipped to keep
         // the offset pointing away from the board.
-        if ((double)_settings.SlotContainerTransform.Size.x < 0.0)
+        if (_settings.SlotContainerTransform.Size.x < 0.0)
           slotSide = -slotSide;
         bool isUnlocked = !IsLocked(index);
         // Unlocked slots are pushed sideways by half the slot width minus 16 and down by 8; for
@@ -294,7 +294,7 @@ namespace SongsOfConquest.Client.View.Menu.ArmyCreator.ArmySelector
       return new UnitSlotManager.AnimatedUnitContainer()
       {
         Tooltip = unit.GetTooltip(_localizationHandler),
-        Transform = (SongsOfConquest.Client.UI.ITransform) unityTransform,
+        Transform = unityTransform,
         Unit = unit,
         Reference = troop
       };
