@@ -85,10 +85,10 @@ namespace SongsOfConquest.Client.Adventure.Map
                         rend.color = color;
                     }
 
-                    var rid = objectTransform.GetComponentInChildren<ISpriteMesh>();
-                    if (rid != null)
+                    var spriteMesh = objectTransform.GetComponentInChildren<ISpriteMesh>();
+                    if (spriteMesh != null)
                     {
-                        rid.Color = color;
+                        spriteMesh.Color = color;
                     }
 
                     // END_TINTS
