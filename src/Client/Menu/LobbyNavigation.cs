@@ -216,16 +216,16 @@ namespace SongsOfConquest.Client.Menu {
 						// Screen.height, so at 1080p the shift is 275 right and 175 down, and at
 						// 1440p it is about 233 right and 367 down.
 						Vector3 postion = _commonBackButton.Position; // current back button position
-						float botchOffset = 550f;	// offset for elements with 'bottom' transform anchored position
-							botchOffset /= 2160f;	// normalize to full screen
-							botchOffset *= Screen.height; // offset to current screen res (supports 1080p, 1440p, and 4k)
+						float bottomOffset = 550f;	// offset for elements with 'bottom' transform anchored position
+							bottomOffset /= 2160f;	// normalize to full screen
+							bottomOffset *= Screen.height; // offset to current screen res (supports 1080p, 1440p, and 4k)
 						float popupButtonOffsetX = 350f;	// offset to help popup buttons align with back button
 							// The horizontal offset is also divided by the height, not the width,
 							// so it scales with screen height like the vertical one.
 							popupButtonOffsetX /= 2160f;	// normalize to full screen width
 							popupButtonOffsetX *= Screen.height; // offset to current screen res (supports 1080p, 1440p, and 4k)
 						postion.x += popupButtonOffsetX;	// apply horizontal offset
-						postion.y -= botchOffset;			// apply vertical offset. MenuSystems popup is already center aligned, so we only ever offset them down.
+						postion.y -= bottomOffset;			// apply vertical offset. MenuSystems popup is already center aligned, so we only ever offset them down.
 						
 						_menuSystem.ShowConfirmPopup(
 							_localizationHandler.GetText("Common/AreYouSure"), 
