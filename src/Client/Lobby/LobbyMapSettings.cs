@@ -322,16 +322,16 @@ namespace SongsOfConquest.Client.Lobby
 
 		private string GetWinConditionText(ILocalizationHandler loc)
 		{
-			var docum = string.Empty;
+			var text = string.Empty;
 
 			foreach (var win in CurrentMap.WinConditions)
 			{
-				docum += loc.GetText($"GameModes/{win}/Objective").White() + "\n";
+				text += loc.GetText($"GameModes/{win}/Objective").White() + "\n";
 			}
 
-			docum += "<line-height=40%>\n</line-height>";
+			text += "<line-height=40%>\n</line-height>";
 
-			return docum;
+			return text;
 		}
 
 		private string GetHostileInitialSizeAsString(ILocalizationHandler loc, HostileInitialSize initialSize)
