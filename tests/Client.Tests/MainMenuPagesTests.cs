@@ -397,16 +397,17 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void LobbyModsButtonLeavesTheLobbyForTheMainMenuPage()
+        public void LobbyModsButtonLeavesTheLobbyForTheModsScene()
         {
             Start(out Host host);
             host.Execute("click MainMenuInstaller/SkirmishButton/_button");
             host.Frames(30);
 
-            Assert.Equal("", host.Execute("click ModsIoButton/_button/_button"));
-            host.Frames(5);
-
+            Assert.Contains("Scene 'ModsScene'", PlayerLines.Run(host, "click ModsIoButton/_button/_button", "frames 5"));
             Assert.Null(host.Find("LobbyNavigation"));
+            Assert.Null(host.Find("MainMenuInstaller/CampaignButton"));
+
+            PlayerLines.Run(host, "click MainMenuSceneInstaller/BackButton/_button", "frames 5");
             Assert.NotNull(host.Find("MainMenuInstaller/CampaignButton"));
         }
     }

@@ -36,10 +36,10 @@ namespace SongsOfConquest.Client.Adventure.Menu
         
         private void OnButtonClicked()
         {
-            // The adventure menu scene loads without a loading screen, and the bound ReturnScene
+            // The mods scene loads without a loading screen, and the bound ReturnScene
             // tells it to go back to the main menu when closed.
             _menuSystem.SceneLoader.Load(
-                MainMenuSceneType.AdventureMenu,
+                MainMenuSceneType.ModManager,
                 SceneLoaderOptions.NoLoadingScreen,
                 container =>
                 {
