@@ -107,8 +107,8 @@ namespace SongsOfConquest.Client.Adventure
                     _factionIndex = _adventureFacade.Commanders.Get (parentId).TeamFactionIndex;
                     break;
                 case TroopParentType.MapEntity:
-                    // For a map entity, the owning team id is used as the faction index here.
-                    _factionIndex = _adventureFacade.MapEntities.GetOwningTeamId (parentId);
+                    // For a map entity, the faction is its owning team's.
+                    _factionIndex = _adventureFacade.Teams.Get (_adventureFacade.MapEntities.GetOwningTeamId (parentId)).FactionIndex;
                     break;
             }
 

@@ -83,12 +83,12 @@ namespace SongsOfConquest.Client.Adventure
             {
                 case TroopParentType.Commander:
                     ICommanderState commanderState = _adventureFacade.Commanders.Get(parentId);
-                    // For a commander, the faction comes from the commander; for a map entity, the
-                    // owning team id is used in its place.
+                    // For a commander, the faction comes from the commander; for a map entity, from
+                    // its owning team.
                     _factionIndex = commanderState.Faction;
                     break;
                 case TroopParentType.MapEntity:
-                    _factionIndex = _adventureFacade.MapEntities.GetOwningTeamId(parentId);
+                    _factionIndex = _adventureFacade.Teams.Get(_adventureFacade.MapEntities.GetOwningTeamId(parentId)).FactionIndex;
                     break;
             }
             
