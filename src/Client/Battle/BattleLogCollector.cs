@@ -220,10 +220,12 @@ namespace SongsOfConquest.Client.Battle
                 }
                 case SpellTargetType.EnemyCommander :
                 {
-                    targetString = "BattleLog/SpellsCast/Basic/FriendlyCommander"
+                    ITeamState targetTeam = _battleFacade.Teams.AttackingTeam != _battleFacade.Teams.Current ? _battleFacade.Teams.AttackingTeam : _battleFacade.Teams.DefendingTeam;
+                    targetString = "BattleLog/SpellsCast/Basic/EnemyCommander"
                         .Localize(_localizationHandler,
                             currentTeamName,
-                            spellName);
+                            spellName,
+                            _platformNameManager.GetName(targetTeam).Color(targetTeam.Colors.Primary));
                     break;
                 }
                 case SpellTargetType.AOE:
